@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AldaTec.Common.Collections.Generic
+{
+	/// <summary>
+	/// Event handler for list changed events.
+	/// </summary>
+	public delegate void ListChangedEventHandler<T>(IList<T> sender, ListChangedEventArgs<T> args);
+}

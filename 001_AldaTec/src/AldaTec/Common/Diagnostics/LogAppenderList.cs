@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace AldaTec.Common.Diagnostics
+{
+    /// <summary>
+    /// A collection of log appenders.
+    /// </summary>
+    public class LogAppenderList : List<ILogAppender>
+    {
+        /// <summary>
+        /// Initializes an empty collection.
+        /// </summary>
+        public LogAppenderList()
+            : base()
+        {
+        }
+    }
+}

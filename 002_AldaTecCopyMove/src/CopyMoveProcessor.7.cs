@@ -1,0 +1,1026 @@
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Publishing;
+using AldaTec.Collections.Generic;
+using AldaTec.Diagnostics;
+using AldaTec.Platform;
+using AldaTec.Platform.Deployment.Model;
+using AldaTec.Platform.Extensions;
+using AldaTec.Text;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace AldaTec.CopyMove
+{
+	public sealed partial class CopyMoveProcessor
+	{
+		private sealed partial class XB : CopyMoveProcessor.RB
+		{
+			private void ValidatePublishingPage(SPFile file, SPListItem item)
+			{
+				this.S.Debug("Validating Publishing Page", new object[0]);
+				string pageLayout;
+				if (!PublishingWeb.IsPublishingWeb(base.JB.Web))
+				{
+					string message = string.Format(global::A.TN.B("Error_TargetSiteNoPublishing_Template", base.Request.H, new object[0]), new object[]
+					{
+						CopyMoveProcessor.L(item),
+						file.ServerRelativeUrl,
+						base.JB.Web.Url,
+						base.JB.Web.Title
+					});
+					base.AddError(260, message);
+					return;
+				}
+				pageLayout = (string)file.Properties["PublishingPageLayout"];
+				if (!string.IsNullOrEmpty(pageLayout))
+				{
+					int slashIndex = pageLayout.LastIndexOf('/');
+					int commaIndex = pageLayout.LastIndexOf(',');
+					if (commaIndex > slashIndex)
+					{
+						int length = commaIndex - slashIndex - 1;
+						string layoutName = pageLayout.Substring(slashIndex + 1, length);
+						string layoutTitle = pageLayout.Substring(commaIndex + 1).Trim();
+						if (PublishingWeb.GetPublishingWeb(base.JB.Web).GetPageLayout(layoutName) == null)
+						{
+							string warning = string.Format(global::A.TN.B("Warning_LossOfPageLayout_Template", base.Request.H, new object[0]), new object[]
+							{
+								layoutTitle,
+								CopyMoveProcessor.L(item),
+								CopyMoveProcessor.R(item),
+								base.JB.Web.Url,
+								base.JB.Web.Title
+							});
+							this.AB(115, warning);
+						}
+					}
+				}
+			}
+
+			private void ValidateVersioning(SPListItem item)
+			{
+				if (this.NB.List.EnableVersioning && !base.JB.List.EnableVersioning && item.Versions.Count > 1)
+				{
+					this.JB(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+				}
+				else if (this.NB.List.EnableMinorVersions && base.JB.List.EnableVersioning && !base.JB.List.EnableMinorVersions)
+				{
+					SPListItemVersionCollection versions = item.Versions;
+					bool hasMinorVersions = false;
+					foreach (object version in versions)
+					{
+						if (!((SPListItemVersion)version).VersionLabel.EndsWith(".0"))
+						{
+							hasMinorVersions = true;
+							break;
+						}
+					}
+					if (hasMinorVersions)
+					{
+						this.AB(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					}
+				}
+				if (this.NB.List.EnableVersioning && base.JB.List.EnableVersioning && base.JB.List.MajorVersionLimit > 0)
+				{
+					SPListItemVersionCollection allVersions = item.Versions;
+					if (allVersions.Count > base.JB.List.MajorVersionLimit)
+					{
+						int majorVersionCount = 1;
+						foreach (object version in allVersions)
+						{
+							if (((SPListItemVersion)version).VersionLabel.EndsWith(".0"))
+							{
+								majorVersionCount++;
+							}
+						}
+						if (majorVersionCount > base.JB.List.MajorVersionLimit)
+						{
+							this.DB(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+						}
+					}
+				}
+			}
+
+			private void ValidateWorkflows(SPListItem item)
+			{
+				if (this.GB == null)
+				{
+					this.GB = new GuidList();
+					foreach (SPField field in this.NB.List.Fields)
+					{
+						if (field.Type == SPFieldType.WorkflowStatus)
+						{
+							this.GB.Add(field.Id);
+						}
+					}
+				}
+				foreach (Guid fieldId in this.GB)
+				{
+					string status = item[fieldId] as string;
+					if (status != null && !(status == "") && status != "4" && status != "5")
+					{
+						if (this.KB == null)
+						{
+							this.KB = new GuidList();
+						}
+						this.KB.Add(item.UniqueId);
+					}
+				}
+			}
+
+			private CopyMoveProcessor.UB ValidateItemPermissions(SPListItem item, bool force)
+			{
+				SPBasePermissions required = this.TB;
+				required |= this.NB.List.GetRequiredPermissionsToAccessItem(item, this.NB.User);
+				SPBasePermissions effective = item.GetUserEffectivePermissions(this.NB.User.LoginName);
+				if ((effective & required) != required)
+				{
+					if (force || base.Request.H == CopyMoveOperation.Move)
+					{
+						required &= SPBasePermissions.ViewListItems | SPBasePermissions.EditListItems | SPBasePermissions.ApproveItems;
+						if ((effective & required) == required)
+						{
+							this.AddRestrictedItem(item);
+						}
+						else
+						{
+							this.VB++;
+						}
+						return CopyMoveProcessor.UB.N;
+					}
+					return CopyMoveProcessor.UB.B;
+				}
+				return CopyMoveProcessor.UB.S;
+			}
+
+			private bool HasPermissions(SPListItem item, SPBasePermissions permissions)
+			{
+				if ((item.GetUserEffectivePermissions(this.NB.User.LoginName) & permissions) != permissions)
+				{
+					return false;
+				}
+				return true;
+			}
+
+			private void ValidateFileCheckOut(SPFile file)
+			{
+				if (base.Request.H == CopyMoveOperation.Move && file.CheckOutType != SPFile.SPCheckOutType.None && (file.Item.GetRecordStatus() & RecordStatus.InPlaceRecord) == RecordStatus.None)
+				{
+					this.AddCheckedOutFile(file);
+				}
+			}
+
+			private void ValidateFolderTarget(SPFolder folder)
+			{
+				if (base.Request.H == CopyMoveOperation.Move && folder.ServerRelativeUrl.Equals(base.JB.Folder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
+				{
+					SPListItem item = folder.Item;
+					string message = string.Format(global::A.TN.B("Error_MoveFolderToSelf_Template", base.Request.H, new object[0]), CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					base.AddError(246, message);
+				}
+			}
+
+			private bool ValidateFileSize(SPFile file)
+			{
+				long maxTransactionSize;
+				if (((RB)this).JB > 0L && file.Length > ((RB)this).JB)
+				{
+					string message = string.Format(global::A.TN.B("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((RB)this).JB.ToFileSizeString());
+					base.AddError(255, message);
+					return false;
+				}
+				this.ValidatedFilesSize += file.Length;
+				if (base.Request.E && this.NB.List.EnableVersioning)
+				{
+					foreach (SPFileVersion version in file.Versions)
+					{
+						this.ValidatedFilesSize += version.Length;
+						if (((RB)this).JB > 0L && version.Length > ((RB)this).JB)
+						{
+							string versionMessage = string.Format(global::A.TN.B("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
+							{
+								file.Url,
+								file.UIVersionLabel,
+								version.Length.ToFileSizeString(),
+								((RB)this).JB.ToFileSizeString()
+							});
+							base.AddError(256, versionMessage);
+							return false;
+						}
+					}
+				}
+				maxTransactionSize = base.Request.H;
+				if (maxTransactionSize > 0L && this.ValidatedFilesSize > maxTransactionSize)
+				{
+					string transactionMessage = string.Format(global::A.TN.B("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
+					base.AddError(237, transactionMessage);
+					return false;
+				}
+				if (this.h_ > 0L && this.ValidatedFilesSize > this.h_)
+				{
+					string quotaMessage = string.Format(global::A.TN.B("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
+					base.AddError(257, quotaMessage);
+					return false;
+				}
+				return true;
+			}
+
+			private void AddRejectedFile(SPFile file)
+			{
+				base.JB(CopyMoveProcessor.XB.bo(file));
+			}
+
+			private void AddCheckedOutFile(SPFile file)
+			{
+				this.u.Add(CopyMoveProcessor.XB.bo(file));
+			}
+
+			private void AddFlaggedFile(SPFile file)
+			{
+				this.v.Add(CopyMoveProcessor.XB.bo(file));
+			}
+
+			private void AddHeldItem(SPListItem item)
+			{
+				this.MB.Add(CopyMoveProcessor.XB.bn(item));
+			}
+
+			private void AddSkippedItem(SPListItem item)
+			{
+				this.RB.Add(CopyMoveProcessor.XB.bn(item));
+			}
+
+			private void AddOrphanItem(SPListItem item)
+			{
+				this.OB.Add(CopyMoveProcessor.XB.bn(item));
+			}
+
+			private void AddBlockedItem(SPListItem item)
+			{
+				this.YB.Add(CopyMoveProcessor.XB.bn(item));
+			}
+
+			private void AddRestrictedItem(SPListItem item)
+			{
+				this.IB.Add(CopyMoveProcessor.XB.bn(item));
+			}
+		}
+
+		private sealed class ElementValidator : CopyMoveProcessor.RB
+		{
+			private readonly BRIRERELListElement sourceList;
+
+			private readonly ILog log = LogManager.GetLogger();
+
+			internal ElementValidator(CopyMoveProcessor.PB request, BRIRERELListElement list, BRIRERELContext context) : base(request, context)
+			{
+				this.sourceList = list;
+			}
+
+			internal CopyMoveProcessor.UB ValidateItem(BRIRERELListItemElement item)
+			{
+				base.EnsureValidating();
+				((CopyMoveProcessor.WB)this).ValidatedItemCount++;
+				CopyMoveProcessor.UB result;
+				BRIRERELFileElement file = item.File;
+				SPFile targetFile = null;
+				if (item.Type == SPFileSystemObjectType.Folder)
+				{
+					result = this.ValidateFolder(item.Folder);
+				}
+				else if (file != null)
+				{
+					result = this.ValidateFile(file, out targetFile);
+				}
+				else
+				{
+					if (item.HasAttachments && base.JB.List.EnableAttachments)
+					{
+						this.ValidatedAttachmentCount += item.Attachments.Count;
+					}
+					int maxItemCount = base.Request.H;
+					if (maxItemCount > 0 && this.ValidatedItemCount > maxItemCount)
+					{
+						string message = global::A.TN.B("Error_TransactionItemCountExceeded_Template", base.Request.H, new object[]
+						{
+							maxItemCount
+						});
+						base.AddError(234, message);
+						return CopyMoveProcessor.UB.T;
+					}
+					result = CopyMoveProcessor.UB.S;
+				}
+				if (result == CopyMoveProcessor.UB.T || result == CopyMoveProcessor.UB.B)
+				{
+					return result;
+				}
+				if (base.Request.E && base.Request.J && this.sourceList.EnableVersioning)
+				{
+					this.ValidateVersioning(item);
+				}
+				if (base.Request.A)
+				{
+					BRIRERELListItemVersionElement lastVersion = item.Versions.Last<BRIRERELListItemVersionElement>();
+					string contentTypeName = lastVersion.ContentType;
+					if (!string.IsNullOrEmpty(contentTypeName))
+					{
+						SPContentTypeId contentTypeId = SPContentTypeId.Empty;
+						if (!string.IsNullOrEmpty(lastVersion.ContentTypeId))
+						{
+							contentTypeId = new SPContentTypeId(lastVersion.ContentTypeId);
+						}
+						this.JB(contentTypeId, contentTypeName);
+					}
+				}
+				base.JB(item);
+				if (((CopyMoveProcessor.RB)this).JB != null && base.Request.SB && (targetFile == null || !targetFile.Exists || base.Request.H != CopyMoveFileExistsAction.AddAsNewVersion))
+				{
+					this.JB(this.sourceList, item);
+				}
+				return result;
+			}
+
+			internal override bool EB()
+			{
+				return base.JB((SPBaseType)this.sourceList.BaseTypeId);
+			}
+
+			private CopyMoveProcessor.UB ValidateFile(BRIRERELFileElement file, out SPFile targetFile)
+			{
+				this.log.Debug("Validating source file '{0}'", new object[]
+				{
+					file.ServerUrl
+				});
+				targetFile = null;
+				string targetUrl = base.Request.H.GetTargetUrl(file.ServerUrl);
+				this.log.Debug("Validating target file '{0}'", new object[]
+				{
+					targetUrl
+				});
+				if (!this.PB(file.Name))
+				{
+					this.AddRejectedFile(file);
+					return CopyMoveProcessor.UB.N;
+				}
+				CopyMoveProcessor.FileReference reference = new CopyMoveProcessor.FileReference(file);
+				reference.DisplayName = file.Url;
+				if (this.JB(targetUrl, reference))
+				{
+					return CopyMoveProcessor.UB.N;
+				}
+				CopyMoveProcessor.UB targetResult = base.JB(targetUrl, out targetFile);
+				if (targetResult != CopyMoveProcessor.UB.S)
+				{
+					return targetResult;
+				}
+				this.ValidatedFileCount++;
+				int maxFileCount = base.Request.H;
+				if (maxFileCount > 0 && this.ValidatedFileCount > maxFileCount)
+				{
+					string message = global::A.TN.B("Error_TransactionFileCountExceeded_Template", base.Request.H, new object[]
+					{
+						maxFileCount
+					});
+					base.AddError(235, message);
+					return CopyMoveProcessor.UB.T;
+				}
+				if (!this.ValidateFileSize(file))
+				{
+					return CopyMoveProcessor.UB.T;
+				}
+				return CopyMoveProcessor.UB.S;
+			}
+
+			private CopyMoveProcessor.UB ValidateFolder(BRIRERELFolderElement folder)
+			{
+				this.log.Debug("Validating source folder '{0}'", new object[]
+				{
+					folder.ServerUrl
+				});
+				this.ValidatedFolderCount++;
+				int maxFolderCount = base.Request.H;
+				if (maxFolderCount > 0 && this.ValidatedFolderCount > maxFolderCount)
+				{
+					string message = global::A.TN.B("Error_TransactionFolderCountExceeded_Template", base.Request.H, new object[]
+					{
+						maxFolderCount
+					});
+					base.AddError(234, message);
+					return CopyMoveProcessor.UB.T;
+				}
+				return CopyMoveProcessor.UB.S;
+			}
+
+			private void ValidateVersioning(BRIRERELListItemElement item)
+			{
+				if (this.sourceList.EnableVersioning && !((CopyMoveProcessor.RB)this).JB.List.EnableVersioning && item.Versions.Count > 1)
+				{
+					this.JB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
+				}
+				else if (this.sourceList.EnableMinorVersions && !((CopyMoveProcessor.RB)this).JB.List.EnableMinorVersions)
+				{
+					BRIRERELListItemVersionElementCollection versions = item.Versions;
+					bool hasMinorVersions = false;
+					foreach (BRIRERELListItemVersionElement version in versions)
+					{
+						if (!version.Version.EndsWith(".0"))
+						{
+							hasMinorVersions = true;
+							break;
+						}
+					}
+					if (hasMinorVersions)
+					{
+						this.AB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
+					}
+				}
+				if (this.sourceList.EnableVersioning && ((CopyMoveProcessor.RB)this).JB.List.EnableVersioning && ((CopyMoveProcessor.RB)this).JB.List.MajorVersionLimit > 0)
+				{
+					BRIRERELListItemVersionElementCollection allVersions = item.Versions;
+					if (allVersions.Count > ((CopyMoveProcessor.RB)this).JB.List.MajorVersionLimit)
+					{
+						int majorVersionCount = 1;
+						foreach (BRIRERELListItemVersionElement version in allVersions)
+						{
+							if (version.Version.EndsWith(".0"))
+							{
+								majorVersionCount++;
+							}
+						}
+						if (majorVersionCount > ((CopyMoveProcessor.RB)this).JB.List.MajorVersionLimit)
+						{
+							this.DB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
+						}
+					}
+				}
+			}
+
+			private bool ValidateFileSize(BRIRERELFileElement file)
+			{
+				long maxTransactionSize;
+				if (((CopyMoveProcessor.RB)this).JB > 0L && file.Length > ((CopyMoveProcessor.RB)this).JB)
+				{
+					string message = string.Format(global::A.TN.B("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((RB)this).JB.ToFileSizeString());
+					base.AddError(255, message);
+					return false;
+				}
+				if (base.Request.E && ((CopyMoveProcessor.RB)this).JB.List.EnableVersioning)
+				{
+					foreach (BRIRERELFileVersionElement version in file.Versions)
+					{
+						((CopyMoveProcessor.WB)this).ValidatedFilesSize += version.Length;
+						if (((RB)this).JB > 0L && version.Length > ((RB)this).JB)
+						{
+							string versionMessage = string.Format(global::A.TN.B("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
+							{
+								file.Url,
+								version.Version,
+								version.Length.ToFileSizeString(),
+								((RB)this).JB.ToFileSizeString()
+							});
+							base.AddError(256, versionMessage);
+							return false;
+						}
+					}
+				}
+				else
+				{
+					((CopyMoveProcessor.WB)this).ValidatedFilesSize += file.Length;
+				}
+				maxTransactionSize = base.Request.H;
+				if (maxTransactionSize > 0L && ((CopyMoveProcessor.WB)this).ValidatedFilesSize > maxTransactionSize)
+				{
+					string transactionMessage = string.Format(global::A.TN.B("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
+					base.AddError(237, transactionMessage);
+					return false;
+				}
+				if (this.h_ > 0L && ((CopyMoveProcessor.WB)this).ValidatedFilesSize > this.h_)
+				{
+					string quotaMessage = string.Format(global::A.TN.B("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
+					base.AddError(257, quotaMessage);
+					return false;
+				}
+				return true;
+			}
+
+			private string GetRelativeUrl(BRIRERELListItemElement item)
+			{
+				string relativeUrl = null;
+				if (item.Type != SPFileSystemObjectType.Folder)
+				{
+					relativeUrl = item.ServerUrl;
+					relativeUrl = relativeUrl.Substring(this.sourceList.ServerUrl.Length + 1);
+				}
+				else if (this.sourceList.BaseTypeId == 1)
+				{
+					relativeUrl = item.ServerUrl;
+					relativeUrl = relativeUrl.Substring(this.sourceList.ServerUrl.Length + 1);
+				}
+				return relativeUrl;
+			}
+
+			private void AddRejectedFile(BRIRERELFileElement file)
+			{
+				base.JB(new CopyMoveProcessor.FileReference(file));
+			}
+		}
+
+		private class FieldReference : CopyMoveProcessor.MessageSubject
+		{
+			private readonly Guid id;
+
+			private readonly string typeName;
+
+			private readonly string internalName;
+
+			private readonly string title;
+
+			private readonly Type valueType;
+
+			internal Guid Id
+			{
+				get
+				{
+					return this.id;
+				}
+			}
+
+			internal string TypeName
+			{
+				get
+				{
+					return this.typeName;
+				}
+			}
+
+			internal string InternalName
+			{
+				get
+				{
+					return this.internalName;
+				}
+			}
+
+			internal string Title
+			{
+				get
+				{
+					return this.title;
+				}
+			}
+
+			internal Type ValueType
+			{
+				get
+				{
+					return this.valueType;
+				}
+			}
+
+			internal FieldReference(SPField field)
+			{
+				this.id = field.Id;
+				this.typeName = field.Type.ToString();
+				this.internalName = field.InternalName;
+				this.title = field.Title;
+				this.valueType = field.FieldValueType;
+			}
+
+			internal FieldReference(BRIRERELFieldElement field)
+			{
+				this.id = field.Id;
+				this.typeName = field.Type.ToString();
+				this.internalName = field.Name;
+				this.title = field.Title;
+			}
+
+			internal override string GetDisplayText()
+			{
+				if (this.InternalName.Equals(this.Title))
+				{
+					return this.InternalName;
+				}
+				return this.Title + " (" + this.InternalName + ")";
+			}
+
+			internal override CopyMoveMessageData CreateMessageData()
+			{
+				return new CopyMoveMessageData(this.id.ToString(), this.typeName, this.internalName);
+			}
+
+			public override bool Equals(object obj)
+			{
+				if (obj == null)
+				{
+					return false;
+				}
+				CopyMoveProcessor.FieldReference other = obj as CopyMoveProcessor.FieldReference;
+				if (other == null)
+				{
+					return false;
+				}
+				return this.internalName.Equals(other.InternalName);
+			}
+
+			public override int GetHashCode()
+			{
+				return this.internalName.GetHashCode();
+			}
+		}
+
+		private class ContentTypeReference : CopyMoveProcessor.MessageSubject
+		{
+			private readonly SPContentTypeId id;
+
+			private readonly string name;
+
+			internal SPContentTypeId Id
+			{
+				get
+				{
+					return this.id;
+				}
+			}
+
+			internal string Name
+			{
+				get
+				{
+					return this.name;
+				}
+			}
+
+			internal ContentTypeReference(SPContentTypeId id, string name)
+			{
+				this.id = id;
+				this.name = name;
+			}
+
+			internal override string GetDisplayText()
+			{
+				return this.name;
+			}
+
+			internal override CopyMoveMessageData CreateMessageData()
+			{
+				return new CopyMoveMessageData(this.id.ToString(), null, this.name);
+			}
+
+			public override bool Equals(object obj)
+			{
+				if (obj == null)
+				{
+					return false;
+				}
+				CopyMoveProcessor.ContentTypeReference other = obj as CopyMoveProcessor.ContentTypeReference;
+				if (other == null)
+				{
+					return false;
+				}
+				if (this.id != other.id)
+				{
+					return false;
+				}
+				if (this.name != other.name)
+				{
+					return false;
+				}
+				return true;
+			}
+
+			public override int GetHashCode()
+			{
+				return this.id.GetHashCode();
+			}
+		}
+
+		private class ItemReference : CopyMoveProcessor.MessageSubject
+		{
+			private readonly int id;
+
+			private readonly Guid uniqueId;
+
+			private readonly string url;
+
+			private string displayName;
+
+			private string link;
+
+			internal int Id
+			{
+				get
+				{
+					return this.id;
+				}
+			}
+
+			internal Guid UniqueId
+			{
+				get
+				{
+					return this.uniqueId;
+				}
+			}
+
+			internal string Url
+			{
+				get
+				{
+					return this.url;
+				}
+			}
+
+			internal string DisplayName
+			{
+				get
+				{
+					return this.displayName;
+				}
+				set
+				{
+					this.displayName = value;
+				}
+			}
+
+			internal string Link
+			{
+				get
+				{
+					return this.link;
+				}
+				set
+				{
+					this.link = value;
+				}
+			}
+
+			internal ItemReference(int id, string url)
+			{
+				this.id = id;
+				this.url = url;
+			}
+
+			internal ItemReference(SPListItem item)
+			{
+				this.id = item.ID;
+				this.uniqueId = item.UniqueId;
+				this.url = item.Url;
+				try
+				{
+					this.displayName = item.Title;
+				}
+				catch (Exception)
+				{
+				}
+			}
+
+			internal ItemReference(BRIRERELListItemElement item)
+			{
+				this.id = item.IntId;
+				this.uniqueId = item.Id;
+			}
+
+			internal override string GetDisplayText()
+			{
+				if (!string.IsNullOrEmpty(this.link))
+				{
+					return string.Format("<a href=\"{0}\" target=\"brirerel\">{1}</a>", this.Link, this.DisplayName);
+				}
+				return this.displayName;
+			}
+
+			internal override CopyMoveMessageData CreateMessageData()
+			{
+				return new CopyMoveMessageData(this.id.ToString(), null, this.url);
+			}
+
+			public override bool Equals(object obj)
+			{
+				if (obj == null)
+				{
+					return false;
+				}
+				CopyMoveProcessor.ItemReference other = obj as CopyMoveProcessor.ItemReference;
+				if (other == null)
+				{
+					return false;
+				}
+				if (this.id != other.id)
+				{
+					return false;
+				}
+				if (this.uniqueId != other.uniqueId)
+				{
+					return false;
+				}
+				if (this.url != other.url)
+				{
+					return false;
+				}
+				return true;
+			}
+
+			public override int GetHashCode()
+			{
+				return this.uniqueId.GetHashCode();
+			}
+		}
+
+		private class FileReference : CopyMoveProcessor.ItemReference
+		{
+			private readonly string fileName;
+
+			internal string FileName
+			{
+				get
+				{
+					return this.fileName;
+				}
+			}
+
+			internal FileReference(string fileName) : base(0, null)
+			{
+				this.fileName = fileName;
+			}
+
+			internal FileReference(SPFile file) : base(file.Item)
+			{
+				this.fileName = file.Name;
+			}
+
+			internal FileReference(SPCheckedOutFile file) : base(file.ListItemId, file.Url)
+			{
+				this.fileName = file.LeafName;
+			}
+
+			internal FileReference(BRIRERELFileElement file) : base(file.Item)
+			{
+				this.fileName = file.Name;
+			}
+
+			internal override string GetDisplayText()
+			{
+				string text = string.IsNullOrEmpty(base.DisplayName) ? this.FileName : base.DisplayName;
+				if (!string.IsNullOrEmpty(base.Link))
+				{
+					return string.Format("<a href=\"{0}\" target=\"brirerel\">{1}</a>", base.Link, text);
+				}
+				return text;
+			}
+
+			public override bool Equals(object obj)
+			{
+				if (obj == null)
+				{
+					return false;
+				}
+				CopyMoveProcessor.FileReference other = obj as CopyMoveProcessor.FileReference;
+				if (other == null)
+				{
+					return false;
+				}
+				if (this.fileName != other.fileName)
+				{
+					return false;
+				}
+				return true;
+			}
+
+			public override int GetHashCode()
+			{
+				int hash = base.GetHashCode();
+				if (this.fileName != null)
+				{
+					hash += 29 * hash + this.fileName.GetHashCode();
+				}
+				return hash;
+			}
+		}
+
+		private abstract class MessageSubject
+		{
+			internal abstract string GetDisplayText();
+
+			internal abstract CopyMoveMessageData CreateMessageData();
+
+			internal MessageSubject()
+			{
+			}
+		}
+
+		private abstract partial class WB
+		{
+			private readonly CopyMoveProcessor.PB request;
+
+			private readonly A.C errors;
+
+			private readonly A.C warnings;
+
+			private bool validating;
+
+			private readonly ILog log = LogManager.GetLogger();
+
+			internal IEnumerable<CopyMoveMessage> Errors
+			{
+				get
+				{
+					this.EnsureNotValidating();
+					return this.errors.ToArray();
+				}
+			}
+
+			internal IEnumerable<CopyMoveMessage> Warnings
+			{
+				get
+				{
+					this.EnsureNotValidating();
+					return this.warnings.ToArray();
+				}
+			}
+
+			internal CopyMoveProcessor.PB Request
+			{
+				get
+				{
+					return this.request;
+				}
+			}
+
+			internal bool HasErrors
+			{
+				get
+				{
+					return this.errors.Count > 0;
+				}
+			}
+
+			internal bool HasWarnings
+			{
+				get
+				{
+					return this.warnings.Count > 0;
+				}
+			}
+
+			internal bool IsValidating
+			{
+				get
+				{
+					return this.validating;
+				}
+			}
+
+			protected WB(CopyMoveProcessor.PB request)
+			{
+				this.request = request;
+				this.errors = new A.C();
+				this.warnings = new A.C();
+			}
+
+			internal virtual void BeginValidation()
+			{
+				this.errors.Clear();
+				this.warnings.Clear();
+				this.validating = true;
+			}
+
+			internal virtual void EndValidation()
+			{
+				this.EnsureValidating();
+				this.validating = false;
+			}
+
+			protected void EnsureValidating()
+			{
+				if (!this.validating)
+				{
+					throw new InvalidOperationException();
+				}
+			}
+
+			protected void EnsureNotValidating()
+			{
+				if (this.validating)
+				{
+					throw new InvalidOperationException();
+				}
+			}
+
+			protected void AddError(int code, string message)
+			{
+				this.errors.S(code, message);
+			}
+
+			protected void AddError(int code, CopyMoveProcessor.MessageSubject subject, string resourceKey)
+			{
+				string message = string.Format(global::A.TN.B(resourceKey, this.Request.H, new object[0]), subject.GetDisplayText());
+				CopyMoveMessageData[] data = new CopyMoveMessageData[]
+				{
+					subject.CreateMessageData()
+				};
+				this.errors.S(code, message, null, data);
+			}
+		}
+	}
+}

@@ -1,0 +1,749 @@
+#define CODE_ANALYSIS
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Linq;
+using A;
+using Microsoft.Office.Server.UserProfiles;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Publishing.Fields;
+using Microsoft.SharePoint.Publishing;
+using Microsoft.SharePoint.Utilities;
+using AldaTec.Collections.Generic;
+using AldaTec.Diagnostics;
+using AldaTec.Platform.Extensions;
+using AldaTec.Platform.Query;
+using AldaTec.Platform;
+
+namespace AldaTec.CopyMove
+{
+    public sealed partial class CopyMoveProcessor
+    {
+        abstract partial class RB : WB
+        {
+            protected BRIRERELContext TargetContext
+            {
+                get
+                {
+                    return B;
+                }
+            }
+            internal UB ValidateTargetPermissions()
+            {
+                S.Debug("ValidateTargetPermissions()");
+                base.JB();
+                SPBasePermissions requiredPermissions = SPBasePermissions.AddListItems;
+                // Import into the target needs one extra permission bit beyond AddListItems, but
+                // only when the JB.F option is set; the bit is built from its raw position because
+                // it has no named SPBasePermissions member here.
+                if (((WB)this).JB.F && ((WB)this).JB.H == CopyMoveOperation.Import)
+                {
+                    requiredPermissions |= (SPBasePermissions)(1L << 59);
+                }
+                UB result = UB.S;
+                SPListItem folderItem = TargetContext.Folder.Item;
+                string loginName = TargetContext.User.LoginName;
+                // Opening the site is checked first, so a user who cannot open the web gets a
+                // single site error and never a folder or list error.
+                if (!TargetContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
+                {
+                    S.Info("Validation failed - the user '{0}' does not have access to the target site '{1}'", loginName, TargetContext.Web.Url);
+                    string message = TN.B("Error_AccessDenied_OpenSite_Template", ((WB)this).JB.H, TargetContext.User.LoginName, TargetContext.Web.Url);
+                    base.JB(210, message);
+                    result = UB.T;
+                }
+                else if (folderItem != null && !folderItem.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
+                {
+                    S.Info("Validation failed - the user '{0}' does not have access to the target folder '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.Folder.ServerRelativeUrl, requiredPermissions
+                       );
+                    // The resource key is built from the operation name, giving one template per
+                    // operation, for example "Error_AccessDenied_CopyToTargetFolder_Template" for
+                    // Copy.
+                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}ToTargetFolder_Template", ((WB)this).JB.H), ((WB)this).JB.H), TargetContext.Folder.ServerRelativeUrl);
+                    base.JB(220, message);
+                    result = UB.T;
+                }
+                else if (folderItem == null && !TargetContext.List.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
+                {
+                    S.Info("Validation failed - the user '{0}' does not have access to the target list '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.List.RootFolder.ServerRelativeUrl, requiredPermissions
+                       );
+                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}ToTargetList_Template", ((WB)this).JB.H), ((WB)this).JB.H), TargetContext.List.RootFolder.ServerRelativeUrl);
+                    base.JB(219, message);
+                    result = UB.T;
+                }
+                return result;
+            }
+            internal UB ValidateTargetFolder(SPFolder folder)
+            {
+                SPListItem folderItem = folder.Item;
+                object linkFile;
+                // Permissions are only checked again on folders with broken inheritance; a folder
+                // that inherits has the same rights as the list or folder already checked in
+                // ValidateTargetPermissions.
+                if (folderItem != null && folderItem.HasUniqueRoleAssignments)
+                {
+                    string loginName = TargetContext.User.LoginName;
+                    if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.ViewListItems))
+                    {
+                        this.S.Info("Validation failed - the user '{0}' does not have any access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
+                        string message = string.Format(TN.B("Error_AccessDenied_TargetFolder", ((WB)this).JB.H), folder.ServerRelativeUrl);
+                        base.JB(220, message);
+                        return UB.T;
+                    }
+                    if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.AddListItems))
+                    {
+                        this.S.Info("Validation failed - the user '{0}' does not have AddListItems access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
+                        string message = string.Format(TN.B("Error_AccessDenied_TargetFolder_Template", ((WB)this).JB.H), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
+                        base.JB(220, message);
+                        return UB.T;
+                    }
+                }
+                linkFile = folder.GetProperty("vti_LinkFile");
+                // The property can come back as either a string or a boolean, so both forms are
+                // compared.
+                if ("True".Equals(linkFile) || true.Equals(linkFile))
+                {
+                    string message = string.Format(TN.B("Error_LinkStub_TargetFolder_Template", ((WB)this).JB.H), folder.ServerRelativeUrl);
+                    base.JB(238, message);
+                    // A link stub yields UB.N rather than UB.T, so the folder is skipped but
+                    // validation of other items goes on.
+                    return UB.N;
+                }
+                return UB.S;
+            }
+            /// <summary>
+            /// Builds a lookup of allowed content type names (lower-cased) and parent ids once,
+            /// caches it in P, then answers by name first and by parent id second.
+            /// </summary>
+            private bool IsContentTypeAllowed(SPContentTypeId contentTypeId, string contentTypeName)
+            {
+                if (this.P == null)
+                {
+                    SPFolder targetFolder = TargetContext.Folder;
+                    if (this.H == null)
+                    {
+                        this.H = targetFolder.GetAllowedContentTypes();
+                        if (this.H == null)
+                        {
+                            this.H = new SPContentTypeIdCollection();
+                        }
+                    }
+                    this.P = new HashSet<string>();
+                    foreach (SPContentType contentType in TargetContext.List.ContentTypes)
+                    {
+                        // An empty allowed collection means no restriction, so every list content
+                        // type is taken; otherwise only those whose parent is allowed, plus
+                        // document sets, are kept.
+                        if (this.H.Count > 0 && !this.H.Contains(contentType.Id.Parent) && !(contentType.Id.Parent == SPBuiltInContentTypeId.DocumentSet))
+                        {
+                            continue;
+                        }
+                        if (!string.IsNullOrEmpty(contentType.Name))
+                        {
+                            string name = contentType.Name.ToLower();
+                            if (!this.P.Contains(name))
+                            {
+                                this.P.Add(name);
+                            }
+                            string parentId = contentType.Id.Parent.ToString();
+                            if (!this.P.Contains(parentId))
+                            {
+                                this.P.Add(parentId);
+                            }
+                        }
+                    }
+                }
+                if (contentTypeName != null && this.P.Contains(contentTypeName.ToLower()))
+                {
+                    return true;
+                }
+                // SPContentTypeId.Empty is excluded so an item without a content type never
+                // matches by id.
+                if (contentTypeId != SPContentTypeId.Empty && this.P.Contains(contentTypeId.Parent.ToString()))
+                {
+                    return true;
+                }
+                return false;
+            }
+        }
+        private sealed partial class XB : RB
+        {
+            private readonly ILog log;
+            private readonly BRIRERELContext sourceContext;
+            private readonly SPBasePermissions requiredSourcePermissions;
+            private readonly ISet<string> blockedExtensions;
+            private readonly List<VB> accessDeniedItems;
+            private readonly List<VB> blockedRecords;
+            private readonly List<VB> warnedRecords;
+            private readonly List<VB> blockedHeldItems;
+            private readonly List<VB> warnedHeldItems;
+            private readonly List<QB> checkedOutFiles;
+            private readonly List<QB> lockedFiles;
+            private readonly SPListItemIterator iterator;
+            private GuidList secondaryIds;
+            private GuidList collectedIds;
+            /// <summary>
+            /// Counts items hidden from the user; HB reports them as a single count without naming
+            /// them.
+            /// </summary>
+            private int secretItemCount;
+            [SuppressMessage("SPCAF.Rules.SecurityGroup", "SPC020201:DoNotUpdateBlockedFileExtensions", Justification = "CopyMove does not update the list of blocked file extensions. it only enumerates them. SPCAF Bug?")]
+            internal XB(PB owner, BRIRERELContext sourceContext, BRIRERELContext targetContext) : base(owner, targetContext)
+            {
+                this.log = LogManager.GetLogger();
+                this.sourceContext = sourceContext;
+                this.blockedExtensions = new HashSet<string>();
+                accessDeniedItems = new List<VB>();
+                blockedRecords = new List<VB>();
+                this.warnedRecords = new List<VB>();
+                this.blockedHeldItems = new List<VB>();
+                warnedHeldItems = new List<VB>();
+                this.checkedOutFiles = new List<QB>();
+                this.lockedFiles = new List<QB>();
+                // Stays EmptyMask for operations other than Copy, Move and Export, such as Import,
+                // where no source rights are checked.
+                this.requiredSourcePermissions = SPBasePermissions.EmptyMask;
+                if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                {
+                    this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
+                    if (((WB)this).JB.F)
+                    {
+                        // Copy, Move and Export each add a different raw permission bit when JB.F
+                        // is set, much as Import does for the target.
+                        this.requiredSourcePermissions |= (SPBasePermissions)(1L << 56);
+                    }
+                }
+                else if (((WB)this).JB.H == CopyMoveOperation.Move)
+                {
+                    // Move also needs DeleteListItems because the source item is removed after it
+                    // is written.
+                    this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.DeleteListItems | SPBasePermissions.OpenItems;
+                    if (((WB)this).JB.F)
+                    {
+                        this.requiredSourcePermissions |= (SPBasePermissions)(1L << 57);
+                    }
+                }
+                else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                {
+                    this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
+                    if (((WB)this).JB.F)
+                    {
+                        this.requiredSourcePermissions |= (SPBasePermissions)(1L << 58);
+                    }
+                }
+                this.iterator = new SPListItemIterator(this.sourceContext.List);
+                // Extensions are trimmed and lower-cased so the check in PB does not depend on
+                // case or stray spaces, for example " EXE" becomes "exe".
+                foreach (string extension in sourceContext.WebApplication.BlockedFileExtensions)
+                {
+                    string normalized = extension.Trim().ToLower();
+                    if (!this.blockedExtensions.Contains(normalized))
+                    {
+                        this.blockedExtensions.Add(normalized);
+                    }
+                }
+            }
+            /// <summary>
+            /// Returns an empty array rather than null when nothing has been collected.
+            /// </summary>
+            internal Guid[] CollectedIds
+            {
+                get
+                {
+                    if (this.collectedIds == null)
+                    {
+                        return new Guid[0];
+                    }
+                    return this.collectedIds.ToArray();
+                }
+            }
+            /// <summary>
+            /// Only the part after the last dot counts as the extension, so "a.tar.exe" is checked
+            /// as "exe". A leading dot alone, as in ".config", is not treated as an extension.
+            /// </summary>
+            protected override bool PB(string S)
+            {
+                int dotIndex = S.LastIndexOf('.');
+                if (dotIndex > 0)
+                {
+                    string extension = S.Substring(dotIndex + 1).Trim().ToLower();
+                    if (this.blockedExtensions.Contains(extension))
+                    {
+                        return false;
+                    }
+                }
+                return base.PB(S);
+            }
+            /// <summary>
+            /// Turns the lists gathered during validation into user messages, then clears each list
+            /// and the secret count so the next batch starts empty.
+            /// </summary>
+            internal override void HB()
+            {
+                base.HB();
+                if (this.accessDeniedItems != null && this.accessDeniedItems.Count > 0)
+                {
+                    if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                    {
+                        JB(211, this.accessDeniedItems, "Error_AccessDenied_CopyItem_Template", "Error_AccessDenied_CopyItems_Template");
+                    }
+                    else if (((WB)this).JB.H == CopyMoveOperation.Move)
+                    {
+                        JB(212, this.accessDeniedItems, "Error_AccessDenied_MoveItem_Template", "Error_AccessDenied_MoveItems_Template");
+                    }
+                    else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                    {
+                        JB(215, this.accessDeniedItems, "Error_AccessDenied_ExportItem_Template", "Error_AccessDenied_ExportItems_Template");
+                    }
+                    this.accessDeniedItems.Clear();
+                }
+                // One hidden item gets a message without a count; several get a template that
+                // includes the count.
+                if (this.secretItemCount == 1)
+                {
+                    if (((WB)this).JB.H == CopyMoveOperation.Move)
+                    {
+                        string message = TN.B("Error_AccessDenied_MoveSecretItem", ((WB)this).JB.H);
+                        ((WB)this).JB(212, message);
+                    }
+                    else if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                    {
+                        string message = TN.B("Error_AccessDenied_SecretItem", ((WB)this).JB.H);
+                        ((WB)this).JB(211, message);
+                    }
+                    else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                    {
+                        string message = TN.B("Error_AccessDenied_SecretItem", ((WB)this).JB.H);
+                        ((WB)this).JB(215, message);
+                    }
+                }
+                else if (this.secretItemCount > 1)
+                {
+                    if (((WB)this).JB.H == CopyMoveOperation.Move)
+                    {
+                        string message = TN.B("Error_AccessDenied_MoveSecretItems_Template", ((WB)this).JB.H, this.secretItemCount);
+                        ((WB)this).JB(212, message);
+                    }
+                    if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                    {
+                        string message = TN.B("Error_AccessDenied_SecretItems_Template", ((WB)this).JB.H, this.secretItemCount);
+                        ((WB)this).JB(211, message);
+                    }
+                    else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                    {
+                        string message = TN.B("Error_AccessDenied_SecretItems_Template", ((WB)this).JB.H, this.secretItemCount);
+                        ((WB)this).JB(215, message);
+                    }
+                }
+                this.secretItemCount = 0;
+                // Blocked held items are reported instead of warnings: when any item is blocked,
+                // the hold warnings are neither shown nor cleared. Records work the same way
+                // below.
+                if (this.blockedHeldItems != null && this.blockedHeldItems.Count > 0)
+                {
+                    JB(247, this.blockedHeldItems.ToArray(), "Error_MoveItemOnHold_Template", "Error_MoveItemsOnHold_Template");
+                    this.blockedHeldItems.Clear();
+                }
+                else if (this.warnedHeldItems != null && this.warnedHeldItems.Count > 0)
+                {
+                    JB(146, this.warnedHeldItems.ToArray(), "Warning_MoveItemOnHold_Template", "Warning_MoveItemsOnHold_Template", null);
+                    this.warnedHeldItems.Clear();
+                }
+                if (this.blockedRecords != null && this.blockedRecords.Count > 0)
+                {
+                    JB(245, this.blockedRecords, "Error_MoveRecord_Template", "Error_MoveRecords_Template");
+                    this.blockedRecords.Clear();
+                }
+                else if (this.warnedRecords != null && this.warnedRecords.Count > 0)
+                {
+                    JB(145, this.warnedRecords, "Warning_MoveRecord_Template", "Warning_MoveRecords_Template", null);
+                    this.warnedRecords.Clear();
+                }
+                if (this.checkedOutFiles != null && this.checkedOutFiles.Count > 0)
+                {
+                    JB(243, this.checkedOutFiles, "Error_MoveCheckedOutFile_Template", "Error_MoveCheckedOutFiles_Template");
+                    this.checkedOutFiles.Clear();
+                }
+                if (this.lockedFiles != null && this.lockedFiles.Count > 0)
+                {
+                    JB(244, this.lockedFiles, "Error_MoveLockedFile_Template", "Error_MoveLockedFiles_Template");
+                    this.lockedFiles.Clear();
+                }
+            }
+            /// <summary>
+            /// Returns false and records error 210 when the user cannot open the source site.
+            /// </summary>
+            internal bool ValidateSourceWebPermissions()
+            {
+                log.Debug("ValidateSourceWebPermissions()");
+                ((WB)this).JB();
+                bool isValid = true;
+                string loginName = sourceContext.User.LoginName;
+                if (!sourceContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
+                {
+                    log.Info("Validation failed - the user '{0}' does not have access to the source site '{1}'", loginName, sourceContext.Web.Url);
+                    string message = TN.B("Error_AccessDenied_OpenSite_Template", ((WB)this).JB.H, sourceContext.User.LoginName, sourceContext.Web.Url);
+                    ((WB)this).JB(210, message);
+                    isValid = false;
+                }
+                return isValid;
+            }
+            internal bool ValidateSourceFolderPermissions()
+            {
+                log.Debug("ValidateSourceFolderPermissions()");
+                ((WB)this).JB();
+                bool isValid = true;
+                SPListItem folderItem = sourceContext.Folder.Item;
+                string loginName = sourceContext.User.LoginName;
+                // Uses the per-operation mask built in the constructor, so Move also demands
+                // delete rights at the source.
+                if (folderItem != null && !folderItem.DoesUserHavePermissions(sourceContext.User, this.requiredSourcePermissions))
+                {
+                    log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source folder '{2}'", loginName, this.requiredSourcePermissions, sourceContext.Folder.ServerRelativeUrl
+                       );
+                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}SourceFolder_Template", ((WB)this).JB.H), ((WB)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
+                    ((WB)this).JB(218, message);
+                    isValid = false;
+                }
+                else if (folderItem == null && !sourceContext.List.DoesUserHavePermissions(sourceContext.User, this.requiredSourcePermissions))
+                {
+                    log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source list '{2}'", loginName, this.requiredSourcePermissions, sourceContext.List.RootFolder.ServerRelativeUrl
+                       );
+                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}SourceList_Template", ((WB)this).JB.H), ((WB)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
+                    ((WB)this).JB(217, message);
+                    isValid = false;
+                }
+                return isValid;
+            }
+            internal UB ValidateSourceFolder(SPFolder sourceFolder)
+            {
+                ((WB)this).JB();
+                return ValidateFolder(sourceFolder);
+            }
+            internal UB ValidateSourceItem(SPListItem sourceItem, bool validateFolderContents = true)
+            {
+                ((WB)this).JB();
+                return ValidateItem(sourceItem, validateFolderContents);
+            }
+            /// <summary>
+            /// Source fields are collected only when JB.D is set and the source and target lists
+            /// differ; within one list the fields already match.
+            /// </summary>
+            internal override bool EB()
+            {
+                bool isSupported = base.JB(sourceContext.List.BaseType);
+                if (isSupported && ((WB)this).JB.D && sourceContext.List.ID != TargetContext.List.ID)
+                {
+                    CollectSourceFields();
+                }
+                return isSupported;
+            }
+            private void CollectSourceFields()
+            {
+                List<GB> fields = new List<GB>();
+                foreach (SPField field in sourceContext.List.Fields)
+                {
+                    // Leaves out hidden, calculated, computed and workflow status fields, "_vti_"
+                    // system fields, and fields without a value type, which cannot be carried over
+                    // as plain values.
+                    if (!field.Hidden && field.Type != SPFieldType.Calculated && field.Type != SPFieldType.Computed && field.Type != SPFieldType.WorkflowStatus
+                        && !field.InternalName.StartsWith("_vti_") && field.FieldValueType != null)
+                    {
+                        fields.Add(new GB(field));
+                    }
+                }
+                base.JB(fields);
+            }
+            private UB ValidateItem(SPListItem sourceItem, bool validateFolderContents)
+            {
+                ValidatedItemCount++;
+                // A non-S result from the general item check stops here, before any file, folder,
+                // record or hold checks.
+                UB itemResult = DB(sourceItem, validateFolderContents);
+                if (itemResult != UB.S)
+                {
+                    return itemResult;
+                }
+                SPFile sourceFile = sourceItem.File;
+                SPFile targetFile = null;
+                UB result = UB.S;
+                if (sourceItem.FileSystemObjectType == SPFileSystemObjectType.Folder)
+                {
+                    // Folder contents are validated when asked for, or always when the JB.H option
+                    // is set.
+                    if (validateFolderContents || ((WB)this).JB.H)
+                    {
+                        result = ValidateFolder(sourceItem.Folder);
+                    }
+                }
+                else if (sourceFile != null)
+                {
+                    result = ValidateFile(sourceFile, out targetFile);
+                }
+                else
+                {
+                    log.Debug("Validating source source item '{0}'", sourceItem.Url);
+                    if (sourceContext.List.EnableAttachments)
+                    {
+                        ValidatedAttachmentCount += sourceItem.Attachments.Count;
+                    }
+                    int maxItemCount = ((WB)this).JB.H;
+                    // The limit counts every validated item, files and folders included, because
+                    // ValidatedItemCount is raised at the top of ValidateItem; zero or less means
+                    // no limit. With a limit of 500, the 501st item fails.
+                    if (maxItemCount > 0 && ValidatedItemCount > maxItemCount)
+                    {
+                        string message = TN.B("Error_TransactionItemCountExceeded_Template", ((WB)this).JB.H, maxItemCount);
+                        ((WB)this).JB(234, message);
+                        return UB.T;
+                    }
+                }
+                // UB.T and UB.B end validation of this item; UB.N falls through so record, hold
+                // and version checks still run.
+                if (result == UB.T || result == UB.B)
+                {
+                    return result;
+                }
+                if (((WB)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_RecordRestrictions"))
+                {
+                    log.Debug("Validating record restrictions for '{0}'", sourceItem.Url);
+                    string restrictions = sourceItem.Properties["ecm_RecordRestrictions"] as string;
+                    // A record that blocks deletion can only be moved when the site lets this user
+                    // undeclare it: any contributor with delete rights under AllListContributors,
+                    // or admins and the system account under OnlyAdmins. Any other setting always
+                    // blocks.
+                    if (restrictions != null && restrictions.Contains("BlockDelete"))
+                    {
+                        string undeclarationBy = (string)sourceContext.Site.RootWeb.AllProperties["ecm_siterecordundeclarationby"];
+                        if ("AllListContributors".Equals(undeclarationBy, StringComparison.OrdinalIgnoreCase))
+                        {
+                            if (sourceContext.User != null && JB(sourceItem, SPBasePermissions.DeleteListItems))
+                            {
+                                NN(sourceItem);
+                            }
+                            else
+                            {
+                                BN(sourceItem);
+                            }
+                        }
+                        else if ("OnlyAdmins".Equals(undeclarationBy, StringComparison.OrdinalIgnoreCase))
+                        {
+                            if (sourceContext.User != null && (sourceContext.User.IsSiteAdmin || sourceContext.User.UserToken.IsSystemAccount))
+                            {
+                                NN(sourceItem);
+                            }
+                            else
+                            {
+                                BN(sourceItem);
+                            }
+                        }
+                        else
+                        {
+                            BN(sourceItem);
+                        }
+                    }
+                    else if (!string.IsNullOrEmpty(restrictions))
+                    {
+                        NN(sourceItem);
+                    }
+                }
+                if (((WB)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_ItemLockHolders"))
+                {
+                    string lockHolders = sourceItem.Properties["ecm_ItemLockHolders"] as string;
+                    if (lockHolders != null && lockHolders.Contains("_dlc_holds_lock"))
+                    {
+                        // Only site admins get a warning for an item under a hold; everyone else
+                        // is blocked.
+                        if (sourceContext.User != null && sourceContext.User.IsSiteAdmin)
+                        {
+                            SN(sourceItem);
+                        }
+                        else
+                        {
+                            DB(sourceItem);
+                        }
+                    }
+                }
+                if (((WB)this).JB.H != CopyMoveOperation.Export && ((WB)this).JB.E && ((WB)this).JB.J && sourceContext.List.EnableVersioning)
+                {
+                    JB(sourceItem);
+                }
+                if (((WB)this).JB.A && TargetContext != null)
+                {
+                    SPContentType contentType = sourceItem.ContentType;
+                    if (contentType != null)
+                    {
+                        base.JB(contentType.Id, contentType.Name);
+                    }
+                }
+                base.JB(sourceItem);
+                if (TargetContext != null && ((WB)this).JB.SB)
+                {
+                    // Existing target data is not reconciled when the file will be added as a new
+                    // version of an existing target file.
+                    if (targetFile == null || !targetFile.Exists || ((WB)this).JB.H != CopyMoveFileExistsAction.AddAsNewVersion)
+                    {
+                        base.JB(sourceContext.List, sourceItem);
+                    }
+                }
+                if (((WB)this).JB.H == CopyMoveOperation.Move)
+                {
+                    AB(sourceItem);
+                }
+                return UB.S;
+            }
+            private UB ValidateFile(SPFile sourceFile, out SPFile targetFile)
+            {
+                if (sourceFile == null)
+                {
+                    throw new ArgumentNullException("sourceFile");
+                }
+                log.Debug("Validating source file '{0}'", sourceFile.ServerRelativeUrl);
+                targetFile = null;
+                // A blocked extension skips the file with UB.N; it is never counted toward the
+                // file limit.
+                if (!this.PB(sourceFile.Name))
+                {
+                    AB(sourceFile);
+                    return UB.N;
+                }
+                // On Move, any lock other than a shared lock is recorded for the locked-files
+                // error.
+                if (((WB)this).JB.H == CopyMoveOperation.Move && sourceFile.LockType != SPFile.SPLockType.Shared)
+                {
+                    SN(sourceFile);
+                }
+                ValidatedFileCount++;
+                int maxFileCount = ((WB)this).JB.H;
+                UB result;
+                // The file is counted before the check, so with a limit of 100 the 101st file
+                // fails; zero or less means no limit.
+                if (maxFileCount > 0 && ValidatedFileCount > maxFileCount)
+                {
+                    string message = TN.B("Error_TransactionFileCountExceeded_Template", ((WB)this).JB.H, maxFileCount);
+                    ((WB)this).JB(235, message);
+                    return UB.T;
+                }
+                if (!bs(sourceFile))
+                {
+                    return UB.T;
+                }
+                JB(sourceFile);
+                result = UB.S;
+                if (TargetContext != null)
+                {
+                    string targetUrl = ((WB)this).JB.H.GetTargetUrl(sourceFile.ServerRelativeUrl);
+                    log.Debug("Validating target file '{0}'", targetUrl);
+                    QB fileEntry = new QB(sourceFile);
+                    fileEntry.G = sourceFile.Url;
+                    fileEntry.K = CopyMoveProcessor.L(sourceFile.Item);
+                    // A true result means this target URL is already taken in the batch, so the
+                    // file is skipped.
+                    if (base.JB(targetUrl, fileEntry))
+                    {
+                        return UB.N;
+                    }
+                    result = base.JB(targetUrl, out targetFile);
+                    if (result != UB.S)
+                    {
+                        return result;
+                    }
+                    SPListItem fileItem = sourceFile.Item;
+                    if (fileItem.ContentTypeId.ToString().StartsWith("0x010100C568DB52D9D0A14D9B2FDCC96666E9F2007948130EC3DB064584E219954237AF39"))
+                    {
+                        JB(sourceFile, fileItem);
+                    }
+                }
+                return result;
+            }
+            private UB ValidateFolder(SPFolder sourceFolder)
+            {
+                LB state = new LB();
+                state.B = this;
+                if (sourceFolder == null)
+                {
+                    throw new ArgumentNullException("sourceFolder");
+                }
+                log.Debug("Validating source folder '{0}'", sourceFolder.ServerRelativeUrl);
+                SPListItem folderItem = sourceFolder.Item;
+                // The starting folder, whose URL matches JB.E, is not counted toward the folder
+                // limit.
+                if (string.IsNullOrEmpty(((WB)this).JB.E) || !((WB)this).JB.E.Equals(sourceFolder.ServerRelativeUrl))
+                {
+                    ValidatedFolderCount++;
+                }
+                int maxFolderCount = ((WB)this).JB.H;
+                if (maxFolderCount > 0 && ValidatedFolderCount > maxFolderCount)
+                {
+                    string message = TN.B("Error_TransactionFolderCountExceeded_Template", ((WB)this).JB.H, maxFolderCount);
+                    ((WB)this).JB(236, message);
+                    return UB.T;
+                }
+                if (TargetContext != null)
+                {
+                    string targetUrl = ((WB)this).JB.H.GetTargetUrl(sourceFolder.ServerRelativeUrl);
+                    log.Debug("Validating target folder '{0}'", targetUrl);
+                    br(sourceFolder);
+                    SPFolder targetFolder;
+                    // Target folder URLs longer than 260 characters are refused and the folder is
+                    // skipped.
+                    if (targetUrl.Length > 260)
+                    {
+                        string message = string.Format(TN.B("Error_FolderTargetUrlTooLong_Template", ((WB)this).JB.H), CopyMoveProcessor.L(folderItem), CopyMoveProcessor.R(folderItem));
+                        ((WB)this).JB(231, message);
+                        return UB.N;
+                    }
+                    targetFolder = TargetContext.Web.GetFolder(targetUrl);
+                    if (targetFolder.Exists)
+                    {
+                        // Its result is not used here, so an existing target folder does not stop
+                        // the folder contents from being validated.
+                        base.ValidateTargetFolder(targetFolder);
+                    }
+                    else if (!TargetContext.List.EnableFolderCreation)
+                    {
+                        log.Debug("Folder creation is disabled for the list '{0}'", TargetContext.List.GetUrl());
+                        bool canCreateFolder = false;
+                        if (TargetContext.DocumentSet != null)
+                        {
+                            log.Debug("Target folder '{0}' is a document set", targetUrl);
+                            SPContentTypeIdCollection allowedContentTypes = TargetContext.DocumentSet.GetAllowedContentTypes();
+                            if (allowedContentTypes != null)
+                            {
+                                foreach (SPContentTypeId contentTypeId in allowedContentTypes)
+                                {
+                                    if (contentTypeId.IsChildOf(SPBuiltInContentTypeId.Folder))
+                                    {
+                                        canCreateFolder = true;
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                        else if (TargetContext.VisibleFolderContentTypes.Count > 0)
+                        {
+                            canCreateFolder = true;
+                        }
+                        if (!canCreateFolder)
+                        {
+                            string message = TN.B("Error_TargetFolderCreationNotAllowed", ((WB)this).JB.H);
+                            ((WB)this).JB(248, message);
+                            return UB.T;
+                        }
+                    }
+                }
+                state.S = UB.S;
+                // The callbacks in state record each child's result in state.S; sub-folders are
+                // enumerated only when no child returned UB.T and the JB.H option is set.
+                iterator.EnumerateItems(sourceFolder, ((WB)this).JB.F, state.N);
+                if (state.S != UB.T && ((WB)this).JB.H)
+                {
+                    log.Debug("Validating sub-folders in '{0}'", sourceFolder.ServerRelativeUrl);
+                    iterator.EnumerateFolders(sourceFolder, state.T);
+                }
+                return state.S;
+            }
+        }
+    }
+}

@@ -1,0 +1,319 @@
+using System;
+using System.Linq;
+using System.Security.Principal;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Utilities;
+using AldaTec.Common;
+using AldaTec.Diagnostics;
+
+namespace AldaTec.CopyMove
+{
+    /// <summary>
+    /// Provides methods for provisioning the site collection that stores the links list of a web application
+    /// </summary>
+    internal class CopyMoveSite
+    {
+        /// <summary>
+        /// Gets the class logger
+        /// </summary>
+        private readonly ILog Log = LogManager.GetLogger();
+
+        #region Ctors
+
+        private CopyMoveSite()
+        {
+        }
+
+        #endregion
+
+        #region Public static methods
+
+        internal static void Create(SPWebApplication webApp)
+        {
+            new CopyMoveSite().ProcessWebApplication(webApp);
+        }
+
+        #endregion
+
+        #region Private methods
+
+        private void ProcessWebApplication(
+            SPWebApplication webApp)
+        {
+            Log.Debug("Validating the Web Application '" + webApp.Name + "'");
+
+            // Skip over web apps that aren't active
+            if (webApp.Status != SPObjectStatus.Online)
+            {
+                Log.Debug(String.Format("Skipping the Web application '{0}' with status {1}",
+                                         webApp.Name,
+                                         webApp.Status));
+                return;
+            }
+
+            var webAppConfiguration = CopyMoveWebApplicationConfiguration.Load(webApp);
+            if (webAppConfiguration == null)
+            {
+                webAppConfiguration = CopyMoveWebApplicationConfiguration.Create(webApp);
+            }
+
+            if (!webAppConfiguration.IsLinksListEnabled)
+            {
+                Log.Debug("Skipping the Web application '" + webApp.Name + "' - the links list has been disabled");
+                return;
+            }
+
+            if (!IsValidWebApplication(webApp))
+            {
+                Log.Debug("Skipping the Web Application '" + webApp.Name + "' - it does not host any site collections with CopyMove");
+                return;
+            }
+
+            Log.Debug("Processing the Web Application '" + webApp.Name + "' - it has one or more site collections with CopyMove enabled");
+            Url linksListUrl;
+            var configuredLinksListUrl  = webAppConfiguration.LinksListUrl;
+            if (String.IsNullOrEmpty(configuredLinksListUrl))
+            {
+                // If no URL is configured; try to see if the web app is enabled already for legacy support.
+                // The presence of the link list on the web application has a special meaning and must be respected indefinitely.
+                linksListUrl = GetLegacyLinksListUrl(webApp);
+                if (linksListUrl == null)
+                {
+                    // Use the standard link list URL; create site collection if it does not exist
+                    linksListUrl = GetDefaultLinksListUrl(webApp);
+                    Log.Debug(String.Format("Using default links list {0}", linksListUrl));
+                }
+                else
+                {
+                    Log.Debug(String.Format("Using legacy links list {0}", linksListUrl));
+                }
+            }
+            else
+            {
+                linksListUrl = new Url(configuredLinksListUrl);
+                Log.Debug(String.Format("Using links list {0}", linksListUrl));
+            }
+
+            // Ensure default settings are used from configuration if there is no value yet
+            linksListUrl = EnsureConfiguration(webApp, linksListUrl);
+
+            // Update the configuration in preparation for actions that are going to follow
+            var newConfiguredLinksListUrl = linksListUrl.ToString();
+            if (!newConfiguredLinksListUrl.Equals(configuredLinksListUrl))
+            {
+                webAppConfiguration.LinksListUrl = newConfiguredLinksListUrl;
+                webAppConfiguration.Update();
+            }
+        }
+
+        private Url EnsureConfiguration(SPWebApplication webApp, Url linksListUrl)
+        {
+            var strUrl = linksListUrl.ToString();
+
+            // Strip everything after the website (all "Lists/..." in the URL)
+            var index = strUrl.IndexOf("/Lists/", StringComparison.OrdinalIgnoreCase);
+            string webUrl = index > 0 ? strUrl.Substring(0, index) : strUrl;
+
+            // Ensure site collection
+            EnsureSiteCollection(webApp, new Url(webUrl));
+
+            // Strip redundant URL part to store only site collection in the configuration
+            linksListUrl = UrlHelper.StripRedundantPart(linksListUrl, null);
+            return linksListUrl;
+        }
+
+        private bool EnsureSiteCollection(SPWebApplication webApp, Url linksListUrl)
+        {
+            if (!SPSite.Exists(linksListUrl, true))
+            {
+                CreateSiteCollection(webApp, linksListUrl);
+                return true;
+            }
+            else
+            {
+                Log.Debug(string.Format("The site collection {0} already exists", linksListUrl));
+                return false;
+            }
+        }
+
+        private void CreateSiteCollection(SPWebApplication webApp, Url linksListUrl)
+        {
+            SPSite site = null, personalSite = null;
+
+            try
+            {
+                uint siteCollectionLanguage = 0;
+
+                var defaultZoneUri = webApp.GetResponseUri(SPUrlZone.Default);
+                Log.Debug(string.Format("Opening root site collection {0}", defaultZoneUri));
+                site = new SPSite(defaultZoneUri.ToString());
+
+                // Prefer English if it is installed
+                if (site.RootWeb.RegionalSettings != null)
+                {
+                    foreach (SPLanguage language in site.RootWeb.RegionalSettings.InstalledLanguages)
+                    {
+                        if (language.LCID == 1033)
+                        {
+                            siteCollectionLanguage = 1033;
+                            break;
+                        }
+                    }
+                }
+
+                // If English is not installed, use the language of the root web
+                if (siteCollectionLanguage == 0)
+                {
+                    siteCollectionLanguage = site.RootWeb.Language;
+                }
+
+                var newSiteCollectionID = Guid.Empty;
+
+                var currentUserId = WindowsIdentity.GetCurrent().Name;
+                Log.Info(string.Format("Creating CopyMove site collection {0}; language={1}, ownerLogin='{2}'",
+                    linksListUrl,
+                    siteCollectionLanguage,
+                    currentUserId));
+
+                using (personalSite = webApp.Sites.Add(
+                    linksListUrl.PathAndQuery,
+                    "CopyMove",
+                    "CopyMove Data Store",
+                    siteCollectionLanguage,
+                    "STS#0", //template
+                    currentUserId, //ownerLogin,
+                    null, //ownerName,
+                    null) //ownerEmail)
+                    )
+                {
+                    Log.Debug(string.Format("Created CopyMove site collection {0}", linksListUrl));
+                    newSiteCollectionID = personalSite.ID;
+                }
+
+                if (newSiteCollectionID != Guid.Empty)
+                {
+                    personalSite = new SPSite(newSiteCollectionID);
+                    var personalWeb = personalSite.RootWeb;
+                    var personalSiteSelfServiceUser = personalSite.Owner.LoginName;
+
+                    // The permission structure of the personal site should be correct; call a function to ensure it
+                    personalSite.RootWeb.CreateDefaultAssociatedGroups(
+                        personalSiteSelfServiceUser,
+                        personalSiteSelfServiceUser,
+                        "Site");
+
+                    // Set language and time options on personal web
+                    var sourceSettings = site.RootWeb.RegionalSettings;
+
+                    var settings = personalWeb.RegionalSettings;
+                    settings.LocaleId = sourceSettings.LocaleId;
+                    settings.Time24 = sourceSettings.Time24;
+                    settings.FirstWeekOfYear = sourceSettings.FirstWeekOfYear;
+                    settings.FirstDayOfWeek = sourceSettings.FirstDayOfWeek;
+                    settings.CalendarType = sourceSettings.CalendarType;
+
+                    personalWeb.NoCrawl = true;
+                    personalWeb.Update();
+                }
+            }
+            finally
+            {
+                if (site != null)
+                {
+                    site.Dispose();
+                }
+                if (personalSite != null)
+                {
+                    personalSite.Dispose();
+                }
+            }
+        }
+
+        private Url GetLegacyLinksListUrl(SPWebApplication webApp)
+        {
+            var globalConfiguration = CopyMoveSettings.Load(false);
+            var linksListUrl = globalConfiguration.LinksListUrl;
+
+            if (string.IsNullOrEmpty(linksListUrl))
+            {
+                return null;
+            }
+
+            if (!linksListUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+
+            SPSite rootSite = null;
+            try
+            {
+                rootSite = new SPSite(linksListUrl);
+                if (rootSite.WebApplication.Id == webApp.Id)
+                {
+                    return new Url(linksListUrl);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                if (rootSite != null)
+                {
+                    rootSite.Dispose();
+                }
+            }
+
+            return null;
+        }
+
+        private Url GetDefaultLinksListUrl(SPWebApplication webApp)
+        {
+            // Use the "sites" wildcard managed path if present, otherwise the last wildcard managed path
+            string managedPath = null;
+            foreach (SPPrefix path in webApp.Prefixes)
+            {
+                if (path.PrefixType == SPPrefixType.WildcardInclusion)
+                {
+                    managedPath = path.Name;
+                    if ("sites".Equals(path.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        break;
+                    }
+                }
+            }
+
+            if (managedPath != null)
+            {
+                var defaultZoneUri = webApp.GetResponseUri(SPUrlZone.Default);
+                return new Url(Url.Combine(defaultZoneUri.ToString(), managedPath,
+                    "sppcopymove/Lists/userlinks"));
+            }
+
+            return null;
+        }
+
+        private bool IsValidWebApplication(SPWebApplication webApp)
+        {
+            try
+            {
+                foreach (SPFeature feature in webApp.QueryFeatures(CopyMoveApplication.SiteFeatureId))
+                {
+                    ((SPSite)feature.Parent).Dispose();
+                    return true;
+                }
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                // The feature is no longer registered on the farm level - forget about the web application
+            }
+
+            return false;
+        }
+
+        #endregion
+    }
+
+
+}

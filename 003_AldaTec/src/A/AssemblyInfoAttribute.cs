@@ -1,0 +1,9 @@
+namespace A
+{
+	internal class AssemblyInfoAttribute : System.Attribute
+	{
+		public AssemblyInfoAttribute (string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using System.Web;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Administration.Health;
+using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.Navigation;
+using Microsoft.SharePoint.WebPartPages;
+using Microsoft.SharePoint.Diagnostics;
+using Microsoft.SharePoint.WebControls;
+
+namespace AldaTec.Platform.Deployment
+{
+    /// <summary>
+    /// Определяет, издания каких файлов будут пакетированы.
+    /// </summary>
+    public enum BRIRERELIncludeVersions
+    {
+        /// <summary>
+        /// Values are implicit, so All is 0 and the default; inserting or reordering members
+        /// renumbers the rest.
+        /// </summary>
+        All,
+        AllMajor,
+        CurrentVersion,
+        PublishedVersion
+    }
+}

@@ -1,0 +1,11 @@
+using System.Web.UI;
+
+namespace AldaTec.Platform.WebControls
+{
+	public abstract class BRIRERELDataSourceControl : DataSourceControl
+	{
+		protected BRIRERELDataSourceControl()
+		{
+		}
+	}
+}
