@@ -6,19 +6,19 @@ namespace Caching
 	/// Forwards every call to each appender in the list. The minimum and maximum levels are worked
 	/// out from those appenders.
 	/// </summary>
-	internal sealed class CompositeLogAppender: AldaTec.Common.Diagnostics.ILogAppender
+	internal sealed class CompositeLogAppender: AldaTec.Diagnostics.ILogAppender
 	{
-		private AldaTec.Common.Diagnostics.LogAppenderList appenders;
+		private AldaTec.Diagnostics.LogAppenderList appenders;
 
 		/// <summary>
 		/// Cached result; null means "not yet computed". The setter ignores the value and only
 		/// clears the cache.
 		/// </summary>
-		private System.Nullable<AldaTec.Common.Diagnostics.LogLevel> minLevel;
+		private System.Nullable<AldaTec.Diagnostics.LogLevel> minLevel;
 
-		private System.Nullable<AldaTec.Common.Diagnostics.LogLevel> maxLevel;
+		private System.Nullable<AldaTec.Diagnostics.LogLevel> maxLevel;
 
-		internal CompositeLogAppender(AldaTec.Common.Diagnostics.LogAppenderList appenders)
+		internal CompositeLogAppender(AldaTec.Diagnostics.LogAppenderList appenders)
 		{
 			this.appenders = appenders;
 		}
@@ -36,7 +36,7 @@ namespace Caching
 		/// setter is called. An empty list leaves the cache null, so reading Value throws
 		/// InvalidOperationException.
 		/// </summary>
-		public AldaTec.Common.Diagnostics.LogLevel MinLevel
+		public AldaTec.Diagnostics.LogLevel MinLevel
 		{
 			get
 			{
@@ -44,18 +44,18 @@ namespace Caching
 				{
 					// The first appender seeds the cache. After that, an appender replaces it only
 					// when its level is strictly lower, so ties keep the earlier value.
-					foreach (AldaTec.Common.Diagnostics.ILogAppender x in this.appenders)
+					foreach (AldaTec.Diagnostics.ILogAppender x in this.appenders)
 					{
 						if (this.minLevel.HasValue)
 						{
-							AldaTec.Common.Diagnostics.LogLevel level = x.MinLevel;
-							System.Nullable<AldaTec.Common.Diagnostics.LogLevel> current = this.minLevel;
+							AldaTec.Diagnostics.LogLevel level = x.MinLevel;
+							System.Nullable<AldaTec.Diagnostics.LogLevel> current = this.minLevel;
 							if (!(level < current.GetValueOrDefault() && current.HasValue))
 							{
 								continue;
 							}
 						}
-						this.minLevel = new System.Nullable<AldaTec.Common.Diagnostics.LogLevel>(x.MinLevel);
+						this.minLevel = new System.Nullable<AldaTec.Diagnostics.LogLevel>(x.MinLevel);
 					}
 				}
 
@@ -74,25 +74,25 @@ namespace Caching
 		/// The highest MaxLevel among the appenders, cached the same way as MinLevel. An empty list
 		/// makes the getter throw.
 		/// </summary>
-		public AldaTec.Common.Diagnostics.LogLevel MaxLevel
+		public AldaTec.Diagnostics.LogLevel MaxLevel
 		{
 			get
 			{
 				if (!this.maxLevel.HasValue)
 				{
-					foreach (AldaTec.Common.Diagnostics.ILogAppender x in this.appenders)
+					foreach (AldaTec.Diagnostics.ILogAppender x in this.appenders)
 					{
 						if (this.maxLevel.HasValue)
 						{
-							AldaTec.Common.Diagnostics.LogLevel level = x.MaxLevel;
-							System.Nullable<AldaTec.Common.Diagnostics.LogLevel> current = this.maxLevel;
+							AldaTec.Diagnostics.LogLevel level = x.MaxLevel;
+							System.Nullable<AldaTec.Diagnostics.LogLevel> current = this.maxLevel;
 							// Only a strictly higher level replaces the cached maximum.
 							if (!(level > current.GetValueOrDefault() && current.HasValue))
 							{
 								continue;
 							}
 						}
-						this.maxLevel = new System.Nullable<AldaTec.Common.Diagnostics.LogLevel>(x.MaxLevel);
+						this.maxLevel = new System.Nullable<AldaTec.Diagnostics.LogLevel>(x.MaxLevel);
 					}
 				}
 
@@ -105,7 +105,7 @@ namespace Caching
 			}
 		}
 
-		public void Append(AldaTec.Common.Diagnostics.LogEntry entry)
+		public void Append(AldaTec.Diagnostics.LogEntry entry)
 		{
 			// The count is read once before the loop. Appenders added while forwarding are not
 			// called for this entry.
@@ -115,7 +115,7 @@ namespace Caching
 			}
 		}
 
-		public void Append(AldaTec.Common.Diagnostics.LogEntryList entries)
+		public void Append(AldaTec.Diagnostics.LogEntryList entries)
 		{
 			for (int x = this.appenders.Count, y = 0; (y < x); y++)
 			{

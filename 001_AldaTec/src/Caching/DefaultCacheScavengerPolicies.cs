@@ -1,8 +1,7 @@
 using System;
 using System.Xml.Serialization;
-using AldaTec.Common.Diagnostics;
-using AldaTec.Common.Collections.Generic;
-using AldaTec.Common.Collections.Specialized;
+using AldaTec.Diagnostics;
+using AldaTec.Collections.Generic;
 
 namespace Caching
 {

@@ -4,7 +4,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
 using System.IO;
 using AldaTec.Common.Caching;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using System.Threading;
 
 namespace Caching

@@ -1,7 +1,7 @@
 using System;
 using System.Security.Principal;
 using System.Threading;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 
 namespace Caching
 {
@@ -18,7 +18,7 @@ namespace Caching
             this.process = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
         }
 
-        public AldaTec.Common.Diagnostics.LogLevel MinLevel
+        public AldaTec.Diagnostics.LogLevel MinLevel
         {
             get
             {
@@ -30,7 +30,7 @@ namespace Caching
             }
         }
 
-        public AldaTec.Common.Diagnostics.LogLevel MaxLevel
+        public AldaTec.Diagnostics.LogLevel MaxLevel
         {
             get
             {
@@ -50,7 +50,7 @@ namespace Caching
             }
         }
 
-        public void Append( AldaTec.Common.Diagnostics.LogEntry entry )
+        public void Append( AldaTec.Diagnostics.LogEntry entry )
         {
             // The entry object itself is changed, so callers see these fields filled in
             // afterwards.
@@ -60,7 +60,7 @@ namespace Caching
             this.wrappee.Append( entry );
         }
 
-        public void Append( AldaTec.Common.Diagnostics.LogEntryList entries )
+        public void Append( AldaTec.Diagnostics.LogEntryList entries )
         {
             // The thread and user are looked up again for every entry in the batch.
             for ( int i = entries.Count, index = 0; index < i; index++ )

@@ -1,18 +1,18 @@
 using System;
 using System.Diagnostics;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 namespace Caching
 {
     /// <summary>
     /// An <see cref="ILog"/> implementation that writes to a log appender.
     /// </summary>
-    internal class Logger : AldaTec.Common.Diagnostics.ILog
+    internal class Logger : AldaTec.Diagnostics.ILog
     {
         /// <summary>
         /// Used as the Category of every entry this logger creates.
         /// </summary>
         private readonly string m_name;
-        private readonly AldaTec.Common.Diagnostics.ILogAppender m_appender;
+        private readonly AldaTec.Diagnostics.ILogAppender m_appender;
 
         /// <summary>Initializes an instance of this class.</summary>
         internal Logger(string name, ILogAppender appender)

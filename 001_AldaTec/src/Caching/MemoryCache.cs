@@ -4,8 +4,8 @@ using System.Security.Principal;
 using System.Threading;
 
 using AldaTec.Common.Caching;
-using AldaTec.Common.Security;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Security;
+using AldaTec.Diagnostics;
 
 namespace Caching
 {
@@ -830,7 +830,7 @@ namespace Caching
 
         #region Logging Stuff
 
-        private static readonly AldaTec.Common.Diagnostics.ILog logger = AldaTec.Common.Diagnostics.LogManager.GetLogger("AbstractScavengedCache");
+        private static readonly AldaTec.Diagnostics.ILog logger = AldaTec.Diagnostics.LogManager.GetLogger("AbstractScavengedCache");
 
         #endregion
 
@@ -927,7 +927,7 @@ namespace Caching
 
         #region Logging Stuff
 
-        private static readonly AldaTec.Common.Diagnostics.ILog logger = AldaTec.Common.Diagnostics.LogManager.GetLogger("MemoryCache");
+        private static readonly AldaTec.Diagnostics.ILog logger = AldaTec.Diagnostics.LogManager.GetLogger("MemoryCache");
 
         #endregion
 

@@ -4,7 +4,7 @@ namespace Caching
 {
     #region Using Directives
 
-    using AldaTec.Common.Diagnostics;
+    using AldaTec.Diagnostics;
 
     #endregion
 

@@ -1,6 +1,6 @@
 namespace Caching
 {
-    using AldaTec.Common.Diagnostics;
+    using AldaTec.Diagnostics;
 
     /// <summary>
     /// Internal null log appender. Doesn't log anything.

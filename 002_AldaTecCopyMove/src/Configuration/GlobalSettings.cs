@@ -12,7 +12,7 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;
 
 using AldaTec.Common;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using AldaTec.Platform.Common;
 using AldaTec.Platform.Configuration;
 using AldaTec.Platform.Deployment;

@@ -10,9 +10,9 @@ namespace CopyMoveValidation
     using CopyMoveRequests;
     using Microsoft.SharePoint;
     using AldaTec.Common;
-    using AldaTec.Common.Collections.Generic;
-    using AldaTec.Common.Diagnostics;
-    using AldaTec.Common.Text;
+    using AldaTec.Collections.Generic;
+    using AldaTec.Diagnostics;
+    using AldaTec.Text;
     using AldaTec.CopyMove;
     using AldaTec.CopyMove.Configuration;
     using AldaTec.Platform;

@@ -15,9 +15,9 @@ using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 
 using AldaTec.Common;
-using AldaTec.Common.Diagnostics;
-using AldaTec.Common.Licensing;
-using AldaTec.Common.Xml;
+using AldaTec.Diagnostics;
+using AldaTec.Licensing;
+using AldaTec.Xml;
 using AldaTec.Common.Threading;
 using AldaTec.Platform;
 using AldaTec.Platform.Common;

@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using AldaTec.Common.WebControls;
 
 namespace AldaTec.CopyMove.WebControls {

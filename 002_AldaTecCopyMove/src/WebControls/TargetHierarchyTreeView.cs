@@ -10,9 +10,9 @@ using System.Web.UI.WebControls;
 using Common = AldaTec.Common.Resources.AldaTec_CopyMove;
 using AldaTec.Platform;
 using AldaTec.Common;
-using AldaTec.Common.Collections.Generic;
-using AldaTec.Common.Licensing;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Collections.Generic;
+using AldaTec.Licensing;
+using AldaTec.Diagnostics;
 
 namespace AldaTec.CopyMove.WebControls
 {

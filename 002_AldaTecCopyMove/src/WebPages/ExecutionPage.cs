@@ -1,4 +1,4 @@
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using AldaTec.Platform;
 using AldaTec.Platform.WebPages;
 

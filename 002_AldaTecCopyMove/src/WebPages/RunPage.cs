@@ -6,7 +6,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using AldaTec.Platform;
 using AldaTec.Platform.WebPages;
 

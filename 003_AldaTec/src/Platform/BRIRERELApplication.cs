@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using AldaTec.Common.Caching;
-using AldaTec.Common.Diagnostics;
-using AldaTec.Common.Licensing;
+using AldaTec.Diagnostics;
+using AldaTec.Licensing;
 using AldaTec.Platform.Configuration;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;

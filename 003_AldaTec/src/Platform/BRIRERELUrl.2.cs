@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Common;
-using AldaTec.Common.Text;
+using AldaTec.Text;
 
 namespace AldaTec.Platform {
     public partial class BRIRERELUrl : Url {

@@ -1,7 +1,7 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Security;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 
 
 namespace AldaTec.Platform.Administration

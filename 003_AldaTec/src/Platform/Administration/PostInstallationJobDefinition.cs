@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 
 
 namespace AldaTec.Platform.Administration

@@ -1,6 +1,6 @@
 using System;
 
-using AldaTec.Common.ComponentModel;
+using AldaTec.ComponentModel;
 
 
 namespace AldaTec.Platform.Configuration

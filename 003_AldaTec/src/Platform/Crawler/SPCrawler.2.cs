@@ -1,6 +1,6 @@
 using System;
 
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;

@@ -5,7 +5,7 @@ namespace AldaTec.Platform.Crawler
 	using System.Text;
 	using Microsoft.SharePoint;
 	using Microsoft.SharePoint.Administration;
-    using AldaTec.Common.Diagnostics;
+    using AldaTec.Diagnostics;
 
 	public sealed partial class SPCrawler
 	{

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using AldaTec.Common;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 
 namespace AldaTec.Platform.Deployment
 {

@@ -3,8 +3,8 @@ namespace AldaTec.Platform.WebControls
     using Microsoft.JScript;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.ApplicationPages.Administration;
-    using AldaTec.Common.Collections.Generic;
-    using AldaTec.Common.Diagnostics;
+    using AldaTec.Collections.Generic;
+    using AldaTec.Diagnostics;
     using System;
     using System.Collections;
     using System.Data;

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.SharePoint.ApplicationPages;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 
 namespace AldaTec.Platform.WebPages
 {

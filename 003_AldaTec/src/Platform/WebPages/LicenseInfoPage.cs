@@ -2,8 +2,8 @@ using System;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
-using AldaTec.Common.Diagnostics;
-using AldaTec.Common.Licensing;
+using AldaTec.Diagnostics;
+using AldaTec.Licensing;
 using AldaTec.Platform.Properties;
 
 namespace AldaTec.Platform.WebPages

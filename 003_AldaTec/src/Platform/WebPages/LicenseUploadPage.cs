@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
-using AldaTec.Common.Licensing;
+using AldaTec.Licensing;
 using AldaTec.Platform.Properties;
 
 namespace AldaTec.Platform.WebPages

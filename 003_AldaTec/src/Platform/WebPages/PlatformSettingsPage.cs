@@ -4,7 +4,7 @@ using System.Threading;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using AldaTec.Platform.Configuration;
 using AldaTec.Platform.Properties;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Security.Principal;
-using AldaTec.Common.Security;
+using AldaTec.Security;
 
 namespace AldaTec.Common.Caching
 {

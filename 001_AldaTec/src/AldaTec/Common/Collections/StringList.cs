@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections
+namespace AldaTec.Collections
 {
     /// <summary>
     /// A plain List&lt;string&gt; under its own name; it adds no members.

@@ -1,6 +1,6 @@
 using System;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
     /// <summary>
     /// Indicates that an attribute is a reference to another object of the same type.

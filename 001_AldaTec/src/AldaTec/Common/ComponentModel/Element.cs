@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace AldaTec.Common.ComponentModel 
+namespace AldaTec.ComponentModel 
 {
     /// <summary>
     /// Default implementation of <see cref="IElement"/>.

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using AldaTec.Common.Collections.Generic;
+using AldaTec.Collections.Generic;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
 	/// <summary>
 	/// Base <see cref="IElement" /> collection.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
 	/// <summary>
 	/// Elements keyed by Guid. The type adds no behaviour beyond giving the dictionary a name.

@@ -1,6 +1,6 @@
 using System;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
     /// <summary>
     /// Thrown if an error occurs within an element.

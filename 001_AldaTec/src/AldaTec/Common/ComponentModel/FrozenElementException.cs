@@ -1,6 +1,6 @@
 using System;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
     /// <summary>
     /// Thrown if an attempt has been made to modify an element that has been frozen already.

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
 	/// <summary>
 	/// Common interface to OME objects.

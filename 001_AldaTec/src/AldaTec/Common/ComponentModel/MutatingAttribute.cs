@@ -1,6 +1,6 @@
 using System;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
     /// <summary>
     /// Denotes that this method mutates the underlying collection; used primarily for documentation.

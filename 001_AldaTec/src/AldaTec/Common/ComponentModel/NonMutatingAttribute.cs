@@ -1,6 +1,6 @@
 using System;
 
-namespace AldaTec.Common.ComponentModel
+namespace AldaTec.ComponentModel
 {
 	/// <summary>
 	/// Marks a method that should be ignored when checking for dirty elements

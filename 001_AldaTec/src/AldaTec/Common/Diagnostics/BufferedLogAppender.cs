@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
     /// <summary>
     /// Thread-friendly LogAppender decorator that buffers log entries and then

@@ -1,6 +1,6 @@
 using System;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// The main logging class.

@@ -1,4 +1,4 @@
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// Classes responsible for appending <see cref="LogEntry"/> instances to a target sink.

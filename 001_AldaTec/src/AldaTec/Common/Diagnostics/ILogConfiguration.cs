@@ -1,7 +1,7 @@
 using System;
 using System.Runtime;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// Configuration of the logging objects.

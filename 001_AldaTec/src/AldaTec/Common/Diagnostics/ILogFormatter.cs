@@ -1,4 +1,4 @@
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// Classes responsible for formatting <see cref="LogEntry"/> instances.

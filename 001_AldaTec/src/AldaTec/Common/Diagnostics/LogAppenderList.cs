@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
     /// <summary>
     /// A collection of log appenders.

@@ -1,7 +1,7 @@
 using System;
 using AldaTec.Common.Messaging;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// A log appender that writes logs to a message channel. This can be used to create remoting logging.

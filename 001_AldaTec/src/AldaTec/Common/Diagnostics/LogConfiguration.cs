@@ -1,6 +1,6 @@
 using Caching;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// Routes loggers to the configured appenders. Initialize must be called after Appenders is

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	[Serializable()]
     public sealed class LogEntry

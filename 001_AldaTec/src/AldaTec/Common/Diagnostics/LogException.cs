@@ -1,12 +1,11 @@
 using System;
 using System.Resources;
 using System.Web;
-using AldaTec.Common.Licensing;
-using AldaTec.Common.Collections;
-using AldaTec.Common.Collections.Generic;
-using AldaTec.Common.Collections.Specialized;
+using AldaTec.Licensing;
+using AldaTec.Collections;
+using AldaTec.Collections.Generic;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
     /// <summary>
     /// Indicates a log-related exception.

@@ -1,4 +1,4 @@
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// Describes the available levels for logging.

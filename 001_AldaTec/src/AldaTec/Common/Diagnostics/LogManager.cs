@@ -7,7 +7,7 @@ using System.Threading;
 
 using Caching;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
     /// <summary>
     /// Provides pattern-based formating of log entries.
@@ -48,7 +48,7 @@ namespace AldaTec.Common.Diagnostics
         /// <returns>The resulting string.</returns>
         public string Format(LogEntry entry)
         {
-            AldaTec.Common.Text.StringBuffer sb = new AldaTec.Common.Text.StringBuffer(250);
+            AldaTec.Text.StringBuffer sb = new AldaTec.Text.StringBuffer(250);
 
             for (int i = 0; i < parts.Length; ++i)
             {
@@ -195,7 +195,7 @@ namespace AldaTec.Common.Diagnostics
 
                 if (wantedAlignment < 0 && s.Length < -wantedAlignment)
                 {
-                    AldaTec.Common.Text.StringBuffer buffer = new AldaTec.Common.Text.StringBuffer(-wantedAlignment);
+                    AldaTec.Text.StringBuffer buffer = new AldaTec.Text.StringBuffer(-wantedAlignment);
 
                     int tabs = -wantedAlignment - s.Length;
                     for (int i = 0; i < tabs; ++i)
@@ -206,7 +206,7 @@ namespace AldaTec.Common.Diagnostics
                 }
                 else if (wantedAlignment > 0 && s.Length < wantedAlignment)
                 {
-                    AldaTec.Common.Text.StringBuffer buffer = new AldaTec.Common.Text.StringBuffer(wantedAlignment);
+                    AldaTec.Text.StringBuffer buffer = new AldaTec.Text.StringBuffer(wantedAlignment);
 
                     buffer.Append(s);
                     int blanks = wantedAlignment - s.Length;

@@ -1,6 +1,6 @@
-using AldaTec.Common.Collections.Generic;
+using AldaTec.Collections.Generic;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
     /// <summary>
     /// Provides memory-based log entries.

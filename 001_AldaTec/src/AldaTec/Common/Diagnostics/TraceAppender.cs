@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace AldaTec.Common.Diagnostics
+namespace AldaTec.Diagnostics
 {
 	/// <summary>
 	/// An appender that appends to trace output.

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace AldaTec.Common.Licensing
+namespace AldaTec.Licensing
 {
     /// <summary>
     /// An application license.

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 using Caching;
 
-namespace AldaTec.Common.Licensing
+namespace AldaTec.Licensing
 {
 	/// <summary>
 	/// A base class for signed licences. Parameters are loaded from signed text by Import and
@@ -897,7 +897,7 @@ namespace AldaTec.Common.Licensing
 				{
 					// Char is readable but cannot be written, so a char parameter cannot be
 					// exported.
-					throw new AldaTec.Common.Licensing.LicenseException("Data type not supported");
+					throw new AldaTec.Licensing.LicenseException("Data type not supported");
 				}
 			}
 
@@ -928,7 +928,7 @@ namespace AldaTec.Common.Licensing
 								value = values;
 								break;
 							default:
-								throw new AldaTec.Common.Licensing.LicenseException("Invalid array type");
+								throw new AldaTec.Licensing.LicenseException("Invalid array type");
 						}
 
 						break;
@@ -972,7 +972,7 @@ namespace AldaTec.Common.Licensing
 						value = reader.ReadUInt64();
 						break;
 					default:
-						throw new AldaTec.Common.Licensing.LicenseException("Invalid data type");
+						throw new AldaTec.Licensing.LicenseException("Invalid data type");
 				}
 
 				return value;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using Caching;
 
-namespace AldaTec.Common.Licensing
+namespace AldaTec.Licensing
 {
 	/// <summary>
 	/// Maintains a key used for electronically signing licenses.

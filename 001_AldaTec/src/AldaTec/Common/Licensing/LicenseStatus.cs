@@ -1,4 +1,4 @@
-namespace AldaTec.Common.Licensing
+namespace AldaTec.Licensing
 {
 	/// <summary>
 	/// Describes the possible status of a given license.

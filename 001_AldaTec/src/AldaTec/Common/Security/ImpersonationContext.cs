@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 
-namespace AldaTec.Common.Security
+namespace AldaTec.Security
 {
 	/// <summary>
 	/// Describes a context in which to impersonate the call.

@@ -7,7 +7,7 @@ using System.Net;
 
 
 
-namespace AldaTec.Common.Security
+namespace AldaTec.Security
 {
 	/// <summary>
 	/// Helper class to impersonate users

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 
-namespace AldaTec.Common.Security
+namespace AldaTec.Security
 {
     /// <summary>
     /// Provides methods for encrypting (scrambling) and decrypting (unscrambling) data/strings in a format that can e.g. be transferred securely over an unsecure medium (e.g. where eavesdropping may occur).

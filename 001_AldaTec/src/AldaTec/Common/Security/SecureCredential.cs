@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using System.Net;
 using System.Security.Permissions;
 
-namespace AldaTec.Common.Security 
+namespace AldaTec.Security 
 {
     /// <summary>
     /// An implementation of ICredentials that stores the user name and password scrambled.

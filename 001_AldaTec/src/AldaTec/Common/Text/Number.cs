@@ -1,4 +1,4 @@
-namespace AldaTec.Common.Text
+namespace AldaTec.Text
 {
 	/// <summary>
 	/// Number formatting helpers.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Text
+namespace AldaTec.Text
 {
     /// <summary>
     /// Resizeable string buffer class.

@@ -2,7 +2,7 @@ using System.Xml;
 using System.IO;
 using System.Text;
 
-namespace AldaTec.Common.Xml
+namespace AldaTec.Xml
 {
 	/// <summary>
 	/// Static-only helper; the private constructor prevents instances.

@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace AldaTec.Common.Xml
+namespace AldaTec.Xml
 {
 	public static class XmlHelper
 	{

@@ -1,4 +1,4 @@
-using AldaTec.Common.ComponentModel;
+using AldaTec.ComponentModel;
 
 namespace AldaTec.Platform.Deployment.Model
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections.Generic
+namespace AldaTec.Collections.Generic
 {
 	/// <summary>
 	/// Represents a strongly typed collection of objects.
@@ -16,7 +16,7 @@ namespace AldaTec.Common.Collections.Generic
 		private readonly List<T> internalList;
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="AldaTec.Common.Collections.Collection"/> class that is
+		/// Initializes a new instance of the <see cref="AldaTec.Collections.Collection"/> class that is
 		/// empty and has the default initial capacity.
 		/// </summary>
 		public Collection()
@@ -25,7 +25,7 @@ namespace AldaTec.Common.Collections.Generic
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="AldaTec.Common.Collections.Collection"/> class that
+		/// Initializes a new instance of the <see cref="AldaTec.Collections.Collection"/> class that
 		/// is empty and has the specified initial capacity.
 		/// </summary>
 		public Collection(int capacity): base() {
@@ -35,11 +35,11 @@ namespace AldaTec.Common.Collections.Generic
 		#region ICollection<T> Members
 
 		/// <summary>
-		/// Adds an object to the end of the <see cref="AldaTec.Common.Collections.Collection"/>.
+		/// Adds an object to the end of the <see cref="AldaTec.Collections.Collection"/>.
 		/// </summary>
 		/// <param name="item">
 		/// The object to be added to the end of the 
-		/// <see cref="AldaTec.Common.Collections.Collection"/>. The value can be null.
+		/// <see cref="AldaTec.Collections.Collection"/>. The value can be null.
 		/// </param>
 		public void Add(T item) {
 			// Accepts null and duplicates without checks; there are no events and no freezing
@@ -48,23 +48,23 @@ namespace AldaTec.Common.Collections.Generic
 		}
 
 		/// <summary>
-		/// Removes all elements from the <see cref="AldaTec.Common.Collections.Collection">
+		/// Removes all elements from the <see cref="AldaTec.Collections.Collection">
 		/// </see></summary>
 		public void Clear() {
 			this.internalList.Clear();
 		}
 
 		/// <summary>
-		/// Determines whether an element is in the <see cref="AldaTec.Common.Collections.Collection">
+		/// Determines whether an element is in the <see cref="AldaTec.Collections.Collection">
 		/// </see>.
 		/// </summary>
 		/// <param name="item">
 		/// The object to locate in the 
-		/// <see cref="AldaTec.Common.Collections.Collection"/>. The value can be null.
+		/// <see cref="AldaTec.Collections.Collection"/>. The value can be null.
 		/// </param>
 		/// <returns>
 		/// <c>true</c> if item is found in the 
-		/// <see cref="AldaTec.Common.Collections.Collection"/>; otherwise, <c>false</c>.
+		/// <see cref="AldaTec.Collections.Collection"/>; otherwise, <c>false</c>.
 		/// </returns>
 		public bool Contains(T item) {
 			// Uses the default equality comparer of T, so overridden Equals decides membership.
@@ -72,12 +72,12 @@ namespace AldaTec.Common.Collections.Generic
 		}
 
 		/// <summary>
-		/// Copies the entire <see cref="AldaTec.Common.Collections.Collection"/> to a compatible 
+		/// Copies the entire <see cref="AldaTec.Collections.Collection"/> to a compatible 
 		/// one-dimensional array, starting at the specified index of the target array.
 		/// </summary>
 		/// <param name="array">
 		/// The one-dimensional array that is the destination of the elements copied from 
-		/// <see cref="AldaTec.Common.Collections.Collection"/>. The array must have 
+		/// <see cref="AldaTec.Collections.Collection"/>. The array must have 
 		/// zero-based indexing.
 		/// </param>
 		/// <param name="arrayIndex">
@@ -91,7 +91,7 @@ namespace AldaTec.Common.Collections.Generic
 		/// </exception>
 		/// <exception cref="ArgumentException">
 		/// The number of elements in the 
-		/// <see cref="AldaTec.Common.Collections.Collection"/> is greater than the available space from 
+		/// <see cref="AldaTec.Collections.Collection"/> is greater than the available space from 
 		/// index to the end of the destination array.
 		/// </exception>
 		public void CopyTo(T[] array, int arrayIndex) {
@@ -101,10 +101,10 @@ namespace AldaTec.Common.Collections.Generic
 		}
 
 		/// <summary>
-		/// Gets the number of elements contained in the <see cref="AldaTec.Common.Collections.Collection"/>. 
+		/// Gets the number of elements contained in the <see cref="AldaTec.Collections.Collection"/>. 
 		/// </summary>
 		/// <returns>
-		/// The number of elements contained in the <see cref="AldaTec.Common.Collections.Collection"/>. 
+		/// The number of elements contained in the <see cref="AldaTec.Collections.Collection"/>. 
 		/// </returns>
 		public int Count {
 			get {
@@ -113,10 +113,10 @@ namespace AldaTec.Common.Collections.Generic
 		}
 
 		/// <summary>
-		/// Gets a value indicating whether the <see cref="AldaTec.Common.Collections.Collection"/> is read-only.
+		/// Gets a value indicating whether the <see cref="AldaTec.Collections.Collection"/> is read-only.
 		/// </summary>
 		/// <returns>
-		/// <c>true</c> if the <see cref="AldaTec.Common.Collections.Collection"/> is read-only; otherwise, 
+		/// <c>true</c> if the <see cref="AldaTec.Collections.Collection"/> is read-only; otherwise, 
 		/// <c>false</c>. In the default implementation, this property always returns false.
 		/// </returns>
 		public bool IsReadOnly {
@@ -126,15 +126,15 @@ namespace AldaTec.Common.Collections.Generic
 
 		/// <summary>
 		/// Removes the first occurrence of a specific object from the 
-		/// <see cref="AldaTec.Common.Collections.Collection"/>.
+		/// <see cref="AldaTec.Collections.Collection"/>.
 		/// </summary>
 		/// <param name="item">
-		/// The object to remove from the <see cref="AldaTec.Common.Collections.Collection"/>. 
+		/// The object to remove from the <see cref="AldaTec.Collections.Collection"/>. 
 		/// The value can be null.
 		/// </param>
 		/// <returns>
 		/// <c>true</c> if item is successfully removed; otherwise, <c>false</c>. This method also returns 
-		/// false if item was not found in the <see cref="AldaTec.Common.Collections.Collection"/>.
+		/// false if item was not found in the <see cref="AldaTec.Collections.Collection"/>.
 		/// </returns>
 		/// <remarks>
 		/// This method determines equality of item by using the default equality comparer. 
@@ -155,11 +155,11 @@ namespace AldaTec.Common.Collections.Generic
 		}
 		/// <summary>
 		/// Returns an enumerator that iterates through the Object
-		/// <see cref="AldaTec.Common.Collections.Collection"/>.
+		/// <see cref="AldaTec.Collections.Collection"/>.
 		/// </summary>
 		/// <returns>
 		/// An <see cref="IEnumerator"/> object that can be used to iterate through 
-		/// the <see cref="AldaTec.Common.Collections.Collection"/>.
+		/// the <see cref="AldaTec.Collections.Collection"/>.
 		/// </returns>
 		public IEnumerator<T> GetEnumerator() {
 			// Returns the List<T> enumerator itself, so its version check is what guards against

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections.Generic
+namespace AldaTec.Collections.Generic
 {
 	/// <summary>
 	/// Event handler for collection changed events.

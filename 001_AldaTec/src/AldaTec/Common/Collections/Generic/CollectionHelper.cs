@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections.Generic
+namespace AldaTec.Collections.Generic
 {
     /// <summary>
     /// Provides helpful functionality for working with collections.

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections.Generic
+namespace AldaTec.Collections.Generic
 {
     /// <summary>
     /// The collection notifier decorator provides notification when a change in

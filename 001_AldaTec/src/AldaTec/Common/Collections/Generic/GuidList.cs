@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections.Generic
+namespace AldaTec.Collections.Generic
 {
 	/// <summary>
 	/// Strongly-typed <see cref="IList&lt;Guid&gt;"/> collection.

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace AldaTec.Common.Collections.Generic
+namespace AldaTec.Collections.Generic
 {
     /// <summary>
     /// The list notifier decorator provides notification when a change in

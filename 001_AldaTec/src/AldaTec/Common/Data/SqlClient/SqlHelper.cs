@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using AldaTec.Common.Diagnostics;
+using AldaTec.Diagnostics;
 
 namespace AldaTec.Common.Data.SqlClient
 {

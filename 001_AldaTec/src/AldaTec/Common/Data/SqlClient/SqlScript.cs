@@ -3,7 +3,7 @@ using System.Collections.Specialized;
 using System.Data.SqlClient;
 using System.IO;
 using System.Text;
-using AldaTec.Common.Collections.Generic;
+using AldaTec.Collections.Generic;
 
 namespace AldaTec.Common.Data.SqlClient
 {

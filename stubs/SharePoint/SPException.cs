@@ -1,0 +1,13 @@
+// Stand-in for SharePoint Server 2013 (Microsoft.SharePoint.dll): only the members the solution calls.
+using System;
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>An error raised by the SharePoint object model.</summary>
+    public class SPException : Exception
+    {
+        public SPException() { }
+        public SPException(string message) : base(message) { }
+        public SPException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}
