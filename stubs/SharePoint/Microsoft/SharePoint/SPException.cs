@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013 (Microsoft.SharePoint.dll): only the members the solution calls.
+// Stand-in for SharePoint Server 2013: the error raised by the object model.
 using System;
 
 namespace Microsoft.SharePoint

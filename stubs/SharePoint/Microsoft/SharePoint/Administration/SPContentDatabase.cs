@@ -1,0 +1,40 @@
+// Stand-in for SharePoint Server 2013: a content database of a web application (its site collections live in the farm file).
+using System;
+using System.Linq;
+using Microsoft.SharePoint.StandIn;
+
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPContentDatabase : SPPersistedObject
+    {
+        public SPContentDatabase()
+        {
+        }
+
+        internal SPContentDatabase(string name, SPWebApplication application)
+            : base(name, application)
+        {
+        }
+
+        public SPWebApplication WebApplication
+        {
+            get { return (SPWebApplication)this.Parent; }
+        }
+
+        /// <summary>The content database's "connection": the farm file it lives in.</summary>
+        public string DatabaseConnectionString
+        {
+            get { return "Data Source=" + FarmStore.FilePath + ";Initial Catalog=" + this.Name; }
+        }
+
+        public int CurrentSiteCount
+        {
+            get { return FarmStore.Data.Sites.Count(s => s.ContentDatabaseId == this.Id); }
+        }
+
+        public SPSiteCollection Sites
+        {
+            get { return new SPSiteCollection(this.WebApplication, this.Id); }
+        }
+    }
+}

@@ -1,0 +1,43 @@
+// Stand-in for SharePoint Server 2013: a server of the farm.
+using System;
+using System.Linq;
+
+namespace Microsoft.SharePoint.Administration
+{
+    /// <summary>A server joined to the farm; its Name is the machine name.</summary>
+    public class SPServer : SPPersistedObject
+    {
+        [Persisted]
+        private SPServerRole role;
+
+        public SPServer()
+        {
+        }
+
+        internal SPServer(string name, SPFarm farm)
+            : base(name, farm)
+        {
+        }
+
+        /// <summary>This machine, when it is a server of the local farm.</summary>
+        public static SPServer Local
+        {
+            get
+            {
+                SPFarm farm = SPFarm.Local;
+                return farm == null ? null : farm.Servers.FirstOrDefault(s => string.Equals(s.Name, Environment.MachineName, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        public string Address
+        {
+            get { return this.Name; }
+        }
+
+        public SPServerRole Role
+        {
+            get { return this.role; }
+            set { this.role = value; }
+        }
+    }
+}

@@ -1,0 +1,154 @@
+// Stand-in for SharePoint Server 2013: the site, web, list and item of the current HTTP request.
+using System;
+using System.Web;
+using Microsoft.SharePoint.StandIn;
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// From HttpContext.Current: the site collection and web of the request URL, the list of ?List=
+    /// (a Guid) and the item of ?ID=; null outside a request. Kept in HttpContext.Items for the request.
+    /// </summary>
+    public sealed class SPContext
+    {
+        private const string ItemsKey = "Microsoft.SharePoint.SPContext";
+
+        private readonly HttpContext context;
+        private SPSite site;
+        private SPWeb web;
+        private SPList list;
+        private SPListItem item;
+        private bool listLooked;
+        private bool itemLooked;
+
+        private SPContext(HttpContext context)
+        {
+            this.context = context;
+        }
+
+        /// <summary>The context of the current request; null outside a request or when the URL is in no site collection.</summary>
+        public static SPContext Current
+        {
+            get
+            {
+                HttpContext context = HttpContext.Current;
+                if (context == null)
+                {
+                    return null;
+                }
+
+                SPContext current = context.Items[ItemsKey] as SPContext;
+                if (current == null)
+                {
+                    if (FarmStore.Data == null || SPSite.FindSite(context.Request.Url) == null)
+                    {
+                        return null;
+                    }
+
+                    current = new SPContext(context);
+                    context.Items[ItemsKey] = current;
+                }
+
+                return current;
+            }
+        }
+
+        public static SPContext GetContext(HttpContext context)
+        {
+            return context == HttpContext.Current ? Current : null;
+        }
+
+        public static SPContext GetContext(SPWeb web)
+        {
+            return Current;
+        }
+
+        public SPSite Site
+        {
+            get { return this.site ?? (this.site = new SPSite(this.context.Request.Url.AbsoluteUri)); }
+        }
+
+        public SPWeb Web
+        {
+            get { return this.web ?? (this.web = this.Site.OpenWeb()); }
+        }
+
+        public Guid ListId
+        {
+            get
+            {
+                Guid id;
+                return Guid.TryParse(this.context.Request.QueryString["List"], out id) ? id : Guid.Empty;
+            }
+        }
+
+        public SPList List
+        {
+            get
+            {
+                if (!this.listLooked)
+                {
+                    this.listLooked = true;
+                    Guid id = this.ListId;
+                    if (id != Guid.Empty && this.Web.Data.FindList(id) != null)
+                    {
+                        this.list = this.Web.Lists[id];
+                    }
+                }
+
+                return this.list;
+            }
+        }
+
+        public int ItemId
+        {
+            get
+            {
+                int id;
+                return int.TryParse(this.context.Request.QueryString["ID"], out id) ? id : 0;
+            }
+        }
+
+        public SPItem Item
+        {
+            get { return this.ListItem; }
+        }
+
+        public SPListItem ListItem
+        {
+            get
+            {
+                if (!this.itemLooked)
+                {
+                    this.itemLooked = true;
+                    if (this.List != null && this.ItemId > 0 && this.List.Data.FindItem(this.ItemId) != null)
+                    {
+                        this.item = this.List.GetItemById(this.ItemId);
+                    }
+                }
+
+                return this.item;
+            }
+        }
+
+        public SPFile File
+        {
+            get { return this.ListItem == null ? null : this.ListItem.File; }
+        }
+
+        public bool IsPopUI
+        {
+            get { return this.context.Request.QueryString["IsDlg"] == "1"; }
+        }
+
+        public bool IsDesignTime
+        {
+            get { return false; }
+        }
+
+        public SPRegionalSettings RegionalSettings
+        {
+            get { return this.Web.RegionalSettings; }
+        }
+    }
+}

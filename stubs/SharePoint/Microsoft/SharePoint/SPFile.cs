@@ -1,0 +1,559 @@
+// Stand-in for SharePoint Server 2013: a handle on a file (its bytes, version, check-out state and versions), found by URL.
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Microsoft.SharePoint.StandIn;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFile
+    {
+        private readonly SPWeb web;
+        private string url;
+        private Locator.Found found;
+        private int generation;
+        private SPListItem item;
+
+        internal SPFile(SPWeb web, string webRelativeUrl)
+        {
+            this.web = web;
+            this.url = (webRelativeUrl ?? string.Empty).Trim('/');
+        }
+
+        public enum SPCheckOutType
+        {
+            Online = 0,
+            Offline = 1,
+            None = 2
+        }
+
+        public enum SPCheckOutStatus
+        {
+            None = 0,
+            ShortTerm = 1,
+            LongTerm = 2,
+            ShortTermOffline = 3,
+            LongTermOffline = 4
+        }
+
+        internal Locator.Found Found
+        {
+            get
+            {
+                if (this.found == null || this.generation != FarmStore.Generation)
+                {
+                    this.found = Locator.Find(this.web, this.url);
+                    this.generation = FarmStore.Generation;
+                }
+
+                return this.found != null && this.found.File != null ? this.found : null;
+            }
+        }
+
+        internal FileData Data
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                if (f == null)
+                {
+                    throw new FileNotFoundException("The file " + this.ServerRelativeUrl + " does not exist.");
+                }
+
+                return f.File;
+            }
+        }
+
+        public bool Exists
+        {
+            get { return this.Found != null; }
+        }
+
+        public SPWeb Web
+        {
+            get { return this.web; }
+        }
+
+        public SPWeb ParentWeb
+        {
+            get { return this.web; }
+        }
+
+        public string Name
+        {
+            get { return Urls.Leaf(this.url); }
+        }
+
+        public string Title
+        {
+            get
+            {
+                SPListItem item = this.Item;
+                object title = item == null ? null : item["Title"];
+                return title == null ? string.Empty : title.ToString();
+            }
+        }
+
+        /// <summary>The file's URL relative to its web.</summary>
+        public string Url
+        {
+            get { return this.url; }
+        }
+
+        public string ServerRelativeUrl
+        {
+            get { return Urls.Combine(this.web.ServerRelativeUrl, this.url); }
+        }
+
+        public Guid UniqueId
+        {
+            get { return this.Data.UniqueId; }
+        }
+
+        public Guid ParentListId
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f == null || f.List == null ? Guid.Empty : f.List.Id;
+            }
+        }
+
+        public SPFolder ParentFolder
+        {
+            get { return new SPFolder(this.web, Urls.Parent(this.url)); }
+        }
+
+        public SPListItem Item
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                if (f == null || f.Item == null)
+                {
+                    return null;
+                }
+
+                if (this.item == null || this.item.ID != f.Item.Id || this.item.ParentList.ID != f.List.Id)
+                {
+                    this.item = new SPListItem(SPList.Create(this.web, f.List), f.Item.Id);
+                }
+
+                return this.item;
+            }
+        }
+
+        public SPListItem ListItemAllFields
+        {
+            get { return this.Item; }
+        }
+
+        public long Length
+        {
+            get { return this.Data.Content.LongLength; }
+        }
+
+        public long TotalLength
+        {
+            get { return this.Data.Content.LongLength + this.Data.Versions.Sum(v => (long)v.Content.Length); }
+        }
+
+        public DateTime TimeCreated
+        {
+            get { return this.Data.Created; }
+        }
+
+        public DateTime TimeLastModified
+        {
+            get { return this.Data.Modified; }
+        }
+
+        public SPUser Author
+        {
+            get { return this.Data.AuthorId == 0 ? null : new SPUser(this.web, this.Data.AuthorId); }
+        }
+
+        public SPUser ModifiedBy
+        {
+            get { return this.Data.ModifiedById == 0 ? null : new SPUser(this.web, this.Data.ModifiedById); }
+        }
+
+        public int UIVersion
+        {
+            get { return this.Data.UIVersion; }
+        }
+
+        public string UIVersionLabel
+        {
+            get { return Content.VersionLabel(this.Data.UIVersion); }
+        }
+
+        public int MajorVersion
+        {
+            get { return this.Data.UIVersion / 512; }
+        }
+
+        public int MinorVersion
+        {
+            get { return this.Data.UIVersion % 512; }
+        }
+
+        public SPFileLevel Level
+        {
+            get { return this.Data.CheckedOutById != 0 ? SPFileLevel.Checkout : (SPFileLevel)this.Data.Level; }
+        }
+
+        public string CheckInComment
+        {
+            get { return this.Data.CheckInComment; }
+        }
+
+        public SPCheckOutType CheckOutType
+        {
+            get { return this.Data.CheckedOutById == 0 ? SPCheckOutType.None : SPCheckOutType.Online; }
+        }
+
+        public SPCheckOutStatus CheckOutStatus
+        {
+            get { return this.Data.CheckedOutById == 0 ? SPCheckOutStatus.None : SPCheckOutStatus.LongTerm; }
+        }
+
+        public SPUser CheckedOutByUser
+        {
+            get { return this.Data.CheckedOutById == 0 ? null : new SPUser(this.web, this.Data.CheckedOutById); }
+        }
+
+        public SPUser CheckedOutBy
+        {
+            get { return this.CheckedOutByUser; }
+        }
+
+        public DateTime CheckedOutDate
+        {
+            get { return this.Data.CheckedOutDate; }
+        }
+
+        public SPCustomizedPageStatus CustomizedPageStatus
+        {
+            get { return (SPCustomizedPageStatus)this.Data.CustomizedPageStatus; }
+        }
+
+        public Hashtable Properties
+        {
+            get { return this.Data.Properties; }
+        }
+
+        public SPAudit Audit
+        {
+            get { return new SPAudit(this.web.Site, this.UniqueId.ToString(), SPAuditItemType.Document, this.ServerRelativeUrl); }
+        }
+
+        public SPFileVersionCollection Versions
+        {
+            get { return new SPFileVersionCollection(this); }
+        }
+
+        public byte[] OpenBinary()
+        {
+            return (byte[])this.Data.Content.Clone();
+        }
+
+        public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
+        {
+            return this.OpenBinary();
+        }
+
+        public Stream OpenBinaryStream()
+        {
+            return new MemoryStream(this.OpenBinary(), false);
+        }
+
+        public Stream OpenBinaryStream(SPOpenBinaryOptions openOptions)
+        {
+            return this.OpenBinaryStream();
+        }
+
+        public void SaveBinary(byte[] file)
+        {
+            this.SaveBinary(file, true);
+        }
+
+        public void SaveBinary(byte[] file, bool checkRequiredFields)
+        {
+            this.Save(file, null);
+        }
+
+        public void SaveBinary(Stream file)
+        {
+            using (MemoryStream copy = new MemoryStream())
+            {
+                file.CopyTo(copy);
+                this.SaveBinary(copy.ToArray());
+            }
+        }
+
+        public void SaveBinary(Stream file, bool checkRequiredFields)
+        {
+            this.SaveBinary(file);
+        }
+
+        /// <summary>Writes the file's property bag.</summary>
+        public void Update()
+        {
+            Hashtable properties = this.Data.Properties;
+            FarmStore.Write(f => this.Data.Properties = properties);
+        }
+
+        public void CheckOut()
+        {
+            FarmStore.Write(f =>
+            {
+                FileData file = this.Data;
+                int user = Content.CurrentUserId(this.web);
+                if (file.CheckedOutById != 0 && file.CheckedOutById != user)
+                {
+                    throw new SPException("The file \"" + this.ServerRelativeUrl + "\" is checked out for editing by " + new SPUser(this.web, file.CheckedOutById).LoginName + ".");
+                }
+
+                file.CheckedOutById = user;
+                file.CheckedOutDate = DateTime.Now;
+            });
+        }
+
+        public void CheckIn(string comment)
+        {
+            this.CheckIn(comment, SPCheckinType.MinorCheckIn);
+        }
+
+        /// <summary>Checks the file in: a new minor or major version, or the same version overwritten.</summary>
+        public void CheckIn(string comment, SPCheckinType checkinType)
+        {
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                FileData file = this.Data;
+                if (file.CheckedOutById == 0)
+                {
+                    throw new SPException("The file " + this.ServerRelativeUrl + " is not checked out.");
+                }
+
+                file.CheckedOutById = 0;
+                file.CheckInComment = comment ?? string.Empty;
+                if (here.Item != null && checkinType != SPCheckinType.OverwriteCheckIn)
+                {
+                    Content.NextVersion(here.List, here.Item, checkinType == SPCheckinType.MajorCheckIn);
+                }
+            });
+        }
+
+        public void UndoCheckOut()
+        {
+            FarmStore.Write(f => this.Data.CheckedOutById = 0);
+        }
+
+        /// <summary>Publishes the current minor version as the next major version.</summary>
+        public void Publish(string comment)
+        {
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                FileData file = this.Data;
+                if (file.UIVersion % 512 == 0)
+                {
+                    throw new SPException("The file " + this.ServerRelativeUrl + " has no draft version to publish.");
+                }
+
+                file.CheckInComment = comment ?? string.Empty;
+                if (here.Item != null)
+                {
+                    Content.NextVersion(here.List, here.Item, true);
+                    here.Item.ModerationStatus = here.List.EnableModeration ? 2 : 0;
+                }
+            });
+        }
+
+        public void UnPublish(string comment)
+        {
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                if (here.Item != null && here.Item.UIVersion % 512 == 0)
+                {
+                    Content.KeepVersion(here.Item);
+                    here.Item.UIVersion++;
+                    this.Data.UIVersion = here.Item.UIVersion;
+                    this.Data.Level = 2;
+                }
+            });
+        }
+
+        public void Approve(string comment)
+        {
+            this.Moderate(0, comment);
+        }
+
+        public void Deny(string comment)
+        {
+            this.Moderate(1, comment);
+        }
+
+        public void Delete()
+        {
+            this.Remove(false);
+        }
+
+        public Guid Recycle()
+        {
+            return this.Remove(true);
+        }
+
+        /// <summary>Moves the file to the URL (server- or web-relative); overwrite replaces a file there.</summary>
+        public void MoveTo(string newUrl)
+        {
+            this.MoveTo(newUrl, false);
+        }
+
+        public void MoveTo(string newUrl, bool bOverWrite)
+        {
+            this.MoveTo(newUrl, bOverWrite ? SPMoveOperations.Overwrite : SPMoveOperations.None);
+        }
+
+        public void MoveTo(string newUrl, SPMoveOperations flags)
+        {
+            string target = this.web.WebRelative(newUrl);
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                FileData file = this.Data;
+                Locator.Found there = Locator.Find(this.web, target);
+                if (there != null)
+                {
+                    if ((flags & SPMoveOperations.Overwrite) == 0 || there.File == null)
+                    {
+                        throw new SPException("A file with the name " + target + " already exists.");
+                    }
+
+                    new SPFile(this.web, target).Delete();
+                }
+
+                ListData targetList = Locator.ListFor(this.web.Data, Urls.Parent(target));
+                if (here.Item != null && targetList != null && object.ReferenceEquals(targetList, here.List))
+                {
+                    Content.MoveItem(here.List, here.Item, Urls.Parent(target), Urls.Leaf(target));
+                }
+                else
+                {
+                    new SPFolder(this.web, Urls.Parent(target)).Files.Add(target, file.Content, true);
+                    this.Remove(false);
+                }
+            });
+            this.url = target;
+        }
+
+        public void CopyTo(string strNewUrl)
+        {
+            this.CopyTo(strNewUrl, false);
+        }
+
+        /// <summary>Copies the file's bytes and its item's field values to the URL (server- or web-relative).</summary>
+        public void CopyTo(string strNewUrl, bool bOverWrite)
+        {
+            string target = this.web.WebRelative(strNewUrl);
+            FarmStore.Write(f =>
+            {
+                SPFile copy = new SPFolder(this.web, Urls.Parent(target)).Files.Add(target, this.Data.Content, bOverWrite);
+                Locator.Found here = this.Found;
+                Locator.Found there = copy.Found;
+                if (here.Item != null && there.Item != null)
+                {
+                    foreach (var value in here.Item.Values.Where(v => !there.Item.Values.ContainsKey(v.Key) || v.Key == "Title"))
+                    {
+                        there.Item.Values[value.Key] = value.Value;
+                    }
+
+                    there.Item.Values["_CopySource"] = this.web.Site.MakeFullUrl(this.ServerRelativeUrl);
+                }
+            });
+        }
+
+        public override string ToString()
+        {
+            return this.url;
+        }
+
+        /// <summary>New bytes for the file: checked out, the checked-out copy is overwritten; else a new version.</summary>
+        internal void Save(byte[] bytes, Hashtable properties)
+        {
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                FileData file = this.Data;
+                if (here.Item != null && file.CheckedOutById == 0 && here.List.ForceCheckout)
+                {
+                    throw new SPFileCheckOutException("The file " + this.ServerRelativeUrl + " must be checked out before it can be changed.");
+                }
+
+                if (here.Item != null && file.CheckedOutById == 0)
+                {
+                    Content.NextVersion(here.List, here.Item, false);
+                }
+
+                file.Content = (byte[])bytes.Clone();
+                file.Modified = DateTime.Now;
+                file.ModifiedById = Content.CurrentUserId(this.web);
+                if (properties != null)
+                {
+                    foreach (DictionaryEntry entry in properties)
+                    {
+                        file.Properties[entry.Key] = entry.Value;
+                    }
+                }
+
+                if (here.Item != null)
+                {
+                    here.Item.Values["Modified"] = file.Modified;
+                    here.Item.Values["Editor"] = Content.UserValue(this.web.Site.Data, file.ModifiedById);
+                }
+            });
+        }
+
+        private void Moderate(int status, string comment)
+        {
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                if (here.Item == null || !here.List.EnableModeration)
+                {
+                    throw new SPException("Content approval is not enabled for the list of " + this.ServerRelativeUrl + ".");
+                }
+
+                here.Item.ModerationStatus = status;
+                here.Item.Values["_ModerationComments"] = comment;
+            });
+        }
+
+        private Guid Remove(bool recycle)
+        {
+            Guid id = Guid.Empty;
+            FarmStore.Write(f =>
+            {
+                Locator.Found here = this.Found;
+                if (here == null)
+                {
+                    throw new FileNotFoundException("The file " + this.ServerRelativeUrl + " does not exist.");
+                }
+
+                if (here.Item != null)
+                {
+                    id = Content.RemoveItem(this.web, here.List, here.Item, recycle);
+                }
+                else
+                {
+                    this.web.Data.Files.Remove(here.File);
+                }
+            });
+            return id;
+        }
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for SharePoint Server 2013: the versions of a list item, the current one first.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.StandIn;
+
+namespace Microsoft.SharePoint
+{
+    public class SPListItemVersionCollection : IEnumerable
+    {
+        private readonly SPListItem item;
+
+        internal SPListItemVersionCollection(SPListItem item)
+        {
+            this.item = item;
+        }
+
+        private List<int> Ids
+        {
+            get
+            {
+                ItemData data = this.item.Data;
+                return new[] { data.UIVersion }.Concat(data.Versions.Select(v => v.VersionId).Where(v => v != data.UIVersion).OrderByDescending(v => v)).ToList();
+            }
+        }
+
+        public int Count
+        {
+            get { return this.Ids.Count; }
+        }
+
+        public SPListItem ListItem
+        {
+            get { return this.item; }
+        }
+
+        public SPListItemVersion this[int index]
+        {
+            get { return new SPListItemVersion(this.item, this.Ids[index]); }
+        }
+
+        public SPListItemVersion GetVersionFromID(int vid)
+        {
+            return this.Ids.Contains(vid) ? new SPListItemVersion(this.item, vid) : null;
+        }
+
+        public SPListItemVersion GetVersionFromLabel(string versionLabel)
+        {
+            int id = this.Ids.FirstOrDefault(v => Content.VersionLabel(v) == versionLabel);
+            return id == 0 ? null : new SPListItemVersion(this.item, id);
+        }
+
+        /// <summary>Makes the former version's values the item's values again, as a new version.</summary>
+        public void Restore(int index)
+        {
+            SPListItemVersion version = this[index];
+            ItemVersionData stored = this.item.Data.Versions.First(v => v.VersionId == version.VersionId);
+            foreach (KeyValuePair<string, object> value in stored.Values.Where(v => v.Key != "Modified" && v.Key != "Editor" && v.Key != "Created" && v.Key != "Author"))
+            {
+                this.item[value.Key] = value.Value;
+            }
+
+            this.item.Update();
+        }
+
+        public void RestoreByID(int vid)
+        {
+            this.Restore(this.Ids.IndexOf(vid));
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return this.Ids.Select(v => new SPListItemVersion(this.item, v)).ToList().GetEnumerator();
+        }
+    }
+}

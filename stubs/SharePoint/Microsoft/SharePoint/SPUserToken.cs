@@ -1,0 +1,37 @@
+// Stand-in for SharePoint Server 2013: the identity a site collection is opened as.
+using System;
+using System.Text;
+
+namespace Microsoft.SharePoint
+{
+    [Serializable]
+    public sealed class SPUserToken
+    {
+        public SPUserToken(byte[] token)
+        {
+            this.BinaryToken = token;
+        }
+
+        internal SPUserToken(string loginName)
+            : this(Encoding.UTF8.GetBytes(loginName))
+        {
+        }
+
+        public byte[] BinaryToken { get; private set; }
+
+        internal string LoginName
+        {
+            get { return Encoding.UTF8.GetString(this.BinaryToken); }
+        }
+
+        public static SPUserToken SystemAccount
+        {
+            get { return new SPUserToken(StandIn.Principals.SystemAccountLogin); }
+        }
+
+        public bool CompareUser(SPUserToken userTokenCheck)
+        {
+            return userTokenCheck != null && string.Equals(this.LoginName, userTokenCheck.LoginName, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

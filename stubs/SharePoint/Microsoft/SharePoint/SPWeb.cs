@@ -1,0 +1,526 @@
+// Stand-in for SharePoint Server 2013: a handle on a web (site) of a site collection.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.SharePoint.StandIn;
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>A web: lists, folders and files, users and permissions, property bag.</summary>
+    public class SPWeb : SPSecurableObject, IDisposable
+    {
+        private readonly SPSite site;
+        private readonly Guid id;
+        private readonly string missingUrl;
+        private readonly PendingChanges pending = new PendingChanges();
+        private WebData data;
+        private int generation;
+
+        internal SPWeb(SPSite site, Guid id)
+        {
+            this.site = site;
+            this.id = id;
+        }
+
+        /// <summary>A handle on a web that does not exist (Exists is false).</summary>
+        internal SPWeb(SPSite site, string missingUrl)
+        {
+            this.site = site;
+            this.missingUrl = missingUrl;
+        }
+
+        internal WebData Data
+        {
+            get
+            {
+                if (this.data == null || this.generation != FarmStore.Generation)
+                {
+                    WebData found = this.missingUrl == null ? this.site.Data.FindWeb(this.id) : null;
+                    if (found == null)
+                    {
+                        throw new FileNotFoundException("The web " + (this.missingUrl ?? this.id.ToString()) + " does not exist.");
+                    }
+
+                    this.data = found;
+                    this.generation = FarmStore.Generation;
+                }
+
+                return this.data;
+            }
+        }
+
+        public bool Exists
+        {
+            get
+            {
+                if (this.missingUrl != null)
+                {
+                    return false;
+                }
+
+                FarmData farm = FarmStore.Current;
+                SiteData siteData = farm == null ? null : farm.FindSite(this.site.ID);
+                return siteData != null && siteData.FindWeb(this.id) != null;
+            }
+        }
+
+        public Guid ID
+        {
+            get { return this.id; }
+        }
+
+        public SPSite Site
+        {
+            get { return this.site; }
+        }
+
+        public string Title
+        {
+            get { return this.Data.Title; }
+            set { this.pending.Set(() => this.Data.Title = value); }
+        }
+
+        public string Description
+        {
+            get { return this.Data.Description ?? string.Empty; }
+            set { this.pending.Set(() => this.Data.Description = value); }
+        }
+
+        public string ServerRelativeUrl
+        {
+            get { return this.missingUrl ?? this.Data.ServerRelativeUrl; }
+        }
+
+        public string Url
+        {
+            get { return this.site.MakeFullUrl(this.ServerRelativeUrl); }
+        }
+
+        public string Name
+        {
+            get { return Urls.Leaf(this.ServerRelativeUrl); }
+        }
+
+        public bool IsRootWeb
+        {
+            get { return this.Data.ParentWebId == Guid.Empty; }
+        }
+
+        public Guid ParentWebId
+        {
+            get { return this.Data.ParentWebId; }
+        }
+
+        public SPWeb ParentWeb
+        {
+            get { return this.IsRootWeb ? null : new SPWeb(this.site, this.Data.ParentWebId); }
+        }
+
+        public string WebTemplate
+        {
+            get { return this.Data.Template; }
+        }
+
+        public int WebTemplateId
+        {
+            get { return Provisioning.TemplateId(this.Data.Template); }
+        }
+
+        /// <summary>The web's template with its configuration ("STS#0").</summary>
+        public string Template
+        {
+            get { return this.Data.Template + "#" + this.Data.Configuration; }
+        }
+
+        public short Configuration
+        {
+            get { return this.Data.Configuration; }
+        }
+
+        public uint Language
+        {
+            get { return this.Data.Language; }
+        }
+
+        public System.Globalization.CultureInfo Locale
+        {
+            get { return new System.Globalization.CultureInfo((int)this.Data.Language); }
+        }
+
+        public SPRegionalSettings RegionalSettings
+        {
+            get { return new SPRegionalSettings(this); }
+        }
+
+        public DateTime Created
+        {
+            get { return this.Data.Created; }
+        }
+
+        public DateTime LastItemModifiedDate
+        {
+            get { return this.Data.LastItemModifiedDate; }
+        }
+
+        public SPUser Author
+        {
+            get { return this.Data.AuthorId == 0 ? null : new SPUser(this, this.Data.AuthorId); }
+        }
+
+        public bool AllowUnsafeUpdates { get; set; }
+
+        public bool NoCrawl
+        {
+            get { return this.Data.Properties["vti_nocrawl"] as string == "true"; }
+            set { this.pending.Set(() => this.Data.Properties["vti_nocrawl"] = value ? "true" : "false"); }
+        }
+
+        public string DefaultPage
+        {
+            get { return this.RootFolder.WelcomePage; }
+        }
+
+        /// <summary>The web's property bag (all properties, as stored).</summary>
+        public Hashtable AllProperties
+        {
+            get { return this.Data.Properties; }
+        }
+
+        public SPPropertyBag Properties
+        {
+            get { return new SPPropertyBag(this.Data.Properties, () => this.Update()); }
+        }
+
+        public SPWebCollection Webs
+        {
+            get { return new SPWebCollection(this, () => this.site.Data.Webs.Where(w => w.ParentWebId == this.id).Select(w => w.Id).ToList()); }
+        }
+
+        public SPListCollection Lists
+        {
+            get { return new SPListCollection(this); }
+        }
+
+        public SPFolder RootFolder
+        {
+            get { return new SPFolder(this, string.Empty); }
+        }
+
+        public SPFolderCollection Folders
+        {
+            get { return this.RootFolder.SubFolders; }
+        }
+
+        public SPFileCollection Files
+        {
+            get { return this.RootFolder.Files; }
+        }
+
+        public SPFieldCollection Fields
+        {
+            get { return new SPFieldCollection(this, null); }
+        }
+
+        public SPFieldCollection AvailableFields
+        {
+            get { return new SPFieldCollection(this, null, true); }
+        }
+
+        public SPContentTypeCollection ContentTypes
+        {
+            get { return new SPContentTypeCollection(this, null); }
+        }
+
+        public SPContentTypeCollection AvailableContentTypes
+        {
+            get { return new SPContentTypeCollection(this, null, true); }
+        }
+
+        public SPFeatureCollection Features
+        {
+            get { return new SPFeatureCollection(this, () => this.Data.Features, edit => FarmStore.Write(f => edit(this.Data.Features))); }
+        }
+
+        public SPRecycleBinItemCollection RecycleBin
+        {
+            get { return new SPRecycleBinItemCollection(this.site, this); }
+        }
+
+        public SPAudit Audit
+        {
+            get { return new SPAudit(this.site, this.id.ToString(), SPAuditItemType.Web, this.ServerRelativeUrl); }
+        }
+
+        public SPUser CurrentUser
+        {
+            get { return this.EnsureUser(this.site.LoginName); }
+        }
+
+        /// <summary>Every user of the site collection.</summary>
+        public SPUserCollection SiteUsers
+        {
+            get { return new SPUserCollection(this, () => this.site.Data.Users.Select(u => u.Id).ToList()); }
+        }
+
+        /// <summary>The users that were given rights on the web explicitly.</summary>
+        public SPUserCollection Users
+        {
+            get { return new SPUserCollection(this, () => this.Data.UserIds.ToList()); }
+        }
+
+        /// <summary>The users who are members of the web or have browsed to it.</summary>
+        public SPUserCollection AllUsers
+        {
+            get { return this.SiteUsers; }
+        }
+
+        public SPGroupCollection SiteGroups
+        {
+            get { return new SPGroupCollection(this, () => this.site.Data.Groups.Select(g => g.Id).ToList()); }
+        }
+
+        /// <summary>The groups that have role assignments on the web.</summary>
+        public SPGroupCollection Groups
+        {
+            get { return new SPGroupCollection(this, () => this.RoleAssignmentData.Select(a => a.PrincipalId).Where(p => this.site.Data.FindGroup(p) != null).ToList()); }
+        }
+
+        public SPGroup AssociatedOwnerGroup
+        {
+            get { return this.Data.AssociatedOwnerGroupId == 0 ? null : new SPGroup(this, this.Data.AssociatedOwnerGroupId); }
+            set { this.pending.Set(() => this.Data.AssociatedOwnerGroupId = value == null ? 0 : value.ID); }
+        }
+
+        public SPGroup AssociatedMemberGroup
+        {
+            get { return this.Data.AssociatedMemberGroupId == 0 ? null : new SPGroup(this, this.Data.AssociatedMemberGroupId); }
+            set { this.pending.Set(() => this.Data.AssociatedMemberGroupId = value == null ? 0 : value.ID); }
+        }
+
+        public SPGroup AssociatedVisitorGroup
+        {
+            get { return this.Data.AssociatedVisitorGroupId == 0 ? null : new SPGroup(this, this.Data.AssociatedVisitorGroupId); }
+            set { this.pending.Set(() => this.Data.AssociatedVisitorGroupId = value == null ? 0 : value.ID); }
+        }
+
+        public SPRoleDefinitionCollection RoleDefinitions
+        {
+            get { return new SPRoleDefinitionCollection(this); }
+        }
+
+        public override string ToString()
+        {
+            return this.Url;
+        }
+
+        /// <summary>The user with the login, added to the site collection's users when it is not there yet.</summary>
+        public SPUser EnsureUser(string logonName)
+        {
+            if (string.IsNullOrEmpty(logonName))
+            {
+                throw new ArgumentNullException("logonName");
+            }
+
+            UserData user = this.site.Data.FindUser(logonName);
+            if (user == null)
+            {
+                FarmStore.Write(f =>
+                {
+                    user = this.site.Data.FindUser(logonName) ?? Provisioning.AddUser(this.site.Data, logonName, null, string.Empty, false);
+                });
+            }
+
+            return new SPUser(this, user.Id);
+        }
+
+        public SPList GetList(string strUrl)
+        {
+            SPList list = this.TryGetListByUrl(strUrl);
+            if (list == null)
+            {
+                throw new FileNotFoundException("The list " + strUrl + " does not exist.");
+            }
+
+            return list;
+        }
+
+        public SPList GetListFromUrl(string pageUrl)
+        {
+            return this.GetList(pageUrl);
+        }
+
+        public SPList GetListFromWebPartPageUrl(string pageUrl)
+        {
+            return this.GetList(pageUrl);
+        }
+
+        public SPFolder GetFolder(string strUrl)
+        {
+            return new SPFolder(this, this.WebRelative(strUrl));
+        }
+
+        public SPFolder GetFolder(Guid uniqueId)
+        {
+            Locator.Found found = Locator.FindByUniqueId(this, uniqueId);
+            return new SPFolder(this, found == null || found.Folder == null ? "\u0000" + uniqueId : found.WebRelativeUrl);
+        }
+
+        public SPFile GetFile(string strUrl)
+        {
+            return new SPFile(this, this.WebRelative(strUrl));
+        }
+
+        public SPFile GetFile(Guid uniqueId)
+        {
+            Locator.Found found = Locator.FindByUniqueId(this, uniqueId);
+            if (found == null || found.File == null)
+            {
+                throw new FileNotFoundException("The file " + uniqueId + " does not exist.");
+            }
+
+            return new SPFile(this, found.WebRelativeUrl);
+        }
+
+        /// <summary>The file, folder or list item at the URL; an SPFolder, an SPFile, or null.</summary>
+        public object GetFileOrFolderObject(string strUrl)
+        {
+            string relative = this.WebRelative(strUrl);
+            Locator.Found found = Locator.Find(this, relative);
+            if (found == null)
+            {
+                throw new FileNotFoundException("The file or folder " + strUrl + " does not exist.");
+            }
+
+            if (found.File != null)
+            {
+                return new SPFile(this, relative);
+            }
+
+            return new SPFolder(this, relative);
+        }
+
+        public SPListItem GetListItem(string strUrl)
+        {
+            Locator.Found found = Locator.Find(this, this.WebRelative(strUrl));
+            if (found == null || found.Item == null)
+            {
+                throw new FileNotFoundException("The list item " + strUrl + " does not exist.");
+            }
+
+            return new SPList(this, found.List.Id).GetItemById(found.Item.Id);
+        }
+
+        public void Update()
+        {
+            FarmStore.Write(f =>
+            {
+                this.pending.Commit();
+                this.Data.LastItemModifiedDate = DateTime.UtcNow;
+            });
+        }
+
+        /// <summary>Deletes the web (it must have no subwebs).</summary>
+        public void Delete()
+        {
+            FarmStore.Write(f =>
+            {
+                if (this.site.Data.Webs.Any(w => w.ParentWebId == this.id))
+                {
+                    throw new SPException("Error deleting Web site \"" + this.ServerRelativeUrl + "\". You can't delete a site that has subsites.");
+                }
+
+                this.site.Data.Webs.Remove(this.Data);
+            });
+        }
+
+        public void Recycle()
+        {
+            this.Delete();
+        }
+
+        public void Dispose()
+        {
+        }
+
+        public void Close()
+        {
+        }
+
+        /// <summary>A URL (absolute, server-relative or relative to this web) made relative to this web.</summary>
+        internal string WebRelative(string url)
+        {
+            if (url == null)
+            {
+                return string.Empty;
+            }
+
+            Uri absolute;
+            bool isAbsolute = Uri.TryCreate(url, UriKind.Absolute, out absolute) && (absolute.Scheme == Uri.UriSchemeHttp || absolute.Scheme == Uri.UriSchemeHttps);
+            if (!isAbsolute && !url.StartsWith("/", StringComparison.Ordinal))
+            {
+                return url.Replace('\\', '/').Trim('/');
+            }
+
+            string serverRelative = Urls.ServerRelative(url);
+            if (Urls.IsUnder(serverRelative, this.ServerRelativeUrl))
+            {
+                return Urls.Below(serverRelative, this.ServerRelativeUrl);
+            }
+
+            throw new ArgumentException("The URL " + url + " is not in the web " + this.Url + ".");
+        }
+
+        internal SPList TryGetListByUrl(string url)
+        {
+            string relative;
+            try
+            {
+                relative = this.WebRelative(url);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+
+            ListData list = Locator.ListFor(this.Data, relative);
+            return list == null ? null : new SPList(this, list.Id);
+        }
+
+        internal override List<RoleAssignmentData> RoleAssignmentData
+        {
+            get
+            {
+                WebData web = this.Data;
+                while (!web.HasUniqueRoleAssignments && web.ParentWebId != Guid.Empty)
+                {
+                    web = this.site.Data.FindWeb(web.ParentWebId);
+                }
+
+                return web.RoleAssignments;
+            }
+        }
+
+        internal override SPWeb SecurableWeb
+        {
+            get { return this; }
+        }
+
+        internal override bool UniqueAssignments
+        {
+            get { return this.Data.HasUniqueRoleAssignments || this.IsRootWeb; }
+            set { this.Data.HasUniqueRoleAssignments = value; }
+        }
+
+        internal override List<RoleAssignmentData> OwnAssignments
+        {
+            get { return this.Data.RoleAssignments; }
+        }
+
+        internal override List<RoleAssignmentData> InheritedAssignments
+        {
+            get { return this.IsRootWeb ? this.Data.RoleAssignments : this.ParentWeb.RoleAssignmentData; }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for SharePoint Server 2013: the stored definition of a content type.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint.StandIn
+{
+    /// <summary>A content type: its id (hex string), name and field links.</summary>
+    [Serializable]
+    internal class ContentTypeData
+    {
+        public string Id;
+        public string Name;
+        public string Description = string.Empty;
+        public string Group = string.Empty;
+        public bool Hidden;
+        public bool ReadOnly;
+        public bool Sealed;
+        public string DocumentTemplate = string.Empty;
+        public List<FieldLinkData> FieldLinks = new List<FieldLinkData>();
+
+        public ContentTypeData Clone()
+        {
+            ContentTypeData copy = (ContentTypeData)this.MemberwiseClone();
+            copy.FieldLinks = this.FieldLinks.ConvertAll(l => (FieldLinkData)l.Clone());
+            return copy;
+        }
+    }
+
+    /// <summary>A content type's reference to a field.</summary>
+    [Serializable]
+    internal class FieldLinkData
+    {
+        public Guid Id;
+        public string Name;
+        public bool Required;
+        public bool Hidden;
+        public bool ReadOnly;
+
+        public object Clone()
+        {
+            return this.MemberwiseClone();
+        }
+    }
+}
