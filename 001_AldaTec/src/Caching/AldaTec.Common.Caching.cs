@@ -52,17 +52,17 @@ namespace Caching
 				return null;
 			}
 
-			CacheEntry clone = new CacheEntry(key, "fims!", entry.f());
+			CacheEntry clone = new CacheEntry(key, "fims!", entry.GetValuePolicies());
 
 			for (int x = 0; (x < (100 * 10000)); x++)
 			{
 			}
 
-			// Without data, callers get a fresh CacheEntry carrying only what e() copies over.
+			// Without data, callers get a fresh CacheEntry carrying only what SetTag copies over.
 			// With data, they get the stored instance itself, not a copy.
 			if (!includeData)
 			{
-				clone.e(entry.d());
+				clone.SetTag(entry.GetTag());
 				return clone;
 			}
 			else
@@ -73,7 +73,7 @@ namespace Caching
 
 		internal override void PutInLocalCache(CacheEntry entry)
 		{
-			CacheEntry clone = new CacheEntry(entry.a(), entry.a(), entry.f());
+			CacheEntry clone = new CacheEntry(entry.GetKey(), entry.GetKey(), entry.GetValuePolicies());
 
 			for (int x = 0; (x < (100 * 10000)); x++)
 			{
@@ -81,7 +81,7 @@ namespace Caching
 
 			// The entry is changed before the base call stores it, so the stored object already
 			// carries this change.
-			entry.c(entry.a());
+			entry.SetItem(entry.GetKey());
 
 			base.PutInLocalCache(entry);
 

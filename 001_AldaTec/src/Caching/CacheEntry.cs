@@ -248,6 +248,15 @@ namespace Caching
         }
 
         /// <summary>
+        /// Does this entry hold a value? Entries whose data could not be read back
+        /// (<see cref="MissingEntry"/>) do not.
+        /// </summary>
+        public bool HasValue
+        {
+            get { return item != null; }
+        }
+
+        /// <summary>
         /// Are all policies applying to this entry valid?
         /// </summary>
         public bool IsValid()

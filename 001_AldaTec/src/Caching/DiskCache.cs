@@ -116,7 +116,7 @@ namespace Caching
 			if (base.Overfull(context))
 				return true;
 
-			if (context == ScavengingContext.Scavenge && diskSpaceUsed > maxDiskSpaceUsed)
+			if (context == ScavengingContext.Timer && diskSpaceUsed > maxDiskSpaceUsed)
 				return true;
 
 			if (context == ScavengingContext.Put)
@@ -157,20 +157,20 @@ namespace Caching
 					s = new FileStream(path, FileMode.Open, FileAccess.Read);
 					o = formatter.Deserialize(s);
 					s.Close();
-                    return new CacheEntry(key, o, ce.Expiration);
+                    return new CacheEntry(key, o, ce.GetValuePolicies());
 				}
 				catch (SerializationException e)
 				{
 				    logger.Warn("The file for key '" + key.ToString() + "', named '" + path + "' was opened for cache Get operation. However, the file was missing or corrupt: (" + e.Message + "). Remedied the situation by returning null (which is not an error, strictly)");
 				
-					base.RemoveEntry(ce);
+					base.RemoveEntry(key);
 					return new MissingEntry(key);
 				}
 				catch (IOException e)
 				{
 				    logger.Warn("The file for key '" + key.ToString() + "', named '" + path + "' was opened for cache Get operation. However, the file was missing or corrupt: (" + e.Message + "). Remedied the situation by returning null (which is not an error, strictly)");
 			
-					base.RemoveEntry(ce);
+					base.RemoveEntry(key);
 					return new MissingEntry(key);
 				}
 			}
@@ -180,8 +180,8 @@ namespace Caching
 
 		internal override void PutInLocalCache(CacheEntry entry)
 		{
-			object o = entry.Value;
-			string filename = CacheKeys.BuildCacheFileName(entry.Key, 5, ".cachedata");
+			object o = entry.GetItem();
+			string filename = CacheKeys.BuildCacheFileName(entry.GetKey(), 5, ".cachedata");
             string path = MakePath(filename);
 			Stream s = null;
 			try
@@ -201,15 +201,15 @@ namespace Caching
 				diskSpaceUsed += s.Length;
 				s.Close();
 
-				entry.Value = null;
+				entry.SetItem(null);
 				base.PutInLocalCache(entry);
 			}
 			catch (IOException e)
 			{
-				logger.Warn("The file for key '" + entry.Key.ToString() + "' named '" + path + "' had an error in a write operation: " + e.Message
+				logger.Warn("The file for key '" + entry.GetKey().ToString() + "' named '" + path + "' had an error in a write operation: " + e.Message
 					+ ". At next Get operation on this key, null will be returned. Throwing exception.");
 
-				throw new CacheNotInitializedException("The file for key '" + entry.Key.ToString() + "' named '" + path + "' had an error in a write operation: " + e.Message);
+				throw new CacheNotInitializedException("The file for key '" + entry.GetKey().ToString() + "' named '" + path + "' had an error in a write operation: " + e.Message);
 			}
 		}
 

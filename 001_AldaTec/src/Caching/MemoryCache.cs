@@ -292,13 +292,13 @@ namespace Caching
                 }
 
                 CacheScavengerPolicy policy = (CacheScavengerPolicy)value;
-                if (policy.HasBeenAssociated)
+                if (policy.IsDirty())
                 {
                     throw new CacheConfigurationException("You may only use a scavenger policy instance on one cache!");
                 }
 
                 this.scavengerPolicy = policy;
-                policy.HasBeenAssociated = true;
+                policy.MarkDirty(true);
             }
         }
 
@@ -565,7 +565,7 @@ namespace Caching
                     return null;
                 }
 
-                ret = entry.Item;
+                ret = entry.GetItem();
             }
 
             return ret;
@@ -680,7 +680,7 @@ namespace Caching
                     {
                         if (entry.HasValue)
                         {
-                            this.scavengerPolicy.Promote(this, entry.Key, entry.Item, entry.ValuePolicies);
+                            this.scavengerPolicy.Promote(this, entry.GetKey(), entry.GetItem(), entry.GetValuePolicies());
                         }
                     }
                 }
@@ -705,7 +705,7 @@ namespace Caching
             if (forcePersistence != null)
             {
                 // Unregister entry with scavenger policy
-                if (forcePersistence.Handle != null)
+                if (forcePersistence.GetTag() != null)
                 {
                     this.scavengerPolicy.UnregisterCacheEntry(forcePersistence);
                 }
@@ -892,7 +892,7 @@ namespace Caching
 
         internal override void PutInLocalCache(CacheEntry entry)
         {
-            this.entries[entry.Key] = entry;
+            this.entries[entry.GetKey()] = entry;
         }
 
         internal override void RemoveFromLocalCache(object key)

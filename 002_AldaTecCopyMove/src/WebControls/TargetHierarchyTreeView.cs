@@ -10,6 +10,7 @@ using System.Web.UI.WebControls;
 using Common = AldaTec.Common.Resources.AldaTec_CopyMove;
 using AldaTec.Platform;
 using AldaTec.Common;
+using AldaTec.Collections;
 using AldaTec.Collections.Generic;
 using AldaTec.Licensing;
 using AldaTec.Diagnostics;

@@ -9,6 +9,7 @@ using System.Xml;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Common;
+using AldaTec.Collections;
 using AldaTec.Collections.Generic;
 using AldaTec.Diagnostics;
 using AldaTec.CopyMove.Configuration;

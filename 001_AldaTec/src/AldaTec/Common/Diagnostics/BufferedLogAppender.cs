@@ -135,12 +135,13 @@ namespace AldaTec.Diagnostics
         {
             lock (this)
             {
-                // Disposing stops the timer without a final flush, so entries still buffered are
-                // not passed to the wrapped appender.
+                // Disposing stops the timer and then forces a last flush, so entries still
+                // buffered are passed to the wrapped appender.
                 if (!_disposed && logTimer != null)
                 {
                     logTimer.Dispose();
                 }
+                PersistOnTimer(null);
                 _disposed = true;
             }
         }

@@ -54,7 +54,9 @@ namespace AldaTec.Diagnostics
 				{
 					appender.MinLevel = min;
 					appender.MaxLevel = max;
-					if ( this.m_appender is CompositeLogAppender )
+					// Several appenders are combined in one composite (behind its wrapper), whose
+					// cached range must be worked out again.
+					if ( this.m_appender != null && this.m_appenders.Count > 1 )
 					{
 						this.m_appender.MinLevel = min;
 						this.m_appender.MaxLevel = max;

@@ -370,6 +370,28 @@ namespace AldaTec.Diagnostics
             }
         }
 
+        /// <summary>
+        /// Releases the appenders of the current configuration (a buffered appender writes what it
+        /// still holds) and leaves logging unconfigured, so that it may be configured again.
+        /// </summary>
+        public static void ShutDown()
+        {
+            lock (typeof(LogManager))
+            {
+                LogConfiguration config = configuration as LogConfiguration;
+                configuration = null;
+                if (config != null)
+                {
+                    foreach (ILogAppender appender in config.Appenders)
+                    {
+                        IDisposable disposable = appender as IDisposable;
+                        if (disposable != null)
+                            disposable.Dispose();
+                    }
+                }
+            }
+        }
+
         internal static ILogConfiguration GetConfiguration()
         {
             return configuration;
@@ -379,7 +401,7 @@ namespace AldaTec.Diagnostics
     /// <summary>
     /// Base class of log appenders, holding name, level range, error policy and formatter.
     /// </summary>
-    public abstract class LogAppenderBase : ILogAppender
+    public abstract class LogAppenderBase : ILogAppender, IDisposable
     {
         private readonly string name;
         private LogLevel minLevel;
@@ -457,6 +479,13 @@ namespace AldaTec.Diagnostics
         {
             foreach (LogEntry entry in entries)
                 Append(entry);
+        }
+
+        /// <summary>
+        /// Disposes this instance.
+        /// </summary>
+        public virtual void Dispose()
+        {
         }
     }
 

@@ -1,4 +1,4 @@
-using AldaTec.Collections.Generic;
+using AldaTec.Collections;
 
 namespace AldaTec.Diagnostics
 {

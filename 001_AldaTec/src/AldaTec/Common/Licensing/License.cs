@@ -168,10 +168,11 @@ namespace AldaTec.Licensing
 					string line;
 
 					// Human-readable lines are skipped up to the first line starting with the
-					// marker. That line is kept because the do-while appends it first.
+					// marker (the Base64 form of the header that ExportCore writes first). That line
+					// is kept because the do-while appends it first.
 					while ((line = sr.ReadLine()) != null)
 					{
-						if (line.StartsWith("ClNQUE"))
+						if (line.StartsWith("D0JSSVJFUkVMTGljZW5z"))
 						{
 							break;
 						}
@@ -203,7 +204,7 @@ namespace AldaTec.Licensing
 					if (sb.Length == 0)
 					{
 						License.log.Error("Empty Base64 string");
-						string formatExceptionMessage = ResourceStrings.a("License.Import.FormatException.Message");
+						string formatExceptionMessage = ResourceStrings.GetString("License.Import.FormatException.Message");
 						throw new LicenseFormatException(formatExceptionMessage);
 					}
 
@@ -220,7 +221,7 @@ namespace AldaTec.Licensing
 					
 					if (header != "BRIRERELLicense")
 					{
-						string formatExceptionMessage = ResourceStrings.a("License.Import.FormatException.Message");
+						string formatExceptionMessage = ResourceStrings.GetString("License.Import.FormatException.Message");
 						throw new LicenseFormatException(formatExceptionMessage);
 					}
 
@@ -247,19 +248,19 @@ namespace AldaTec.Licensing
 					}
 					else
 					{
-						string verifyExceptionMessage = ResourceStrings.a("License.Import.LicenseVerificationException.Message");
+						string verifyExceptionMessage = ResourceStrings.GetString("License.Import.LicenseVerificationException.Message");
 						throw new LicenseVerificationException(verifyExceptionMessage);
 					}
 				}
 			}
 			catch (IOException ioEx)
 			{
-				string formatExceptionMessage = ResourceStrings.a("License.Import.FormatException.Message");
+				string formatExceptionMessage = ResourceStrings.GetString("License.Import.FormatException.Message");
 				throw new LicenseFormatException(formatExceptionMessage, ioEx);
 			}
 			catch (FormatException fEx)
 			{
-				string formatExceptionMessage = ResourceStrings.a("License.Import.FormatException.Message");
+				string formatExceptionMessage = ResourceStrings.GetString("License.Import.FormatException.Message");
 				throw new LicenseFormatException(formatExceptionMessage, fEx);
 			}
 			finally

@@ -220,8 +220,9 @@ namespace AldaTec.Licensing
 
                 while ((line = sr.ReadLine()) != null)
                 {
-                    // Find the start of the encoded key string.
-                    if (line.StartsWith("DVNQUExpY2Vuc2VLZ"))
+                    // Find the start of the encoded key string (the Base64 form of the header that
+                    // ExportAndFormat writes first).
+                    if (line.StartsWith("EkJSSVJFUkVMTGljZW5zZUtl"))
                     {
                         break;
                     }
@@ -244,7 +245,7 @@ namespace AldaTec.Licensing
                     
                     if (magicString != "BRIRERELLicenseKey")
                     {
-                        throw new LicenseKeyFormatException(ResourceStrings.Format("LicenseKey.FormatErrorMessage.Template", key));
+                        throw new LicenseKeyFormatException(ResourceStrings.GetFormattedString("LicenseKey.FormatErrorMessage.Template", key));
                     }
 
                     // Place the decoded parts in the RSA parameter variables.
@@ -263,7 +264,7 @@ namespace AldaTec.Licensing
             catch (EndOfStreamException ese)
             {
                 throw new LicenseKeyFormatException(
-                    ResourceStrings.Format("LicenseKey.FormatErrorMessage.Template", key),
+                    ResourceStrings.GetFormattedString("LicenseKey.FormatErrorMessage.Template", key),
                     ese);
             }
         }

@@ -56,7 +56,47 @@ namespace AldaTec.Licensing
 		/// <summary>
 		/// The upgrade expiration for the given version as expired and the license has be downgraded for that version.
 		/// </summary>
-		UpgradeExpiredWarning = 0x1000
+		UpgradeExpiredWarning = 0x1000,
+		/// <summary>
+		/// Any of the error statuses: the license cannot be used.
+		/// </summary>
+		CatastrophicError = AllErrorsMask,
+		/// <summary>
+		/// Any of the warning statuses.
+		/// </summary>
+		Warning = AllWarningsMask,
+		/// <summary>
+		/// The license could not be loaded or its signature did not verify.
+		/// </summary>
+		SignatureError = InvalidLicenseError,
+		/// <summary>
+		/// The license could not be loaded or is invalid.
+		/// </summary>
+		LicenseInvalid = InvalidLicenseError,
+		/// <summary>
+		/// The license has expired.
+		/// </summary>
+		LicenseExpired = LicenseExpiredError,
+		/// <summary>
+		/// The license will expire soon.
+		/// </summary>
+		ExpirationImminentWarning = LicenseExpirationImminentWarning,
+		/// <summary>
+		/// The upgrade expiration for the given version will happen soon.
+		/// </summary>
+		VersionUpdateExpirationImminentWarning = UpgradeExpirationImminentWarning,
+		/// <summary>
+		/// The upgrade expiration for the given version has passed.
+		/// </summary>
+		VersionUpdateExpiredWarning = UpgradeExpiredWarning,
+		/// <summary>
+		/// The license has been properly validated and no error was found.
+		/// </summary>
+		Valid = Ok,
+		/// <summary>
+		/// Any error status, for which the validation error page is shown instead of the page.
+		/// </summary>
+		ShowValidationErrorPage = AllErrorsMask
 	}
 
 }

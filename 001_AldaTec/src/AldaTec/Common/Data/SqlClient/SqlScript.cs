@@ -3,7 +3,7 @@ using System.Collections.Specialized;
 using System.Data.SqlClient;
 using System.IO;
 using System.Text;
-using AldaTec.Collections.Generic;
+using AldaTec.Collections;
 
 namespace AldaTec.Common.Data.SqlClient
 {
