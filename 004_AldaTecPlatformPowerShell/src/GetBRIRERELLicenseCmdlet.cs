@@ -8,14 +8,12 @@ namespace AldaTec.Platform.PowerShell
     /// </summary>
     [Cmdlet(VerbsCommon.Get, "BRIRERELLicense")]
     [CmdletBinding]
-    public class GetBRIRERELLicenseCmdlet : Cmdlet
+    public class GetBRIRERELLicenseCmdlet : BRIRERELCmdlet
     {
-        protected override void ProcessRecord()
+        protected override void Execute()
         {
             try
             {
-                base.ProcessRecord();
-
                 string license = BRIRERELLicense.LoadKeyFile();
 
                 base.WriteObject(license);

@@ -6,18 +6,16 @@ namespace AldaTec.Platform.PowerShell
 {
     [Cmdlet(VerbsCommon.Set, "BRIRERELLicense")]
     [CmdletBinding]
-    public class SetBRIRERELLicenseCmdlet : Cmdlet
+    public class SetBRIRERELLicenseCmdlet : BRIRERELCmdlet
     {
         [Parameter(Mandatory = true)]
         [ValidateNotNullOrEmpty]
         public string License { get; set; }
 
-        protected override void ProcessRecord()
+        protected override void Execute()
         {
             try
             {
-                base.ProcessRecord();
-
                 base.WriteVerbose("Validating license");
                 // Validation runs before saving, so a key that fails it throws here and the stored
                 // license is never overwritten.

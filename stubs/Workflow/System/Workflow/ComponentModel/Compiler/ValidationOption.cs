@@ -1,0 +1,10 @@
+// Stand-in for Windows Workflow Foundation 3 (System.Workflow.ComponentModel.Compiler): whether a property must be set.
+namespace System.Workflow.ComponentModel.Compiler
+{
+    public enum ValidationOption
+    {
+        None = 0,
+        Required = 1,
+        Optional = 2,
+    }
+}
