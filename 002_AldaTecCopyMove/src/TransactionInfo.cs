@@ -29,6 +29,7 @@ namespace AldaTec.CopyMove
         private string rootPath;
 
         private string[] reqFields;
+        private string contentType;
 
         internal TransactionInfo(string id, CopyMoveOperation operation)
         {
@@ -123,6 +124,8 @@ namespace AldaTec.CopyMove
                 this.itemIds = items.Split('-');
             }
 
+            this.contentType = form["ContentType"];
+
             string requiredFieldsString = form["ReqFields"];
             if (!string.IsNullOrEmpty(requiredFieldsString))
             {
@@ -212,6 +215,12 @@ namespace AldaTec.CopyMove
         {
             get { return this.reqFields; }
             set { this.reqFields = value; }
+        }
+
+        internal string ContentType
+        {
+            get { return this.contentType; }
+            set { this.contentType = value; }
         }
 
         internal bool ContainsItems
@@ -352,6 +361,11 @@ namespace AldaTec.CopyMove
             if (this.RequiredFields != null)
             {
                 nvc.Query.Add(@"ReqFields", string.Join(",", this.RequiredFields));
+            }
+
+            if (!string.IsNullOrEmpty(this.ContentType))
+            {
+                nvc.Query.Add(@"ContentType", this.ContentType);
             }
 
             return nvc.ToString();

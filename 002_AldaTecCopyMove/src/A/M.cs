@@ -93,13 +93,13 @@ namespace A
         /// Updated target link.
         /// </returns>
         /// <exception cref="UnauthorizedAccessException">Access denied - CopyMove links can only be updated on POST requests</exception>
-        internal N SaveTargetLink(N link)
+        internal LinkList SaveTargetLink(LinkList link)
         {
             this.EnsureAccessToApplicationPage();
 
             BRIRERELUrl listUrl = null;
             string currentUserLogin = null;
-            N updatedLink = null;
+            LinkList updatedLink = null;
             // The delegate updates an existing link for the same object and author in place, or
             // else adds a new one. Repeated saves of one destination therefore keep a single item
             // whose Modified date moves forward, and the recent list and the retention purge both
@@ -113,7 +113,7 @@ namespace A
                         // if link is missing - create one from the admin account
                         context = this.OpenLinksList(listUrl, currentUserLogin, true, true);
 
-                        N existing = this.GetTargetLink(context, link.ObjId);
+                        LinkList existing = this.GetTargetLink(context, link.ObjId);
                         if (existing != null)
                         {
                             SPListItem item = context.List.GetItemById(existing.ItemId);
@@ -160,13 +160,13 @@ namespace A
         /// Added site link
         /// </returns>
         /// <exception cref="UnauthorizedAccessException">Access denied - CopyMove links can only be updated on POST requests</exception>
-        internal B AddSiteLink(B link)
+        internal LinkStd AddSiteLink(LinkStd link)
         {
             this.EnsureAccessToApplicationPage();
 
             BRIRERELUrl listUrl = null;
             string currentUserLogin = null;
-            B addedLink = null;
+            LinkStd addedLink = null;
             BRIRERELHelper.CodeToRun codeToRun = () =>
                 {
                     BRIRERELContext context = null;
@@ -176,7 +176,7 @@ namespace A
                         // if link is missing - create one from the admin account
                         context = this.OpenLinksList(listUrl, currentUserLogin, true, true);
 
-                        B existing = this.GetSiteLink(context, link.ObjId);
+                        LinkStd existing = this.GetSiteLink(context, link.ObjId);
                         if (existing != null)
                         {
                             // Site links are never upserted. A second add of the same object by
@@ -217,9 +217,9 @@ namespace A
         /// <returns>
         /// Requested item
         /// </returns>
-        internal S GetSiteLink(int id)
+        internal Link GetSiteLink(int id)
         {
-            S siteLink = null;
+            Link siteLink = null;
 
             BRIRERELContext context = null;
             // With CatchAccessDeniedException off, an access-denied failure surfaces as
@@ -239,7 +239,7 @@ namespace A
 
                     if (item != null)
                     {
-                        siteLink = S.R(item);
+                        siteLink = Link.GetLink(item);
                     }
                 }
 
@@ -260,9 +260,9 @@ namespace A
         /// Gets all site links.
         /// </summary>
         /// <returns>All site links the current user has added</returns>
-        internal B[] GetAllSiteLinks()
+        internal LinkStd[] GetAllSiteLinks()
         {
-            B[] siteLinks = null;
+            LinkStd[] siteLinks = null;
 
             BRIRERELContext context = null;
             bool catchAccessDenied = SPSecurity.CatchAccessDeniedException;
@@ -298,9 +298,9 @@ namespace A
         /// <returns>
         /// Target links the current user has used
         /// </returns>
-        internal N[] GetTargetLinks(int listBaseType, int listTemplate)
+        internal LinkList[] GetTargetLinks(int listBaseType, int listTemplate)
         {
-            N[] targetLinks = null;
+            LinkList[] targetLinks = null;
 
             BRIRERELContext context = null;
             bool catchAccessDenied = SPSecurity.CatchAccessDeniedException;
@@ -643,9 +643,9 @@ namespace A
         /// <returns>
         /// All site links the current user has added
         /// </returns>
-        private B[] DoGetAllSiteLinks(BRIRERELContext context)
+        private LinkStd[] DoGetAllSiteLinks(BRIRERELContext context)
         {
-            var result = new List<B>();
+            var result = new List<LinkStd>();
 
             // content type query filter
             SPContentTypeId ctid = context.List.ContentTypes.BestMatch(SiteLinkContentTypeId);
@@ -674,7 +674,7 @@ namespace A
             // load the links
             foreach (SPListItem item in items)
             {
-                result.Add(new B(item));
+                result.Add(new LinkStd(item));
             }
 
             return result.ToArray();
@@ -689,9 +689,9 @@ namespace A
         /// <returns>
         /// Target links
         /// </returns>
-        private N[] DoGetTargetLinks(BRIRERELContext context, int listBaseType, int listTemplate)
+        private LinkList[] DoGetTargetLinks(BRIRERELContext context, int listBaseType, int listTemplate)
         {
-            var result = new List<N>();
+            var result = new List<LinkList>();
 
             // content type Id query filter
             SPContentTypeId contentTypeId = context.List.ContentTypes.BestMatch(TargetLinkContentTypeId);
@@ -727,7 +727,7 @@ namespace A
 
                 foreach (SPListItem item in items)
                 {
-                    N targetLink = new N(item);
+                    LinkList targetLink = new LinkList(item);
 
                     // filter out incompatible templates
                     if (listTemplates.Any(t => t == targetLink.ListTemplate))
@@ -800,9 +800,9 @@ namespace A
         /// <param name="context">Object model contextual information.</param>
         /// <param name="id">Object Id of the link.</param>
         /// <returns>Found link or null</returns>
-        private B GetSiteLink(BRIRERELContext context, Guid id)
+        private LinkStd GetSiteLink(BRIRERELContext context, Guid id)
         {
-            B result = null;
+            LinkStd result = null;
 
             SPQuery query = new SPQuery();
             // Only the first match is used, so two rows are enough to fetch it.
@@ -825,7 +825,7 @@ namespace A
 
             foreach (SPListItem item in items)
             {
-                result = new B(item);
+                result = new LinkStd(item);
                 break;
             }
 
@@ -838,9 +838,9 @@ namespace A
         /// <param name="context">Object model contextual information.</param>
         /// <param name="id">Object Id of the link.</param>
         /// <returns>Found link or null</returns>
-        private N GetTargetLink(BRIRERELContext context, Guid id)
+        private LinkList GetTargetLink(BRIRERELContext context, Guid id)
         {
-            N result = null;
+            LinkList result = null;
 
             SPQuery query = new SPQuery();
             query.RowLimit = 2;
@@ -860,7 +860,7 @@ namespace A
 
             foreach (SPListItem item in items)
             {
-                result = new N(item);
+                result = new LinkList(item);
                 break;
             }
 
@@ -873,7 +873,7 @@ namespace A
         /// <param name="link">The link.</param>
         /// <param name="list">The list.</param>
         /// <returns>Added link with SITE copy item id</returns>
-        private B CreateLink(B link, SPList list)
+        private LinkStd CreateLink(LinkStd link, SPList list)
         {
             // add a new item
             SPListItem newItem = list.AddItem();
@@ -901,7 +901,7 @@ namespace A
         /// <param name="link">The link.</param>
         /// <param name="list">The list.</param>
         /// <returns>Added link with SITE copy item id</returns>
-        private N CreateLink(N link, SPList list)
+        private LinkList CreateLink(LinkList link, SPList list)
         {
             // add a new item
             SPListItem newItem = list.AddItem();
@@ -928,7 +928,7 @@ namespace A
         /// <param name="link">The link.</param>
         /// <param name="item">The item.</param>
         /// <returns>Updated link with SITE copy item id</returns>
-        private N UpdateLink(N link, SPListItem item)
+        private LinkList UpdateLink(LinkList link, SPListItem item)
         {
             // set properties
             item["URL"] = string.Format("{0}, {1}", link.Url, link.Name);

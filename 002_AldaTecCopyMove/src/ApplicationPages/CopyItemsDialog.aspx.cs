@@ -36,11 +36,11 @@ namespace AldaTec.CopyMove.ApplicationPages
 
         /// <summary>
         /// The "~site/~layouts" prefix is resolved by the redirect helper into an absolute URL
-        /// under the current site; no transaction context is appended here.
+        /// under the current site; the selected items go on with the transaction context.
         /// </summary>
         private void NextButtonClick(object sender, EventArgs e)
         {
-            this.RedirectTo("~site/~layouts/brirerel/CopyTargetDialog.aspx");
+            this.UpdateDialogLocation("~site/~layouts/brirerel/CopyTargetDialog.aspx");
         }
     }
 }

@@ -21,8 +21,8 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// </summary>
         protected void ResumeTransaction()
         {
-            var id = new DialogParameters(Page.Request);
-            TransactionStore.Load(id.UserIdentity, id.TransactionId, false);
+            var id = new TransactionInfo(Page.Request);
+            CopyMoveOperationManager.GetTransaction(id.Id);
             var web = SPContext.Current.Web;
             string progressDialogUrl = BRIRERELUrl.GetAbsoluteUrl("~site/~layouts/brirerel/ProgressDialog.aspx");
             progressDialogUrl += id.ToString();

@@ -55,6 +55,40 @@ namespace AldaTec.CopyMove.ApplicationPages
             }
         }
 
+        /// <summary>
+        /// The names the dialogs read the request's transaction context under: the data handed to
+        /// the next page, its parameters, its state and its input are all this one object.
+        /// </summary>
+        internal TransactionInfo Data
+        {
+            get { return this.TransactionInfo; }
+        }
+
+        internal TransactionInfo Parameters
+        {
+            get { return this.TransactionInfo; }
+        }
+
+        internal TransactionInfo State
+        {
+            get { return this.TransactionInfo; }
+        }
+
+        internal TransactionInfo Input
+        {
+            get { return this.TransactionInfo; }
+        }
+
+        internal TransactionInfo RequestInformation
+        {
+            get { return this.TransactionInfo; }
+        }
+
+        internal CopyMoveOperation Operation
+        {
+            get { return this.TransactionInfo.Operation; }
+        }
+
         protected CopyMoveSettings Settings
         {
             get
@@ -105,6 +139,23 @@ namespace AldaTec.CopyMove.ApplicationPages
         {
             string targetUrl = BRIRERELUrl.GetAbsoluteUrl(webContext, pageName) + ctx.ToString();
             this.RedirectTo(targetUrl);
+        }
+
+        /// <summary>
+        /// Goes on to the next dialog with the request's transaction context.
+        /// </summary>
+        internal void RedirectDialogLocation(string location, DialogPage page)
+        {
+            this.RedirectTo(location, page.TransactionInfo);
+        }
+
+        /// <summary>
+        /// Goes on to the next dialog with the request's transaction context and the given target.
+        /// </summary>
+        internal void RedirectDialogLocation(string location, string targetUrl)
+        {
+            this.TransactionInfo.Target = targetUrl;
+            this.RedirectTo(location, this.TransactionInfo);
         }
 
         protected void SetErrorStatus(Exception ex)

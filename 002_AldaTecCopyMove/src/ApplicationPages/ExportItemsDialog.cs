@@ -125,7 +125,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             transaction.IncludeFolders = true;
             transaction.Items = this.Parameters.ItemIds;
 
-            TransactionStore.Save(transaction, CopyMoveOperation.Export, true);
+            CopyMoveOperationManager.SetTransaction(transaction, CopyMoveOperation.Export, true);
 
             this.ShowProgressPage(transaction.Id, CopyMoveOperation.Export);
         }

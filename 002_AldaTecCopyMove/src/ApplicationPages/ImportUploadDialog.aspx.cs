@@ -25,6 +25,28 @@ namespace AldaTec.CopyMove.ApplicationPages
         private readonly ILog log = LogManager.GetLogger();
 
         /// <summary>
+        /// The upload's name in the temporary files location: the transaction id, which the
+        /// chunked upload writes its pieces under.
+        /// </summary>
+        private string Target
+        {
+            get { return this.TransactionInfo.Id; }
+        }
+
+        /// <summary>
+        /// The folder the package is imported into: the folder the dialog was opened on.
+        /// </summary>
+        private string TargetUrl
+        {
+            get { return this.GetSourceFolderUrl(); }
+        }
+
+        private Guid TargetListId
+        {
+            get { return this.TransactionInfo.ListId; }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the ImportUploadDialog class.
         /// </summary>
         ///
@@ -92,6 +114,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             EventArgs e)
         {
             this.log.Debug("ImportUploadDialog.NextButtonClick");
+            this.GenerateStorageRequest();
             // A file in Request.Files means the whole ZIP came in this post; otherwise the chunk
             // files already written to temporary storage under the same GUID are joined.
             if (this.ZipFileUpload != null && this.ZipFileUpload.HasFile)

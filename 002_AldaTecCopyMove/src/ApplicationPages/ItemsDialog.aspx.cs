@@ -33,6 +33,36 @@ namespace AldaTec.CopyMove.ApplicationPages
         private readonly ILog log = LogManager.GetLogger();
 
         /// <summary>
+        /// The selection handed in by the caller: one item by URL, the ids of several items, the
+        /// list and view, and the URL of the page the items were chosen on.
+        /// </summary>
+        internal string SourceItemId
+        {
+            get { return this.TransactionInfo.ItemUrl; }
+        }
+
+        internal string[] ItemIds
+        {
+            get { return this.TransactionInfo.ItemIds; }
+            set { this.TransactionInfo.ItemIds = value; }
+        }
+
+        internal Guid SourceListId
+        {
+            get { return this.TransactionInfo.ListId; }
+        }
+
+        internal Guid SourceViewId
+        {
+            get { return this.TransactionInfo.ViewId; }
+        }
+
+        internal string SourceUrl
+        {
+            get { return this.TransactionInfo.Source; }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the ItemsDialog class.
         /// </summary>
         ///

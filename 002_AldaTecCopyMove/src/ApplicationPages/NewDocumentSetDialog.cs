@@ -91,7 +91,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// <returns>An instance of <see cref="SPListItem"/>.</returns>
         protected override SPListItem CreateFolder(BRIRERELContext context, string folderName, SPContentType contentType, Hashtable formValues)
         {
-            this.log.Info("Creating Document Set '{0}' in '{1}'", folderName, this.Parameters.RootFolder);
+            this.log.Info("Creating Document Set '{0}' in '{1}'", folderName, this.Parameters.Target);
             var docSet = DocumentSet.Create(context.Folder, folderName, contentType.Id, formValues, true);
             Thread.Sleep(500);
 

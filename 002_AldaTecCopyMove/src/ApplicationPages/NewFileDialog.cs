@@ -64,7 +64,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             BRIRERELContext brirerelContext = null;
             try
             {
-                CopyMoveTransaction transaction = Transaction.Instance.GetTransaction(this.RequestInformation.TransactionId);
+                CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(this.RequestInformation.Id);
                 brirerelContext = this.CreateBRIRERELContext(transaction);
 
                 BRIRERELUrl brirerelUrl = new BRIRERELUrl(transaction.SourceUrl);
@@ -464,7 +464,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             try
             {
-                CopyMoveItemTransaction transaction = (CopyMoveItemTransaction)Transaction.Instance.GetTransaction(this.RequestInformation.TransactionId);
+                CopyMoveItemTransaction transaction = (CopyMoveItemTransaction)CopyMoveOperationManager.GetTransaction(this.RequestInformation.Id);
                 brirerelContext = this.CreateBRIRERELContext(transaction);
 
                 BRIRERELUrl brirerelSourceUrl = new BRIRERELUrl(transaction.SourceUrl);
@@ -490,9 +490,9 @@ namespace AldaTec.CopyMove.ApplicationPages
 
                 // The updated transaction is stored before the redirect, so the progress dialog
                 // reads the new name, values and mapping.
-                Transaction.Instance.SetTransaction(transaction, RequestInformation.Operation, true);
+                CopyMoveOperationManager.SetTransaction(transaction, RequestInformation.Operation, true);
 
-                this.RedirectToExecutionDialog(brirerelContext, "~site/~layouts/brirerel/ProgressDialog.aspx", RequestInformation);
+                this.RedirectTo(brirerelContext, "~site/~layouts/brirerel/ProgressDialog.aspx", RequestInformation);
             }
             finally
             {

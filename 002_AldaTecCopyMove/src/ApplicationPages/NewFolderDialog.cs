@@ -284,14 +284,14 @@ namespace AldaTec.CopyMove.ApplicationPages
             {
                 if (this.context == null)
                 {
-                    if (string.IsNullOrEmpty(this.Parameters.RootFolder))
+                    if (string.IsNullOrEmpty(this.Parameters.Target))
                     {
-                        throw new CopyMoveException("Missing URL parameter RootFolder");
+                        throw new CopyMoveException("Missing URL parameter Target");
                     }
 
                     SPSite site = SPContext.Current.Site;
                     SPWeb web = SPContext.Current.Web;
-                    string serverRelativePath = this.Parameters.RootFolder;
+                    string serverRelativePath = this.Parameters.Target;
                     if (serverRelativePath.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                     {
                         Url url = new Url(serverRelativePath);
@@ -579,11 +579,10 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// <param name="url">The URL.</param>
         private void RedirectToCallerUrl(string url)
         {
-            var source = this.Parameters.CallerSource;
-            this.Parameters.CallerSource = null;
-            this.Parameters.RootFolder = null;
-            this.Parameters.CallerUrl = url;
-            this.RedirectToPage(source, this.Parameters);
+            var source = this.Parameters.ReturnUrl;
+            this.Parameters.ReturnUrl = null;
+            this.Parameters.Target = url;
+            this.RedirectTo(source, this.Parameters);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 if (this.myPageContext == null)
                 {
                     AldaTec.Platform.BRIRERELUrl spUrl = new AldaTec.Platform.BRIRERELUrl(
-                        Status.Request(this.State.TransactionId).TargetUrl);
+                        CopyMoveOperationManager.GetTransaction(this.State.Id).TargetUrl);
                     SPSite spSite = SPContext.Current.Site;
                     SPWeb spWeb = SPContext.Current.Web;
                     SPFolder spFolder = spWeb.GetFolder(spUrl.CanonicalPath);
@@ -285,19 +285,19 @@ namespace AldaTec.CopyMove.ApplicationPages
                     // time back into the control, which is the value that gets serialized.
                     this.SaveDateTimeValues();
 
-                    CopyMoveItemTransaction state = (CopyMoveItemTransaction)Status.Request(this.State.TransactionId);
+                    CopyMoveItemTransaction state = (CopyMoveItemTransaction)CopyMoveOperationManager.GetTransaction(this.State.Id);
 
                     state.DefaultFieldValues = this.GetRequiredFieldValues();
                     // Writes the updated transaction back under the same id so the continuing
                     // operation sees the default field values.
-                    Status.Request(state, this.State.TransactionId, true);
+                    CopyMoveOperationManager.SetTransaction(state, this.State.Operation, true);
 
-                    string callback = this.State.Callback;
+                    string callback = this.State.ReturnUrl;
                     // The callback and required fields are cleared on the state that is posted
                     // back, so the next step receives no pending required fields.
-                    this.State.Callback = null;
+                    this.State.ReturnUrl = null;
                     this.State.RequiredFields = null;
-                    this.PostBack(callback, this.State);
+                    this.RedirectTo(callback, this.State);
                 }
             }
             catch (Exception exception)
@@ -368,7 +368,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// </summary>
         private void SaveDateTimeValues()
         {
-            CopyMoveTransaction state = Status.Request(this.State.TransactionId);
+            CopyMoveTransaction state = CopyMoveOperationManager.GetTransaction(this.State.Id);
             SPList targetList = SPContext.Current.Web.GetList(new AldaTec.Platform.BRIRERELUrl(state.TargetUrl).Path);
             foreach (DataRow dataRow in ((DataTable)this.FormRepeater.DataSource).Rows)
             {

@@ -67,7 +67,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 			try
 			{
 				CopyMoveResult result;
-				if (CopyMoveOperationManager.TryGetResult(Input.Operation, out result))
+				if (CopyMoveOperationManager.TryGetResult(Input.Id, out result))
 				{
                     RenderResults(result);
 				}
@@ -89,12 +89,12 @@ namespace AldaTec.CopyMove.ApplicationPages
 		{
 			try
 			{
-				CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(Input.Operation);
+				CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(Input.Id);
 
 				// Read the form field "FileExistsAction" and configure the behaviour of existing files.
 				RenderBehaviour(transaction);
 
-				CopyMoveOperationManager.SetHaltOnWarning(transaction, Input.Operation, true);
+				CopyMoveOperationManager.SetTransaction(transaction, Input.Operation, true);
 
 				RedirectTo("~site/~layouts/brirerel/ProgressDialog.aspx", Input);
 			}
@@ -123,7 +123,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             {
                 if (!this.ClientScript.IsClientScriptBlockRegistered(GetType(), "TargetButtonClick"))
                 {
-                    var transaction = CopyMoveOperationManager.GetTransaction(Input.Operation);
+                    var transaction = CopyMoveOperationManager.GetTransaction(Input.Id);
                     var key = "function TargetButtonClick() { window.parent.location.href = '" + transaction.TargetUrl + "'; }";
                     ClientScript.RegisterClientScriptBlock(GetType(), "TargetButtonClick", key, true);
                 }
@@ -269,7 +269,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 		/// </summary>
 		/// <param name="result">The transaction result to be rendered</param>
 		/// <param name="input">The dialog input passed on to the required values dialog</param>
-		private void RenderUnchanged(CopyMoveResult result, DialogInput input)
+		private void RenderUnchanged(CopyMoveResult result, TransactionInfo input)
 		{
 			var messages = new StringList();
 
@@ -278,10 +278,10 @@ namespace AldaTec.CopyMove.ApplicationPages
 				messages.Add(message.Items[0].Value);
 			}
 
-			input.Urls = messages.ToArray();
+			input.RequiredFields = messages.ToArray();
 
 			// Obtain the current page's referrer URL so the dialog can return to the correct context.
-			input.ReferrerUrl = Page.Request.UrlReferrer.GetLeftPart(UriPartial.Path);
+			input.ReturnUrl = Page.Request.UrlReferrer.GetLeftPart(UriPartial.Path);
 
 			using (var target = new BRIRERELContext(new Url(CopyMoveOperationManager.GetTransaction(result.TransactionId).TargetUrl)))
 			{
@@ -453,7 +453,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 		/// <param name="resxKey">The localized text resource key</param>
 		private void RenderAddVersionBehaviour(StringBuilder html, string resxKey)
 		{
-			CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(Input.Operation);
+			CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(Input.Id);
 			if (!transaction.IncludeVersions)
 			{
 				if (Input.Operation == CopyMoveOperation.Copy ||
@@ -611,7 +611,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
 			string missingDocumentName, missingFolderName, missingItemName;
 
-			var transaction = CopyMoveOperationManager.GetTransaction(Input.Operation);
+			var transaction = CopyMoveOperationManager.GetTransaction(Input.Id);
 			using (var targetSite = new SPSite(transaction.TargetUrl))
 			{
 				using (var targetWeb = targetSite.OpenWeb())

@@ -9,7 +9,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
 using AldaTec.Common;
-using AldaTec.CopyMove.BLL;
 using AldaTec.Diagnostics;
 using AldaTec.Platform;
 using AldaTec.Platform.Extensions;
@@ -38,7 +37,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// This cache is filled either by the validator or lazily by SelectedTarget, so the URL is
         /// resolved against SharePoint only once per request.
         /// </summary>
-        private SPWebTargetTransferObject _selectedTarget;
+        private LinkList _selectedTarget;
 
         private readonly ILog _logger = LogManager.GetLogger();
 
@@ -73,7 +72,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // user's text is kept.
             if (!Page.IsPostBack && TargetTextBox != null)
             {
-                TargetTextBox.Text = this.Data.TargetUrl;
+                TargetTextBox.Text = this.Data.Target;
                 if (NewFolderButton != null)
                 {
                     // The new-folder button is enabled only when a target URL is present.
@@ -98,9 +97,9 @@ namespace AldaTec.CopyMove.ApplicationPages
                         var data = this.Data;
                         // The target URL is rebuilt from the resolved web and folder, so the
                         // new-folder page gets a full folder URL.
-                        data.TargetUrl = Url.Combine(context.Web.Url, context.Folder.Url);
-                        data.BackUrl = backUrl;
-                        this.Transfer(context, "~site/~layouts/brirerel/NewFolderDialog.aspx", data);
+                        data.Target = Url.Combine(context.Web.Url, context.Folder.Url);
+                        data.ReturnUrl = backUrl;
+                        this.RedirectTo(context, "~site/~layouts/brirerel/NewFolderDialog.aspx", data);
                     }
                 }
             }
@@ -172,7 +171,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             }
 
             // create a new transaction
-            CopyMoveBLL.Create(transaction, operation, true);
+            CopyMoveOperationManager.SetTransaction(transaction, operation, true);
 
             // The progress page is shown only after Create returns, with the ID of the transaction
             // just created.
@@ -183,7 +182,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// Returns null when the box is empty. If resolving fails, it returns an object whose Url
         /// is null and whose Name holds the error text.
         /// </summary>
-        internal SPWebTargetTransferObject SelectedTarget
+        internal LinkList SelectedTarget
         {
             get
             {
@@ -203,7 +202,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         protected internal virtual CopyMoveItemTransaction CreateItemTransaction()
         {
             // instantiate transaction object
-            var transaction = new CopyMoveItemTransaction(this.Data.IsMultipleTransaction)
+            var transaction = new CopyMoveItemTransaction(this.Data.ContainsItems)
             {
                 TargetUrl = TargetTextBox != null ? TargetTextBox.Text : null,
                 IncludeTimestamps = IncludeSystemPropertiesCheckBox != null ? IncludeSystemPropertiesCheckBox.Checked : false,
@@ -216,17 +215,17 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             // Multiple transactions take the item array as it is; a single transaction wraps its
             // source URL in a one-element array. If neither applies, Items is left unset.
-            if (this.Data.IsMultipleTransaction)
+            if (this.Data.ContainsItems)
             {
                 // the 'Data.Items' property is an array SPListItemTransferObject
                 // for operation on selected items for a palceholder site.
-                transaction.Items = this.Data.Items;
+                transaction.Items = this.Data.ItemIds;
             }
-            else if (!string.IsNullOrEmpty(this.Data.SourceUrl))
+            else if (!string.IsNullOrEmpty(this.Data.ItemUrl))
             {
                 // the 'Data.SourceUrl' property is a full item url
                 // for operation on a selected item in a list.
-                transaction.Items = new string[] { this.Data.SourceUrl };
+                transaction.Items = new string[] { this.Data.ItemUrl };
             }
 
             return transaction;
@@ -277,9 +276,9 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// Resolves a URL to an existing folder in a list. Each failure becomes a result whose Name
         /// holds a localized message and whose Url is null.
         /// </summary>
-        private SPWebTargetTransferObject ValidateUserInput(string input)
+        private LinkList ValidateUserInput(string input)
         {
-            SPWebTargetTransferObject result = null;
+            LinkList result = null;
             string errorMessage = null;
             try
             {
@@ -356,7 +355,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                             }
 
                             // Return the valid folder reference
-                            result = new SPWebTargetTransferObject()
+                            result = new LinkList()
                             {
                                 ObjId = id,
                                 Name = name,
@@ -406,7 +405,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // Return the error message
             if (result == null && errorMessage != null)
             {
-                result = new SPWebTargetTransferObject
+                result = new LinkList
                 {
                     Name = errorMessage
                 };
