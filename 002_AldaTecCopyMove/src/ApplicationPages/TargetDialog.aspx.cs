@@ -118,7 +118,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // below runs.
             if (string.IsNullOrEmpty(args.Value))
             {
-                this.SetErrorStatus(Resources.TN.L("TargetTextBox_ErrorMessage_EmptyTarget"), ValidationIcon.Exclamation);
+                this.SetErrorStatus(Resources.TN.L("TargetTextBox_ErrorMessage_EmptyTarget"));
                 args.IsValid = false;
                 return;
             }
@@ -127,7 +127,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             string message;
             if (!ValidateUserInput(args.Value, out normalizedUrl, out message))
             {
-                this.SetErrorStatus(message, ValidationIcon.Exclamation);
+                this.SetErrorStatus(message);
                 args.IsValid = false;
                 return;
             }
@@ -156,7 +156,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 string message = string.Format(
                     "The specified transaction destination url '{0}' is not allowed - it can only specify a destination within the current site.",
                     transaction.TargetUrl);
-                this.SetErrorStatus(message, ValidationIcon.Exclamation);
+                this.SetErrorStatus(message);
                 return;
             }
 
@@ -166,7 +166,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 string message = string.Format(
                     "The specified transaction source url '{0}' is not allowed - it can only specify a source within the current site.",
                     transaction.SourceUrl);
-                this.SetErrorStatus(message, ValidationIcon.Exclamation);
+                this.SetErrorStatus(message);
                 return;
             }
 

@@ -131,7 +131,7 @@ namespace AldaTec.CopyMove.ApplicationPages {
         }
 
         private BRIRERELContext CreateTargetContext() {
-            CopyMoveTransaction transaction = CopyMoveServices.TransactionProvider.Read(this.TransactionId);
+            CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(this.TransactionInfo.Id);
 
             this.Log.Debug("Creating target context for the destination folder '" + transaction.TargetUrl + "'");
 

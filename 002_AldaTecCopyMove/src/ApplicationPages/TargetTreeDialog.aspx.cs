@@ -34,7 +34,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 			// Track relationships for reporting purposes if requested.
 			if (Settings.IsLinksListEnabled)
 			{
-				TrackCopyMoveMappedLinks(Selection);
+				TrackCopyMoveMappedLinks(SelectedTarget);
 			}
 
 			base.StartTransaction(transaction, operation);
@@ -44,12 +44,12 @@ namespace AldaTec.CopyMove.ApplicationPages
 		/// Record the links mapped by the copy move operation. Failures are logged as warnings only.
 		/// </summary>
 		/// <param name="selection">The selection the links are tracked for.</param>
-		void TrackCopyMoveMappedLinks(TargetSelection selection)
+		void TrackCopyMoveMappedLinks(LinkList selection)
 		{
 			try
 			{
-				var linksTracker = new CopyMoveLinksTracker();
-				linksTracker.TrackCopyMoveMappedLinks(selection);
+				var linksTracker = new A.M();
+				linksTracker.SaveTargetLink(selection);
 			}
 			catch (UnauthorizedAccessException ex)
 			{
