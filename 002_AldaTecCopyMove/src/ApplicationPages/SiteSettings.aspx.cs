@@ -89,9 +89,8 @@ namespace AldaTec.CopyMove.ApplicationPages
                 // The first call copies every value from the loaded settings, including the
                 // override box from settings.Inherited.
                 this.SetUIFromSettings(settings);
-                // This passes settings.Inherited, a flag, to a method that takes a
-                // CopyMoveSettings; its result depends on how the library converts that value.
-                this.SetUIFromSettings(settings.Inherited);
+                // The override fields are editable only when the override box is ticked.
+                this.SetEnabled(settings.Inherited);
             }
         }
 
