@@ -34,6 +34,45 @@ namespace AldaTec.CopyMove
             new CopyMoveSite().ProcessWebApplication(webApp);
         }
 
+        /// <summary>
+        /// Ensures the data store site of every web application; a failure in one web application
+        /// is logged and the others are still processed.
+        /// </summary>
+        internal static void EnsureAll()
+        {
+            var copyMoveSite = new CopyMoveSite();
+            foreach (SPWebApplication webApp in SPWebService.ContentService.WebApplications)
+            {
+                try
+                {
+                    copyMoveSite.ProcessWebApplication(webApp);
+                }
+                catch (Exception ex)
+                {
+                    copyMoveSite.Log.Error("Failed to ensure the CopyMove data store of the Web Application '" + webApp.Name + "'", ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The data store of the web application, or null when none is configured for it.
+        /// </summary>
+        internal static CopyMoveSite TryOpen(SPWebApplication webApp)
+        {
+            var webAppConfiguration = CopyMoveWebApplicationConfiguration.Load(webApp);
+            if (webAppConfiguration == null || String.IsNullOrEmpty(webAppConfiguration.LinksListUrl))
+            {
+                return null;
+            }
+
+            return new CopyMoveSite { UserLinks = new UserLinkList(webAppConfiguration.LinksListUrl) };
+        }
+
+        /// <summary>
+        /// The user links list of the data store.
+        /// </summary>
+        internal UserLinkList UserLinks { get; private set; }
+
         #endregion
 
         #region Private methods
@@ -313,7 +352,68 @@ namespace AldaTec.CopyMove
         }
 
         #endregion
+
+        /// <summary>
+        /// The user links list of a data store site: the list at the configured URL, or every
+        /// links list of the site when the URL names the site only.
+        /// </summary>
+        internal class UserLinkList
+        {
+            private const string CopyMoveLinkContentTypePrefix = "0x010500AF0963FA69A646AA916D3E41284FC9A";
+
+            private readonly ILog log = LogManager.GetLogger();
+
+            internal UserLinkList(string listUrl)
+            {
+                this.ListUrl = listUrl;
+            }
+
+            internal string ListUrl { get; private set; }
+
+            /// <summary>
+            /// Deletes the links last changed more than <paramref name="days"/> days ago whose
+            /// content type id starts with <paramref name="contentTypeIdPrefix"/> ("" for all).
+            /// </summary>
+            internal int DeleteAll(int days, string contentTypeIdPrefix)
+            {
+                return this.Delete(days, id => id.StartsWith(contentTypeIdPrefix, StringComparison.OrdinalIgnoreCase));
+            }
+
+            /// <summary>
+            /// Deletes the plain links (the bookmarklet's, of no CopyMove link content type) last
+            /// changed more than <paramref name="days"/> days ago.
+            /// </summary>
+            internal int DeleteAll(int days)
+            {
+                return this.Delete(days, id => !id.StartsWith(CopyMoveLinkContentTypePrefix, StringComparison.OrdinalIgnoreCase));
+            }
+
+            private int Delete(int days, Func<string, bool> matches)
+            {
+                int deleted = 0;
+                using (var context = new AldaTec.Platform.BRIRERELContext(new Url(this.ListUrl)))
+                {
+                    var lists = context.List != null
+                        ? new[] { context.List }
+                        : context.Web.Lists.Cast<SPList>().Where(list => list.BaseTemplate == SPListTemplateType.Links).ToArray();
+                    DateTime limit = DateTime.Now.AddDays(-days);
+                    foreach (SPList list in lists)
+                    {
+                        var expired = list.Items.Cast<SPListItem>()
+                            .Where(item => matches(item.ContentTypeId.ToString()) && Convert.ToDateTime(item["Modified"]) < limit)
+                            .Select(item => item.ID)
+                            .ToList();
+                        foreach (int id in expired)
+                        {
+                            list.GetItemById(id).Delete();
+                            deleted++;
+                        }
+                    }
+                }
+
+                this.log.Info(string.Format("Deleted {0} links older than {1} days from '{2}'", deleted, days, this.ListUrl));
+                return deleted;
+            }
+        }
     }
-
-
 }

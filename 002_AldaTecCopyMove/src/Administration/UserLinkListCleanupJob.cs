@@ -9,7 +9,7 @@ namespace AldaTec.CopyMove.Administration {
     /// Creates and executes a timer job for cleaning up the user links list.
     /// </summary>
     public class UserLinkListCleanupJob : BRIRERELTimerJob {
-        private const string JobName = "BRIRERELCopyMoveLinksListCleanup";
+        private const string JobName = "BRIRERELCopyMoveUserLinkListCleanup";
         private const string JobTitle = "CopyMove for SharePoint - User links cleanup";
 
         private readonly ILog log = LogManager.GetLogger();
@@ -112,8 +112,9 @@ namespace AldaTec.CopyMove.Administration {
                 CopyMoveWebApplicationConfiguration config = CopyMoveWebApplicationConfiguration.Load(webApplication);
                 // A web application with no configuration, or no links list URL, is skipped.
                 if (!string.IsNullOrEmpty(config?.LinksListUrl)) {
-                    UserLinkListQueryProvider listQuery = new UserLinkListQueryProvider(new Common.Url(config.LinksListUrl));
-                    listQuery.CleanupExpiredLinks(retentionDays);
+                    using (var context = new AldaTec.Platform.BRIRERELContext(new Common.Url(config.LinksListUrl))) {
+                        new A.M(context.Site).ApplyDestinationLinksRetentionPolicy(context, retentionDays);
+                    }
                 }
             }
             catch (Exception ex) {
