@@ -126,7 +126,7 @@ namespace AldaTec.CopyMove.Administration
 
         private void UpdateConfigVars()
         {
-            bool updated = OWSTimerConfig.UpdateConfigFile("AldaTec.CopyMove.Workflow, Version=6.0.0.0, Culture=neutral, PublicKeyToken=9e95445247029289", "AldaTec.CopyMove.Workflow",
+            bool updated = OWSTimerConfig.UpdateConfigFile("AldaTec.CopyMove.Workflow, Version=4.0.0.0, Culture=neutral, PublicKeyToken=9e95445247029289", "AldaTec.CopyMove.Workflow",
                                                                "*");
 
             if (updated)
