@@ -47,6 +47,8 @@ namespace AldaTec.CopyMove.WebControls
 			{
 				controlOperations |= CopyMoveOperation.Import;
 			}
+			// A list that overrides the enabled actions narrows them to its own choice.
+			controlOperations = ActionItem.RestrictToList(SPContext.Current != null ? SPContext.Current.List : null, controlOperations);
 			// Copy and Move start allowed for everyone; Export needs OpenItems and Import needs
 			// AddListItems.
 			CopyMoveOperation copyMoveOperation = CopyMoveOperation.Copy | CopyMoveOperation.Move;
