@@ -1,0 +1,96 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using Microsoft.SharePoint;
+
+namespace AldaTec.CopyMove.WebControls
+{
+    /// <summary>
+    /// The rows of the CopyMove permissions and their storage on the role definition.
+    /// </summary>
+    public partial class PermissionLevel
+    {
+        private const string CheckBoxNamePrefix = "BRIRERELCopyMovePermission_";
+
+        /// <summary>
+        /// On the post of the permission level page, the CopyMove permissions ticked in the form
+        /// are stored on the role definition (named by "role" when it is edited, by the posted
+        /// name when it is added); the others are removed from it.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (!this.Page.IsPostBack)
+            {
+                return;
+            }
+
+            var web = SPContext.Current.Web;
+            var role = this.Page.Request.QueryString["role"];
+            if (string.IsNullOrEmpty(role))
+            {
+                role = this.Page.Request.Form["txtRoleName"];
+            }
+
+            if (string.IsNullOrEmpty(role) || !CopyMoveSettings.Load(SPContext.Current.Site).UsePermissionLevels)
+            {
+                return;
+            }
+
+            SPRoleDefinition roleDefinition;
+            try
+            {
+                roleDefinition = web.RoleDefinitions[role];
+            }
+            catch (SPException)
+            {
+                return;
+            }
+
+            SPBasePermissions permissions = roleDefinition.BasePermissions & ~CopyMovePermissions.All;
+            permissions |= this.PostedPermission("Copy", CopyMovePermissions.Copy);
+            permissions |= this.PostedPermission("Move", CopyMovePermissions.Move);
+            permissions |= this.PostedPermission("Export", CopyMovePermissions.Export);
+            permissions |= this.PostedPermission("Import", CopyMovePermissions.Import);
+            if (permissions != roleDefinition.BasePermissions)
+            {
+                roleDefinition.BasePermissions = permissions;
+                roleDefinition.Update();
+            }
+        }
+
+        private SPBasePermissions PostedPermission(string name, SPBasePermissions permission)
+        {
+            return string.IsNullOrEmpty(this.Page.Request.Form[CheckBoxNamePrefix + name]) ? SPBasePermissions.EmptyMask : permission;
+        }
+
+        /// <summary>
+        /// One row: a check box for the permission, ticked when the role holds it and read-only
+        /// when the role cannot be edited here, and its label.
+        /// </summary>
+        private void RenderPermissionLevel(HtmlTextWriter writer, string name, string resourceKey, SPBasePermissions permission)
+        {
+            var label = Core.ResourceManager.LookupFormattedMessage(resourceKey, _cultureInfo);
+            writer.Write(@"<tr><td valign=""top"" class=""ms-authoringcontrols""><input type=""checkbox"" id=""");
+            writer.Write(CheckBoxNamePrefix + name);
+            writer.Write(@""" name=""");
+            writer.Write(CheckBoxNamePrefix + name);
+            writer.Write(@""" value=""on""");
+            if ((_selectedPermissions & permission) == permission)
+            {
+                writer.Write(@" checked=""checked""");
+            }
+
+            if (_topLevel)
+            {
+                writer.Write(@" disabled=""disabled""");
+            }
+
+            writer.Write(@" /></td><td valign=""top"" class=""ms-authoringcontrols""><label for=""");
+            writer.Write(CheckBoxNamePrefix + name);
+            writer.Write(@""">");
+            writer.Write(HttpUtility.HtmlEncode(!string.IsNullOrEmpty(label) ? label : resourceKey));
+            writer.Write("</label></td></tr>");
+        }
+    }
+}
