@@ -162,7 +162,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             // Name and Size columns are shown only for document libraries; other lists show Type
             // and Title only.
-            if (dataSource.List.BaseType == SPBaseType.DocumentLibrary)
+            if (dataSource.DataList.BaseType == SPBaseType.DocumentLibrary)
             {
                 var nameTemplatedField = new TemplateField();
 
@@ -181,7 +181,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             this.ItemGrid.Columns.Add(titleTemplatedField);
 
-            if (dataSource.List.BaseType == SPBaseType.DocumentLibrary)
+            if (dataSource.DataList.BaseType == SPBaseType.DocumentLibrary)
             {
                 var sizeTemplatedField = new TemplateField();
 
