@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using Microsoft.SharePoint.Administration;
@@ -20,6 +21,9 @@ using Microsoft.SharePoint.Administration;
 // to COM components.  If you need to access a type in this assembly from 
 // COM, set the ComVisible attribute to true on that type.
 [assembly: ComVisible(false)]
+
+// The tests reach the processor's internal run, behind the licence check.
+[assembly: InternalsVisibleTo("AldaTec.Tests")]
 
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 [assembly: Guid("09597fcd-fced-4038-bef8-e5e0a57ca8d1")]

@@ -7,21 +7,21 @@ namespace AldaTec.CopyMove
     /// <summary>
     /// Provides static getters for version and product-specific constants.
     /// </summary>
-    public static class ProductInfo
+    public static class CopyMoveInfo
     {
         private static readonly Version version;
         private static readonly Version fileVersion;
         private static readonly DateTime releaseDate;
 
-        static ProductInfo()
+        static CopyMoveInfo()
         {
-            Assembly asm = typeof(ProductInfo).Assembly;
-            ProductInfo.version = asm.GetName().Version;
+            Assembly asm = typeof(CopyMoveInfo).Assembly;
+            CopyMoveInfo.version = asm.GetName().Version;
 
             string fileVersionString = FileVersionInfo.GetVersionInfo(asm.Location).FileVersion;
-            ProductInfo.fileVersion = new Version(fileVersionString);
+            CopyMoveInfo.fileVersion = new Version(fileVersionString);
 
-            ProductInfo.releaseDate = new DateTime(2016, 4, 18);
+            CopyMoveInfo.releaseDate = new DateTime(2016, 4, 18);
         }
 
         /// <summary>
@@ -47,13 +47,24 @@ namespace AldaTec.CopyMove
         }
 
         /// <summary>
+        /// Gets the name of the product with its major version, for example "CopyMove4".
+        /// </summary>
+        public static string NameVersion
+        {
+            get
+            {
+                return CopyMoveInfo.Name + CopyMoveInfo.version.Major;
+            }
+        }
+
+        /// <summary>
         /// Gets the version of the product.
         /// </summary>
         public static Version Version
         {
             get
             {
-                return ProductInfo.version;
+                return CopyMoveInfo.version;
             }
         }
 
@@ -61,7 +72,7 @@ namespace AldaTec.CopyMove
         {
             get
             {
-                return ProductInfo.fileVersion;
+                return CopyMoveInfo.fileVersion;
             }
         }
 
@@ -72,7 +83,7 @@ namespace AldaTec.CopyMove
         {
             get
             {
-                return ProductInfo.releaseDate;
+                return CopyMoveInfo.releaseDate;
             }
         }
     }

@@ -1,12 +1,14 @@
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
-namespace AldaTec.CopyMove.SoapServer
+namespace AldaTec.CopyMove
 {
     /// <summary>
     /// Container to hold the result of a Copy or Move operation.
     /// </summary>
     [XmlType("CopyMoveResult")]
-    public class CopyMoveResult
+    [DataContract(Namespace = "http://www.aldatec.com/copymove")]
+    public class CopyMoveResult : CopyMoveElement
     {
         /// <summary>
         /// Values for ErrorCode: 0 means success, 1 means finished with warnings, 2 means error.
@@ -16,9 +18,10 @@ namespace AldaTec.CopyMove.SoapServer
         public const int Error = 2;
 
         private string transactionId;
-        private int errorCode;
+        private CopyMoveErrorCode errorCode;
         private int executionTime;
         private int folderCount;
+        private int fileCount;
         private int itemCount;
         private int itemVersionCount;
         private long byteCount;
@@ -26,17 +29,27 @@ namespace AldaTec.CopyMove.SoapServer
         /// When Errors or Warnings is null, XmlSerializer leaves out the matching Errors or
         /// Warnings element.
         /// </summary>
-        private string[] errors;
-        private string[] warnings;
+        private CopyMoveMessage[] errors;
+        private CopyMoveMessage[] warnings;
+        private string message;
+        private int progressPct;
+        private string redirectUrl;
+        private CopyMoveItem[] items;
 
         public CopyMoveResult()
         {
+        }
+
+        public CopyMoveResult(string transactionId)
+        {
+            this.transactionId = transactionId;
         }
 
         /// <summary>
         /// Written as an attribute on the CopyMoveResult element, while the other values are child
         /// elements.
         /// </summary>
+        [DataMember]
         [XmlAttribute("TransactionId")]
         public string TransactionId
         {
@@ -44,13 +57,15 @@ namespace AldaTec.CopyMove.SoapServer
             set { transactionId = value; }
         }
 
+        [DataMember]
         [XmlElement("ErrorCode")]
-        public int ErrorCode
+        public CopyMoveErrorCode ErrorCode
         {
             get { return errorCode; }
             set { errorCode = value; }
         }
 
+        [DataMember]
         [XmlElement("ExecutionTime")]
         public int ExecutionTime
         {
@@ -58,6 +73,7 @@ namespace AldaTec.CopyMove.SoapServer
             set { executionTime = value; }
         }
 
+        [DataMember]
         [XmlElement("FolderCount")]
         public int FolderCount
         {
@@ -65,6 +81,15 @@ namespace AldaTec.CopyMove.SoapServer
             set { folderCount = value; }
         }
 
+        [DataMember]
+        [XmlElement("FileCount")]
+        public int FileCount
+        {
+            get { return fileCount; }
+            set { fileCount = value; }
+        }
+
+        [DataMember]
         [XmlElement("ItemCount")]
         public int ItemCount
         {
@@ -72,6 +97,7 @@ namespace AldaTec.CopyMove.SoapServer
             set { itemCount = value; }
         }
 
+        [DataMember]
         [XmlElement("ItemVersionCount")]
         public int ItemVersionCount
         {
@@ -79,6 +105,7 @@ namespace AldaTec.CopyMove.SoapServer
             set { itemVersionCount = value; }
         }
 
+        [DataMember]
         [XmlElement("ByteCount")]
         public long ByteCount
         {
@@ -86,20 +113,55 @@ namespace AldaTec.CopyMove.SoapServer
             set { byteCount = value; }
         }
 
+        [DataMember]
         [XmlArray("Errors")]
         [XmlArrayItem("Error")]
-        public string[] Errors
+        public CopyMoveMessage[] Errors
         {
             get { return errors; }
             set { errors = value; }
         }
 
+        [DataMember]
         [XmlArray("Warnings")]
         [XmlArrayItem("Warning")]
-        public string[] Warnings
+        public CopyMoveMessage[] Warnings
         {
             get { return warnings; }
             set { warnings = value; }
+        }
+
+        [DataMember]
+        [XmlElement("Message")]
+        public string Message
+        {
+            get { return message; }
+            set { message = value; }
+        }
+
+        [DataMember]
+        [XmlElement("ProgressPct")]
+        public int ProgressPct
+        {
+            get { return progressPct; }
+            set { progressPct = value; }
+        }
+
+        [DataMember]
+        [XmlElement("RedirectUrl")]
+        public string RedirectUrl
+        {
+            get { return redirectUrl; }
+            set { redirectUrl = value; }
+        }
+
+        [DataMember]
+        [XmlArray("Items")]
+        [XmlArrayItem("Item")]
+        public CopyMoveItem[] Items
+        {
+            get { return items; }
+            set { items = value; }
         }
     }
 

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace AldaTec.CopyMove.SoapServer 
+namespace AldaTec.CopyMove
 {
 	[XmlType(TypeName="CopyMoveStatus")]
 	public class CopyMoveStatus
@@ -9,11 +9,16 @@ namespace AldaTec.CopyMove.SoapServer
 		private int _progressTime = 0;
 		private int _progressFolderCount = 0;
 		private int _progressItemCount = 0;
-		private int _progressByteCount = 0;
+		private int _progressFileCount = 0;
+		private long _progressByteCount = 0;
 
 		private int _totalFolderCount = 0;
 		private int _totalItemCount = 0;
-		private int _totalByteCount = 0;
+		private int _totalFileCount = 0;
+		private long _totalByteCount = 0;
+		private CopyMoveState _state = CopyMoveState.Starting;
+		private string _message = null;
+		private bool _running = false;
 
 		public CopyMoveStatus()
 		{
@@ -47,8 +52,15 @@ namespace AldaTec.CopyMove.SoapServer
 			set { _progressItemCount = value; }
 		}
 
+		[XmlElement(ElementName="ProgressFileCount")]
+		public int ProgressFileCount
+		{
+			get { return _progressFileCount; }
+			set { _progressFileCount = value; }
+		}
+
 		[XmlElement(ElementName="ProgressByteCount")]
-		public int ProgressByteCount
+		public long ProgressByteCount
 		{
 			get { return _progressByteCount; }
 			set { _progressByteCount = value; }
@@ -68,11 +80,59 @@ namespace AldaTec.CopyMove.SoapServer
 			set { _totalItemCount = value; }
 		}
 
+		[XmlElement(ElementName="TotalFileCount")]
+		public int TotalFileCount
+		{
+			get { return _totalFileCount; }
+			set { _totalFileCount = value; }
+		}
+
 		[XmlElement(ElementName="TotalByteCount")]
-		public int TotalByteCount
+		public long TotalByteCount
 		{
 			get { return _totalByteCount; }
 			set { _totalByteCount = value; }
+		}
+
+		[XmlElement(ElementName="State")]
+		public CopyMoveState State
+		{
+			get { return _state; }
+			set { _state = value; }
+		}
+
+		[XmlElement(ElementName="Message")]
+		public string Message
+		{
+			get { return _message; }
+			set { _message = value; }
+		}
+
+		[XmlElement(ElementName="Running")]
+		public bool Running
+		{
+			get { return _running; }
+			set { _running = value; }
+		}
+
+		/// <summary>
+		/// Sets the progress counts and percentage in one step.
+		/// </summary>
+		public void SetProgress(int folderCount, int fileCount, int itemCount, long byteCount, int progressPct)
+		{
+			_progressFolderCount = folderCount;
+			_progressFileCount = fileCount;
+			_progressItemCount = itemCount;
+			_progressByteCount = byteCount;
+			_progressPct = progressPct;
+		}
+
+		/// <summary>
+		/// Gets a copy of this status, which later changes to the status do not reach.
+		/// </summary>
+		public CopyMoveStatus Clone()
+		{
+			return (CopyMoveStatus)this.MemberwiseClone();
 		}
 	}
 }

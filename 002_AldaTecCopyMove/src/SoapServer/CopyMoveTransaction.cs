@@ -1,6 +1,7 @@
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
-namespace AldaTec.CopyMove.SoapServer 
+namespace AldaTec.CopyMove
 {
 	[XmlType(TypeName="CopyMoveTransaction")]
 	public class CopyMoveTransaction
@@ -14,6 +15,13 @@ namespace AldaTec.CopyMove.SoapServer
 		private bool _overwriteFiles = false;
 		private bool _haltOnWarning = false;
         private bool _haltOnNonFatalError = false;
+		private bool _includeTimestamps = false;
+		private bool _includeUserInfo = false;
+		private bool _includeFolders = true;
+		private bool _includeAttachments = true;
+		private CopyMoveFileExistsAction _fileExistsAction = CopyMoveFileExistsAction.Default;
+		private string[] _excludeProperties = null;
+		private string _exportFilter = null;
 
 		public CopyMoveTransaction()
 		{
@@ -31,6 +39,27 @@ namespace AldaTec.CopyMove.SoapServer
 			set { _id = value; }
 		}
 
+		/// <summary>
+		/// The source folder (or item) URL; the SOAP contract writes it as SourceFolderUrl.
+		/// </summary>
+		[XmlIgnore]
+		public string SourceUrl
+		{
+			get { return _sourceFolderUrl; }
+			set { _sourceFolderUrl = value; }
+		}
+
+		/// <summary>
+		/// The target folder URL; the SOAP contract writes it as TargetFolderUrl.
+		/// </summary>
+		[XmlIgnore]
+		public string TargetUrl
+		{
+			get { return _targetFolderUrl; }
+			set { _targetFolderUrl = value; }
+		}
+
+		[IgnoreDataMember]
 		[XmlElement(ElementName="SourceFolderUrl")]
 		public string SourceFolderUrl
 		{
@@ -38,6 +67,7 @@ namespace AldaTec.CopyMove.SoapServer
 			set { _sourceFolderUrl = value; }
 		}
 
+		[IgnoreDataMember]
 		[XmlElement(ElementName="TargetFolderUrl")]
 		public string TargetFolderUrl
 		{
@@ -90,6 +120,59 @@ namespace AldaTec.CopyMove.SoapServer
 		{
 			get { return _haltOnNonFatalError; }
 			set { _haltOnNonFatalError = value; }
+		}
+
+		[XmlElement(ElementName = "IncludeTimestamps")]
+		public bool IncludeTimestamps
+		{
+			get { return _includeTimestamps; }
+			set { _includeTimestamps = value; }
+		}
+
+		[XmlElement(ElementName = "IncludeUserInfo")]
+		public bool IncludeUserInfo
+		{
+			get { return _includeUserInfo; }
+			set { _includeUserInfo = value; }
+		}
+
+		[XmlElement(ElementName = "IncludeFolders")]
+		public bool IncludeFolders
+		{
+			get { return _includeFolders; }
+			set { _includeFolders = value; }
+		}
+
+		[XmlElement(ElementName = "IncludeAttachments")]
+		public bool IncludeAttachments
+		{
+			get { return _includeAttachments; }
+			set { _includeAttachments = value; }
+		}
+
+		[XmlElement(ElementName = "FileExistsAction")]
+		public CopyMoveFileExistsAction FileExistsAction
+		{
+			get { return _fileExistsAction; }
+			set { _fileExistsAction = value; }
+		}
+
+		[XmlArray(ElementName = "ExcludeProperties")]
+		[XmlArrayItem(ElementName = "Property")]
+		public string[] ExcludeProperties
+		{
+			get { return _excludeProperties; }
+			set { _excludeProperties = value; }
+		}
+
+		/// <summary>
+		/// CAML filter (Where/OrderBy) that limits an export to the items of a view.
+		/// </summary>
+		[XmlElement(ElementName = "ExportFilter")]
+		public string ExportFilter
+		{
+			get { return _exportFilter; }
+			set { _exportFilter = value; }
 		}
 	}
 }
