@@ -359,7 +359,7 @@ namespace AldaTec.CopyMove
 					text = Path.Combine(base.P.TemporaryFilesLocation, ((CopyMoveProcessor.OB)S).A);
 					try
 					{
-						YN.N(text, S.SB);
+						CopyMovePackager.ExtractPackage(text, S.SB);
 					}
 					catch (InvalidDataException)
 					{

@@ -254,6 +254,7 @@ namespace AldaTec.CopyMove
 			{
 				var settings = CopyMoveApplication.Settings;
 				var outputFileName = Path.Combine(settings.TemporaryFilesLocation, fileName);
+				File.Delete(outputFileName);
 			}
 			catch (IOException e)
 			{

@@ -18,9 +18,7 @@ using AldaTec.Common;
 using AldaTec.Diagnostics;
 using AldaTec.Licensing;
 using AldaTec.Xml;
-using AldaTec.Common.Threading;
 using AldaTec.Platform;
-using AldaTec.Platform.Common;
 using AldaTec.Platform.SoapServer;
 
 namespace AldaTec.CopyMove.SoapServer 
@@ -350,8 +348,8 @@ namespace AldaTec.CopyMove.SoapServer
         private void VerifyLicense()
         {
             string errorMessage;
-            LicenseVerificationResult licenseResult = ApplicationLicense.VerifyLicense(out errorMessage);
-            if ((licenseResult & LicenseVerificationResult.VALID) == 0)
+            LicenseKeyStatus licenseResult = CopyMoveApplication.GetLicenseKeyStatus(out errorMessage);
+            if ((licenseResult & LicenseKeyStatus.Valid) == 0)
             {
                 throw (new LicenseException(errorMessage));
             }
