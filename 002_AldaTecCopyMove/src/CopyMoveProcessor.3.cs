@@ -34,7 +34,7 @@ namespace AldaTec.CopyMove
         /// This class serves as an implementation class for the Copy, Move, Export
         /// and Import functions.
         /// </summary>
-        private partial class ItemProcessorThread : ProcessorThread
+        private partial class CopyContext : TransactionContext
         {
             /// <summary>
             /// Constructs import settings
@@ -43,7 +43,7 @@ namespace AldaTec.CopyMove
             {
                 //--------------------------------------
                 // Setup import settings
-                ItemTransactionRequest request = (ItemTransactionRequest) Transaction;
+                CopyItemTransaction request = (CopyItemTransaction) Transaction;
 
                 // Version, user and URL options set here are defaults; request flags below can
                 // override them, and ExcludeVersions is applied after this initializer.
@@ -182,7 +182,7 @@ namespace AldaTec.CopyMove
                 // Set initial map
                 String sourceUrl = folder.ServerUrl;
                 String targetUrl = mappings.GetTargetUrl(sourceUrl);
-                String copyOf = Localization.GetString("CopyOf", Culture);
+                String copyOf = Resources.GetString("CopyOf", Culture);
                 //
                 //--------------------------------------------------
 
@@ -240,7 +240,7 @@ namespace AldaTec.CopyMove
                 // Set initial map
                 String sourceUrl = file.ServerUrl;
                 String targetUrl = mappings.GetTargetUrl(sourceUrl);
-                String copyOf = Localization.GetString("CopyOf", Culture);
+                String copyOf = Resources.GetString("CopyOf", Culture);
                 //
                 //--------------------------------------------------
 
@@ -464,12 +464,12 @@ namespace AldaTec.CopyMove
         //
         #endregion
 
-        #region TransactionRequest
+        #region BasicCopyItemTransaction
 
         /// <summary>
         /// This class represents a Copy, Move, Export or Import transaction request
         /// </summary>
-        private class ItemTransactionRequest : TransactionRequest
+        private class CopyItemTransaction : BasicCopyItemTransaction
         {
             private readonly ItemIdentifierCollection _items;
             private readonly DefaultFieldValueCollection _defaultFieldValues;
@@ -477,7 +477,7 @@ namespace AldaTec.CopyMove
             private readonly BRIRERELFieldMappingCollection _fieldMappings;
             private readonly Boolean _enforceRequiredFieldValues;
 
-            internal ItemTransactionRequest(CopyMoveOperation operation, CopyMoveItemTransaction transaction, String transactionId) : base(operation, transaction, transactionId)
+            internal CopyItemTransaction(CopyMoveOperation operation, CopyMoveItemTransaction transaction, String contextUserLogin) : base(operation, transaction, contextUserLogin)
             {
                 //--------------------------------------
                 // Setup items
@@ -612,7 +612,7 @@ namespace AldaTec.CopyMove
 
             internal Boolean HasFieldMappings => _fieldMappings != null && _fieldMappings.Count > 0;
 
-            internal override ProcessorThread CreateThread(CopyMoveSettings settings) => new ItemProcessorThread(settings, this);
+            internal override TransactionContext CreateContext(CopyMoveSettings settings) => new CopyContext(settings, this);
         }
         //
         #endregion
@@ -623,17 +623,17 @@ namespace AldaTec.CopyMove
         /// This class is an abstract class that provides the base functions required 
         /// for each of the CopyMove transaction types
         /// </summary>
-        private abstract partial class ProcessorThread
+        private abstract partial class TransactionContext
         {
             private readonly ILog _log = LogManager.GetLogger();
-            private readonly TransactionRequest _transaction;
+            private readonly BasicCopyItemTransaction _transaction;
             private readonly CopyMoveSettings _settings;
             private readonly CopyMoveStatus _status;
             private readonly List<CopyMoveStatus> _statusHistory;
             private readonly Stopwatch _stopwatch;
-            private readonly MessageCollection _warnings;
-            private readonly MessageCollection _errors;
-            private readonly ResultItemCollection _resultItems;
+            private readonly CopyMoveMessageList _warnings;
+            private readonly CopyMoveMessageList _errors;
+            private readonly CopyMoveItemList _resultItems;
             private readonly Boolean _isEnvironmentAvailable;
             private Boolean _abortRequested;
             private String _redirectUrl;
@@ -643,10 +643,10 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// Callback delegate declarations
             /// </summary>
-            internal event CopyMoveStatusEventHandler StatusUpdate;
+            internal event CopyMoveStatusEventHandler Progress;
             internal event CopyMoveStatusEventHandler StatusChanged;
-            internal event CopyMoveResultEventHandler StatusSuccessful;
-            internal event CopyMoveResultEventHandler StatusFailed;
+            internal event CopyMoveResultEventHandler Completed;
+            internal event CopyMoveResultEventHandler Aborted;
 
             /// <summary>
             /// Gets the item currently being processed
@@ -656,7 +656,7 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// Constructure for the Processor thread
             /// </summary>
-            protected ProcessorThread(CopyMoveSettings settings, TransactionRequest transaction)
+            protected TransactionContext(CopyMoveSettings settings, BasicCopyItemTransaction transaction)
             {
                 _settings = settings;
                 _transaction = transaction;
@@ -667,9 +667,9 @@ namespace AldaTec.CopyMove
                 _status = new CopyMoveStatus();
                 _statusHistory = new List<CopyMoveStatus>();
                 _stopwatch = new Stopwatch();
-                _warnings = new MessageCollection();
-                _errors = new MessageCollection();
-                _resultItems = new ResultItemCollection();
+                _warnings = new CopyMoveMessageList();
+                _errors = new CopyMoveMessageList();
+                _resultItems = new CopyMoveItemList();
                 _isEnvironmentAvailable = new ProcessorEnvironment().IsAvailable;
                 //
                 //--------------------------------------------------
@@ -678,12 +678,12 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// Accessor property for actual warning list
             /// </summary>
-            protected MessageCollection Warnings => _warnings;
+            protected CopyMoveMessageList Warnings => _warnings;
 
             /// <summary>
             /// Accessor property for actual error list
             /// </summary>
-            protected MessageCollection Errors => _errors;
+            protected CopyMoveMessageList Errors => _errors;
 
             /// <summary>
             /// Accessor property for settings for this operation
@@ -693,7 +693,7 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// Accessor property for transaction for this operation
             /// </summary>
-            internal TransactionRequest Transaction => _transaction;
+            internal BasicCopyItemTransaction Transaction => _transaction;
 
             /// <summary>
             /// Accessor property for CultureInfo for this operation
@@ -824,7 +824,7 @@ namespace AldaTec.CopyMove
 
                 //--------------------------------------
                 // Start thread
-                ThreadStart start = Run;
+                ThreadStart start = RunThread;
                 _thread = new Thread(start);
                 _thread.Start();
                 //
@@ -1001,11 +1001,11 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// This function will create target environment properties for Import operations
             /// </summary>
-            protected TransactionContext CreateContext(ItemTransactionRequest request, Boolean isAdministrator)
+            protected CopyMoveSecurityFilters GetSecurityFilters(CopyItemTransaction request, Boolean isAdministrator)
             {
                 //--------------------------------------
                 // Create environment
-                TransactionContext context = CreateContext((TransactionRequest) request, isAdministrator);
+                CopyMoveSecurityFilters context = GetSecurityFilters((BasicCopyItemTransaction) request, isAdministrator);
                 //
                 //--------------------------------------
 
@@ -1045,9 +1045,9 @@ namespace AldaTec.CopyMove
             /// </summary>
             /// <param name="transaction">The transaction</param>
             /// <param name="isAdministrator">Flag to indicate whether or not administration mode is on</param> 
-            protected TransactionContext CreateContext(TransactionRequest transaction, Boolean isAdministrator)
+            protected CopyMoveSecurityFilters GetSecurityFilters(BasicCopyItemTransaction transaction, Boolean isAdministrator)
             {
-                TransactionContext context = new TransactionContext
+                CopyMoveSecurityFilters context = new CopyMoveSecurityFilters
                 {
                     Operation = transaction.Operation,
                     Culture = _culture,
@@ -1133,15 +1133,15 @@ namespace AldaTec.CopyMove
                         break;
 
                     case 1:
-                        message = Localization.GetString("Status_WarningMessage_" + Transaction.Operation, Culture);
+                        message = Resources.GetString("Status_WarningMessage_" + Transaction.Operation, Culture);
                         break;
 
                     case 2:
-                        message = Localization.GetString("Status_ErrorMessage_" + Transaction.Operation, Culture);
+                        message = Resources.GetString("Status_ErrorMessage_" + Transaction.Operation, Culture);
                         break;
 
                     case 10:
-                        message = Localization.GetString("Status_ValidationMessage_" + Transaction.Operation, Culture);
+                        message = Resources.GetString("Status_ValidationMessage_" + Transaction.Operation, Culture);
                         break;
 
                     case 11:
@@ -1150,15 +1150,15 @@ namespace AldaTec.CopyMove
                         break;
 
                     case 18:
-                        message = Localization.GetString("Status_AuditMessage_" + Transaction.Operation, Culture);
+                        message = Resources.GetString("Status_AuditMessage_" + Transaction.Operation, Culture);
                         break;
 
                     case 19:
-                        message = Localization.GetString("Status_DeleteMessage", Culture);
+                        message = Resources.GetString("Status_DeleteMessage", Culture);
                         break;
 
                     case 20:
-                        message = Localization.GetString("Status_CleanupMessage_" + Transaction.Operation, Culture);
+                        message = Resources.GetString("Status_CleanupMessage_" + Transaction.Operation, Culture);
                         break;
 
                     default:
@@ -1174,7 +1174,7 @@ namespace AldaTec.CopyMove
                 //--------------------------------------------------
                 // Command op state if found
                 if (state >= 0)
-                    Status.State = state;
+                    Status.State = (CopyMoveState)state;
                 //
                 //--------------------------------------------------
 
@@ -1207,7 +1207,7 @@ namespace AldaTec.CopyMove
                 //--------------------------------------------------
                 // Setup status
                 Status.ProgressTime = (int) _stopwatch.ElapsedMilliseconds;
-                Status.State = state;
+                Status.State = (CopyMoveState)state;
 
                 Status.SetProgress(progressFolderCount, progressFileCount, progressItemCount, progressByteCount, progressPct);
                 //
@@ -1230,7 +1230,7 @@ namespace AldaTec.CopyMove
                 //--------------------------------------------------
                 // Setup simple status
                 Status.ProgressTime = (int)_stopwatch.ElapsedMilliseconds;
-                Status.State = state;
+                Status.State = (CopyMoveState)state;
                 Status.TotalFolderCount = folderCount;
                 Status.ProgressFolderCount = folderCount;
                 Status.TotalFileCount = fileCount;

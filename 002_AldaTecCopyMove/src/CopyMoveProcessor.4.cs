@@ -11,14 +11,13 @@ namespace AldaTec.CopyMove
     using AldaTec.Platform.Deployment;
     using AldaTec.Platform.Deployment.Model;
     using AldaTec.Text;
-    using SR = AldaTec.CopyMove.ResourceMethods;
 
     public sealed partial class CopyMoveProcessor
     {
         #region Nested Types
 
         /// <summary>Base class for processor objects.</summary>
-        private abstract partial class ProcessorObject
+        private abstract partial class TransactionContext
         {
             #region Private Constants
 
@@ -47,10 +46,6 @@ namespace AldaTec.CopyMove
 
             #region Protected Properties
 
-            protected CopyMoveMessageCollection Warnings { get; set; }
-
-            protected CopyMoveMessageCollection Errors
-                { get { return M; } }
             #endregion
 
             #region Private Methods
@@ -60,7 +55,7 @@ namespace AldaTec.CopyMove
             /// still fail while another transaction's move lock is active. Import checks the target
             /// list; all other operations check the source list.
             /// </summary>
-            private void EnsureProcessorThreadRunning(Processor processor)
+            private void EnsureProcessorThreadRunning(BasicCopyItemTransaction processor)
             {
                 SPSite listSite = null;
                 SPWeb listWeb = null;
@@ -107,7 +102,7 @@ namespace AldaTec.CopyMove
 
                                     if (listLockTicks > DateTime.UtcNow.AddHours(-1).Ticks)
                                     {
-                                        string message = SR.GetString("Error_ConcurrentMove_Template", Processor.ServerCulture, list.Title);
+                                        string message = Resources.GetString("Error_ConcurrentMove_Template", Culture, list.Title);
                                         throw new CopyMoveException(ConcurrentMoveErrorCode, message);
                                     }
                                 }
@@ -139,7 +134,7 @@ namespace AldaTec.CopyMove
                     string logMessage = String.Format("Error enforcing locking on list '{0}'", processor.SourceUrl);
                     S.Error(logMessage, ex);
 
-                    string message = SR.GetString("Error_ConcurrentMove_Template", Processor.ServerCulture, processor.SourceUrl);
+                    string message = Resources.GetString("Error_ConcurrentMove_Template", Culture, processor.SourceUrl);
                     throw new CopyMoveException(ConcurrentMoveErrorCode, message);
                 }
                 catch (SPException ex)
@@ -147,7 +142,7 @@ namespace AldaTec.CopyMove
                     string logMessage = String.Format("Error enforcing locking on list '{0}'", processor.SourceUrl);
                     S.Error(logMessage, ex);
 
-                    string message = SR.GetString("Error_ConcurrentMove_Template", Processor.ServerCulture, processor.SourceUrl);
+                    string message = Resources.GetString("Error_ConcurrentMove_Template", Culture, processor.SourceUrl);
                     throw new CopyMoveException(ConcurrentMoveErrorCode, message);
                 }
                 finally
@@ -171,16 +166,16 @@ namespace AldaTec.CopyMove
 
                 // Puts the context user into a named slot so code running later on this thread can
                 // read it.
-                Thread.SetData(Thread.GetNamedDataSlot(ContextUserSlotName), B.ContextUser);
+                Thread.SetData(Thread.GetNamedDataSlot(ContextUserSlotName), Transaction.ContextUser);
 
-                StatusAggregator aggregator = null;
+                ProcessingPackage aggregator = null;
                 // Stays true only when an exception ends the try block. A run that finishes in the
-                // Failed state because Errors is not empty still raises TransactionCompleted, not
-                // TransactionFailed.
+                // Failed state because Errors is not empty still raises Completed, not
+                // Aborted.
                 bool failed = true;
 
                 Status.Running = true;
-                UpdateStatus(null, CopyMoveState.Starting, 1);
+                UpdateStatus(null, (int)CopyMoveState.Starting, 1);
                 OnThreadStarted();
                 Thread.Sleep(100);
 
@@ -188,7 +183,7 @@ namespace AldaTec.CopyMove
                 {
                     // A null aggregator skips the transaction entirely. The status is then settled
                     // only by the error and warning checks below.
-                    aggregator = W();
+                    aggregator = CreateProcessingPackage();
 
                     if (aggregator != null)
                         ExecuteTransaction(aggregator);
@@ -196,9 +191,9 @@ namespace AldaTec.CopyMove
                     // Operations that already reached Completed keep that state, even when
                     // warnings exist.
                     if (Status.State != CopyMoveState.Completed && Errors.Count > 0)
-                        UpdateStatus(aggregator, CopyMoveState.Failed, 0);
+                        UpdateStatus(aggregator, (int)CopyMoveState.Failed, 0);
                     else if (Status.State != CopyMoveState.Completed && Warnings.Count > 0)
-                        UpdateStatus(aggregator, CopyMoveState.CompletedWithWarnings, 0);
+                        UpdateStatus(aggregator, (int)CopyMoveState.CompletedWithWarnings, 0);
 
                     failed = false;
                 }
@@ -206,14 +201,14 @@ namespace AldaTec.CopyMove
                 {
                     S.Warn("Processor thread terminated by an error");
                     Errors.Add(ex.ErrorCode, ex.Message, ex);
-                    UpdateStatus(aggregator, CopyMoveState.Failed, 0);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Failed, 0);
                 }
                 catch (Exception ex)
                 {
                     S.Warn("Processor thread terminated by an unexpected error");
                     S.Error(ex.Message, ex);
                     Errors.Add(UnexpectedErrorCode, ex.Message, ex);
-                    UpdateStatus(aggregator, CopyMoveState.Failed, 0);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Failed, 0);
                 }
                 finally
                 {
@@ -227,9 +222,9 @@ namespace AldaTec.CopyMove
                 OnThreadStopped();
 
                 if (failed)
-                    OnTransactionFailed();
+                    OnAborted();
                 else
-                    OnTransactionCompleted();
+                    OnCompleted();
 
                 S.Debug("Processor thread completed");
             }
@@ -238,7 +233,7 @@ namespace AldaTec.CopyMove
             /// Runs the before-transaction receiver, the operation, and the after-transaction
             /// receiver, in that order, inside an optional scope that suppresses item events.
             /// </summary>
-            private void ExecuteTransaction(StatusAggregator aggregator)
+            private void ExecuteTransaction(ProcessingPackage aggregator)
             {
                 DisabledItemEventsScope eventsScope = null;
 
@@ -250,7 +245,7 @@ namespace AldaTec.CopyMove
                         eventsScope = new DisabledItemEventsScope();
                     }
 
-                    if (X)
+                    if (HasEventReceiver)
                     {
                         CopyMoveEventReceiver receiver = CreateEventReceiver();
 
@@ -265,13 +260,13 @@ namespace AldaTec.CopyMove
                             if (!String.IsNullOrEmpty(properties.RedirectUrl))
                             {
                                 S.Debug("Processor thread aborted by custom redirect");
-                                C = properties.RedirectUrl;
+                                RedirectUrl = properties.RedirectUrl;
                                 return;
                             }
                         }
                     }
 
-                    switch (Processor.Operation)
+                    switch (Transaction.Operation)
                     {
                         case CopyMoveOperation.Copy:
                         case CopyMoveOperation.Move:
@@ -287,7 +282,7 @@ namespace AldaTec.CopyMove
                             break;
                     }
 
-                    if (X)
+                    if (HasEventReceiver)
                     {
                         // A new receiver instance is created here, so state kept in the instance
                         // used for OnBeforeTransaction is not available.
@@ -303,7 +298,7 @@ namespace AldaTec.CopyMove
                             if (!String.IsNullOrEmpty(properties.RedirectUrl))
                             {
                                 S.Debug("Processor thread aborted by custom redirect");
-                                C = properties.RedirectUrl;
+                                RedirectUrl = properties.RedirectUrl;
                             }
                         }
                     }
@@ -318,7 +313,7 @@ namespace AldaTec.CopyMove
             }
 
             [SuppressMessage("SPCAF.Rules.SupportabilityGroup", "SPC030207:DoNotWriteToFileSystem", Justification = "By design - temporary disk storage is required for ZIP export.")]
-            private void ExecuteExport(StatusAggregator aggregator)
+            private void ExecuteExport(ProcessingPackage aggregator)
             {
                 BRIRERELExport export = null;
 
@@ -326,23 +321,23 @@ namespace AldaTec.CopyMove
                 {
                     // Progress milestones are 21 exporting, 85 compressing, 95 cleanup and 100
                     // done. The progress handlers fill the range in between.
-                    UpdateStatus(aggregator, CopyMoveState.Exporting, 21);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Exporting, 21);
 
                     export = new BRIRERELExport(aggregator.ExportSettings);
-                    export.Progress += OnExportProgress;
-                    export.Completed += OnExportCompleted;
+                    export.Progress += SecondaryExportProgress;
+                    export.Completed += SecondaryExportStatistics;
                     export.Run();
 
-                    UpdateStatus(aggregator, CopyMoveState.Compressing, 85);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Compressing, 85);
 
                     string exportDirectory = export.Settings.FileLocation;
-                    string zipFile = Processor.TargetUrl;
+                    string zipFile = Transaction.TargetUrl;
 
                     // With no target, the archive goes to the temporary files location and is
                     // named after the transaction, for example "<TransactionId>.zip".
                     if (String.IsNullOrEmpty(zipFile))
                     {
-                        zipFile = Path.Combine(TransactionSettings.TemporaryFilesLocation, Processor.TransactionId + ".zip");
+                        zipFile = Path.Combine(Settings.TemporaryFilesLocation, Transaction.TransactionId + ".zip");
                     }
                     else
                     {
@@ -352,7 +347,7 @@ namespace AldaTec.CopyMove
                             // name appended. Example: "D:\exports" becomes
                             // "D:\exports\<TransactionId>.zip".
                             if ((File.GetAttributes(zipFile) & FileAttributes.Directory) == FileAttributes.Directory)
-                                zipFile = Path.Combine(zipFile, Processor.TransactionId + ".zip");
+                                zipFile = Path.Combine(zipFile, Transaction.TransactionId + ".zip");
                         }
                         catch (FileNotFoundException)
                         {
@@ -369,10 +364,10 @@ namespace AldaTec.CopyMove
 
                     // The export directory is removed only after the ZIP has been written. If
                     // compression throws, the files stay on disk.
-                    UpdateStatus(aggregator, CopyMoveState.CleaningUp, 95);
+                    UpdateStatus(aggregator, (int)CopyMoveState.CleaningUp, 95);
                     DeleteTemporaryDirectory(export.Settings.FileLocation);
 
-                    UpdateStatus(aggregator, CopyMoveState.Completed, 100);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Completed, 100);
                 }
                 finally
                 {
@@ -386,25 +381,25 @@ namespace AldaTec.CopyMove
             /// handled SharePoint error the error is recorded, the method returns normally, and
             /// RunThread then sets Failed.
             /// </summary>
-            private void ExecuteImport(StatusAggregator aggregator)
+            private void ExecuteImport(ProcessingPackage aggregator)
             {
                 BRIRERELImport import = null;
 
                 try
                 {
-                    UpdateStatus(aggregator, CopyMoveState.Importing, 21);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Importing, 21);
 
                     import = new BRIRERELImport(aggregator.ImportSettings);
                     import.Warning += OnImportWarning;
-                    import.Progress += OnImportProgress;
-                    import.Completed += OnImportCompleted;
-                    import.AfterImport += OnAfterImport;
+                    import.Progress += SecondaryImportProgress;
+                    import.Completed += SecondaryImportStatistics;
+                    import.AfterImport += TrackSecondaryImportedItem;
                     import.Run();
 
-                    UpdateStatus(aggregator, CopyMoveState.CleaningUp, 95);
+                    UpdateStatus(aggregator, (int)CopyMoveState.CleaningUp, 95);
                     DeleteTemporaryDirectory(import.Settings.FileLocation);
 
-                    UpdateStatus(aggregator, CopyMoveState.Completed, 100);
+                    UpdateStatus(aggregator, (int)CopyMoveState.Completed, 100);
                 }
                 catch (BRIRERELImportException ex)
                 {
@@ -434,15 +429,15 @@ namespace AldaTec.CopyMove
             {
                 CopyMoveEventReceiver receiver = null;
 
-                if (!String.IsNullOrEmpty(TransactionSettings.EventReceiverClass))
+                if (!String.IsNullOrEmpty(Settings.EventReceiverClass))
                 {
                     try
                     {
-                        receiver = (CopyMoveEventReceiver)Activator.CreateInstance(Type.GetType(TransactionSettings.EventReceiverClass));
+                        receiver = (CopyMoveEventReceiver)Activator.CreateInstance(Type.GetType(Settings.EventReceiverClass));
                     }
                     catch (Exception ex)
                     {
-                        S.Error("Could not load customer event receiver type '{0}'", ex, TransactionSettings.EventReceiverClass);
+                        S.Error("Could not load customer event receiver type '{0}'", ex, Settings.EventReceiverClass);
                     }
                 }
 
@@ -453,13 +448,13 @@ namespace AldaTec.CopyMove
             {
                 CopyMoveEventProperties properties = new CopyMoveEventProperties
                 {
-                    TransactionId = Processor.TransactionId,
-                    Operation = Processor.Operation,
-                    SourceUrl = Processor.SourceUrl,
-                    TargetUrl = Processor.TargetUrl
+                    TransactionId = Transaction.TransactionId,
+                    Operation = Transaction.Operation,
+                    SourceUrl = Transaction.SourceUrl,
+                    TargetUrl = Transaction.TargetUrl
                 };
 
-                ItemProcessor itemProcessor = Processor as ItemProcessor;
+                CopyItemTransaction itemProcessor = Transaction as CopyItemTransaction;
 
                 // Items are included only for item processors; for other processors Items stays
                 // unset.
@@ -477,7 +472,7 @@ namespace AldaTec.CopyMove
             {
                 try
                 {
-                    if (directory != null && Directory.Exists(directory) && !N.KeepTemporaryFilesUntilCleanup)
+                    if (directory != null && Directory.Exists(directory) && !Settings.KeepTemporaryFilesUntilCleanup)
                     {
                         S.Debug("Deleting temporary directory '{0}'", directory);
                         Directory.Delete(directory, true);
@@ -624,14 +619,14 @@ namespace AldaTec.CopyMove
                 return "";
             }
 
-            private string GetProcessingMessage(StatusAggregator aggregator)
+            private string GetProcessingMessage(ProcessingPackage aggregator)
             {
-                return GetStatusText(aggregator, "Progress", Processor.Operation.ToString());
+                return GetStatusText(aggregator, "Progress", Transaction.Operation.ToString());
             }
 
-            private string GetSuccessMessage(StatusAggregator aggregator)
+            private string GetSuccessMessage(ProcessingPackage aggregator)
             {
-                return GetStatusText(aggregator, "Success", Processor.Operation.ToString());
+                return GetStatusText(aggregator, "Success", Transaction.Operation.ToString());
             }
 
             /// <summary>
@@ -640,52 +635,52 @@ namespace AldaTec.CopyMove
             /// not listed, such as 1 item with several folders or no items and no folders, return
             /// null.
             /// </summary>
-            private string GetStatusText(StatusAggregator aggregator, string messageType, string operation)
+            private string GetStatusText(ProcessingPackage aggregator, string messageType, string operation)
             {
                 string text = null;
                 string itemText = GetItemText(aggregator);
-                string targetUrl = Processor.TargetUrl;
+                string targetUrl = Transaction.TargetUrl;
                 int itemCount = GetItemCount(aggregator);
                 int folderCount = Status.TotalFolderCount;
 
                 if (itemCount == 1 && folderCount == 0)
                 {
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}Item", messageType, operation),
-                        Processor.ServerCulture, itemText, targetUrl);
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}Item", messageType, operation),
+                        Culture, itemText, targetUrl);
                 }
                 else if (itemCount > 1 && folderCount == 0)
                 {
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}Items", messageType, operation),
-                        Processor.ServerCulture, itemCount, itemText, targetUrl);
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}Items", messageType, operation),
+                        Culture, itemCount, itemText, targetUrl);
                 }
                 else if (itemCount == 1 && folderCount == 1)
                 {
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}ItemAndFolder", messageType, operation),
-                        Processor.ServerCulture, itemText, targetUrl);
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}ItemAndFolder", messageType, operation),
+                        Culture, itemText, targetUrl);
                 }
                 else if (itemCount > 1 && folderCount == 1)
                 {
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}ItemsAndFolder", messageType, operation),
-                        Processor.ServerCulture, itemCount, itemText, targetUrl);
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}ItemsAndFolder", messageType, operation),
+                        Culture, itemCount, itemText, targetUrl);
                 }
                 else if (itemCount > 1 && folderCount > 1)
                 {
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}ItemsAndFolders", messageType, operation),
-                        Processor.ServerCulture, itemCount, itemText, folderCount, targetUrl);
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}ItemsAndFolders", messageType, operation),
+                        Culture, itemCount, itemText, folderCount, targetUrl);
                 }
                 else if (itemCount == 0 && folderCount == 1)
                 {
                     // With no items, the folder word replaces the item text and the single-item or
                     // multi-item templates are reused.
-                    itemText = SR.GetString("Status_Message_Folder");
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}Item", messageType, operation),
-                        Processor.ServerCulture, itemText, targetUrl);
+                    itemText = Resources.GetString("Status_Message_Folder");
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}Item", messageType, operation),
+                        Culture, itemText, targetUrl);
                 }
                 else if (itemCount == 0 && folderCount > 1)
                 {
-                    itemText = SR.GetString("Status_Message_Folders");
-                    text = SR.GetString(String.Format("Status_{0}Message_{1}Items", messageType, operation),
-                        Processor.ServerCulture, folderCount, itemText, targetUrl);
+                    itemText = Resources.GetString("Status_Message_Folders");
+                    text = Resources.GetString(String.Format("Status_{0}Message_{1}Items", messageType, operation),
+                        Culture, folderCount, itemText, targetUrl);
                 }
 
                 return text;
@@ -695,7 +690,7 @@ namespace AldaTec.CopyMove
             /// Returns null when the count is zero. The size is the total byte count formatted as a
             /// file size.
             /// </summary>
-            private string GetItemText(StatusAggregator aggregator)
+            private string GetItemText(ProcessingPackage aggregator)
             {
                 int itemCount = GetItemCount(aggregator);
                 string size = Number.ToFileSizeString(Status.TotalByteCount);
@@ -703,19 +698,19 @@ namespace AldaTec.CopyMove
 
                 if (itemCount == 1)
                 {
-                    text = SR.GetString(String.Format("Status_Message_{0}Item", aggregator.BaseType),
-                        Processor.ServerCulture, size);
+                    text = Resources.GetString(String.Format("Status_Message_{0}Item", aggregator.BaseType),
+                        Culture, size);
                 }
                 else if (itemCount > 1)
                 {
-                    text = SR.GetString(String.Format("Status_Message_{0}Items", aggregator.BaseType),
-                        Processor.ServerCulture, size);
+                    text = Resources.GetString(String.Format("Status_Message_{0}Items", aggregator.BaseType),
+                        Culture, size);
                 }
 
                 return text;
             }
 
-            private int GetItemCount(StatusAggregator aggregator)
+            private int GetItemCount(ProcessingPackage aggregator)
             {
                 int count = 0;
 
@@ -735,26 +730,26 @@ namespace AldaTec.CopyMove
             private void OnThreadStarted()
             {
                 // Handlers receive a clone, so later status changes do not alter what they see.
-                if (ThreadStarted != null)
-                    ThreadStarted(this, new CopyMoveStatusEventArgs(Status.Clone()));
+                if (StatusChanged != null)
+                    StatusChanged(this, new CopyMoveStatusEventArgs(Status.Clone()));
             }
 
             private void OnThreadStopped()
             {
-                if (ThreadStopped != null)
-                    ThreadStopped(this, new CopyMoveStatusEventArgs(Status.Clone()));
+                if (StatusChanged != null)
+                    StatusChanged(this, new CopyMoveStatusEventArgs(Status.Clone()));
             }
 
-            private void OnTransactionCompleted()
+            private void OnCompleted()
             {
-                if (TransactionCompleted != null)
-                    TransactionCompleted(this, new CopyMoveResultEventArgs(RedirectUrl, Status.Clone()));
+                if (Completed != null)
+                    Completed(this, new CopyMoveResultEventArgs(Result, Status.Clone()));
             }
 
-            private void OnTransactionFailed()
+            private void OnAborted()
             {
-                if (TransactionFailed != null)
-                    TransactionFailed(this, new CopyMoveResultEventArgs(RedirectUrl, Status.Clone()));
+                if (Aborted != null)
+                    Aborted(this, new CopyMoveResultEventArgs(Result, Status.Clone()));
             }
 
             private void OnExportWarning(object sender, BRIRERELDeploymentMessageEventArgs e)
@@ -764,22 +759,22 @@ namespace AldaTec.CopyMove
                 // During a Move a web part warning aborts the transaction, so the source is not
                 // deleted with parts lost. Other operations only record it as warning 117, and
                 // warnings about other element types are ignored.
-                if (webPart != null && B.Operation == CopyMoveOperation.Move)
+                if (webPart != null && Transaction.Operation == CopyMoveOperation.Move)
                     throw new CopyMoveAbortException(ExportWebPartErrorCode, e.Message);
 
                 if (webPart != null)
-                    Y.Add(new CopyMoveMessage(WebPartWarningCode, e.Message));
+                    Warnings.Add(new CopyMoveMessage(WebPartWarningCode, e.Message));
             }
 
             private void OnImportWarning(object sender, BRIRERELDeploymentMessageEventArgs e)
             {
                 BRIRERELWebPartElement webPart = e.Element as BRIRERELWebPartElement;
 
-                if (webPart != null && B.Operation == CopyMoveOperation.Move)
+                if (webPart != null && Transaction.Operation == CopyMoveOperation.Move)
                     throw new CopyMoveAbortException(ImportWebPartErrorCode, e.Message);
 
                 if (webPart != null)
-                    Y.Add(new CopyMoveMessage(WebPartWarningCode, e.Message));
+                    Warnings.Add(new CopyMoveMessage(WebPartWarningCode, e.Message));
             }
             #endregion
         }

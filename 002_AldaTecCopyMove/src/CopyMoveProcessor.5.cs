@@ -27,7 +27,7 @@ namespace AldaTec.CopyMove
         /// <summary>
         /// Implementation of the export/import events for copy/move processing
         /// </summary>
-        private abstract partial class EventHandlers
+        private abstract partial class TransactionContext
         {
             /// <summary>
             /// Gets or sets the copy/move settings
@@ -52,7 +52,7 @@ namespace AldaTec.CopyMove
                     // The URL combines the web application root of the configured source URL with
                     // the element's web-relative and item-relative URLs. For a file, the file URL
                     // is used, not the item URL.
-                    BRIRERELUrl webApplicationUrl = new BRIRERELUrl(this.CopyMoveSettings.SourceUrl).WebApplicationUrl;
+                    BRIRERELUrl webApplicationUrl = new BRIRERELUrl(this.Transaction.SourceUrl).WebApplicationUrl;
                     string sourceUrl = Url.Combine(webApplicationUrl.ToString(), sourceFile.ParentWeb.Url, sourceFile.Url);
                     this.UpdateSourceProperties(sourceFile, "BRIRERELCopyMoveSourceUrl", sourceUrl);
                     return;
@@ -63,7 +63,7 @@ namespace AldaTec.CopyMove
                 BRIRERELListItemElement sourceListItem = e.SourceElement as BRIRERELListItemElement;
                 if (sourceListItem != null)
                 {
-                    BRIRERELUrl webApplicationUrl = new BRIRERELUrl(this.CopyMoveSettings.SourceUrl).WebApplicationUrl;
+                    BRIRERELUrl webApplicationUrl = new BRIRERELUrl(this.Transaction.SourceUrl).WebApplicationUrl;
                     string sourceUrl = Url.Combine(webApplicationUrl.ToString(), sourceListItem.ParentList.ParentWeb.Url, sourceListItem.Url);
                     this.UpdateSourceProperties(sourceListItem, "BRIRERELCopyMoveSourceUrl", sourceUrl);
                 }
@@ -80,7 +80,7 @@ namespace AldaTec.CopyMove
                 if (sourceFile != null)
                 {
                     // Only files are marked. List items and folders are left unchanged.
-                    this.UpdateSourceProperties(sourceFile, this.CopyMoveSettings.Operation);
+                    this.UpdateSourceProperties(sourceFile, this.Transaction.Operation);
                 }
             }
 
@@ -110,7 +110,7 @@ namespace AldaTec.CopyMove
                 {
                     try
                     {
-                        if (this.CopyMoveSettings.Operation == CopyMoveOperation.Move)
+                        if (this.Transaction.Operation == CopyMoveOperation.Move)
                         {
                             // The marker is saved with SystemUpdate, so the modified date, the
                             // editor and the version are left unchanged. Any failure is ignored,
@@ -162,7 +162,7 @@ namespace AldaTec.CopyMove
                 SPListItem targetItem = e.TargetElement.Item;
                 if (targetItem != null)
                 {
-                    R.S(targetItem.UniqueId, targetItem.ID, targetItem.Url, null);
+                    _resultItems.AddItem(targetItem.UniqueId, targetItem.ID, targetItem.Url, null);
                 }
             }
 
@@ -236,7 +236,7 @@ namespace AldaTec.CopyMove
                 SPListItem targetItem = e.TargetElement.Item;
                 if (targetItem != null)
                 {
-                    R.S(targetItem.UniqueId, targetItem.ID, targetItem.Url, null);
+                    _resultItems.AddItem(targetItem.UniqueId, targetItem.ID, targetItem.Url, null);
                 }
             }
 
@@ -395,7 +395,7 @@ namespace AldaTec.CopyMove
                 /// <summary>
                 /// Parent object
                 /// </summary>
-                private readonly EventHandlers parent;
+                private readonly TransactionContext parent;
 
                 /// <summary>
                 /// Current SPSite object
@@ -426,7 +426,7 @@ namespace AldaTec.CopyMove
                 /// Initializes a new instance of the <see cref="DeploymentContext"/> class
                 /// </summary>
                 /// <param name="theParent">Parent</param>
-                protected DeploymentContext(EventHandlers theParent)
+                protected DeploymentContext(TransactionContext theParent)
                 {
                     this.parent = theParent;
                 }
@@ -460,7 +460,7 @@ namespace AldaTec.CopyMove
                 /// <summary>
                 /// Gets the parent object
                 /// </summary>
-                protected EventHandlers Parent
+                protected TransactionContext Parent
                 {
                     get { return this.parent; }
                 }
@@ -707,7 +707,7 @@ namespace AldaTec.CopyMove
                 /// Initializes a new instance of the <see cref="Audit"/> class
                 /// </summary>
                 /// <param name="theParent">Parent</param>
-                internal Audit(EventHandlers theParent)
+                internal Audit(TransactionContext theParent)
                     : base(theParent)
                 {
                 }
@@ -720,11 +720,11 @@ namespace AldaTec.CopyMove
                 protected SPAuditEventType GetAuditEventType(CopyMoveContext context)
                 {
                     // Log the copy/move event only if the site collection audits it
-                    if ((context.AuditMask & SPAuditMaskType.Move) != 0 && this.Parent.CopyMoveSettings.Operation == CopyMoveOperation.Move)
+                    if ((context.AuditMask & SPAuditMaskType.Move) != 0 && this.Parent.Transaction.Operation == CopyMoveOperation.Move)
                     {
                         return SPAuditEventType.Move;
                     }
-                    else if ((context.AuditMask & SPAuditMaskType.Copy) != 0 && this.Parent.CopyMoveSettings.Operation == CopyMoveOperation.Copy)
+                    else if ((context.AuditMask & SPAuditMaskType.Copy) != 0 && this.Parent.Transaction.Operation == CopyMoveOperation.Copy)
                     {
                         return SPAuditEventType.Copy;
                     }
@@ -766,7 +766,7 @@ namespace AldaTec.CopyMove
                 /// Initializes a new instance of the <see cref="AuditSource"/> class
                 /// </summary>
                 /// <param name="theParent">Parent</param>
-                internal AuditSource(EventHandlers theParent)
+                internal AuditSource(TransactionContext theParent)
                     : base(theParent)
                 {
                 }
@@ -778,7 +778,7 @@ namespace AldaTec.CopyMove
                 /// <param name="targetLocation">Base destination location</param>
                 internal void Write(BRIRERELFolderElement sourceFolder, string targetLocation)
                 {
-                    CopyMoveContext context = this.CreateSourceContext(sourceFolder, this.Parent.CopyMoveSettings.Username);
+                    CopyMoveContext context = this.CreateSourceContext(sourceFolder, this.Parent.Transaction.UserName);
                     if (context != null)
                     {
                         SPAuditEventType eventType = this.GetAuditEventType(context);
@@ -798,7 +798,7 @@ namespace AldaTec.CopyMove
                 /// <param name="targetLocation">Base destination location</param>
                 internal void Write(BRIRERELDeploymentElement sourceItem, string targetLocation)
                 {
-                    CopyMoveContext context = this.CreateSourceContext(sourceItem, this.Parent.CopyMoveSettings.Username);
+                    CopyMoveContext context = this.CreateSourceContext(sourceItem, this.Parent.Transaction.UserName);
                     if (context != null)
                     {
                         SPAuditEventType eventType = this.GetAuditEventType(context);
@@ -896,7 +896,7 @@ namespace AldaTec.CopyMove
                     StringBuilder copyMoveExtraDetails = new StringBuilder(255);
                     // The extra details form a small XML-like fragment. The Operation enum is
                     // written by its name, for example "<TID>Move</TID><Target>...</Target>".
-                    copyMoveExtraDetails.Append("<TID>").Append(this.Parent.CopyMoveSettings.Operation).Append("</TID>");
+                    copyMoveExtraDetails.Append("<TID>").Append(this.Parent.Transaction.Operation).Append("</TID>");
                     copyMoveExtraDetails.Append("<Target>").Append(targetLocation).Append("</Target>");
                     this.WriteAuditEvent(item, type, copyMoveExtraDetails.ToString());
                 }
@@ -911,7 +911,7 @@ namespace AldaTec.CopyMove
                 /// Initializes a new instance of the <see cref="AuditDestination"/> class
                 /// </summary>
                 /// <param name="theParent">Parent</param>
-                internal AuditDestination(EventHandlers theParent)
+                internal AuditDestination(TransactionContext theParent)
                     : base(theParent)
                 {
                 }
@@ -923,7 +923,7 @@ namespace AldaTec.CopyMove
                 /// <param name="sourceLocation">Base source location</param>
                 internal void Write(BRIRERELImportedElement importedElement, string sourceLocation)
                 {
-                    CopyMoveContext context = this.CreateDeploymentContext(importedElement, this.Parent.CopyMoveSettings.Username);
+                    CopyMoveContext context = this.CreateDeploymentContext(importedElement, this.Parent.Transaction.UserName);
                     if (context != null)
                     {
                         SPAuditEventType eventType = this.GetAuditEventType(context);
@@ -968,7 +968,7 @@ namespace AldaTec.CopyMove
                     StringBuilder copyMoveExtraDetails = new StringBuilder(255);
                     // This mirrors the source-side format but uses a Source element, so an entry
                     // can be told apart by which end it was written at.
-                    copyMoveExtraDetails.Append("<TID>").Append(this.Parent.CopyMoveSettings.Operation).Append("</TID>");
+                    copyMoveExtraDetails.Append("<TID>").Append(this.Parent.Transaction.Operation).Append("</TID>");
                     copyMoveExtraDetails.Append("<Source>").Append(sourceLocation).Append("</Source>");
                     this.WriteAuditEvent(item, type, copyMoveExtraDetails.ToString());
                 }
@@ -983,7 +983,7 @@ namespace AldaTec.CopyMove
                 /// Initializes a new instance of the <see cref="RemoveSourceFolders"/> class
                 /// </summary>
                 /// <param name="theParent">Parent</param>
-                internal RemoveSourceFolders(EventHandlers theParent)
+                internal RemoveSourceFolders(TransactionContext theParent)
                     : base(theParent)
                 {
                 }
@@ -1024,7 +1024,7 @@ namespace AldaTec.CopyMove
                     if (sourceItem != null)
                     {
                         // Load source context
-                        BRIRERELContext context = this.CreateHelper(sourceFolder, this.Parent.CopyMoveSettings.Username);
+                        BRIRERELContext context = this.CreateHelper(sourceFolder, this.Parent.Transaction.UserName);
                         this.RemoveFolder(context, sourceItem);
                     }
                 }
@@ -1035,7 +1035,7 @@ namespace AldaTec.CopyMove
                 /// <param name="sourceElement">Details of the source element that was moved/copied</param>
                 internal void Remove(BRIRERELDeploymentElement sourceElement)
                 {
-                    BRIRERELContext context = this.CreateHelper(sourceElement, this.Parent.CopyMoveSettings.Username);
+                    BRIRERELContext context = this.CreateHelper(sourceElement, this.Parent.Transaction.UserName);
                     BRIRERELFileElement sourceFile = sourceElement as BRIRERELFileElement;
                     BRIRERELListItemElement sourceItem = sourceElement as BRIRERELListItemElement;
 
