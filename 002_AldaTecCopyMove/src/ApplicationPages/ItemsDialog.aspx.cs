@@ -33,6 +33,36 @@ namespace AldaTec.CopyMove.ApplicationPages
         private readonly ILog log = LogManager.GetLogger();
 
         /// <summary>
+        /// The selection handed in by the caller: one item by URL, the ids of several items, the
+        /// list and view, and the URL of the page the items were chosen on.
+        /// </summary>
+        internal string SourceItemId
+        {
+            get { return this.TransactionInfo.ItemUrl; }
+        }
+
+        internal string[] ItemIds
+        {
+            get { return this.TransactionInfo.ItemIds; }
+            set { this.TransactionInfo.ItemIds = value; }
+        }
+
+        internal Guid SourceListId
+        {
+            get { return this.TransactionInfo.ListId; }
+        }
+
+        internal Guid SourceViewId
+        {
+            get { return this.TransactionInfo.ViewId; }
+        }
+
+        internal string SourceUrl
+        {
+            get { return this.TransactionInfo.Source; }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the ItemsDialog class.
         /// </summary>
         ///
@@ -132,7 +162,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             // Name and Size columns are shown only for document libraries; other lists show Type
             // and Title only.
-            if (dataSource.List.BaseType == SPBaseType.DocumentLibrary)
+            if (dataSource.DataList.BaseType == SPBaseType.DocumentLibrary)
             {
                 var nameTemplatedField = new TemplateField();
 
@@ -151,7 +181,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             this.ItemGrid.Columns.Add(titleTemplatedField);
 
-            if (dataSource.List.BaseType == SPBaseType.DocumentLibrary)
+            if (dataSource.DataList.BaseType == SPBaseType.DocumentLibrary)
             {
                 var sizeTemplatedField = new TemplateField();
 
