@@ -54,7 +54,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // Create a new document set in this current folder? That is not possible.
             if (context.Folder.IsDocumentSetOrDocumentSetFolder())
             {
-                this.SetErrorStatus(Texts.Template("NewDocumentSetDialog_TargetIsDocumentSet_Template", Url.Combine(context.Web.Url, context.Folder.Url)), ErrorClassification.User);
+                this.SetErrorStatus(Texts.Template("NewDocumentSetDialog_TargetIsDocumentSet_Template", Url.Combine(context.Web.Url, context.Folder.Url)));
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.ContentTypeDropDown.Items.Count == 0)
             {
-                this.SetErrorStatus(Texts.Template("NewDocumentSetDialog_NoContentTypes_Template", context.List.Title, context.List.GetUrl()), ErrorClassification.User);
+                this.SetErrorStatus(Texts.Template("NewDocumentSetDialog_NoContentTypes_Template", context.List.Title, context.List.GetUrl()));
                 this.CreateButton.Enabled = false;
                 return;
             }
@@ -91,7 +91,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         /// <returns>An instance of <see cref="SPListItem"/>.</returns>
         protected override SPListItem CreateFolder(BRIRERELContext context, string folderName, SPContentType contentType, Hashtable formValues)
         {
-            this.log.Info("Creating Document Set '{0}' in '{1}'", folderName, this.Parameters.RootFolder);
+            this.log.Info("Creating Document Set '{0}' in '{1}'", folderName, this.Parameters.Target);
             var docSet = DocumentSet.Create(context.Folder, folderName, contentType.Id, formValues, true);
             Thread.Sleep(500);
 
