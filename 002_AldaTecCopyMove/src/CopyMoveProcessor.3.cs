@@ -651,7 +651,7 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// Gets the item currently being processed
             /// </summary>
-            protected abstract ProgressItem GetCurrentItem();
+            protected abstract ProcessingPackage GetCurrentItem();
 
             /// <summary>
             /// Constructure for the Processor thread
@@ -1001,11 +1001,11 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// This function will create target environment properties for Import operations
             /// </summary>
-            protected CopyMoveSecurityFilters GetSecurityFilters(CopyItemTransaction request, Boolean isAdministrator)
+            protected ProcessorSettings GetSecurityFilters(CopyItemTransaction request, Boolean isAdministrator)
             {
                 //--------------------------------------
                 // Create environment
-                CopyMoveSecurityFilters context = GetSecurityFilters((BasicCopyItemTransaction) request, isAdministrator);
+                ProcessorSettings context = GetSecurityFilters((BasicCopyItemTransaction) request, isAdministrator);
                 //
                 //--------------------------------------
 
@@ -1045,9 +1045,9 @@ namespace AldaTec.CopyMove
             /// </summary>
             /// <param name="transaction">The transaction</param>
             /// <param name="isAdministrator">Flag to indicate whether or not administration mode is on</param> 
-            protected CopyMoveSecurityFilters GetSecurityFilters(BasicCopyItemTransaction transaction, Boolean isAdministrator)
+            protected ProcessorSettings GetSecurityFilters(BasicCopyItemTransaction transaction, Boolean isAdministrator)
             {
-                CopyMoveSecurityFilters context = new CopyMoveSecurityFilters
+                ProcessorSettings context = new ProcessorSettings
                 {
                     Operation = transaction.Operation,
                     Culture = _culture,
@@ -1120,7 +1120,7 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// This function will push a new status into the status history
             /// </summary>
-            protected void UpdateStatus(ProgressItem item = null, int state = -1, int progressPct = 0)
+            protected void UpdateStatus(ProcessingPackage item = null, int state = -1, int progressPct = 0)
             {
                 String message = null;
 

@@ -21,7 +21,7 @@ namespace AldaTec.CopyMove
   public sealed partial class CopyMoveProcessor
   {
     #region Helper Classes
-    private abstract class CopyMoveTransactionBase
+    private abstract partial class BasicCopyItemTransaction
     {
       private readonly string id;
       private readonly CopyMoveOperation operation;
@@ -114,14 +114,14 @@ namespace AldaTec.CopyMove
         get { return this.fileExistsAction; }
       }
 
-      internal abstract CopyMoveCallContext CreateCallContext(CopyMoveSettings settings);
+      internal abstract TransactionContext CreateContext(CopyMoveSettings settings);
 
       /// <summary>
       /// Copies every setting of another transaction, keeping its id, so derived transactions stay
       /// tied to the same operation. The excludeProperties array is shared with the source, not
       /// cloned.
       /// </summary>
-      protected CopyMoveTransactionBase(CopyMoveTransactionBase transaction)
+      protected BasicCopyItemTransaction(BasicCopyItemTransaction transaction)
       {
         if (transaction == null) throw new ArgumentNullException("transaction");
 
@@ -143,7 +143,7 @@ namespace AldaTec.CopyMove
         this.fileExistsAction = transaction.fileExistsAction;
       }
 
-      protected CopyMoveTransactionBase(CopyMoveOperation operation, CopyMoveTransaction settings, string visualId)
+      protected BasicCopyItemTransaction(CopyMoveOperation operation, CopyMoveTransaction settings, string visualId)
       {
         // A transaction without an id gets a new GUID in "N" format, 32 hex digits with no dashes.
         id = !String.IsNullOrEmpty(settings.Id) ? settings.Id : Guid.NewGuid().ToString("N");
@@ -218,7 +218,7 @@ namespace AldaTec.CopyMove
       private int validatedItemCount, validatedAttachmentCount;
 
       [SuppressMessage("SPCAF.Rules.SecurityGroup", "SPC020201:DoNotUpdateBlockedFileExtensions", Justification = "CopyMove does not update the list of blocked file extensions. it only enumerates them. SPCAF Bug?")]
-      protected TargetValidator(ProcessorTransaction settings, BRIRERELContext context) : base(settings)
+      protected TargetValidator(ProcessorSettings settings, BRIRERELContext context) : base(settings)
       {
         this.context = context;
 

@@ -14,7 +14,7 @@ namespace AldaTec.CopyMove
 {
 	public sealed partial class CopyMoveProcessor
 	{
-		private sealed partial class XB : CopyMoveProcessor.RB
+		private sealed partial class PackageProcessor : CopyMoveProcessor.TargetValidator
 		{
 			private void ValidatePublishingPage(SPFile file, SPListItem item)
 			{
@@ -22,7 +22,7 @@ namespace AldaTec.CopyMove
 				string pageLayout;
 				if (!PublishingWeb.IsPublishingWeb(base.JB.Web))
 				{
-					string message = string.Format(global::A.TN.B("Error_TargetSiteNoPublishing_Template", base.Request.H, new object[0]), new object[]
+					string message = string.Format(Resources.Format("Error_TargetSiteNoPublishing_Template", base.Request.H, new object[0]), new object[]
 					{
 						CopyMoveProcessor.L(item),
 						file.ServerRelativeUrl,
@@ -44,7 +44,7 @@ namespace AldaTec.CopyMove
 						string layoutTitle = pageLayout.Substring(commaIndex + 1).Trim();
 						if (PublishingWeb.GetPublishingWeb(base.JB.Web).GetPageLayout(layoutName) == null)
 						{
-							string warning = string.Format(global::A.TN.B("Warning_LossOfPageLayout_Template", base.Request.H, new object[0]), new object[]
+							string warning = string.Format(Resources.Format("Warning_LossOfPageLayout_Template", base.Request.H, new object[0]), new object[]
 							{
 								layoutTitle,
 								CopyMoveProcessor.L(item),
@@ -129,7 +129,7 @@ namespace AldaTec.CopyMove
 				}
 			}
 
-			private CopyMoveProcessor.UB ValidateItemPermissions(SPListItem item, bool force)
+			private CopyMoveProcessor.FileValidationResult ValidateItemPermissions(SPListItem item, bool force)
 			{
 				SPBasePermissions required = this.TB;
 				required |= this.NB.List.GetRequiredPermissionsToAccessItem(item, this.NB.User);
@@ -147,11 +147,11 @@ namespace AldaTec.CopyMove
 						{
 							this.VB++;
 						}
-						return CopyMoveProcessor.UB.N;
+						return CopyMoveProcessor.FileValidationResult.Skip;
 					}
-					return CopyMoveProcessor.UB.B;
+					return CopyMoveProcessor.FileValidationResult.Blocked;
 				}
-				return CopyMoveProcessor.UB.S;
+				return CopyMoveProcessor.FileValidationResult.Success;
 			}
 
 			private bool HasPermissions(SPListItem item, SPBasePermissions permissions)
@@ -176,7 +176,7 @@ namespace AldaTec.CopyMove
 				if (base.Request.H == CopyMoveOperation.Move && folder.ServerRelativeUrl.Equals(base.JB.Folder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
 				{
 					SPListItem item = folder.Item;
-					string message = string.Format(global::A.TN.B("Error_MoveFolderToSelf_Template", base.Request.H, new object[0]), CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					string message = string.Format(Resources.Format("Error_MoveFolderToSelf_Template", base.Request.H, new object[0]), CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
 					base.AddError(246, message);
 				}
 			}
@@ -184,9 +184,9 @@ namespace AldaTec.CopyMove
 			private bool ValidateFileSize(SPFile file)
 			{
 				long maxTransactionSize;
-				if (((RB)this).JB > 0L && file.Length > ((RB)this).JB)
+				if (((TargetValidator)this).JB > 0L && file.Length > ((TargetValidator)this).JB)
 				{
-					string message = string.Format(global::A.TN.B("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((RB)this).JB.ToFileSizeString());
+					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((TargetValidator)this).JB.ToFileSizeString());
 					base.AddError(255, message);
 					return false;
 				}
@@ -196,14 +196,14 @@ namespace AldaTec.CopyMove
 					foreach (SPFileVersion version in file.Versions)
 					{
 						this.ValidatedFilesSize += version.Length;
-						if (((RB)this).JB > 0L && version.Length > ((RB)this).JB)
+						if (((TargetValidator)this).JB > 0L && version.Length > ((TargetValidator)this).JB)
 						{
-							string versionMessage = string.Format(global::A.TN.B("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
+							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
 							{
 								file.Url,
 								file.UIVersionLabel,
 								version.Length.ToFileSizeString(),
-								((RB)this).JB.ToFileSizeString()
+								((TargetValidator)this).JB.ToFileSizeString()
 							});
 							base.AddError(256, versionMessage);
 							return false;
@@ -213,13 +213,13 @@ namespace AldaTec.CopyMove
 				maxTransactionSize = base.Request.H;
 				if (maxTransactionSize > 0L && this.ValidatedFilesSize > maxTransactionSize)
 				{
-					string transactionMessage = string.Format(global::A.TN.B("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
+					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
 					base.AddError(237, transactionMessage);
 					return false;
 				}
 				if (this.h_ > 0L && this.ValidatedFilesSize > this.h_)
 				{
-					string quotaMessage = string.Format(global::A.TN.B("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
+					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
 					base.AddError(257, quotaMessage);
 					return false;
 				}
@@ -228,61 +228,61 @@ namespace AldaTec.CopyMove
 
 			private void AddRejectedFile(SPFile file)
 			{
-				base.JB(CopyMoveProcessor.XB.bo(file));
+				base.JB(CopyMoveProcessor.PackageProcessor.bo(file));
 			}
 
 			private void AddCheckedOutFile(SPFile file)
 			{
-				this.u.Add(CopyMoveProcessor.XB.bo(file));
+				this.u.Add(CopyMoveProcessor.PackageProcessor.bo(file));
 			}
 
 			private void AddFlaggedFile(SPFile file)
 			{
-				this.v.Add(CopyMoveProcessor.XB.bo(file));
+				this.v.Add(CopyMoveProcessor.PackageProcessor.bo(file));
 			}
 
 			private void AddHeldItem(SPListItem item)
 			{
-				this.MB.Add(CopyMoveProcessor.XB.bn(item));
+				this.MB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
 			}
 
 			private void AddSkippedItem(SPListItem item)
 			{
-				this.RB.Add(CopyMoveProcessor.XB.bn(item));
+				this.RB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
 			}
 
 			private void AddOrphanItem(SPListItem item)
 			{
-				this.OB.Add(CopyMoveProcessor.XB.bn(item));
+				this.OB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
 			}
 
 			private void AddBlockedItem(SPListItem item)
 			{
-				this.YB.Add(CopyMoveProcessor.XB.bn(item));
+				this.YB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
 			}
 
 			private void AddRestrictedItem(SPListItem item)
 			{
-				this.IB.Add(CopyMoveProcessor.XB.bn(item));
+				this.IB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
 			}
 		}
 
-		private sealed class ElementValidator : CopyMoveProcessor.RB
+		private sealed class ElementValidator : CopyMoveProcessor.TargetValidator
 		{
 			private readonly BRIRERELListElement sourceList;
 
 			private readonly ILog log = LogManager.GetLogger();
 
-			internal ElementValidator(CopyMoveProcessor.PB request, BRIRERELListElement list, BRIRERELContext context) : base(request, context)
+			internal ElementValidator(CopyMoveProcessor.ProcessorSettings request, BRIRERELListElement list, BRIRERELContext context) : base(request, context)
 			{
 				this.sourceList = list;
 			}
 
-			internal CopyMoveProcessor.UB ValidateItem(BRIRERELListItemElement item)
+			internal CopyMoveProcessor.FileValidationResult ValidateItem(BRIRERELListItemElement item)
 			{
 				base.EnsureValidating();
-				((CopyMoveProcessor.WB)this).ValidatedItemCount++;
-				CopyMoveProcessor.UB result;
+				((CopyMoveProcessor.TransactionValidator)this).ValidatedItemCount++;
+				CopyMoveProcessor.FileValidationResult result;
 				BRIRERELFileElement file = item.File;
 				SPFile targetFile = null;
 				if (item.Type == SPFileSystemObjectType.Folder)
@@ -302,16 +302,16 @@ namespace AldaTec.CopyMove
 					int maxItemCount = base.Request.H;
 					if (maxItemCount > 0 && this.ValidatedItemCount > maxItemCount)
 					{
-						string message = global::A.TN.B("Error_TransactionItemCountExceeded_Template", base.Request.H, new object[]
+						string message = Resources.Format("Error_TransactionItemCountExceeded_Template", base.Request.H, new object[]
 						{
 							maxItemCount
 						});
 						base.AddError(234, message);
-						return CopyMoveProcessor.UB.T;
+						return CopyMoveProcessor.FileValidationResult.Error;
 					}
-					result = CopyMoveProcessor.UB.S;
+					result = CopyMoveProcessor.FileValidationResult.Success;
 				}
-				if (result == CopyMoveProcessor.UB.T || result == CopyMoveProcessor.UB.B)
+				if (result == CopyMoveProcessor.FileValidationResult.Error || result == CopyMoveProcessor.FileValidationResult.Blocked)
 				{
 					return result;
 				}
@@ -334,7 +334,7 @@ namespace AldaTec.CopyMove
 					}
 				}
 				base.JB(item);
-				if (((CopyMoveProcessor.RB)this).JB != null && base.Request.SB && (targetFile == null || !targetFile.Exists || base.Request.H != CopyMoveFileExistsAction.AddAsNewVersion))
+				if (((CopyMoveProcessor.TargetValidator)this).JB != null && base.Request.SB && (targetFile == null || !targetFile.Exists || base.Request.H != CopyMoveFileExistsAction.AddAsNewVersion))
 				{
 					this.JB(this.sourceList, item);
 				}
@@ -346,7 +346,7 @@ namespace AldaTec.CopyMove
 				return base.JB((SPBaseType)this.sourceList.BaseTypeId);
 			}
 
-			private CopyMoveProcessor.UB ValidateFile(BRIRERELFileElement file, out SPFile targetFile)
+			private CopyMoveProcessor.FileValidationResult ValidateFile(BRIRERELFileElement file, out SPFile targetFile)
 			{
 				this.log.Debug("Validating source file '{0}'", new object[]
 				{
@@ -358,19 +358,19 @@ namespace AldaTec.CopyMove
 				{
 					targetUrl
 				});
-				if (!this.PB(file.Name))
+				if (!this.IsAllowedFileExtension(file.Name))
 				{
 					this.AddRejectedFile(file);
-					return CopyMoveProcessor.UB.N;
+					return CopyMoveProcessor.FileValidationResult.Skip;
 				}
 				CopyMoveProcessor.FileReference reference = new CopyMoveProcessor.FileReference(file);
 				reference.DisplayName = file.Url;
 				if (this.JB(targetUrl, reference))
 				{
-					return CopyMoveProcessor.UB.N;
+					return CopyMoveProcessor.FileValidationResult.Skip;
 				}
-				CopyMoveProcessor.UB targetResult = base.JB(targetUrl, out targetFile);
-				if (targetResult != CopyMoveProcessor.UB.S)
+				CopyMoveProcessor.FileValidationResult targetResult = base.JB(targetUrl, out targetFile);
+				if (targetResult != CopyMoveProcessor.FileValidationResult.Success)
 				{
 					return targetResult;
 				}
@@ -378,21 +378,21 @@ namespace AldaTec.CopyMove
 				int maxFileCount = base.Request.H;
 				if (maxFileCount > 0 && this.ValidatedFileCount > maxFileCount)
 				{
-					string message = global::A.TN.B("Error_TransactionFileCountExceeded_Template", base.Request.H, new object[]
+					string message = Resources.Format("Error_TransactionFileCountExceeded_Template", base.Request.H, new object[]
 					{
 						maxFileCount
 					});
 					base.AddError(235, message);
-					return CopyMoveProcessor.UB.T;
+					return CopyMoveProcessor.FileValidationResult.Error;
 				}
 				if (!this.ValidateFileSize(file))
 				{
-					return CopyMoveProcessor.UB.T;
+					return CopyMoveProcessor.FileValidationResult.Error;
 				}
-				return CopyMoveProcessor.UB.S;
+				return CopyMoveProcessor.FileValidationResult.Success;
 			}
 
-			private CopyMoveProcessor.UB ValidateFolder(BRIRERELFolderElement folder)
+			private CopyMoveProcessor.FileValidationResult ValidateFolder(BRIRERELFolderElement folder)
 			{
 				this.log.Debug("Validating source folder '{0}'", new object[]
 				{
@@ -402,23 +402,23 @@ namespace AldaTec.CopyMove
 				int maxFolderCount = base.Request.H;
 				if (maxFolderCount > 0 && this.ValidatedFolderCount > maxFolderCount)
 				{
-					string message = global::A.TN.B("Error_TransactionFolderCountExceeded_Template", base.Request.H, new object[]
+					string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", base.Request.H, new object[]
 					{
 						maxFolderCount
 					});
 					base.AddError(234, message);
-					return CopyMoveProcessor.UB.T;
+					return CopyMoveProcessor.FileValidationResult.Error;
 				}
-				return CopyMoveProcessor.UB.S;
+				return CopyMoveProcessor.FileValidationResult.Success;
 			}
 
 			private void ValidateVersioning(BRIRERELListItemElement item)
 			{
-				if (this.sourceList.EnableVersioning && !((CopyMoveProcessor.RB)this).JB.List.EnableVersioning && item.Versions.Count > 1)
+				if (this.sourceList.EnableVersioning && !((CopyMoveProcessor.TargetValidator)this).JB.List.EnableVersioning && item.Versions.Count > 1)
 				{
 					this.JB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
 				}
-				else if (this.sourceList.EnableMinorVersions && !((CopyMoveProcessor.RB)this).JB.List.EnableMinorVersions)
+				else if (this.sourceList.EnableMinorVersions && !((CopyMoveProcessor.TargetValidator)this).JB.List.EnableMinorVersions)
 				{
 					BRIRERELListItemVersionElementCollection versions = item.Versions;
 					bool hasMinorVersions = false;
@@ -435,10 +435,10 @@ namespace AldaTec.CopyMove
 						this.AB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
 					}
 				}
-				if (this.sourceList.EnableVersioning && ((CopyMoveProcessor.RB)this).JB.List.EnableVersioning && ((CopyMoveProcessor.RB)this).JB.List.MajorVersionLimit > 0)
+				if (this.sourceList.EnableVersioning && ((CopyMoveProcessor.TargetValidator)this).JB.List.EnableVersioning && ((CopyMoveProcessor.TargetValidator)this).JB.List.MajorVersionLimit > 0)
 				{
 					BRIRERELListItemVersionElementCollection allVersions = item.Versions;
-					if (allVersions.Count > ((CopyMoveProcessor.RB)this).JB.List.MajorVersionLimit)
+					if (allVersions.Count > ((CopyMoveProcessor.TargetValidator)this).JB.List.MajorVersionLimit)
 					{
 						int majorVersionCount = 1;
 						foreach (BRIRERELListItemVersionElement version in allVersions)
@@ -448,7 +448,7 @@ namespace AldaTec.CopyMove
 								majorVersionCount++;
 							}
 						}
-						if (majorVersionCount > ((CopyMoveProcessor.RB)this).JB.List.MajorVersionLimit)
+						if (majorVersionCount > ((CopyMoveProcessor.TargetValidator)this).JB.List.MajorVersionLimit)
 						{
 							this.DB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
 						}
@@ -459,25 +459,25 @@ namespace AldaTec.CopyMove
 			private bool ValidateFileSize(BRIRERELFileElement file)
 			{
 				long maxTransactionSize;
-				if (((CopyMoveProcessor.RB)this).JB > 0L && file.Length > ((CopyMoveProcessor.RB)this).JB)
+				if (((CopyMoveProcessor.TargetValidator)this).JB > 0L && file.Length > ((CopyMoveProcessor.TargetValidator)this).JB)
 				{
-					string message = string.Format(global::A.TN.B("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((RB)this).JB.ToFileSizeString());
+					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((TargetValidator)this).JB.ToFileSizeString());
 					base.AddError(255, message);
 					return false;
 				}
-				if (base.Request.E && ((CopyMoveProcessor.RB)this).JB.List.EnableVersioning)
+				if (base.Request.E && ((CopyMoveProcessor.TargetValidator)this).JB.List.EnableVersioning)
 				{
 					foreach (BRIRERELFileVersionElement version in file.Versions)
 					{
-						((CopyMoveProcessor.WB)this).ValidatedFilesSize += version.Length;
-						if (((RB)this).JB > 0L && version.Length > ((RB)this).JB)
+						((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize += version.Length;
+						if (((TargetValidator)this).JB > 0L && version.Length > ((TargetValidator)this).JB)
 						{
-							string versionMessage = string.Format(global::A.TN.B("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
+							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
 							{
 								file.Url,
 								version.Version,
 								version.Length.ToFileSizeString(),
-								((RB)this).JB.ToFileSizeString()
+								((TargetValidator)this).JB.ToFileSizeString()
 							});
 							base.AddError(256, versionMessage);
 							return false;
@@ -486,18 +486,18 @@ namespace AldaTec.CopyMove
 				}
 				else
 				{
-					((CopyMoveProcessor.WB)this).ValidatedFilesSize += file.Length;
+					((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize += file.Length;
 				}
 				maxTransactionSize = base.Request.H;
-				if (maxTransactionSize > 0L && ((CopyMoveProcessor.WB)this).ValidatedFilesSize > maxTransactionSize)
+				if (maxTransactionSize > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > maxTransactionSize)
 				{
-					string transactionMessage = string.Format(global::A.TN.B("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
+					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
 					base.AddError(237, transactionMessage);
 					return false;
 				}
-				if (this.h_ > 0L && ((CopyMoveProcessor.WB)this).ValidatedFilesSize > this.h_)
+				if (this.h_ > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > this.h_)
 				{
-					string quotaMessage = string.Format(global::A.TN.B("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
+					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
 					base.AddError(257, quotaMessage);
 					return false;
 				}
@@ -909,13 +909,13 @@ namespace AldaTec.CopyMove
 			}
 		}
 
-		private abstract partial class WB
+		private abstract partial class TransactionValidator
 		{
-			private readonly CopyMoveProcessor.PB request;
+			private readonly CopyMoveProcessor.ProcessorSettings request;
 
-			private readonly A.C errors;
+			private readonly CopyMoveMessageList errors;
 
-			private readonly A.C warnings;
+			private readonly CopyMoveMessageList warnings;
 
 			private bool validating;
 
@@ -939,7 +939,7 @@ namespace AldaTec.CopyMove
 				}
 			}
 
-			internal CopyMoveProcessor.PB Request
+			internal CopyMoveProcessor.ProcessorSettings Request
 			{
 				get
 				{
@@ -971,11 +971,11 @@ namespace AldaTec.CopyMove
 				}
 			}
 
-			protected WB(CopyMoveProcessor.PB request)
+			protected TransactionValidator(CopyMoveProcessor.ProcessorSettings request)
 			{
 				this.request = request;
-				this.errors = new A.C();
-				this.warnings = new A.C();
+				this.errors = new CopyMoveMessageList();
+				this.warnings = new CopyMoveMessageList();
 			}
 
 			internal virtual void BeginValidation()
@@ -1014,7 +1014,7 @@ namespace AldaTec.CopyMove
 
 			protected void AddError(int code, CopyMoveProcessor.MessageSubject subject, string resourceKey)
 			{
-				string message = string.Format(global::A.TN.B(resourceKey, this.Request.H, new object[0]), subject.GetDisplayText());
+				string message = string.Format(Resources.Format(resourceKey, this.Request.H, new object[0]), subject.GetDisplayText());
 				CopyMoveMessageData[] data = new CopyMoveMessageData[]
 				{
 					subject.CreateMessageData()

@@ -19,15 +19,14 @@ namespace AldaTec.CopyMove
     using AldaTec.Licensing;
     using AldaTec.Platform.Configuration;
     using AldaTec.Platform.Deployment;
-    using A;
-
+    
     #region CopyMoveProcessor
 
     public sealed partial class CopyMoveProcessor
     {
         #region private base class
 
-        abstract partial class WB
+        abstract partial class TransactionValidator
         {
             internal IEnumerable<CopyMoveMessage> Messages { get; }
             internal ProcessorSettings Settings { get; }
@@ -36,14 +35,14 @@ namespace AldaTec.CopyMove
             //************************************************************************
             // Log message
             //************************************************************************
-            protected void LogMessage(int eventId, IEnumerable<ZB> items, string singleResourceKey, string multipleResourceKey)
+            protected void LogMessage(int eventId, IEnumerable<CopyMoveItemInfo> items, string singleResourceKey, string multipleResourceKey)
             {
                 // A null message means no items were given, so nothing is logged for an empty
                 // sequence.
                 string message = FormatMessage(items, singleResourceKey, multipleResourceKey);
                 if (message != null)
                 {
-                    UB.S(eventId, message, null, GetMessageData(items));
+                    this.errors.AddMessage(eventId, message, null, GetMessageData(items));
                 }
             }
 
@@ -54,23 +53,23 @@ namespace AldaTec.CopyMove
             {
                 // Unlike the other helpers, the text is passed through as is, with no resource
                 // lookup, HTML encoding or per-item data.
-                ZB.S(eventId, message);
+                this.warnings.AddMessage(eventId, message);
             }
 
             // Log detail message
-            protected void LogDetail(int eventId, IEnumerable<ZB> items, string singleResourceKey, string multipleResourceKey, object argument = null)
+            protected void LogDetail(int eventId, IEnumerable<CopyMoveItemInfo> items, string singleResourceKey, string multipleResourceKey, object argument = null)
             {
                 string message = FormatMessage(items, singleResourceKey, multipleResourceKey, argument);
                 if (message != null)
                 {
-                    ZB.S(eventId, message, null, GetMessageData(items));
+                    this.warnings.AddMessage(eventId, message, null, GetMessageData(items));
                 }
             }
 
             //************************************************************************
             // Format a message detail message and header.
             //************************************************************************
-            string FormatMessage(IEnumerable<ZB> items, string singleResourceKey, string multipleResourceKey, object argument = null)
+            string FormatMessage(IEnumerable<CopyMoveItemInfo> items, string singleResourceKey, string multipleResourceKey, object argument = null)
             {
                 // Stays null when items is empty; callers test for null and skip logging.
                 string message = null;
@@ -78,16 +77,16 @@ namespace AldaTec.CopyMove
                 int count = 0;
                 StringBuilder list = new StringBuilder();
                 list.Append("<ul>");
-                foreach (ZB info in items)
+                foreach (CopyMoveItemInfo info in items)
                 {
                     // Paths are HTML-encoded because the message carries an HTML list and each
                     // path is inserted into it.
-                    string path = HttpUtility.HtmlEncode(info.L());
+                    string path = HttpUtility.HtmlEncode(info.GetDisplayPath());
                     // Only the first item fills the single-item template: {0} is the path and {1}
                     // the optional argument.
                     if (count == 0)
                     {
-                        string format = TN.B(singleResourceKey, Settings.Culture);
+                        string format = Resources.Format(singleResourceKey, Settings.Culture);
                         try
                         {
                             // A resource value with an index above {1}, or with broken braces,
@@ -109,7 +108,7 @@ namespace AldaTec.CopyMove
                 // becomes 3 and {1} holds three <li> entries.
                 if (count > 1)
                 {
-                    string format = TN.B(multipleResourceKey, Settings.Culture);
+                    string format = Resources.Format(multipleResourceKey, Settings.Culture);
                     // This format also runs outside the try, so a bad template throws the plain
                     // FormatException, without the key, before the wrapped one below is reached.
                     message = string.Format(format, count, list, argument);
@@ -132,12 +131,12 @@ namespace AldaTec.CopyMove
             /// Builds one data entry per item, in the same order as the items appear in the
             /// message.
             /// </summary>
-            CopyMoveMessageData[] GetMessageData(IEnumerable<ZB> items)
+            CopyMoveMessageData[] GetMessageData(IEnumerable<CopyMoveItemInfo> items)
             {
                 List<CopyMoveMessageData> messages = new List<CopyMoveMessageData>();
-                foreach (ZB info in items)
+                foreach (CopyMoveItemInfo info in items)
                 {
-                    messages.Add(info.X());
+                    messages.Add(info.CreateMessageData());
                 }
                 return messages.ToArray();
             }
@@ -159,7 +158,7 @@ namespace AldaTec.CopyMove
                 {
                     // A random GUID in "N" form, 32 hex digits, gives a fresh directory name that
                     // does not clash with existing content.
-                    string path = Path.Combine(this.QB.TemporaryFilesLocation, Guid.NewGuid().ToString("N"));
+                    string path = Path.Combine(this.Settings.TemporaryFilesLocation, Guid.NewGuid().ToString("N"));
                     // Creating and then deleting a directory tests both create and delete rights
                     // for the process identity.
                     Directory.CreateDirectory(path);
@@ -188,17 +187,17 @@ namespace AldaTec.CopyMove
 
                     // The detailed text with the account name and the path is always logged,
                     // whatever the display setting.
-                    string message = TN.B("Error_AccessDenied_TemporaryFilesLocation_Template", Settings.Culture, userName, this.QB.TemporaryFilesLocation);
+                    string message = Resources.Format("Error_AccessDenied_TemporaryFilesLocation_Template", Settings.Culture, userName, this.Settings.TemporaryFilesLocation);
                     S.Error(message, failure);
 
                     // When detailed errors are off, the reported text omits the account name and
                     // the path and adds a troubleshooting link instead.
                     if (!Settings.ShowDetailedErrors)
                     {
-                        message = TN.B("Error_AccessDenied_TemporaryFilesLocation", Settings.Culture);
+                        message = Resources.Format("Error_AccessDenied_TemporaryFilesLocation", Settings.Culture);
                         // Guards against a missing resource so the link can still be appended.
                         message = message ?? "";
-                        message += TN.B("Error_TroubleshootingLink", Settings.Culture);
+                        message += Resources.Format("Error_TroubleshootingLink", Settings.Culture);
                     }
 
                     JB(208, message);

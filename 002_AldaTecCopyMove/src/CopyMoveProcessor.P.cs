@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using A;
 using AldaTec.Common;
 using AldaTec.Diagnostics;
 using Microsoft.SharePoint;
@@ -16,16 +15,16 @@ namespace AldaTec.CopyMove
 {
 	public sealed partial class CopyMoveProcessor
 	{
-		private partial class P : CopyMoveProcessor.IB
+		private partial class CopyContext : CopyMoveProcessor.TransactionContext
 		{
 			/// <summary>
 			/// Builds frozen export settings from the selected source entries. Returns null when
 			/// any step adds an error or a warning to the collections read at the end, so a caller
 			/// gets settings only if validation fully passed.
 			/// </summary>
-			private CopyMoveProcessor.IB.h H(CopyMoveProcessor.H S)
+			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetExportPackage(CopyMoveProcessor.CopyItemTransaction S)
 			{
-				XB xB = null;
+				PackageProcessor xB = null;
 				BRIRERELExportSettings brireRelExportSettings = null;
 				SPBaseType sPBaseType = SPBaseType.Unused;
 				SPListTemplateType sPListTemplateType = SPListTemplateType.InvalidType;
@@ -34,83 +33,83 @@ namespace AldaTec.CopyMove
 				SPFolder sPFolder = null;
 				SPSite sPSite2 = null;
 				SPWeb sPWeb2 = null;
-				CopyMoveProcessor.IB.h result;
+				CopyMoveProcessor.TransactionContext.ProcessingPackage result;
 				try
 				{
-					this.S.Debug("Opening source site: '{0}'", new object[]{S.SB});
+					this.theLogger.Debug("Opening source site: '{0}'", new object[]{S.SourceUrl});
 					// The SPSite and SPWeb opened here are disposed in the finally block,
 					// including on every early return below.
-					sPSite = this.P(S.SB);
+					sPSite = this.CreateSite(S.SourceUrl);
 					sPWeb = sPSite.OpenWeb();
-					this.S.Debug("Opened source site '{0}'", new object[]{sPWeb.Url});
-					BRIRERELUrl brireRelUrl = new BRIRERELUrl(S.SB);
+					this.theLogger.Debug("Opened source site '{0}'", new object[]{sPWeb.Url});
+					BRIRERELUrl brireRelUrl = new BRIRERELUrl(S.SourceUrl);
 					string canonicalPath = brireRelUrl.CanonicalPath;
-					this.S.Debug("Opening source folder \'{0}\'", new object[]{canonicalPath});
+					this.theLogger.Debug("Opening source folder \'{0}\'", new object[]{canonicalPath});
 					sPFolder = sPWeb.GetFolder(canonicalPath);
 					if (!sPFolder.Exists)
 					{
-						string text = TN.B("Error_FolderNotFound_Template", base.P, new object[]{S.SB});
-						base.H.S(203, text);
+						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						base.Errors.AddMessage(203, text);
 						result = null;
 				
 						return result;
 					}
-					this.S.Debug("Opened source folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
+					this.theLogger.Debug("Opened source folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
 					Guid parentListId = sPFolder.ParentListId;
-					this.S.Debug("Opening source list \'{0}\'", new object[]{parentListId});
+					this.theLogger.Debug("Opening source list \'{0}\'", new object[]{parentListId});
 					// TryGetList returns null instead of throwing, so a folder outside any list is
 					// reported as error 202 here and does not fall into the IOException handler.
 					SPList sPList = sPWeb.Lists.TryGetList(parentListId, true);
 					if (sPList == null)
 					{
-						string text = TN.B("Error_ListNotFound_Template", base.P, new object[]{S.SB});
-						base.H.S(202, text);
+						string text = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						base.Errors.AddMessage(202, text);
 						result = null;
 				
 						return result;
 					}
-					this.S.Debug("Opened source list '{0}'", new object[]{sPList.RootFolder.ServerRelativeUrl});
+					this.theLogger.Debug("Opened source list '{0}'", new object[]{sPList.RootFolder.ServerRelativeUrl});
 					sPBaseType = sPList.BaseType;
 					sPListTemplateType = sPList.BaseTemplate;
-					SPUser sPUser = base.P(sPWeb);
+					SPUser sPUser = base.GetUser(sPWeb);
 					// A null user and a user without Open permission get the same 210 error. With
-					// no user, the message falls back to the name taken from base.P.D.
+					// no user, the message falls back to the transaction's user name.
 					if (sPUser == null || !sPWeb.DoesUserHavePermissions(sPUser.LoginName, SPBasePermissions.Open))
 					{
-						string text2 = (sPUser == null) ? base.P.D : sPUser.LoginName;
-						string text = TN.B("Error_AccessDenied_OpenSite_Template", base.P, new object[]{text2, sPWeb.Url});
-						base.H.S(210, text);
+						string text2 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
+						string text = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text2, sPWeb.Url});
+						base.Errors.AddMessage(210, text);
 						result = null;
 				
 						return result;
 					}
-					this.S.Debug("Source user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
-					brireRelExportSettings = base.P(sPWeb, sPUser);
+					this.theLogger.Debug("Source user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
+					brireRelExportSettings = base.CreateExportSettings(sPWeb, sPUser);
 					// File names are kept so exported files keep the names they have in the source
 					// library.
 					brireRelExportSettings.KeepFilenames = true;
 					// Site administrators and the system account are passed on as privileged,
 					// which changes how the validator checks permissions.
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.PB pB = base.P(S, flag);
-					pB.E = sPFolder.ServerRelativeUrl;
+					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(S, flag);
+					pB.RootFolderUrl = sPFolder.ServerRelativeUrl;
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, sPList, sPFolder, sPUser);
-					xB = new CopyMoveProcessor.XB(pB, brireRelContext, null);
-					xB.FB();
-					if (!xB.SN())
+					xB = new CopyMoveProcessor.PackageProcessor(pB, brireRelContext, null);
+					xB.BeginValidation();
+					if (!xB.ValidateSourceWebPermissions())
 					{
 						result = null;
 				
 						return result;
 					}
-					if (!xB.JB())
+					if (!xB.ValidateSourceFolderPermissions())
 					{
 						result = null;
 				
 						return result;
 					}
-					CopyMoveProcessor.U u = new CopyMoveProcessor.U();
-					foreach (CopyMoveProcessor.Q current in S.A)
+					CopyMoveProcessor.ItemIdentifierCollection u = new CopyMoveProcessor.ItemIdentifierCollection();
+					foreach (CopyMoveProcessor.ItemIdentifier current in S.Items)
 					{
 						// A URL containing '*' is a wildcard. It is expanded through a separate
 						// SPSite opened with the user's token, so the matching runs as that user
@@ -125,7 +124,7 @@ namespace AldaTec.CopyMove
 							SPList sPList2 = sPWeb2.Lists.GetList(sPList.ID, false);
 							SPFolder sPFolder2 = sPWeb2.GetFolder(sPFolder.ServerRelativeUrl);
 							BRIRERELContext brireRelContext2 = new BRIRERELContext(null, null, sPSite2, sPWeb2, sPList2, sPFolder2, null);
-							u.S(this.t(brireRelContext2, current.Url, S.TB));
+							u.Add(this.ResolveWildcard(brireRelContext2, current.Url, S.IncludeLists));
 						}
 						else
 						{
@@ -135,7 +134,7 @@ namespace AldaTec.CopyMove
 					int count = u.Count;
 					int num = 0;
 					int num2 = 0;
-					foreach (CopyMoveProcessor.Q current2 in u)
+					foreach (CopyMoveProcessor.ItemIdentifier current2 in u)
 					{
 						SPListItem sPListItem = null;
 						try
@@ -143,8 +142,8 @@ namespace AldaTec.CopyMove
 							// A selected entry that cannot be resolved throws ArgumentException or
 							// IOException. It is counted as not found rather than stopping the
 							// loop.
-							sPListItem = current2.M(brireRelContext);
-							current2.M(sPListItem);
+							sPListItem = current2.GetItem(brireRelContext);
+							current2.From(sPListItem);
 						}
 						catch (ArgumentException)
 						{
@@ -158,10 +157,10 @@ namespace AldaTec.CopyMove
 						{
 							// Entries that came from a wildcard are passed false here, so they are
 							// checked differently from entries the user picked directly.
-							CopyMoveProcessor.UB uB = xB.JB(sPListItem, !current2.FromWildcard);
+							CopyMoveProcessor.FileValidationResult uB = xB.ValidateSourceItem(sPListItem, !current2.FromWildcard);
 							if (uB == 0)
 							{
-								BRIRERELExportObject brireRelExportObject = CopyMoveProcessor.P.t(sPList, sPListItem);
+								BRIRERELExportObject brireRelExportObject = CopyMoveProcessor.CopyContext.CreateExportObject(sPList, sPListItem);
 								if (current2.FromWildcard)
 								{
 									// Wildcard matches, and objects whose parent path is shorter
@@ -175,9 +174,9 @@ namespace AldaTec.CopyMove
 								}
 								brireRelExportSettings.ExportObjects.Add(brireRelExportObject);
 							}
-							else if (uB == CopyMoveProcessor.UB.T)
+							else if (uB == CopyMoveProcessor.FileValidationResult.Error)
 							{
-								// UB.T stops validation of all remaining entries, not just this
+								// Error stops validation of all remaining entries, not just this
 								// one.
 								break;
 							}
@@ -186,32 +185,32 @@ namespace AldaTec.CopyMove
 						// Collection covers the first 20% of progress. For example, 3 of 12
 						// entries gives 20 * 3 / 12 = 5.
 						double num3 = 20.0 * ((double)num / (double)count);
-						base.P(null, -1, (int)num3);
+						base.UpdateStatus(null, -1, (int)num3);
 					}
-					xB.HB();
+					xB.EndValidation();
 					// The wording depends on how many entries were not found: the single
 					// selection, one of several, or a count. "No items" is reported only when no
 					// entry was missing, the validator recorded no errors or warnings, and nothing
 					// was queued.
 					if (num2 == 1 && u.Count == 1)
 					{
-						string text3 = TN.B("Error_SelectedItemNotFound", base.P, new object[0]);
-						base.H.S(204, text3);
+						string text3 = Resources.Format("Error_SelectedItemNotFound", base.Culture, new object[0]);
+						base.Errors.AddMessage(204, text3);
 					}
 					else if (num2 == 1 && u.Count > 1)
 					{
-						string text4 = TN.B("Error_ASelectedItemNotFound", base.P, new object[0]);
-						base.H.S(204, text4);
+						string text4 = Resources.Format("Error_ASelectedItemNotFound", base.Culture, new object[0]);
+						base.Errors.AddMessage(204, text4);
 					}
 					else if (num2 > 1)
 					{
-						string text5 = TN.B("Error_SelectedItemsNotFound_Template", base.P, new object[]{num2});
-						base.H.S(204, text5);
+						string text5 = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{num2});
+						base.Errors.AddMessage(204, text5);
 					}
-					else if (!((CopyMoveProcessor.WB)xB).JB && !((CopyMoveProcessor.WB)xB).AB && brireRelExportSettings.ExportObjects.Count == 0)
+					else if (!xB.HasErrors && !xB.HasWarnings && brireRelExportSettings.ExportObjects.Count == 0)
 					{
-						string text6 = TN.B("Error_NoItems", base.P, new object[0]);
-						base.H.S(252, text6);
+						string text6 = Resources.Format("Error_NoItems", base.Culture, new object[0]);
+						base.Errors.AddMessage(252, text6);
 					}
 				}
 				catch (IOException)
@@ -221,13 +220,13 @@ namespace AldaTec.CopyMove
 					// errors already recorded.
 					if (sPWeb == null)
 					{
-						string text = TN.B("Error_SiteNotFound_Template", base.P, new object[]{S.SB});
-						base.H.S(201, text);
+						string text = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						base.Errors.AddMessage(201, text);
 					}
 					else if (sPFolder == null)
 					{
-						string text = TN.B("Error_FolderNotFound_Template", base.P, new object[]{S.SB});
-						base.H.S(203, text);
+						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						base.Errors.AddMessage(203, text);
 					}
 				}
 				finally
@@ -236,24 +235,24 @@ namespace AldaTec.CopyMove
 					{
 						// xB.HB may already have run after the loop. It is called here only while
 						// xB.DB is set, for example after an early return.
-						if (xB.DB)
+						if (xB.IsValidating)
 						{
-							xB.HB();
+							xB.EndValidation();
 						}
-						if (((CopyMoveProcessor.WB)xB).JB)
+						if (xB.HasErrors)
 						{
-							base.H.AddRange(((CopyMoveProcessor.WB)xB).JB);
+							base.Errors.AddRange(xB.HasErrors);
 						}
-						if (((CopyMoveProcessor.WB)xB).AB && ((CopyMoveProcessor.OB)S).A)
+						if (xB.HasWarnings && S.First)
 						{
-							base.P.AddRange(((CopyMoveProcessor.WB)xB).AB);
+							base.Warnings.AddRange(xB.Warnings);
 						}
 						// Validated totals are copied even when validation failed, so callers can
 						// still read the counts.
-						base.P.TotalFolderCount = xB.ValidatedFolderCount;
-						base.P.TotalFileCount = xB.ValidatedFileCount;
-						base.P.TotalItemCount = xB.ValidatedItemCount;
-						base.P.TotalByteCount = xB.ValidatedFilesSize;
+						base.Status.TotalFolderCount = xB.ValidatedFolderCount;
+						base.Status.TotalFileCount = xB.ValidatedFileCount;
+						base.Status.TotalItemCount = xB.ValidatedItemCount;
+						base.Status.TotalByteCount = xB.ValidatedFilesSize;
 					}
 					if (sPWeb2 != null)
 					{
@@ -273,10 +272,10 @@ namespace AldaTec.CopyMove
 					}
 				}
 				// Settings are frozen and returned only when no errors or warnings were collected.
-				if (brireRelExportSettings != null && base.H.Count == 0 && base.P.Count == 0)
+				if (brireRelExportSettings != null && base.Errors.Count == 0 && base.Warnings.Count == 0)
 				{
 					brireRelExportSettings.Freeze();
-					result = new CopyMoveProcessor.IB.h(sPBaseType, sPListTemplateType, brireRelExportSettings);
+					result = new CopyMoveProcessor.TransactionContext.ProcessingPackage(sPBaseType, sPListTemplateType, brireRelExportSettings);
 		
 					return result;
 				}
@@ -290,7 +289,7 @@ namespace AldaTec.CopyMove
 			/// folder's id, otherwise a list item by the item's id. The root folder is the URL up
 			/// to the last '/'. For example, "/sites/a/Docs/x.txt" gives "/sites/a/Docs".
 			/// </summary>
-			private static BRIRERELExportObject t(SPList S, SPListItem B)
+			private static BRIRERELExportObject CreateExportObject(SPList S, SPListItem B)
 			{
 				SPFile file = B.File;
 				BRIRERELExportObject result;
@@ -327,105 +326,105 @@ namespace AldaTec.CopyMove
 			}
 
 			[SuppressMessage("SPCAF.Rules.SupportabilityGroup", "SPC030207:DoNotWriteToFileSystem", Justification = "By design - temporary disk storage is required for ZIP import.")]
-			private CopyMoveProcessor.IB.h E(CopyMoveProcessor.H S)
+			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetImportPackage(CopyMoveProcessor.CopyItemTransaction S, string packageLocation)
 			{
 				BRIRERELImportSettings brireRelImportSettings = null;
-				CopyMoveProcessor.CB cB = null;
+				CopyMoveProcessor.ElementValidator cB = null;
 				SPSite sPSite = null;
 				SPWeb sPWeb = null;
 				SPFolder sPFolder = null;
 				SPBaseType sPBaseType = SPBaseType.Unused;
 				SPListTemplateType sPListTemplateType = SPListTemplateType.InvalidType;
-				CopyMoveProcessor.IB.h result;
+				CopyMoveProcessor.TransactionContext.ProcessingPackage result;
 				string text;
 				// An existing directory is used as it is. Any other existing file is treated as a
 				// ZIP package, and a missing path is error 205.
-				if (Directory.Exists(S.SB))
+				if (Directory.Exists(packageLocation))
 				{
-					text = S.SB;
+					text = packageLocation;
 				}
 				else
 				{
-					if (!File.Exists(S.SB))
+					if (!File.Exists(packageLocation))
 					{
-						string text2 = TN.B("Error_ImportSourceNotFound_Template", base.P, new object[]{S.SB});
-						base.H.S(205, text2);
+						string text2 = Resources.Format("Error_ImportSourceNotFound_Template", base.Culture, new object[]{packageLocation});
+						base.Errors.AddMessage(205, text2);
 						result = null;
 
 						return result;
 					}
 					// The extraction folder name comes from a value on the request, so concurrent
 					// imports do not share a directory.
-					text = Path.Combine(base.P.TemporaryFilesLocation, ((CopyMoveProcessor.OB)S).A);
+					text = Path.Combine(base.Settings.TemporaryFilesLocation, S.TransactionId);
 					try
 					{
-						CopyMovePackager.ExtractPackage(text, S.SB);
+						CopyMovePackager.ExtractPackage(text, packageLocation);
 					}
 					catch (InvalidDataException)
 					{
-						string text2 = TN.B("Error_ImportInvalidZipFile_Template", base.P, new object[]{S.SB});
-						base.H.S(206, text2);
+						string text2 = Resources.Format("Error_ImportInvalidZipFile_Template", base.Culture, new object[]{packageLocation});
+						base.Errors.AddMessage(206, text2);
 						result = null;
 
 						return result;
 					}
 					catch (IOException ex)
 					{
-						this.S.Error(ex.Message, ex, new object[0]);
-						base.H.S(209, ex.Message);
+						this.theLogger.Error(ex.Message, ex, new object[0]);
+						base.Errors.AddMessage(209, ex.Message);
 						result = null;
 
 						return result;
 					}
 				}
-				CopyMoveProcessor.IB.h result2;
+				CopyMoveProcessor.TransactionContext.ProcessingPackage result2;
 				try
 				{
-					this.S.Debug("Opening target site '{0}'", new object[]{S.BB});
-					sPSite = this.P(S.BB);
+					this.theLogger.Debug("Opening target site '{0}'", new object[]{S.TargetUrl});
+					sPSite = this.CreateSite(S.TargetUrl);
 					sPWeb = sPSite.OpenWeb();
-					this.S.Debug("Opened target site '{0}'", new object[]{sPWeb.Url});
-					BRIRERELUrl brireRelUrl = new BRIRERELUrl(S.BB);
+					this.theLogger.Debug("Opened target site '{0}'", new object[]{sPWeb.Url});
+					BRIRERELUrl brireRelUrl = new BRIRERELUrl(S.TargetUrl);
 					string canonicalPath = brireRelUrl.CanonicalPath;
-					this.S.Debug("Opening target folder '{0}'", new object[]{canonicalPath});
+					this.theLogger.Debug("Opening target folder '{0}'", new object[]{canonicalPath});
 					sPFolder = sPWeb.GetFolder(canonicalPath);
 					if (!sPFolder.Exists)
 					{
-						string text2 = TN.B("Error_FolderNotFound_Template", base.P, new object[]{S.BB});
-						base.H.S(203, text2);
+						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.TargetUrl});
+						base.Errors.AddMessage(203, text2);
 						result2 = null;
 				
 						return result2;
 					}
-					this.S.Debug("Opened target folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
-					this.S.Debug("Opening target list \'{0}\'", new object[]{sPFolder.ParentListId});
+					this.theLogger.Debug("Opened target folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
+					this.theLogger.Debug("Opening target list \'{0}\'", new object[]{sPFolder.ParentListId});
 					// With the second argument set to true, GetList is assumed to throw rather
 					// than return null, so the null check may never be reached.
 					SPList listOfFolder = sPWeb.Lists.GetList(sPFolder.ParentListId, true);
 					if (listOfFolder == null)
 					{
-						string text2 = TN.B("Error_ListNotFound_Template", base.P, new object[]{sPFolder.ServerRelativeUrl});
-						base.H.S(202, text2);
+						string text2 = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{sPFolder.ServerRelativeUrl});
+						base.Errors.AddMessage(202, text2);
 						result2 = null;
 				
 						return result2;
 					}
-					this.S.Debug("Opened target list '{0}'", new object[]{listOfFolder.RootFolder.ServerRelativeUrl});
+					this.theLogger.Debug("Opened target list '{0}'", new object[]{listOfFolder.RootFolder.ServerRelativeUrl});
 					sPBaseType = listOfFolder.BaseType;
 					sPListTemplateType = listOfFolder.BaseTemplate;
-					SPUser sPUser = base.P(sPWeb);
+					SPUser sPUser = base.GetUser(sPWeb);
 					if (sPUser == null || !sPWeb.DoesUserHavePermissions(sPUser.LoginName, SPBasePermissions.Open))
 					{
-						string text3 = (sPUser == null) ? base.P.D : sPUser.LoginName;
-						string text2 = TN.B("Error_AccessDenied_OpenSite_Template", base.P, new object[]{text3, sPWeb.Url});
-						base.H.S(210, text2);
+						string text3 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
+						string text2 = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text3, sPWeb.Url});
+						base.Errors.AddMessage(210, text2);
 						result2 = null;
 				
 						return result2;
 					}
-					this.S.Debug("Target user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
+					this.theLogger.Debug("Target user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, listOfFolder, sPFolder, sPUser);
-					brireRelImportSettings = this.t(sPWeb, listOfFolder, sPUser, text);
+					brireRelImportSettings = this.CreateImportSettings(sPWeb, listOfFolder, sPUser, text);
 					string path = Path.Combine(text, "Manifest.xml");
 					BRIRERELDeploymentManifest brireRelDeploymentManifest;
 					// An existing Manifest.xml is used. Without one, a manifest can only be
@@ -438,8 +437,8 @@ namespace AldaTec.CopyMove
 					{
 						if (listOfFolder.BaseType != SPBaseType.DocumentLibrary)
 						{
-							string text2 = TN.B("Error_MissingManifest", base.P, new object[0]);
-							base.H.S(207, text2);
+							string text2 = Resources.Format("Error_MissingManifest", base.Culture, new object[0]);
+							base.Errors.AddMessage(207, text2);
 							result2 = null;
 
 							return result2;
@@ -459,7 +458,7 @@ namespace AldaTec.CopyMove
 					BRIRERELWebElement brireRelWebElement = brireRelSiteElement.Webs[0];
 					if (!brireRelWebElement.HasLists)
 					{
-						string text3 = TN.B("Error_Import_MissingList", base.P, new object[0]);
+						string text3 = Resources.Format("Error_Import_MissingList", base.Culture, new object[0]);
 						// From here on, manifest problems throw CopyMoveException. Only
 						// IOException is caught below, so these errors propagate to the caller.
 						throw new CopyMoveException(202, text3);
@@ -467,7 +466,7 @@ namespace AldaTec.CopyMove
 					BRIRERELListElement brireRelListElement = brireRelWebElement.Lists[0];
 					if (!brireRelListElement.HasItems)
 					{
-						string text4 = TN.B("Error_Import_MissingItems", base.P, new object[0]);
+						string text4 = Resources.Format("Error_Import_MissingItems", base.Culture, new object[0]);
 						throw new CopyMoveException(204, text4);
 					}
 					if (!brireRelDeploymentManifest.HasRootElements)
@@ -475,11 +474,11 @@ namespace AldaTec.CopyMove
 						throw new CopyMoveException(2, "Missing root element(s) in the Manifest.xml file");
 					}
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.PB pB = base.P(S, flag);
+					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(S, flag);
 					// Manifests built outside SharePoint export turn off a validator option.
 					if ("External".Equals(brireRelDeploymentManifest.Generator))
 					{
-						pB.SB = false;
+						pB.ValidateRequiredFields = false;
 					}
 					// Mappings run from the most specific to the most general: the manifest's own
 					// item mappings, then list, web and site wildcards.
@@ -494,32 +493,32 @@ namespace AldaTec.CopyMove
 					string sourceUrlPattern3 = Url.Combine(new string[]{brireRelSiteElement.ServerUrl, "**"});
 					string targetUrlPattern3 = Url.Combine(new string[]{sPSite.ServerRelativeUrl, "**"});
 					brireRelImportSettings.UrlMappings.Add(sourceUrlPattern3, targetUrlPattern3);
-					pB.H.AddRange(brireRelImportSettings.UrlMappings);
-					cB = new CopyMoveProcessor.CB(pB, brireRelListElement, brireRelContext);
-					cB.FB();
+					pB.UrlMappings.AddRange(brireRelImportSettings.UrlMappings);
+					cB = new CopyMoveProcessor.ElementValidator(pB, brireRelListElement, brireRelContext);
+					cB.BeginValidation();
 					// JB returns nonzero when validation fails, and EB returns false on failure.
 					// Each failure ends the import with no settings returned.
-					if (cB.JB() != 0)
+					if (cB.ValidateTargetPermissions() != 0)
 					{
 						result2 = null;
 
 						return result2;
 					}
-					if (!cB.EB())
+					if (!cB.ValidateTargetList())
 					{
 						result2 = null;
 
 						return result2;
 					}
-					if (((CopyMoveProcessor.RB)cB).JB(sPFolder) != 0)
+					if (cB.ValidateTargetFolder(sPFolder) != 0)
 					{
 						result2 = null;
 
 						return result2;
 					}
-					foreach (CopyMoveProcessor.Q current in S.A)
+					foreach (CopyMoveProcessor.ItemIdentifier current in S.Items)
 					{
-						BRIRERELListItemElement brireRelListItemElement = current.M(brireRelDeploymentManifest);
+						BRIRERELListItemElement brireRelListItemElement = current.GetItem(brireRelDeploymentManifest);
 						if (brireRelListItemElement != null)
 						{
 							if (brireRelListItemElement.Type == SPFileSystemObjectType.Folder)
@@ -552,40 +551,40 @@ namespace AldaTec.CopyMove
 						// validated.
 						if (!brireRelImportSettings.HasImportObjects || brireRelImportSettings.ImportObjects.Include(current2))
 						{
-							if (((CopyMoveProcessor.OB)S).A == CopyMoveFileExistsAction.Rename)
+							if (S.FileExistsAction == CopyMoveFileExistsAction.Rename)
 							{
 								// In rename mode, each item may add mappings to new names. These
 								// are inserted into both the import settings and the validator's
 								// mapping list, so the two resolve target URLs the same way.
-								BRIRERELUrlMapping[] array = this.t(brireRelImportSettings.UrlMappings, current2, sPWeb);
+								BRIRERELUrlMapping[] array = this.GetUrlMappings(brireRelImportSettings.UrlMappings, current2, sPWeb);
 								if (array != null && array.Length > 0)
 								{
 									BRIRERELUrlMapping[] array2 = array;
 									for (int i = 0; i < array2.Length; i++)
 									{
 										BRIRERELUrlMapping brireRelUrlMapping = array2[i];
-										this.S.Debug("Configuring rename of item '{0}' to '{1}'", new object[]{brireRelUrlMapping.SourceUrlPattern, brireRelUrlMapping.TargetUrlPattern});
+										this.theLogger.Debug("Configuring rename of item '{0}' to '{1}'", new object[]{brireRelUrlMapping.SourceUrlPattern, brireRelUrlMapping.TargetUrlPattern});
 										brireRelImportSettings.UrlMappings.Insert(brireRelUrlMapping);
-										((CopyMoveProcessor.WB)cB).JB.H.Insert(brireRelUrlMapping);
+										cB.Request.UrlMappings.Insert(brireRelUrlMapping);
 									}
 								}
 							}
-							if (cB.JB(current2) == CopyMoveProcessor.UB.T)
+							if (cB.ValidateItem(current2) == CopyMoveProcessor.FileValidationResult.Error)
 							{
 								break;
 							}
 							num++;
 							// Progress is capped at 20% of the total, in the same way as export.
 							double num2 = 20.0 * ((double)num / (double)count);
-							base.P(null, -1, (int)num2);
+							base.UpdateStatus(null, -1, (int)num2);
 						}
 					}
 					// Attachments are imported only when they were requested and the target list
 					// allows them. They are overwritten only in Overwrite mode.
-					if (S.IB && listOfFolder.EnableAttachments)
+					if (S.IncludeAttachments && listOfFolder.EnableAttachments)
 					{
 						brireRelImportSettings.IncludeElements |= BRIRERELDeploymentElements.Attachments;
-						if (((CopyMoveProcessor.OB)S).A == CopyMoveFileExistsAction.Overwrite)
+						if (S.FileExistsAction == CopyMoveFileExistsAction.Overwrite)
 						{
 							brireRelImportSettings.OverwriteElements |= BRIRERELDeploymentElements.Attachments;
 						}
@@ -595,13 +594,13 @@ namespace AldaTec.CopyMove
 				{
 					if (sPWeb == null)
 					{
-						string text2 = TN.B("Error_SiteNotFound_Template", base.P, new object[]{S.BB});
-						base.H.S(201, text2);
+						string text2 = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{S.TargetUrl});
+						base.Errors.AddMessage(201, text2);
 					}
 					else if (sPFolder == null)
 					{
-						string text2 = TN.B("Error_FolderNotFound_Template", base.P, new object[]{S.BB});
-						base.H.S(203, text2);
+						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.TargetUrl});
+						base.Errors.AddMessage(203, text2);
 					}
 				}
 				finally
@@ -610,19 +609,19 @@ namespace AldaTec.CopyMove
 					{
 						// Unlike export, HB always runs on cleanup, and it is the only place it is
 						// called for import.
-						cB.HB();
-						if (((CopyMoveProcessor.WB)cB).JB)
+						cB.EndValidation();
+						if (cB.HasErrors)
 						{
-							base.H.AddRange(((CopyMoveProcessor.WB)cB).JB);
+							base.Errors.AddRange(cB.HasErrors);
 						}
-						if (((CopyMoveProcessor.WB)cB).AB && ((CopyMoveProcessor.OB)S).A)
+						if (cB.HasWarnings && S.First)
 						{
-							base.P.AddRange(((CopyMoveProcessor.WB)cB).AB);
+							base.Warnings.AddRange(cB.Warnings);
 						}
-						base.P.TotalFolderCount = cB.ValidatedFolderCount;
-						base.P.TotalFileCount = cB.ValidatedFileCount;
-						base.P.TotalItemCount = cB.ValidatedItemCount;
-						base.P.TotalByteCount = cB.ValidatedFilesSize;
+						base.Status.TotalFolderCount = cB.ValidatedFolderCount;
+						base.Status.TotalFileCount = cB.ValidatedFileCount;
+						base.Status.TotalItemCount = cB.ValidatedItemCount;
+						base.Status.TotalByteCount = cB.ValidatedFilesSize;
 					}
 					if (sPWeb != null)
 					{
@@ -633,13 +632,13 @@ namespace AldaTec.CopyMove
 						sPSite.Dispose();
 					}
 				}
-				if (base.H.Count == 0 && base.P.Count == 0)
+				if (base.Errors.Count == 0 && base.Warnings.Count == 0)
 				{
 					// Mappings are sorted by priority after the rename insertions, so specific
 					// mappings take precedence over the wildcards.
 					brireRelImportSettings.UrlMappings.SortByPriority();
 					brireRelImportSettings.Freeze();
-					result2 = new CopyMoveProcessor.IB.h(sPBaseType, sPListTemplateType, brireRelImportSettings);
+					result2 = new CopyMoveProcessor.TransactionContext.ProcessingPackage(sPBaseType, sPListTemplateType, brireRelImportSettings);
 
 					return result2;
 				}

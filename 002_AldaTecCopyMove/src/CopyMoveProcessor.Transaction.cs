@@ -10,80 +10,65 @@ namespace AldaTec.CopyMove
     public sealed partial class CopyMoveProcessor
     {
         /// <summary>
-        /// A transaction as the processor runs it: the caller's transaction with its operation and
-        /// the login of the user it runs for. The transaction id is the caller's, or a new one.
+        /// What the processor's pieces read from a transaction under their own names. The third
+        /// value given to the transaction (its visual id) is the login of the user it runs for.
         /// </summary>
-        private abstract class BasicCopyItemTransaction
+        private abstract partial class BasicCopyItemTransaction
         {
-            private readonly CopyMoveOperation operation;
-            private readonly CopyMoveTransaction transaction;
-            private readonly string contextUserLogin;
-            private readonly string transactionId;
+            internal string TransactionId => this.Id;
 
-            protected BasicCopyItemTransaction(CopyMoveOperation operation, CopyMoveTransaction transaction, string contextUserLogin)
-            {
-                this.operation = operation;
-                this.transaction = transaction;
-                this.contextUserLogin = contextUserLogin;
+            internal string UserName => this.VisualId;
 
-                if (String.IsNullOrEmpty(transaction.Id))
-                {
-                    transaction.Id = Guid.NewGuid().ToString("N");
-                }
+            internal string ContextUser => this.VisualId;
 
-                this.transactionId = transaction.Id;
-            }
+            internal string Source => this.SourceUrl;
 
-            internal string TransactionId => this.transactionId;
+            internal bool ExcludeVersions => !this.IncludeVersions;
 
-            internal string Id => this.transactionId;
+            internal bool IncludeUsers => this.IncludeUserInfo;
 
-            internal CopyMoveOperation Operation => this.operation;
-
-            /// <summary>
-            /// The login of the user the transaction runs for.
-            /// </summary>
-            internal string UserName => this.contextUserLogin;
-
-            internal string ContextUser => this.contextUserLogin;
-
-            internal string SourceUrl => this.transaction.SourceUrl;
-
-            internal string Source => this.transaction.SourceUrl;
-
-            internal string TargetUrl => this.transaction.TargetUrl;
-
-            internal CopyMoveFileExistsAction FileExistsAction => this.transaction.FileExistsAction;
-
-            internal bool ExcludeVersions => !this.transaction.IncludeVersions;
-
-            internal bool IncludeSecurity => this.transaction.IncludeSecurity;
-
-            internal bool IncludeUsers => this.transaction.IncludeUserInfo;
-
-            internal bool IncludeGroups => this.transaction.IncludeUserInfo;
-
-            internal bool IncludeTimestamps => this.transaction.IncludeTimestamps;
+            internal bool IncludeGroups => this.IncludeUserInfo;
 
             internal bool IncludeFiles => true;
 
-            internal bool IncludeLists => this.transaction.IncludeFolders;
+            internal bool IncludeLists => this.IncludeFolders;
 
-            internal bool IncludeAttachments => this.transaction.IncludeAttachments;
+            internal string[] ExcludedProperties => this.ExcludeProperties;
 
-            internal bool HaltOnWarning => this.transaction.HaltOnWarning;
-
-            internal string[] ExcludedProperties => this.transaction.ExcludeProperties;
-
-            internal string Filter => this.transaction.ExportFilter;
+            internal string Filter => this.ExportFilter;
 
             /// <summary>
             /// A transaction that is run again after the user answered its warnings is no longer
             /// the first; only the first run gathers the questions (subjects) for the user.
             /// </summary>
-            internal bool First => !this.transaction.HaltOnWarning;
+            internal bool First => this.HaltOnWarning;
+        }
 
-            internal abstract TransactionContext CreateContext(CopyMoveSettings settings);
+        private partial class CopyContext
+        {
+            /// <summary>
+            /// A copy or move starts with the export of its source.
+            /// </summary>
+            private ProcessingPackage GetCopyPackage(CopyItemTransaction transaction)
+            {
+                return this.GetExportPackage(transaction);
+            }
+
+            /// <summary>
+            /// An import reads the package (folder or ZIP file) the transaction's source names.
+            /// </summary>
+            private ProcessingPackage GetImportPackage(CopyItemTransaction transaction)
+            {
+                return this.GetImportPackage(transaction, transaction.SourceUrl);
+            }
+
+            /// <summary>
+            /// The import step of a copy or move reads the folder its export step wrote.
+            /// </summary>
+            protected override ProcessingPackage CreateImportPackage(string packageFolder)
+            {
+                return this.GetImportPackage((CopyItemTransaction)this.Transaction, packageFolder);
+            }
         }
 
         private abstract partial class TransactionContext
@@ -146,8 +131,12 @@ namespace AldaTec.CopyMove
 
             /// <summary>
             /// Builds the import step of a copy or move from the folder the export step wrote.
+            /// Contexts that only export (a list export) have no import step.
             /// </summary>
-            protected abstract ProcessingPackage CreateImportPackage(string packageFolder);
+            protected virtual ProcessingPackage CreateImportPackage(string packageFolder)
+            {
+                return null;
+            }
 
             /// <summary>
             /// Starts the transaction on its own thread.

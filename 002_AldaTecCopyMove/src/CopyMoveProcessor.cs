@@ -602,7 +602,7 @@ namespace AldaTec.CopyMove
 						spSettings.ExcludeElements(BRIRERELDeploymentElements.ListItemEditFormUrl);
 					}
 
-					CopyMoveSecurityFilters copyFilters = this.GetSecurityFilters(transaction, user.IsSiteAdmin);
+					ProcessorSettings copyFilters = this.GetSecurityFilters(transaction, user.IsSiteAdmin);
 
 					BRIRERELContext context = new BRIRERELContext(null, null, site, web, list, list.RootFolder, user);
 

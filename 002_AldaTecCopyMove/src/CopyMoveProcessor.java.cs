@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using A;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Publishing.Fields;
@@ -20,7 +19,7 @@ namespace AldaTec.CopyMove
 {
     public sealed partial class CopyMoveProcessor
     {
-        abstract partial class RB : WB
+        abstract partial class TargetValidator : TransactionValidator
         {
             protected BRIRERELContext TargetContext
             {
@@ -29,7 +28,7 @@ namespace AldaTec.CopyMove
                     return B;
                 }
             }
-            internal UB ValidateTargetPermissions()
+            internal FileValidationResult ValidateTargetPermissions()
             {
                 S.Debug("ValidateTargetPermissions()");
                 base.JB();
@@ -37,11 +36,11 @@ namespace AldaTec.CopyMove
                 // Import into the target needs one extra permission bit beyond AddListItems, but
                 // only when the JB.F option is set; the bit is built from its raw position because
                 // it has no named SPBasePermissions member here.
-                if (((WB)this).JB.F && ((WB)this).JB.H == CopyMoveOperation.Import)
+                if (((TransactionValidator)this).JB.F && ((TransactionValidator)this).JB.H == CopyMoveOperation.Import)
                 {
                     requiredPermissions |= (SPBasePermissions)(1L << 59);
                 }
-                UB result = UB.S;
+                FileValidationResult result = FileValidationResult.Success;
                 SPListItem folderItem = TargetContext.Folder.Item;
                 string loginName = TargetContext.User.LoginName;
                 // Opening the site is checked first, so a user who cannot open the web gets a
@@ -49,9 +48,9 @@ namespace AldaTec.CopyMove
                 if (!TargetContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
                 {
                     S.Info("Validation failed - the user '{0}' does not have access to the target site '{1}'", loginName, TargetContext.Web.Url);
-                    string message = TN.B("Error_AccessDenied_OpenSite_Template", ((WB)this).JB.H, TargetContext.User.LoginName, TargetContext.Web.Url);
+                    string message = Resources.Format("Error_AccessDenied_OpenSite_Template", ((TransactionValidator)this).JB.H, TargetContext.User.LoginName, TargetContext.Web.Url);
                     base.JB(210, message);
-                    result = UB.T;
+                    result = FileValidationResult.Error;
                 }
                 else if (folderItem != null && !folderItem.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
                 {
@@ -60,21 +59,21 @@ namespace AldaTec.CopyMove
                     // The resource key is built from the operation name, giving one template per
                     // operation, for example "Error_AccessDenied_CopyToTargetFolder_Template" for
                     // Copy.
-                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}ToTargetFolder_Template", ((WB)this).JB.H), ((WB)this).JB.H), TargetContext.Folder.ServerRelativeUrl);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetFolder_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), TargetContext.Folder.ServerRelativeUrl);
                     base.JB(220, message);
-                    result = UB.T;
+                    result = FileValidationResult.Error;
                 }
                 else if (folderItem == null && !TargetContext.List.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
                 {
                     S.Info("Validation failed - the user '{0}' does not have access to the target list '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.List.RootFolder.ServerRelativeUrl, requiredPermissions
                        );
-                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}ToTargetList_Template", ((WB)this).JB.H), ((WB)this).JB.H), TargetContext.List.RootFolder.ServerRelativeUrl);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetList_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), TargetContext.List.RootFolder.ServerRelativeUrl);
                     base.JB(219, message);
-                    result = UB.T;
+                    result = FileValidationResult.Error;
                 }
                 return result;
             }
-            internal UB ValidateTargetFolder(SPFolder folder)
+            internal FileValidationResult ValidateTargetFolder(SPFolder folder)
             {
                 SPListItem folderItem = folder.Item;
                 object linkFile;
@@ -87,16 +86,16 @@ namespace AldaTec.CopyMove
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.ViewListItems))
                     {
                         this.S.Info("Validation failed - the user '{0}' does not have any access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
-                        string message = string.Format(TN.B("Error_AccessDenied_TargetFolder", ((WB)this).JB.H), folder.ServerRelativeUrl);
+                        string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder", ((TransactionValidator)this).JB.H), folder.ServerRelativeUrl);
                         base.JB(220, message);
-                        return UB.T;
+                        return FileValidationResult.Error;
                     }
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.AddListItems))
                     {
                         this.S.Info("Validation failed - the user '{0}' does not have AddListItems access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
-                        string message = string.Format(TN.B("Error_AccessDenied_TargetFolder_Template", ((WB)this).JB.H), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
+                        string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder_Template", ((TransactionValidator)this).JB.H), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
                         base.JB(220, message);
-                        return UB.T;
+                        return FileValidationResult.Error;
                     }
                 }
                 linkFile = folder.GetProperty("vti_LinkFile");
@@ -104,13 +103,13 @@ namespace AldaTec.CopyMove
                 // compared.
                 if ("True".Equals(linkFile) || true.Equals(linkFile))
                 {
-                    string message = string.Format(TN.B("Error_LinkStub_TargetFolder_Template", ((WB)this).JB.H), folder.ServerRelativeUrl);
+                    string message = string.Format(Resources.Format("Error_LinkStub_TargetFolder_Template", ((TransactionValidator)this).JB.H), folder.ServerRelativeUrl);
                     base.JB(238, message);
-                    // A link stub yields UB.N rather than UB.T, so the folder is skipped but
+                    // A link stub yields FileValidationResult.Skip rather than FileValidationResult.Error, so the folder is skipped but
                     // validation of other items goes on.
-                    return UB.N;
+                    return FileValidationResult.Skip;
                 }
-                return UB.S;
+                return FileValidationResult.Success;
             }
             /// <summary>
             /// Builds a lookup of allowed content type names (lower-cased) and parent ids once,
@@ -167,19 +166,19 @@ namespace AldaTec.CopyMove
                 return false;
             }
         }
-        private sealed partial class XB : RB
+        private sealed partial class PackageProcessor : TargetValidator
         {
             private readonly ILog log;
             private readonly BRIRERELContext sourceContext;
             private readonly SPBasePermissions requiredSourcePermissions;
             private readonly ISet<string> blockedExtensions;
-            private readonly List<VB> accessDeniedItems;
-            private readonly List<VB> blockedRecords;
-            private readonly List<VB> warnedRecords;
-            private readonly List<VB> blockedHeldItems;
-            private readonly List<VB> warnedHeldItems;
-            private readonly List<QB> checkedOutFiles;
-            private readonly List<QB> lockedFiles;
+            private readonly List<CopyMoveItemInfo> accessDeniedItems;
+            private readonly List<CopyMoveItemInfo> blockedRecords;
+            private readonly List<CopyMoveItemInfo> warnedRecords;
+            private readonly List<CopyMoveItemInfo> blockedHeldItems;
+            private readonly List<CopyMoveItemInfo> warnedHeldItems;
+            private readonly List<CopyMoveLockedFile> checkedOutFiles;
+            private readonly List<CopyMoveLockedFile> lockedFiles;
             private readonly SPListItemIterator iterator;
             private GuidList secondaryIds;
             private GuidList collectedIds;
@@ -189,45 +188,45 @@ namespace AldaTec.CopyMove
             /// </summary>
             private int secretItemCount;
             [SuppressMessage("SPCAF.Rules.SecurityGroup", "SPC020201:DoNotUpdateBlockedFileExtensions", Justification = "CopyMove does not update the list of blocked file extensions. it only enumerates them. SPCAF Bug?")]
-            internal XB(PB owner, BRIRERELContext sourceContext, BRIRERELContext targetContext) : base(owner, targetContext)
+            internal PackageProcessor(ProcessorSettings owner, BRIRERELContext sourceContext, BRIRERELContext targetContext) : base(owner, targetContext)
             {
                 this.log = LogManager.GetLogger();
                 this.sourceContext = sourceContext;
                 this.blockedExtensions = new HashSet<string>();
-                accessDeniedItems = new List<VB>();
-                blockedRecords = new List<VB>();
-                this.warnedRecords = new List<VB>();
-                this.blockedHeldItems = new List<VB>();
-                warnedHeldItems = new List<VB>();
-                this.checkedOutFiles = new List<QB>();
-                this.lockedFiles = new List<QB>();
+                accessDeniedItems = new List<CopyMoveItemInfo>();
+                blockedRecords = new List<CopyMoveItemInfo>();
+                this.warnedRecords = new List<CopyMoveItemInfo>();
+                this.blockedHeldItems = new List<CopyMoveItemInfo>();
+                warnedHeldItems = new List<CopyMoveItemInfo>();
+                this.checkedOutFiles = new List<CopyMoveLockedFile>();
+                this.lockedFiles = new List<CopyMoveLockedFile>();
                 // Stays EmptyMask for operations other than Copy, Move and Export, such as Import,
                 // where no source rights are checked.
                 this.requiredSourcePermissions = SPBasePermissions.EmptyMask;
-                if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
                 {
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
-                    if (((WB)this).JB.F)
+                    if (((TransactionValidator)this).JB.F)
                     {
                         // Copy, Move and Export each add a different raw permission bit when JB.F
                         // is set, much as Import does for the target.
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 56);
                     }
                 }
-                else if (((WB)this).JB.H == CopyMoveOperation.Move)
+                else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
                 {
                     // Move also needs DeleteListItems because the source item is removed after it
                     // is written.
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.DeleteListItems | SPBasePermissions.OpenItems;
-                    if (((WB)this).JB.F)
+                    if (((TransactionValidator)this).JB.F)
                     {
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 57);
                     }
                 }
-                else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
                 {
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
-                    if (((WB)this).JB.F)
+                    if (((TransactionValidator)this).JB.F)
                     {
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 58);
                     }
@@ -262,7 +261,7 @@ namespace AldaTec.CopyMove
             /// Only the part after the last dot counts as the extension, so "a.tar.exe" is checked
             /// as "exe". A leading dot alone, as in ".config", is not treated as an extension.
             /// </summary>
-            protected override bool PB(string S)
+            protected override bool IsAllowedFileExtension(string S)
             {
                 int dotIndex = S.LastIndexOf('.');
                 if (dotIndex > 0)
@@ -273,7 +272,7 @@ namespace AldaTec.CopyMove
                         return false;
                     }
                 }
-                return base.PB(S);
+                return base.IsAllowedFileExtension(S);
             }
             /// <summary>
             /// Turns the lists gathered during validation into user messages, then clears each list
@@ -284,15 +283,15 @@ namespace AldaTec.CopyMove
                 base.HB();
                 if (this.accessDeniedItems != null && this.accessDeniedItems.Count > 0)
                 {
-                    if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
                     {
                         JB(211, this.accessDeniedItems, "Error_AccessDenied_CopyItem_Template", "Error_AccessDenied_CopyItems_Template");
                     }
-                    else if (((WB)this).JB.H == CopyMoveOperation.Move)
+                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
                     {
                         JB(212, this.accessDeniedItems, "Error_AccessDenied_MoveItem_Template", "Error_AccessDenied_MoveItems_Template");
                     }
-                    else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
                     {
                         JB(215, this.accessDeniedItems, "Error_AccessDenied_ExportItem_Template", "Error_AccessDenied_ExportItems_Template");
                     }
@@ -302,38 +301,38 @@ namespace AldaTec.CopyMove
                 // includes the count.
                 if (this.secretItemCount == 1)
                 {
-                    if (((WB)this).JB.H == CopyMoveOperation.Move)
+                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
                     {
-                        string message = TN.B("Error_AccessDenied_MoveSecretItem", ((WB)this).JB.H);
-                        ((WB)this).JB(212, message);
+                        string message = Resources.Format("Error_AccessDenied_MoveSecretItem", ((TransactionValidator)this).JB.H);
+                        ((TransactionValidator)this).JB(212, message);
                     }
-                    else if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
                     {
-                        string message = TN.B("Error_AccessDenied_SecretItem", ((WB)this).JB.H);
-                        ((WB)this).JB(211, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItem", ((TransactionValidator)this).JB.H);
+                        ((TransactionValidator)this).JB(211, message);
                     }
-                    else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
                     {
-                        string message = TN.B("Error_AccessDenied_SecretItem", ((WB)this).JB.H);
-                        ((WB)this).JB(215, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItem", ((TransactionValidator)this).JB.H);
+                        ((TransactionValidator)this).JB(215, message);
                     }
                 }
                 else if (this.secretItemCount > 1)
                 {
-                    if (((WB)this).JB.H == CopyMoveOperation.Move)
+                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
                     {
-                        string message = TN.B("Error_AccessDenied_MoveSecretItems_Template", ((WB)this).JB.H, this.secretItemCount);
-                        ((WB)this).JB(212, message);
+                        string message = Resources.Format("Error_AccessDenied_MoveSecretItems_Template", ((TransactionValidator)this).JB.H, this.secretItemCount);
+                        ((TransactionValidator)this).JB(212, message);
                     }
-                    if (((WB)this).JB.H == CopyMoveOperation.Copy)
+                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
                     {
-                        string message = TN.B("Error_AccessDenied_SecretItems_Template", ((WB)this).JB.H, this.secretItemCount);
-                        ((WB)this).JB(211, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItems_Template", ((TransactionValidator)this).JB.H, this.secretItemCount);
+                        ((TransactionValidator)this).JB(211, message);
                     }
-                    else if (((WB)this).JB.H == CopyMoveOperation.Export)
+                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
                     {
-                        string message = TN.B("Error_AccessDenied_SecretItems_Template", ((WB)this).JB.H, this.secretItemCount);
-                        ((WB)this).JB(215, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItems_Template", ((TransactionValidator)this).JB.H, this.secretItemCount);
+                        ((TransactionValidator)this).JB(215, message);
                     }
                 }
                 this.secretItemCount = 0;
@@ -377,14 +376,14 @@ namespace AldaTec.CopyMove
             internal bool ValidateSourceWebPermissions()
             {
                 log.Debug("ValidateSourceWebPermissions()");
-                ((WB)this).JB();
+                ((TransactionValidator)this).JB();
                 bool isValid = true;
                 string loginName = sourceContext.User.LoginName;
                 if (!sourceContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
                 {
                     log.Info("Validation failed - the user '{0}' does not have access to the source site '{1}'", loginName, sourceContext.Web.Url);
-                    string message = TN.B("Error_AccessDenied_OpenSite_Template", ((WB)this).JB.H, sourceContext.User.LoginName, sourceContext.Web.Url);
-                    ((WB)this).JB(210, message);
+                    string message = Resources.Format("Error_AccessDenied_OpenSite_Template", ((TransactionValidator)this).JB.H, sourceContext.User.LoginName, sourceContext.Web.Url);
+                    ((TransactionValidator)this).JB(210, message);
                     isValid = false;
                 }
                 return isValid;
@@ -392,7 +391,7 @@ namespace AldaTec.CopyMove
             internal bool ValidateSourceFolderPermissions()
             {
                 log.Debug("ValidateSourceFolderPermissions()");
-                ((WB)this).JB();
+                ((TransactionValidator)this).JB();
                 bool isValid = true;
                 SPListItem folderItem = sourceContext.Folder.Item;
                 string loginName = sourceContext.User.LoginName;
@@ -402,28 +401,28 @@ namespace AldaTec.CopyMove
                 {
                     log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source folder '{2}'", loginName, this.requiredSourcePermissions, sourceContext.Folder.ServerRelativeUrl
                        );
-                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}SourceFolder_Template", ((WB)this).JB.H), ((WB)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
-                    ((WB)this).JB(218, message);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceFolder_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
+                    ((TransactionValidator)this).JB(218, message);
                     isValid = false;
                 }
                 else if (folderItem == null && !sourceContext.List.DoesUserHavePermissions(sourceContext.User, this.requiredSourcePermissions))
                 {
                     log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source list '{2}'", loginName, this.requiredSourcePermissions, sourceContext.List.RootFolder.ServerRelativeUrl
                        );
-                    string message = string.Format(TN.B(string.Format("Error_AccessDenied_{0}SourceList_Template", ((WB)this).JB.H), ((WB)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
-                    ((WB)this).JB(217, message);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceList_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
+                    ((TransactionValidator)this).JB(217, message);
                     isValid = false;
                 }
                 return isValid;
             }
-            internal UB ValidateSourceFolder(SPFolder sourceFolder)
+            internal FileValidationResult ValidateSourceFolder(SPFolder sourceFolder)
             {
-                ((WB)this).JB();
+                ((TransactionValidator)this).JB();
                 return ValidateFolder(sourceFolder);
             }
-            internal UB ValidateSourceItem(SPListItem sourceItem, bool validateFolderContents = true)
+            internal FileValidationResult ValidateSourceItem(SPListItem sourceItem, bool validateFolderContents = true)
             {
-                ((WB)this).JB();
+                ((TransactionValidator)this).JB();
                 return ValidateItem(sourceItem, validateFolderContents);
             }
             /// <summary>
@@ -433,7 +432,7 @@ namespace AldaTec.CopyMove
             internal override bool EB()
             {
                 bool isSupported = base.JB(sourceContext.List.BaseType);
-                if (isSupported && ((WB)this).JB.D && sourceContext.List.ID != TargetContext.List.ID)
+                if (isSupported && ((TransactionValidator)this).JB.D && sourceContext.List.ID != TargetContext.List.ID)
                 {
                     CollectSourceFields();
                 }
@@ -441,7 +440,7 @@ namespace AldaTec.CopyMove
             }
             private void CollectSourceFields()
             {
-                List<GB> fields = new List<GB>();
+                List<CopyMoveFieldInfo> fields = new List<CopyMoveFieldInfo>();
                 foreach (SPField field in sourceContext.List.Fields)
                 {
                     // Leaves out hidden, calculated, computed and workflow status fields, "_vti_"
@@ -450,29 +449,29 @@ namespace AldaTec.CopyMove
                     if (!field.Hidden && field.Type != SPFieldType.Calculated && field.Type != SPFieldType.Computed && field.Type != SPFieldType.WorkflowStatus
                         && !field.InternalName.StartsWith("_vti_") && field.FieldValueType != null)
                     {
-                        fields.Add(new GB(field));
+                        fields.Add(new CopyMoveFieldInfo(field));
                     }
                 }
                 base.JB(fields);
             }
-            private UB ValidateItem(SPListItem sourceItem, bool validateFolderContents)
+            private FileValidationResult ValidateItem(SPListItem sourceItem, bool validateFolderContents)
             {
                 ValidatedItemCount++;
                 // A non-S result from the general item check stops here, before any file, folder,
                 // record or hold checks.
-                UB itemResult = DB(sourceItem, validateFolderContents);
-                if (itemResult != UB.S)
+                FileValidationResult itemResult = DB(sourceItem, validateFolderContents);
+                if (itemResult != FileValidationResult.Success)
                 {
                     return itemResult;
                 }
                 SPFile sourceFile = sourceItem.File;
                 SPFile targetFile = null;
-                UB result = UB.S;
+                FileValidationResult result = FileValidationResult.Success;
                 if (sourceItem.FileSystemObjectType == SPFileSystemObjectType.Folder)
                 {
                     // Folder contents are validated when asked for, or always when the JB.H option
                     // is set.
-                    if (validateFolderContents || ((WB)this).JB.H)
+                    if (validateFolderContents || ((TransactionValidator)this).JB.H)
                     {
                         result = ValidateFolder(sourceItem.Folder);
                     }
@@ -488,24 +487,24 @@ namespace AldaTec.CopyMove
                     {
                         ValidatedAttachmentCount += sourceItem.Attachments.Count;
                     }
-                    int maxItemCount = ((WB)this).JB.H;
+                    int maxItemCount = ((TransactionValidator)this).JB.H;
                     // The limit counts every validated item, files and folders included, because
                     // ValidatedItemCount is raised at the top of ValidateItem; zero or less means
                     // no limit. With a limit of 500, the 501st item fails.
                     if (maxItemCount > 0 && ValidatedItemCount > maxItemCount)
                     {
-                        string message = TN.B("Error_TransactionItemCountExceeded_Template", ((WB)this).JB.H, maxItemCount);
-                        ((WB)this).JB(234, message);
-                        return UB.T;
+                        string message = Resources.Format("Error_TransactionItemCountExceeded_Template", ((TransactionValidator)this).JB.H, maxItemCount);
+                        ((TransactionValidator)this).JB(234, message);
+                        return FileValidationResult.Error;
                     }
                 }
-                // UB.T and UB.B end validation of this item; UB.N falls through so record, hold
+                // FileValidationResult.Error and FileValidationResult.Blocked end validation of this item; FileValidationResult.Skip falls through so record, hold
                 // and version checks still run.
-                if (result == UB.T || result == UB.B)
+                if (result == FileValidationResult.Error || result == FileValidationResult.Blocked)
                 {
                     return result;
                 }
-                if (((WB)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_RecordRestrictions"))
+                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_RecordRestrictions"))
                 {
                     log.Debug("Validating record restrictions for '{0}'", sourceItem.Url);
                     string restrictions = sourceItem.Properties["ecm_RecordRestrictions"] as string;
@@ -548,7 +547,7 @@ namespace AldaTec.CopyMove
                         NN(sourceItem);
                     }
                 }
-                if (((WB)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_ItemLockHolders"))
+                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_ItemLockHolders"))
                 {
                     string lockHolders = sourceItem.Properties["ecm_ItemLockHolders"] as string;
                     if (lockHolders != null && lockHolders.Contains("_dlc_holds_lock"))
@@ -565,11 +564,11 @@ namespace AldaTec.CopyMove
                         }
                     }
                 }
-                if (((WB)this).JB.H != CopyMoveOperation.Export && ((WB)this).JB.E && ((WB)this).JB.J && sourceContext.List.EnableVersioning)
+                if (((TransactionValidator)this).JB.H != CopyMoveOperation.Export && ((TransactionValidator)this).JB.E && ((TransactionValidator)this).JB.J && sourceContext.List.EnableVersioning)
                 {
                     JB(sourceItem);
                 }
-                if (((WB)this).JB.A && TargetContext != null)
+                if (((TransactionValidator)this).JB.A && TargetContext != null)
                 {
                     SPContentType contentType = sourceItem.ContentType;
                     if (contentType != null)
@@ -578,22 +577,22 @@ namespace AldaTec.CopyMove
                     }
                 }
                 base.JB(sourceItem);
-                if (TargetContext != null && ((WB)this).JB.SB)
+                if (TargetContext != null && ((TransactionValidator)this).JB.SB)
                 {
                     // Existing target data is not reconciled when the file will be added as a new
                     // version of an existing target file.
-                    if (targetFile == null || !targetFile.Exists || ((WB)this).JB.H != CopyMoveFileExistsAction.AddAsNewVersion)
+                    if (targetFile == null || !targetFile.Exists || ((TransactionValidator)this).JB.H != CopyMoveFileExistsAction.AddAsNewVersion)
                     {
                         base.JB(sourceContext.List, sourceItem);
                     }
                 }
-                if (((WB)this).JB.H == CopyMoveOperation.Move)
+                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
                 {
                     AB(sourceItem);
                 }
-                return UB.S;
+                return FileValidationResult.Success;
             }
-            private UB ValidateFile(SPFile sourceFile, out SPFile targetFile)
+            private FileValidationResult ValidateFile(SPFile sourceFile, out SPFile targetFile)
             {
                 if (sourceFile == null)
                 {
@@ -601,51 +600,51 @@ namespace AldaTec.CopyMove
                 }
                 log.Debug("Validating source file '{0}'", sourceFile.ServerRelativeUrl);
                 targetFile = null;
-                // A blocked extension skips the file with UB.N; it is never counted toward the
+                // A blocked extension skips the file with FileValidationResult.Skip; it is never counted toward the
                 // file limit.
-                if (!this.PB(sourceFile.Name))
+                if (!this.IsAllowedFileExtension(sourceFile.Name))
                 {
                     AB(sourceFile);
-                    return UB.N;
+                    return FileValidationResult.Skip;
                 }
                 // On Move, any lock other than a shared lock is recorded for the locked-files
                 // error.
-                if (((WB)this).JB.H == CopyMoveOperation.Move && sourceFile.LockType != SPFile.SPLockType.Shared)
+                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move && sourceFile.LockType != SPFile.SPLockType.Shared)
                 {
                     SN(sourceFile);
                 }
                 ValidatedFileCount++;
-                int maxFileCount = ((WB)this).JB.H;
-                UB result;
+                int maxFileCount = ((TransactionValidator)this).JB.H;
+                FileValidationResult result;
                 // The file is counted before the check, so with a limit of 100 the 101st file
                 // fails; zero or less means no limit.
                 if (maxFileCount > 0 && ValidatedFileCount > maxFileCount)
                 {
-                    string message = TN.B("Error_TransactionFileCountExceeded_Template", ((WB)this).JB.H, maxFileCount);
-                    ((WB)this).JB(235, message);
-                    return UB.T;
+                    string message = Resources.Format("Error_TransactionFileCountExceeded_Template", ((TransactionValidator)this).JB.H, maxFileCount);
+                    ((TransactionValidator)this).JB(235, message);
+                    return FileValidationResult.Error;
                 }
                 if (!bs(sourceFile))
                 {
-                    return UB.T;
+                    return FileValidationResult.Error;
                 }
                 JB(sourceFile);
-                result = UB.S;
+                result = FileValidationResult.Success;
                 if (TargetContext != null)
                 {
-                    string targetUrl = ((WB)this).JB.H.GetTargetUrl(sourceFile.ServerRelativeUrl);
+                    string targetUrl = ((TransactionValidator)this).JB.H.GetTargetUrl(sourceFile.ServerRelativeUrl);
                     log.Debug("Validating target file '{0}'", targetUrl);
-                    QB fileEntry = new QB(sourceFile);
+                    CopyMoveLockedFile fileEntry = new CopyMoveLockedFile(sourceFile);
                     fileEntry.G = sourceFile.Url;
                     fileEntry.K = CopyMoveProcessor.L(sourceFile.Item);
                     // A true result means this target URL is already taken in the batch, so the
                     // file is skipped.
                     if (base.JB(targetUrl, fileEntry))
                     {
-                        return UB.N;
+                        return FileValidationResult.Skip;
                     }
                     result = base.JB(targetUrl, out targetFile);
-                    if (result != UB.S)
+                    if (result != FileValidationResult.Success)
                     {
                         return result;
                     }
@@ -657,7 +656,7 @@ namespace AldaTec.CopyMove
                 }
                 return result;
             }
-            private UB ValidateFolder(SPFolder sourceFolder)
+            private FileValidationResult ValidateFolder(SPFolder sourceFolder)
             {
                 LB state = new LB();
                 state.B = this;
@@ -669,20 +668,20 @@ namespace AldaTec.CopyMove
                 SPListItem folderItem = sourceFolder.Item;
                 // The starting folder, whose URL matches JB.E, is not counted toward the folder
                 // limit.
-                if (string.IsNullOrEmpty(((WB)this).JB.E) || !((WB)this).JB.E.Equals(sourceFolder.ServerRelativeUrl))
+                if (string.IsNullOrEmpty(((TransactionValidator)this).JB.E) || !((TransactionValidator)this).JB.E.Equals(sourceFolder.ServerRelativeUrl))
                 {
                     ValidatedFolderCount++;
                 }
-                int maxFolderCount = ((WB)this).JB.H;
+                int maxFolderCount = ((TransactionValidator)this).JB.H;
                 if (maxFolderCount > 0 && ValidatedFolderCount > maxFolderCount)
                 {
-                    string message = TN.B("Error_TransactionFolderCountExceeded_Template", ((WB)this).JB.H, maxFolderCount);
-                    ((WB)this).JB(236, message);
-                    return UB.T;
+                    string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", ((TransactionValidator)this).JB.H, maxFolderCount);
+                    ((TransactionValidator)this).JB(236, message);
+                    return FileValidationResult.Error;
                 }
                 if (TargetContext != null)
                 {
-                    string targetUrl = ((WB)this).JB.H.GetTargetUrl(sourceFolder.ServerRelativeUrl);
+                    string targetUrl = ((TransactionValidator)this).JB.H.GetTargetUrl(sourceFolder.ServerRelativeUrl);
                     log.Debug("Validating target folder '{0}'", targetUrl);
                     br(sourceFolder);
                     SPFolder targetFolder;
@@ -690,9 +689,9 @@ namespace AldaTec.CopyMove
                     // skipped.
                     if (targetUrl.Length > 260)
                     {
-                        string message = string.Format(TN.B("Error_FolderTargetUrlTooLong_Template", ((WB)this).JB.H), CopyMoveProcessor.L(folderItem), CopyMoveProcessor.R(folderItem));
-                        ((WB)this).JB(231, message);
-                        return UB.N;
+                        string message = string.Format(Resources.Format("Error_FolderTargetUrlTooLong_Template", ((TransactionValidator)this).JB.H), CopyMoveProcessor.L(folderItem), CopyMoveProcessor.R(folderItem));
+                        ((TransactionValidator)this).JB(231, message);
+                        return FileValidationResult.Skip;
                     }
                     targetFolder = TargetContext.Web.GetFolder(targetUrl);
                     if (targetFolder.Exists)
@@ -727,17 +726,17 @@ namespace AldaTec.CopyMove
                         }
                         if (!canCreateFolder)
                         {
-                            string message = TN.B("Error_TargetFolderCreationNotAllowed", ((WB)this).JB.H);
-                            ((WB)this).JB(248, message);
-                            return UB.T;
+                            string message = Resources.Format("Error_TargetFolderCreationNotAllowed", ((TransactionValidator)this).JB.H);
+                            ((TransactionValidator)this).JB(248, message);
+                            return FileValidationResult.Error;
                         }
                     }
                 }
-                state.S = UB.S;
+                state.S = FileValidationResult.Success;
                 // The callbacks in state record each child's result in state.S; sub-folders are
-                // enumerated only when no child returned UB.T and the JB.H option is set.
-                iterator.EnumerateItems(sourceFolder, ((WB)this).JB.F, state.N);
-                if (state.S != UB.T && ((WB)this).JB.H)
+                // enumerated only when no child returned FileValidationResult.Error and the JB.H option is set.
+                iterator.EnumerateItems(sourceFolder, ((TransactionValidator)this).JB.F, state.N);
+                if (state.S != FileValidationResult.Error && ((TransactionValidator)this).JB.H)
                 {
                     log.Debug("Validating sub-folders in '{0}'", sourceFolder.ServerRelativeUrl);
                     iterator.EnumerateFolders(sourceFolder, state.T);
