@@ -30,6 +30,18 @@ namespace Microsoft.SharePoint.Administration
         {
         }
 
+        /// <summary>Raised in this process after a persisted object was added, updated or deleted.</summary>
+        public static event EventHandler<SPConfigurationChangeEventArgs> ObjectChanged;
+
+        internal static void RaiseObjectChanged(SPPersistedObject value, SPConfigurationChangeType changeType)
+        {
+            EventHandler<SPConfigurationChangeEventArgs> handler = ObjectChanged;
+            if (handler != null)
+            {
+                handler(null, new SPConfigurationChangeEventArgs(value.Id, value.GetType(), changeType));
+            }
+        }
+
         /// <summary>The farm this server is joined to, read from the farm file; null when there is none.</summary>
         public static SPFarm Local
         {

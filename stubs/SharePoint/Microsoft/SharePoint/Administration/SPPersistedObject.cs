@@ -102,6 +102,7 @@ namespace Microsoft.SharePoint.Administration
 
         public virtual void Update(bool ensure)
         {
+            SPConfigurationChangeType change = SPConfigurationChangeType.Update;
             FarmStore.Write(farm =>
             {
                 PersistedObjectData record = farm.FindObject(this.id);
@@ -119,6 +120,7 @@ namespace Microsoft.SharePoint.Administration
                     }
 
                     record = new PersistedObjectData { Id = this.id, TypeName = typeName };
+                    change = SPConfigurationChangeType.Add;
                     farm.Objects.Add(record);
                 }
                 else if (record.Version != this.storedVersion && !ensure)
@@ -142,6 +144,7 @@ namespace Microsoft.SharePoint.Administration
                 this.storedVersion = record.Version;
                 FarmStore.ObjectCache[this.id] = this;
             });
+            SPFarm.RaiseObjectChanged(this, change);
         }
 
         /// <summary>Removes the object and every object under it from the farm.</summary>
@@ -163,6 +166,7 @@ namespace Microsoft.SharePoint.Administration
 
                 farm.Sites.RemoveAll(s => removed.Contains(s.WebApplicationId));
             });
+            SPFarm.RaiseObjectChanged(this, SPConfigurationChangeType.Delete);
         }
 
         public virtual void Provision()
