@@ -21,6 +21,13 @@ namespace Microsoft.SharePoint
             this.url = (webRelativeUrl ?? string.Empty).Trim('/');
         }
 
+        public enum SPLockType
+        {
+            None = 0,
+            Exclusive = 1,
+            Shared = 2
+        }
+
         public enum SPCheckOutType
         {
             Online = 0,
@@ -298,6 +305,21 @@ namespace Microsoft.SharePoint
             this.SaveBinary(file);
         }
 
+        public void SaveBinary(Stream file, SPFileSaveBinaryParameters parameters)
+        {
+            using (MemoryStream copy = new MemoryStream())
+            {
+                file.CopyTo(copy);
+                this.SaveBinary(copy.ToArray(), parameters);
+            }
+        }
+
+        /// <summary>New bytes with the options: without CreateVersion the current version is overwritten; a migration keeps the given editor and time.</summary>
+        public void SaveBinary(byte[] file, SPFileSaveBinaryParameters parameters)
+        {
+            this.Save(file, null, parameters.CreateVersion, parameters.CheckInComment, parameters.IsMigrate ? parameters.ModifiedBy : null, parameters.IsMigrate ? parameters.TimeLastModified : DateTime.MinValue);
+        }
+
         /// <summary>Writes the file's property bag.</summary>
         public void Update()
         {
@@ -441,6 +463,7 @@ namespace Microsoft.SharePoint
                 if (here.Item != null && targetList != null && object.ReferenceEquals(targetList, here.List))
                 {
                     Content.MoveItem(here.List, here.Item, Urls.Parent(target), Urls.Leaf(target));
+                    Content.LogChange(this.web, here.List, here.Item, SPChangeType.Rename);
                 }
                 else
                 {
@@ -485,6 +508,11 @@ namespace Microsoft.SharePoint
         /// <summary>New bytes for the file: checked out, the checked-out copy is overwritten; else a new version.</summary>
         internal void Save(byte[] bytes, Hashtable properties)
         {
+            this.Save(bytes, properties, true, null, null, DateTime.MinValue);
+        }
+
+        internal void Save(byte[] bytes, Hashtable properties, bool createVersion, string checkInComment, SPUser modifiedBy, DateTime modified)
+        {
             FarmStore.Write(f =>
             {
                 Locator.Found here = this.Found;
@@ -494,14 +522,19 @@ namespace Microsoft.SharePoint
                     throw new SPFileCheckOutException("The file " + this.ServerRelativeUrl + " must be checked out before it can be changed.");
                 }
 
-                if (here.Item != null && file.CheckedOutById == 0)
+                if (here.Item != null && file.CheckedOutById == 0 && createVersion)
                 {
                     Content.NextVersion(here.List, here.Item, false);
                 }
 
                 file.Content = (byte[])bytes.Clone();
-                file.Modified = DateTime.Now;
-                file.ModifiedById = Content.CurrentUserId(this.web);
+                file.Modified = modified != DateTime.MinValue ? modified : DateTime.Now;
+                file.ModifiedById = modifiedBy != null ? modifiedBy.ID : Content.CurrentUserId(this.web);
+                if (checkInComment != null)
+                {
+                    file.CheckInComment = checkInComment;
+                }
+
                 if (properties != null)
                 {
                     foreach (DictionaryEntry entry in properties)
@@ -510,6 +543,7 @@ namespace Microsoft.SharePoint
                     }
                 }
 
+                Content.LogChange(this.web, here.List, here.Item, SPChangeType.Update);
                 if (here.Item != null)
                 {
                     here.Item.Values["Modified"] = file.Modified;

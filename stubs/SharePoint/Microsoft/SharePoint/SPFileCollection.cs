@@ -78,6 +78,16 @@ namespace Microsoft.SharePoint
             return this.Add(urlOfFile, ReadAll(file), properties, overwrite);
         }
 
+        public SPFile Add(string urlOfFile, Stream file, SPFileCollectionAddParameters parameters)
+        {
+            return this.Add(urlOfFile, ReadAll(file), null, null, null, DateTime.MinValue, DateTime.MinValue, parameters.CheckInComment, parameters.Overwrite);
+        }
+
+        public SPFile Add(string urlOfFile, byte[] file, SPFileCollectionAddParameters parameters)
+        {
+            return this.Add(urlOfFile, file, null, null, null, DateTime.MinValue, DateTime.MinValue, parameters.CheckInComment, parameters.Overwrite);
+        }
+
         public SPFile Add(string urlOfFile, byte[] file, Hashtable properties)
         {
             return this.Add(urlOfFile, file, properties, false);
@@ -117,7 +127,7 @@ namespace Microsoft.SharePoint
                         throw new SPException("A file with the name " + Urls.Combine(web.ServerRelativeUrl, url) + " already exists.");
                     }
 
-                    new SPFile(web, url).Save(file, properties);
+                    new SPFile(web, url).Save(file, properties, true, checkInComment, modifiedBy, timeLastModified);
                 }
                 else
                 {
@@ -176,10 +186,42 @@ namespace Microsoft.SharePoint
                         }
 
                         web.Data.Files.Add(data);
+                        Content.LogChange(web, null, null, SPChangeType.Add);
                     }
                 }
             });
             return new SPFile(web, url);
+        }
+
+        /// <summary>
+        /// SharePoint's internal upload (called by reflection): bytes or a stream, options, authors and
+        /// times, properties as key/value pairs; returns the virus check status, its message and the ETag.
+        /// </summary>
+        internal SPFile AddStreamOrBytesInternal(string urlOfFile, Stream file, long fileSizeToSave, byte[] bytes, Library.PutFileOpt options, string createdBy, string modifiedBy, int createdById, int modifiedById, DateTime timeCreated, DateTime timeLastModified, object properties, string checkInComment, object checkedOutByColumnValues, object versionColumnValues, object transformInfo, SPFile.SPLockType lockType, string lockId, TimeSpan lockTimeout, bool refreshLock, out SPVirusCheckStatus virusCheckStatus, out string virusCheckMessage, out string etag, out bool ignoredItem)
+        {
+            byte[] content = bytes ?? ReadAll(file);
+            Hashtable bag = null;
+            object[] pairs = properties as object[];
+            if (pairs != null)
+            {
+                bag = new Hashtable();
+                for (int i = 0; i + 1 < pairs.Length; i += 2)
+                {
+                    bag[pairs[i]] = pairs[i + 1];
+                }
+            }
+
+            SPWeb web = this.folder.ParentWeb;
+            bool preserve = (options & Library.PutFileOpt.PFO_PreserveContentModify) != 0;
+            SPUser author = preserve && createdById != 0 ? new SPUser(web, createdById) : preserve && createdBy != null ? web.EnsureUser(createdBy) : null;
+            SPUser editor = preserve && modifiedById != 0 ? new SPUser(web, modifiedById) : preserve && modifiedBy != null ? web.EnsureUser(modifiedBy) : null;
+            DateTime modified = (options & Library.PutFileOpt.PFO_UseTimeLastModifyParam) != 0 ? timeLastModified : DateTime.MinValue;
+            SPFile added = this.Add(urlOfFile, content, bag, author, editor, timeCreated, modified, checkInComment, (options & Library.PutFileOpt.PFO_Overwrite) != 0);
+            virusCheckStatus = SPVirusCheckStatus.NoVirus;
+            virusCheckMessage = null;
+            etag = "\"{" + added.UniqueId.ToString().ToUpperInvariant() + "}," + added.UIVersion + "\"";
+            ignoredItem = false;
+            return added;
         }
 
         public void Delete(string urlOfFile)

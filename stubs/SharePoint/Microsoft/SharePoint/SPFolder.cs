@@ -257,6 +257,7 @@ namespace Microsoft.SharePoint
                 }
 
                 Content.MoveItem(here.List, here.Item, Urls.Parent(target), Urls.Leaf(target));
+                Content.LogChange(this.web, here.List, here.Item, SPChangeType.Rename);
             });
             this.url = target;
         }

@@ -267,6 +267,16 @@ namespace Microsoft.SharePoint
             get { return new SPAudit(this.web.Site, this.id.ToString(), SPAuditItemType.List, this.Data.RootFolder.Url); }
         }
 
+        public SPChangeToken CurrentChangeToken
+        {
+            get { return SPChangeCollection.Current(this.web.Site.Data.Changes.Where(c => c.ListId == this.id), SPChangeCollection.CollectionScope.List, this.id); }
+        }
+
+        public SPChangeCollection GetChanges(SPChangeQuery query)
+        {
+            return SPChangeCollection.Read(this.web.Site.Data.Changes.Where(c => c.ListId == this.id), query, SPChangeCollection.CollectionScope.List, this.id);
+        }
+
         public SPListItemCollection GetItems(SPQuery query)
         {
             return Caml.Run(this, query);

@@ -349,7 +349,8 @@ namespace Microsoft.SharePoint
                 ListData listData = this.list.Data;
                 SPWeb web = this.list.ParentWeb;
                 ItemData item;
-                if (this.id == 0)
+                bool created = this.id == 0;
+                if (created)
                 {
                     string leaf = this.newLeafName;
                     object value;
@@ -433,6 +434,11 @@ namespace Microsoft.SharePoint
                 }
 
                 listData.LastItemModifiedDate = DateTime.UtcNow;
+                if (!created)
+                {
+                    Content.LogChange(web, listData, item, stamp ? SPChangeType.Update : SPChangeType.SystemUpdate);
+                }
+
                 this.changes.Clear();
                 this.data = item;
                 this.generation = FarmStore.Generation;

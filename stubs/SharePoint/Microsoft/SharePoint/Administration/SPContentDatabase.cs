@@ -32,6 +32,27 @@ namespace Microsoft.SharePoint.Administration
             get { return FarmStore.Data.Sites.Count(s => s.ContentDatabaseId == this.Id); }
         }
 
+        /// <summary>The change token of the database's latest change.</summary>
+        public SPChangeToken CurrentChangeToken
+        {
+            get { return SPChangeCollection.Current(this.Log, SPChangeCollection.CollectionScope.ContentDB, this.Id); }
+        }
+
+        public SPChangeCollection GetChanges(SPChangeQuery query)
+        {
+            return SPChangeCollection.Read(this.Log, query, SPChangeCollection.CollectionScope.ContentDB, this.Id);
+        }
+
+        public SPChangeCollection GetChanges(SPChangeToken changeToken)
+        {
+            return this.GetChanges(new SPChangeQuery(true, true) { ChangeTokenStart = changeToken });
+        }
+
+        private System.Collections.Generic.IEnumerable<ChangeData> Log
+        {
+            get { return FarmStore.Data.Sites.Where(s => s.ContentDatabaseId == this.Id).SelectMany(s => s.Changes).ToList(); }
+        }
+
         public SPSiteCollection Sites
         {
             get { return new SPSiteCollection(this.WebApplication, this.Id); }

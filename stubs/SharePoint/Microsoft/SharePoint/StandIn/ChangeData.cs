@@ -9,6 +9,7 @@ namespace Microsoft.SharePoint.StandIn
     [Serializable]
     internal class ChangeData
     {
+        public Guid SiteId;
         public long Number;
         public DateTime Time;
         public int ChangeType;

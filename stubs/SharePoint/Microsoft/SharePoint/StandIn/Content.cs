@@ -8,6 +8,29 @@ namespace Microsoft.SharePoint.StandIn
 {
     internal static class Content
     {
+        /// <summary>Writes an entry to the site collection's change log (the latest 10000 are kept).</summary>
+        public static void LogChange(SPWeb web, ListData list, ItemData item, SPChangeType changeType)
+        {
+            FarmData farm = FarmStore.Current;
+            SiteData site = web.Site.Data;
+            site.Changes.Add(new ChangeData
+            {
+                SiteId = site.Id,
+                Number = farm.NextChangeNumber++,
+                Time = DateTime.UtcNow,
+                ChangeType = (int)changeType,
+                ObjectType = list == null ? (int)SPChangeObjectType.File : (int)SPChangeObjectType.Item,
+                WebId = web.ID,
+                ListId = list == null ? Guid.Empty : list.Id,
+                ItemId = item == null ? 0 : item.Id,
+                UniqueId = item == null ? Guid.Empty : item.UniqueId,
+            });
+            if (site.Changes.Count > 10000)
+            {
+                site.Changes.RemoveRange(0, site.Changes.Count - 10000);
+            }
+        }
+
         public static string VersionLabel(int uiVersion)
         {
             return (uiVersion / 512).ToString(CultureInfo.InvariantCulture) + "." + (uiVersion % 512).ToString(CultureInfo.InvariantCulture);
@@ -62,6 +85,7 @@ namespace Microsoft.SharePoint.StandIn
             item.Values["Editor"] = UserValue(web.Site.Data, userId);
             list.Items.Add(item);
             list.LastItemModifiedDate = DateTime.UtcNow;
+            LogChange(web, list, item, SPChangeType.Add);
             return item;
         }
 
@@ -199,6 +223,7 @@ namespace Microsoft.SharePoint.StandIn
             }
 
             list.LastItemDeletedDate = DateTime.UtcNow;
+            LogChange(web, list, item, SPChangeType.Delete);
             if (!recycle)
             {
                 return Guid.Empty;

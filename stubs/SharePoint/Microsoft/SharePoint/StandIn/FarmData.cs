@@ -1,6 +1,7 @@
 // Stand-in for SharePoint Server 2013: the stored state of the whole farm (its configuration and content databases).
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -11,6 +12,8 @@ namespace Microsoft.SharePoint.StandIn
         public Guid Id;
         public List<PersistedObjectData> Objects = new List<PersistedObjectData>();
         public List<SiteData> Sites = new List<SiteData>();
+        [OptionalField]
+        public long NextChangeNumber = 1;
 
         public PersistedObjectData FindObject(Guid id)
         {

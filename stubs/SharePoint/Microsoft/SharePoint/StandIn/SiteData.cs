@@ -25,7 +25,6 @@ namespace Microsoft.SharePoint.StandIn
         public List<RecycleBinItemData> RecycleBin = new List<RecycleBinItemData>();
         public List<Guid> Features = new List<Guid>();
         public List<ChangeData> Changes = new List<ChangeData>();
-        public long NextChangeNumber = 1;
 
         public WebData RootWeb
         {
