@@ -316,11 +316,11 @@ namespace AldaTec.CopyMove
       {
         _staticLog.Debug("ValidateTargetListType()");
 
-        Contract();
+        EnsureValidating();
 
         if (Context.List.BaseType != baseType)
         {
-          Throw(232, CopyMoveResources.GetString("Error_IncompatibleTargetList", Settings.Id));
+          AddError(232, Resources.Format("Error_IncompatibleTargetList", Settings.Culture));
           return false;
         }
 
@@ -495,9 +495,9 @@ namespace AldaTec.CopyMove
         if (targetFileTargetUrl.Length > 260)
         {
           string message = String.Format(
-            CopyMoveResources.GetString("Error_FileTargetUrlTooLong_Template", Settings.Id),
+            Resources.Format("Error_FileTargetUrlTooLong_Template", Settings.Culture),
             targetFileTargetUrl);
-          Throw(230, message);
+          AddError(230, message);
 
           return FileValidationResult.Error;
         }
@@ -846,31 +846,31 @@ namespace AldaTec.CopyMove
 
         if (blockedFiles != null && blockedFiles.Count > 0)
         {
-          Throw(258, blockedFiles, "Error_BlockedFile_Template", "Error_BlockedFiles_Template");
+          AddError(258, blockedFiles, "Error_BlockedFile_Template", "Error_BlockedFiles_Template");
           blockedFiles.Clear();
         }
 
         if (spLockedFiles != null && spLockedFiles.Count > 0)
         {
-          Throw(221, spLockedFiles, "Error_OverwriteProtectedFile_Template", "Error_OverwriteProtectedFiles_Template");
+          AddError(221, spLockedFiles, "Error_OverwriteProtectedFile_Template", "Error_OverwriteProtectedFiles_Template");
           spLockedFiles.Clear();
         }
 
         if (checkedOutFiles != null && checkedOutFiles.Count > 0)
         {
-          Throw(240, checkedOutFiles, "Error_OverwriteCheckedOutFile_Template", "Error_OverwriteCheckedOutFiles_Template");
+          AddError(240, checkedOutFiles, "Error_OverwriteCheckedOutFile_Template", "Error_OverwriteCheckedOutFiles_Template");
           checkedOutFiles.Clear();
         }
 
         if (spOtherLockedFiles != null && spOtherLockedFiles.Count > 0)
         {
-          Throw(241, spOtherLockedFiles, "Error_OverwriteLockedFile_Template", "Error_OverwriteLockedFiles_Template");
+          AddError(241, spOtherLockedFiles, "Error_OverwriteLockedFile_Template", "Error_OverwriteLockedFiles_Template");
           spOtherLockedFiles.Clear();
         }
 
         if (inplaceRecordFiles != null && inplaceRecordFiles.Count > 0)
         {
-          Throw(242, inplaceRecordFiles, "Error_OverwriteInPlaceRecord_Template", "Error_OverwriteInPlaceRecords_Template");
+          AddError(242, inplaceRecordFiles, "Error_OverwriteInPlaceRecord_Template", "Error_OverwriteInPlaceRecords_Template");
           inplaceRecordFiles.Clear();
         }
 
@@ -879,7 +879,7 @@ namespace AldaTec.CopyMove
           List<CopyMoveLockedFile> files = duplicateTargetFiles[key];
           if (files.Count > 1)
           {
-            Throw(249, files, "Error_DuplicateTargetFiles_Template", "Error_DuplicateTargetFiles_Template");
+            AddError(249, files, "Error_DuplicateTargetFiles_Template", "Error_DuplicateTargetFiles_Template");
           }
         }
         duplicateTargetFiles.Clear();
@@ -939,7 +939,7 @@ namespace AldaTec.CopyMove
         {
           foreach (var warning in requiredFieldWarnings)
           {
-            Throw(301, warning, "Error_MissingRequiredField_Template");
+            AddError(301, warning, "Error_MissingRequiredField_Template");
           }
           requiredFieldWarnings.Clear();
         }

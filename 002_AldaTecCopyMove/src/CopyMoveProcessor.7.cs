@@ -20,14 +20,14 @@ namespace AldaTec.CopyMove
 			{
 				this.S.Debug("Validating Publishing Page", new object[0]);
 				string pageLayout;
-				if (!PublishingWeb.IsPublishingWeb(base.JB.Web))
+				if (!PublishingWeb.IsPublishingWeb(TargetContext.Web))
 				{
-					string message = string.Format(Resources.Format("Error_TargetSiteNoPublishing_Template", base.Request.H, new object[0]), new object[]
+					string message = string.Format(Resources.Format("Error_TargetSiteNoPublishing_Template", Request.Culture, new object[0]), new object[]
 					{
 						CopyMoveProcessor.L(item),
 						file.ServerRelativeUrl,
-						base.JB.Web.Url,
-						base.JB.Web.Title
+						TargetContext.Web.Url,
+						TargetContext.Web.Title
 					});
 					base.AddError(260, message);
 					return;
@@ -42,17 +42,17 @@ namespace AldaTec.CopyMove
 						int length = commaIndex - slashIndex - 1;
 						string layoutName = pageLayout.Substring(slashIndex + 1, length);
 						string layoutTitle = pageLayout.Substring(commaIndex + 1).Trim();
-						if (PublishingWeb.GetPublishingWeb(base.JB.Web).GetPageLayout(layoutName) == null)
+						if (PublishingWeb.GetPublishingWeb(TargetContext.Web).GetPageLayout(layoutName) == null)
 						{
-							string warning = string.Format(Resources.Format("Warning_LossOfPageLayout_Template", base.Request.H, new object[0]), new object[]
+							string warning = string.Format(Resources.Format("Warning_LossOfPageLayout_Template", Request.Culture, new object[0]), new object[]
 							{
 								layoutTitle,
 								CopyMoveProcessor.L(item),
 								CopyMoveProcessor.R(item),
-								base.JB.Web.Url,
-								base.JB.Web.Title
+								TargetContext.Web.Url,
+								TargetContext.Web.Title
 							});
-							this.AB(115, warning);
+							this.AddWarning(115, warning);
 						}
 					}
 				}
@@ -60,11 +60,11 @@ namespace AldaTec.CopyMove
 
 			private void ValidateVersioning(SPListItem item)
 			{
-				if (this.NB.List.EnableVersioning && !base.JB.List.EnableVersioning && item.Versions.Count > 1)
+				if (this.sourceContext.List.EnableVersioning && !TargetContext.List.EnableVersioning && item.Versions.Count > 1)
 				{
-					this.JB(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					this.AddMajorHistoryItemWarning(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
 				}
-				else if (this.NB.List.EnableMinorVersions && base.JB.List.EnableVersioning && !base.JB.List.EnableMinorVersions)
+				else if (this.sourceContext.List.EnableMinorVersions && TargetContext.List.EnableVersioning && !TargetContext.List.EnableMinorVersions)
 				{
 					SPListItemVersionCollection versions = item.Versions;
 					bool hasMinorVersions = false;
@@ -78,13 +78,13 @@ namespace AldaTec.CopyMove
 					}
 					if (hasMinorVersions)
 					{
-						this.AB(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+						this.AddMinorHistoryItemWarning(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
 					}
 				}
-				if (this.NB.List.EnableVersioning && base.JB.List.EnableVersioning && base.JB.List.MajorVersionLimit > 0)
+				if (this.sourceContext.List.EnableVersioning && TargetContext.List.EnableVersioning && TargetContext.List.MajorVersionLimit > 0)
 				{
 					SPListItemVersionCollection allVersions = item.Versions;
-					if (allVersions.Count > base.JB.List.MajorVersionLimit)
+					if (allVersions.Count > TargetContext.List.MajorVersionLimit)
 					{
 						int majorVersionCount = 1;
 						foreach (object version in allVersions)
@@ -94,9 +94,9 @@ namespace AldaTec.CopyMove
 								majorVersionCount++;
 							}
 						}
-						if (majorVersionCount > base.JB.List.MajorVersionLimit)
+						if (majorVersionCount > TargetContext.List.MajorVersionLimit)
 						{
-							this.DB(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+							this.AddMajorHistoryWarning(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
 						}
 					}
 				}
@@ -104,39 +104,39 @@ namespace AldaTec.CopyMove
 
 			private void ValidateWorkflows(SPListItem item)
 			{
-				if (this.GB == null)
+				if (this.secondaryIds == null)
 				{
-					this.GB = new GuidList();
-					foreach (SPField field in this.NB.List.Fields)
+					this.secondaryIds = new GuidList();
+					foreach (SPField field in this.sourceContext.List.Fields)
 					{
 						if (field.Type == SPFieldType.WorkflowStatus)
 						{
-							this.GB.Add(field.Id);
+							this.secondaryIds.Add(field.Id);
 						}
 					}
 				}
-				foreach (Guid fieldId in this.GB)
+				foreach (Guid fieldId in this.secondaryIds)
 				{
 					string status = item[fieldId] as string;
 					if (status != null && !(status == "") && status != "4" && status != "5")
 					{
-						if (this.KB == null)
+						if (this.collectedIds == null)
 						{
-							this.KB = new GuidList();
+							this.collectedIds = new GuidList();
 						}
-						this.KB.Add(item.UniqueId);
+						this.collectedIds.Add(item.UniqueId);
 					}
 				}
 			}
 
 			private CopyMoveProcessor.FileValidationResult ValidateItemPermissions(SPListItem item, bool force)
 			{
-				SPBasePermissions required = this.TB;
-				required |= this.NB.List.GetRequiredPermissionsToAccessItem(item, this.NB.User);
-				SPBasePermissions effective = item.GetUserEffectivePermissions(this.NB.User.LoginName);
+				SPBasePermissions required = this.requiredSourcePermissions;
+				required |= this.sourceContext.List.GetRequiredPermissionsToAccessItem(item, this.sourceContext.User);
+				SPBasePermissions effective = item.GetUserEffectivePermissions(this.sourceContext.User.LoginName);
 				if ((effective & required) != required)
 				{
-					if (force || base.Request.H == CopyMoveOperation.Move)
+					if (force || Request.Operation == CopyMoveOperation.Move)
 					{
 						required &= SPBasePermissions.ViewListItems | SPBasePermissions.EditListItems | SPBasePermissions.ApproveItems;
 						if ((effective & required) == required)
@@ -145,7 +145,7 @@ namespace AldaTec.CopyMove
 						}
 						else
 						{
-							this.VB++;
+							this.secretItemCount++;
 						}
 						return CopyMoveProcessor.FileValidationResult.Skip;
 					}
@@ -156,7 +156,7 @@ namespace AldaTec.CopyMove
 
 			private bool HasPermissions(SPListItem item, SPBasePermissions permissions)
 			{
-				if ((item.GetUserEffectivePermissions(this.NB.User.LoginName) & permissions) != permissions)
+				if ((item.GetUserEffectivePermissions(this.sourceContext.User.LoginName) & permissions) != permissions)
 				{
 					return false;
 				}
@@ -165,7 +165,7 @@ namespace AldaTec.CopyMove
 
 			private void ValidateFileCheckOut(SPFile file)
 			{
-				if (base.Request.H == CopyMoveOperation.Move && file.CheckOutType != SPFile.SPCheckOutType.None && (file.Item.GetRecordStatus() & RecordStatus.InPlaceRecord) == RecordStatus.None)
+				if (Request.Operation == CopyMoveOperation.Move && file.CheckOutType != SPFile.SPCheckOutType.None && (file.Item.GetRecordStatus() & RecordStatus.InPlaceRecord) == RecordStatus.None)
 				{
 					this.AddCheckedOutFile(file);
 				}
@@ -173,10 +173,10 @@ namespace AldaTec.CopyMove
 
 			private void ValidateFolderTarget(SPFolder folder)
 			{
-				if (base.Request.H == CopyMoveOperation.Move && folder.ServerRelativeUrl.Equals(base.JB.Folder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
+				if (Request.Operation == CopyMoveOperation.Move && folder.ServerRelativeUrl.Equals(TargetContext.Folder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
 				{
 					SPListItem item = folder.Item;
-					string message = string.Format(Resources.Format("Error_MoveFolderToSelf_Template", base.Request.H, new object[0]), CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					string message = string.Format(Resources.Format("Error_MoveFolderToSelf_Template", Request.Culture, new object[0]), CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
 					base.AddError(246, message);
 				}
 			}
@@ -184,42 +184,42 @@ namespace AldaTec.CopyMove
 			private bool ValidateFileSize(SPFile file)
 			{
 				long maxTransactionSize;
-				if (((TargetValidator)this).JB > 0L && file.Length > ((TargetValidator)this).JB)
+				if (MaxFileSize > 0L && file.Length > MaxFileSize)
 				{
-					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((TargetValidator)this).JB.ToFileSizeString());
+					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", Request.Culture, new object[0]), file.Url, file.Length.ToFileSizeString(), MaxFileSize.ToFileSizeString());
 					base.AddError(255, message);
 					return false;
 				}
 				this.ValidatedFilesSize += file.Length;
-				if (base.Request.E && this.NB.List.EnableVersioning)
+				if (Request.IncludeVersions && this.sourceContext.List.EnableVersioning)
 				{
 					foreach (SPFileVersion version in file.Versions)
 					{
 						this.ValidatedFilesSize += version.Length;
-						if (((TargetValidator)this).JB > 0L && version.Length > ((TargetValidator)this).JB)
+						if (MaxFileSize > 0L && version.Length > MaxFileSize)
 						{
-							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
+							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", Request.Culture, new object[0]), new object[]
 							{
 								file.Url,
 								file.UIVersionLabel,
 								version.Length.ToFileSizeString(),
-								((TargetValidator)this).JB.ToFileSizeString()
+								MaxFileSize.ToFileSizeString()
 							});
 							base.AddError(256, versionMessage);
 							return false;
 						}
 					}
 				}
-				maxTransactionSize = base.Request.H;
+				maxTransactionSize = Request.MaxTransactionSize;
 				if (maxTransactionSize > 0L && this.ValidatedFilesSize > maxTransactionSize)
 				{
-					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
+					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", Request.Culture, new object[0]), maxTransactionSize.ToFileSizeString());
 					base.AddError(237, transactionMessage);
 					return false;
 				}
-				if (this.h_ > 0L && this.ValidatedFilesSize > this.h_)
+				if (MaxAvailableStorage > 0L && this.ValidatedFilesSize > MaxAvailableStorage)
 				{
-					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
+					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", Request.Culture, new object[0]), MaxAvailableStorage.ToFileSizeString());
 					base.AddError(257, quotaMessage);
 					return false;
 				}
@@ -228,42 +228,42 @@ namespace AldaTec.CopyMove
 
 			private void AddRejectedFile(SPFile file)
 			{
-				base.JB(CopyMoveProcessor.PackageProcessor.bo(file));
+				Throw(GetLockedFileInfo(file));
 			}
 
 			private void AddCheckedOutFile(SPFile file)
 			{
-				this.u.Add(CopyMoveProcessor.PackageProcessor.bo(file));
+				this.checkedOutFiles.Add(GetLockedFileInfo(file));
 			}
 
 			private void AddFlaggedFile(SPFile file)
 			{
-				this.v.Add(CopyMoveProcessor.PackageProcessor.bo(file));
+				this.lockedFiles.Add(GetLockedFileInfo(file));
 			}
 
 			private void AddHeldItem(SPListItem item)
 			{
-				this.MB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
+				this.blockedHeldItems.Add(GetCopyMoveItemInfo(item));
 			}
 
 			private void AddSkippedItem(SPListItem item)
 			{
-				this.RB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
+				this.warnedHeldItems.Add(GetCopyMoveItemInfo(item));
 			}
 
 			private void AddOrphanItem(SPListItem item)
 			{
-				this.OB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
+				this.warnedRecords.Add(GetCopyMoveItemInfo(item));
 			}
 
 			private void AddBlockedItem(SPListItem item)
 			{
-				this.YB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
+				this.blockedRecords.Add(GetCopyMoveItemInfo(item));
 			}
 
 			private void AddRestrictedItem(SPListItem item)
 			{
-				this.IB.Add(CopyMoveProcessor.PackageProcessor.bn(item));
+				this.accessDeniedItems.Add(GetCopyMoveItemInfo(item));
 			}
 		}
 
@@ -295,14 +295,14 @@ namespace AldaTec.CopyMove
 				}
 				else
 				{
-					if (item.HasAttachments && base.JB.List.EnableAttachments)
+					if (item.HasAttachments && TargetContext.List.EnableAttachments)
 					{
 						this.ValidatedAttachmentCount += item.Attachments.Count;
 					}
-					int maxItemCount = base.Request.H;
+					int maxItemCount = Request.MaxItemCount;
 					if (maxItemCount > 0 && this.ValidatedItemCount > maxItemCount)
 					{
-						string message = Resources.Format("Error_TransactionItemCountExceeded_Template", base.Request.H, new object[]
+						string message = Resources.Format("Error_TransactionItemCountExceeded_Template", Request.Culture, new object[]
 						{
 							maxItemCount
 						});
@@ -315,7 +315,7 @@ namespace AldaTec.CopyMove
 				{
 					return result;
 				}
-				if (base.Request.E && base.Request.J && this.sourceList.EnableVersioning)
+				if (Request.IncludeVersions && Request.WarnOnVersionHistoryLoss && this.sourceList.EnableVersioning)
 				{
 					this.ValidateVersioning(item);
 				}
@@ -330,20 +330,20 @@ namespace AldaTec.CopyMove
 						{
 							contentTypeId = new SPContentTypeId(lastVersion.ContentTypeId);
 						}
-						this.JB(contentTypeId, contentTypeName);
+						ValidateContentTypes(contentTypeId, contentTypeName);
 					}
 				}
-				base.JB(item);
-				if (((CopyMoveProcessor.TargetValidator)this).JB != null && base.Request.SB && (targetFile == null || !targetFile.Exists || base.Request.H != CopyMoveFileExistsAction.AddAsNewVersion))
+				ValidateLists(item);
+				if (MaxFileSize != null && Request.EnforceRequiredFieldValues && (targetFile == null || !targetFile.Exists || Request.FileExistsAction != CopyMoveFileExistsAction.AddAsNewVersion))
 				{
-					this.JB(this.sourceList, item);
+					ValidateItemRequiredFields(this.sourceList, item);
 				}
 				return result;
 			}
 
-			internal override bool EB()
+			internal override bool ValidateTargetList()
 			{
-				return base.JB((SPBaseType)this.sourceList.BaseTypeId);
+				return ValidateTargetListType((SPBaseType)this.sourceList.BaseTypeId);
 			}
 
 			private CopyMoveProcessor.FileValidationResult ValidateFile(BRIRERELFileElement file, out SPFile targetFile)
@@ -353,7 +353,7 @@ namespace AldaTec.CopyMove
 					file.ServerUrl
 				});
 				targetFile = null;
-				string targetUrl = base.Request.H.GetTargetUrl(file.ServerUrl);
+				string targetUrl = Request.UrlMappings.GetTargetUrl(file.ServerUrl);
 				this.log.Debug("Validating target file '{0}'", new object[]
 				{
 					targetUrl
@@ -365,20 +365,20 @@ namespace AldaTec.CopyMove
 				}
 				CopyMoveProcessor.FileReference reference = new CopyMoveProcessor.FileReference(file);
 				reference.DisplayName = file.Url;
-				if (this.JB(targetUrl, reference))
+				if (Warn(targetUrl, reference))
 				{
 					return CopyMoveProcessor.FileValidationResult.Skip;
 				}
-				CopyMoveProcessor.FileValidationResult targetResult = base.JB(targetUrl, out targetFile);
+				CopyMoveProcessor.FileValidationResult targetResult = ValidateTargetFile(targetUrl, out targetFile);
 				if (targetResult != CopyMoveProcessor.FileValidationResult.Success)
 				{
 					return targetResult;
 				}
 				this.ValidatedFileCount++;
-				int maxFileCount = base.Request.H;
+				int maxFileCount = Request.MaxFileCount;
 				if (maxFileCount > 0 && this.ValidatedFileCount > maxFileCount)
 				{
-					string message = Resources.Format("Error_TransactionFileCountExceeded_Template", base.Request.H, new object[]
+					string message = Resources.Format("Error_TransactionFileCountExceeded_Template", Request.Culture, new object[]
 					{
 						maxFileCount
 					});
@@ -399,10 +399,10 @@ namespace AldaTec.CopyMove
 					folder.ServerUrl
 				});
 				this.ValidatedFolderCount++;
-				int maxFolderCount = base.Request.H;
+				int maxFolderCount = Request.MaxFolderCount;
 				if (maxFolderCount > 0 && this.ValidatedFolderCount > maxFolderCount)
 				{
-					string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", base.Request.H, new object[]
+					string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", Request.Culture, new object[]
 					{
 						maxFolderCount
 					});
@@ -414,11 +414,11 @@ namespace AldaTec.CopyMove
 
 			private void ValidateVersioning(BRIRERELListItemElement item)
 			{
-				if (this.sourceList.EnableVersioning && !((CopyMoveProcessor.TargetValidator)this).JB.List.EnableVersioning && item.Versions.Count > 1)
+				if (this.sourceList.EnableVersioning && !TargetContext.List.EnableVersioning && item.Versions.Count > 1)
 				{
-					this.JB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
+					this.AddMajorHistoryItemWarning(item.IntId, item.Url, null, this.GetRelativeUrl(item));
 				}
-				else if (this.sourceList.EnableMinorVersions && !((CopyMoveProcessor.TargetValidator)this).JB.List.EnableMinorVersions)
+				else if (this.sourceList.EnableMinorVersions && !TargetContext.List.EnableMinorVersions)
 				{
 					BRIRERELListItemVersionElementCollection versions = item.Versions;
 					bool hasMinorVersions = false;
@@ -432,13 +432,13 @@ namespace AldaTec.CopyMove
 					}
 					if (hasMinorVersions)
 					{
-						this.AB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
+						this.AddMinorHistoryItemWarning(item.IntId, item.Url, null, this.GetRelativeUrl(item));
 					}
 				}
-				if (this.sourceList.EnableVersioning && ((CopyMoveProcessor.TargetValidator)this).JB.List.EnableVersioning && ((CopyMoveProcessor.TargetValidator)this).JB.List.MajorVersionLimit > 0)
+				if (this.sourceList.EnableVersioning && TargetContext.List.EnableVersioning && TargetContext.List.MajorVersionLimit > 0)
 				{
 					BRIRERELListItemVersionElementCollection allVersions = item.Versions;
-					if (allVersions.Count > ((CopyMoveProcessor.TargetValidator)this).JB.List.MajorVersionLimit)
+					if (allVersions.Count > TargetContext.List.MajorVersionLimit)
 					{
 						int majorVersionCount = 1;
 						foreach (BRIRERELListItemVersionElement version in allVersions)
@@ -448,9 +448,9 @@ namespace AldaTec.CopyMove
 								majorVersionCount++;
 							}
 						}
-						if (majorVersionCount > ((CopyMoveProcessor.TargetValidator)this).JB.List.MajorVersionLimit)
+						if (majorVersionCount > TargetContext.List.MajorVersionLimit)
 						{
-							this.DB(item.IntId, item.Url, null, this.GetRelativeUrl(item));
+							this.AddMajorHistoryWarning(item.IntId, item.Url, null, this.GetRelativeUrl(item));
 						}
 					}
 				}
@@ -459,25 +459,25 @@ namespace AldaTec.CopyMove
 			private bool ValidateFileSize(BRIRERELFileElement file)
 			{
 				long maxTransactionSize;
-				if (((CopyMoveProcessor.TargetValidator)this).JB > 0L && file.Length > ((CopyMoveProcessor.TargetValidator)this).JB)
+				if (MaxFileSize > 0L && file.Length > MaxFileSize)
 				{
-					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", base.Request.H, new object[0]), file.Url, file.Length.ToFileSizeString(), ((TargetValidator)this).JB.ToFileSizeString());
+					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", Request.Culture, new object[0]), file.Url, file.Length.ToFileSizeString(), MaxFileSize.ToFileSizeString());
 					base.AddError(255, message);
 					return false;
 				}
-				if (base.Request.E && ((CopyMoveProcessor.TargetValidator)this).JB.List.EnableVersioning)
+				if (Request.IncludeVersions && TargetContext.List.EnableVersioning)
 				{
 					foreach (BRIRERELFileVersionElement version in file.Versions)
 					{
 						((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize += version.Length;
-						if (((TargetValidator)this).JB > 0L && version.Length > ((TargetValidator)this).JB)
+						if (MaxFileSize > 0L && version.Length > MaxFileSize)
 						{
-							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", base.Request.H, new object[0]), new object[]
+							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", Request.Culture, new object[0]), new object[]
 							{
 								file.Url,
 								version.Version,
 								version.Length.ToFileSizeString(),
-								((TargetValidator)this).JB.ToFileSizeString()
+								MaxFileSize.ToFileSizeString()
 							});
 							base.AddError(256, versionMessage);
 							return false;
@@ -488,16 +488,16 @@ namespace AldaTec.CopyMove
 				{
 					((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize += file.Length;
 				}
-				maxTransactionSize = base.Request.H;
+				maxTransactionSize = Request.MaxTransactionSize;
 				if (maxTransactionSize > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > maxTransactionSize)
 				{
-					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", base.Request.H, new object[0]), maxTransactionSize.ToFileSizeString());
+					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", Request.Culture, new object[0]), maxTransactionSize.ToFileSizeString());
 					base.AddError(237, transactionMessage);
 					return false;
 				}
-				if (this.h_ > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > this.h_)
+				if (MaxAvailableStorage > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > MaxAvailableStorage)
 				{
-					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", base.Request.H, new object[0]), this.h_.ToFileSizeString());
+					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", Request.Culture, new object[0]), MaxAvailableStorage.ToFileSizeString());
 					base.AddError(257, quotaMessage);
 					return false;
 				}
@@ -522,7 +522,7 @@ namespace AldaTec.CopyMove
 
 			private void AddRejectedFile(BRIRERELFileElement file)
 			{
-				base.JB(new CopyMoveProcessor.FileReference(file));
+				AddError(CopyMoveMessage.Error_BlockedFile, new CopyMoveProcessor.FileReference(file), "Error_BlockedFile_Template");
 			}
 		}
 
@@ -1014,7 +1014,7 @@ namespace AldaTec.CopyMove
 
 			protected void AddError(int code, CopyMoveProcessor.MessageSubject subject, string resourceKey)
 			{
-				string message = string.Format(Resources.Format(resourceKey, this.Request.H, new object[0]), subject.GetDisplayText());
+				string message = string.Format(Resources.Format(resourceKey, Request.Culture, new object[0]), subject.GetDisplayText());
 				CopyMoveMessageData[] data = new CopyMoveMessageData[]
 				{
 					subject.CreateMessageData()

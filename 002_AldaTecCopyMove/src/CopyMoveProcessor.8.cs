@@ -149,7 +149,7 @@ namespace AldaTec.CopyMove
             internal bool ValidatePermissionsForTemporaryFilesLocation()
             {
                 S.Debug("ValidatePermissionsForTemporaryFilesLocation()");
-                JB();
+                EnsureValidating();
 
                 bool success = false;
                 Exception failure = null;
@@ -200,7 +200,7 @@ namespace AldaTec.CopyMove
                         message += Resources.Format("Error_TroubleshootingLink", Settings.Culture);
                     }
 
-                    JB(208, message);
+                    AddError(208, message);
                 }
 
                 return success;
@@ -213,7 +213,7 @@ namespace AldaTec.CopyMove
         /// Settings for one operation; every setter except Enabled calls FailIfFrozen, so values
         /// are fixed once the element is frozen.
         /// </summary>
-        class ProcessorSettings : AldaTec.Platform.Configuration.ConfigurationElement
+        partial class ProcessorSettings : AldaTec.Platform.Configuration.ConfigurationElement
         {
             readonly BRIRERELUrlMappingCollection urlMappings;
             readonly BRIRERELContentTypeMappingCollection contentTypeMappings;

@@ -268,5 +268,264 @@ namespace AldaTec.CopyMove
                 }
             }
         }
+
+        private sealed partial class PackageProcessor
+        {
+            /// <summary>
+            /// The walk over a source folder: each child item and sub-folder is validated, and the
+            /// walk stops at the first child that ends the validation.
+            /// </summary>
+            private sealed class FolderValidationState
+            {
+                internal PackageProcessor Owner;
+
+                internal FileValidationResult Result;
+
+                internal bool ValidateChildItem(SPListItem item)
+                {
+                    return this.Record(this.Owner.ValidateItem(item, false));
+                }
+
+                internal bool ValidateChildFolder(SPListItem item)
+                {
+                    return this.Record(this.Owner.ValidateItem(item, true));
+                }
+
+                private bool Record(FileValidationResult result)
+                {
+                    if (result == FileValidationResult.Error)
+                    {
+                        this.Result = result;
+                        return false;
+                    }
+
+                    return true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Outcome of the validation of one item, file or folder.
+        /// </summary>
+        private enum FileValidationResult
+        {
+            Success = 0,
+
+            Error,
+
+            Skip,
+
+            Blocked
+        }
+
+        partial class ProcessorSettings
+        {
+            int maxItemCount;
+
+            /// <summary>
+            /// Most items a transaction may hold; 0 means no limit.
+            /// </summary>
+            internal int MaxItemCount
+            {
+                get { return this.maxItemCount; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.maxItemCount = value;
+                }
+            }
+
+            int maxFileCount;
+
+            /// <summary>
+            /// Most files a transaction may hold; 0 means no limit.
+            /// </summary>
+            internal int MaxFileCount
+            {
+                get { return this.maxFileCount; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.maxFileCount = value;
+                }
+            }
+
+            int maxFolderCount;
+
+            /// <summary>
+            /// Most folders a transaction may hold; 0 means no limit.
+            /// </summary>
+            internal int MaxFolderCount
+            {
+                get { return this.maxFolderCount; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.maxFolderCount = value;
+                }
+            }
+
+            long maxTransactionSize;
+
+            /// <summary>
+            /// Most bytes a transaction may hold; 0 means no limit.
+            /// </summary>
+            internal long MaxTransactionSize
+            {
+                get { return this.maxTransactionSize; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.maxTransactionSize = value;
+                }
+            }
+
+            bool includeSubfolders;
+
+            /// <summary>
+            /// Whether the contents of sub-folders are validated too.
+            /// </summary>
+            internal bool IncludeSubfolders
+            {
+                get { return this.includeSubfolders; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.includeSubfolders = value;
+                }
+            }
+
+            bool includeLists;
+
+            /// <summary>
+            /// Whether an export takes the list itself along.
+            /// </summary>
+            internal bool IncludeLists
+            {
+                get { return this.includeLists; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.includeLists = value;
+                }
+            }
+
+            bool usePermissionLevels;
+
+            /// <summary>
+            /// Whether the CopyMove permission bits are required besides the SharePoint ones.
+            /// </summary>
+            internal bool UsePermissionLevels
+            {
+                get { return this.usePermissionLevels; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.usePermissionLevels = value;
+                }
+            }
+
+            string filter;
+
+            /// <summary>
+            /// CAML filter of the items an export takes.
+            /// </summary>
+            internal string Filter
+            {
+                get { return this.filter; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.filter = value;
+                }
+            }
+
+            bool warnOnMetaDataLoss;
+
+            /// <summary>
+            /// Whether values of fields the target list lacks are reported.
+            /// </summary>
+            internal bool WarnOnMetaDataLoss
+            {
+                get { return this.warnOnMetaDataLoss; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.warnOnMetaDataLoss = value;
+                }
+            }
+
+            bool warnOnVersionHistoryLoss;
+
+            /// <summary>
+            /// Whether versions the target cannot keep are reported.
+            /// </summary>
+            internal bool WarnOnVersionHistoryLoss
+            {
+                get { return this.warnOnVersionHistoryLoss; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.warnOnVersionHistoryLoss = value;
+                }
+            }
+
+            bool warnOnContentTypeLoss;
+
+            /// <summary>
+            /// Whether content types the target list lacks are reported.
+            /// </summary>
+            internal bool WarnOnContentTypeLoss
+            {
+                get { return this.warnOnContentTypeLoss; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.warnOnContentTypeLoss = value;
+                }
+            }
+
+            string rootFolderUrl;
+
+            /// <summary>
+            /// The folder the transaction starts from; it is not counted as a folder of its own.
+            /// </summary>
+            internal string RootFolderUrl
+            {
+                get { return this.rootFolderUrl; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.rootFolderUrl = value;
+                }
+            }
+
+            string[] defaultFieldNames;
+
+            /// <summary>
+            /// Fields the user gives default values for; they are not reported as missing.
+            /// </summary>
+            internal string[] DefaultFieldNames
+            {
+                get { return this.defaultFieldNames; }
+                set
+                {
+                    base.FailIfFrozen();
+                    this.defaultFieldNames = value;
+                }
+            }
+
+            internal bool ReportDetailedErrors
+            {
+                get { return this.ShowDetailedErrors; }
+                set { this.ShowDetailedErrors = value; }
+            }
+
+            internal bool ExcludeVersions
+            {
+                get { return !this.IncludeVersions; }
+                set { this.IncludeVersions = !value; }
+            }
+        }
     }
 }

@@ -21,22 +21,24 @@ namespace AldaTec.CopyMove
     {
         abstract partial class TargetValidator : TransactionValidator
         {
+            private HashSet<string> allowedContentTypeNames;
+
             protected BRIRERELContext TargetContext
             {
                 get
                 {
-                    return B;
+                    return this.Context;
                 }
             }
             internal FileValidationResult ValidateTargetPermissions()
             {
                 S.Debug("ValidateTargetPermissions()");
-                base.JB();
+                EnsureValidating();
                 SPBasePermissions requiredPermissions = SPBasePermissions.AddListItems;
                 // Import into the target needs one extra permission bit beyond AddListItems, but
                 // only when the JB.F option is set; the bit is built from its raw position because
                 // it has no named SPBasePermissions member here.
-                if (((TransactionValidator)this).JB.F && ((TransactionValidator)this).JB.H == CopyMoveOperation.Import)
+                if (Request.UsePermissionLevels && Request.Operation == CopyMoveOperation.Import)
                 {
                     requiredPermissions |= (SPBasePermissions)(1L << 59);
                 }
@@ -48,8 +50,8 @@ namespace AldaTec.CopyMove
                 if (!TargetContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
                 {
                     S.Info("Validation failed - the user '{0}' does not have access to the target site '{1}'", loginName, TargetContext.Web.Url);
-                    string message = Resources.Format("Error_AccessDenied_OpenSite_Template", ((TransactionValidator)this).JB.H, TargetContext.User.LoginName, TargetContext.Web.Url);
-                    base.JB(210, message);
+                    string message = Resources.Format("Error_AccessDenied_OpenSite_Template", Request.Culture, TargetContext.User.LoginName, TargetContext.Web.Url);
+                    AddError(210, message);
                     result = FileValidationResult.Error;
                 }
                 else if (folderItem != null && !folderItem.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
@@ -59,16 +61,16 @@ namespace AldaTec.CopyMove
                     // The resource key is built from the operation name, giving one template per
                     // operation, for example "Error_AccessDenied_CopyToTargetFolder_Template" for
                     // Copy.
-                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetFolder_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), TargetContext.Folder.ServerRelativeUrl);
-                    base.JB(220, message);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetFolder_Template", Request.Operation), Request.Culture), TargetContext.Folder.ServerRelativeUrl);
+                    AddError(220, message);
                     result = FileValidationResult.Error;
                 }
                 else if (folderItem == null && !TargetContext.List.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
                 {
                     S.Info("Validation failed - the user '{0}' does not have access to the target list '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.List.RootFolder.ServerRelativeUrl, requiredPermissions
                        );
-                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetList_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), TargetContext.List.RootFolder.ServerRelativeUrl);
-                    base.JB(219, message);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetList_Template", Request.Operation), Request.Culture), TargetContext.List.RootFolder.ServerRelativeUrl);
+                    AddError(219, message);
                     result = FileValidationResult.Error;
                 }
                 return result;
@@ -86,15 +88,15 @@ namespace AldaTec.CopyMove
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.ViewListItems))
                     {
                         this.S.Info("Validation failed - the user '{0}' does not have any access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
-                        string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder", ((TransactionValidator)this).JB.H), folder.ServerRelativeUrl);
-                        base.JB(220, message);
+                        string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder", Request.Culture), folder.ServerRelativeUrl);
+                        AddError(220, message);
                         return FileValidationResult.Error;
                     }
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.AddListItems))
                     {
                         this.S.Info("Validation failed - the user '{0}' does not have AddListItems access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
-                        string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder_Template", ((TransactionValidator)this).JB.H), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
-                        base.JB(220, message);
+                        string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder_Template", Request.Culture), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
+                        AddError(220, message);
                         return FileValidationResult.Error;
                     }
                 }
@@ -103,8 +105,8 @@ namespace AldaTec.CopyMove
                 // compared.
                 if ("True".Equals(linkFile) || true.Equals(linkFile))
                 {
-                    string message = string.Format(Resources.Format("Error_LinkStub_TargetFolder_Template", ((TransactionValidator)this).JB.H), folder.ServerRelativeUrl);
-                    base.JB(238, message);
+                    string message = string.Format(Resources.Format("Error_LinkStub_TargetFolder_Template", Request.Culture), folder.ServerRelativeUrl);
+                    AddError(238, message);
                     // A link stub yields FileValidationResult.Skip rather than FileValidationResult.Error, so the folder is skipped but
                     // validation of other items goes on.
                     return FileValidationResult.Skip;
@@ -115,51 +117,51 @@ namespace AldaTec.CopyMove
             /// Builds a lookup of allowed content type names (lower-cased) and parent ids once,
             /// caches it in P, then answers by name first and by parent id second.
             /// </summary>
-            private bool IsContentTypeAllowed(SPContentTypeId contentTypeId, string contentTypeName)
+            private bool HasTargetContentType(SPContentTypeId contentTypeId, string contentTypeName)
             {
-                if (this.P == null)
+                if (this.allowedContentTypeNames == null)
                 {
                     SPFolder targetFolder = TargetContext.Folder;
-                    if (this.H == null)
+                    if (this.allowedContentTypes == null)
                     {
-                        this.H = targetFolder.GetAllowedContentTypes();
-                        if (this.H == null)
+                        this.allowedContentTypes = targetFolder.GetAllowedContentTypes();
+                        if (this.allowedContentTypes == null)
                         {
-                            this.H = new SPContentTypeIdCollection();
+                            this.allowedContentTypes = new SPContentTypeIdCollection();
                         }
                     }
-                    this.P = new HashSet<string>();
+                    this.allowedContentTypeNames = new HashSet<string>();
                     foreach (SPContentType contentType in TargetContext.List.ContentTypes)
                     {
                         // An empty allowed collection means no restriction, so every list content
                         // type is taken; otherwise only those whose parent is allowed, plus
                         // document sets, are kept.
-                        if (this.H.Count > 0 && !this.H.Contains(contentType.Id.Parent) && !(contentType.Id.Parent == SPBuiltInContentTypeId.DocumentSet))
+                        if (this.allowedContentTypes.Count > 0 && !this.allowedContentTypes.Contains(contentType.Id.Parent) && !(contentType.Id.Parent == SPBuiltInContentTypeId.DocumentSet))
                         {
                             continue;
                         }
                         if (!string.IsNullOrEmpty(contentType.Name))
                         {
                             string name = contentType.Name.ToLower();
-                            if (!this.P.Contains(name))
+                            if (!this.allowedContentTypeNames.Contains(name))
                             {
-                                this.P.Add(name);
+                                this.allowedContentTypeNames.Add(name);
                             }
                             string parentId = contentType.Id.Parent.ToString();
-                            if (!this.P.Contains(parentId))
+                            if (!this.allowedContentTypeNames.Contains(parentId))
                             {
-                                this.P.Add(parentId);
+                                this.allowedContentTypeNames.Add(parentId);
                             }
                         }
                     }
                 }
-                if (contentTypeName != null && this.P.Contains(contentTypeName.ToLower()))
+                if (contentTypeName != null && this.allowedContentTypeNames.Contains(contentTypeName.ToLower()))
                 {
                     return true;
                 }
                 // SPContentTypeId.Empty is excluded so an item without a content type never
                 // matches by id.
-                if (contentTypeId != SPContentTypeId.Empty && this.P.Contains(contentTypeId.Parent.ToString()))
+                if (contentTypeId != SPContentTypeId.Empty && this.allowedContentTypeNames.Contains(contentTypeId.Parent.ToString()))
                 {
                     return true;
                 }
@@ -203,30 +205,30 @@ namespace AldaTec.CopyMove
                 // Stays EmptyMask for operations other than Copy, Move and Export, such as Import,
                 // where no source rights are checked.
                 this.requiredSourcePermissions = SPBasePermissions.EmptyMask;
-                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
+                if (Request.Operation == CopyMoveOperation.Copy)
                 {
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
-                    if (((TransactionValidator)this).JB.F)
+                    if (Request.UsePermissionLevels)
                     {
                         // Copy, Move and Export each add a different raw permission bit when JB.F
                         // is set, much as Import does for the target.
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 56);
                     }
                 }
-                else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
+                else if (Request.Operation == CopyMoveOperation.Move)
                 {
                     // Move also needs DeleteListItems because the source item is removed after it
                     // is written.
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.DeleteListItems | SPBasePermissions.OpenItems;
-                    if (((TransactionValidator)this).JB.F)
+                    if (Request.UsePermissionLevels)
                     {
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 57);
                     }
                 }
-                else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
+                else if (Request.Operation == CopyMoveOperation.Export)
                 {
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
-                    if (((TransactionValidator)this).JB.F)
+                    if (Request.UsePermissionLevels)
                     {
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 58);
                     }
@@ -278,22 +280,22 @@ namespace AldaTec.CopyMove
             /// Turns the lists gathered during validation into user messages, then clears each list
             /// and the secret count so the next batch starts empty.
             /// </summary>
-            internal override void HB()
+            internal override void EndValidation()
             {
-                base.HB();
+                base.EndValidation();
                 if (this.accessDeniedItems != null && this.accessDeniedItems.Count > 0)
                 {
-                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
+                    if (Request.Operation == CopyMoveOperation.Copy)
                     {
-                        JB(211, this.accessDeniedItems, "Error_AccessDenied_CopyItem_Template", "Error_AccessDenied_CopyItems_Template");
+                        LogMessage(211, this.accessDeniedItems, "Error_AccessDenied_CopyItem_Template", "Error_AccessDenied_CopyItems_Template");
                     }
-                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
+                    else if (Request.Operation == CopyMoveOperation.Move)
                     {
-                        JB(212, this.accessDeniedItems, "Error_AccessDenied_MoveItem_Template", "Error_AccessDenied_MoveItems_Template");
+                        LogMessage(212, this.accessDeniedItems, "Error_AccessDenied_MoveItem_Template", "Error_AccessDenied_MoveItems_Template");
                     }
-                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
+                    else if (Request.Operation == CopyMoveOperation.Export)
                     {
-                        JB(215, this.accessDeniedItems, "Error_AccessDenied_ExportItem_Template", "Error_AccessDenied_ExportItems_Template");
+                        LogMessage(215, this.accessDeniedItems, "Error_AccessDenied_ExportItem_Template", "Error_AccessDenied_ExportItems_Template");
                     }
                     this.accessDeniedItems.Clear();
                 }
@@ -301,38 +303,38 @@ namespace AldaTec.CopyMove
                 // includes the count.
                 if (this.secretItemCount == 1)
                 {
-                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
+                    if (Request.Operation == CopyMoveOperation.Move)
                     {
-                        string message = Resources.Format("Error_AccessDenied_MoveSecretItem", ((TransactionValidator)this).JB.H);
-                        ((TransactionValidator)this).JB(212, message);
+                        string message = Resources.Format("Error_AccessDenied_MoveSecretItem", Request.Culture);
+                        AddError(212, message);
                     }
-                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
+                    else if (Request.Operation == CopyMoveOperation.Copy)
                     {
-                        string message = Resources.Format("Error_AccessDenied_SecretItem", ((TransactionValidator)this).JB.H);
-                        ((TransactionValidator)this).JB(211, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItem", Request.Culture);
+                        AddError(211, message);
                     }
-                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
+                    else if (Request.Operation == CopyMoveOperation.Export)
                     {
-                        string message = Resources.Format("Error_AccessDenied_SecretItem", ((TransactionValidator)this).JB.H);
-                        ((TransactionValidator)this).JB(215, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItem", Request.Culture);
+                        AddError(215, message);
                     }
                 }
                 else if (this.secretItemCount > 1)
                 {
-                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
+                    if (Request.Operation == CopyMoveOperation.Move)
                     {
-                        string message = Resources.Format("Error_AccessDenied_MoveSecretItems_Template", ((TransactionValidator)this).JB.H, this.secretItemCount);
-                        ((TransactionValidator)this).JB(212, message);
+                        string message = Resources.Format("Error_AccessDenied_MoveSecretItems_Template", Request.Culture, this.secretItemCount);
+                        AddError(212, message);
                     }
-                    if (((TransactionValidator)this).JB.H == CopyMoveOperation.Copy)
+                    if (Request.Operation == CopyMoveOperation.Copy)
                     {
-                        string message = Resources.Format("Error_AccessDenied_SecretItems_Template", ((TransactionValidator)this).JB.H, this.secretItemCount);
-                        ((TransactionValidator)this).JB(211, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItems_Template", Request.Culture, this.secretItemCount);
+                        AddError(211, message);
                     }
-                    else if (((TransactionValidator)this).JB.H == CopyMoveOperation.Export)
+                    else if (Request.Operation == CopyMoveOperation.Export)
                     {
-                        string message = Resources.Format("Error_AccessDenied_SecretItems_Template", ((TransactionValidator)this).JB.H, this.secretItemCount);
-                        ((TransactionValidator)this).JB(215, message);
+                        string message = Resources.Format("Error_AccessDenied_SecretItems_Template", Request.Culture, this.secretItemCount);
+                        AddError(215, message);
                     }
                 }
                 this.secretItemCount = 0;
@@ -341,32 +343,32 @@ namespace AldaTec.CopyMove
                 // below.
                 if (this.blockedHeldItems != null && this.blockedHeldItems.Count > 0)
                 {
-                    JB(247, this.blockedHeldItems.ToArray(), "Error_MoveItemOnHold_Template", "Error_MoveItemsOnHold_Template");
+                    LogMessage(247, this.blockedHeldItems.ToArray(), "Error_MoveItemOnHold_Template", "Error_MoveItemsOnHold_Template");
                     this.blockedHeldItems.Clear();
                 }
                 else if (this.warnedHeldItems != null && this.warnedHeldItems.Count > 0)
                 {
-                    JB(146, this.warnedHeldItems.ToArray(), "Warning_MoveItemOnHold_Template", "Warning_MoveItemsOnHold_Template", null);
+                    LogDetail(146, this.warnedHeldItems.ToArray(), "Warning_MoveItemOnHold_Template", "Warning_MoveItemsOnHold_Template", null);
                     this.warnedHeldItems.Clear();
                 }
                 if (this.blockedRecords != null && this.blockedRecords.Count > 0)
                 {
-                    JB(245, this.blockedRecords, "Error_MoveRecord_Template", "Error_MoveRecords_Template");
+                    LogMessage(245, this.blockedRecords, "Error_MoveRecord_Template", "Error_MoveRecords_Template");
                     this.blockedRecords.Clear();
                 }
                 else if (this.warnedRecords != null && this.warnedRecords.Count > 0)
                 {
-                    JB(145, this.warnedRecords, "Warning_MoveRecord_Template", "Warning_MoveRecords_Template", null);
+                    LogDetail(145, this.warnedRecords, "Warning_MoveRecord_Template", "Warning_MoveRecords_Template", null);
                     this.warnedRecords.Clear();
                 }
                 if (this.checkedOutFiles != null && this.checkedOutFiles.Count > 0)
                 {
-                    JB(243, this.checkedOutFiles, "Error_MoveCheckedOutFile_Template", "Error_MoveCheckedOutFiles_Template");
+                    LogMessage(243, this.checkedOutFiles, "Error_MoveCheckedOutFile_Template", "Error_MoveCheckedOutFiles_Template");
                     this.checkedOutFiles.Clear();
                 }
                 if (this.lockedFiles != null && this.lockedFiles.Count > 0)
                 {
-                    JB(244, this.lockedFiles, "Error_MoveLockedFile_Template", "Error_MoveLockedFiles_Template");
+                    LogMessage(244, this.lockedFiles, "Error_MoveLockedFile_Template", "Error_MoveLockedFiles_Template");
                     this.lockedFiles.Clear();
                 }
             }
@@ -376,14 +378,14 @@ namespace AldaTec.CopyMove
             internal bool ValidateSourceWebPermissions()
             {
                 log.Debug("ValidateSourceWebPermissions()");
-                ((TransactionValidator)this).JB();
+                EnsureValidating();
                 bool isValid = true;
                 string loginName = sourceContext.User.LoginName;
                 if (!sourceContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
                 {
                     log.Info("Validation failed - the user '{0}' does not have access to the source site '{1}'", loginName, sourceContext.Web.Url);
-                    string message = Resources.Format("Error_AccessDenied_OpenSite_Template", ((TransactionValidator)this).JB.H, sourceContext.User.LoginName, sourceContext.Web.Url);
-                    ((TransactionValidator)this).JB(210, message);
+                    string message = Resources.Format("Error_AccessDenied_OpenSite_Template", Request.Culture, sourceContext.User.LoginName, sourceContext.Web.Url);
+                    AddError(210, message);
                     isValid = false;
                 }
                 return isValid;
@@ -391,7 +393,7 @@ namespace AldaTec.CopyMove
             internal bool ValidateSourceFolderPermissions()
             {
                 log.Debug("ValidateSourceFolderPermissions()");
-                ((TransactionValidator)this).JB();
+                EnsureValidating();
                 bool isValid = true;
                 SPListItem folderItem = sourceContext.Folder.Item;
                 string loginName = sourceContext.User.LoginName;
@@ -401,38 +403,38 @@ namespace AldaTec.CopyMove
                 {
                     log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source folder '{2}'", loginName, this.requiredSourcePermissions, sourceContext.Folder.ServerRelativeUrl
                        );
-                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceFolder_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
-                    ((TransactionValidator)this).JB(218, message);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceFolder_Template", Request.Operation), Request.Culture), sourceContext.Folder.ServerRelativeUrl);
+                    AddError(218, message);
                     isValid = false;
                 }
                 else if (folderItem == null && !sourceContext.List.DoesUserHavePermissions(sourceContext.User, this.requiredSourcePermissions))
                 {
                     log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source list '{2}'", loginName, this.requiredSourcePermissions, sourceContext.List.RootFolder.ServerRelativeUrl
                        );
-                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceList_Template", ((TransactionValidator)this).JB.H), ((TransactionValidator)this).JB.H), sourceContext.Folder.ServerRelativeUrl);
-                    ((TransactionValidator)this).JB(217, message);
+                    string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceList_Template", Request.Operation), Request.Culture), sourceContext.Folder.ServerRelativeUrl);
+                    AddError(217, message);
                     isValid = false;
                 }
                 return isValid;
             }
             internal FileValidationResult ValidateSourceFolder(SPFolder sourceFolder)
             {
-                ((TransactionValidator)this).JB();
+                EnsureValidating();
                 return ValidateFolder(sourceFolder);
             }
             internal FileValidationResult ValidateSourceItem(SPListItem sourceItem, bool validateFolderContents = true)
             {
-                ((TransactionValidator)this).JB();
+                EnsureValidating();
                 return ValidateItem(sourceItem, validateFolderContents);
             }
             /// <summary>
             /// Source fields are collected only when JB.D is set and the source and target lists
             /// differ; within one list the fields already match.
             /// </summary>
-            internal override bool EB()
+            internal override bool ValidateTargetList()
             {
-                bool isSupported = base.JB(sourceContext.List.BaseType);
-                if (isSupported && ((TransactionValidator)this).JB.D && sourceContext.List.ID != TargetContext.List.ID)
+                bool isSupported = ValidateTargetListType(sourceContext.List.BaseType);
+                if (isSupported && Request.WarnOnMetaDataLoss && sourceContext.List.ID != TargetContext.List.ID)
                 {
                     CollectSourceFields();
                 }
@@ -452,14 +454,14 @@ namespace AldaTec.CopyMove
                         fields.Add(new CopyMoveFieldInfo(field));
                     }
                 }
-                base.JB(fields);
+                ValidateListFields(fields);
             }
             private FileValidationResult ValidateItem(SPListItem sourceItem, bool validateFolderContents)
             {
                 ValidatedItemCount++;
                 // A non-S result from the general item check stops here, before any file, folder,
                 // record or hold checks.
-                FileValidationResult itemResult = DB(sourceItem, validateFolderContents);
+                FileValidationResult itemResult = ValidateItemPermissions(sourceItem, validateFolderContents);
                 if (itemResult != FileValidationResult.Success)
                 {
                     return itemResult;
@@ -469,9 +471,9 @@ namespace AldaTec.CopyMove
                 FileValidationResult result = FileValidationResult.Success;
                 if (sourceItem.FileSystemObjectType == SPFileSystemObjectType.Folder)
                 {
-                    // Folder contents are validated when asked for, or always when the JB.H option
+                    // Folder contents are validated when asked for, or always when the IncludeSubfolders option
                     // is set.
-                    if (validateFolderContents || ((TransactionValidator)this).JB.H)
+                    if (validateFolderContents || Request.IncludeSubfolders)
                     {
                         result = ValidateFolder(sourceItem.Folder);
                     }
@@ -487,14 +489,14 @@ namespace AldaTec.CopyMove
                     {
                         ValidatedAttachmentCount += sourceItem.Attachments.Count;
                     }
-                    int maxItemCount = ((TransactionValidator)this).JB.H;
+                    int maxItemCount = Request.MaxItemCount;
                     // The limit counts every validated item, files and folders included, because
                     // ValidatedItemCount is raised at the top of ValidateItem; zero or less means
                     // no limit. With a limit of 500, the 501st item fails.
                     if (maxItemCount > 0 && ValidatedItemCount > maxItemCount)
                     {
-                        string message = Resources.Format("Error_TransactionItemCountExceeded_Template", ((TransactionValidator)this).JB.H, maxItemCount);
-                        ((TransactionValidator)this).JB(234, message);
+                        string message = Resources.Format("Error_TransactionItemCountExceeded_Template", Request.Culture, maxItemCount);
+                        AddError(234, message);
                         return FileValidationResult.Error;
                     }
                 }
@@ -504,7 +506,7 @@ namespace AldaTec.CopyMove
                 {
                     return result;
                 }
-                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_RecordRestrictions"))
+                if (Request.Operation == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_RecordRestrictions"))
                 {
                     log.Debug("Validating record restrictions for '{0}'", sourceItem.Url);
                     string restrictions = sourceItem.Properties["ecm_RecordRestrictions"] as string;
@@ -517,37 +519,37 @@ namespace AldaTec.CopyMove
                         string undeclarationBy = (string)sourceContext.Site.RootWeb.AllProperties["ecm_siterecordundeclarationby"];
                         if ("AllListContributors".Equals(undeclarationBy, StringComparison.OrdinalIgnoreCase))
                         {
-                            if (sourceContext.User != null && JB(sourceItem, SPBasePermissions.DeleteListItems))
+                            if (sourceContext.User != null && HasPermissions(sourceItem, SPBasePermissions.DeleteListItems))
                             {
-                                NN(sourceItem);
+                                AddOrphanItem(sourceItem);
                             }
                             else
                             {
-                                BN(sourceItem);
+                                AddBlockedItem(sourceItem);
                             }
                         }
                         else if ("OnlyAdmins".Equals(undeclarationBy, StringComparison.OrdinalIgnoreCase))
                         {
                             if (sourceContext.User != null && (sourceContext.User.IsSiteAdmin || sourceContext.User.UserToken.IsSystemAccount))
                             {
-                                NN(sourceItem);
+                                AddOrphanItem(sourceItem);
                             }
                             else
                             {
-                                BN(sourceItem);
+                                AddBlockedItem(sourceItem);
                             }
                         }
                         else
                         {
-                            BN(sourceItem);
+                            AddBlockedItem(sourceItem);
                         }
                     }
                     else if (!string.IsNullOrEmpty(restrictions))
                     {
-                        NN(sourceItem);
+                        AddOrphanItem(sourceItem);
                     }
                 }
-                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_ItemLockHolders"))
+                if (Request.Operation == CopyMoveOperation.Move && sourceItem.Properties.ContainsKey("ecm_ItemLockHolders"))
                 {
                     string lockHolders = sourceItem.Properties["ecm_ItemLockHolders"] as string;
                     if (lockHolders != null && lockHolders.Contains("_dlc_holds_lock"))
@@ -556,39 +558,39 @@ namespace AldaTec.CopyMove
                         // is blocked.
                         if (sourceContext.User != null && sourceContext.User.IsSiteAdmin)
                         {
-                            SN(sourceItem);
+                            AddSkippedItem(sourceItem);
                         }
                         else
                         {
-                            DB(sourceItem);
+                            AddHeldItem(sourceItem);
                         }
                     }
                 }
-                if (((TransactionValidator)this).JB.H != CopyMoveOperation.Export && ((TransactionValidator)this).JB.E && ((TransactionValidator)this).JB.J && sourceContext.List.EnableVersioning)
+                if (Request.Operation != CopyMoveOperation.Export && Request.IncludeVersions && Request.WarnOnVersionHistoryLoss && sourceContext.List.EnableVersioning)
                 {
-                    JB(sourceItem);
+                    ValidateVersioning(sourceItem);
                 }
-                if (((TransactionValidator)this).JB.A && TargetContext != null)
+                if (Request.WarnOnContentTypeLoss && TargetContext != null)
                 {
                     SPContentType contentType = sourceItem.ContentType;
                     if (contentType != null)
                     {
-                        base.JB(contentType.Id, contentType.Name);
+                        ValidateContentTypes(contentType.Id, contentType.Name);
                     }
                 }
-                base.JB(sourceItem);
-                if (TargetContext != null && ((TransactionValidator)this).JB.SB)
+                ValidateLists(sourceItem);
+                if (TargetContext != null && Request.EnforceRequiredFieldValues)
                 {
                     // Existing target data is not reconciled when the file will be added as a new
                     // version of an existing target file.
-                    if (targetFile == null || !targetFile.Exists || ((TransactionValidator)this).JB.H != CopyMoveFileExistsAction.AddAsNewVersion)
+                    if (targetFile == null || !targetFile.Exists || Request.FileExistsAction != CopyMoveFileExistsAction.AddAsNewVersion)
                     {
-                        base.JB(sourceContext.List, sourceItem);
+                        ValidateItemRequiredFields(sourceContext.List, sourceItem);
                     }
                 }
-                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move)
+                if (Request.Operation == CopyMoveOperation.Move)
                 {
-                    AB(sourceItem);
+                    ValidateWorkflows(sourceItem);
                 }
                 return FileValidationResult.Success;
             }
@@ -604,46 +606,46 @@ namespace AldaTec.CopyMove
                 // file limit.
                 if (!this.IsAllowedFileExtension(sourceFile.Name))
                 {
-                    AB(sourceFile);
+                    AddRejectedFile(sourceFile);
                     return FileValidationResult.Skip;
                 }
                 // On Move, any lock other than a shared lock is recorded for the locked-files
                 // error.
-                if (((TransactionValidator)this).JB.H == CopyMoveOperation.Move && sourceFile.LockType != SPFile.SPLockType.Shared)
+                if (Request.Operation == CopyMoveOperation.Move && sourceFile.LockType != SPFile.SPLockType.Shared)
                 {
-                    SN(sourceFile);
+                    AddFlaggedFile(sourceFile);
                 }
                 ValidatedFileCount++;
-                int maxFileCount = ((TransactionValidator)this).JB.H;
+                int maxFileCount = Request.MaxFileCount;
                 FileValidationResult result;
                 // The file is counted before the check, so with a limit of 100 the 101st file
                 // fails; zero or less means no limit.
                 if (maxFileCount > 0 && ValidatedFileCount > maxFileCount)
                 {
-                    string message = Resources.Format("Error_TransactionFileCountExceeded_Template", ((TransactionValidator)this).JB.H, maxFileCount);
-                    ((TransactionValidator)this).JB(235, message);
+                    string message = Resources.Format("Error_TransactionFileCountExceeded_Template", Request.Culture, maxFileCount);
+                    AddError(235, message);
                     return FileValidationResult.Error;
                 }
-                if (!bs(sourceFile))
+                if (!ValidateFileSize(sourceFile))
                 {
                     return FileValidationResult.Error;
                 }
-                JB(sourceFile);
+                ValidateFileCheckOut(sourceFile);
                 result = FileValidationResult.Success;
                 if (TargetContext != null)
                 {
-                    string targetUrl = ((TransactionValidator)this).JB.H.GetTargetUrl(sourceFile.ServerRelativeUrl);
+                    string targetUrl = Request.UrlMappings.GetTargetUrl(sourceFile.ServerRelativeUrl);
                     log.Debug("Validating target file '{0}'", targetUrl);
                     CopyMoveLockedFile fileEntry = new CopyMoveLockedFile(sourceFile);
                     fileEntry.G = sourceFile.Url;
                     fileEntry.K = CopyMoveProcessor.L(sourceFile.Item);
                     // A true result means this target URL is already taken in the batch, so the
                     // file is skipped.
-                    if (base.JB(targetUrl, fileEntry))
+                    if (Warn(targetUrl, fileEntry))
                     {
                         return FileValidationResult.Skip;
                     }
-                    result = base.JB(targetUrl, out targetFile);
+                    result = ValidateTargetFile(targetUrl, out targetFile);
                     if (result != FileValidationResult.Success)
                     {
                         return result;
@@ -651,15 +653,15 @@ namespace AldaTec.CopyMove
                     SPListItem fileItem = sourceFile.Item;
                     if (fileItem.ContentTypeId.ToString().StartsWith("0x010100C568DB52D9D0A14D9B2FDCC96666E9F2007948130EC3DB064584E219954237AF39"))
                     {
-                        JB(sourceFile, fileItem);
+                        ValidatePublishingPage(sourceFile, fileItem);
                     }
                 }
                 return result;
             }
             private FileValidationResult ValidateFolder(SPFolder sourceFolder)
             {
-                LB state = new LB();
-                state.B = this;
+                FolderValidationState state = new FolderValidationState();
+                state.Owner = this;
                 if (sourceFolder == null)
                 {
                     throw new ArgumentNullException("sourceFolder");
@@ -668,29 +670,29 @@ namespace AldaTec.CopyMove
                 SPListItem folderItem = sourceFolder.Item;
                 // The starting folder, whose URL matches JB.E, is not counted toward the folder
                 // limit.
-                if (string.IsNullOrEmpty(((TransactionValidator)this).JB.E) || !((TransactionValidator)this).JB.E.Equals(sourceFolder.ServerRelativeUrl))
+                if (string.IsNullOrEmpty(Request.RootFolderUrl) || !Request.RootFolderUrl.Equals(sourceFolder.ServerRelativeUrl))
                 {
                     ValidatedFolderCount++;
                 }
-                int maxFolderCount = ((TransactionValidator)this).JB.H;
+                int maxFolderCount = Request.MaxFolderCount;
                 if (maxFolderCount > 0 && ValidatedFolderCount > maxFolderCount)
                 {
-                    string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", ((TransactionValidator)this).JB.H, maxFolderCount);
-                    ((TransactionValidator)this).JB(236, message);
+                    string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", Request.Culture, maxFolderCount);
+                    AddError(236, message);
                     return FileValidationResult.Error;
                 }
                 if (TargetContext != null)
                 {
-                    string targetUrl = ((TransactionValidator)this).JB.H.GetTargetUrl(sourceFolder.ServerRelativeUrl);
+                    string targetUrl = Request.UrlMappings.GetTargetUrl(sourceFolder.ServerRelativeUrl);
                     log.Debug("Validating target folder '{0}'", targetUrl);
-                    br(sourceFolder);
+                    ValidateFolderTarget(sourceFolder);
                     SPFolder targetFolder;
                     // Target folder URLs longer than 260 characters are refused and the folder is
                     // skipped.
                     if (targetUrl.Length > 260)
                     {
-                        string message = string.Format(Resources.Format("Error_FolderTargetUrlTooLong_Template", ((TransactionValidator)this).JB.H), CopyMoveProcessor.L(folderItem), CopyMoveProcessor.R(folderItem));
-                        ((TransactionValidator)this).JB(231, message);
+                        string message = string.Format(Resources.Format("Error_FolderTargetUrlTooLong_Template", Request.Culture), CopyMoveProcessor.L(folderItem), CopyMoveProcessor.R(folderItem));
+                        AddError(231, message);
                         return FileValidationResult.Skip;
                     }
                     targetFolder = TargetContext.Web.GetFolder(targetUrl);
@@ -726,22 +728,22 @@ namespace AldaTec.CopyMove
                         }
                         if (!canCreateFolder)
                         {
-                            string message = Resources.Format("Error_TargetFolderCreationNotAllowed", ((TransactionValidator)this).JB.H);
-                            ((TransactionValidator)this).JB(248, message);
+                            string message = Resources.Format("Error_TargetFolderCreationNotAllowed", Request.Culture);
+                            AddError(248, message);
                             return FileValidationResult.Error;
                         }
                     }
                 }
-                state.S = FileValidationResult.Success;
+                state.Result = FileValidationResult.Success;
                 // The callbacks in state record each child's result in state.S; sub-folders are
-                // enumerated only when no child returned FileValidationResult.Error and the JB.H option is set.
-                iterator.EnumerateItems(sourceFolder, ((TransactionValidator)this).JB.F, state.N);
-                if (state.S != FileValidationResult.Error && ((TransactionValidator)this).JB.H)
+                // enumerated only when no child returned FileValidationResult.Error and the IncludeSubfolders option is set.
+                iterator.EnumerateItems(sourceFolder, Request.Filter, state.ValidateChildItem);
+                if (state.Result != FileValidationResult.Error && Request.IncludeSubfolders)
                 {
                     log.Debug("Validating sub-folders in '{0}'", sourceFolder.ServerRelativeUrl);
-                    iterator.EnumerateFolders(sourceFolder, state.T);
+                    iterator.EnumerateFolders(sourceFolder, state.ValidateChildFolder);
                 }
-                return state.S;
+                return state.Result;
             }
         }
     }
