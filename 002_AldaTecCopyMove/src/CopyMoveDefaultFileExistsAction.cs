@@ -1,6 +1,4 @@
-using Microsoft.Office.DocumentManagement.DocumentSets;
 using Microsoft.SharePoint;
-using SP = Microsoft.SharePoint.Client;
 
 namespace AldaTec.CopyMove
 {

@@ -12,7 +12,6 @@ namespace AldaTec.CopyMove
     using A;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
-    using Microsoft.SharePoint.Client;
     using Microsoft.SharePoint.Utilities;
     using AldaTec.Diagnostics;
     using AldaTec.Licensing;

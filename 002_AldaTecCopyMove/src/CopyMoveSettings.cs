@@ -9,6 +9,7 @@ using AldaTec.Platform.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using ConfigurationElement = AldaTec.Platform.Configuration.ConfigurationElement;
 using System.Data.SqlClient;
 using System.IO;
 using System.Security;

@@ -161,7 +161,7 @@ namespace AldaTec.Platform.Configuration
             _list.Add(item);
             // Parent is set after the item is stored; a null item fails here with the item already
             // in the list.
-            item.SetParent(this);
+            item.SetParentInternal(this);
 
             if (!_suppressEvents)
             {
@@ -214,7 +214,7 @@ namespace AldaTec.Platform.Configuration
             // detached before the list is emptied.
             foreach (T item in this)
             {
-                item.SetParent(null);
+                item.SetParentInternal(null);
             }
 
             _list.Clear();
@@ -276,7 +276,7 @@ namespace AldaTec.Platform.Configuration
             bool retval = _list.Contains(item);
             if (retval)
             {
-                item.SetParent(null);
+                item.SetParentInternal(null);
             }
 
             _list.Remove(item);
