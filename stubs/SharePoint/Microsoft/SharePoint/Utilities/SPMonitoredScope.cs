@@ -1,26 +1,32 @@
-// Stand-in for SharePoint Server 2013: a timed scope of the developer dashboard (SPMonitoredScope).
+// Stand-in for SharePoint Server 2013: a named, timed scope of code (written to the trace log when it ends).
 using System;
 using System.Diagnostics;
 
 namespace Microsoft.SharePoint.Utilities
 {
-    /// <summary>Measures the time of the code it wraps and writes it to the trace when it ends.</summary>
     public sealed class SPMonitoredScope : IDisposable
     {
         private readonly string name;
-        private readonly Stopwatch stopwatch = Stopwatch.StartNew();
+        private readonly Stopwatch watch = Stopwatch.StartNew();
+        private bool disposed;
 
         public SPMonitoredScope(string name)
         {
             this.name = name;
         }
 
+        public SPMonitoredScope(string name, uint maximumExecutionTime)
+            : this(name)
+        {
+        }
+
         public void Dispose()
         {
-            if (this.stopwatch.IsRunning)
+            if (!this.disposed)
             {
-                this.stopwatch.Stop();
-                Trace.WriteLine(string.Format("SPMonitoredScope {0}: {1} ms", this.name, this.stopwatch.ElapsedMilliseconds));
+                this.disposed = true;
+                this.watch.Stop();
+                Administration.SPDiagnosticsServiceBase.WriteToLog("Monitored scope", "Leaving monitored scope (" + this.name + "). Execution time=" + this.watch.Elapsed.TotalMilliseconds.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
             }
         }
     }
