@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+using System.Text;
 using System.Security.Principal;
 using System.ServiceModel.Web;
 using System.Xml;
@@ -40,6 +42,33 @@ namespace AldaTec.CopyMove
         public string ToXml()
         {
             return ToXml(false);
+        }
+
+        /// <summary>
+        /// Deserializes any data contract type from its JSON form.
+        /// </summary>
+        public static T FromJson<T>(string json)
+        {
+            var serializer = new DataContractJsonSerializer(typeof(T));
+
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
+            {
+                return (T)serializer.ReadObject(stream);
+            }
+        }
+
+        /// <summary>
+        /// Serializes the contract as JSON, the form the configuration property bags store.
+        /// </summary>
+        public string ToJson()
+        {
+            var serializer = new DataContractJsonSerializer(this.GetType());
+
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, this);
+                return Encoding.UTF8.GetString(stream.ToArray());
+            }
         }
 
         /// <summary>
