@@ -1366,7 +1366,7 @@ namespace A
             // Each view shows 50 rows per page. It is not the default view, which stays as
             // configured above.
             SPView siteView = linksList.Views.Add("SiteLinks", viewFields, viewQuery, 50, true, false);
-            siteView.Title = TN.B("CopyMoveLinkList_SiteView_Title");
+            siteView.Title = Resources.Get("CopyMoveLinkList_SiteView_Title");
             siteView.Update();
 
             this._logger.Debug(
@@ -1386,7 +1386,7 @@ namespace A
                         "<Where><Eq><FieldRef Name=\"ContentType\" /><Value Type=\"Computed\">Destination Link</Value></Eq></Where>";
 
             SPView targetView = linksList.Views.Add("TargetLinks", viewFields, viewQuery, 50, true, false);
-            targetView.Title = TN.B("CopyMoveLinkList_TargetView_Title");
+            targetView.Title = Resources.Get("CopyMoveLinkList_TargetView_Title");
             targetView.Update();
 
             if (!"SPSPERS".Equals(web.WebTemplate))

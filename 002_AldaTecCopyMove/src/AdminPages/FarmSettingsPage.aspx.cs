@@ -7,7 +7,6 @@ using Microsoft.SharePoint.Administration;
 using AldaTec.Platform;
 using AldaTec.Platform.AdminPages;
 using AldaTec.Platform.Configuration;
-using AldaTec.Platform.Localization;
 
 namespace AldaTec.CopyMove.AdminPages
 {
@@ -268,7 +267,7 @@ namespace AldaTec.CopyMove.AdminPages
                 // The visible text comes from the resource key "CopyMoveOptionState_" plus the
                 // value. The stored value stays the enum name, so changing the language does not
                 // affect saved settings.
-                var item = new ListItem(LocalizationService.GetResourceString("CopyMoveOptionState_" + value), value)
+                var item = new ListItem(Resources.GetString("CopyMoveOptionState_" + value), value)
                 {
                     Selected = value == selected.ToString()
                 };

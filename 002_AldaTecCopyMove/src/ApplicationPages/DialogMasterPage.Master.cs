@@ -102,7 +102,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // example a trial) produces a warning; otherwise only the level is shown.
             if (!string.IsNullOrEmpty(licenseScope))
             {
-                string licenseError = Res.Format("LicenseError_Title") + "! " + licenseScope;
+                string licenseError = Resources.Get("LicenseError_Title") + "! " + licenseScope;
 
                 // license error
                 this.LicenseLiteral.Text += "<span style=\"color:red\">";

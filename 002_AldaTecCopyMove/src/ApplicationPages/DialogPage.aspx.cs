@@ -168,7 +168,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             }
             else 
             {
-                this.SetErrorStatus(Res.Format("Error_Unexpected"));
+                this.SetErrorStatus(Resources.Get("Error_Unexpected"));
             }
         }
 
@@ -180,11 +180,11 @@ namespace AldaTec.CopyMove.ApplicationPages
             string title;
             if (errorCount == 1)
             {
-                title = Res.Format("MessageDialog_Error");
+                title = Resources.Get("MessageDialog_Error");
             }
             else
             {
-                title = Res.Format("MessageDialog_Errors");
+                title = Resources.Get("MessageDialog_Errors");
             }
 
             this.DialogMaster.SetErrorMessage(title + "<br/>" + message);
@@ -195,11 +195,11 @@ namespace AldaTec.CopyMove.ApplicationPages
             string title;
             if (warningCount == 1)
             {
-                title = Res.Format("MessageDialog_Warning");
+                title = Resources.Get("MessageDialog_Warning");
             }
             else
             {
-                title = Res.Format("MessageDialog_Warnings");
+                title = Resources.Get("MessageDialog_Warnings");
             }
 
             // With an empty message only the title is shown, so no trailing line break is emitted.

@@ -131,14 +131,14 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (!string.IsNullOrEmpty(exportFolderUrl))
             {
-                var folderTransaction = new CopyMoveItemTransaction(this.TransactionInfo.GetBRIRERELContext);
+                var folderTransaction = new CopyMoveItemTransaction(this.TransactionInfo.Id);
                 folderTransaction.Items = new string[] { exportFolderUrl };
                 transaction = folderTransaction;
                 transaction.SourceUrl = exportFolderUrl;
             }
             else if (!string.IsNullOrEmpty(exportListUrl))
             {
-                transaction = new CopyMoveListTransaction(this.TransactionInfo.GetBRIRERELContext);
+                transaction = new CopyMoveListTransaction(this.TransactionInfo.Id);
                 transaction.SourceUrl = exportListUrl;
             }
             else
@@ -234,7 +234,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             resource += resourceName;
 
-            return Res.Format(resource, args);
+            return Resources.Get(resource, args);
         }
     }
 }

@@ -115,7 +115,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 this.Parameters.ItemIds = null;
             }
 
-            var transaction = new CopyMoveItemTransaction(this.Parameters.ItemIds);
+            var transaction = new CopyMoveItemTransaction(this.Parameters.Id);
             transaction.SourceUrl = this.GetSourceFolderUrl();
             transaction.TargetUrl = Path.Combine(this.Settings.TemporaryFilesLocation, transaction.Id + ".zip");
             transaction.IncludeTimestamps = true;

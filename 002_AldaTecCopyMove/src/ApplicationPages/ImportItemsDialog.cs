@@ -53,7 +53,6 @@ namespace AldaTec.CopyMove.ApplicationPages
         {
             this.logger.Debug("ImportItemsDialog.StartTransaction");
             CopyMoveItemTransaction transaction = this.CreateItemTransaction();
-            transaction.Id = this.TransactionInfo.Id;
             transaction.SourceUrl = Path.Combine(this.Settings.TemporaryFilesLocation, this.TransactionInfo.Id);
             this.StartTransaction(transaction, CopyMoveOperation.Import);
         }

@@ -381,7 +381,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             }
             catch (InvalidDataException)
             {
-                this.SetErrorStatus(Resource.GetText("ImportUploadPage_InvalidZipFileError_Text"));
+                this.SetErrorStatus(Resources.GetText("ImportUploadPage_InvalidZipFileError_Text"));
             }
 
             return false;
@@ -467,7 +467,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             resourceKey += name;
 
-            return Resource.GetText(resourceKey, args);
+            return Resources.GetText(resourceKey, args);
         }
 
         /// <summary>

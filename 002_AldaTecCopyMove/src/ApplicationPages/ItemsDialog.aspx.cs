@@ -153,7 +153,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             var typeTemplatedField = new TemplateField();
             typeTemplatedField.HeaderStyle.Width = Unit.Percentage(1);
             typeTemplatedField.HeaderStyle.HorizontalAlign = HorizontalAlign.Center;
-            typeTemplatedField.HeaderText = Resource.GetText("ItemGrid_TypeColHeader");
+            typeTemplatedField.HeaderText = Resources.GetText("ItemGrid_TypeColHeader");
 
             typeTemplatedField.ItemStyle.HorizontalAlign = HorizontalAlign.Center;
             typeTemplatedField.ItemTemplate = new TypeImageColumnTemplate();
@@ -167,7 +167,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 var nameTemplatedField = new TemplateField();
 
                 nameTemplatedField.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
-                nameTemplatedField.HeaderText = Resource.GetText("ItemGrid_NameColHeader");
+                nameTemplatedField.HeaderText = Resources.GetText("ItemGrid_NameColHeader");
                 nameTemplatedField.ItemTemplate = new TextColumnTemplate("Name");
 
                 this.ItemGrid.Columns.Add(nameTemplatedField);
@@ -176,7 +176,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             var titleTemplatedField = new TemplateField();
 
             titleTemplatedField.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
-            titleTemplatedField.HeaderText = Resource.GetText("ItemGrid_TitleColHeader");
+            titleTemplatedField.HeaderText = Resources.GetText("ItemGrid_TitleColHeader");
             titleTemplatedField.ItemTemplate = new TextColumnTemplate("Title");
 
             this.ItemGrid.Columns.Add(titleTemplatedField);
@@ -187,7 +187,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
                 sizeTemplatedField.HeaderStyle.Width = Unit.Percentage(1);
                 sizeTemplatedField.HeaderStyle.HorizontalAlign = HorizontalAlign.Right;
-                sizeTemplatedField.HeaderText = Resource.GetText("ItemGrid_SizeColHeader");
+                sizeTemplatedField.HeaderText = Resources.GetText("ItemGrid_SizeColHeader");
 
                 sizeTemplatedField.ItemStyle.Wrap = false;
                 sizeTemplatedField.ItemStyle.HorizontalAlign = HorizontalAlign.Right;

@@ -54,7 +54,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // Create a new document set in this current folder? That is not possible.
             if (context.Folder.IsDocumentSetOrDocumentSetFolder())
             {
-                this.SetErrorStatus(Texts.Template("NewDocumentSetDialog_TargetIsDocumentSet_Template", Url.Combine(context.Web.Url, context.Folder.Url)));
+                this.SetErrorStatus(Resources.Template("NewDocumentSetDialog_TargetIsDocumentSet_Template", Url.Combine(context.Web.Url, context.Folder.Url)));
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.ContentTypeDropDown.Items.Count == 0)
             {
-                this.SetErrorStatus(Texts.Template("NewDocumentSetDialog_NoContentTypes_Template", context.List.Title, context.List.GetUrl()));
+                this.SetErrorStatus(Resources.Template("NewDocumentSetDialog_NoContentTypes_Template", context.List.Title, context.List.GetUrl()));
                 this.CreateButton.Enabled = false;
                 return;
             }

@@ -123,7 +123,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.ContentTypeDropDown.Items.Count == 0)
             {
-                this.SetErrorStatus(Texts.Template("NewFolderDialog_NoContentTypes_Template", context.List.Title, context.List.GetUrl()));
+                this.SetErrorStatus(Resources.Template("NewFolderDialog_NoContentTypes_Template", context.List.Title, context.List.GetUrl()));
                 this.CreateButton.Enabled = false;
                 return;
             }

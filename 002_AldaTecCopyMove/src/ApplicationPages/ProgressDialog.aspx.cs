@@ -57,7 +57,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // The resource key depends on the operation, e.g.
             // ProgressDialog_MessageLabel_MoveProgress for a move, so each operation needs a
             // matching resource entry.
-            string message = Resource.GetText(string.Format("ProgressDialog_MessageLabel_{0}Progress", this.Operation));
+            string message = Resources.GetText(string.Format("ProgressDialog_MessageLabel_{0}Progress", this.Operation));
             this.SetInformationStatus(message);
         }
     }

@@ -248,7 +248,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             {
                 // The display text comes from a resource key per state, such as
                 // "CopyMoveOptionState_Hidden"; the item value stays the raw state name.
-                ListItem li = new ListItem(Resources.TN.L("CopyMoveOptionState_" + state), state);
+                ListItem li = new ListItem(Resources.Get("CopyMoveOptionState_" + state), state);
                 // Set the current state
                 li.Selected = state == value.ToString();
                 option.Items.Add(li);

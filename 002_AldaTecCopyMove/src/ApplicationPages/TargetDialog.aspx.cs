@@ -118,7 +118,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             // below runs.
             if (string.IsNullOrEmpty(args.Value))
             {
-                this.SetErrorStatus(Resources.TN.L("TargetTextBox_ErrorMessage_EmptyTarget"));
+                this.SetErrorStatus(Resources.Get("TargetTextBox_ErrorMessage_EmptyTarget"));
                 args.IsValid = false;
                 return;
             }
@@ -202,7 +202,7 @@ namespace AldaTec.CopyMove.ApplicationPages
         protected internal virtual CopyMoveItemTransaction CreateItemTransaction()
         {
             // instantiate transaction object
-            var transaction = new CopyMoveItemTransaction(this.Data.ContainsItems)
+            var transaction = new CopyMoveItemTransaction(this.Data.Id)
             {
                 TargetUrl = TargetTextBox != null ? TargetTextBox.Text : null,
                 IncludeTimestamps = IncludeSystemPropertiesCheckBox != null ? IncludeSystemPropertiesCheckBox.Checked : false,
@@ -246,7 +246,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (string.IsNullOrEmpty(input))
             {
-                message = Resources.TN.L("TargetPage_AddSiteButtonMessage_Text");
+                message = Resources.Get("TargetPage_AddSiteButtonMessage_Text");
             }
             else
             {
@@ -368,38 +368,38 @@ namespace AldaTec.CopyMove.ApplicationPages
                         }
                         else
                         {
-                            errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_InvalidList");
+                            errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidList");
                         }
                     }
                     else
                     {
-                        errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_InvalidFolder");
+                        errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidFolder");
                     }
                 }
             }
             catch (ArgumentException)
             {
-                errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_InvalidSite");
+                errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidSite");
             }
             catch (UriFormatException)
             {
-                errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_InvalidUrl");
+                errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidUrl");
             }
             catch (UnauthorizedAccessException)
             {
-                errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_AccessDenied");
+                errorMessage = Resources.Get("TargetTextBox_ErrorMessage_AccessDenied");
             }
             catch (IOException)
             {
-                errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_InvalidSite");
+                errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidSite");
             }
             catch (SPException ex)
             {
-                errorMessage = Resources.TN.L("TargetTextBox_ErrorMessage_SharePointError_Template", ex.Message);
+                errorMessage = Resources.Get("TargetTextBox_ErrorMessage_SharePointError_Template", ex.Message);
             }
             catch (SqlException)
             {
-                errorMessage = Resources.TN.L("Error_AccessDenied_TargetWebApplication");
+                errorMessage = Resources.Get("Error_AccessDenied_TargetWebApplication");
             }
 
             // Return the error message

@@ -50,7 +50,7 @@ namespace AldaTec.CopyMove.WebControls
         /// </summary>
         protected static string GetDescription(SPList list, string action)
         {
-            return LocalizableString.Format(string.Format("CustomAction_{0}_{1}_Description", list.BaseType, action));
+            return Resources.Get(string.Format("CustomAction_{0}_{1}_Description", list.BaseType, action));
         }
 
         /// <summary>

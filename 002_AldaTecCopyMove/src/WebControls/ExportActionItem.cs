@@ -27,7 +27,7 @@ namespace AldaTec.CopyMove.WebControls
             switch (list.BaseTemplate)
             {
                 case SPListTemplateType.PictureLibrary:
-                    title = LocalizableString.Format("CustomAction_PictureLibrary_ExportDialog_Title2");
+                    title = Resources.Get("CustomAction_PictureLibrary_ExportDialog_Title2");
                     // Picture libraries use exportPictures with the title alone, with no web URL
                     // or list id.
                     cmd = string.Format("javascript:BRIREREL.CopyMove.exportPictures('{0}')", title);
@@ -35,14 +35,14 @@ namespace AldaTec.CopyMove.WebControls
                 default:
                     // The key is built from the base type, e.g.
                     // "CustomAction_GenericList_ExportDialog_Title2".
-                    title = LocalizableString.Format(string.Format("CustomAction_{0}_ExportDialog_Title2", list.BaseType));
+                    title = Resources.Get(string.Format("CustomAction_{0}_ExportDialog_Title2", list.BaseType));
                     cmd = string.Format("javascript:BRIREREL.CopyMove.exportItem('{0}','{1}',null,'{2}')", web.ServerRelativeUrl, list.ID, title);
                     break;
             }
 
             MenuItemTemplate export = new MenuItemTemplate()
             {
-                Text = LocalizableString.Format("CustomAction_Export"),
+                Text = Resources.Get("CustomAction_Export"),
                 Description = GetDescription(list, "Export"),
                 ImageUrl = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/brirerel/Export32.png"),
                 ClientOnClickNavigateUrl = cmd

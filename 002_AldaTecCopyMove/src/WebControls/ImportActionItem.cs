@@ -28,10 +28,10 @@ namespace AldaTec.CopyMove.WebControls
             switch (list.BaseTemplate)
             {
                 case SPListTemplateType.PictureLibrary:
-                    title = LocalizableString.Format("CustomAction_PictureLibrary_ImportDialog_Title");
+                    title = Resources.Get("CustomAction_PictureLibrary_ImportDialog_Title");
                     break;
                 default:
-                    title = LocalizableString.Format(string.Format("CustomAction_{0}_ImportDialog_Title", list.BaseType));
+                    title = Resources.Get(string.Format("CustomAction_{0}_ImportDialog_Title", list.BaseType));
                     break;
             }
 
@@ -40,7 +40,7 @@ namespace AldaTec.CopyMove.WebControls
 
             MenuItemTemplate import = new MenuItemTemplate()
             {
-                Text = LocalizableString.Format("CustomAction_Import"),
+                Text = Resources.Get("CustomAction_Import"),
                 Description = GetDescription(list, "Import"),
                 ImageUrl = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/brirerel/Import32.png"),
                 ClientOnClickNavigateUrl = cmd

@@ -31,7 +31,7 @@ namespace AldaTec.CopyMove.WebControls
             switch (list.BaseTemplate)
             {
                 case SPListTemplateType.PictureLibrary:
-                    title = LocalizableString.Format("CustomAction_PictureLibrary_MoveDialog_Title2");
+                    title = Resources.Get("CustomAction_PictureLibrary_MoveDialog_Title2");
                     // Picture libraries call a separate client function that takes only the title,
                     // without web URL or list id.
                     cmd = string.Format("javascript:BRIREREL.CopyMove.movePictures('{0}')", title);
@@ -40,14 +40,14 @@ namespace AldaTec.CopyMove.WebControls
                     // The resource key is built from the list's base type, e.g.
                     // "CustomAction_DocumentLibrary_MoveDialog_Title2", so each base type needs
                     // its own entry.
-                    title = LocalizableString.Format(string.Format("CustomAction_{0}_MoveDialog_Title2", list.BaseType));
+                    title = Resources.Get(string.Format("CustomAction_{0}_MoveDialog_Title2", list.BaseType));
                     cmd = string.Format("javascript:BRIREREL.CopyMove.moveItem('{0}','{1}',null,'{2}')", web.ServerRelativeUrl, list.ID, title);
                     break;
             }
 
             MenuItemTemplate move = new MenuItemTemplate()
                                         {
-                                            Text = LocalizableString.Format("CustomAction_Move"),
+                                            Text = Resources.Get("CustomAction_Move"),
                                             Description = GetDescription(list, "Move"),
                                             ImageUrl = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/brirerel/Move32.gif"),
                                             ClientOnClickNavigateUrl = cmd

@@ -70,7 +70,7 @@ namespace AldaTec.CopyMove.WebControls
         /// </summary>
         private void RenderPermissionLevel(HtmlTextWriter writer, string name, string resourceKey, SPBasePermissions permission)
         {
-            var label = Core.ResourceManager.LookupFormattedMessage(resourceKey, _cultureInfo);
+            var label = Resources.GetString(resourceKey, _cultureInfo);
             writer.Write(@"<tr><td valign=""top"" class=""ms-authoringcontrols""><input type=""checkbox"" id=""");
             writer.Write(CheckBoxNamePrefix + name);
             writer.Write(@""" name=""");

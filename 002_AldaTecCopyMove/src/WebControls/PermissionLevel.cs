@@ -33,7 +33,7 @@ namespace AldaTec.CopyMove.WebControls
             writer.Write(@"<tr><td valign=""top"" colspan=""2"" class=""ms-authoringcontrols""><b>");
 
             // Manage permissions for:
-            var text = Core.ResourceManager.LookupFormattedMessage("PermissionLevel_Header",
+            var text = Resources.GetString("PermissionLevel_Header",
                 _cultureInfo);
             writer.Write(!string.IsNullOrEmpty(text) ? text : "PermissionLevel_Header");
 

@@ -39,7 +39,7 @@ namespace AldaTec.CopyMove.WebPages
 
         private void InitializeTitles()
         {
-            string title = LocalizedResources.GetString("CopyPage_Title", sourceList);
+            string title = Resources.GetString("CopyPage_Title", sourceList);
             if (title != null)
             {
                 if (titleLiteral1 != null)
@@ -51,14 +51,14 @@ namespace AldaTec.CopyMove.WebPages
                     titleLiteral2.Text = title;
                 }
             }
-            string description = LocalizedResources.GetString("CopyPage_Description", sourceList);
+            string description = Resources.GetString("CopyPage_Description", sourceList);
             if (description != null && descriptionLiteral != null)
             {
                 descriptionLiteral.Text = description;
             }
             if (gridViewHeaderLiteral != null && sourceListFolder != null)
             {
-                string template = LocalizedResources.GetString("CopyPage_GridViewHeaderText");
+                string template = Resources.GetString("CopyPage_GridViewHeaderText");
                 gridViewHeaderLiteral.Text = string.Format(template, sourceListFolder.ServerRelativeUrl);
             }
         }

@@ -86,7 +86,7 @@ namespace AldaTec.CopyMove.WebPages
         {
             StringBuilder html = new StringBuilder(1024);
 
-            string intro = log.Errors.Count == 1 ? "<p>" + LocalizedResources.GetString("ErrorIntro_Template") + "</p>" : "<p>" + LocalizedResources.GetString("ErrorsIntro_Template") + "</p>";
+            string intro = log.Errors.Count == 1 ? "<p>" + Resources.GetString("ErrorIntro_Template") + "</p>" : "<p>" + Resources.GetString("ErrorsIntro_Template") + "</p>";
             html.Append(string.Format(intro, log.Errors.Count));
 
             html.Append("<ol>");

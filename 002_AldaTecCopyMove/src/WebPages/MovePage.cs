@@ -39,7 +39,7 @@ namespace AldaTec.CopyMove.WebPages
 
         private void InitializeTitles()
         {
-            string title = LocalizedResources.GetString("MovePage_Title", sourceList);
+            string title = Resources.GetString("MovePage_Title", sourceList);
             if (title != null)
             {
                 if (titleLiteral1 != null)
@@ -51,14 +51,14 @@ namespace AldaTec.CopyMove.WebPages
                     titleLiteral2.Text = title;
                 }
             }
-            string description = LocalizedResources.GetString("MovePage_Description", sourceList);
+            string description = Resources.GetString("MovePage_Description", sourceList);
             if (description != null && descriptionLiteral != null)
             {
                 descriptionLiteral.Text = description;
             }
             if (gridViewHeaderLiteral != null && sourceListFolder != null)
             {
-                string template = LocalizedResources.GetString("MovePage_GridViewHeaderText");
+                string template = Resources.GetString("MovePage_GridViewHeaderText");
                 gridViewHeaderLiteral.Text = string.Format(template, sourceListFolder.ServerRelativeUrl);
             }
         }

@@ -56,7 +56,7 @@ namespace AldaTec.CopyMove.WebPages
                 if ((licenseStatus & LicenseStatus.ShowValidationErrorPage) > 0)
                 {
                     CultureInfo siteCulture = new CultureInfo((int)SPContext.Current.Web.Language);
-                    ErrorCached.WriteMessage(LocalizedResources.GetString("LicenseError_Title", siteCulture), description);
+                    ErrorCached.WriteMessage(Resources.GetString("LicenseError_Title", siteCulture), description);
                     return;
                 }
                 #endregion
@@ -214,7 +214,7 @@ namespace AldaTec.CopyMove.WebPages
         {
             // Initialize the page title and operation literals
             CultureInfo siteCulture = new CultureInfo((int)SPContext.Current.Web.Language);
-            string value = LocalizedResources.GetString("RunPage_" + executionContext.operationInfo.Operation.ToString() + "_Title", siteCulture);
+            string value = Resources.GetString("RunPage_" + executionContext.operationInfo.Operation.ToString() + "_Title", siteCulture);
             if (titleLiteral1 != null)
             {
                 titleLiteral1.Text = value;
@@ -223,14 +223,14 @@ namespace AldaTec.CopyMove.WebPages
             {
                 titleLiteral2.Text = value;
             }
-            value = LocalizedResources.GetString("RunPage_" + executionContext.operationInfo.Operation.ToString() + "Operation", siteCulture);
+            value = Resources.GetString("RunPage_" + executionContext.operationInfo.Operation.ToString() + "Operation", siteCulture);
             if (operationLiteral != null)
             {
                 operationLiteral.Text = value;
             }
             if (progressBarLiteral != null)
             {
-                value = LocalizedResources.GetString("RunPage_Initializing" + executionContext.operationInfo.Operation.ToString() + "Operation", siteCulture);
+                value = Resources.GetString("RunPage_Initializing" + executionContext.operationInfo.Operation.ToString() + "Operation", siteCulture);
                 progressBarLiteral.Text = value;
             }
         }
