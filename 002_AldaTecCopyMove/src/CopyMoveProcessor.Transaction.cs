@@ -1,0 +1,272 @@
+namespace AldaTec.CopyMove
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using Microsoft.SharePoint;
+    using AldaTec.Platform.Deployment;
+    using AldaTec.Platform.Deployment.Model;
+
+    public sealed partial class CopyMoveProcessor
+    {
+        /// <summary>
+        /// What the processor's pieces read from a transaction under their own names. The third
+        /// value given to the transaction (its visual id) is the login of the user it runs for.
+        /// </summary>
+        private abstract partial class BasicCopyItemTransaction
+        {
+            internal string TransactionId => this.Id;
+
+            internal string UserName => this.VisualId;
+
+            internal string ContextUser => this.VisualId;
+
+            internal string Source => this.SourceUrl;
+
+            internal bool ExcludeVersions => !this.IncludeVersions;
+
+            internal bool IncludeUsers => this.IncludeUserInfo;
+
+            internal bool IncludeGroups => this.IncludeUserInfo;
+
+            internal bool IncludeFiles => true;
+
+            internal bool IncludeLists => this.IncludeFolders;
+
+            internal string[] ExcludedProperties => this.ExcludeProperties;
+
+            internal string Filter => this.ExportFilter;
+
+            /// <summary>
+            /// A transaction that is run again after the user answered its warnings is no longer
+            /// the first; only the first run gathers the questions (subjects) for the user.
+            /// </summary>
+            internal bool First => this.HaltOnWarning;
+        }
+
+        private partial class CopyContext
+        {
+            /// <summary>
+            /// A copy or move starts with the export of its source.
+            /// </summary>
+            private ProcessingPackage GetCopyPackage(CopyItemTransaction transaction)
+            {
+                return this.GetExportPackage(transaction);
+            }
+
+            /// <summary>
+            /// An import reads the package (folder or ZIP file) the transaction's source names.
+            /// </summary>
+            private ProcessingPackage GetImportPackage(CopyItemTransaction transaction)
+            {
+                return this.GetImportPackage(transaction, transaction.SourceUrl);
+            }
+
+            /// <summary>
+            /// The import step of a copy or move reads the folder its export step wrote.
+            /// </summary>
+            protected override ProcessingPackage CreateImportPackage(string packageFolder)
+            {
+                return this.GetImportPackage((CopyItemTransaction)this.Transaction, packageFolder);
+            }
+        }
+
+        private abstract partial class TransactionContext
+        {
+            /// <summary>
+            /// What one step of a transaction runs: the export or import settings built and
+            /// validated for it, with the type of the list it works on.
+            /// </summary>
+            internal sealed class ProcessingPackage
+            {
+                private readonly SPBaseType baseType;
+                private readonly SPListTemplateType baseTemplate;
+                private readonly BRIRERELDeploymentSettings settings;
+
+                internal ProcessingPackage(SPBaseType baseType, SPListTemplateType baseTemplate, BRIRERELDeploymentSettings settings)
+                {
+                    this.baseType = baseType;
+                    this.baseTemplate = baseTemplate;
+                    this.settings = settings;
+                }
+
+                internal SPBaseType BaseType => this.baseType;
+
+                internal SPListTemplateType BaseTemplate => this.baseTemplate;
+
+                internal BRIRERELExportSettings ExportSettings => this.settings as BRIRERELExportSettings;
+
+                internal BRIRERELImportSettings ImportSettings => this.settings as BRIRERELImportSettings;
+            }
+
+            private bool isDebugMode;
+
+            internal bool DebugMode
+            {
+                get { return this.isDebugMode; }
+                set { this.isDebugMode = value; }
+            }
+
+            internal string RedirectUrl
+            {
+                get { return _redirectUrl; }
+                set { _redirectUrl = value; }
+            }
+
+            /// <summary>
+            /// The customer hook runs when the settings name an event receiver class.
+            /// </summary>
+            private bool HasEventReceiver => !String.IsNullOrEmpty(this.Settings.EventReceiverClass);
+
+            /// <summary>
+            /// A transaction is pending while its thread runs.
+            /// </summary>
+            internal bool IsPendingTransaction => this.IsAlive;
+
+            /// <summary>
+            /// Builds what the transaction runs (null when validation failed; the reasons are in
+            /// Errors and Warnings).
+            /// </summary>
+            protected abstract ProcessingPackage CreateProcessingPackage();
+
+            /// <summary>
+            /// Builds the import step of a copy or move from the folder the export step wrote.
+            /// Contexts that only export (a list export) have no import step.
+            /// </summary>
+            protected virtual ProcessingPackage CreateImportPackage(string packageFolder)
+            {
+                return null;
+            }
+
+            /// <summary>
+            /// Starts the transaction on its own thread.
+            /// </summary>
+            internal void Transact()
+            {
+                this.Start();
+            }
+
+            internal CopyMoveStatus GetStatus()
+            {
+                return this.Status.Clone();
+            }
+
+            /// <summary>
+            /// Waits for the transaction to end and returns its result.
+            /// </summary>
+            internal CopyMoveResult GetResult()
+            {
+                this.Wait();
+                return this.Result;
+            }
+
+            /// <summary>
+            /// Once the thread has ended, it is joined, so the execution time is final. Returns
+            /// whether the transaction has ended.
+            /// </summary>
+            internal bool TryComputeExecutionTime()
+            {
+                if (!this.IsAlive)
+                {
+                    this.Wait();
+                    return true;
+                }
+
+                return false;
+            }
+
+            /// <summary>
+            /// Copy and move: the source is exported into the transaction's temporary folder, that
+            /// folder is imported into the target, and for a move the source is then removed
+            /// (files and items first, folders deepest first). The list lock is checked for both
+            /// and taken for a move. The markers, the audit entries and the result items are
+            /// written by the import event handlers.
+            /// </summary>
+            private void ExecuteCopyMove(ProcessingPackage package)
+            {
+                BRIRERELExport export = null;
+                BRIRERELImport import = null;
+                List<BRIRERELDeploymentElement> importedElements = new List<BRIRERELDeploymentElement>();
+                List<BRIRERELFolderElement> importedFolders = new List<BRIRERELFolderElement>();
+
+                this.EnsureProcessorThreadRunning(this.Transaction);
+
+                try
+                {
+                    UpdateStatus(package, (int)CopyMoveState.Exporting, 11);
+
+                    export = new BRIRERELExport(package.ExportSettings);
+                    export.Progress += ExportProgress;
+                    export.Completed += ExportStatistics;
+                    export.Run();
+
+                    string packageFolder = export.Settings.FileLocation;
+                    ProcessingPackage importPackage = this.CreateImportPackage(packageFolder);
+
+                    // A failed validation of the target leaves its reasons in Errors and Warnings.
+                    if (importPackage == null)
+                    {
+                        DeleteTemporaryDirectory(packageFolder);
+                        return;
+                    }
+
+                    UpdateStatus(importPackage, (int)CopyMoveState.Importing, 50);
+
+                    import = new BRIRERELImport(importPackage.ImportSettings);
+                    import.Warning += OnImportWarning;
+                    import.Progress += ImportProgress;
+                    import.Completed += ImportStatistics;
+                    import.BeforeImport += StoreSourceUrl;
+                    import.BeforeImport += StoreCopyMoveEvent;
+                    import.AfterImport += ResetCopyMoveEvent;
+                    import.AfterImport += UpdateTargetCopyMoveEvent;
+                    import.AfterImport += TrackImportedItem;
+                    import.AfterImport += delegate(object sender, BRIRERELImportEventArgs e)
+                    {
+                        BRIRERELFolderElement folder = e.SourceElement as BRIRERELFolderElement;
+
+                        if (folder != null)
+                            importedFolders.Add(folder);
+                        else
+                            importedElements.Add(e.SourceElement);
+
+                        using (AuditDestination audit = new AuditDestination(this))
+                            audit.Write(e.TargetElement, this.Transaction.SourceUrl);
+
+                        using (AuditSource audit = new AuditSource(this))
+                            audit.Write(e.SourceElement, this.Transaction.TargetUrl);
+                    };
+                    import.Run();
+
+                    if (this.Transaction.Operation == CopyMoveOperation.Move && Errors.Count == 0)
+                    {
+                        UpdateStatus(importPackage, (int)CopyMoveState.Deleting, 90);
+
+                        using (RemoveSourceFolders remover = new RemoveSourceFolders(this))
+                        {
+                            foreach (BRIRERELDeploymentElement element in importedElements)
+                                remover.Remove(element);
+
+                            // The folders come parent first; Remove(folders) takes them deepest
+                            // first and only when they are empty.
+                            remover.Remove(importedFolders);
+                        }
+                    }
+
+                    UpdateStatus(importPackage, (int)CopyMoveState.CleaningUp, 95);
+                    DeleteTemporaryDirectory(packageFolder);
+
+                    UpdateStatus(importPackage, (int)CopyMoveState.Completed, 100);
+                }
+                finally
+                {
+                    if (import != null)
+                        import.Dispose();
+
+                    if (export != null)
+                        export.Dispose();
+                }
+            }
+        }
+    }
+}
