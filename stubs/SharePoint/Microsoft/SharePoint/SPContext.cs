@@ -21,9 +21,43 @@ namespace Microsoft.SharePoint
         private bool listLooked;
         private bool itemLooked;
 
+        // The content type of the item the context stands for (SharePoint keeps it in m_ct).
+        private SPContentType m_ct;
+
         private SPContext(HttpContext context)
         {
             this.context = context;
+        }
+
+        /// <summary>A context for an item (0: a new item) of a list of the web, as field controls use.</summary>
+        private SPContext(HttpContext context, int itemId, Guid listId, SPWeb web)
+        {
+            this.context = context;
+            this.site = web.Site;
+            this.web = web;
+            this.list = web.Lists[listId];
+            this.listLooked = true;
+            this.item = itemId > 0 ? this.list.GetItemById(itemId) : null;
+            this.itemLooked = true;
+        }
+
+        public static SPContext GetContext(HttpContext context, int itemId, Guid listId, SPWeb web)
+        {
+            return new SPContext(context, itemId, listId, web);
+        }
+
+        /// <summary>The content type of the context's item: its own, else the one set for a new item, else the list's first.</summary>
+        public SPContentType ContentType
+        {
+            get
+            {
+                if (this.ListItem != null)
+                {
+                    return this.ListItem.ContentType;
+                }
+
+                return this.m_ct ?? (this.List != null && this.List.ContentTypes.Count > 0 ? this.List.ContentTypes[0] : null);
+            }
         }
 
         /// <summary>The context of the current request; null outside a request or when the URL is in no site collection.</summary>

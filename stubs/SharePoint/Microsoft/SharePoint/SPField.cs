@@ -98,6 +98,33 @@ namespace Microsoft.SharePoint
             set { this.Data.Title = value; }
         }
 
+        /// <summary>A new control that edits the field's value, by the field's type.</summary>
+        public virtual Microsoft.SharePoint.WebControls.BaseFieldControl FieldRenderingControl
+        {
+            get
+            {
+                Microsoft.SharePoint.WebControls.BaseFieldControl control;
+                switch (this.Type)
+                {
+                    case SPFieldType.DateTime:
+                        control = new Microsoft.SharePoint.WebControls.DateTimeField();
+                        break;
+                    case SPFieldType.Note:
+                        control = new Microsoft.SharePoint.WebControls.NoteField();
+                        break;
+                    case SPFieldType.MultiChoice:
+                        control = new Microsoft.SharePoint.WebControls.CheckBoxChoiceField();
+                        break;
+                    default:
+                        control = new Microsoft.SharePoint.WebControls.TextField();
+                        break;
+                }
+
+                control.FieldName = this.InternalName;
+                return control;
+            }
+        }
+
         public SPFieldType Type
         {
             get { return (SPFieldType)this.Data.Type; }

@@ -132,6 +132,12 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The id of the item's content type (as stored, also when the list has no such content type).</summary>
+        public SPContentTypeId ContentTypeId
+        {
+            get { return new SPContentTypeId(this.id == 0 ? Content.DefaultContentTypeId(this.list.Data, this.newType == SPFileSystemObjectType.Folder) : this.Data.ContentTypeId); }
+        }
+
         public override SPFieldCollection Fields
         {
             get { return this.list.Fields; }
