@@ -9,6 +9,7 @@ namespace Microsoft.SharePoint
         Unused = 2,
         DiscussionBoard = 3,
         Survey = 4,
-        Issue = 5
+        Issue = 5,
+        UnknownBaseType = 6
     }
 }

@@ -9,5 +9,9 @@ namespace Microsoft.SharePoint
         public SPException() { }
         public SPException(string message) : base(message) { }
         public SPException(string message, Exception innerException) : base(message, innerException) { }
+        public SPException(string message, int errorCode) : base(message) { this.ErrorCode = errorCode; }
+
+        /// <summary>SharePoint's error code (an HRESULT); 0 when none was given.</summary>
+        public int ErrorCode { get; private set; }
     }
 }

@@ -228,6 +228,36 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["ShowInDisplayForm"] = value ? "TRUE" : "FALSE"; }
         }
 
+        public bool AllowDeletion
+        {
+            get { return this.Data.Attribute("AllowDeletion") != "FALSE"; }
+            set { this.Data.Attributes["AllowDeletion"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public bool NoCrawl
+        {
+            get { return this.Data.Attribute("NoCrawl") == "TRUE"; }
+            set { this.Data.Attributes["NoCrawl"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public string ValidationFormula
+        {
+            get { return this.Data.Attribute("ValidationFormula"); }
+            set { this.Data.Attributes["ValidationFormula"] = value; }
+        }
+
+        public string ValidationMessage
+        {
+            get { return this.Data.Attribute("ValidationMessage"); }
+            set { this.Data.Attributes["ValidationMessage"] = value; }
+        }
+
+        public string JSLink
+        {
+            get { return this.Data.Attribute("JSLink"); }
+            set { this.Data.Attributes["JSLink"] = value; }
+        }
+
         public virtual Type FieldValueType
         {
             get { return typeof(string); }

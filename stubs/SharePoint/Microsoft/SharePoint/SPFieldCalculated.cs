@@ -29,6 +29,30 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["Formula"] = value; }
         }
 
+        public SPDateTimeFieldFormatType DateFormat
+        {
+            get { return this.Data.Attribute("Format") == "DateTime" ? SPDateTimeFieldFormatType.DateTime : SPDateTimeFieldFormatType.DateOnly; }
+            set { this.Data.Attributes["Format"] = value.ToString(); }
+        }
+
+        public SPNumberFormatTypes DisplayFormat
+        {
+            get { return this.Data.Attribute("Decimals") == null ? SPNumberFormatTypes.Automatic : (SPNumberFormatTypes)(int.Parse(this.Data.Attribute("Decimals"), CultureInfo.InvariantCulture) + 1); }
+            set { this.Data.Attributes["Decimals"] = ((int)value - 1).ToString(CultureInfo.InvariantCulture); }
+        }
+
+        public int CurrencyLocaleId
+        {
+            get { return int.Parse(this.Data.Attribute("LCID") ?? "1033", CultureInfo.InvariantCulture); }
+            set { this.Data.Attributes["LCID"] = value.ToString(CultureInfo.InvariantCulture); }
+        }
+
+        public bool ShowAsPercentage
+        {
+            get { return this.Data.Attribute("Percentage") == "TRUE"; }
+            set { this.Data.Attributes["Percentage"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public SPFieldType OutputType
         {
             get { return (SPFieldType)Enum.Parse(typeof(SPFieldType), this.Data.Attribute("ResultType") ?? "Text"); }

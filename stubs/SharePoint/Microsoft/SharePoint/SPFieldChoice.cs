@@ -23,6 +23,12 @@ namespace Microsoft.SharePoint
         {
         }
 
+        public string FillinChoiceJumpTo
+        {
+            get { return this.Data.Attribute("FillInChoiceJumpTo"); }
+            set { this.Data.Attributes["FillInChoiceJumpTo"] = value; }
+        }
+
         public SPChoiceFormatType EditFormat
         {
             get { return this.Data.Attribute("Format") == "RadioButtons" ? SPChoiceFormatType.RadioButtons : SPChoiceFormatType.Dropdown; }

@@ -7,6 +7,8 @@ namespace Microsoft.SharePoint
 {
     public class SPFieldMultiChoiceValue
     {
+        public const string Delimiter = ";#";
+
         private readonly List<string> choices = new List<string>();
 
         public SPFieldMultiChoiceValue()

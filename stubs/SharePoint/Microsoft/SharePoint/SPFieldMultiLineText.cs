@@ -41,6 +41,24 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["RichTextMode"] = value.ToString(); }
         }
 
+        public bool AllowHyperlink
+        {
+            get { return this.Data.Attribute("AllowHyperlink") == "TRUE"; }
+            set { this.Data.Attributes["AllowHyperlink"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public bool IsolateStyles
+        {
+            get { return this.Data.Attribute("IsolateStyles") == "TRUE"; }
+            set { this.Data.Attributes["IsolateStyles"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public bool RestrictedMode
+        {
+            get { return this.Data.Attribute("RestrictedMode") == "TRUE"; }
+            set { this.Data.Attributes["RestrictedMode"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public bool AppendOnly
         {
             get { return this.Data.Attribute("AppendOnly") == "TRUE"; }

@@ -23,6 +23,13 @@ namespace Microsoft.SharePoint
         {
         }
 
+        /// <summary>The longest text for which versions show differences.</summary>
+        public int DifferencingLimit
+        {
+            get { return int.Parse(this.Data.Attribute("DifferencingLimit") ?? "1500", CultureInfo.InvariantCulture); }
+            set { this.Data.Attributes["DifferencingLimit"] = value.ToString(CultureInfo.InvariantCulture); }
+        }
+
         public int MaxLength
         {
             get { return int.Parse(this.Data.Attribute("MaxLength") ?? "255", CultureInfo.InvariantCulture); }

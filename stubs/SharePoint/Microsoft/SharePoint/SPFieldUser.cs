@@ -40,6 +40,12 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["UserSelectionScope"] = value.ToString(CultureInfo.InvariantCulture); }
         }
 
+        public bool AllowDisplay
+        {
+            get { return this.Data.Attribute("ShowField") != null && this.Data.Attribute("AllowDisplay") != "FALSE"; }
+            set { this.Data.Attributes["AllowDisplay"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public bool Presence
         {
             get { return this.Data.Attribute("Presence") == "TRUE"; }

@@ -206,6 +206,21 @@ namespace Microsoft.SharePoint
             get { return this.Data.UIVersion % 512; }
         }
 
+        /// <summary>Whether the file is in a document library (not outside lists).</summary>
+        public bool InDocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.Item != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary;
+            }
+        }
+
+        public SPLockType LockType
+        {
+            get { return SPLockType.None; }
+        }
+
         public SPFileLevel Level
         {
             get { return this.Data.CheckedOutById != 0 ? SPFileLevel.Checkout : (SPFileLevel)this.Data.Level; }

@@ -72,6 +72,25 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.AllowMembersEditMembership = value); }
         }
 
+        public bool AllowRequestToJoinLeave
+        {
+            get { return this.Data.AllowRequestToJoinLeave; }
+            set { this.pending.Set(() => this.Data.AllowRequestToJoinLeave = value); }
+        }
+
+        public bool AutoAcceptRequestToJoinLeave
+        {
+            get { return this.Data.AutoAcceptRequestToJoinLeave; }
+            set { this.pending.Set(() => this.Data.AutoAcceptRequestToJoinLeave = value); }
+        }
+
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
+        public string RequestToJoinLeaveEmailSetting
+        {
+            get { return this.Data.RequestToJoinLeaveEmailSetting ?? string.Empty; }
+            set { this.pending.Set(() => this.Data.RequestToJoinLeaveEmailSetting = value); }
+        }
+
         public SPUserCollection Users
         {
             get { return new SPUserCollection(this.ParentWeb, () => this.Data.MemberIds.ToList(), this); }

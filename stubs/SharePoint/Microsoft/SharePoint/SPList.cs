@@ -202,6 +202,60 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.DraftVersionVisibility = (int)value); }
         }
 
+        public bool EnableAssignToEmail
+        {
+            get { return this.Data.EnableAssignToEmail; }
+            set { this.pending.Set(() => this.Data.EnableAssignToEmail = value); }
+        }
+
+        /// <summary>The feature whose list template made the list (SharePoint's built-in ones: 00bfea71-…-&lt;template&gt;).</summary>
+        public Guid TemplateFeatureId
+        {
+            get { return this.Data.TemplateFeatureId; }
+        }
+
+        /// <summary>Whether the list is one of the site's catalogs (master pages, web parts, templates, solutions, themes).</summary>
+        public bool IsCatalog
+        {
+            get
+            {
+                switch (this.BaseTemplate)
+                {
+                    case SPListTemplateType.WebTemplateCatalog:
+                    case SPListTemplateType.WebPartCatalog:
+                    case SPListTemplateType.ListTemplateCatalog:
+                    case SPListTemplateType.MasterPageCatalog:
+                    case SPListTemplateType.SolutionCatalog:
+                    case SPListTemplateType.ThemeCatalog:
+                    case SPListTemplateType.DesignCatalog:
+                    case SPListTemplateType.AppDataCatalog:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+
+        public bool HasExternalDataSource
+        {
+            get { return this.BaseTemplate == SPListTemplateType.ExternalList; }
+        }
+
+        /// <summary>The list's icon under /_layouts/15/images (by template: library, picture library, survey, other lists).</summary>
+        public string ImageUrl
+        {
+            get
+            {
+                switch (this.BaseTemplate)
+                {
+                    case SPListTemplateType.PictureLibrary: return "/_layouts/15/images/itil.png";
+                    case SPListTemplateType.Survey: return "/_layouts/15/images/itsurvey.png";
+                    case SPListTemplateType.Tasks: return "/_layouts/15/images/ittask.png";
+                    default: return this.BaseType == SPBaseType.DocumentLibrary ? "/_layouts/15/images/itdl.png" : "/_layouts/15/images/itgen.png";
+                }
+            }
+        }
+
         public int ItemCount
         {
             get { return this.Data.Items.Count; }

@@ -10,10 +10,22 @@ namespace Microsoft.SharePoint
     public class SPListCollection : IEnumerable
     {
         private readonly SPWeb web;
+        private readonly SPBaseType? baseType;
 
         internal SPListCollection(SPWeb web)
         {
             this.web = web;
+        }
+
+        internal SPListCollection(SPWeb web, SPBaseType baseType)
+        {
+            this.web = web;
+            this.baseType = baseType;
+        }
+
+        private List<ListData> Stored
+        {
+            get { return this.web.Data.Lists.Where(l => this.baseType == null || l.BaseType == (int)this.baseType.Value).ToList(); }
         }
 
         public SPWeb Web
@@ -23,12 +35,12 @@ namespace Microsoft.SharePoint
 
         public int Count
         {
-            get { return this.web.Data.Lists.Count; }
+            get { return this.Stored.Count; }
         }
 
         public SPList this[int index]
         {
-            get { return SPList.Create(this.web, this.web.Data.Lists[index]); }
+            get { return SPList.Create(this.web, this.Stored[index]); }
         }
 
         public SPList this[Guid uniqueID]
@@ -62,7 +74,7 @@ namespace Microsoft.SharePoint
 
         public SPList TryGetList(string listTitle)
         {
-            ListData list = this.web.Data.Lists.FirstOrDefault(l => string.Equals(l.Title, listTitle, StringComparison.OrdinalIgnoreCase));
+            ListData list = this.Stored.FirstOrDefault(l => string.Equals(l.Title, listTitle, StringComparison.OrdinalIgnoreCase));
             return list == null ? null : SPList.Create(this.web, list);
         }
 
@@ -114,7 +126,7 @@ namespace Microsoft.SharePoint
 
         public IEnumerator GetEnumerator()
         {
-            return this.web.Data.Lists.Select(l => SPList.Create(this.web, l)).ToList().GetEnumerator();
+            return this.Stored.Select(l => SPList.Create(this.web, l)).ToList().GetEnumerator();
         }
     }
 }

@@ -58,6 +58,7 @@ namespace Microsoft.SharePoint
         IMEDic = 499,
         ExternalList = 600,
         MySiteDocumentLibrary = 700,
+        PublishingPages = 850,
         IssueTracking = 1100,
         AdminTasks = 1200,
         HealthRules = 1220,

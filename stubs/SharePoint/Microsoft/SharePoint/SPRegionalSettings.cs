@@ -15,12 +15,22 @@ namespace Microsoft.SharePoint
 
         public uint LocaleId
         {
-            get { return this.web.Language; }
+            get { return this.web.Data.LocaleId == 0 ? this.web.Language : this.web.Data.LocaleId; }
+            set { this.web.SetPending(() => this.web.Data.LocaleId = value); }
         }
 
-        public uint Collation
+        /// <summary>The sort order of text (SharePoint's collation number); written by the web's Update.</summary>
+        public short Collation
         {
-            get { return 25; }
+            get { return this.web.Data.Collation; }
+            set { this.web.SetPending(() => this.web.Data.Collation = value); }
+        }
+
+        /// <summary>The first day of the week (0 Sunday … 6 Saturday).</summary>
+        public uint FirstDayOfWeek
+        {
+            get { return this.web.Data.FirstDayOfWeek; }
+            set { this.web.SetPending(() => this.web.Data.FirstDayOfWeek = value); }
         }
 
         public string DecimalSeparator
@@ -40,7 +50,8 @@ namespace Microsoft.SharePoint
 
         public bool Time24
         {
-            get { return !this.web.Locale.DateTimeFormat.ShortTimePattern.Contains("t"); }
+            get { return this.web.Data.Time24; }
+            set { this.web.SetPending(() => this.web.Data.Time24 = value); }
         }
 
         /// <summary>The server's time zone (the web keeps no other).</summary>

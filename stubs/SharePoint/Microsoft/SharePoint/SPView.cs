@@ -94,6 +94,41 @@ namespace Microsoft.SharePoint
             set { this.Data.Scope = (int)value; }
         }
 
+        public string Aggregations
+        {
+            get { return this.Data.Aggregations; }
+            set { this.Data.Aggregations = value; }
+        }
+
+        public string AggregationsStatus
+        {
+            get { return this.Data.AggregationsStatus; }
+            set { this.Data.AggregationsStatus = value; }
+        }
+
+        public SPContentTypeId ContentTypeId
+        {
+            get { return new SPContentTypeId(this.Data.ContentTypeId ?? "0x"); }
+            set { this.Data.ContentTypeId = value.ToString(); }
+        }
+
+        public bool DefaultViewForContentType
+        {
+            get { return this.Data.DefaultViewForContentType; }
+            set { this.Data.DefaultViewForContentType = value; }
+        }
+
+        public string Formats
+        {
+            get { return this.Data.Formats; }
+            set { this.Data.Formats = value; }
+        }
+
+        public bool PersonalView
+        {
+            get { return this.Data.PersonalView; }
+        }
+
         public string Type
         {
             get { return this.Data.Type; }

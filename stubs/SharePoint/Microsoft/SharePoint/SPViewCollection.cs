@@ -16,6 +16,16 @@ namespace Microsoft.SharePoint
             this.list = list;
         }
 
+        public enum SPViewType
+        {
+            Html = 1,
+            Grid = 2048,
+            Calendar = 524288,
+            Recurrence = 8193,
+            Chart = 131072,
+            Gantt = 67108864
+        }
+
         public SPList List
         {
             get { return this.list; }
@@ -83,6 +93,18 @@ namespace Microsoft.SharePoint
                 data.Views.Add(view);
             });
             return new SPView(this.list, view.Id);
+        }
+
+        /// <summary>Adds a view of the type (as SharePoint names it in the view's Type: HTML, GRID, CALENDAR, RECURRENCE, CHART, GANTT).</summary>
+        public SPView Add(string strViewName, StringCollection strCollViewFields, string strQuery, uint iRowLimit, bool bPaged, bool bMakeViewDefault, SPViewType type, bool bPersonalView)
+        {
+            SPView view = this.Add(strViewName, strCollViewFields, strQuery, iRowLimit, bPaged, bMakeViewDefault);
+            FarmStore.Write(f =>
+            {
+                view.Data.Type = type == SPViewType.Grid ? "GRID" : type.ToString().ToUpperInvariant();
+                view.Data.PersonalView = bPersonalView;
+            });
+            return view;
         }
 
         public void Delete(Guid viewId)

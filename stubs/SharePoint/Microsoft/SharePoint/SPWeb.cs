@@ -248,6 +248,52 @@ namespace Microsoft.SharePoint
             get { return new SPRecycleBinItemCollection(this.site, this); }
         }
 
+        public enum WebAnonymousState
+        {
+            Disabled = 0,
+            Enabled = 1,
+            On = 2
+        }
+
+        public WebAnonymousState AnonymousState
+        {
+            get { return (WebAnonymousState)this.Data.AnonymousState; }
+            set { this.pending.Set(() => this.Data.AnonymousState = (int)value); }
+        }
+
+        public string MasterUrl
+        {
+            get { return this.Data.MasterUrl ?? Urls.Combine(this.site.ServerRelativeUrl, "_catalogs/masterpage/seattle.master"); }
+            set { this.pending.Set(() => this.Data.MasterUrl = value); }
+        }
+
+        public string CustomMasterUrl
+        {
+            get { return this.Data.CustomMasterUrl ?? this.MasterUrl; }
+            set { this.pending.Set(() => this.Data.CustomMasterUrl = value); }
+        }
+
+        public string Theme
+        {
+            get { return this.Data.Theme ?? string.Empty; }
+        }
+
+        /// <summary>The user interface version of the web (SharePoint 2013: 15).</summary>
+        public int UIVersion
+        {
+            get { return 15; }
+        }
+
+        public bool HasUniqueRoleDefinitions
+        {
+            get { return this.IsRootWeb; }
+        }
+
+        internal void SetPending(Action change)
+        {
+            this.pending.Set(change);
+        }
+
         public SPAudit Audit
         {
             get { return new SPAudit(this.site, this.id.ToString(), SPAuditItemType.Web, this.ServerRelativeUrl); }
@@ -333,6 +379,28 @@ namespace Microsoft.SharePoint
             }
 
             return new SPUser(this, user.Id);
+        }
+
+        /// <summary>The lists of the web with the base type.</summary>
+        public SPListCollection GetListsOfType(SPBaseType baseType)
+        {
+            return new SPListCollection(this, baseType);
+        }
+
+        /// <summary>The subwebs the current user may open.</summary>
+        public SPWebCollection GetSubwebsForCurrentUser()
+        {
+            return new SPWebCollection(this, () => this.site.Data.Webs.Where(w => w.ParentWebId == this.id).Select(w => w.Id).Where(id => new SPWeb(this.site, id).DoesUserHavePermissions(SPBasePermissions.Open)).ToList());
+        }
+
+        /// <summary>The text of a file of the web (UTF-8).</summary>
+        public string GetFileAsString(string strUrl)
+        {
+            SPFile file = this.GetFile(strUrl);
+            using (StreamReader reader = new StreamReader(new MemoryStream(file.OpenBinary()), System.Text.Encoding.UTF8, true))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         public SPList GetList(string strUrl)

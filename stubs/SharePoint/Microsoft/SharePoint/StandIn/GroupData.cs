@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -16,5 +17,11 @@ namespace Microsoft.SharePoint.StandIn
         public bool OnlyAllowMembersViewMembership = true;
         public bool AllowMembersEditMembership;
         public List<int> MemberIds = new List<int>();
+        [OptionalField]
+        public bool AllowRequestToJoinLeave;
+        [OptionalField]
+        public bool AutoAcceptRequestToJoinLeave;
+        [OptionalField]
+        public string RequestToJoinLeaveEmailSetting;
     }
 }

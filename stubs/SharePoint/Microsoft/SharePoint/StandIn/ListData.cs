@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -41,6 +42,10 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<EventReceiverData> EventReceivers = new List<EventReceiverData>();
+        [OptionalField]
+        public bool EnableAssignToEmail;
+        [OptionalField]
+        public Guid TemplateFeatureId;
 
         public ItemData FindItem(int id)
         {

@@ -181,6 +181,12 @@ namespace Microsoft.SharePoint.StandIn
                 OnQuickLaunch = true,
             };
             list.RootFolder.Url = webRelativeUrl;
+            if (templateType == (int)SPListTemplateType.DocumentLibrary || templateType == (int)SPListTemplateType.GenericList)
+            {
+                // The features of SharePoint's own list templates: 00bfea71-…-…&lt;template number&gt;.
+                list.TemplateFeatureId = templateType == (int)SPListTemplateType.DocumentLibrary ? new Guid("00bfea71-e717-4e80-aa17-d0c71b360101") : new Guid("00bfea71-de22-43b2-a848-c05709900100");
+            }
+
             list.Fields.AddRange(BaseFields.Where(r => library || !(bool)r[6]).Select(NewField));
             if (library)
             {

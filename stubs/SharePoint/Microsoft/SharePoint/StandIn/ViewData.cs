@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -20,5 +21,17 @@ namespace Microsoft.SharePoint.StandIn
         public bool Hidden;
         public int Scope;
         public string Type = "HTML";
+        [OptionalField]
+        public string Aggregations;
+        [OptionalField]
+        public string AggregationsStatus;
+        [OptionalField]
+        public string ContentTypeId;
+        [OptionalField]
+        public bool DefaultViewForContentType;
+        [OptionalField]
+        public string Formats;
+        [OptionalField]
+        public bool PersonalView;
     }
 }

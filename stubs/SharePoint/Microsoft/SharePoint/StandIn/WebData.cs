@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -33,6 +34,22 @@ namespace Microsoft.SharePoint.StandIn
         public int AssociatedOwnerGroupId;
         public int AssociatedMemberGroupId;
         public int AssociatedVisitorGroupId;
+        [OptionalField]
+        public string MasterUrl;
+        [OptionalField]
+        public string CustomMasterUrl;
+        [OptionalField]
+        public int AnonymousState;
+        [OptionalField]
+        public string Theme;
+        [OptionalField]
+        public short Collation = 25;
+        [OptionalField]
+        public bool Time24;
+        [OptionalField]
+        public uint FirstDayOfWeek;
+        [OptionalField]
+        public uint LocaleId;
 
         public ListData FindList(Guid id)
         {
