@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Security;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using System.Web;
@@ -13,7 +14,6 @@ using Microsoft.SharePoint.Utilities;
 
 using AldaTec.Common;
 using AldaTec.Diagnostics;
-using AldaTec.Platform.Common;
 using AldaTec.Platform.Configuration;
 using AldaTec.Platform.Deployment;
 
