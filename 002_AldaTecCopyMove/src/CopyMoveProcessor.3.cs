@@ -493,7 +493,7 @@ namespace AldaTec.CopyMove
                         //--------------------------------------
                         // Special case: URL
                         if (item.IndexOfAny(new[] { '/', '.' }) >= 0)
-                            identifier = new ItemIdentifier(IdentifierScope.Source, item, null);
+                            identifier = new ItemIdentifier(ObjectTypes.Source, item, null);
                         //
                         //--------------------------------------
 
@@ -505,7 +505,7 @@ namespace AldaTec.CopyMove
                             {
                                 // A string that is not a GUID throws FormatException, which is
                                 // swallowed so the integer check can run next.
-                                identifier = new ItemIdentifier(IdentifierScope.Source, new Guid(item), null);
+                                identifier = new ItemIdentifier(ObjectTypes.Source, new Guid(item), null);
                             }
                             catch (FormatException)
                             {
@@ -524,7 +524,7 @@ namespace AldaTec.CopyMove
                                 // not caught here and ends construction of the request.
                                 int id = Int32.Parse(item);
 
-                                identifier = new ItemIdentifier(IdentifierScope.Source, id, null);
+                                identifier = new ItemIdentifier(ObjectTypes.Source, id, null);
                             }
                             catch (FormatException)
                             {
@@ -536,7 +536,7 @@ namespace AldaTec.CopyMove
                         //--------------------------------------
                         // Special case: NULL
                         if (identifier == null)
-                            identifier = new ItemIdentifier(IdentifierScope.Source, item, null);
+                            identifier = new ItemIdentifier(ObjectTypes.Source, item, null);
                         //
                         //--------------------------------------
 
@@ -1129,7 +1129,7 @@ namespace AldaTec.CopyMove
                 switch (state)
                 {
                     case 0:
-                        message = GetStartMessage(item);
+                        message = GetProcessingMessage(item);
                         break;
 
                     case 1:
@@ -1146,7 +1146,7 @@ namespace AldaTec.CopyMove
 
                     case 11:
                     case 15:
-                        message = GetItemMessage(item);
+                        message = GetProcessingMessage(item);
                         break;
 
                     case 18:
@@ -1164,6 +1164,8 @@ namespace AldaTec.CopyMove
                     default:
                         break;
                 }
+
+                SetCurrentItem(item);
 
                 //--------------------------------------------------
                 // Update progress time

@@ -527,5 +527,94 @@ namespace AldaTec.CopyMove
                 set { this.IncludeVersions = !value; }
             }
         }
+
+        private abstract partial class TransactionContext
+        {
+            private ProcessingPackage currentPackage;
+
+            /// <summary>
+            /// Raises Progress with a copy of the status as it is now; the package the status
+            /// speaks of becomes the current item.
+            /// </summary>
+            private void RaiseStatusUpdate()
+            {
+                CopyMoveStatusEventHandler handler = this.Progress;
+
+                if (handler != null)
+                {
+                    handler(this, new CopyMoveStatusEventArgs(this.Status.Clone()));
+                }
+            }
+
+            /// <summary>
+            /// Remembers the package the last status update spoke of.
+            /// </summary>
+            protected void SetCurrentItem(ProcessingPackage package)
+            {
+                if (package != null)
+                {
+                    this.currentPackage = package;
+                }
+            }
+
+            protected ProcessingPackage CurrentPackage => this.currentPackage;
+        }
+
+        private partial class CopyContext
+        {
+            protected override ProcessingPackage GetCurrentItem() => this.CurrentPackage;
+        }
+
+        private partial class ListCopyContext
+        {
+            protected override ProcessingPackage GetCurrentItem() => this.CurrentPackage;
+        }
+
+        /// <summary>
+        /// What an item identifier names: an entry as the caller gave it (URL, GUID or ID), or a
+        /// list item, file or folder once resolved.
+        /// </summary>
+        private enum ObjectTypes
+        {
+            Source = 0,
+
+            Item,
+
+            File,
+
+            Folder
+        }
+
+        /// <summary>
+        /// A default value the user gives for a field of the imported items.
+        /// </summary>
+        private sealed class DefaultFieldValue
+        {
+            internal DefaultFieldValue(string name, string value)
+            {
+                this.Name = name;
+                this.Value = value;
+            }
+
+            internal string Name { get; }
+
+            internal string Value { get; }
+        }
+
+        private sealed class DefaultFieldValueCollection : List<DefaultFieldValue>
+        {
+            internal void Add(string name, string value)
+            {
+                this.Add(new DefaultFieldValue(name, value));
+            }
+        }
+
+        /// <summary>
+        /// Whether the SharePoint farm the processor runs in can be reached.
+        /// </summary>
+        private sealed class ProcessorEnvironment
+        {
+            internal bool IsAvailable => Microsoft.SharePoint.Administration.SPFarm.Local != null;
+        }
     }
 }

@@ -89,13 +89,13 @@ namespace AldaTec.CopyMove
 			}
 
 			this.theSettings = CopyMoveSettings.Load();
-			this.theContextUserLogin = CopyMoveUtilities.GetHttpContextUserLogin();
+			this.theContextUserLogin = AldaTec.CopyMove.Internal.CopyMoveContext.GetCurrentUser();
 		}
 
 		public CopyMoveProcessor(CopyMoveSettings settings)
 		{
 			this.theSettings = settings;
-			this.theContextUserLogin = CopyMoveUtilities.GetHttpContextUserLogin();
+			this.theContextUserLogin = AldaTec.CopyMove.Internal.CopyMoveContext.GetCurrentUser();
 		}
 
 		public CopyMoveProcessor(CopyMoveSettings settings, string contextUserLogin)
@@ -130,7 +130,7 @@ namespace AldaTec.CopyMove
 			// Unlike GetResult, this leaves the context registered, so it can be polled again.
 			context.TryComputeExecutionTime();
 
-			return context.Status;
+			return context.StatusHistory;
 		}
 
 		// Private -------------------------------------------------------------------------------
@@ -503,7 +503,7 @@ namespace AldaTec.CopyMove
 			}
 		}
 
-		private class ListCopyContext : TransactionContext
+		private partial class ListCopyContext : TransactionContext
 		{
 			private readonly ILog theLogger = LogManager.GetLogger();
 
@@ -548,7 +548,7 @@ namespace AldaTec.CopyMove
 				{
 					this.theLogger.Debug("Opening source site '{0}'", transaction.Source);
 
-					site = this.GetSite(transaction.Source);
+					site = this.CreateSite(transaction.Source);
 
 					web = site.OpenWeb();
 
@@ -566,7 +566,7 @@ namespace AldaTec.CopyMove
 					{
 						string reason = string.Format(this.Culture, Resources.Error_ListNotFound_Template, transaction.Source);
 
-						Status.AddError(CopyMoveOutcome.SourceListNotFound, reason);
+						Errors.AddMessage((int)CopyMoveOutcome.SourceListNotFound, reason);
 
 						return null;
 					}
@@ -584,14 +584,14 @@ namespace AldaTec.CopyMove
 					{
 		                string reason = Resources.Error_AccessDenied_OpenSite_Template.FormatWith(user != null ? user.LoginName : null, web.Url);
 
-						Status.AddError(CopyMoveOutcome.AccessDeniedOpenSite, reason);
+						Errors.AddMessage((int)CopyMoveOutcome.AccessDeniedOpenSite, reason);
 
 						return null;
 					}
 
 					this.theLogger.Debug("Source user is '{0}'", user.LoginName);
 					
-					spSettings = this.GetSettings(web, user);
+					spSettings = this.CreateExportSettings(web, user);
 
 					// No need to package these elements when only the content is being copied
 					if (transaction.IncludeContent == false)
@@ -609,18 +609,18 @@ namespace AldaTec.CopyMove
 					validator = new PackageProcessor(copyFilters, context, null);
 
 					// Run the validation (if it is not triggered, the process completes)
-					validator.InvokePackagingPhase();
+					validator.BeginValidation();
 
 					// Both checks must pass. A failed validation returns before packaging, and the
 					// finally block still records the validator's counts and errors.
-					if (!validator.Validate() || !validator.HasValidated())
+					if (!validator.ValidateSourceWebPermissions() || !validator.ValidateSourceFolderPermissions())
 					{
 						return null;
 					}
 
 					if (transaction.IncludeContent == true)
 					{
-						validator.PackageAllItemsInFolder(context.Folder);
+						validator.ValidateSourceFolder(context.Folder);
 					}
 
 					// Crea le directive di packaging
@@ -637,13 +637,13 @@ namespace AldaTec.CopyMove
 					{
 						string reason = Resources.Error_SiteNotFound_Template.FormatWith(transaction.Source);
 
-						Status.AddError(CopyMoveOutcome.SourceSiteNotFound, reason);
+						Errors.AddMessage((int)CopyMoveOutcome.SourceSiteNotFound, reason);
 					}
 					else if (list == null)
 					{
 						string reason = Resources.Error_ListNotFound_Template.FormatWith(transaction.Source);
 
-						Status.AddError(CopyMoveOutcome.SourceListNotFound, reason);
+						Errors.AddMessage((int)CopyMoveOutcome.SourceListNotFound, reason);
 					}
 				}
 				finally
@@ -652,18 +652,18 @@ namespace AldaTec.CopyMove
 					{
 						// The counts and errors are read after Dispose, so those properties must
 						// stay readable on a disposed processor.
-						validator.Dispose();
+						validator.EndValidation();
 
 						if (validator.HasErrors)
 						{
-							Status.Errors.AddRange(validator.Errors);
+							Errors.AddRange(validator.Errors);
 						}
 
 						// Subjects are gathered only for the first transaction. When any are
 						// present, the package below is withheld, so the job stops at this point.
-						if (validator.HasSubjects && transaction.First)
+						if (validator.HasWarnings && transaction.First)
 						{
-							Status.Subjects.AddRange(validator.Subjects);
+							Warnings.AddRange(validator.Warnings);
 						}
 
 						// The folder count is reduced by one, so a list whose root folder is the
@@ -687,7 +687,7 @@ namespace AldaTec.CopyMove
 
 				// A null package means nothing runs. The reason is already in Status, either from
 				// the errors above or from the early returns.
-				if (validator == null || validator.HasErrors || (validator.HasSubjects && transaction.First))
+				if (validator == null || validator.HasErrors || (validator.HasWarnings && transaction.First))
 				{
 					return null;
 				}
