@@ -1,27 +1,28 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using Microsoft.SharePoint.Administration;
 
 namespace AldaTec.CopyMove
 {
     /// <summary>
     /// Provides static getters for version and product-specific constants.
     /// </summary>
-    public static class ProductInfo
+    public static class CopyMoveInfo
     {
         private static readonly Version version;
         private static readonly Version fileVersion;
         private static readonly DateTime releaseDate;
 
-        static ProductInfo()
+        static CopyMoveInfo()
         {
-            Assembly asm = typeof(ProductInfo).Assembly;
-            ProductInfo.version = asm.GetName().Version;
+            Assembly asm = typeof(CopyMoveInfo).Assembly;
+            CopyMoveInfo.version = asm.GetName().Version;
 
             string fileVersionString = FileVersionInfo.GetVersionInfo(asm.Location).FileVersion;
-            ProductInfo.fileVersion = new Version(fileVersionString);
+            CopyMoveInfo.fileVersion = new Version(fileVersionString);
 
-            ProductInfo.releaseDate = new DateTime(2016, 4, 18);
+            CopyMoveInfo.releaseDate = new DateTime(2016, 4, 18);
         }
 
         /// <summary>
@@ -53,7 +54,7 @@ namespace AldaTec.CopyMove
         {
             get
             {
-                return ProductInfo.version;
+                return CopyMoveInfo.version;
             }
         }
 
@@ -61,7 +62,7 @@ namespace AldaTec.CopyMove
         {
             get
             {
-                return ProductInfo.fileVersion;
+                return CopyMoveInfo.fileVersion;
             }
         }
 
@@ -72,8 +73,18 @@ namespace AldaTec.CopyMove
         {
             get
             {
-                return ProductInfo.releaseDate;
+                return CopyMoveInfo.releaseDate;
             }
+        }
+
+        /// <summary>
+        /// Records the installed product and its version in the farm's property bag.
+        /// </summary>
+        internal static void Enable()
+        {
+            SPFarm farm = SPFarm.Local;
+            farm.Properties[CopyMoveInfo.Name] = CopyMoveInfo.Version.ToString();
+            farm.Update();
         }
     }
 }

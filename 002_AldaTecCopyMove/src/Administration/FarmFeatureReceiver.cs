@@ -23,8 +23,8 @@ namespace AldaTec.CopyMove.Administration
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
             CopyMoveInfo.Enable();
-            TemporaryFilesCleanupJob.Enable();
-            LinksListCleanupJob.Enable();
+            TemporaryFilesCleanupJob.Create();
+            LinksListCleanupJob.Create();
             // UpgradeJob is scheduled on every activation. Whether it does any work is decided by
             // the stored settings version, not by this call.
             UpgradeJob.Enable();
@@ -38,8 +38,8 @@ namespace AldaTec.CopyMove.Administration
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
         {
             // Neither the upgrade job nor CopyMoveInfo is disabled here.
-            TemporaryFilesCleanupJob.Disable();
-            LinksListCleanupJob.Disable();
+            TemporaryFilesCleanupJob.Remove();
+            LinksListCleanupJob.Remove();
             RetractWebConfigChanges();
         }
 

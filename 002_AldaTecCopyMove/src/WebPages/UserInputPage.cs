@@ -433,7 +433,7 @@ namespace AldaTec.CopyMove.WebPages {
         }
 
         private void InitVersion() {
-            versionLiteral.Text = ProductInfo.Title + " - V" + ProductInfo.FileVersion.ToString();
+            versionLiteral.Text = CopyMoveInfo.Title + " - V" + CopyMoveInfo.FileVersion.ToString();
             string message, desc, product;
             global::License.Is_Valid_For_Solution(out message, out desc, out product);
             if (!string.IsNullOrEmpty(product) && BRIRERELApplication.License.Id != new Guid("c7b888f0-8ad3-4c94-a3ce-04a6e2be8631")) {
