@@ -48,6 +48,17 @@ namespace AldaTec.CopyMove
         }
 
         /// <summary>
+        /// Gets the name of the product with its major version, for example "CopyMove4".
+        /// </summary>
+        public static string NameVersion
+        {
+            get
+            {
+                return CopyMoveInfo.Name + CopyMoveInfo.version.Major;
+            }
+        }
+
+        /// <summary>
         /// Gets the version of the product.
         /// </summary>
         public static Version Version
