@@ -104,13 +104,13 @@ namespace AldaTec.Host
             return new Guid((string)XDocument.Load(manifest).Root.Attribute("Id"));
         }
 
-        /// <summary>Where a feature of the scope is activated; farm features on the farm (Central Administration's web service).</summary>
+        /// <summary>Where a feature of the scope is activated; farm features on the farm (the content web service's Features).</summary>
         private static SPFeatureCollection Features(SPFeatureScope scope)
         {
             switch (scope)
             {
                 case SPFeatureScope.Farm:
-                    return SPWebService.AdministrationService.Features;
+                    return SPWebService.ContentService.Features;
                 case SPFeatureScope.WebApplication:
                     return SPWebService.ContentService.WebApplications.First().Features;
                 default:

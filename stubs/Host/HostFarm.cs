@@ -14,6 +14,9 @@ namespace AldaTec.Host
     /// </summary>
     internal static class HostFarm
     {
+        /// <summary>The account that sets up the farm and owns its site collections: the host's process account.</summary>
+        public static readonly string FarmAccount = Environment.UserDomainName + "\\" + Environment.UserName;
+
         public static SPFarm OpenOrCreate(HostSettings settings)
         {
             SPFarm farm = SPFarm.Local;
@@ -71,7 +74,7 @@ namespace AldaTec.Host
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "web.config"), Path.Combine(folder, "web.config"), true);
 
             SPWebApplication application = SPWebApplication.Create(service, name, new Uri("http://localhost:" + port + "/"), folder);
-            using (SPSite site = application.Sites.Add("/", title, string.Empty, 1033, "STS#0", "SHAREPOINT\\system", "System Account", string.Empty))
+            using (SPSite site = application.Sites.Add("/", title, string.Empty, 1033, "STS#0", FarmAccount, Environment.UserName, string.Empty))
             {
                 Console.WriteLine("  {0}: {1}", name, site.Url);
             }

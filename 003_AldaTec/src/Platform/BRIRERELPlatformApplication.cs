@@ -202,7 +202,7 @@ namespace AldaTec.Platform
                     SPDiagnosticsCategory cat = service[BRIRERELDiagnosticsCategory.Platform];
                     service.WriteTrace(1, cat, TraceSeverity.High, "Initializing the diagnostics service");
                 }
-                SPDiagnosticsAppender brirerelAppender = new SPDiagnosticsAppender();
+                BRIRERELDiagnosticsServiceAppender brirerelAppender = new BRIRERELDiagnosticsServiceAppender();
                 _logCfg.Appenders.Add(brirerelAppender);
                 LogManager.Configure(_logCfg);
             }
