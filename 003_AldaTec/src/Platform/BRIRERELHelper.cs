@@ -3,7 +3,7 @@ using System.Security;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Microsoft.SharePoint.Security;
+
 using Microsoft.SharePoint;
 
 namespace AldaTec.Platform
