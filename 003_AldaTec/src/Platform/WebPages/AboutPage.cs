@@ -3,7 +3,7 @@ using Microsoft.SharePoint.ApplicationPages;
 
 namespace AldaTec.Platform.WebPages
 {
-    public class AboutPage : BRIRERELGlobalAdminPageBase
+    public class AboutPage : AdminPages.BRIRERELGlobalAdminPageBase
     {
         public AboutPage()
         {

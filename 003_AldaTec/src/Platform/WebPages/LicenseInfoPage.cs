@@ -8,7 +8,7 @@ using AldaTec.Platform.Properties;
 
 namespace AldaTec.Platform.WebPages
 {
-    public class LicenseInfoPage : BRIRERELGlobalAdminPageBase
+    public class LicenseInfoPage : AdminPages.BRIRERELGlobalAdminPageBase
     {
         private static readonly ILog Logger = LogManager.GetLogger("LicenseInfoPage");
 
@@ -32,7 +32,7 @@ namespace AldaTec.Platform.WebPages
 
         private void Page_PreRender(object sender, EventArgs e)
         {
-            BRIRERELLicense license = BRIRERELApplication.License;
+            BRIRERELLicense license = BRIRERELPlatformApplication.License;
 
             resetButton.Visible = license.GetStatus() != LicenseStatus.Valid;
         }
