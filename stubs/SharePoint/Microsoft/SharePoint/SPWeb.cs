@@ -294,6 +294,11 @@ namespace Microsoft.SharePoint
             this.pending.Set(change);
         }
 
+        public Navigation.SPNavigation Navigation
+        {
+            get { return new Navigation.SPNavigation(this); }
+        }
+
         public SPAudit Audit
         {
             get { return new SPAudit(this.site, this.id.ToString(), SPAuditItemType.Web, this.ServerRelativeUrl); }

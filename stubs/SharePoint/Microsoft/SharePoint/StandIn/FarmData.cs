@@ -14,6 +14,8 @@ namespace Microsoft.SharePoint.StandIn
         public List<SiteData> Sites = new List<SiteData>();
         [OptionalField]
         public long NextChangeNumber = 1;
+        [OptionalField]
+        public List<TermStoreData> TermStores = new List<TermStoreData>();
 
         public PersistedObjectData FindObject(Guid id)
         {

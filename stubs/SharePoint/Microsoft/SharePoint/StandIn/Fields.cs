@@ -105,6 +105,10 @@ namespace Microsoft.SharePoint.StandIn
             else if (!Enum.TryParse(type, out parsed))
             {
                 parsed = SPFieldType.Invalid;
+                if (type.EndsWith("Multi", StringComparison.Ordinal))
+                {
+                    field.Attributes["Mult"] = "TRUE";
+                }
             }
 
             field.Type = (int)parsed;

@@ -151,6 +151,7 @@ namespace Microsoft.SharePoint.StandIn
                 Configuration = parts.Length > 1 ? short.Parse(parts[1]) : (short)0,
             };
             web.Folders.Add(new FolderData { Url = string.Empty });
+            web.NavigationUseShared = parent != null;
             if (parent == null)
             {
                 web.Fields.AddRange(BaseFields.Select(NewField));

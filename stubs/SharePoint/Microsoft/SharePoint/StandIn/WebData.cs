@@ -50,6 +50,14 @@ namespace Microsoft.SharePoint.StandIn
         public uint FirstDayOfWeek;
         [OptionalField]
         public uint LocaleId;
+        [OptionalField]
+        public bool NavigationUseShared;
+        [OptionalField]
+        public List<NavigationNodeData> TopNavigationBar = new List<NavigationNodeData>();
+        [OptionalField]
+        public List<NavigationNodeData> QuickLaunch = new List<NavigationNodeData>();
+        [OptionalField]
+        public int NextNavigationNodeId = 1000;
 
         public ListData FindList(Guid id)
         {
