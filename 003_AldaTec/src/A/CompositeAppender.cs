@@ -113,7 +113,7 @@ namespace A
         {
             foreach (var appender in _appenders)
             {
-                appender.Dispose();
+                (appender as IDisposable)?.Dispose();
             }
         }
     }

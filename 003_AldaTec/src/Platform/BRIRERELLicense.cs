@@ -307,11 +307,55 @@ namespace AldaTec.Platform
             {
                 license.Import(LicenseKey.DefaultPublicKey, licenseText);
             }
-            else
+            else if (DefaultLicenseText != null)
             {
                 license.Import(LicenseKey.DefaultPublicKey, DefaultLicenseText);
             }
             return license;
+        }
+
+        /// <summary>
+        /// Loads the license of the local farm.
+        /// </summary>
+        internal static BRIRERELLicense LoadLicense()
+        {
+            return LoadLocalLicense();
+        }
+
+        /// <summary>
+        /// Gets the license of the local farm as it is stored now. Neither stored nor default text
+        /// gives an unimported license, which is not valid.
+        /// </summary>
+        public static BRIRERELLicense GetLicense()
+        {
+            return LoadLocalLicense();
+        }
+
+        /// <summary>
+        /// Makes the platform read the farm's license again: the farm change reloads it in every
+        /// process that watches the farm.
+        /// </summary>
+        internal static void ReloadLicense()
+        {
+            SPFarm.Local.Update();
+            Thread.Sleep(500);
+        }
+
+        /// <summary>
+        /// Stores the license text in the local farm, after importing it.
+        /// </summary>
+        internal static void StoreLicense(string licenseText)
+        {
+            BRIRERELLicense.StoreLicense(SPFarm.Local, licenseText);
+        }
+
+        /// <summary>
+        /// Removes the license stored in the local farm, which falls back to the free (default)
+        /// license.
+        /// </summary>
+        internal static void RevertToFreeLicense()
+        {
+            BRIRERELLicense.RemoveLocalLicense();
         }
 
         internal static string LoadKeyFile()

@@ -64,7 +64,7 @@ namespace AldaTec.Platform.AdminPages
 
                 // Empty input shows a required-field error and saves nothing.
                 if (String.IsNullOrEmpty(license))
-                    FormError.ErrorMessage = Resources.Resources.LicenseUpload_RequiredLicenseFieldError;
+                    FormError.ErrorMessage = Strings.LicenseUpload_RequiredLicenseFieldError;
                 else
                 {
                     // Validation runs before Save, so an invalid license throws LicenseException

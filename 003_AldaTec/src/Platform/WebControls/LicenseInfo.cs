@@ -12,13 +12,9 @@ using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 
 using AldaTec.Common;
-using AldaTec.Configuration;
 using AldaTec.Licensing;
 using AldaTec.Diagnostics;
 
-using AldaTec.Platform.Common;
-using AldaTec.Platform.Licensing;
-using AldaTec.Platform.Utilities;
 
 namespace AldaTec.Platform.WebControls {
     public sealed class LicenseInfo : BRIRERELWebControl {
@@ -50,7 +46,7 @@ namespace AldaTec.Platform.WebControls {
 
             } catch (LicenseException ex) {
                 Logger.Fatal(ex.Message, ex);
-                string statusMessage = string.Format(LocalizationHelper.GetString("LicenseInfo_LicenseException_Message_Template"), ex.Message);
+                string statusMessage = string.Format(Strings.ResourceManager.GetString("LicenseInfo_LicenseException_Message_Template"), ex.Message);
                 RenderLicenseStatus(writer, LicenseInfoImage.Error, statusMessage);
             }
         }
@@ -79,9 +75,9 @@ namespace AldaTec.Platform.WebControls {
                 // license error
                 string msg = "Unknown error";
                 if ((status & LicenseStatus.LicenseInvalid) > 0) {
-                    msg = LocalizationHelper.GetString("LicenseInfo_Status_InvalidLicenseError");
+                    msg = Strings.ResourceManager.GetString("LicenseInfo_Status_InvalidLicenseError");
                 } else if ((status & LicenseStatus.LicenseExpired) > 0) {
-                    msg = LocalizationHelper.GetString("LicenseInfo_Status_LicenseExpiredError");
+                    msg = Strings.ResourceManager.GetString("LicenseInfo_Status_LicenseExpiredError");
                 }
 
                 RenderLicenseStatus(output, LicenseInfoImage.Error, msg);
@@ -96,16 +92,16 @@ namespace AldaTec.Platform.WebControls {
                     // by ". ".
                     msg = getHumanFriendlyDateTime("LicenseInfo_Status_UpgradeExpirationImminentWarning", license.SUExpiration);
                     msg += ". " +
-                        LocalizationHelper.GetString("LicenseInfo_Status_UpgradeExpirationImminentWarning");
+                        Strings.ResourceManager.GetString("LicenseInfo_Status_UpgradeExpirationImminentWarning");
                 } else if ((status & LicenseStatus.UpgradeExpiredWarning) > 0) {
-                    msg = LocalizationHelper.GetString("LicenseInfo_Status_UpgradeExpiredWarning");
+                    msg = Strings.ResourceManager.GetString("LicenseInfo_Status_UpgradeExpiredWarning");
                 }
 
                 RenderLicenseStatus(output, LicenseInfoImage.Warning, msg);
 
             } else {
                 // license ok, ignore info messages
-                RenderLicenseStatus(output, LicenseInfoImage.Check, LocalizationHelper.GetString("LicenseInfo_Status_Ok"));
+                RenderLicenseStatus(output, LicenseInfoImage.Check, Strings.ResourceManager.GetString("LicenseInfo_Status_Ok"));
             }
         }
 
@@ -162,18 +158,18 @@ namespace AldaTec.Platform.WebControls {
             output.RenderBeginTag(HtmlTextWriterTag.Table);
 
             // license details
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_LicenseId"), license.Id.ToString());
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Issued"), license.Issued);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Issuer"), license.Issuer);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Customer"), license.Customer);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Contact"), license.Contact);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Products"), license.Products);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Edition"), license.Edition);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Servers"), license.Servers);
-            RenderTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Clients"), license.Clients);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_LicenseId"), license.Id.ToString());
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Issued"), license.Issued);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Issuer"), license.Issuer);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Customer"), license.Customer);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Contact"), license.Contact);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Products"), license.Products);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Edition"), license.Edition);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Servers"), license.Servers);
+            RenderTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Clients"), license.Clients);
 
-            RenderExpirationTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_Expiration"), license.Expiration);
-            RenderExpirationTableRow(output, LocalizationHelper.GetString("LicenseInfo_Details_SUExpiration"), license.SUExpiration);
+            RenderExpirationTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_Expiration"), license.Expiration);
+            RenderExpirationTableRow(output, Strings.ResourceManager.GetString("LicenseInfo_Details_SUExpiration"), license.SUExpiration);
 
             // The comment goes in its own table after the details table is closed.
             output.RenderEndTag();
@@ -223,7 +219,7 @@ namespace AldaTec.Platform.WebControls {
                 // MaxValue means it never expires; other dates show the short date plus a relative
                 // phrase, e.g. "(3 days left)".
                 if (value == DateTime.MaxValue) {
-                    output.Write(LocalizationHelper.GetString("LicenseInfo_Details_ExpirationDate_Never"));
+                    output.Write(Strings.ResourceManager.GetString("LicenseInfo_Details_ExpirationDate_Never"));
                 } else {
                     output.Write(value.ToShortDateString());
                     output.Write(" (");
@@ -301,23 +297,23 @@ namespace AldaTec.Platform.WebControls {
             DateTime today = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
 
             if (datetime == DateTime.MaxValue) {
-                return LocalizationHelper.GetString(prefix + "_Never");
+                return Strings.ResourceManager.GetString(prefix + "_Never");
             }
 
             if (datetime >= today) {
                 TimeSpan span = datetime - today;
 
                 if (span.Days == 0) {
-                    return LocalizationHelper.GetString(prefix + "_Today");
+                    return Strings.ResourceManager.GetString(prefix + "_Today");
                 }
                 if (span.Days == 1) {
-                    return LocalizationHelper.GetString(prefix + "_Tomorrow");
+                    return Strings.ResourceManager.GetString(prefix + "_Tomorrow");
                 }
 
-                return string.Format(LocalizationHelper.GetString(prefix + "_DaysLeft"), span.Days);
+                return string.Format(Strings.ResourceManager.GetString(prefix + "_DaysLeft"), span.Days);
             }
 
-            return LocalizationHelper.GetString(prefix + "_Expired");
+            return Strings.ResourceManager.GetString(prefix + "_Expired");
         }
 
         private enum LicenseInfoImage {

@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Diagnostics;
 using AldaTec.Licensing;
-using AldaTec.Platform.Properties;
 
 namespace AldaTec.Platform.WebPages
 {

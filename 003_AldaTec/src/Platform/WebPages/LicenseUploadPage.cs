@@ -3,7 +3,6 @@ using System.IO;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Licensing;
-using AldaTec.Platform.Properties;
 
 namespace AldaTec.Platform.WebPages
 {
@@ -49,7 +48,7 @@ namespace AldaTec.Platform.WebPages
 
                 if (string.IsNullOrEmpty(licenseText))
                 {
-                    formError.ErrorMessage = Resources.LicenseUpload_RequiredLicenseFieldError;
+                    formError.ErrorMessage = Strings.LicenseUpload_RequiredLicenseFieldError;
                     return;
                 }
 

@@ -6,7 +6,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Diagnostics;
 using AldaTec.Platform.Configuration;
-using AldaTec.Platform.Properties;
 
 namespace AldaTec.Platform.WebPages
 {
@@ -70,7 +69,7 @@ namespace AldaTec.Platform.WebPages
             string logLocation = SPDiagnosticsService.Local.LogLocation;
             logLocation = Path.Combine(logLocation, "AldaTec");
 
-            traceLogPathLiteral.Text = string.Format(Resources.PlatformSettingsPage_TraceInformationSection_LogPath_Template, logLocation);
+            traceLogPathLiteral.Text = string.Format(Strings.PlatformSettingsPage_TraceInformationSection_LogPath_Template, logLocation);
 
             PlatformSettings settings = PlatformSettings.Load();
             enableDetailedLoggingCheckBox.Checked = settings.EnabledDetailedLogging;

@@ -11,7 +11,6 @@ using AldaTec.Common;
 using AldaTec.Platform;
 using AldaTec.Diagnostics;
 using AldaTec.Platform.WebControls;
-using AldaTec.Platform.Utilities;
 
 namespace AldaTec.Platform.WebParts {
 
@@ -26,10 +25,11 @@ namespace AldaTec.Platform.WebParts {
         #region Overrided from WebPart
 
         /// <summary>
-        /// The lifecycle overrides are sealed so derived parts cannot skip the error capture. Any
-        /// exception becomes an in-place error message, and the part still renders.
+        /// The lifecycle overrides other than OnInit are sealed so derived parts cannot skip the error
+        /// capture; a part that overrides OnInit calls base.OnInit first. Any exception becomes an
+        /// in-place error message, and the part still renders.
         /// </summary>
-        protected sealed override void OnInit(EventArgs e) {
+        protected override void OnInit(EventArgs e) {
             try {
                 // The platform is set up once, before base.OnInit, so it is ready for everything
                 // after it.
