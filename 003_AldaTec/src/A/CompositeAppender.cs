@@ -113,7 +113,7 @@ namespace A
         {
             foreach (var appender in _appenders)
             {
-                (appender as IDisposable)?.Dispose();
+                appender.Dispose();
             }
         }
     }
