@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
-using AldaTec.Platform.Common;
 
 namespace AldaTec.Platform.WebControls {
     /// <summary>

@@ -2,7 +2,6 @@ namespace AldaTec.Platform.WebControls
 {
     using Microsoft.JScript;
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.ApplicationPages.Administration;
     using AldaTec.Collections.Generic;
     using AldaTec.Diagnostics;
     using System;
