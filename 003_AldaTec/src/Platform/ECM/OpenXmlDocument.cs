@@ -10,7 +10,7 @@ namespace AldaTec.Platform.ECM
     public class OpenXmlDocument : IDisposable
     {
         private readonly Package _package;
-        private readonly Diagnostics.ILog _logger = Diagnostics.LogManager.GetLogger();
+        private readonly AldaTec.Diagnostics.ILog _logger = AldaTec.Diagnostics.LogManager.GetLogger();
 
         public OpenXmlDocument(string path)
         {

@@ -29,6 +29,16 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
+        /// <summary>The role of this machine in the local farm (Invalid when it is no server of it).</summary>
+        public static SPServerRole LocalServerRole
+        {
+            get
+            {
+                SPServer local = Local;
+                return local == null ? SPServerRole.Invalid : local.Role;
+            }
+        }
+
         public string Address
         {
             get { return this.Name; }
