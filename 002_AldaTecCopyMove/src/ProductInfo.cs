@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using Microsoft.SharePoint.Administration;
 
 namespace AldaTec.CopyMove
 {
@@ -85,6 +86,16 @@ namespace AldaTec.CopyMove
             {
                 return CopyMoveInfo.releaseDate;
             }
+        }
+
+        /// <summary>
+        /// Records the installed product and its version in the farm's property bag.
+        /// </summary>
+        internal static void Enable()
+        {
+            SPFarm farm = SPFarm.Local;
+            farm.Properties[CopyMoveInfo.Name] = CopyMoveInfo.Version.ToString();
+            farm.Update();
         }
     }
 }
