@@ -330,6 +330,11 @@ namespace Microsoft.SharePoint
         /// <summary>A handle of the class that belongs to the field's type.</summary>
         internal static SPField Create(SPFieldCollection fields, FieldData data)
         {
+            if (data.TypeAsString == "BusinessData")
+            {
+                return new SPBusinessDataField(fields, data);
+            }
+
             if (data.TypeAsString == "TaxonomyFieldType" || data.TypeAsString == "TaxonomyFieldTypeMulti")
             {
                 return new Taxonomy.TaxonomyField(fields, data);

@@ -94,6 +94,27 @@ namespace Microsoft.SharePoint
             return this.Add(title, description, url, (SPListTemplateType)templateType);
         }
 
+        /// <summary>Adds a list from the template, shown on the quick launch or not as asked.</summary>
+        public Guid Add(string title, string description, string url, string featureId, int templateType, string docTemplateType, SPListTemplate.QuickLaunchOptions quickLaunchOptions)
+        {
+            Guid id = this.Add(title, description, url, (SPListTemplateType)templateType);
+            Guid feature;
+            FarmStore.Write(f =>
+            {
+                ListData list = this.web.Data.FindList(id);
+                if (quickLaunchOptions != SPListTemplate.QuickLaunchOptions.Default)
+                {
+                    list.OnQuickLaunch = quickLaunchOptions == SPListTemplate.QuickLaunchOptions.On;
+                }
+
+                if (Guid.TryParse(featureId, out feature))
+                {
+                    list.TemplateFeatureId = feature;
+                }
+            });
+            return id;
+        }
+
         /// <summary>Creates a list from the template type at the URL relative to the web (its root folder).</summary>
         public Guid Add(string title, string description, string url, SPListTemplateType templateType)
         {

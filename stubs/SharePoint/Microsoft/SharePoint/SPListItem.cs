@@ -169,7 +169,7 @@ namespace Microsoft.SharePoint
                     return item.File.Properties;
                 }
 
-                return item.Folder != null ? item.Folder.Properties : new Hashtable(item.Values);
+                return item.Folder != null ? item.Folder.Properties : item.Properties ?? (item.Properties = new Hashtable(StringComparer.OrdinalIgnoreCase));
             }
         }
 

@@ -54,6 +54,24 @@ namespace Microsoft.SharePoint
             set { this.web.SetPending(() => this.web.Data.Time24 = value); }
         }
 
+        /// <summary>The languages installed in the farm: English (the stand-in has no language packs) and the languages webs were made in.</summary>
+        public SPLanguageCollection InstalledLanguages
+        {
+            get
+            {
+                System.Collections.Generic.List<int> lcids = new System.Collections.Generic.List<int> { 1033 };
+                foreach (StandIn.WebData data in this.web.Site.Data.Webs)
+                {
+                    if (!lcids.Contains((int)data.Language))
+                    {
+                        lcids.Add((int)data.Language);
+                    }
+                }
+
+                return new SPLanguageCollection(lcids.ConvertAll(l => new SPLanguage(l)));
+            }
+        }
+
         /// <summary>The server's time zone (the web keeps no other).</summary>
         public SPTimeZone TimeZone
         {

@@ -39,6 +39,9 @@ namespace Microsoft.SharePoint.Administration
         [Persisted]
         private List<Guid> features;
 
+        [Persisted]
+        private List<SPPrefix> prefixes;
+
         public SPWebApplication()
         {
         }
@@ -139,6 +142,12 @@ namespace Microsoft.SharePoint.Administration
         public Collection<string> BlockedFileExtensions
         {
             get { return new Collection<string>(this.blockedFileExtensions ?? (this.blockedFileExtensions = new List<string>())); }
+        }
+
+        /// <summary>The managed paths: the root ("", explicit) and "sites" (wildcard) as SharePoint makes them.</summary>
+        public SPPrefixCollection Prefixes
+        {
+            get { return new SPPrefixCollection(this, this.prefixes ?? (this.prefixes = new List<SPPrefix> { new SPPrefix(string.Empty, SPPrefixType.ExplicitInclusion), new SPPrefix("sites", SPPrefixType.WildcardInclusion) })); }
         }
 
         public SPSiteCollection Sites

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -25,6 +26,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<FileData> Attachments = new List<FileData>();
+        [OptionalField]
+        public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
         public string Url
         {
