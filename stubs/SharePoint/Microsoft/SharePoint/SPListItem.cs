@@ -132,6 +132,12 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The id of the item's content type (as stored, also when the list has no such content type).</summary>
+        public SPContentTypeId ContentTypeId
+        {
+            get { return new SPContentTypeId(this.id == 0 ? Content.DefaultContentTypeId(this.list.Data, this.newType == SPFileSystemObjectType.Folder) : this.Data.ContentTypeId); }
+        }
+
         public override SPFieldCollection Fields
         {
             get { return this.list.Fields; }
@@ -349,7 +355,8 @@ namespace Microsoft.SharePoint
                 ListData listData = this.list.Data;
                 SPWeb web = this.list.ParentWeb;
                 ItemData item;
-                if (this.id == 0)
+                bool created = this.id == 0;
+                if (created)
                 {
                     string leaf = this.newLeafName;
                     object value;
@@ -433,6 +440,11 @@ namespace Microsoft.SharePoint
                 }
 
                 listData.LastItemModifiedDate = DateTime.UtcNow;
+                if (!created)
+                {
+                    Content.LogChange(web, listData, item, stamp ? SPChangeType.Update : SPChangeType.SystemUpdate);
+                }
+
                 this.changes.Clear();
                 this.data = item;
                 this.generation = FarmStore.Generation;
