@@ -141,6 +141,8 @@ namespace AldaTec.Host
                 }
 
                 Link(Path.Combine(hive, "TEMPLATE", "LAYOUTS"), Path.Combine(site, "_layouts", "15"));
+                // The SharePoint 2010-style address of the older pages (_layouts/brirerel/CopyMove/).
+                Link(Path.Combine(hive, "TEMPLATE", "LAYOUTS", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
                 Link(Path.Combine(hive, "ISAPI"), Path.Combine(site, "_vti_bin"));
                 if (application.WebService.Name == SPWebService.AdministrationService.Name)
                 {

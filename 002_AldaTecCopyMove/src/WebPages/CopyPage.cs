@@ -39,7 +39,7 @@ namespace AldaTec.CopyMove.WebPages
 
         private void InitializeTitles()
         {
-            string title = Resources.GetString("CopyPage_Title", sourceList);
+            string title = Resources.Get("CopyPage_Title", sourceList.Title);
             if (title != null)
             {
                 if (titleLiteral1 != null)
@@ -51,7 +51,7 @@ namespace AldaTec.CopyMove.WebPages
                     titleLiteral2.Text = title;
                 }
             }
-            string description = Resources.GetString("CopyPage_Description", sourceList);
+            string description = Resources.Get("CopyPage_Description", sourceList.Title);
             if (description != null && descriptionLiteral != null)
             {
                 descriptionLiteral.Text = description;

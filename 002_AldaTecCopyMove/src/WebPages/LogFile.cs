@@ -94,7 +94,15 @@ namespace AldaTec.CopyMove.WebPages
         internal bool RunDetailed
         {
             get { return this.runDetailed; }
-            set { this.runDetailed = value; }
+            set
+            {
+                this.runDetailed = value;
+                if (!value)
+                {
+                    // The user has accepted the warnings: the page no longer reports them.
+                    this.warnings = new List<string>();
+                }
+            }
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace AldaTec.CopyMove.WebPages
 
         private void InitializeTitles()
         {
-            string title = Resources.GetString("MovePage_Title", sourceList);
+            string title = Resources.Get("MovePage_Title", sourceList.Title);
             if (title != null)
             {
                 if (titleLiteral1 != null)
@@ -51,7 +51,7 @@ namespace AldaTec.CopyMove.WebPages
                     titleLiteral2.Text = title;
                 }
             }
-            string description = Resources.GetString("MovePage_Description", sourceList);
+            string description = Resources.Get("MovePage_Description", sourceList.Title);
             if (description != null && descriptionLiteral != null)
             {
                 descriptionLiteral.Text = description;

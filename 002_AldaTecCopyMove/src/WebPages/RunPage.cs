@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Diagnostics;
+using AldaTec.Licensing;
 using AldaTec.Platform;
 using AldaTec.Platform.WebPages;
 
@@ -50,9 +51,9 @@ namespace AldaTec.CopyMove.WebPages
             try
             {
                 #region Licensing
-                string description;
-                LicenseStatus licenseStatus = Licensing.CheckLicensingStatus(CopyMoveSolution.LicenseStoreLocation,
-                    BRIRERELApplication.CassiniStatus, out description);
+                string description, warning, information;
+                LicenseStatus licenseStatus = BRIRERELApplication.License.CheckStatus(CopyMoveInfo.Name, CopyMoveInfo.ReleaseDate,
+                    CopyMoveInfo.ReleaseDate, out description, out warning, out information);
                 if ((licenseStatus & LicenseStatus.ShowValidationErrorPage) > 0)
                 {
                     CultureInfo siteCulture = new CultureInfo((int)SPContext.Current.Web.Language);
@@ -177,11 +178,12 @@ namespace AldaTec.CopyMove.WebPages
 
                 // Get the operation information object from the input data
                 OperationInfo operationInfo = new OperationInfo();
+                operationInfo.Operation = userInput.Operation;
                 operationInfo.SelectedItems = userInput.SelectedItems;
                 operationInfo.SourceUrl = userInput.SelectedItemSource;
-                operationInfo.TargetUrl = userInput.SelectedItems;
+                operationInfo.TargetUrl = userInput.SelectedItemTarget;
                 operationInfo.ReturnSourceUrl = userInput.SelectedItemSource;
-                operationInfo.ReturnTargetUrl = userInput.SelectedItems;
+                operationInfo.ReturnTargetUrl = userInput.SelectedItemTarget;
                 operationInfo.IncludeItemPermissions = true;
                 operationInfo.UseDestinationContentApproval = true;
                 operationInfo.TaskOptions.Recycle = userInput.RecycleBin;
@@ -202,7 +204,7 @@ namespace AldaTec.CopyMove.WebPages
 
         private void RunExecution()
         {
-            if (executionContext != null && !executionContext.LogFile.Initialized && executionContext.userInput.Operation != Operation.NoOperation)
+            if (executionContext != null && !executionContext.LogFile.Initialized && executionContext.userInput.Operation != CopyMoveOperation.None)
             {
                 ThreadStart ts = new ThreadStart(executionContext.LogFile.AcceptResponsability);
                 Thread thread = new Thread(ts);

@@ -436,13 +436,13 @@ namespace AldaTec.CopyMove.WebPages {
         private void InitVersion() {
             versionLiteral.Text = CopyMoveInfo.Title + " - V" + CopyMoveInfo.FileVersion.ToString();
             string message, desc, product;
-            global::License.Is_Valid_For_Solution(out message, out desc, out product);
+            CopyMoveApplication.LookupLicenseStatus(out message, out desc, out product);
             if (!string.IsNullOrEmpty(product) && BRIRERELApplication.License.Id != new Guid("c7b888f0-8ad3-4c94-a3ce-04a6e2be8631")) {
                 this.licenseLiteral.Text = "<br/>" + product;
             }
             if (!string.IsNullOrEmpty(message)) {
                 this.licenseLiteral.Text += "<br/><span style=\"color:red\">";
-                this.licenseLiteral.Text += global::Resources.GetString("LicenseError_Title");
+                this.licenseLiteral.Text += Resources.GetString("LicenseError_Title");
                 this.licenseLiteral.Text += "! ";
                 this.licenseLiteral.Text += message;
                 this.licenseLiteral.Text += "</span>";
@@ -600,7 +600,7 @@ namespace AldaTec.CopyMove.WebPages {
 
         private void RefreshGridViewDataSource() {
             if (this.sourceList != null) {
-                DataSourceControl dataSource = new ListItemsDataSource(this.sourceList, this.sourceListView, this.sourceListFolder, this.sourceListQuery, this.listFilter, this.viewFilter);
+                DataSourceControl dataSource = new ListItemsDataSource(this.sourceList, this.sourceListView, this.sourceListFolder, this.sourceListQuery, this.listFilter, this.viewFilter.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                 this.itemGrid.DataSource = dataSource;
                 this.itemGrid.DataBind();
             }

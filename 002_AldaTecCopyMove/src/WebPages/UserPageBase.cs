@@ -5,7 +5,6 @@ using Microsoft.SharePoint.WebControls;
 using AldaTec.Common;
 using AldaTec.Diagnostics;
 using AldaTec.Licensing;
-using AldaTec.Common.Reflection;
 using AldaTec.CopyMove.Configuration;
 using AldaTec.Platform;
 
@@ -30,8 +29,8 @@ namespace AldaTec.CopyMove.WebPages {
             base.OnInit(e);
 
             // Initialisation is guarded, so repeated page requests do not set it up again.
-            if (!global::License.IsInitialized()) {
-                global::License.Initialize();
+            if (!CopyMoveApplication.IsInitialized) {
+                CopyMoveApplication.Initialize();
             }
             Load += Page_Load;
         }

@@ -48,34 +48,34 @@ namespace AldaTec.CopyMove.WebPages {
         // Private Methods (4) 
 
         private void Page_Load(object sender, EventArgs e) {
-            BRIRERELManager manager = base.GetCurrentManager();
+            ExecutionContext manager = base.GetExecutionContext();
             if (manager != null && this.warningMessageLiteral != null) {
-                this.warningMessageLiteral.Text = BuildResultDisplayString(manager.CurrentJob);
+                this.warningMessageLiteral.Text = BuildResultDisplayString(manager.LogFile);
             }
         }
 
         private void CancelButton_Click(object sender, EventArgs e) {
-            BRIRERELManager manager = base.GetCurrentManager();
+            ExecutionContext manager = base.GetExecutionContext();
             if (manager != null) {
-                Page.Response.Redirect(manager.CopyMoveResult.DestinationUrl, true);
+                Page.Response.Redirect(manager.operationInfo.ReturnTargetUrl, true);
             } else {
                 Page.Response.Redirect(SPContext.Current.Web.Url, true);
             }
         }
 
         private void ContinueButton_Click(object sender, EventArgs e) {
-            BRIRERELManager manager = base.GetCurrentManager();
+            ExecutionContext manager = base.GetExecutionContext();
             if (manager != null) {
                 // Continuing after the warnings turns off the detailed run before the redirect to
                 // Run.aspx with the job id.
-                manager.CurrentJob.RunDetailed = false;
+                manager.LogFile.RunDetailed = false;
                 string url = Url.Combine(SPContext.Current.Web.ServerRelativeUrl, "_layouts/brirerel/CopyMove/Run.aspx?JobId=");
-                url += manager.CurrentJob.Id.ToString();
+                url += manager.LogFile.Id.ToString();
                 Page.Response.Redirect(url, true);
             }
         }
 
-        private string BuildResultDisplayString(BRIRERELJob brireRelJob) {
+        private string BuildResultDisplayString(LogFile brireRelJob) {
             StringBuilder builder = new StringBuilder(1024);
 
             // The singular and plural templates each take the total warning count, even when the
