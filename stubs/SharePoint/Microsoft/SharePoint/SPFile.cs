@@ -271,6 +271,17 @@ namespace Microsoft.SharePoint
             get { return new SPAudit(this.web.Site, this.UniqueId.ToString(), SPAuditItemType.Document, this.ServerRelativeUrl); }
         }
 
+        public bool HasWebParts
+        {
+            get { return this.Data.WebParts != null && this.Data.WebParts.Count > 0; }
+        }
+
+        /// <summary>The manager of the web parts on the page (shared scope: the page's own parts).</summary>
+        public WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            return new WebPartPages.SPLimitedWebPartManager(this.web, () => this.Data.WebParts ?? (this.Data.WebParts = new System.Collections.Generic.List<WebPartData>()), true);
+        }
+
         public SPFileVersionCollection Versions
         {
             get { return new SPFileVersionCollection(this); }

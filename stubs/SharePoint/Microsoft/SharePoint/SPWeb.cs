@@ -289,6 +289,19 @@ namespace Microsoft.SharePoint
             get { return this.IsRootWeb; }
         }
 
+        /// <summary>SharePoint's internal entry for the web parts of a page in a former version (read-only).</summary>
+        internal WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManagerInternal(Uri pageUrl, int pageVersion, WebPartPages.PageView requestedView, bool forRender, bool includeHidden)
+        {
+            SPFile file = this.GetFile(pageUrl.AbsoluteUri);
+            FileVersionData version = file.Data.Versions.FirstOrDefault(v => v.Id == pageVersion);
+            if (version == null)
+            {
+                throw new SPException("The page " + pageUrl + " has no version " + pageVersion + ".");
+            }
+
+            return new WebPartPages.SPLimitedWebPartManager(this, () => version.WebParts ?? (version.WebParts = new List<WebPartData>()), false);
+        }
+
         internal void SetPending(Action change)
         {
             this.pending.Set(change);

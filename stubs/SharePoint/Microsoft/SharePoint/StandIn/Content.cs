@@ -111,6 +111,7 @@ namespace Microsoft.SharePoint.StandIn
                     CheckInComment = item.File.CheckInComment,
                     Level = item.UIVersion % 512 == 0 ? 1 : 2,
                     Properties = new System.Collections.Hashtable(item.File.Properties, StringComparer.OrdinalIgnoreCase),
+                    WebParts = (item.File.WebParts ?? new List<WebPartData>()).ConvertAll(w => w.Clone()),
                 });
             }
         }

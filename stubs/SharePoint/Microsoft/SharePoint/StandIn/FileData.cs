@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -25,5 +26,7 @@ namespace Microsoft.SharePoint.StandIn
         public int CustomizedPageStatus;
         public List<FileVersionData> Versions = new List<FileVersionData>();
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        [OptionalField]
+        public List<WebPartData> WebParts = new List<WebPartData>();
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -16,5 +17,7 @@ namespace Microsoft.SharePoint.StandIn
         public string CheckInComment = string.Empty;
         public int Level = 1;
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        [OptionalField]
+        public List<WebPartData> WebParts = new List<WebPartData>();
     }
 }

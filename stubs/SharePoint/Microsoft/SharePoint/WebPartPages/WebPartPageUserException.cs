@@ -1,0 +1,12 @@
+// Stand-in for SharePoint Server 2013: the error of a web part operation on a page.
+using System;
+
+namespace Microsoft.SharePoint.WebPartPages
+{
+    public class WebPartPageUserException : Exception
+    {
+        public WebPartPageUserException() { }
+        public WebPartPageUserException(string message) : base(message) { }
+        public WebPartPageUserException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}
