@@ -287,9 +287,16 @@ namespace Microsoft.SharePoint
             get { return new SPFileVersionCollection(this); }
         }
 
+        /// <summary>The file's bytes; for the user who has it checked out, the bytes saved since.</summary>
         public byte[] OpenBinary()
         {
-            return (byte[])this.Data.Content.Clone();
+            FileData file = this.Data;
+            if (file.CheckedOutById != 0 && file.CheckedOutContent != null && this.web.Site.Data.FindUser(file.CheckedOutById).LoginName == this.web.Site.LoginName)
+            {
+                return (byte[])file.CheckedOutContent.Clone();
+            }
+
+            return (byte[])file.Content.Clone();
         }
 
         public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
@@ -387,17 +394,27 @@ namespace Microsoft.SharePoint
                 }
 
                 file.CheckedOutById = 0;
-                file.CheckInComment = comment ?? string.Empty;
                 if (here.Item != null && checkinType != SPCheckinType.OverwriteCheckIn)
                 {
                     Content.NextVersion(here.List, here.Item, checkinType == SPCheckinType.MajorCheckIn);
+                }
+
+                file.CheckInComment = comment ?? string.Empty;
+                if (file.CheckedOutContent != null)
+                {
+                    file.Content = file.CheckedOutContent;
+                    file.CheckedOutContent = null;
                 }
             });
         }
 
         public void UndoCheckOut()
         {
-            FarmStore.Write(f => this.Data.CheckedOutById = 0);
+            FarmStore.Write(f =>
+            {
+                this.Data.CheckedOutById = 0;
+                this.Data.CheckedOutContent = null;
+            });
         }
 
         /// <summary>Publishes the current minor version as the next major version.</summary>
@@ -553,7 +570,15 @@ namespace Microsoft.SharePoint
                     Content.NextVersion(here.List, here.Item, false);
                 }
 
-                file.Content = (byte[])bytes.Clone();
+                if (file.CheckedOutById != 0)
+                {
+                    file.CheckedOutContent = (byte[])bytes.Clone();
+                }
+                else
+                {
+                    file.Content = (byte[])bytes.Clone();
+                }
+
                 file.Modified = modified != DateTime.MinValue ? modified : DateTime.Now;
                 file.ModifiedById = modifiedBy != null ? modifiedBy.ID : Content.CurrentUserId(this.web);
                 if (checkInComment != null)

@@ -26,6 +26,9 @@ namespace Microsoft.SharePoint.StandIn
         public int CustomizedPageStatus;
         public List<FileVersionData> Versions = new List<FileVersionData>();
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The bytes saved while the file is checked out (its current version keeps the others until check-in).</summary>
+        [OptionalField]
+        public byte[] CheckedOutContent;
         [OptionalField]
         public List<WebPartData> WebParts = new List<WebPartData>();
     }

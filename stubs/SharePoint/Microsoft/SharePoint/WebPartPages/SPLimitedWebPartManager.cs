@@ -21,7 +21,7 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         private static readonly XNamespace V3 = "http://schemas.microsoft.com/WebPart/v3";
         private static readonly XNamespace V2 = "http://schemas.microsoft.com/WebPart/v2";
-        private static readonly string[] BaseProperties = { "Title", "Description", "Hidden", "ChromeType", "ChromeState", "AllowClose", "AllowConnect", "AllowEdit", "AllowHide", "AllowMinimize", "AllowZoneChange", "ExportMode", "HelpUrl", "HelpMode", "TitleUrl", "TitleIconImageUrl", "CatalogIconImageUrl", "Direction" };
+        private static readonly string[] BaseProperties = { "Title", "Description", "Hidden", "ChromeType", "ChromeState", "AllowClose", "AllowConnect", "AllowEdit", "AllowHide", "AllowMinimize", "AllowZoneChange", "ExportMode", "HelpUrl", "HelpMode", "TitleUrl", "TitleIconImageUrl", "CatalogIconImageUrl" };
 
         private readonly SPWeb web;
         private readonly Func<List<WebPartData>> stored;
@@ -167,7 +167,17 @@ namespace Microsoft.SharePoint.WebPartPages
             XElement properties = new XElement(V3 + "properties");
             foreach (PropertyInfo property in ExportedProperties(type))
             {
-                object value = property.GetValue(webPart, null);
+                object value;
+                try
+                {
+                    value = property.GetValue(webPart, null);
+                }
+                catch (TargetInvocationException e) when (e.InnerException is NotImplementedException)
+                {
+                    // A property the runtime's System.Web does not implement (Mono) is left out.
+                    continue;
+                }
+
                 if (value == null)
                 {
                     continue;
