@@ -130,6 +130,27 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Workflow.SPWorkflowAssociationCollection(this.collection.List, this, () => this.Data.WorkflowAssociations ?? (this.Data.WorkflowAssociations = new System.Collections.Generic.List<WorkflowAssociationData>())); }
+        }
+
+        /// <summary>The folder of the content type's resources (its document template) in the list or web.</summary>
+        public SPFolder ResourceFolder
+        {
+            get
+            {
+                SPList list = this.collection.List;
+                string url = list != null ? list.RootFolder.Url + "/Forms/" + this.Name : "_cts/" + this.Name;
+                return new SPFolder(this.collection.Web, url);
+            }
+        }
+
+        public Guid FeatureId
+        {
+            get { return Guid.Empty; }
+        }
+
         public SPFieldLinkCollection FieldLinks
         {
             get { return new SPFieldLinkCollection(this); }

@@ -311,6 +311,11 @@ namespace Microsoft.SharePoint
             get { return new SPListItemCollection(this, this.Data.Items.Where(i => i.FileSystemObjectType == 1).Select(i => i.Id).ToList()); }
         }
 
+        public Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Workflow.SPWorkflowAssociationCollection(this, null, () => this.Data.WorkflowAssociations ?? (this.Data.WorkflowAssociations = new List<WorkflowAssociationData>())); }
+        }
+
         public SPEventReceiverDefinitionCollection EventReceivers
         {
             get { return new SPEventReceiverDefinitionCollection(this); }

@@ -18,6 +18,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool Sealed;
         public string DocumentTemplate = string.Empty;
         public List<FieldLinkData> FieldLinks = new List<FieldLinkData>();
+        [System.Runtime.Serialization.OptionalField]
+        public List<WorkflowAssociationData> WorkflowAssociations = new List<WorkflowAssociationData>();
 
         public ContentTypeData Clone()
         {

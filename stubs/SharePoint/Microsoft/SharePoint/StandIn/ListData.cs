@@ -46,6 +46,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool EnableAssignToEmail;
         [OptionalField]
         public Guid TemplateFeatureId;
+        [OptionalField]
+        public List<WorkflowAssociationData> WorkflowAssociations = new List<WorkflowAssociationData>();
 
         public ItemData FindItem(int id)
         {
