@@ -70,6 +70,7 @@ namespace Microsoft.SharePoint
                 }
             });
             SPFeature feature = new SPFeature(featureId, this.parent);
+            feature.SetVersion(definition.Version);
             SPFeatureReceiver receiver = definition.CreateReceiver();
             if (receiver != null)
             {

@@ -29,6 +29,9 @@ namespace Microsoft.SharePoint.Administration
         [Persisted]
         private Dictionary<string, string> properties;
 
+        [Persisted]
+        internal string version;
+
         public SPFeatureDefinition()
         {
         }
@@ -53,6 +56,12 @@ namespace Microsoft.SharePoint.Administration
         public string Description
         {
             get { return this.description ?? string.Empty; }
+        }
+
+        /// <summary>The version Feature.xml gives (its Version attribute; 0.0.0.0 without one).</summary>
+        public Version Version
+        {
+            get { return string.IsNullOrEmpty(this.version) ? new Version(0, 0, 0, 0) : new Version(this.version); }
         }
 
         public SPFeatureScope Scope

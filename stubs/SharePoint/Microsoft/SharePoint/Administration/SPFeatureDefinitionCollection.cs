@@ -70,6 +70,7 @@ namespace Microsoft.SharePoint.Administration
                 (string)root.Attribute("ReceiverClass"),
                 Path.GetDirectoryName(path),
                 properties);
+            definition.version = (string)root.Attribute("Version");
             definition.Update();
             SPFeatureReceiver receiver = definition.CreateReceiver();
             if (receiver != null)

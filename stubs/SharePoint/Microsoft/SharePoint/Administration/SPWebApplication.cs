@@ -186,6 +186,12 @@ namespace Microsoft.SharePoint.Administration
             return new SPFeatureQueryResultCollection(found);
         }
 
+        /// <summary>The features with the definition id in the web application's site collections; with needsUpgrade those older than their definition.</summary>
+        public SPFeatureQueryResultCollection QueryFeatures(Guid featureId, bool needsUpgrade)
+        {
+            return new SPFeatureQueryResultCollection(this.QueryFeatures(featureId).Where(f => !needsUpgrade || (f.Definition != null && f.Version < f.Definition.Version)).ToList());
+        }
+
         public void ApplyWebConfigModifications()
         {
             this.WebService.ApplyWebConfigModifications();

@@ -12,6 +12,10 @@ namespace Microsoft.SharePoint.StandIn
         public Guid Id;
         public List<PersistedObjectData> Objects = new List<PersistedObjectData>();
         public List<SiteData> Sites = new List<SiteData>();
+
+        /// <summary>The version of each activated feature, by "&lt;parent id&gt;/&lt;feature id&gt;" (see SPFeature).</summary>
+        [System.Runtime.Serialization.OptionalField]
+        public Dictionary<string, Version> FeatureVersions = new Dictionary<string, Version>();
         [OptionalField]
         public long NextChangeNumber = 1;
 
