@@ -195,9 +195,9 @@ namespace AldaTec.CopyMove.Administration
             m_logger.Debug("Deleting expired CopyMove destination links in the Site Collection '{0}'", siteCollection.Url);
 
             // Passes a fresh CopyMoveSettings object instead of the farm settings loaded earlier.
-            var client = new Database.DatabaseAccess(siteCollection, new CopyMoveSettings());
+            var client = new A.M(siteCollection, new CopyMoveSettings());
             var context = new BRIRERELContext(null, null, siteCollection, siteCollection.RootWeb, null, null, null);
-            client.DeleteExpiredDestinationLinks(context, defaultLinkExpireDays);
+            client.ApplyDestinationLinksRetentionPolicy(context, defaultLinkExpireDays);
         }
     }
 }

@@ -216,7 +216,7 @@ namespace AldaTec.CopyMove.Administration
                 new System.Globalization.CultureInfo((int)web.Language) :
                 new System.Globalization.CultureInfo((int)1033);
 
-            string roleName = CopyMoveResources.GetResource(resourceKey, culture);
+            string roleName = Resources.GetString(resourceKey, culture);
             try
             {
                 SPRoleDefinition role = web.RoleDefinitions[roleName];
