@@ -18,6 +18,8 @@ namespace Microsoft.SharePoint.StandIn
         public Dictionary<string, Version> FeatureVersions = new Dictionary<string, Version>();
         [OptionalField]
         public long NextChangeNumber = 1;
+        [OptionalField]
+        public List<TermStoreData> TermStores = new List<TermStoreData>();
 
         public PersistedObjectData FindObject(Guid id)
         {
