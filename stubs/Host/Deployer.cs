@@ -30,27 +30,40 @@ namespace AldaTec.Host
             new[] { "Features", "TEMPLATE/FEATURES" },
         };
 
-        public static void Deploy(HostSettings settings)
+        /// <summary>Deploys the solution; gives the Feature.xml files whose feature failed to install or activate.</summary>
+        public static IList<string> Deploy(HostSettings settings)
         {
+            List<string> failed = new List<string>();
             CopyFiles(settings);
             foreach (string manifest in FeatureManifests(settings))
             {
-                Guid id = FeatureId(manifest);
-                SPFarm farm = SPFarm.Local;
-                SPFeatureDefinition definition = farm.FeatureDefinitions[id];
-                if (definition == null)
+                try
                 {
-                    definition = farm.FeatureDefinitions.Add(manifest, Guid.Empty, false);
-                    Console.WriteLine("Installed feature {0} ({1})", definition.DisplayName, definition.Scope);
-                }
+                    Guid id = FeatureId(manifest);
+                    SPFarm farm = SPFarm.Local;
+                    SPFeatureDefinition definition = farm.FeatureDefinitions[id];
+                    if (definition == null)
+                    {
+                        definition = farm.FeatureDefinitions.Add(manifest, Guid.Empty, false);
+                        Console.WriteLine("Installed feature {0} ({1})", definition.DisplayName, definition.Scope);
+                    }
 
-                SPFeatureCollection features = Features(definition.Scope);
-                if (features != null && features[id] == null)
+                    SPFeatureCollection features = Features(definition.Scope);
+                    if (features != null && features[id] == null)
+                    {
+                        features.Add(id);
+                        Console.WriteLine("Activated feature {0}", definition.DisplayName);
+                    }
+                }
+                catch (Exception ex)
                 {
-                    features.Add(id);
-                    Console.WriteLine("Activated feature {0}", definition.DisplayName);
+                    // As in SharePoint, a feature that fails leaves the others deployed.
+                    Console.Error.WriteLine("Feature {0} failed: {1}", manifest, ex.Message);
+                    failed.Add(manifest);
                 }
             }
+
+            return failed;
         }
 
         public static void Retract(HostSettings settings)

@@ -29,8 +29,7 @@ namespace AldaTec.Host
                         Start();
                         return 0;
                     case "deploy":
-                        Deployer.Deploy(settings);
-                        return 0;
+                        return Deployer.Deploy(settings).Count == 0 ? 0 : 1;
                     case "retract":
                         Deployer.Retract(settings);
                         return 0;

@@ -125,7 +125,7 @@ namespace AldaTec.CopyMove.Administration
             try
             {
                 Guid siteFeatureId = new Guid("77c97729-3609-47ef-b3ad-959bc9e29167");
-                SPFeatureCollection features = webApp.QueryFeatures(siteFeatureId, true);
+                SPFeatureQueryResultCollection features = webApp.QueryFeatures(siteFeatureId, true);
                 foreach (SPFeature feature in features)
                 {
                     SPSite site = (SPSite)feature.Parent;

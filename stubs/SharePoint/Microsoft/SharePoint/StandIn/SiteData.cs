@@ -18,7 +18,6 @@ namespace Microsoft.SharePoint.StandIn
         public int NextPrincipalId = 1;
         public int AuditFlags;
         public bool ReadOnly;
-        public bool ReadLocked;
         public List<WebData> Webs = new List<WebData>();
         public List<UserData> Users = new List<UserData>();
         public List<GroupData> Groups = new List<GroupData>();
