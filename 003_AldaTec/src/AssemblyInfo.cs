@@ -11,3 +11,4 @@
 [assembly: System.Diagnostics.CodeAnalysis.SuppressMessage("SharePoint.Taxonomy", "SP0203:0", Justification = "I have to comment that down manually. Soon...")]
 [assembly: System.Diagnostics.CodeAnalysis.SuppressMessage("SharePoint.Taxonomy", "SP0071:0", Justification = "Some have been commented down, but not all.")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("AldaTec.Platform.PowerShell")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("AldaTec.Tests")]
