@@ -2,7 +2,7 @@ namespace AldaTec.Platform.AdminPages
 {
     using System;
     using System.Web.UI.WebControls;
-    using Diagnostics;
+    using AldaTec.Diagnostics;
     using Licensing;
 
     /// <summary>
