@@ -7,51 +7,6 @@ using AldaTec.Text;
 
 namespace AldaTec.Platform {
     public partial class BRIRERELUrl : Url {
-        public BRIRERELUrl Parent {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get {
-                char[] chars = this.ToString().ToCharArray();
-                int last_sl = -1; // last seperator position
-                int first_sl = -1; // first separator after the scheme and host part
-
-                StringBuffer buf = new StringBuffer(chars.Length);
-                for (int i = 0; i < chars.Length; i++) {
-                    char c = chars[i];
-                    if (c == '?' || c == '#') {
-                        break;
-                    }
-                    if (c == '/') {
-                        if (i >= chars.Length - 1) {
-                            break;
-                        }
-                        // Slashes at index 9 or below are skipped so the scheme's "//" never
-                        // counts as a path separator.
-                        if (i > 9 && first_sl == -1) {
-                            first_sl = i;
-                        }
-                        if (first_sl > 0) {
-                            last_sl = i;
-                        }
-                    }
-                    buf.Append(c);
-                }
-
-                if (last_sl == -1) {
-                    return null;
-                }
-                buf.Length = last_sl;
-                return new BRIRERELUrl(buf.ToString());
-            }
-        }
-
-        public BRIRERELUrl WebApplicationUrl {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get {
-                // Keeps scheme and authority only; the path is discarded.
-                return new BRIRERELUrl(this.GetLeftPart(UriPartial.Authority));
-            }
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static BRIRERELUrl Create(string serverOrSiteRelativeUrl) {
             return new BRIRERELUrl(ResolveUrl(serverOrSiteRelativeUrl));

@@ -10,7 +10,7 @@ namespace AldaTec.Platform
     /// <summary>
     /// SharePoint specific implementation of an absolute URI.
     /// </summary>
-    public class BRIRERELUrl : Url
+    public partial class BRIRERELUrl : Url
     {
         /// <overloads>Initializes a new instance of the <see cref="BRIRERELUrl"/> class. </overloads>
         /// <summary>

@@ -7,7 +7,7 @@ namespace AldaTec.Platform {
     /// <summary>
     /// A plain list of BRIRERELUrl values with no added behaviour.
     /// </summary>
-    public class BRIRERELUrlList : List<BRIRERELUrl> { 
+    public partial class BRIRERELUrlList : List<BRIRERELUrl> { 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public BRIRERELUrlList() {
         }

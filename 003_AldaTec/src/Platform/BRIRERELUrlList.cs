@@ -5,7 +5,7 @@ namespace AldaTec.Platform
     /// <summary>
     /// Collection of BRIRERELUrl objects.
     /// </summary>
-    public class BRIRERELUrlList : List<BRIRERELUrl>
+    public partial class BRIRERELUrlList : List<BRIRERELUrl>
     {
     }
 }

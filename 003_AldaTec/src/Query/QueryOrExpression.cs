@@ -29,5 +29,21 @@ namespace AldaTec.Query
 		{
 			visitor.Visit(this, data);
 		}
+
+		/// <summary>
+		/// True when any subexpression evaluates true; an empty OR evaluates false.
+		/// </summary>
+		public override bool Evaluate(IValueProvider provider)
+		{
+			foreach (var item in this)
+			{
+				if (item.Evaluate(provider))
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
 	}
 }

@@ -62,9 +62,11 @@ namespace AldaTec.Platform.Deployment
 
     /// <summary>
     /// Values are single bits meant to be combined, for example FileTimes | ItemTimes = 5. None is
-    /// 0. All is -1, which has every bit set, so it includes any flag.
+    /// 0. All is -1, which has every bit set, so it includes any flag. Users, CreatedModified,
+    /// Groups and Metadata are the groups the callers set.
     /// </summary>
-    public enum BRIRERELIncludeUserInfoDateTime
+    [Flags]
+    public enum BRIRERELIncludeUserInfo
     {
         All = -1,
         None = 0,
@@ -72,5 +74,9 @@ namespace AldaTec.Platform.Deployment
         FileUsers = 0x02,
         ItemTimes = 0x04,
         ItemUsers = 0x08,
+        Groups = 0x10,
+        Metadata = 0x20,
+        Users = FileUsers | ItemUsers,
+        CreatedModified = FileTimes | ItemTimes,
     }
 }

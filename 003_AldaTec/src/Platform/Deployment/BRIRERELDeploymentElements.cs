@@ -14,6 +14,7 @@ namespace AldaTec.Platform.Deployment
         /// </summary>
         FullMask = -1,
         EmptyMask = 0,
+        None = EmptyMask,
         Sites = 0x00000001,
         SiteColumns = 0x00000002,
         SiteContentTypes = 0x00000004,

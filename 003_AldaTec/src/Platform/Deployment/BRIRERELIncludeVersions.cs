@@ -22,6 +22,8 @@ namespace AldaTec.Platform.Deployment
         All,
         AllMajor,
         CurrentVersion,
-        PublishedVersion
+        PublishedVersion,
+        AllVersions = All,
+        None = CurrentVersion
     }
 }

@@ -5,7 +5,7 @@ namespace AldaTec.Platform.Query
     /// <summary>
     /// Provides the base for SPPQL.
     /// </summary>
-    public abstract class BRIRERELQuery : Query
+    public abstract class BRIRERELQuery : global::AldaTec.Query.Query
     {
     }
 }
