@@ -34,13 +34,13 @@ namespace AldaTec.Platform.Deployment
         /// <summary>
         /// Provides means to import a SharePoint deployment stored as a file
         /// </summary>
-        private class DeploymentLoader : Loader
+        private class DeploymentLoader : ManifestReader
         {
             public DeploymentLoader()
             {
             }
 
-            internal override bool ProcessElement(object element)
+            internal override bool Process(object element)
             {
                 // Loading and signalling happen in one call, so the manifest is handed on only
                 // after the whole file has been parsed. The return value tells the caller whether
@@ -106,7 +106,7 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             /// <param name="element">The object to be deployed</param>
             /// <returns>True - to continue import, false - to cancel import</returns>
-            internal override bool ProcessElement(object element)
+            internal override bool Process(object element)
             {
                 ((BRIRERELDeploymentElement)element).Accept(this, null);
                 // The visitor itself does not stop the import. Cancellation is picked up here,
@@ -168,17 +168,17 @@ namespace AldaTec.Platform.Deployment
             }
         }
 
-        private partial class ReferenceLinker : DeploymentProcessor
+        private partial class ObjectModelImporter : DeploymentProcessor
         {
             /// <summary>
             /// Resolves the user the import runs on behalf of
             /// </summary>
             private SPUser GetContextUser(DeploymentContext context)
             {
-                // The user is looked up once and kept in R until ResetCache clears it. If
-                // ContextUser is empty, R stays null, and the permission checks then treat the
+                // The user is looked up once and kept in user until ResetCache clears it. If
+                // ContextUser is empty, user stays null, and the permission checks then treat the
                 // import as unrestricted.
-                if (R == null && !string.IsNullOrEmpty(Settings.ContextUser))
+                if (user == null && !string.IsNullOrEmpty(Settings.ContextUser))
                 {
                     string loginName = Settings.ContextUser;
                     SPWeb rootWeb = null;
@@ -188,24 +188,24 @@ namespace AldaTec.Platform.Deployment
                         // Otherwise the root web of the site is opened just for this lookup.
                         if (context.Web != null)
                         {
-                            R = context.Web.AllUsers[loginName];
+                            user = context.Web.AllUsers[loginName];
                         }
                         else
                         {
                             // This web is opened here and is owned by this method, so the finally
                             // block must dispose it. The context's own Web is never disposed here.
                             rootWeb = context.Site.OpenWeb(context.Site.ServerRelativeUrl);
-                            R = rootWeb.AllUsers[loginName];
+                            user = rootWeb.AllUsers[loginName];
                         }
                     }
                     catch (ArgumentException ae)
                     {
-                        H.Warn(ae.Message, ae);
+                        log.Warn(ae.Message, ae);
                         SignalWarning(null, ae.Message, null);
                     }
                     catch (SPException spe)
                     {
-                        H.Warn(spe.Message, spe);
+                        log.Warn(spe.Message, spe);
                         SignalWarning(null, spe.Message, null);
                     }
                     finally
@@ -217,7 +217,7 @@ namespace AldaTec.Platform.Deployment
                     }
                 }
 
-                return R;
+                return user;
             }
 
             private SPBasePermissions GetEffectivePermissions(DeploymentContext context)
@@ -271,15 +271,15 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             private void MarkProcessed(Element element, object value)
             {
-                if (!F.ContainsKey(element.ElementId))
+                if (!importedObjects.ContainsKey(element.ElementId))
                 {
-                    F.Add(element.ElementId, value);
+                    importedObjects.Add(element.ElementId, value);
                 }
             }
 
             private bool IsProcessed(Element element)
             {
-                return F.ContainsKey(element.ElementId);
+                return importedObjects.ContainsKey(element.ElementId);
             }
 
             private bool IsIncluded(BRIRERELDeploymentElements elements)
@@ -302,7 +302,7 @@ namespace AldaTec.Platform.Deployment
                 // The check is true only when Y is below KV and the element's version parses as an
                 // int greater than Y. For example, with Y = 3 and KV = 5, version "4" is newer,
                 // "3" is not, and a non-numeric version is never newer.
-                return Y < KV && int.TryParse(element.ElementVersion, out version) && version > Y;
+                return targetSiteVersion < sourceSiteVersion && int.TryParse(element.ElementVersion, out version) && version > targetSiteVersion;
             }
 
             /// <summary>
@@ -311,10 +311,10 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             private void ResetCache()
             {
-                I.Clear();
-                Z.Clear();
-                J.Clear();
-                R = null;
+                users.Clear();
+                groups.Clear();
+                contentTypeIds.Clear();
+                user = null;
             }
 
             /// <summary>
@@ -997,16 +997,16 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             private abstract class Step
             {
-                private readonly ReferenceLinker _linker;
+                private readonly ObjectModelImporter _linker;
 
-                protected Step(ReferenceLinker linker)
+                protected Step(ObjectModelImporter linker)
                 {
                     _linker = linker;
                 }
 
                 internal abstract void Execute();
 
-                protected ReferenceLinker Linker
+                protected ObjectModelImporter Linker
                 {
                     get
                     {
@@ -1021,7 +1021,7 @@ namespace AldaTec.Platform.Deployment
                 readonly string _documentTemplate;
                 private readonly ILog _log = LogManager.GetLogger();
 
-                internal ContentTypeAsTemplateStep(ReferenceLinker linker, SPContentType contentType, string documentTemplate)
+                internal ContentTypeAsTemplateStep(ObjectModelImporter linker, SPContentType contentType, string documentTemplate)
                     : base(linker)
                 {
                     _contentType = contentType;
@@ -1052,7 +1052,7 @@ namespace AldaTec.Platform.Deployment
                 private readonly ILog _log = LogManager.GetLogger();
 
 
-                internal CalculatedFieldStep(ReferenceLinker linker, BRIRERELFieldCalculatedElement definition, SPList list)
+                internal CalculatedFieldStep(ObjectModelImporter linker, BRIRERELFieldCalculatedElement definition, SPList list)
                     : base(linker)
                 {
                     _definition = definition;
@@ -1080,7 +1080,7 @@ namespace AldaTec.Platform.Deployment
                 readonly string _snapshots;
                 private readonly ILog _log = LogManager.GetLogger();
 
-                internal ImportDocumentSetSnapshotsStep(ReferenceLinker linker, SPFolder folder, string snapshots)
+                internal ImportDocumentSetSnapshotsStep(ObjectModelImporter linker, SPFolder folder, string snapshots)
                     : base(linker)
                 {
                     _folder = folder;
@@ -1169,7 +1169,7 @@ namespace AldaTec.Platform.Deployment
                 private readonly BRIRERELNavigationElement _element;
                 private readonly ILog _log = LogManager.GetLogger();
 
-                public NavigationStep(ReferenceLinker linker, BRIRERELNavigationElement element)
+                public NavigationStep(ObjectModelImporter linker, BRIRERELNavigationElement element)
                     : base(linker)
                 {
                     _element = element;
@@ -1181,7 +1181,7 @@ namespace AldaTec.Platform.Deployment
                     BRIRERELWebElement owningWeb = _element.ParentWeb;
                     // Navigation is applied on a newly opened site and web, both disposed here,
                     // rather than on the objects cached in the linker's context.
-                    BRIRERELUrl url = Linker.CreateUrl(owningWeb.ServerUrl);
+                    BRIRERELUrl url = Linker.MapUrl(owningWeb.ServerUrl);
                     using (SPSite site = new SPSite(url.ToString()))
                     {
                         using (SPWeb web = site.OpenWeb(url.CanonicalPath))
@@ -1227,7 +1227,7 @@ namespace AldaTec.Platform.Deployment
                         {
                             // The node URL is mapped to the target farm before it is compared, so
                             // a match is found against nodes already on the target.
-                            string url = Linker.CreateUrl(nodeModel.Url).CanonicalPath;
+                            string url = Linker.MapUrl(nodeModel.Url).CanonicalPath;
                             if (!nodesByUrl.ContainsKey(url))
                             {
                                 try
@@ -1259,7 +1259,7 @@ namespace AldaTec.Platform.Deployment
                 private readonly BRIRERELWebElement _element;
                 private readonly ILog _log = LogManager.GetLogger();
 
-                public SetMasterPageStep(ReferenceLinker linker, BRIRERELWebElement element)
+                public SetMasterPageStep(ObjectModelImporter linker, BRIRERELWebElement element)
                     : base(linker)
                 {
                     _element = element;
@@ -1269,7 +1269,7 @@ namespace AldaTec.Platform.Deployment
                 {
                     _log.Debug("Deferred master page configuration");
 
-                    BRIRERELUrl url = Linker.CreateUrl(_element.ServerUrl);
+                    BRIRERELUrl url = Linker.MapUrl(_element.ServerUrl);
                     // The web comes from the linker's context and is not disposed here.
                     SPWeb web = Linker.GetContext(url).Web;
                     bool dirty = false;
@@ -1279,7 +1279,7 @@ namespace AldaTec.Platform.Deployment
                         // A master page is applied only when one is given and differs from the
                         // current one, ignoring case. Update runs at most once for both master
                         // pages.
-                        string masterPageUrl = Linker.CreateUrl(_element.MasterUrl).Path;
+                        string masterPageUrl = Linker.MapUrl(_element.MasterUrl).Path;
                         if(!masterPageUrl.Equals(web.MasterUrl, StringComparison.OrdinalIgnoreCase))
                         { 
                             _log.Debug("Setting master page '{0}' for '{1}'", masterPageUrl, web.ServerRelativeUrl);
@@ -1290,7 +1290,7 @@ namespace AldaTec.Platform.Deployment
 
                     if (!string.IsNullOrEmpty(_element.CustomMasterUrl))
                     {
-                        string customMasterPageUrl = Linker.CreateUrl(_element.CustomMasterUrl).Path;
+                        string customMasterPageUrl = Linker.MapUrl(_element.CustomMasterUrl).Path;
                         if (!customMasterPageUrl.Equals(web.CustomMasterUrl, StringComparison.OrdinalIgnoreCase))
                         {
                             _log.Debug("Setting custom master page '{0}' for '{1}'", customMasterPageUrl, web.ServerRelativeUrl);
@@ -1316,7 +1316,7 @@ namespace AldaTec.Platform.Deployment
                 private readonly BRIRERELWebElement _element;
                 private readonly ILog _log = LogManager.GetLogger();
 
-                public SetWelcomePageStep(ReferenceLinker linker, BRIRERELWebElement element)
+                public SetWelcomePageStep(ObjectModelImporter linker, BRIRERELWebElement element)
                     : base(linker)
                 {
                     _element = element;
@@ -1326,7 +1326,7 @@ namespace AldaTec.Platform.Deployment
                 {
                     _log.Debug("Deferred welcome page configuration");
 
-                    BRIRERELUrl url = Linker.CreateUrl(_element.ServerUrl);
+                    BRIRERELUrl url = Linker.MapUrl(_element.ServerUrl);
                     SPWeb web = Linker.GetContext(url).Web;
 
                     // The welcome page is applied only on publishing webs. On any other web this

@@ -10,7 +10,7 @@ namespace AldaTec.Platform.Deployment;
 
 public partial class BRIRERELImport : BRIRERELDeployment
 {
-	private abstract partial class UQ : BRIRERELDeployment.DeploymentProcessor, ISPPDeploymentElementVisitor, IElementVisitor
+	private abstract partial class DeploymentProcessor : BRIRERELDeployment.DeploymentProcessor, ISPPDeploymentElementVisitor, IElementVisitor
 	{
 		/// <summary>
 		/// Every handler is empty, so a derived processor overrides only the element kinds it
@@ -212,13 +212,27 @@ public partial class BRIRERELImport : BRIRERELDeployment
 		{
 		}
 
+		/// <summary>
+		/// Runs the steps deferred until every element has been read.
+		/// </summary>
+		internal virtual void Commit()
+		{
+		}
+
+		/// <summary>
+		/// Undoes what can be undone after a failed import.
+		/// </summary>
+		internal virtual void Rollback()
+		{
+		}
+
 		protected IEnumerable<BRIRERELUrl> Urls
 		{
 			// ToArray builds a new array on each read, so callers can enumerate it while the
 			// source changes.
 			get
 			{
-				return F.ToArray();
+				return _processedUrLs.ToArray();
 			}
 		}
 
@@ -228,7 +242,7 @@ public partial class BRIRERELImport : BRIRERELDeployment
 		/// </summary>
 		protected BRIRERELUrl MapUrl(string url)
 		{
-			BRIRERELImportSettings importSettings = FQ;
+			BRIRERELImportSettings importSettings = Settings;
 			// url must not be null. The prefix test also matches "https" addresses, so both
 			// schemes take the absolute path.
 			if (url.StartsWith("http", StringComparison.OrdinalIgnoreCase))

@@ -22,7 +22,7 @@ namespace AldaTec.Platform.Deployment {
     public partial class BRIRERELImport : BRIRERELDeployment {
         private readonly BRIRERELImportSettings settings;
         private ManifestReader reader;
-        private UQ importer;
+        private DeploymentProcessor importer;
 
         public BRIRERELImport() {
             settings = new BRIRERELImportSettings();
@@ -51,7 +51,7 @@ namespace AldaTec.Platform.Deployment {
                 string manifestFile = GetManifestFilename(settings.FileLocation);
                 switch (DetectFormat(manifestFile)) {
                 case BRIRERELDeploymentFormat.BRIREREL:
-                    reader = new TQ { FileLocation = manifestFile };
+                    reader = new DeploymentLoader { FileLocation = manifestFile };
                     break;
                 case BRIRERELDeploymentFormat.Microsoft:
                     // The platform-format reader is given the original location, while the
@@ -62,26 +62,26 @@ namespace AldaTec.Platform.Deployment {
                     throw new BRIRERELImportException((BRIRERELDeploymentElement)null, "Unknown Xml Format");
                 }
                 importer = new ObjectModelImporter(settings);
-                reader.YV += Reader_ElementRead;
-                importer.QV += Importer_BeforeImport;
-                importer.CV += Importer_AfterImport;
-                importer.XV += Importer_Started;
-                importer.DV += Importer_Progress;
-                importer.AV += Importer_Completed;
-                importer.OV += Importer_Error;
-                importer.SV += Importer_Warning;
+                reader.ElementReady += Reader_ElementRead;
+                importer.ElementImporting += Importer_BeforeImport;
+                importer.ElementImported += Importer_AfterImport;
+                importer.Started2 += Importer_Started;
+                importer.Progress2 += Importer_Progress;
+                importer.Completed2 += Importer_Completed;
+                importer.Error2 += Importer_Error;
+                importer.Warning2 += Importer_Warning;
                 // Reading drives the whole import: each element read raises the reader event,
                 // which validates the element and passes it to the importer.
-                succeeded = reader.QQ();
+                succeeded = reader.Process();
                 // Commit runs the deferred actions, such as navigation, master pages and welcome
                 // pages, only after every element has been read.
-                importer.CQ();
+                importer.Commit();
             } finally {
                 // Rollback runs only when reading did not report success, including when an
                 // exception left the flag false; commit has already run when success is set,
                 // because the commit call comes after the read.
                 if (!succeeded && importer != null) {
-                    importer.WQ();
+                    importer.Rollback();
                 }
                 if (importer != null) {
                     importer.Dispose();
@@ -99,10 +99,10 @@ namespace AldaTec.Platform.Deployment {
         /// </summary>
         public override void Cancel() {
             if (reader != null) {
-                reader.FQ();
+                reader.RequestCancel();
             }
             if (importer != null) {
-                importer.FQ();
+                importer.RequestCancel();
             }
         }
 
@@ -130,7 +130,7 @@ namespace AldaTec.Platform.Deployment {
             } catch (ElementValidationException ex) {
                 throw new BRIRERELImportException(e.SourceElement, ex.Message, ex);
             }
-            importer.QQ((object)e.SourceElement);
+            importer.Process((object)e.SourceElement);
         }
 
         private void Importer_BeforeImport(object sender, BRIRERELImportEventArgs e) {
@@ -185,46 +185,46 @@ namespace AldaTec.Platform.Deployment {
             public MicrosoftManifestReader() {
             }
 
-            internal override bool QQ(object context) {
+            internal override bool Process(object context) {
                 return false;
             }
         }
 
-        private partial class ObjectModelImporter : UQ {
+        private partial class ObjectModelImporter : DeploymentProcessor {
             private static readonly SPContentTypeId BaseContentTypeId = new SPContentTypeId("0x010100C568DB52D9D0A14D9B2FDCC96666E9F2007948130EC3DB064584E219954237AF39");
 
-            private readonly IDictionary<string, HQ> contexts;
+            private readonly IDictionary<string, DeploymentContext> contexts;
             private readonly IDictionary<Guid, object> importedObjects;
-            private readonly IList<h> commitActions;
+            private readonly IList<Step> commitActions;
             private readonly IDictionary<string, SPUser> users;
             private readonly IDictionary<string, SPGroup> groups;
             private readonly IDictionary<string, object> lookupCache;
             private readonly IDictionary<Guid, SPContentTypeIdCollection> contentTypeIds;
             private readonly StringList names;
-            private readonly p tracker;
+            private readonly LookupRemapper tracker;
             private SPUser user;
-            private A.WC contentDatabaseHelper;
+            private Workflow.WC contentDatabaseHelper;
             private SPSite targetSite;
             private SPWeb targetWeb;
             private SPSite otherSite;
             private SPWeb otherWeb;
             private BRIRERELSiteElement currentSiteElement;
             private BRIRERELWebElement currentWebElement;
-            private A.GC urlMapper;
+            private A.DocumentTransformer urlMapper;
             private int targetSiteVersion;
             private int sourceSiteVersion;
             private readonly ILog log = LogManager.GetLogger();
 
             internal ObjectModelImporter(BRIRERELImportSettings settings) : base(settings) {
-                contexts = new Dictionary<string, HQ>();
+                contexts = new Dictionary<string, DeploymentContext>();
                 importedObjects = new Dictionary<Guid, object>(256);
                 contentTypeIds = new Dictionary<Guid, SPContentTypeIdCollection>();
-                commitActions = new List<h>();
+                commitActions = new List<Step>();
                 users = new Dictionary<string, SPUser>();
                 groups = new Dictionary<string, SPGroup>();
                 lookupCache = new Dictionary<string, object>();
                 names = new StringList();
-                tracker = new p();
+                tracker = new LookupRemapper();
             }
 
             public override void Dispose() {
@@ -246,16 +246,16 @@ namespace AldaTec.Platform.Deployment {
                 base.Dispose();
             }
 
-            internal override void CQ() {
+            internal override void Commit() {
                 log.Debug("Import Commit", new object[0]);
-                foreach (h action in commitActions) {
-                    action.I();
+                foreach (Step action in commitActions) {
+                    action.Execute();
                 }
             }
 
-            internal override void WQ() {
+            internal override void Rollback() {
                 log.Debug("Import Rollback", new object[0]);
-                foreach (BRIRERELUrl url in ((UQ)this).FQ) {
+                foreach (BRIRERELUrl url in Urls) {
                 }
             }
 
@@ -268,8 +268,8 @@ namespace AldaTec.Platform.Deployment {
                     throw new BRIRERELImportException((BRIRERELDeploymentElement)manifest, "Missing statistics on manifest object");
                 }
                 // A URL mapper is created only when the settings supply URL mappings.
-                if (((UQ)this).FQ.HasUrlMappings) {
-                    urlMapper = new A.GC(((UQ)this).FQ.UrlMappings);
+                if (Settings.HasUrlMappings) {
+                    urlMapper = new A.DocumentTransformer(Settings.UrlMappings);
                 }
                 if (manifest.HasSites) {
                     manifest.Sites.Accept(this, context);
@@ -278,14 +278,14 @@ namespace AldaTec.Platform.Deployment {
 
             [SuppressMessage("SPCAF.Rules.MemoryDisposalGroup", "SPC110201:DisposeCreatedSPSiteObject", Justification = "SPSite object disposed later in other Dispose method")]
             public override void Visit(BRIRERELSiteElement site, object context) {
-                this.FQ();
+                ResetCache();
                 currentSiteElement = site;
                 if (site.HasWebs) {
                     bool catchAccessDenied = SPSecurity.CatchAccessDeniedException;
                     try {
-                        BRIRERELUrl siteUrl = base.FQ(site.ServerUrl);
-                        if (this.FQ(BRIRERELDeploymentElements.Sites)) {
-                            base.FQ((BRIRERELDeploymentElement)site, siteUrl);
+                        BRIRERELUrl siteUrl = MapUrl(site.ServerUrl);
+                        if (IsIncluded(BRIRERELDeploymentElements.Sites)) {
+                            OnElementImporting((BRIRERELDeploymentElement)site, siteUrl);
                         }
                         // Access-denied errors are raised as exceptions here rather than handled
                         // by the platform; the previous setting is restored in the finally block
@@ -313,10 +313,10 @@ namespace AldaTec.Platform.Deployment {
                                 log.Debug("Failed to get SystemAccount as '{0}'", new object[] { loginName });
                             }
                         }
-                        contentDatabaseHelper = new A.WC(targetSite.ContentDatabase);
+                        contentDatabaseHelper = new Workflow.WC(targetSite.ContentDatabase);
                         site.Webs.Accept(this, context);
-                        if (this.FQ(BRIRERELDeploymentElements.Sites)) {
-                            base.MQ(site, siteUrl);
+                        if (IsIncluded(BRIRERELDeploymentElements.Sites)) {
+                            OnElementImported(site, siteUrl);
                             SignalSiteProgress();
                         }
                     } finally {
@@ -345,7 +345,7 @@ namespace AldaTec.Platform.Deployment {
             public override void Visit(BRIRERELWebElement web, object context) {
                 try {
                     currentWebElement = web;
-                    BRIRERELUrl webUrl = base.FQ(web.ServerUrl);
+                    BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
                     log.Debug("Opening target site '{0}'", new object[] { webUrl });
                     string path = webUrl.CanonicalPath;
                     // The web is opened by its canonical path inside the site collection opened
@@ -367,12 +367,12 @@ namespace AldaTec.Platform.Deployment {
 
             public override void Visit(BRIRERELNavigationElement navigation, object context) {
                 // Navigation is not imported at once; it is queued and applied during commit.
-                commitActions.Add(new KQ(this, navigation));
+                commitActions.Add(new NavigationStep(this, navigation));
             }
 
             public override void Visit(BRIRERELListElement list, object context) {
-                if (!av((Element)list)) {
-                    this.MQ(list);
+                if (!IsProcessed((Element)list)) {
+                    ImportList(list);
                 }
             }
 
@@ -383,28 +383,28 @@ namespace AldaTec.Platform.Deployment {
             /// </summary>
             private void ImportWeb(BRIRERELWebElement web) {
                 HQ context;
-                BRIRERELUrl webUrl = base.FQ(web.ServerUrl);
+                BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
                 // Both versions are reset for each web so a value read for a previous web is never
                 // compared here.
                 sourceSiteVersion = 0;
                 targetSiteVersion = 0;
                 if (!web.IsDependency) {
-                    if (this.FQ(BRIRERELDeploymentElements.Webs)) {
-                        base.FQ((BRIRERELDeploymentElement)web, webUrl);
-                        if (!av((Element)web)) {
+                    if (IsIncluded(BRIRERELDeploymentElements.Webs)) {
+                        OnElementImporting((BRIRERELDeploymentElement)web, webUrl);
+                        if (!IsProcessed((Element)web)) {
                             EnsureWeb(web);
                         }
                     }
-                    context = this.FQ((Url)webUrl);
+                    context = GetContext((Url)webUrl);
                     BRIRERELSiteElement parentSite = web.ParentSite;
-                    if (!av((Element)parentSite)) {
+                    if (!IsProcessed((Element)parentSite)) {
                         if (parentSite.HasUsers) {
-                            this.FQ(web, (IEnumerable<BRIRERELUserElement>)parentSite.Users);
+                            ImportSiteUsers(web, (IEnumerable<BRIRERELUserElement>)parentSite.Users);
                         }
                         if (parentSite.HasGroups) {
-                            this.FQ(web, parentSite.Groups);
+                            ImportSiteGroups(web, parentSite.Groups);
                         }
-                        this.FQ((Element)parentSite);
+                        MarkProcessed((Element)parentSite);
                     }
                     // An element version that is missing or not a number leaves the source version
                     // at 0, which skips reading the target version and the update at the end.
@@ -415,42 +415,42 @@ namespace AldaTec.Platform.Deployment {
                     // Master page and welcome page changes are queued and applied at commit time,
                     // after all elements are imported.
                     if (!string.IsNullOrEmpty(web.MasterUrl) || !string.IsNullOrEmpty(web.CustomMasterUrl)) {
-                        commitActions.Add(new VQ(this, web));
+                        commitActions.Add(new SetMasterPageStep(this, web));
                     }
                     if (!string.IsNullOrEmpty(web.WelcomePage)) {
-                        commitActions.Add(new l(this, web));
+                        commitActions.Add(new SetWelcomePageStep(this, web));
                     }
-                    if (web.HasNavigation && this.FQ(BRIRERELDeploymentElements.WebNavigation)) {
+                    if (web.HasNavigation && IsIncluded(BRIRERELDeploymentElements.WebNavigation)) {
                         web.Navigation.Accept(this, null);
                     }
-                    if (web.HasRoleAssignments && this.FQ(BRIRERELDeploymentElements.WebRoleAssignments)) {
-                        z(web);
+                    if (web.HasRoleAssignments && IsIncluded(BRIRERELDeploymentElements.WebRoleAssignments)) {
+                        ImportRoleAssignments(web);
                     }
-                    if (web.HasProperties && this.FQ(BRIRERELDeploymentElements.WebProperties)) {
+                    if (web.HasProperties && IsIncluded(BRIRERELDeploymentElements.WebProperties)) {
                         ImportWebProperties(web);
                     }
-                    if (web.HasFields && this.FQ(BRIRERELDeploymentElements.SiteColumns)) {
+                    if (web.HasFields && IsIncluded(BRIRERELDeploymentElements.SiteColumns)) {
                         ImportSiteColumns(web);
                     }
-                    if (web.HasContentTypes && this.FQ(BRIRERELDeploymentElements.SiteContentTypes)) {
-                        this.UQ(web);
+                    if (web.HasContentTypes && IsIncluded(BRIRERELDeploymentElements.SiteContentTypes)) {
+                        ImportSiteContentTypes(web);
                     }
                 } else {
-                    context = this.FQ((Url)webUrl);
+                    context = GetContext((Url)webUrl);
                     int.TryParse(web.ElementVersion, out sourceSiteVersion);
                     if (sourceSiteVersion > 0) {
                         int.TryParse((string)context.Web.AllProperties["BRIREREL_SiteVersion"], out targetSiteVersion);
                     }
                 }
-                this.TQ(web);
-                this.RQ(web);
-                if (web.HasLists && this.FQ(BRIRERELDeploymentElements.ListItems)) {
+                ImportWebFolders(web);
+                ImportLists(web);
+                if (web.HasLists && IsIncluded(BRIRERELDeploymentElements.ListItems)) {
                     foreach (BRIRERELListElement list in web.Lists) {
-                        BQ(list);
+                        ImportListItems(list);
                     }
                 }
-                if (web.HasFiles && this.FQ(BRIRERELDeploymentElements.Files)) {
-                    EQ(web);
+                if (web.HasFiles && IsIncluded(BRIRERELDeploymentElements.Files)) {
+                    ProcessFiles(web);
                 }
                 // The stored site version only ever moves forward: it is written when the source
                 // version is higher, e.g. source 5 over target 3 writes "5", while source 3 over
@@ -459,21 +459,21 @@ namespace AldaTec.Platform.Deployment {
                     context.Web.AllProperties["BRIREREL_SiteVersion"] = sourceSiteVersion.ToString(CultureInfo.InvariantCulture);
                     context.Web.Update();
                 }
-                if (this.FQ(BRIRERELDeploymentElements.Webs) && !web.IsDependency) {
-                    base.MQ(web, webUrl);
+                if (IsIncluded(BRIRERELDeploymentElements.Webs) && !web.IsDependency) {
+                    OnElementImported(web, webUrl);
                     SignalWebProgress();
                 }
             }
 
             private void EnsureWeb(BRIRERELWebElement web) {
                 BRIRERELSiteElement parentSite = web.ParentSite;
-                BRIRERELUrl siteUrl = base.FQ(parentSite.ServerUrl);
-                BRIRERELUrl webUrl = base.FQ(web.ServerUrl);
+                BRIRERELUrl siteUrl = MapUrl(parentSite.ServerUrl);
+                BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
                 BRIRERELContext context;
                 // A root web belongs to a new or existing site collection; site collection
                 // features and audit settings are applied only through the root web.
                 if (web.IsRootWeb) {
-                    if (this.FQ(BRIRERELDeploymentElements.Sites)) {
+                    if (IsIncluded(BRIRERELDeploymentElements.Sites)) {
                         // An existing site collection is never overwritten; it is only logged as
                         // skipped.
                         if (!SPSite.Exists((Uri)siteUrl)) {
@@ -482,11 +482,11 @@ namespace AldaTec.Platform.Deployment {
                             log.Info("Skipping import of site collection '{0}' - it already exists", new object[] { siteUrl });
                         }
                     }
-                    context = this.FQ((Url)siteUrl);
-                    if (parentSite.HasFeatures && this.FQ(BRIRERELDeploymentElements.SiteFeatures)) {
+                    context = GetContext((Url)siteUrl);
+                    if (parentSite.HasFeatures && IsIncluded(BRIRERELDeploymentElements.SiteFeatures)) {
                         ActivateSiteFeatures(context.Site, parentSite.Features);
                     }
-                    if (parentSite.AuditSettings != null && this.FQ(BRIRERELDeploymentElements.SiteSettings)) {
+                    if (parentSite.AuditSettings != null && IsIncluded(BRIRERELDeploymentElements.SiteSettings)) {
                         context.Site.TrimAuditLog = parentSite.AuditSettings.TrimAuditLog;
                         context.Site.AuditLogTrimmingRetention = parentSite.AuditSettings.TrimmingRetention;
                         context.Site.AuditLogTrimmingCallout = parentSite.AuditSettings.TrimmingCallout;
@@ -500,13 +500,13 @@ namespace AldaTec.Platform.Deployment {
                         }
                     }
                 } else {
-                    context = this.FQ((Url)siteUrl);
+                    context = GetContext((Url)siteUrl);
                     SPWeb existingWeb = null;
                     try {
                         existingWeb = context.Site.OpenWeb(webUrl.Path);
                         if (existingWeb == null) {
                             CreateWeb(web);
-                        } else if (this.MQ(BRIRERELDeploymentElements.Webs)) {
+                        } else if (IsOverwritable(BRIRERELDeploymentElements.Webs)) {
                             log.Info("Overwriting Web site '{0}'", new object[] { existingWeb.Url });
                             existingWeb.Delete();
                             CreateWeb(web);
@@ -524,8 +524,8 @@ namespace AldaTec.Platform.Deployment {
                 }
                 // The context is fetched again after creation, so features, theme and settings are
                 // applied to the web that now exists.
-                context = this.FQ((Url)webUrl);
-                if (web.HasFeatures && this.FQ(BRIRERELDeploymentElements.WebFeatures)) {
+                context = GetContext((Url)webUrl);
+                if (web.HasFeatures && IsIncluded(BRIRERELDeploymentElements.WebFeatures)) {
                     ActivateWebFeatures(context.Web, web.Features);
                 }
                 if (!string.IsNullOrEmpty(web.Theme)) {
@@ -535,7 +535,7 @@ namespace AldaTec.Platform.Deployment {
                 if (web.HasRegionalSettings) {
                     ApplyRegionalSettings(web, context.Web);
                 }
-                this.FQ((Element)web);
+                MarkProcessed((Element)web);
             }
 
             /// <summary>
@@ -551,8 +551,8 @@ namespace AldaTec.Platform.Deployment {
             }
 
             private void ImportWebProperties(BRIRERELWebElement web) {
-                BRIRERELUrl webUrl = base.FQ(web.ServerUrl);
-                BRIRERELContext context = this.FQ((Url)webUrl);
+                BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
+                BRIRERELContext context = GetContext((Url)webUrl);
                 Hashtable properties = context.Web.AllProperties;
                 bool updateRequired = false;
                 foreach (BRIRERELPropertyElement property in web.Properties) {
@@ -583,10 +583,10 @@ namespace AldaTec.Platform.Deployment {
             }
 
             private void ImportSiteColumns(BRIRERELWebElement web) {
-                BRIRERELUrl webUrl = base.FQ(web.ServerUrl);
-                BRIRERELContext context = this.FQ((Url)webUrl);
+                BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
+                BRIRERELContext context = GetContext((Url)webUrl);
                 foreach (BRIRERELFieldElement field in web.Fields) {
-                    if (!av((Element)field)) {
+                    if (!IsProcessed((Element)field)) {
                         // An existing site column with the same name is left as it is; the
                         // manifest column is only added when missing.
                         if (SPFieldCollectionExtensions.TryGetField(context.Web.Fields, field.Name) == null) {
@@ -597,14 +597,14 @@ namespace AldaTec.Platform.Deployment {
                             // to the default view.
                             context.Web.Fields.AddFieldAsXml(schemaXml, false, SPAddFieldOptions.AddFieldInternalNameHint);
                         }
-                        this.FQ((Element)field);
+                        MarkProcessed((Element)field);
                     }
                 }
             }
 
             [SuppressMessage("SPCAF.Rules.MemoryDisposalGroup", "SPC110211:DisposeSPSiteCreatedBySPSiteCollectionAdd", Justification = "The SPSite object is disposed in finally construct! SPCAF bug?")]
             private void CreateSiteCollection(BRIRERELSiteElement site, BRIRERELWebElement rootWeb) {
-                BRIRERELUrl siteUrl = base.FQ(site.ServerUrl);
+                BRIRERELUrl siteUrl = MapUrl(site.ServerUrl);
                 log.Info("Creating site collection '{0}'", new object[] { siteUrl });
                 SPWebApplication webApplication = SPWebApplication.Lookup((Uri)siteUrl.WebApplicationUrl);
                 SPSite newSite;
@@ -638,7 +638,7 @@ namespace AldaTec.Platform.Deployment {
             }
 
             private void CreateWeb(BRIRERELWebElement web) {
-                BRIRERELUrl webUrl = base.FQ(web.ServerUrl);
+                BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
                 log.Info("Creating Web site '{0}'", new object[] { webUrl });
                 // The new web is created under its parent URL, using the last URL segment as its
                 // name; e.g. for /sites/a/b/c the parent is /sites/a/b and the name is c.
@@ -649,7 +649,7 @@ namespace AldaTec.Platform.Deployment {
                     // The two false arguments create the web without a unique URL permission
                     // setting and with inherited permissions as the platform defines them for this
                     // overload.
-                    newWeb = this.FQ((Url)parentUrl).Web.Webs.Add(webName, web.Title, web.Description, (uint)web.Language, web.Template, false, false);
+                    newWeb = GetContext((Url)parentUrl).Web.Webs.Add(webName, web.Title, web.Description, (uint)web.Language, web.Template, false, false);
                 } finally {
                     if (newWeb != null) {
                         newWeb.Dispose();
