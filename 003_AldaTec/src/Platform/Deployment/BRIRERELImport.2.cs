@@ -14,8 +14,6 @@ namespace AldaTec.Platform.Deployment
     using Microsoft.SharePoint.Workflow;
 
     using AldaTec.Common;
-    using AldaTec.Common.Exceptions;
-    using AldaTec.Configuration;
     using AldaTec.Diagnostics;
     using AldaTec.Platform.Extensions;
     using AldaTec.Platform.Deployment.Model;
@@ -25,7 +23,7 @@ namespace AldaTec.Platform.Deployment
     /// </summary>
     public partial class BRIRERELImport : BRIRERELDeployment
     {
-        private partial class Import : ImportBase
+        private partial class ObjectModelImporter : DeploymentProcessor
         {
             /// <summary>
             /// Imports the site users.
@@ -34,8 +32,8 @@ namespace AldaTec.Platform.Deployment
             /// <param name="users">The users.</param>
             private void ImportSiteUsers(BRIRERELWebElement site, IEnumerable<BRIRERELUserElement> users)
             {
-                BRIRERELUrl siteUrl = GetUrl(site.ServerUrl);
-                H.Info("Importing site users to '{0}'", siteUrl);
+                BRIRERELUrl siteUrl = MapUrl(site.ServerUrl);
+                log.Info("Importing site users to '{0}'", siteUrl);
 
                 BRIRERELContext context = GetContext(siteUrl);
 
@@ -54,14 +52,14 @@ namespace AldaTec.Platform.Deployment
                         var siteUser = dic[userSetting.Login.ToLower()] as SPUser;
                         if (siteUser != null)
                         {
-                            if (ShouldUpdate(BRIRERELDeploymentElements.SiteUsers))
+                            if (IsOverwritable(BRIRERELDeploymentElements.SiteUsers))
                             {
                                 UpdateSiteUser(userSetting, siteUser);
                             }
                         }
                         else
                         {
-                            H.Debug("Adding site siteUser '{0}'", userSetting.Login);
+                            log.Debug("Adding site siteUser '{0}'", userSetting.Login);
                             // A new user is updated after being added only when it is a site
                             // admin. That is the only way the admin flag gets set, because Add has
                             // no parameter for it.
@@ -78,12 +76,12 @@ namespace AldaTec.Platform.Deployment
                     {
                         string error = string.Format(
                             "Error importing siteUser '{0}' to the site '{1}'. {2}", userSetting.Login, context.Site.Url, ex.Message);
-                        if (Options.HaltOnWarning)
+                        if (Settings.HaltOnWarning)
                         {
                             throw new BRIRERELImportException(userSetting, error, ex);
                         }
 
-                        H.Warn(error, ex);
+                        log.Warn(error, ex);
                         SignalWarning(userSetting, error);
                     }
                 }
@@ -122,7 +120,7 @@ namespace AldaTec.Platform.Deployment
 
                 if (update)
                 {
-                    H.Info("Updating site siteUser: " + userSetting.Login);
+                    log.Info("Updating site siteUser: " + userSetting.Login);
                     siteUser.Update();
                 }
             }
@@ -134,8 +132,8 @@ namespace AldaTec.Platform.Deployment
             /// <param name="groups">The groups.</param>
             private void ImportSiteGroups(BRIRERELWebElement site, BRIRERELGroupElementCollection groups)
             {
-                BRIRERELUrl siteUrl = GetUrl(site.ServerUrl);
-                H.Info("Importing site groups to '{0}'", siteUrl);
+                BRIRERELUrl siteUrl = MapUrl(site.ServerUrl);
+                log.Info("Importing site groups to '{0}'", siteUrl);
 
                 BRIRERELContext context = GetContext(siteUrl);
 
@@ -153,14 +151,14 @@ namespace AldaTec.Platform.Deployment
                     var group = dic[ge.Name.ToLower()] as SPGroup;
                     if (group != null)
                     {
-                        if (ShouldUpdate(BRIRERELDeploymentElements.SiteGroups))
+                        if (IsOverwritable(BRIRERELDeploymentElements.SiteGroups))
                         {
                             UpdateSiteGroup(context.Web, ge, group);
                         }
                     }
                     else
                     {
-                        H.Info("Adding site siteGroup '{0}'", ge.Name);
+                        log.Info("Adding site siteGroup '{0}'", ge.Name);
                         // When the manifest owner can't be resolved, the system account is used
                         // first and the site admin second as a fallback owner.
                         SPMember owner = GetGroupOwner(context.Web, ge);
@@ -250,7 +248,7 @@ namespace AldaTec.Platform.Deployment
                 foreach (BRIRERELMemberElement gm in ge.Members)
                 {
                     SPUser user;
-                    if (TryGetUser(web, gm.UserId, out user))
+                    if (GetSiteUser(web, gm.UserId, out user))
                     {
                         if (siteGroupUsers.ContainsKey(user.LoginName))
                         {
@@ -258,7 +256,7 @@ namespace AldaTec.Platform.Deployment
                         }
                         else
                         {
-                            H.Debug("Adding site siteGroup siteUser: " + user.LoginName);
+                            log.Debug("Adding site siteGroup siteUser: " + user.LoginName);
                             sg.AddUser(user);
                             update = true;
                         }
@@ -270,7 +268,7 @@ namespace AldaTec.Platform.Deployment
                 {
                     foreach (SPUser u in siteGroupUsers.Values)
                     {
-                        H.Debug("Removing site siteGroup siteUser: " + u.LoginName);
+                        log.Debug("Removing site siteGroup siteUser: " + u.LoginName);
                         sg.RemoveUser(u);
                         update = true;
                     }
@@ -278,7 +276,7 @@ namespace AldaTec.Platform.Deployment
 
                 if (update)
                 {
-                    H.Debug("Updating site siteGroup " + ge.Name);
+                    log.Debug("Updating site siteGroup " + ge.Name);
                     sg.Update();
                 }
 
@@ -297,7 +295,7 @@ namespace AldaTec.Platform.Deployment
                 if (ge.OwnerIsUser)
                 {
                     SPUser user;
-                    if (TryGetUser(web, ge.Owner, out user))
+                    if (GetSiteUser(web, ge.Owner, out user))
                     {
                         return user;
                     }
@@ -305,7 +303,7 @@ namespace AldaTec.Platform.Deployment
                 else
                 {
                     SPGroup group;
-                    if (TryGetGroup(web, ge.Owner, out group))
+                    if (GetSiteGroup(web, ge.Owner, out group))
                     {
                         return group;
                     }
@@ -320,20 +318,20 @@ namespace AldaTec.Platform.Deployment
             /// <param name="web">The web.</param>
             private void ImportRoleAssignments(BRIRERELWebElement web)
             {
-                if (IsEmpty(web.RoleAssignments))
+                if (IsProcessed(web.RoleAssignments))
                 {
                     return;
                 }
 
-                BRIRERELUrl webUrl = GetUrl(web.ServerUrl);
+                BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
                 BRIRERELContext context = GetContext(webUrl);
 
-                H.Info("Importing role assignments for the Web site @ " + webUrl);
+                log.Info("Importing role assignments for the Web site @ " + webUrl);
 
                 SPWeb w = context.Web;
                 if (!w.HasUniqueRoleAssignments)
                 {
-                    H.Debug("Breaking role inheritance");
+                    log.Debug("Breaking role inheritance");
                     // The false argument breaks inheritance without copying the parent's
                     // assignments. The web keeps only what the manifest imports plus any unique
                     // assignments it already had.
@@ -344,28 +342,28 @@ namespace AldaTec.Platform.Deployment
                     context, 
                     web.RoleAssignments, 
                     w.RoleAssignments, 
-                    ShouldUpdate(BRIRERELDeploymentElements.WebRoleAssignments));
+                    IsOverwritable(BRIRERELDeploymentElements.WebRoleAssignments));
 
-                SignalListProgress(web.RoleAssignments);
+                MarkProcessed(web.RoleAssignments);
             }
 
             private void ImportRoleAssignments(BRIRERELListElement list)
             {
-                if (IsEmpty(list.RoleAssignments))
+                if (IsProcessed(list.RoleAssignments))
                 {
                     return;
                 }
 
-                BRIRERELUrl webUrl = GetUrl(list.ParentWeb.ServerUrl);
+                BRIRERELUrl webUrl = MapUrl(list.ParentWeb.ServerUrl);
                 BRIRERELContext context = GetContext(webUrl);
 
-                BRIRERELUrl listUrl = GetUrl(list.ServerUrl);
-                H.Info("Importing role assignments for the list @ " + listUrl);
+                BRIRERELUrl listUrl = MapUrl(list.ServerUrl);
+                log.Info("Importing role assignments for the list @ " + listUrl);
 
                 SPList l = context.Web.GetList(listUrl.CanonicalPath);
                 if (!l.HasUniqueRoleAssignments)
                 {
-                    H.Debug("Breaking role inheritance");
+                    log.Debug("Breaking role inheritance");
                     l.BreakRoleInheritance(false); // No need to copy role definitions.
                 }
 
@@ -373,9 +371,9 @@ namespace AldaTec.Platform.Deployment
                     context, 
                     list.RoleAssignments, 
                     l.RoleAssignments, 
-                    ShouldUpdate(BRIRERELDeploymentElements.ListRoleAssignments));
+                    IsOverwritable(BRIRERELDeploymentElements.ListRoleAssignments));
 
-                SignalListProgress(list.RoleAssignments);
+                MarkProcessed(list.RoleAssignments);
             }
 
             private void ImportRoleAssignments(
@@ -383,7 +381,7 @@ namespace AldaTec.Platform.Deployment
                 BRIRERELListItemElement item, 
                 SPListItem newItem)
             {
-                H.Debug("Importing role assignments to item {0}", newItem.Url);
+                log.Debug("Importing role assignments to item {0}", newItem.Url);
 
                 // When the item already has unique permissions, it is reset to inherit and then
                 // broken without copying. The item then starts with no assignments, and only the
@@ -402,7 +400,7 @@ namespace AldaTec.Platform.Deployment
                     context, 
                     item.RoleAssignments, 
                     newItem.RoleAssignments, 
-                    ShouldUpdate(BRIRERELDeploymentElements.ListItemRoleAssignments));
+                    IsOverwritable(BRIRERELDeploymentElements.ListItemRoleAssignments));
             }
 
             private void ImportRoleAssignments(
@@ -464,7 +462,7 @@ namespace AldaTec.Platform.Deployment
                 {
                     SPGroup group;
                     BRIRERELGroupElement groupSetting;
-                    if (!TryGetGroup(context.Web, sra.Principal, out group, out groupSetting))
+                    if (!GetSiteGroup(context.Web, sra.Principal, out group, out groupSetting))
                     {
                         if (groupSetting == null)
                         {
@@ -472,18 +470,18 @@ namespace AldaTec.Platform.Deployment
                                 string.Format(
                                     "Manifest error! Cannot find the Site group with principal id '{0}'", 
                                     sra.Principal);
-                            if (Options.HaltOnWarning)
+                            if (Settings.HaltOnWarning)
                             {
                                 throw new BRIRERELImportException(sra, warning);
                             }
 
-                            H.Warn(warning);
+                            log.Warn(warning);
                             SignalWarning(sra, warning);
                             return;
                         }
 
                         string warningNotFound = string.Format("Cannot find the Site group '{0}'", groupSetting.Name);
-                        if (Options.HaltOnWarning)
+                        if (Settings.HaltOnWarning)
                         {
                             throw new BRIRERELImportException(sra, warningNotFound);
                         }
@@ -500,30 +498,30 @@ namespace AldaTec.Platform.Deployment
                     // SPPrincipalType.User
                     SPUser user;
                     BRIRERELUserElement userSetting;
-                    if (!TryGetUser(context.Web, sra.Principal, out user, out userSetting))
+                    if (!GetSiteUser(context.Web, sra.Principal, out user, out userSetting))
                     {
                         if (userSetting == null)
                         {
                             string warning =
                                 string.Format("Manifest error! Cannot find the Site User with principal id '{0}'", sra.Principal);
-                            if (Options.HaltOnWarning)
+                            if (Settings.HaltOnWarning)
                             {
                                 throw new BRIRERELImportException(sra, warning);
                             }
 
-                            H.Warn(warning);
+                            log.Warn(warning);
                             SignalWarning(sra, warning);
                             return;
                         }
 
                         string warningNotFound = string.Format("Cannot find the Site user '{0}'", userSetting.Login);
 
-                        if (Options.HaltOnWarning)
+                        if (Settings.HaltOnWarning)
                         {
                             throw new BRIRERELImportException(sra, warningNotFound);
                         }
 
-                        H.Debug(warningNotFound);
+                        log.Debug(warningNotFound);
                         SignalWarning(sra, warningNotFound);
                         return;
                     }
@@ -625,12 +623,12 @@ namespace AldaTec.Platform.Deployment
                         {
                             string warning =
                                 string.Format("Cannot find the role definition '{0}'", rd.Name);
-                            if (Options.HaltOnWarning)
+                            if (Settings.HaltOnWarning)
                             {
                                 throw new BRIRERELImportException(sra, warning);
                             }
 
-                            H.Debug(warning);
+                            log.Debug(warning);
                             SignalWarning(sra, warning);
                         }
                     }
@@ -638,12 +636,12 @@ namespace AldaTec.Platform.Deployment
 
                 if (imported == ImportType.Add)
                 {
-                    H.Debug("Adding role assignment for {0}", principal.Name);
+                    log.Debug("Adding role assignment for {0}", principal.Name);
                     existingRoleAssignments.Add(existingRoleAssignment);
                 }
                 else if (imported == ImportType.Update)
                 {
-                    H.Debug("Updating role assignment for {0}", principal.Name);
+                    log.Debug("Updating role assignment for {0}", principal.Name);
                     existingRoleAssignment.Update();
                 }
             }
@@ -656,9 +654,9 @@ namespace AldaTec.Platform.Deployment
             {
                 // Lists marked as dependencies are skipped, so only the lists that this manifest
                 // owns are imported.
-                if (web.HasLists && ShouldDeploy(BRIRERELDeploymentElements.Lists))
+                if (web.HasLists && IsIncluded(BRIRERELDeploymentElements.Lists))
                 {
-                    H.Debug("Importing lists");
+                    log.Debug("Importing lists");
                     foreach (BRIRERELListElement list in web.Lists)
                     {
                         if (list.IsDependency)
@@ -677,24 +675,24 @@ namespace AldaTec.Platform.Deployment
             /// <param name="list">The list.</param>
             private void ImportList(BRIRERELListElement list)
             {
-                BRIRERELUrl siteUrl = GetUrl(list.ServerUrl);
+                BRIRERELUrl siteUrl = MapUrl(list.ServerUrl);
                 BRIRERELContext context = GetContext(siteUrl);
                 SPList newList = null;
 
-                if (ShouldDeploy(BRIRERELDeploymentElements.Lists))
+                if (IsIncluded(BRIRERELDeploymentElements.Lists))
                 {
-                    K2SiteSetup(list, siteUrl);
+                    OnElementImporting(list, siteUrl);
 
                     newList = context.Web.TryGetList(siteUrl.Path);
 
                     // We don't want to update fields once we've imported the list structure.
-                    bool updateFields = ShouldUpdate(BRIRERELDeploymentElements.Lists);
+                    bool updateFields = IsOverwritable(BRIRERELDeploymentElements.Lists);
                     // A newly created list always gets its settings and fields applied, even when
                     // list updates are disabled. For an existing list, this happens only when
                     // updates are allowed.
                     if (newList == null)
                     {
-                        H.Info("Creating list '{0}'", siteUrl);
+                        log.Info("Creating list '{0}'", siteUrl);
                         Guid id = context.Web.Lists.Add(
                             list.Title,
                             list.Description,
@@ -709,7 +707,7 @@ namespace AldaTec.Platform.Deployment
                     }
                     else if (!updateFields)
                     {
-                        H.Info("Skipping import of list '{0}' - it already exists", siteUrl);
+                        log.Info("Skipping import of list '{0}' - it already exists", siteUrl);
                     }
 
                     if (updateFields)
@@ -723,29 +721,29 @@ namespace AldaTec.Platform.Deployment
                     }
                 }
 
-                if (list.HasRoleAssignments && ShouldDeploy(BRIRERELDeploymentElements.ListRoleAssignments))
+                if (list.HasRoleAssignments && IsIncluded(BRIRERELDeploymentElements.ListRoleAssignments))
                 {
                     ImportRoleAssignments(list);
                 }
 
-                if (list.HasContentTypes && ShouldDeploy(BRIRERELDeploymentElements.ListContentTypes))
+                if (list.HasContentTypes && IsIncluded(BRIRERELDeploymentElements.ListContentTypes))
                 {
-                    ImportContentTypes(list);
+                    ImportListContentTypes(list);
                 }
 
-                if (list.HasViews && ShouldDeploy(BRIRERELDeploymentElements.ListViews))
+                if (list.HasViews && IsIncluded(BRIRERELDeploymentElements.ListViews))
                 {
                     ImportListViews(list);
                 }
 
-                SignalListProgress(list);
+                MarkProcessed(list);
 
                 // merge the provider data
-                if (ShouldDeploy(BRIRERELDeploymentElements.Lists))
+                if (IsIncluded(BRIRERELDeploymentElements.Lists))
                 {
                     // The provisioned list is saved only when lists are deployed; otherwise the
                     // list stays null.
-                    SaveProvisionedSiteObject(list, new BRIRERELImportedElement(null, null, newList), siteUrl);
+                    OnElementImported(list, new BRIRERELImportedElement(null, null, newList), siteUrl);
 
                     SignalListProgress();
                 }
@@ -821,7 +819,7 @@ namespace AldaTec.Platform.Deployment
 
                 if (update)
                 {
-                    H.Info("Updating list settings on '{0}'", GetUrl(list.ServerUrl));
+                    log.Info("Updating list settings on '{0}'", MapUrl(list.ServerUrl));
                     listWebCache.Update();
                 }
             }
@@ -833,7 +831,7 @@ namespace AldaTec.Platform.Deployment
             /// <param name="spList">The list.</param>
             private void ImportListFields(BRIRERELListElement list, SPList spList)
             {
-                ImportContext context = GetContext(list.ParentWeb);
+                DeploymentContext context = GetContext(list.ParentWeb);
 
                 var fieldMap = new Hashtable();
                 foreach (Microsoft.SharePoint.SPField field in spList.Fields)
@@ -852,7 +850,7 @@ namespace AldaTec.Platform.Deployment
 
                     if (columnField == null)
                     {
-                        H.Debug("Importing list column '{0}'", columnSetting.Name);
+                        log.Debug("Importing list column '{0}'", columnSetting.Name);
 
                         // An existing site column with the same name is reused before a new field
                         // is created from schema XML.
@@ -871,7 +869,7 @@ namespace AldaTec.Platform.Deployment
 
                                 if (!string.IsNullOrEmpty(calculatedField.Formula))
                                 {
-                                    M.Add(new RebuildFieldHandler(this, calculatedField, spList));
+                                    commitActions.Add(new CalculatedFieldStep(this, calculatedField, spList));
 
                                     //workaround is to create field with default value instead formula
                                     calculatedField = (BRIRERELFieldCalculatedElement)columnSetting.Copy();
@@ -879,14 +877,14 @@ namespace AldaTec.Platform.Deployment
                                 }
 
                                 string calculatedFieldSchemaXml = calculatedField.ToSchemaXml();
-                                H.Debug("Schema XML '{0}'", calculatedFieldSchemaXml);
+                                log.Debug("Schema XML '{0}'", calculatedFieldSchemaXml);
 
                                 spList.Fields.AddFieldAsXml(calculatedFieldSchemaXml, false, SPAddFieldOptions.AddFieldInternalNameHint);
                             }
                             else
                             {
                                 string schemaXml = columnSetting.ToSchemaXml();
-                                H.Debug("Schema XML '{0}'", schemaXml);
+                                log.Debug("Schema XML '{0}'", schemaXml);
 
                                 spList.Fields.AddFieldAsXml(schemaXml, false, SPAddFieldOptions.AddFieldInternalNameHint);
                             }
@@ -925,7 +923,7 @@ namespace AldaTec.Platform.Deployment
                     }
                     else
                     {
-                        lookupListUrl = GetUrl(columnSetting.LookupList);
+                        lookupListUrl = MapUrl(columnSetting.LookupList);
                         string lookupListServerPath = lookupListUrl.Path;
 
                         lookupWeb = context.Site.OpenWeb(lookupListServerPath);
@@ -944,12 +942,12 @@ namespace AldaTec.Platform.Deployment
                 {
                     string warning = string.Format(
                         "Could not find the lookup list '{0}' on the lookup field '{1}'", lookupListUrl, columnSetting.Name);
-                    if (Options.HaltOnWarning)
+                    if (Settings.HaltOnWarning)
                     {
                         throw new BRIRERELImportException(columnSetting, warning, ex);
                     }
 
-                    H.Warn(warning);
+                    log.Warn(warning);
                     SignalWarning(columnSetting, warning);
                 }
                 finally
@@ -1034,7 +1032,7 @@ namespace AldaTec.Platform.Deployment
 
                 if (update)
                 {
-                    H.Debug("Updating list column '{0}'", columnSetting.Name);
+                    log.Debug("Updating list column '{0}'", columnSetting.Name);
                     spColumn.Update();
                 }
             }

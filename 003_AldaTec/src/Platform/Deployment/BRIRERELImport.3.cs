@@ -17,18 +17,18 @@ namespace AldaTec.Platform.Deployment {
     /// </summary>
     public partial class BRIRERELImport : BRIRERELDeployment {
         #region JQ plugin
-        private partial class JQ : UQ {
+        private partial class ObjectModelImporter : DeploymentProcessor {
             #region List view members
             private void ImportListViews(BRIRERELListElement element) {
                 // Get the web and web-relative path to the list
                 BRIRERELWebElement parentWebElement = element.ParentWeb;
                 BRIRERELUrl weburl = MapUrl(parentWebElement.ServerUrl);
-                HQ webContext = FQ((Url)weburl);
+                DeploymentContext webContext = GetContext((Url)weburl);
 
                 string listPath = MapUrl(element.ServerUrl).Path;
                 SPList list = webContext.Web.GetList(listPath);
 
-                H.Debug("Importing list views to '{0}'", listPath);
+                log.Debug("Importing list views to '{0}'", listPath);
 
                 SPViewCollection views = list.Views;
                 foreach (BRIRERELListViewElement viewElement in element.Views) {
@@ -53,7 +53,7 @@ namespace AldaTec.Platform.Deployment {
             }
 
             private SPView CreateListView(BRIRERELListViewElement viewElement, SPList list) {
-                H.Debug("Creating list view '{0}'", viewElement.Title);
+                log.Debug("Creating list view '{0}'", viewElement.Title);
 
                 SPView added;
                 StringCollection viewFields = new StringCollection();
@@ -154,7 +154,7 @@ namespace AldaTec.Platform.Deployment {
                 }
 
                 if (updated) {
-                    H.Debug("Updating list view '{0}'", viewElement.Title);
+                    log.Debug("Updating list view '{0}'", viewElement.Title);
                     view.Update();
                 }
             }
@@ -189,11 +189,11 @@ namespace AldaTec.Platform.Deployment {
                             string innerMessage =
                                 string.Format("The field '{0}' does not exist and cannot be added to the view '{1}'",
                                               viewFieldDescriptor.Value, view.Title);
-                            if (ImportSettings.HaltOnWarning) {
+                            if (Settings.HaltOnWarning) {
                                 throw new BRIRERELImportException(viewFieldDescriptor, innerMessage, exception);
                             }
 
-                            H.Warn(innerMessage);
+                            log.Warn(innerMessage);
                             SignalWarning(viewFieldDescriptor, innerMessage, null);
                         }
                     }
@@ -210,20 +210,20 @@ namespace AldaTec.Platform.Deployment {
                 Justification = "By design to support mapping content types by name across site collections.")]
             private void ImportSiteContentTypes(BRIRERELWebElement element) {
                 BRIRERELUrl url = MapUrl(element.ServerUrl);
-                HQ context = FQ((Url)url);
+                DeploymentContext context = GetContext((Url)url);
                 foreach (BRIRERELContentTypeElement contentType in element.ContentTypes) {
-                    if (av(contentType)) {
+                    if (IsProcessed(contentType)) {
                         continue;
                     }
 
                     SPContentTypeCollection availableContentTypes = context.Web.AvailableContentTypes;
-                    bool updated = MQ(BRIRERELDeploymentElements.SiteContentTypes);
+                    bool updated = IsOverwritable(BRIRERELDeploymentElements.SiteContentTypes);
                     // Site content types are matched by name in AvailableContentTypes, which also
                     // lists those inherited from parent webs. That is how an existing type is
                     // reused instead of duplicated.
                     var createdContentType = availableContentTypes[contentType.Name];
                     if (createdContentType == null) {
-                        H.Info("Importing site content type '{0}'", contentType.Name);
+                        log.Info("Importing site content type '{0}'", contentType.Name);
                         SPContentType parentContentType = availableContentTypes[contentType.Parent];
                         if (parentContentType == null) {
                             string innerMessage =
@@ -246,7 +246,7 @@ namespace AldaTec.Platform.Deployment {
                         }
                     }
 
-                    FQ((Element)contentType);
+                    MarkProcessed((Element)contentType);
                 }
             }
 
@@ -254,13 +254,13 @@ namespace AldaTec.Platform.Deployment {
                 Justification = "By design to support mapping content types by name across site collections.")]
             private void ImportListContentTypes(BRIRERELListElement element) {
                 BRIRERELUrl listUrl = MapUrl(element.ServerUrl);
-                var context = this.IQ(listUrl);
+                var context = GetContext(listUrl);
 
                 string listPath = listUrl.Path;
 
                 SPList list = context.List;
 
-                var ctlist = context.D;
+                var ctlist = context.AnnotationContentTypes;
                 // Record what content type exist in the list before the start of the import
                 StringCollection originalListContentTypes = new StringCollection();
                 foreach (SPContentType listContentType in list.ContentTypes) {
@@ -286,9 +286,9 @@ namespace AldaTec.Platform.Deployment {
                         originalListContentTypes.Remove(name);
                     }
 
-                    bool updated = MQ(BRIRERELDeploymentElements.ListContentTypes);
+                    bool updated = IsOverwritable(BRIRERELDeploymentElements.ListContentTypes);
                     if (listContentType == null) {
-                        H.Debug("Importing list content type '{0}'", contentType.Name);
+                        log.Debug("Importing list content type '{0}'", contentType.Name);
                         // The parent of a list content type is looked up in context.D, not in the
                         // list's own collection.
                         SPContentType parentContentType = ctlist[contentType.Parent];
@@ -334,18 +334,18 @@ namespace AldaTec.Platform.Deployment {
                                 continue;
                             }
 
-                            H.Debug("Deleting list content type '{0}'", oldContentTypeName);
+                            log.Debug("Deleting list content type '{0}'", oldContentTypeName);
                             oldListContentType.Delete();
                         }
                         catch (SPException exception) {
                             string innerMessage =
                               string.Format("Cannot delete the list content type '{0}' - it is still in use.",
                                             oldContentTypeName);
-                            if (ImportSettings.HaltOnWarning) {
+                            if (Settings.HaltOnWarning) {
                                 throw new BRIRERELImportException(null, innerMessage, exception);
                             }
 
-                            H.Warn(innerMessage);
+                            log.Warn(innerMessage);
                             SignalWarning(null, innerMessage, exception);
                         }
                     }
@@ -376,17 +376,17 @@ namespace AldaTec.Platform.Deployment {
                 // A differing document template is queued on M rather than set now, so it does not
                 // make this method call Update.
                 if (!string.IsNullOrEmpty(contentTypeElement.DocumentTemplate) && !contentTypeElement.DocumentTemplate.Equals(contentType.DocumentTemplate, StringComparison.OrdinalIgnoreCase)) {
-                    M.Add(new i(this, contentType, contentTypeElement.DocumentTemplate));
+                    commitActions.Add(new ContentTypeAsTemplateStep(this, contentType, contentTypeElement.DocumentTemplate));
                 }
 
                 // Update the properties of the content type if any changes were made
                 if (updated) {
-                    H.Info("Updating properties of the site content type '{0}'", contentTypeElement.Name);
+                    log.Info("Updating properties of the site content type '{0}'", contentTypeElement.Name);
                     contentType.Update();
                 }
             }
 
-            private void UpdateFieldLinks(HQ rootContext, BRIRERELContentTypeElement contentType,
+            private void UpdateFieldLinks(DeploymentContext rootContext, BRIRERELContentTypeElement contentType,
                                              SPContentType sharePointContentType) {
                 Hashtable currentFieldLinks = new Hashtable();
                 foreach (SPFieldLink ctFieldLink in sharePointContentType.FieldLinks) {
@@ -410,7 +410,7 @@ namespace AldaTec.Platform.Deployment {
                         }
 
                         if (field != null) {
-                            H.Debug("Adding field link '{0}'", field.InternalName);
+                            log.Debug("Adding field link '{0}'", field.InternalName);
                             sharePointContentType.FieldLinks.Add(new SPFieldLink(field));
                             updated = true;
                         }
@@ -433,8 +433,8 @@ namespace AldaTec.Platform.Deployment {
             #region Folder members
 
             private void ImportWebFolders(BRIRERELWebElement deploymentElement) {
-                if (deploymentElement.HasFolders && FQ(BRIRERELDeploymentElements.Folders)) {
-                    H.Debug("Importing Web folders");
+                if (deploymentElement.HasFolders && IsIncluded(BRIRERELDeploymentElements.Folders)) {
+                    log.Debug("Importing Web folders");
                     foreach (BRIRERELFolderElement folderElement in deploymentElement.Folders) {
                         ImportFolder(folderElement);
                     }
@@ -443,20 +443,20 @@ namespace AldaTec.Platform.Deployment {
 
             private bool ImportFolder(BRIRERELFolderElement element) {
                 BRIRERELUrl folderUrl = MapUrl(element.ServerUrl);
-                LogTrace((BRIRERELDeploymentElement)element, folderUrl);
-                H.Debug("Importing source folder '{0}' to '{1}'", element.ServerUrl, folderUrl);
+                OnElementImporting((BRIRERELDeploymentElement)element, folderUrl);
+                log.Debug("Importing source folder '{0}' to '{1}'", element.ServerUrl, folderUrl);
 
                 BRIRERELListItemElement listItemElement = element.Item;
                 // When the folder's own item is filtered out, the folder is still created if it
                 // holds at least one included file. The match is a plain prefix test on the item
                 // URL.
-                if (listItemElement != null && ImportSettings.HasImportObjects && !ImportSettings.ImportObjects.Include(listItemElement)) {
+                if (listItemElement != null && Settings.HasImportObjects && !Settings.ImportObjects.Include(listItemElement)) {
                     bool found = false;
                     // Look for an included file contained in this folder
                     foreach (BRIRERELListItemElement item in listItemElement.ParentList.Items) {
                         if (item.Type == SPFileSystemObjectType.File
                             && item.Url.StartsWith(element.Url)
-                            && ImportSettings.ImportObjects.Include(item)
+                            && Settings.ImportObjects.Include(item)
                             ) {
                             found = true;
                             break;
@@ -464,24 +464,24 @@ namespace AldaTec.Platform.Deployment {
                     }
 
                     if (!found) {
-                        H.Debug("Import object not included! Skipping import of the folder '{0}'", folderUrl);
+                        log.Debug("Import object not included! Skipping import of the folder '{0}'", folderUrl);
                         return false;
                     }
                 }
 
                 try {
-                    HQ context = FQ((Url)folderUrl.Parent);
+                    DeploymentContext context = GetContext((Url)folderUrl.Parent);
                     string folderRelativePath = folderUrl.CanonicalPath;
                     SPFolder folder = context.Web.TryGetFolder(folderRelativePath);
                     // An existing folder is kept and skipped unless the check allows replacing it,
                     // in which case it is deleted and created again.
                     if (folder != null) {
-                        if (!MQ(BRIRERELDeploymentElements.Folders)) {
-                            H.Debug("Skipping import of existing folder '{0}'", folderUrl);
+                        if (!IsOverwritable(BRIRERELDeploymentElements.Folders)) {
+                            log.Debug("Skipping import of existing folder '{0}'", folderUrl);
                             return false;
                         }
 
-                        H.Debug("Deleting folder '{0}'", folderUrl);
+                        log.Debug("Deleting folder '{0}'", folderUrl);
                         folder.Delete();
                         folder = null;
                     }
@@ -490,9 +490,9 @@ namespace AldaTec.Platform.Deployment {
                     const SPBasePermissions permEdit = SPBasePermissions.AddListItems;
                     // Without AddListItems permission in the parent context, the folder import
                     // stops before anything is created.
-                    if (!FQ(context, (SPListItem)null, permEdit)) {
+                    if (!HasPermissions(context, (SPListItem)null, permEdit)) {
                         string innerMessage =
-                          string.Format(Resources.BRIRERELImport_ImportFolder_AccessError_Template, R, folderUrl);
+                          string.Format(Strings.BRIRERELImport_ImportFolder_AccessError_Template, user, folderUrl);
                         throw new BRIRERELImportException(element, innerMessage);
                     }
 
@@ -560,7 +560,7 @@ namespace AldaTec.Platform.Deployment {
                         // derives from DocumentSet and the parent is not already a document set or
                         // a folder inside one.
                         if (contentTypeId != null && contentTypeId.StartsWith(SPBuiltInContentTypeId.DocumentSet.ToString()) && !parentFolder.IsDocumentSetOrDocumentSetFolder()) {
-                            H.Debug("Creating Document Set '{0}'", folderRelativePath);
+                            log.Debug("Creating Document Set '{0}'", folderRelativePath);
                             listItem = CreateDocumentSet(folderName, list, parentFolder, listItemElement);
                         }
 
@@ -569,7 +569,7 @@ namespace AldaTec.Platform.Deployment {
                         // version's content type is not a child of DocumentSet. The item then
                         // becomes a plain folder.
                         if (listItem == null) {
-                            H.Debug("Creating list folder '{0}'", folderRelativePath);
+                            log.Debug("Creating list folder '{0}'", folderRelativePath);
                             listItem = list.AddItem(parentFolder.ServerRelativeUrl, SPFileSystemObjectType.Folder, folderName);
                             updated = true;
                         }
@@ -579,8 +579,8 @@ namespace AldaTec.Platform.Deployment {
                         // replayed from index 0. Otherwise only the last one is: with 3 versions,
                         // i starts at 2 and the loop runs once.
                         int i;
-                        if ((context.List.EnableVersioning && ImportSettings.IncludeVersions == BRIRERELIncludeVersions.All)
-                            || ImportSettings.IncludeVersions == BRIRERELIncludeVersions.AllMajor) {
+                        if ((context.List.EnableVersioning && Settings.IncludeVersions == BRIRERELIncludeVersions.All)
+                            || Settings.IncludeVersions == BRIRERELIncludeVersions.AllMajor) {
                             i = 0;
                         }
                         else {
@@ -590,14 +590,14 @@ namespace AldaTec.Platform.Deployment {
                         bool firstVersion = true;
                         while (i < listItemElement.Versions.Count) {
                             BRIRERELListItemVersionElement versionDescriptor = listItemElement.Versions[i++];
-                            H.Debug("Importing list folder version {0}", versionDescriptor.Version);
+                            log.Debug("Importing list folder version {0}", versionDescriptor.Version);
 
-                            if (FQ(context, listItem, versionDescriptor, firstVersion, null)) {
+                            if (ImportListItemVersion(context, listItem, versionDescriptor, firstVersion, null)) {
                                 updated = true;
                             }
 
                             // Set fields on first version only
-                            if (firstVersion && this.FQ(context, listItem, listItemElement)) {
+                            if (firstVersion && RestoreDocumentId(context, listItem, listItemElement)) {
                                 updated = true;
                             }
 
@@ -609,32 +609,32 @@ namespace AldaTec.Platform.Deployment {
                             }
 
                             // Set the moderation status
-                            if (ImportSettings.PreserveModerationStatus) {
-                                if (FQ(list, versionDescriptor, listItem)) {
+                            if (Settings.PreserveModerationStatus) {
+                                if (ProcessListItemVersion(list, versionDescriptor, listItem)) {
                                     listItem.Update();
                                 }
                             }
 
                             // The version of the list folder is displayed in the deployment log
-                            FQ(context, listId, listItem.ID, listItemElement, versionDescriptor);
+                            ProvisionFileVersionDetails(context, listId, listItem.ID, listItemElement, versionDescriptor);
 
                             firstVersion = false;
                         }
 
                         // Import list folder role assignments 
-                        if (FQ(BRIRERELDeploymentElements.ListItemRoleAssignments) && listItemElement.HasRoleAssignments) {
-                            this.FQ(context, listItemElement, listItem);
+                        if (IsIncluded(BRIRERELDeploymentElements.ListItemRoleAssignments) && listItemElement.HasRoleAssignments) {
+                            ImportRoleAssignments(context, listItemElement, listItem);
                         }
 
-                        base.FQ((BRIRERELDeploymentElement)element, new BRIRERELImportedElement(null, null, null, listItem.Folder, null, listItem), folderUrl);
+                        OnElementImported((BRIRERELDeploymentElement)element, new BRIRERELImportedElement(null, null, null, listItem.Folder, null, listItem), folderUrl);
                         SignalFolderItemProgress();
                     }
                     else {
                         // Import Web folder - these folders are fundamentally different
-                        H.Info("Creating Web folder '{0}'", folderRelativePath);
+                        log.Info("Creating Web folder '{0}'", folderRelativePath);
                         folder = parentFolder.SubFolders.Add(folderName);
 
-                        base.FQ((BRIRERELDeploymentElement)element, new BRIRERELImportedElement(null, null, null, folder, null, null), folderUrl);
+                        OnElementImported((BRIRERELDeploymentElement)element, new BRIRERELImportedElement(null, null, null, folder, null, null), folderUrl);
                         SignalFolderProgress();
                     }
 
@@ -653,7 +653,7 @@ namespace AldaTec.Platform.Deployment {
             private SPListItem CreateDocumentSet(string name, SPList list, SPFolder parentFolder, BRIRERELListItemElement element) {
                 SPListItem documentSet = null;
 
-                SPContentTypeId contentTypeId = FQ(element.LastVersion, list.ContentTypes);
+                SPContentTypeId contentTypeId = GetContentTypeId(element.LastVersion, list.ContentTypes);
 
                 if (contentTypeId.IsChildOf(SPBuiltInContentTypeId.DocumentSet)) {
                     documentSet = CreateDocumentSet(name, list, parentFolder, element, contentTypeId);
@@ -673,7 +673,7 @@ namespace AldaTec.Platform.Deployment {
                     properties.Add(descriptionProperty.Name, descriptionProperty.ValueStr);
                 }
 
-                this.FQ(element, properties);
+                ProcessItemPropertyValues(element, properties);
 
                 DocumentSet set = DocumentSet.Create(parentFolder, name, contentTypeId, properties);
 
@@ -682,7 +682,7 @@ namespace AldaTec.Platform.Deployment {
                 if (snapshotsProperty != null) {
                     // The snapshots are not applied here. They are queued on M together with the
                     // new set's folder.
-                    M.Add(new k(this, set.Folder, snapshotsProperty.ValueStr));
+                    commitActions.Add(new ImportDocumentSetSnapshotsStep(this, set.Folder, snapshotsProperty.ValueStr));
                 }
 
                 // The item is read again from the list by ID, so the caller gets the list's own
@@ -695,13 +695,13 @@ namespace AldaTec.Platform.Deployment {
             #region List item members
 
             private void ImportListItems(BRIRERELListElement element) {
-                H.Debug("Importing list items");
+                log.Debug("Importing list items");
 
                 BRIRERELUrl listUrl = MapUrl(element.ServerUrl);
-                H.Debug("Mapping source list url '{0}' to list target url '{1}'", element.ServerUrl,
+                log.Debug("Mapping source list url '{0}' to list target url '{1}'", element.ServerUrl,
                         listUrl);
 
-                var context = IQ(listUrl);
+                var context = GetContext(listUrl);
 
                 SPList list = context.List;
                 if (list == null) {
@@ -720,7 +720,7 @@ namespace AldaTec.Platform.Deployment {
                         continue;
                     }
 
-                    FQ(item);
+                    ImportListItem(item);
                 }
             }
             #endregion

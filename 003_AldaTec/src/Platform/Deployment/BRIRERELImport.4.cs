@@ -23,24 +23,24 @@ namespace AldaTec.Platform.Deployment
 {
 	public partial class BRIRERELImport
 	{
-		private partial class JQ : UQ
+		private partial class ObjectModelImporter : DeploymentProcessor
 		{
             #region Methods
             [System.Diagnostics.CodeAnalysis.SuppressMessage("SPCAF.Rules.PerformanceGroup", "SPC220203:DoNotRetrieveListItemsInLoop", Justification = "By design - this does not happen under normal operations! The SharePoint list item is only reloaded in case of an error and a retry operation.")]
-            private void FQ(BRIRERELListItemElement objElement)
+            private void ImportListItem(BRIRERELListItemElement objElement)
             {
-                BRIRERELUrl objUrl = base.FQ(objElement.ServerUrl);
+                BRIRERELUrl objUrl = MapUrl(objElement.ServerUrl);
                 // With an import filter in place, elements it does not include are skipped before
                 // any lookup or permission check.
-                if( FQ.HasImportObjects && !FQ.ImportObjects.Include(objElement) )
+                if( Settings.HasImportObjects && !Settings.ImportObjects.Include(objElement) )
                 {
-                    H.Debug("Import object not included! Skipping import of the folder '{0}'", objUrl);
+                    log.Debug("Import object not included! Skipping import of the folder '{0}'", objUrl);
                     return;
                 }
-                base.FQ(objElement, objUrl);
+                OnElementImporting(objElement, objUrl);
                 bool isFaulty = false;
                 SPListItem objItem = null;
-                HQ objParent = FQ(objUrl.Parent);
+                DeploymentContext objParent = GetContext(objUrl.Parent);
                 try
                 {
                     SPList objList = objParent.List;
@@ -48,9 +48,9 @@ namespace AldaTec.Platform.Deployment
                     int iHighVersion = objElement.Versions.Count;
                     // Add permission on the parent is checked before any item is looked up,
                     // deleted or created.
-                    if( !FQ(objParent, (SPListItem) null, SPBasePermissions.AddListItems) )
+                    if( !HasPermissions(objParent, (SPListItem) null, SPBasePermissions.AddListItems) )
                     {
-                        string strMessage = Msg.BRIRERELImport_ImportListItem_AccessError_Template.ToString(R, objUrl);
+                        string strMessage = string.Format(Strings.BRIRERELImport_ImportListItem_AccessError_Template, user, objUrl);
                         throw new BRIRERELImportException(objElement, strMessage);
                     }
 
@@ -96,9 +96,9 @@ namespace AldaTec.Platform.Deployment
                         // if list item exists check whether we need to overwrite
                         if( objItem != null )
                         {
-                            if( MQ(BRIRERELDeploymentElements.ListItems) )
+                            if( IsOverwritable(BRIRERELDeploymentElements.ListItems) )
                             {
-                                H.Debug("Overwriting list item '{0}'", strValueKey);
+                                log.Debug("Overwriting list item '{0}'", strValueKey);
                                 // Overwrite mode deletes the match and clears objItem, so the
                                 // version loop below adds a fresh item.
                                 objItem.Delete();
@@ -115,19 +115,19 @@ namespace AldaTec.Platform.Deployment
                                 // the item imported or signalling progress.
                                 if( new Version(objVersionItem.Version) > objVersion )
                                 {
-                                    H.Debug("Upgrading list item '{0}' from version '{1}' to '{2}'", strValueKey,
+                                    log.Debug("Upgrading list item '{0}' from version '{1}' to '{2}'", strValueKey,
                                         objVersion, objVersionItem.Version);
                                 }
                                 else
                                 {
-                                    H.Debug("Skipping existing list item '{0}'", strValueKey);
+                                    log.Debug("Skipping existing list item '{0}'", strValueKey);
                                     return;
                                 }
                             }
                         }
                     }
                     if( !string.IsNullOrEmpty(objElement.Url) )
-                        H.Debug("Importing list item '{0}'", objElement.Url);
+                        log.Debug("Importing list item '{0}'", objElement.Url);
 
                     int iVersion = 0;
                     if( objList.EnableVersioning && objList.MajorVersionLimit > 0 &&
@@ -155,13 +155,13 @@ namespace AldaTec.Platform.Deployment
                         {
                             if( !objParent.List.EnableVersioning )
                                 continue;
-                            if( FQ.IncludeVersions == BRIRERELIncludeVersions.CurrentVersion )
+                            if( Settings.IncludeVersions == BRIRERELIncludeVersions.CurrentVersion )
                                 continue;
-                            if( FQ.IncludeVersions == BRIRERELIncludeVersions.PublishedVersion )
+                            if( Settings.IncludeVersions == BRIRERELIncludeVersions.PublishedVersion )
                                 continue;
                         }
 
-                        H.Debug("Importing list item version {0}", objVersionItem.Version);
+                        log.Debug("Importing list item version {0}", objVersionItem.Version);
                         if( objItem == null )
                         {
                             // add a new item
@@ -169,28 +169,28 @@ namespace AldaTec.Platform.Deployment
                                 SPFileSystemObjectType.File);
 
                             // the item must have an ID before the attachments are added
-                            if( objElement.HasAttachments && FQ(BRIRERELDeploymentElements.ListItemAttachments) && objList.EnableAttachments )
+                            if( objElement.HasAttachments && IsIncluded(BRIRERELDeploymentElements.ListItemAttachments) && objList.EnableAttachments )
                             {
-                                FQ(objElement, objItem);
+                                ImportListItemAttachments(objElement, objItem);
                             }
                             // The property bag is copied before the field values are mapped, on
                             // the same unsaved new item.
-                            FQ(objElement, objItem.Properties);
-                            FQ(objParent, objItem, objVersionItem, true);
+                            ProcessItemPropertyValues(objElement, objItem.Properties);
+                            ImportListItemVersion(objParent, objItem, objVersionItem, true);
                             objItem.Update();
 
                             // hammer back the moderation status
-                            if( FQ.PreserveModerationStatus && FQ(objList, objVersionItem, objItem) )
+                            if( Settings.PreserveModerationStatus && ProcessListItemVersion(objList, objVersionItem, objItem) )
                             {
                                 // A second Update is needed only when the moderation status had to
                                 // be restored after the first one.
                                 objItem.Update();
                             }
-                            if( FQ(BRIRERELDeploymentElements.ListItemRoleAssignments) && objElement.HasRoleAssignments )
+                            if( IsIncluded(BRIRERELDeploymentElements.ListItemRoleAssignments) && objElement.HasRoleAssignments )
                             {
-                                FQ(objParent, objElement, objItem);
+                                ImportRoleAssignments(objParent, objElement, objItem);
                             }
-                            FQ(objParent, objList.ID, objItem.ID, objElement, objVersionItem);
+                            ProvisionFileVersionDetails(objParent, objList.ID, objItem.ID, objElement, objVersionItem);
                         }
                         else
                         {
@@ -202,16 +202,16 @@ namespace AldaTec.Platform.Deployment
                             {
                                 try
                                 {
-                                    FQ(objParent, objItem, objVersionItem, false);
+                                    ImportListItemVersion(objParent, objItem, objVersionItem, false);
                                     objItem.Update();
 
                                     // hammer back the moderation status
-                                    if( FQ.PreserveModerationStatus &&
-                                        FQ(objList, objVersionItem, objItem) )
+                                    if( Settings.PreserveModerationStatus &&
+                                        ProcessListItemVersion(objList, objVersionItem, objItem) )
                                     {
                                         objItem.Update();
                                     }
-                                    FQ(objParent, objList.ID, objItem.ID, objVersionItem);
+                                    ProvisionFileListItemVersionDetails(objParent, objList.ID, objItem.ID, objVersionItem);
 
                                     // continue with next version item
                                     break;
@@ -220,7 +220,7 @@ namespace AldaTec.Platform.Deployment
                                 {
                                     string strMessage =
                                         $"Error importing list item '{objElement.ServerUrl}' version {objVersionItem.Version} to '{Url.Combine(objParent.Web.Url, objItem.Url)}'. SharePoint error message is '{exc.Message}'";
-                                    H.Warn(strMessage);
+                                    log.Warn(strMessage);
                                     Thread.Sleep(100);
 
                                     // fix exception "Index was out of range"
@@ -235,10 +235,10 @@ namespace AldaTec.Platform.Deployment
                     }
 
                     // mark imported
-                    FQ(objParent, objItem);
+                    ProvisionFileListItem(objParent, objItem);
 
                     // signal import
-                    base.FQ(objElement, new BRIRERELImportedElement(null, null, null, null, null, objItem), objUrl);
+                    OnElementImported(objElement, new BRIRERELImportedElement(null, null, null, null, null, objItem), objUrl);
                     SignalItemProgress();
 
                     return;
@@ -273,7 +273,7 @@ namespace AldaTec.Platform.Deployment
                         {
                             if( objItem != null && objItem.ID > 0 )
                             {
-                                H.Debug("Deleting item '{0}' with import error", objItem.ID);
+                                log.Debug("Deleting item '{0}' with import error", objItem.ID);
                                 // Item events are disabled so that deleting the partly imported
                                 // item does not trigger event receivers.
                                 using( new DisabledItemEventsScope() )
@@ -286,27 +286,27 @@ namespace AldaTec.Platform.Deployment
                         {
                             // Errors from the cleanup are only logged, so the original exception
                             // still reaches the caller.
-                            H.Error("Error deleting item '{0}' with import error", exc2, objItem.ID);
+                            log.Error("Error deleting item '{0}' with import error", exc2, objItem.ID);
                         }
                     }
                 }
             }
 
             /// <returns>true = ok to update</returns>
-            private bool FQ(HQ objParent, SPListItem objItem, BRIRERELListItemElement objElement)
+            private bool RestoreDocumentId(DeploymentContext objParent, SPListItem objItem, BRIRERELListItemElement objElement)
             {
                 // Returns true when the document id had to be restored, so the caller performs
                 // another Update. It only acts when PreserveDocumentIds is set and the exported
                 // item carried an id.
                 bool flag = false;
                 BRIRERELPropertyElement prop = objElement.Properties["_dlc_DocId"];
-                if( prop != null && FQ.PreserveDocumentIds )
+                if( prop != null && Settings.PreserveDocumentIds )
                 {
                     string sourceId = prop.ValueStr;
                     string targetId = (string) objItem.Properties["_dlc_DocId"];
                     if( !sourceId.Equals(targetId) )
                     {
-                        H.Debug("Document id changed from '{0}' to '{1}' - hammering it back!", sourceId, targetId);
+                        log.Debug("Document id changed from '{0}' to '{1}' - hammering it back!", sourceId, targetId);
                         objItem.Properties["_dlc_DocId"] = sourceId;
                         flag = true;
                     }
@@ -320,7 +320,7 @@ namespace AldaTec.Platform.Deployment
             /// <param name="isNew">Add item to versions</param>
             /// <param name="objUploads">Uploaded objects with remapped ids</param>
             [System.Diagnostics.CodeAnalysis.SuppressMessage("SPCAF.Rules.BestPracticesGroup", "SPC055201:ConsiderBestMatchForContentTypesRetrieval", Justification = "By design to support mapping content types by name across site collections.")]
-            private bool FQ(HQ objParent, SPListItem objItem, BRIRERELListItemVersionElement objVersionItem, bool isNew, n objUploads = null)
+            private bool ImportListItemVersion(DeploymentContext objParent, SPListItem objItem, BRIRERELListItemVersionElement objVersionItem, bool isNew, CacheEntries objUploads = null)
             {
                 SPList objList = objParent.List;
 
@@ -331,9 +331,9 @@ namespace AldaTec.Platform.Deployment
                     string strFieldName = objUpdateField.Name;
                     // A mapped name replaces the exported internal name. Names without a mapping
                     // are kept.
-                    if( FQ.HasFieldMappings )
+                    if( Settings.HasFieldMappings )
                     {
-                        string strMappedFieldName = FQ.FieldMappings[objUpdateField.Name];
+                        string strMappedFieldName = Settings.FieldMappings[objUpdateField.Name];
                         if( !string.IsNullOrEmpty(strMappedFieldName) )
                             strFieldName = strMappedFieldName;
                     }
@@ -369,17 +369,17 @@ namespace AldaTec.Platform.Deployment
                         // The key is the field name plus the list id. Each missing field is
                         // therefore warned about once per list, not once per item.
                         string strFieldKey = "ListField_" + objUpdateField.Name + objList.ID;
-                        if( T.Contains(strFieldKey) == false )
+                        if( names.Contains(strFieldKey) == false )
                         {
                             string strWarning =
-                                Msg.BRIRERELImport_ListFieldWarning_Template
-                                    .ToString(objList.RootFolder.ServerRelativeUrl, strFieldName);
-                            if( FQ.HaltOnWarning == true )
+                                string.Format(Strings.BRIRERELImport_ListFieldWarning_Template,
+                                    objList.RootFolder.ServerRelativeUrl, strFieldName);
+                            if( Settings.HaltOnWarning == true )
                                 throw new BRIRERELImportException(objVersionItem, strWarning);
 
-                            H.Debug(strWarning);
+                            log.Debug(strWarning);
                             SignalWarning(objVersionItem, strWarning);
-                            T.Add(strFieldKey);
+                            names.Add(strFieldKey);
                         }
                         // Fields missing from the target are skipped, unless HaltOnWarning turns
                         // the warning into an error.
@@ -406,11 +406,11 @@ namespace AldaTec.Platform.Deployment
                     {
                         string strWarning =
                             $"Error accessing the field '{objField.InternalName}' in the list '{objList.RootFolder.ServerRelativeUrl}'";
-                        if( FQ.HaltOnWarning == true )
+                        if( Settings.HaltOnWarning == true )
                             throw new BRIRERELImportException(objVersionItem, strWarning, exc2);
 
                         strWarning = strWarning + $" - ignoring import of the value '{objUpdateField.Value}'";
-                        H.Warn(strWarning);
+                        log.Warn(strWarning);
                         continue;
                     }
 
@@ -421,7 +421,7 @@ namespace AldaTec.Platform.Deployment
                     if( !string.IsNullOrEmpty(objUpdateField.Content) )
                     {
                         // file field
-                        objExportValue = ZQ(objUpdateField.Content);
+                        objExportValue = GetContentProcedural(objUpdateField.Content);
                     }
 
                     // update only changed values
@@ -434,7 +434,7 @@ namespace AldaTec.Platform.Deployment
                         try
                         {
                             // if property exclusion is enabled, check whether the property can be excluded.
-                            if( FQ.ExcludeProperty(objField.InternalName, objExportValue) == false )
+                            if( Settings.ExcludeProperty(objField.InternalName, objExportValue) == false )
                             {
                                 // set value
                                 if( objExportValue == null )
@@ -453,7 +453,7 @@ namespace AldaTec.Platform.Deployment
                         }
                         catch(ArgumentException exc2)
                         {
-                            H.Error(exc2.Message, exc2);
+                            log.Error(exc2.Message, exc2);
                             exc = exc2;
                         }
                         catch( SPException exc2 )
@@ -466,12 +466,12 @@ namespace AldaTec.Platform.Deployment
                         {
                             string strWarning =
                                 $"Error updating the field '{objField.InternalName}' in the list '{objList.RootFolder.ServerRelativeUrl}'";
-                            if( FQ.HaltOnWarning == true )
+                            if( Settings.HaltOnWarning == true )
                                 throw new BRIRERELImportException(objVersionItem, strWarning, exc);
 
                             strWarning = strWarning +
                                          $" - ignoring import of the value '{objUpdateField.Value}'. SharePoint error message: {exc.Message}";
-                            H.Warn(strWarning);
+                            log.Warn(strWarning);
                         }
                     }
                 }
@@ -479,7 +479,7 @@ namespace AldaTec.Platform.Deployment
                 // update content type as last step to re-enable defaults for enums
                 string strContentType = objVersionItem.ContentType;
                 SPContentTypeId objContentTypeId =
-                    FQ(objParent, objVersionItem, objParent.List.ContentTypes);
+                    GetContentTypeId(objParent, objVersionItem, objParent.List.ContentTypes);
                 if( objContentTypeId != SPContentTypeId.Empty )
                 {
                     if( objItem.ContentTypeId != objContentTypeId )
@@ -494,28 +494,28 @@ namespace AldaTec.Platform.Deployment
                 {
                     // Like fields, an unknown content type is warned about once per list.
                     string strContentTypeKey = "ListContentType_" + strContentType + objList.ID;
-                    if( T.Contains(strContentTypeKey) == false )
+                    if( names.Contains(strContentTypeKey) == false )
                     {
                         string strWarning =
-                            Msg.BRIRERELImport_ListContentTypeWarning_Template
-                                .ToString(strContentType, objList.RootFolder.ServerRelativeUrl);
-                        if( FQ.HaltOnWarning == true )
+                            string.Format(Strings.BRIRERELImport_ListContentTypeWarning_Template,
+                                strContentType, objList.RootFolder.ServerRelativeUrl);
+                        if( Settings.HaltOnWarning == true )
                             throw new BRIRERELImportException(objVersionItem, strWarning);
 
-                        H.Warn(strWarning);
+                        log.Warn(strWarning);
                         SignalWarning(objVersionItem, strWarning);
-                        T.Add(strContentTypeKey);
+                        names.Add(strContentTypeKey);
                     }
                 }
 
                 // does the field set default values?
-                if( isNew == true && FQ.HasDefaultFieldValues )
+                if( isNew == true && Settings.HasDefaultFieldValues )
                 {
-                    H.Debug("Setting default field values");
+                    log.Debug("Setting default field values");
                     SPContentType objContentType = objParent.List.ContentTypes[objItem.GetContentTypeId()];
                     if( objContentType != null )
                     {
-                        foreach( BRIRERELFieldValueElement objFieldValue in FQ.DefaultFieldValues )
+                        foreach( BRIRERELFieldValueElement objFieldValue in Settings.DefaultFieldValues )
                         {
                             SPField objField = objContentType.Fields.TryGetField(objFieldValue.Name);
                             if( objField != null )
@@ -545,7 +545,7 @@ namespace AldaTec.Platform.Deployment
                                 // update value
                                 if( objFieldValue2 != null )
                                 {
-                                    H.Debug("Setting default value '{0}' on field '{1}'", objFieldValue2,
+                                    log.Debug("Setting default value '{0}' on field '{1}'", objFieldValue2,
                                         objFieldValue.Name);
                                     if( FQ(objParent, objVersionItem, objFieldValue, objItem, objField, objFieldValue2, objUploads) == true )
                                         flag = true;
@@ -561,7 +561,7 @@ namespace AldaTec.Platform.Deployment
                 object restrictions = objItem.Properties["ecm_RecordRestrictions"];
                 if( hold != null || restrictions != null )
                 {
-                    H.Debug("Removing item record information");
+                    log.Debug("Removing item record information");
                     objItem.Properties.Remove("_vti_ItemHoldRecordStatus");
                     objItem.Properties.Remove("_vti_ItemDeclaredRecord");
                     objItem.Properties.Remove("ecm_RecordRestrictions");
@@ -574,8 +574,8 @@ namespace AldaTec.Platform.Deployment
                 return flag;
             }
 
-            private bool FQ(HQ objParent, BRIRERELListItemVersionElement objVersionItem, BRIRERELFieldValueElement objFieldValue, SPListItem objItem,
-                SPField objField, object value, n objUploads)
+            private bool FQ(DeploymentContext objParent, BRIRERELListItemVersionElement objVersionItem, BRIRERELFieldValueElement objFieldValue, SPListItem objItem,
+                SPField objField, object value, CacheEntries objUploads)
             {
                 object objValue = value;
                 try
@@ -596,10 +596,10 @@ namespace AldaTec.Platform.Deployment
                         {
                             string strWarning =
                                 $"Incompatible data types - cannot import value '{objValue}' from source field '{objFieldValue.Name}' of type '{objFieldValue.Type}' to target field '{objField.InternalName}' of type '{objField.Type}'";
-                            if( FQ.HaltOnWarning == true )
+                            if( Settings.HaltOnWarning == true )
                                 throw new BRIRERELImportException(objFieldValue, strWarning);
 
-                            this.H.Warn(strWarning);
+                            log.Warn(strWarning);
                             SignalWarning(objFieldValue, strWarning);
                             return false;
                         }
@@ -615,13 +615,13 @@ namespace AldaTec.Platform.Deployment
                     }
 
                     // map source urls to target urls
-                    if( objField.Type == SPFieldType.URL && FQ.MapUrls == true )
+                    if( objField.Type == SPFieldType.URL && Settings.MapUrls == true )
                     {
                         // URL field values have the form "url,description". Only the url part is
                         // mapped. For example, "/a/p.aspx,Home" keeps ",Home", and a value without
                         // a description gets a trailing comma.
                         string[] objUrl = ((string) objValue).Split(',');
-                        BRIRERELUrl objTargetUrl = base.FQ(objUrl[0]);
+                        BRIRERELUrl objTargetUrl = MapUrl(objUrl[0]);
                         if( objUrl.Length > 1 )
                             objValue = objTargetUrl + "," + objUrl[1];
                         else
@@ -649,7 +649,7 @@ namespace AldaTec.Platform.Deployment
                                 {
                                     if( iPrincipalId > 0 )
                                     {
-                                        SPPrincipal objPrincipal = FQ(objParent.Web, iPrincipalId);
+                                        SPPrincipal objPrincipal = GetSitePrincipal(objParent.Web, iPrincipalId);
                                         if( objPrincipal != null )
                                             users.Add(new SPFieldUserValue(objParent.Web, objPrincipal.ID, objPrincipal.Name));
                                         i++;
@@ -658,7 +658,7 @@ namespace AldaTec.Platform.Deployment
                                 else
                                 {
                                     SPUser objUserValue;
-                                    if( FQ(objParent.Web, strPrincipal, out objUserValue) )
+                                    if( GetSiteUser(objParent.Web, strPrincipal, out objUserValue) )
                                         users.Add(new SPFieldUserValue(objParent.Web, objUserValue.ID, objUserValue.Name));
                                 }
                             }
@@ -666,7 +666,7 @@ namespace AldaTec.Platform.Deployment
                         else if( objValue is int )
                         {
                             int iUserId = (int) objValue;
-                            SPPrincipal objPrincipal = FQ(objParent.Web, iUserId);
+                            SPPrincipal objPrincipal = GetSitePrincipal(objParent.Web, iUserId);
                             if( objPrincipal != null )
                                 users.Add(new SPFieldUserValue(objParent.Web, objPrincipal.ID, objPrincipal.Name));
                         }
@@ -700,16 +700,16 @@ namespace AldaTec.Platform.Deployment
                                 if( objLookupValues.Length > i )
                                 {
                                     strLookupValue = objLookupValues[i++];
-                                    strLookupValue = U.V(objParent, field, strLookupValue);
+                                    strLookupValue = tracker.V(objParent, field, strLookupValue);
                                 }
                                 else
                                 {
-                                    strLookupValue = U.V(objParent, field, iLookupId);
+                                    strLookupValue = tracker.V(objParent, field, iLookupId);
                                 }
                             }
                             else
                             {
-                                strLookupValue = U.V(objParent, field, strLookupValue);
+                                strLookupValue = tracker.V(objParent, field, strLookupValue);
                             }
                             // Values that U.V cannot resolve are dropped from the result instead
                             // of being written empty.
@@ -818,8 +818,8 @@ namespace AldaTec.Platform.Deployment
                         // are set.
                         if( strFieldType == "Microsoft.SharePoint.Taxonomy.TaxonomyField" )
                         {
-                            var term = FQ(objParent, objField, objValue);
-                            MQ(objItem, objField, term);
+                            var term = SetTaxonomyFieldValue(objParent, objField, objValue);
+                            SetListItemValue(objItem, objField, term);
                             return true;
                         }
                         if( objField.InternalName == "PublishingAssociatedContentType" )
@@ -846,8 +846,8 @@ namespace AldaTec.Platform.Deployment
                         string strValueWeb = objValue.ToString();
 
                         // map source urls to target urls
-                        if( S != null && FQ.MapUrls == true )
-                            strValueWeb = S.V(strValueWeb);
+                        if( urlMapper != null && Settings.MapUrls == true )
+                            strValueWeb = urlMapper.Transform(strValueWeb);
                         strValueWeb = FQ(objParent, strValueWeb);
 
                         // if there are uploaded objects then remap the ID
@@ -869,7 +869,7 @@ namespace AldaTec.Platform.Deployment
                 }
                 catch( Exception exc )
                 {
-                    this.H.Error("Error updating field '{0}' of type '{1}' with value '{2}'", exc,
+                    log.Error("Error updating field '{0}' of type '{1}' with value '{2}'", exc,
                         objField.InternalName, objField.GetType().FullName, objValue);
                     // Conversion errors are logged with the field and value, then rethrown to the
                     // caller's warning handling.
@@ -888,7 +888,7 @@ namespace AldaTec.Platform.Deployment
                     // some column types may throw exceptions:
                     // - reference missing user or group names
                     // - columns from a content type hub may be broken
-                    this.H.Warn("Cannot update field '{0}' of type '{1}' with value '{2}'", exc,
+                    log.Warn("Cannot update field '{0}' of type '{1}' with value '{2}'", exc,
                         objField.InternalName, objField.GetType().FullName, objValue);
                 }
                 return false;
@@ -920,7 +920,7 @@ namespace AldaTec.Platform.Deployment
             /// Replace special placeholders with context web/site urls. Used for calculated lookup columns, 
             /// which are not able to dynamically reference the current site at list item creation.
             /// </summary>
-            private static string FQ(HQ objParent, string strValue)
+            private static string FQ(DeploymentContext objParent, string strValue)
             {
                 // For example, with site collection "/sites/a", "~sitecollection/x" becomes
                 // "/sites/a/x". A trailing slash is added so no separator is lost. Text without
@@ -945,11 +945,11 @@ namespace AldaTec.Platform.Deployment
             /// replaced by its new GUID in "D" format. The exact-case substring is replaced so the
             /// ordinal Replace finds it.
             /// </summary>
-            private string FQ(string strValue, n objUploads)
+            private string FQ(string strValue, CacheEntries objUploads)
             {
-                foreach( m kvp in objUploads )
+                foreach( CacheEntries.Entry kvp in objUploads )
                 {
-                    string strContentFieldId1 = kvp.C.ToString("D");
+                    string strContentFieldId1 = kvp.WebPartId.ToString("D");
                     // The loop ends once no occurrence of the old GUID remains.
                     while(true)
                     {
@@ -957,7 +957,7 @@ namespace AldaTec.Platform.Deployment
                         if (position == -1)
                             break;
                         string strContentFieldId2 = strValue.Substring(position, strContentFieldId1.Length);
-                        strValue = strValue.Replace(strContentFieldId2, kvp.W.ToString("D"));
+                        strValue = strValue.Replace(strContentFieldId2, kvp.WebPartKey.ToString("D"));
                     }
                 }
                 return strValue;
@@ -966,13 +966,13 @@ namespace AldaTec.Platform.Deployment
             /// <summary>
             /// Find content type by name.
             /// </summary>
-            private string MQ(HQ objParent, string strValue)
+            private string MQ(DeploymentContext objParent, string strValue)
             {
                 // The value's first token is a content type name, looked up in D. The result is
                 // "name;#id" of the target type, or null when the name is unknown.
                 string strContentTypeIdWeb = null;
                 string[] objValues = strValue.Split(new[] {";#"}, StringSplitOptions.RemoveEmptyEntries);
-                SPContentType objSPContentType = objParent.D[objValues[0]];
+                SPContentType objSPContentType = objParent.AnnotationContentTypes[objValues[0]];
 
                 // test content type within the site collection
                 if( objSPContentType != null )
@@ -996,8 +996,8 @@ namespace AldaTec.Platform.Deployment
                 }
 
                 // map source urls to target urls
-                if( S != null )
-                    strValue = S.V(strValue);
+                if( urlMapper != null )
+                    strValue = urlMapper.Transform(strValue);
                 return strValue;
             }
             #endregion

@@ -17,17 +17,16 @@ namespace AldaTec.Platform.Deployment
     using AldaTec.Common;
     using AldaTec.Diagnostics;
     using AldaTec.Platform.Deployment.Batch;
-    using AldaTec.Platform.Deployment.Extensions;
     using AldaTec.Platform.Deployment.Model;
     using AldaTec.Platform.Extensions;
-    using ResourcesFile = AldaTec.Platform.Deployment.Properties.Resources;
+    using ResourcesFile = AldaTec.Platform.Strings;
 
     public partial class BRIRERELImport : BRIRERELDeployment
     {
         /// <summary>
         /// Imports the deployment information into the server.
         /// </summary>
-        private partial class DeploymentImport : DeploymentOperation
+        private partial class ObjectModelImporter : DeploymentProcessor
         {
             private const int PublishingPagesTemplateId = 850;
 
@@ -39,13 +38,13 @@ namespace AldaTec.Platform.Deployment
             /// <param name="value">The value to set.</param>
             /// <returns>The value that was set, or null if the value should be cleared.
             /// The return value may differ from the input value.</returns>
-            private static object SetTaxonomyFieldValue(HiveContext context, SPField field, object value)
+            private static object SetTaxonomyFieldValue(DeploymentContext context, SPField field, object value)
             {
                 if (field is TaxonomyField)
                 {
                     TaxonomyFieldValueCollection valueCollection = new TaxonomyFieldValueCollection(field);
                     TaxonomyField taxonomyField = (TaxonomyField)field;
-                    TermSetElement termSetElement = context.RootWeb.GetTermSet(taxonomyField.TermSetId);
+                    TermRepository termSetElement = context.TermStores.Get(taxonomyField.TermSetId);
 
                     if (termSetElement != null)
                     {
@@ -68,7 +67,7 @@ namespace AldaTec.Platform.Deployment
 
                             try
                             {
-                                TermElement termElement = null;
+                                TermInfo termElement = null;
 
                                 if (termIdString != null)
                                 {
@@ -76,14 +75,14 @@ namespace AldaTec.Platform.Deployment
                                     // catch below swallows it, so that pair adds nothing and the
                                     // loop moves on to the next pair.
                                     var termId = new Guid(termIdString);
-                                    termElement = termSetElement.GetTerm(termId, context.Web.Language);
+                                    termElement = termSetElement.Get(termId, context.Web.Language);
                                 }
 
                                 // When no id is given, or the id matches no term in the set, the
                                 // label is used as a fallback lookup in the web's language.
                                 if (termElement == null)
                                 {
-                                    termElement = termSetElement.GetTerm(termLabel, context.Web.Language);
+                                    termElement = termSetElement.Get(termLabel, context.Web.Language);
                                 }
 
                                 if (termElement != null)
@@ -193,9 +192,9 @@ namespace AldaTec.Platform.Deployment
                     int index = attachment.Url.LastIndexOf('/');
                     string fileName = attachment.Url.Substring(index + 1);
 
-                    if (_log.IsDebugEnabled)
+                    if (log.IsDebugEnabled)
                     {
-                        _log.Debug("Importing list item attachment '{0}'", fileName);
+                        log.Debug("Importing list item attachment '{0}'", fileName);
                     }
 
                     byte[] buffer = DownloadAttachment(attachment);
@@ -206,12 +205,12 @@ namespace AldaTec.Platform.Deployment
 
             private void ProcessFiles(BRIRERELWebElement webElement)
             {
-                _log.Debug("Importing files to '{0}'", webElement.Url);
+                log.Debug("Importing files to '{0}'", webElement.Url);
 
                 foreach (BRIRERELFileElement spFile in webElement.Files)
                 {
                     // Elements marked as deleted in the package are never imported.
-                    if (IsDeleted(spFile))
+                    if (IsProcessed(spFile))
                     {
                         continue;
                     }
@@ -224,7 +223,7 @@ namespace AldaTec.Platform.Deployment
             {
                 if (spFile.IsCustomized)
                 {
-                    ProcessCustomizedFile(spFile);
+                    Upgrade(spFile);
                 }
                 else
                 {
@@ -244,25 +243,25 @@ namespace AldaTec.Platform.Deployment
                 var recycledFileId = Guid.Empty;
                 SPFile file = null;
                 bool importFailed = false;
-                BRIRERELUrl fileUrl = GetServerUrl(spListItem != null ? spListItem.ServerUrl : spFile.ServerUrl);
+                BRIRERELUrl fileUrl = MapUrl(spListItem != null ? spListItem.ServerUrl : spFile.ServerUrl);
 
                 if (spListItem != null)
                 {
                     // An explicit list of import objects restricts the import to included items.
                     // With no list, everything is imported.
-                    if (Import.HasImportObjects && !Import.ImportObjects.Include(spListItem))
+                    if (Settings.HasImportObjects && !Settings.ImportObjects.Include(spListItem))
                     {
-                        _log.Debug("Import object not included! Skipping import of the uncustomized file '{0}'", fileUrl);
+                        log.Debug("Import object not included! Skipping import of the uncustomized file '{0}'", fileUrl);
 
                         return;
                     }
                 }
 
-                ValidateSetupPath(spFile, fileUrl);
+                OnElementImporting(spFile, fileUrl);
 
                 // The hive context is resolved from the parent url, which is the web or folder
                 // that holds the file.
-                HiveContext hiveContext = GetHiveContext((Url)fileUrl.Parent);
+                DeploymentContext hiveContext = GetContext((Url)fileUrl.Parent);
 
                 try
                 {
@@ -272,9 +271,9 @@ namespace AldaTec.Platform.Deployment
 
                     if (file.Exists)
                     {
-                        if (!Overwrite(BRIRERELDeploymentElements.Files))
+                        if (!IsOverwritable(BRIRERELDeploymentElements.Files))
                         {
-                            _log.Debug("No overwrite! Skipping import of the uncustomized file '{0}'", fileUrl);
+                            log.Debug("No overwrite! Skipping import of the uncustomized file '{0}'", fileUrl);
 
                             return;
                         }
@@ -289,7 +288,7 @@ namespace AldaTec.Platform.Deployment
                             // collection does not count the current version, hence the "+ 1".
                             if (spFile.Versions.Count == file.Versions.Count + 1 && spFile.TotalLength == file.TotalLength)
                             {
-                                _log.Debug("No changes! Skipping uncustomized file '{0}'", fileUrl);
+                                log.Debug("No changes! Skipping uncustomized file '{0}'", fileUrl);
 
                                 return;
                             }
@@ -299,7 +298,7 @@ namespace AldaTec.Platform.Deployment
                         // history is blanked out instead and the file object is kept.
                         if (existingItem == null)
                         {
-                            _log.Debug("Updating uncustomized file '{0}'", fileUrl);
+                            log.Debug("Updating uncustomized file '{0}'", fileUrl);
 
                             // Delete all the versions of the existing file to blank them out
                             // We preserve the current version as it can't be deleted.
@@ -316,7 +315,7 @@ namespace AldaTec.Platform.Deployment
                                 {
                                     SPListItemVersion version = versions[1];
 
-                                    _log.Debug("Deleting list item version '{0}'", version.VersionLabel);
+                                    log.Debug("Deleting list item version '{0}'", version.VersionLabel);
 
                                     version.Delete();
                                 }
@@ -324,7 +323,7 @@ namespace AldaTec.Platform.Deployment
                         }
                         else
                         {
-                            _log.Debug("Overwriting uncustomized file '{0}'", fileUrl);
+                            log.Debug("Overwriting uncustomized file '{0}'", fileUrl);
 
                             // The recycle bin is only used inside a list and when the web
                             // application allows it. The returned id is needed to restore the
@@ -346,7 +345,7 @@ namespace AldaTec.Platform.Deployment
                     else
                     {
                         file = null;
-                        _log.Debug("Creating uncustomized file '{0}'", fileUrl);
+                        log.Debug("Creating uncustomized file '{0}'", fileUrl);
                     }
 
                     SPFolder hiveFolder;
@@ -385,7 +384,7 @@ namespace AldaTec.Platform.Deployment
                     // cannot create pages of that kind.
                     if (hivePageLibrary != null && (int)hivePageLibrary.BaseTemplate == PublishingPagesTemplateId)
                     {
-                        string message = ResourcesFile.BRIRERELImport_UncustomizedPageInPublishingLibraryNotSupported_Template.Fmt(fileUrl);
+                        string message = string.Format(ResourcesFile.BRIRERELImport_UncustomizedPageInPublishingLibraryNotSupported_Template, fileUrl);
 
                         throw new BRIRERELImportException(spFile, message);
                     }
@@ -400,7 +399,7 @@ namespace AldaTec.Platform.Deployment
 
                         if (spstdPosition > 0)
                         {
-                            _log.Debug("Creating Web part page '{0}'", fileUrl);
+                            log.Debug("Creating Web part page '{0}'", fileUrl);
 
                             // Files with file types 3 & 4 are packed as ASPX files but they are actually
                             // standard pages - we need to use the New Page Method to deploy
@@ -443,7 +442,7 @@ namespace AldaTec.Platform.Deployment
                                 // fetched again afterwards to get a usable object.
                                 string results = batchData.Process(hiveContext.Web);
 
-                                _log.Debug("Batch result = '{0}'", results);
+                                log.Debug("Batch result = '{0}'", results);
 
                                 // Refresh the file now that we have created it
 
@@ -452,32 +451,32 @@ namespace AldaTec.Platform.Deployment
                         }
                         else if (setupPath.EndsWith("wkpstd.aspx", StringComparison.OrdinalIgnoreCase))
                         {
-                            _log.Debug("Creating Wiki page '{0}'", fileUrl);
+                            log.Debug("Creating Wiki page '{0}'", fileUrl);
 
                             file = hivePageLibrary.RootFolder.Files.Add(fileUrl.CanonicalPath, SPTemplateFileType.WikiPage);
                         }
                         else
                         {
-                            string message = ResourcesFile.BRIRERELImport_UnsupportedSetupPath_Template.Fmt(fileUrl, setupPath);
+                            string message = string.Format(ResourcesFile.BRIRERELImport_UnsupportedSetupPath_Template, fileUrl, setupPath);
 
                             throw new BRIRERELImportException(spFile, message);
                         }
                     }
 
-                    var context = new UpdateContext();
+                    var context = new CacheEntries();
 
-                    if (file != null && Update(BRIRERELDeploymentElements.WebParts) && spFile.HasWebParts)
+                    if (file != null && IsIncluded(BRIRERELDeploymentElements.WebParts) && spFile.HasWebParts)
                     {
-                        ImportWebParts(hiveContext, spFile, file, context);
+                        ProvisionFileWebParts(hiveContext, spFile, file, context);
                     }
 
                     if (spListItem != null && file != null && file.InDocumentLibrary && file.Item != null)
                     {
                         item = file.Item;
 
-                        if (Update(BRIRERELDeploymentElements.ListItemRoleAssignments) && spListItem.HasRoleAssignments)
+                        if (IsIncluded(BRIRERELDeploymentElements.ListItemRoleAssignments) && spListItem.HasRoleAssignments)
                         {
-                            ImportListItemRoleAssignments(hiveContext, spListItem, item);
+                            ImportRoleAssignments(hiveContext, spListItem, item);
                         }
                     }
 
@@ -499,36 +498,36 @@ namespace AldaTec.Platform.Deployment
                             // version per package version and rebuilds the history in order.
                             if (versionIndex == 0)
                             {
-                                if (ValidateListItemVersion(hiveContext, item, listItemVersion, true, context))
+                                if (ImportListItemVersion(hiveContext, item, listItemVersion, true, context))
                                 {
                                     item.SystemUpdate();
                                 }
 
                                 // Only the first version's role assignments call receives the list
                                 // item element.
-                                ProcessListItemVersionRoleAssignments(hiveContext, hivePageLibrary.ID, item.ID, spListItem, listItemVersion);
+                                ProvisionFileVersionDetails(hiveContext, hivePageLibrary.ID, item.ID, spListItem, listItemVersion);
                             }
                             else
                             {
-                                if (ValidateListItemVersion(hiveContext, item, listItemVersion, false, context))
+                                if (ImportListItemVersion(hiveContext, item, listItemVersion, false, context))
                                 {
                                     item.Update();
                                 }
 
-                                ProcessListItemVersionRoleAssignments(hiveContext, hivePageLibrary.ID, item.ID, listItemVersion);
+                                ProvisionFileListItemVersionDetails(hiveContext, hivePageLibrary.ID, item.ID, listItemVersion);
                             }
                         }
                     }
 
-                    ProcessSubElements(spFile);
+                    MarkProcessed(spFile);
 
                     if (item != null)
                     {
-                        SetOutput(spFile, new BRIRERELImportedElement(null, null, null, null, file, item), fileUrl);
+                        OnElementImported(spFile, new BRIRERELImportedElement(null, null, null, null, file, item), fileUrl);
                     }
                     else
                     {
-                        SetOutput(spFile, new BRIRERELImportedElement(null, null, null, null, file, null), fileUrl);
+                        OnElementImported(spFile, new BRIRERELImportedElement(null, null, null, null, file, null), fileUrl);
                     }
 
                     // The recycled original is purged only after everything has succeeded, so it
@@ -593,7 +592,7 @@ namespace AldaTec.Platform.Deployment
                         {
                             // If file was not already deleted we should delete it now
 
-                            _log.Debug("Deleting file '{0}' with import error", fileUrl);
+                            log.Debug("Deleting file '{0}' with import error", fileUrl);
 
                             using (new DisabledItemEventsScope())
                             {
@@ -609,13 +608,13 @@ namespace AldaTec.Platform.Deployment
 
                             try
                             {
-                                _log.Debug("Restoring file '{0}' from the Recycle Bin", fileUrl);
+                                log.Debug("Restoring file '{0}' from the Recycle Bin", fileUrl);
 
                                 hiveContext.Web.RecycleBin.Restore(new[] { recycledFileId });
                             }
                             catch (SPException ex)
                             {
-                                _log.Warn(ex.Message, ex);
+                                log.Warn(ex.Message, ex);
                             }
                         }
                     }

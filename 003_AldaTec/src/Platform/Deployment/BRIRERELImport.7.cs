@@ -416,19 +416,19 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             private class DeploymentContext : BRIRERELContext
             {
-                private readonly ConnectorBindingEntry _bindingEntry;
+                private readonly Workflow.WC _bindingEntry;
                 private GenericFieldCollection _annotationFields;
                 private ContentTypeCollection _annotationContentTypes;
                 private TermStoreRepository _termStores;
                 private SPWorkflowAssociation[] _shwas;
 
-                internal DeploymentContext(ConnectorBindingEntry connectorBinding, SPSite site, SPWeb web, SPList list, SPFolder folder)
+                internal DeploymentContext(Workflow.WC connectorBinding, SPSite site, SPWeb web, SPList list, SPFolder folder)
                     : base(null, null, site, web, list, folder, null)
                 {
                     _bindingEntry = connectorBinding;
                 }
 
-                internal ConnectorBindingEntry ConnectorBinding
+                internal Workflow.WC ConnectorBinding
                 {
                     get
                     {

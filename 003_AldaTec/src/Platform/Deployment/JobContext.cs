@@ -23,7 +23,7 @@ namespace AldaTec.Platform.Deployment
 {
 	public partial class BRIRERELImport
 	{
-		private partial class JobContext
+		private partial class ObjectModelImporter
 		{
 			static string BuildWarningForFileState(Exception Ex, BRIRERELFileElement File, BRIRERELFileVersionElement FileVersion)
 			{
@@ -31,9 +31,9 @@ namespace AldaTec.Platform.Deployment
 				if (File == null)
 					message = Ex.Message;
 				else if (FileVersion == null)
-					message = global::A.BV.Q("BRIRERELImport_FileImportError_Template", File.ServerUrl, Ex.Message);
+					message = Resources.FormatString("BRIRERELImport_FileImportError_Template", File.ServerUrl, Ex.Message);
 				else
-					message = global::A.BV.Q("BRIRERELImport_FileVersionImportError_Template", File.ServerUrl, FileVersion.Version, Ex.Message);
+					message = Resources.FormatString("BRIRERELImport_FileVersionImportError_Template", File.ServerUrl, FileVersion.Version, Ex.Message);
 
 				return message;
 			}
@@ -42,7 +42,7 @@ namespace AldaTec.Platform.Deployment
 			{
 				var itemUrl = AldaTec.Common.Url.Combine(new[] { ListItem.Web.ServerRelativeUrl, ListItem.Url });
 
-				H.Debug("Declaring item '{0}' as a record", itemUrl);
+				log.Debug("Declaring item '{0}' as a record", itemUrl);
 
 				Records.DeclareItemAsRecord(ListItem);
 
@@ -67,19 +67,19 @@ namespace AldaTec.Platform.Deployment
 				}
 			}
 
-			void ProvisionFileWebParts(WebContext Context, BRIRERELFileElement File, SPFile SPFile, CacheEntries Cache)
+			void ProvisionFileWebParts(DeploymentContext Context, BRIRERELFileElement File, SPFile SPFile, CacheEntries Cache)
 			{
 				ProvisionFileWebParts(Context, File, SPFile, File.WebParts, Cache);
 			}
 
-			void ProvisionFileWebParts(WebContext Context, BRIRERELFileVersionElement FileVersion, SPFile SPFile, CacheEntries Cache)
+			void ProvisionFileWebParts(DeploymentContext Context, BRIRERELFileVersionElement FileVersion, SPFile SPFile, CacheEntries Cache)
 			{
 				ProvisionFileWebParts(Context, FileVersion.ParentFile, SPFile, FileVersion.WebParts, Cache);
 			}
 
-			void ProvisionFileWebParts(WebContext Context, BRIRERELFileElement File, SPFile SPFile, BRIRERELWebPartElementCollection WebParts, CacheEntries Cache)
+			void ProvisionFileWebParts(DeploymentContext Context, BRIRERELFileElement File, SPFile SPFile, BRIRERELWebPartElementCollection WebParts, CacheEntries Cache)
 			{
-				H.Debug("Importing Web Parts to page '{0}'", SPFile.ServerRelativeUrl);
+				log.Debug("Importing Web Parts to page '{0}'", SPFile.ServerRelativeUrl);
 
 				SPLimitedWebPartManager WPManager = null;
 				try
@@ -119,17 +119,17 @@ namespace AldaTec.Platform.Deployment
 						// Existing parts are deleted only when the web parts element is flagged
 						// for cleaning. Otherwise the whole page import stops, and nothing below
 						// runs for this page.
-						if (IsClean(BRIRERELDeploymentElements.WebParts))
+						if (IsOverwritable(BRIRERELDeploymentElements.WebParts))
 						{
 							foreach (WebPart wpDeleteI in wpDelete)
 							{
-								H.Debug("Deleting Web Part '{0}'", wpDeleteI.Title);
+								log.Debug("Deleting Web Part '{0}'", wpDeleteI.Title);
 								WPManager.DeleteWebPart(wpDeleteI);
 							}
 						}
 						else
 						{
-							H.Debug("Web Parts already exist on the page - skipping Web Part import!");
+							log.Debug("Web Parts already exist on the page - skipping Web Part import!");
 							return;
 						}
 					}
@@ -154,7 +154,7 @@ namespace AldaTec.Platform.Deployment
 
 					foreach (BRIRERELWebPartElement wp in WebParts)
 					{
-						H.Debug("Importing Web Part '{0}' to the '{1}' zone", wp.Title, wp.ZoneID);
+						log.Debug("Importing Web Part '{0}' to the '{1}' zone", wp.Title, wp.ZoneID);
 
 						string xmlObj;
 						if (!string.IsNullOrEmpty(wp.Value))
@@ -169,7 +169,7 @@ namespace AldaTec.Platform.Deployment
 						else
 							continue;
 
-						if (MapUrls)
+						if (Settings.MapUrls)
 						{
 							xmlObj = xmlObj.Replace(deploymentSiteDQ, currentSiteDQ);
 							xmlObj = xmlObj.Replace(deploymentSiteSQ, currentSiteSQ);
@@ -188,7 +188,7 @@ namespace AldaTec.Platform.Deployment
 								var wpExisting = wpPage[entry.WebPartKey];
 								if (wpExisting != null)
 								{
-									H.Debug("Deleting Web Part '{0}' for update", wpExisting.Title);
+									log.Debug("Deleting Web Part '{0}' for update", wpExisting.Title);
 									WPManager.DeleteWebPart(wpExisting);
 								}
 								// The old cache entry is dropped before AddWebPart stores the new
@@ -218,7 +218,7 @@ namespace AldaTec.Platform.Deployment
 				string importerrors = null;
 				try
 				{
-					H.Debug("Importing Web Part");
+					log.Debug("Importing Web Part");
 
 					xmlObjReader = new XmlTextReader(new StringReader(XmlObj));
 					// ImportWebPart reports problems through importerrors as well as by throwing.
@@ -252,13 +252,13 @@ namespace AldaTec.Platform.Deployment
 
 				if (!string.IsNullOrEmpty(importerrors))
 				{
-					H.Warn("Error importing Web Part definition: {0}", XmlObj);
-					var warningMessage = global::A.BV.Q("BRIRERELImport_WebPartImportError_Template", Part.Title, importerrors, File.Name);
+					log.Warn("Error importing Web Part definition: {0}", XmlObj);
+					var warningMessage = Resources.FormatString("BRIRERELImport_WebPartImportError_Template", Part.Title, importerrors, File.Name);
 					// With HaltOnWarning the import stops with the part as context. Otherwise the
 					// full XML and a formatted message are logged and the run goes on.
-					if (HaltOnWarning)
+					if (Settings.HaltOnWarning)
 						throw new BRIRERELImportException(Part, warningMessage);
-					H.Warn(warningMessage);
+					log.Warn(warningMessage);
 					SignalWarning(Part, warningMessage, null);
 				}
 			}
@@ -288,19 +288,19 @@ namespace AldaTec.Platform.Deployment
 				return termPos < MIP.Length ? MIP.Substring(termPos).Trim() : MIP;
 			}
 
-			void ProvisionFileListItem(WebContext Context, SPListItem ListItem)
+			void ProvisionFileListItem(DeploymentContext Context, SPListItem ListItem)
 			{
 				StartListItemWorkflows(Context, ListItem);
 			}
 
-			void StartListItemWorkflows(WebContext Context, SPListItem ListItem)
+			void StartListItemWorkflows(DeploymentContext Context, SPListItem ListItem)
 			{
 				var srcListUrl = AldaTec.Common.Url.Combine(new[] { Context.Web.Url, Context.List.RootFolder.Url });
 				var srcItemUrl = AldaTec.Common.Url.Combine(new[] { Context.Web.Url, ListItem.Url });
 				var impWebContext = ParseImportWebUrl(new Common.Url(srcListUrl));
 				var impListItem = impWebContext.List.GetItemById(ListItem.ID);
 
-				foreach (SPWorkflowAssociation workflow in impWebContext.Workflows)
+				foreach (SPWorkflowAssociation workflow in impWebContext.StartableWorkflows)
 				{
 					try
 					{
@@ -310,7 +310,7 @@ namespace AldaTec.Platform.Deployment
 						if (workflowContentType != null && workflowContentType.Id != impListItem.ContentTypeId)
 							continue;
 
-						H.Info("Starting workflow '{0}' on item '{1}'", workflow.Name, srcItemUrl);
+						log.Info("Starting workflow '{0}' on item '{1}'", workflow.Name, srcItemUrl);
 
 						impWebContext.Site.WorkflowManager.StartWorkflow(impListItem, workflow, workflow.AssociationData,
 							(SPWorkflowRunOptions)6);
@@ -319,12 +319,12 @@ namespace AldaTec.Platform.Deployment
 					{
 						// A workflow that fails to start is logged, and the remaining associations
 						// are still tried.
-						H.Error("Error starting workflow '{0}' on item '{1}'", Ex, workflow.Name, srcItemUrl);
+						log.Error("Error starting workflow '{0}' on item '{1}'", Ex, workflow.Name, srcItemUrl);
 					}
 				}
 			}
 
-			void ProvisionFileListItemWorkflow(WebContext Context, SPListItem ListItem)
+			void ProvisionFileListItemWorkflow(DeploymentContext Context, SPListItem ListItem)
 			{
 				var sourceUrl = AldaTec.Common.Url.Combine(new[] { Context.Web.Url, Context.List.RootFolder.Url });
 				var cacheKey = "WorkflowSubscriptions_" + Context.List.ID;
@@ -336,7 +336,7 @@ namespace AldaTec.Platform.Deployment
 				// Subscriptions are looked up once per list id. A null result is cached too, so
 				// lists without a subscription service are not queried again. After an exception
 				// nothing is cached, so the lookup is retried for the next item.
-				if (!B.TryGetValue(cacheKey, out cacheEntry))
+				if (!lookupCache.TryGetValue(cacheKey, out cacheEntry))
 				{
 					try
 					{
@@ -346,14 +346,14 @@ namespace AldaTec.Platform.Deployment
 						if (subscriptionService != null)
 						{
 							subs = subscriptionService.EnumerateSubscriptionsByList(CachedImportWebContext.List.ID);
-							B.Add(cacheKey, subs);
+							lookupCache.Add(cacheKey, subs);
 						}
 						else
-							B.Add(cacheKey, null);
+							lookupCache.Add(cacheKey, null);
 					}
 					catch (Exception Ex)
 					{
-						H.Error("Error retrieving workflow subscriptions for list '{0}'", Ex, sourceUrl);
+						log.Error("Error retrieving workflow subscriptions for list '{0}'", Ex, sourceUrl);
 					}
 				}
 				else
@@ -377,7 +377,7 @@ namespace AldaTec.Platform.Deployment
 								// subscription, because of the break.
 								if ("ItemAdded".Equals(evt))
 								{
-									H.Info("Starting workflow '{0}' on item '{1}'", wfName, itemUrl);
+									log.Info("Starting workflow '{0}' on item '{1}'", wfName, itemUrl);
 
 									var wfParams = new Dictionary<string, object>();
 
@@ -391,13 +391,13 @@ namespace AldaTec.Platform.Deployment
 						}
 						catch (Exception Ex)
 						{
-							H.Error("Error starting workflow '{0}' on item '{1}'", Ex, wfName, itemUrl);
+							log.Error("Error starting workflow '{0}' on item '{1}'", Ex, wfName, itemUrl);
 						}
 					}
 				}
 			}
 
-			void ProvisionFileVersionDetails(WebContext Context, Guid FileId, int Version, BRIRERELListItemElement ListItem, BRIRERELListItemVersionElement ListItemVersion)
+			void ProvisionFileVersionDetails(DeploymentContext Context, Guid FileId, int Version, BRIRERELListItemElement ListItem, BRIRERELListItemVersionElement ListItemVersion)
 			{
 				var created = DateTime.MinValue;
 				var modified = DateTime.MinValue;
@@ -418,8 +418,8 @@ namespace AldaTec.Platform.Deployment
 					{
 						if (!GetSiteUser(Context.Web, ListItem.Author, out createdBy))
 						{
-							if (!string.IsNullOrEmpty(FallbackUser))
-								GetSiteUser(Context.Web, FallbackUser, out createdBy);
+							if (!string.IsNullOrEmpty(Settings.FallbackUser))
+								GetSiteUser(Context.Web, Settings.FallbackUser, out createdBy);
 						}
 					}
 
@@ -429,8 +429,8 @@ namespace AldaTec.Platform.Deployment
 						// there is no editor id at all, the creator is reused as modifier.
 						if (!GetSiteUser(Context.Web, ListItemVersion.Editor, out modifiedBy))
 						{
-							if (!string.IsNullOrEmpty(FallbackUser))
-								GetSiteUser(Context.Web, FallbackUser, out modifiedBy);
+							if (!string.IsNullOrEmpty(Settings.FallbackUser))
+								GetSiteUser(Context.Web, Settings.FallbackUser, out modifiedBy);
 						}
 					}
 					else
@@ -440,14 +440,14 @@ namespace AldaTec.Platform.Deployment
 				{
 					// When user info is not included, both users come from GetDefaultUser and the
 					// times stay at MinValue.
-					createdBy = GetDefaultUser(Context);
-					modifiedBy = GetDefaultUser(Context);
+					createdBy = GetContextUser(Context);
+					modifiedBy = GetContextUser(Context);
 				}
 
-				Context.FileCreation.Add(FileId, Version, created, modified, createdBy, modifiedBy);
+				Context.ConnectorBinding.UpdateItem(FileId, Version, created, modified, createdBy, modifiedBy);
 			}
 
-			void ProvisionFileListItemVersionDetails(WebContext Context, Guid FileId, int Version, BRIRERELListItemVersionElement ListItemVersion)
+			void ProvisionFileListItemVersionDetails(DeploymentContext Context, Guid FileId, int Version, BRIRERELListItemVersionElement ListItemVersion)
 			{
 				var modified = DateTime.MinValue;
 				SPUser modifiedBy = null;
@@ -463,64 +463,64 @@ namespace AldaTec.Platform.Deployment
 				// This applies whenever the editor is missing, excluded or unresolvable: the
 				// default user is used.
 				if (modifiedBy == null)
-					modifiedBy = GetDefaultUser(Context);
+					modifiedBy = GetContextUser(Context);
 
-				Context.FileCreation.Add(FileId, Version, modified, modifiedBy);
+				Context.ConnectorBinding.UpdateItem(FileId, Version, modified, modifiedBy);
 			}
 
 			bool IsIncludeUserInfo(BRIRERELIncludeUserInfo Info)
 			{
 				// Every flag in Info must be set. A combined value passed in needs all of its
 				// bits.
-				return (IncludeUserInfo & Info) == Info;
+				return (Settings.IncludeUserInfo & Info) == Info;
 			}
 
-			WebContext ParseSystemWebUrl(BRIRERELWebElement Web)
+			DeploymentContext GetContext(BRIRERELWebElement Web)
 			{
-				return ParseSystemWebUrl(new AldaTec.Common.Url(GetLocalUrl(Web.ServerUrl)));
+				return GetContext(new AldaTec.Common.Url(MapUrl(Web.ServerUrl).ToString()));
 			}
 
-			WebContext ParseSystemWebUrl(string Url)
+			DeploymentContext GetContext(string Url)
 			{
-				return ParseSystemWebUrl(new AldaTec.Common.Url(Url));
+				return GetContext(new AldaTec.Common.Url(Url));
 			}
 
-			WebContext ParseSystemWebUrl(AldaTec.Common.Url Url)
+			DeploymentContext GetContext(AldaTec.Common.Url Url)
 			{
-				WebContext webContext;
+				DeploymentContext webContext;
 				// The "SYSCTX:" and "IMPCTX:" prefixes keep system and import contexts for the
 				// same URL apart in one dictionary. Lower-casing makes the lookup ignore case.
 				var webUrlI = "SYSCTX:" + Url.ToString().ToLower();
-				if (!N.TryGetValue(webUrlI, out webContext))
+				if (!contexts.TryGetValue(webUrlI, out webContext))
 				{
 					webContext = SystemContextForUrl(Url);
-					N.Add(webUrlI, webContext);
+					contexts.Add(webUrlI, webContext);
 				}
 
 				return webContext;
 			}
 
-			WebContext ParseImportWebUrl(AldaTec.Common.Url Url)
+			DeploymentContext ParseImportWebUrl(AldaTec.Common.Url Url)
 			{
-				WebContext webContext;
+				DeploymentContext webContext;
 				var webUrlI = "IMPCTX:" + Url.ToString().ToLower();
-				if (!N.TryGetValue(webUrlI, out webContext))
+				if (!contexts.TryGetValue(webUrlI, out webContext))
 				{
 					webContext = MapperContextForUrl(Url);
-					N.Add(webUrlI, webContext);
+					contexts.Add(webUrlI, webContext);
 				}
 
 				return webContext;
 			}
 
-			WebContext SystemContextForUrl(AldaTec.Common.Url Url)
+			DeploymentContext SystemContextForUrl(AldaTec.Common.Url Url)
 			{
-				H.Debug("Creating system context for '{0}'", Url);
+				log.Debug("Creating system context for '{0}'", Url);
 
 				try
 				{
-					var site = L;
-					var web = P;
+					var site = targetSite;
+					var web = targetWeb;
 					SPList list = null;
 					var siteurl = Url.CanonicalPath;
 					// A list is looked up only when the path is longer than the web URL, and a
@@ -534,7 +534,7 @@ namespace AldaTec.Platform.Deployment
 					else if (list != null)
 						folder = list.RootFolder;
 
-					return new WebContext(E, site, web, list, folder);
+					return new DeploymentContext(contentDatabaseHelper, site, web, list, folder);
 				}
 				catch (ArgumentException Ex)
 				{
@@ -543,43 +543,43 @@ namespace AldaTec.Platform.Deployment
 				}
 			}
 
-			WebContext MapperContextForUrl(AldaTec.Common.Url Url)
+			DeploymentContext MapperContextForUrl(AldaTec.Common.Url Url)
 			{
-				H.Debug("Creating user context for '{0}'", Url);
+				log.Debug("Creating user context for '{0}'", Url);
 
 				SPSite site;
 				SPWeb web;
 				// Once an impersonated site and web exist, they are reused for every later URL,
 				// whatever that URL is.
-				if (X != null && D != null)
+				if (otherSite != null && otherWeb != null)
 				{
-					site = X;
-					web = D;
+					site = otherSite;
+					web = otherWeb;
 				}
-				else if (!string.IsNullOrEmpty(ContextUser))
+				else if (!string.IsNullOrEmpty(Settings.ContextUser))
 				{
 					SPUserToken userToken = null;
 					try
 					{
-						var siteUser = L.RootWeb.SiteUsers[ContextUser];
-						H.Debug("Impersonating target site collection as '{0}'", siteUser.LoginName);
+						var siteUser = targetSite.RootWeb.SiteUsers[Settings.ContextUser];
+						log.Debug("Impersonating target site collection as '{0}'", siteUser.LoginName);
 						userToken = siteUser.UserToken;
 					}
 					catch (SPException Ex)
 					{
-						var message = string.Format("Could not identify the import context user '{0}'", ContextUser);
+						var message = string.Format("Could not identify the import context user '{0}'", Settings.ContextUser);
 						throw new BRIRERELImportException(null, message, Ex);
 					}
 
 					// The site is opened with the context user's token, so workflows and other
 					// actions on this context run as that user.
-					site = X = new SPSite(Url.ToString(), userToken);
-					web = D = X.OpenWeb();
+					site = otherSite = new SPSite(Url.ToString(), userToken);
+					web = otherWeb = otherSite.OpenWeb();
 				}
 				else
 				{
-					site = L;
-					web = P;
+					site = targetSite;
+					web = targetWeb;
 				}
 				SPList list = null;
 				var weburl = Url.CanonicalPath;
@@ -591,17 +591,17 @@ namespace AldaTec.Platform.Deployment
 				else if (list != null)
 					folder = list.RootFolder;
 
-				return new WebContext(E, site, web, list, folder);
+				return new DeploymentContext(contentDatabaseHelper, site, web, list, folder);
 			}
 
-			SPContentTypeId GetContentTypeId(WebContext Context, BRIRERELListItemVersionElement ListItemVersion, SPContentTypeCollection targetContentTypes)
+			SPContentTypeId GetContentTypeId(DeploymentContext Context, BRIRERELListItemVersionElement ListItemVersion, SPContentTypeCollection targetContentTypes)
 			{
 				var cTypeId = GetContentTypeId(ListItemVersion, targetContentTypes);
 				if (cTypeId != SPContentTypeId.Empty && Context.DocumentSet != null)
 				{
 					var folder = Context.DocumentSet;
 					SPContentTypeIdCollection AllowedCTypes;
-					if (!J.TryGetValue(folder.UniqueId, out AllowedCTypes))
+					if (!contentTypeIds.TryGetValue(folder.UniqueId, out AllowedCTypes))
 					{
 						AllowedCTypes = folder.GetAllowedContentTypes();
 						if (AllowedCTypes == null)
@@ -609,7 +609,7 @@ namespace AldaTec.Platform.Deployment
 						// Allowed types are cached per document-set folder. A null result is
 						// stored as an empty collection, which means that no restriction is
 						// applied.
-						J.Add(folder.UniqueId, AllowedCTypes);
+						contentTypeIds.Add(folder.UniqueId, AllowedCTypes);
 					}
 
 					if (AllowedCTypes.Count > 0)
@@ -623,10 +623,10 @@ namespace AldaTec.Platform.Deployment
 						// Folder types are not mapped to a non-folder type. The original id is
 						// kept and only logged.
 						if (cTypeId.IsChildOf(SPBuiltInContentTypeId.Folder) && !NewCTypeId.IsChildOf(SPBuiltInContentTypeId.Folder))
-							H.Debug("The folder content type '{0}' is not allowed in the document set '{1}'. Forcing default folder content type.", cTypeId.ToString(), folder.ServerRelativeUrl);
+							log.Debug("The folder content type '{0}' is not allowed in the document set '{1}'. Forcing default folder content type.", cTypeId.ToString(), folder.ServerRelativeUrl);
 						else
 						{
-							H.Debug("The content type '{0}' is not allowed in the document set '{1}'. Mapping to '{2}'", cTypeId.ToString(), folder.ServerRelativeUrl, NewCTypeId.ToString());
+							log.Debug("The content type '{0}' is not allowed in the document set '{1}'. Mapping to '{2}'", cTypeId.ToString(), folder.ServerRelativeUrl, NewCTypeId.ToString());
 							cTypeId = NewCTypeId;
 						}
 					}
@@ -709,7 +709,7 @@ namespace AldaTec.Platform.Deployment
 				{
 					// Property failures are logged as warnings and never stop the import, even
 					// with HaltOnWarning.
-					H.Warn(Ex.Message, Ex);
+					log.Warn(Ex.Message, Ex);
 				}
 			}
 
@@ -837,7 +837,7 @@ namespace AldaTec.Platform.Deployment
 
 				var idStr = Id.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-				if (!I.TryGetValue(idStr, out SiteUser))
+				if (!users.TryGetValue(idStr, out SiteUser))
 				{
 					User = A.Users.GetByID(Id);
 					if (User != null)
@@ -847,7 +847,7 @@ namespace AldaTec.Platform.Deployment
 							// An existing site user is tried first. EnsureUser, which can add the
 							// user to the site, is used only when that lookup fails.
 							SiteUser = Web.SiteUsers[User.Login];
-							I.Add(idStr, SiteUser);
+							users.Add(idStr, SiteUser);
 						}
 						catch (ArgumentException) { }
 						catch (SPException) { }
@@ -857,14 +857,14 @@ namespace AldaTec.Platform.Deployment
 							try
 							{
 								SiteUser = Web.EnsureUser(User.Login);
-								I.Add(idStr, SiteUser);
+								users.Add(idStr, SiteUser);
 							}
 							catch (SPException Ex)
 							{
 								var warningMessage = string.Format("Could not add site user '{0}' to the Web site '{1}'", User.Login, Web.Url);
-								if (HaltOnWarning)
+								if (Settings.HaltOnWarning)
 									throw new BRIRERELImportException(User, warningMessage, Ex);
-								H.Warn(warningMessage, Ex);
+								log.Warn(warningMessage, Ex);
 								SignalWarning(User, warningMessage, null);
 							}
 						}
@@ -884,19 +884,19 @@ namespace AldaTec.Platform.Deployment
 				if (!A.HasUsers)
 					return false;
 
-				if (!I.TryGetValue(Login, out SiteUser))
+				if (!users.TryGetValue(Login, out SiteUser))
 				{
 					try
 					{
 						SiteUser = Web.EnsureUser(Login);
-						I.Add(Login, SiteUser);
+						users.Add(Login, SiteUser);
 					}
 					catch (SPException Ex)
 					{
 						var warningMessage = string.Format("Could not add siteUser '{0}' to the Web site '{1}'", Login, Web.Url);
-						if (HaltOnWarning)
+						if (Settings.HaltOnWarning)
 							throw new BRIRERELImportException(null, warningMessage, Ex);
-						H.Warn(warningMessage, Ex);
+						log.Warn(warningMessage, Ex);
 						SignalWarning(null, warningMessage, null);
 					}
 				}
@@ -925,7 +925,7 @@ namespace AldaTec.Platform.Deployment
 
 				// Only resolved groups are cached. Ids that cannot be resolved are looked up again
 				// every time.
-				if (Z.TryGetValue(idStr, out SiteGroup))
+				if (groups.TryGetValue(idStr, out SiteGroup))
 					return true;
 
 				Group = A.Groups.GetByID(Id);
@@ -944,17 +944,17 @@ namespace AldaTec.Platform.Deployment
 					// A group missing by name is matched through the owner, member or visitor role
 					// when the package id equals that associated group's id, so the roles map
 					// across sites.
-					if (Web.AssociatedOwnerGroup != null && O.AssociatedOwnerGroupId == Id)
+					if (Web.AssociatedOwnerGroup != null && currentWebElement.AssociatedOwnerGroupId == Id)
 						SiteGroup = Web.SiteGroups.GetByID(Web.AssociatedOwnerGroup.ID);
-					else if (Web.AssociatedMemberGroup != null && O.AssociatedMemberGroupId == Id)
+					else if (Web.AssociatedMemberGroup != null && currentWebElement.AssociatedMemberGroupId == Id)
 						SiteGroup = Web.SiteGroups.GetByID(Web.AssociatedMemberGroup.ID);
-					else if (Web.AssociatedVisitorGroup != null && O.AssociatedVisitorGroupId == Id)
+					else if (Web.AssociatedVisitorGroup != null && currentWebElement.AssociatedVisitorGroupId == Id)
 						SiteGroup = Web.SiteGroups.GetByID(Web.AssociatedVisitorGroup.ID);
 				}
 
 				if (SiteGroup != null)
 				{
-					Z.Add(idStr, SiteGroup);
+					groups.Add(idStr, SiteGroup);
 					return true;
 				}
 
