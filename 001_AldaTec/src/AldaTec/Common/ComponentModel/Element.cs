@@ -280,7 +280,7 @@ namespace AldaTec.ComponentModel
         /// </summary>
         /// <param name="writer">Where to write to.</param>
         [NonMutating]
-        public void WriteXml(XmlWriter writer)
+        public virtual void WriteXml(XmlWriter writer)
         {
             XmlSerializer serializer = new XmlSerializer(this.GetType(), this.GetXmlNamespace());
             serializer.Serialize(writer, this);
