@@ -12,13 +12,12 @@ using AldaTec.ComponentModel;
 using AldaTec.Diagnostics;
 using AldaTec.Platform.Deployment.Model;
 using AldaTec.Platform.Extensions;
-using AldaTec.Platform.Security;
 
 namespace AldaTec.Platform.Deployment
 {
     partial class BRIRERELImport
     {
-        partial class FileUpgrade : ImportUpgrade
+        partial class ObjectModelImporter : DeploymentProcessor
         {
 			#region Instance Methods
 
@@ -42,31 +41,31 @@ namespace AldaTec.Platform.Deployment
                 long bytesProcessed = 0L;
 
                 // construct the target URL
-                BRIRERELUrl targetUrl = Url(fileElement.ServerUrl);
+                BRIRERELUrl targetUrl = MapUrl(fileElement.ServerUrl);
 
                 // initialize the associated items
                 BRIRERELListItemElement itemElement = fileElement.Item;
 
                 // A null item element is never filtered by the import objects, so files without an
                 // item always go on to import.
-                if (itemElement != null && ImportProperties.HasImportObjects && !ImportProperties.ImportObjects.Include(itemElement))
+                if (itemElement != null && Settings.HasImportObjects && !Settings.ImportObjects.Include(itemElement))
                 {
-                    _log.Debug("Import object not included! Skipping import of the database file '{0}'", targetUrl);
+                    log.Debug("Import object not included! Skipping import of the database file '{0}'", targetUrl);
                     return;
                 }
 
                 // The element is registered before any target changes, so it is recorded even when
                 // the import later skips or fails.
-                SetImportedElement(fileElement, targetUrl);
+                OnElementImporting(fileElement, targetUrl);
 
                 BRIRERELUrl folderUrl = targetUrl.Parent;
 
                 // disables record declaration events while the file is imported
-                AutoDeclareRecordEvents recordEventsScope = null;
+                DisabledItemEventsScope recordEventsScope = null;
 
                 // The list, web, site and folder used for the whole import come from this context.
                 // The external path later takes a fresh one.
-                ImportContext importContext = GetListContext(folderUrl);
+                DeploymentContext importContext = GetContext(folderUrl);
                 SPList importList = importContext.List;
 
                 try
@@ -84,27 +83,27 @@ namespace AldaTec.Platform.Deployment
                         SPListItem importListItem = file.Item;
 
                         // We need edit permission onto existing file for proper operation
-                        if (!CheckItemPermissions(importContext, importListItem, SPBasePermissions.EditListItems))
+                        if (!HasPermissions(importContext, importListItem, SPBasePermissions.EditListItems))
                         {
-                            string hintMessage = ResourceText.Format("BRIRERELImport_ImportFile_AccessError_Template", _user, targetUrl);
+                            string hintMessage = Resources.FormatString("BRIRERELImport_ImportFile_AccessError_Template", user, targetUrl);
 
                             throw new BRIRERELImportException(fileElement, hintMessage);
                         }
 
                         // Staging elements are upgraded in place whatever the overwrite setting
                         // says, so this check must come before the overwrite check.
-                        if (IsStagingFileElement(fileElement))
+                        if (IsNewerVersion(fileElement))
                         {
-                            _log.Debug("Upgrading database file '{0}'", targetUrl);
+                            log.Debug("Upgrading database file '{0}'", targetUrl);
                         }
-                        else if (IsOverwriteActionSet(BRIRERELDeploymentElements.Files))
+                        else if (IsOverwritable(BRIRERELDeploymentElements.Files))
                         {
-                            _log.Debug("Overwriting database file '{0}'", targetUrl);
+                            log.Debug("Overwriting database file '{0}'", targetUrl);
 
                             // We need delete permission onto existing file for proper operation
-                            if (!CheckItemPermissions(importContext, importListItem, SPBasePermissions.DeleteListItems))
+                            if (!HasPermissions(importContext, importListItem, SPBasePermissions.DeleteListItems))
                             {
-                                string hintMessage = ResourceText.Format("BRIRERELImport_ImportFile_AccessError_Template", _user, targetUrl);
+                                string hintMessage = Resources.FormatString("BRIRERELImport_ImportFile_AccessError_Template", user, targetUrl);
 
                                 throw new BRIRERELImportException(fileElement, hintMessage);
                             }
@@ -114,12 +113,12 @@ namespace AldaTec.Platform.Deployment
                             // A deleted file cannot be restored.
                             if (importContext.Site.WebApplication.RecycleBinEnabled)
                             {
-                                _log.Debug("Recycling old database file '{0}'", targetUrl);
+                                log.Debug("Recycling old database file '{0}'", targetUrl);
                                 targetFileId = file.Recycle();
                             }
                             else
                             {
-                                _log.Debug("Deleting old database file '{0}'", targetUrl);
+                                log.Debug("Deleting old database file '{0}'", targetUrl);
                                 file.Delete();
                             }
 
@@ -127,13 +126,13 @@ namespace AldaTec.Platform.Deployment
                             // adding versions to the removed one.
                             file = null;
                         }
-                        else if (ImportProperties.AddExistingFilesAsNewVersion && importList.EnableVersioning)
+                        else if (Settings.AddExistingFilesAsNewVersion && importList.EnableVersioning)
                         {
-                            _log.Debug("Importing database file '{0}' as a new version", targetUrl);
+                            log.Debug("Importing database file '{0}' as a new version", targetUrl);
                         }
                         else
                         {
-                            _log.Debug("Skipping import of existing database file '{0}'", targetUrl);
+                            log.Debug("Skipping import of existing database file '{0}'", targetUrl);
                             // Skipped files still report progress, with zero bytes.
                             SignalFileProgress(0);
                             return;
@@ -141,15 +140,15 @@ namespace AldaTec.Platform.Deployment
                     }
                     else
                     {
-                        _log.Debug("Importing database file '{0}'", targetUrl);
+                        log.Debug("Importing database file '{0}'", targetUrl);
                         // A null file sends the first imported version down the create path in the
                         // version loop.
                         file = null;
 
                         // We need add permission onto new file for proper operation
-                        if (!CheckItemPermissions(importContext, null, SPBasePermissions.AddListItems | SPBasePermissions.EditListItems))
+                        if (!HasPermissions(importContext, null, SPBasePermissions.AddListItems | SPBasePermissions.EditListItems))
                         {
-                            string hintMessage = ResourceText.Format("BRIRERELImport_ImportFile_AccessError_Template", _user, targetUrl);
+                            string hintMessage = Resources.FormatString("BRIRERELImport_ImportFile_AccessError_Template", user, targetUrl);
 
                             throw new BRIRERELImportException(fileElement, hintMessage);
                         }
@@ -179,7 +178,7 @@ namespace AldaTec.Platform.Deployment
                     // then restores a recycled one.
                     if (!importContext.Folder.Exists)
                     {
-                        string resultMessage = ResourceText.Format("BRIRERELImport_MissingTargetFolderError_Template", targetUrl.Parent);
+                        string resultMessage = Resources.FormatString("BRIRERELImport_MissingTargetFolderError_Template", targetUrl.Parent);
 
                         throw new BRIRERELImportException(fileElement, resultMessage);
                     }
@@ -190,7 +189,7 @@ namespace AldaTec.Platform.Deployment
                     int fvIndex = 0;
 
                     // track the web parts imported across versions
-                    WebPartMapping wpHash = new WebPartMapping();
+                    CacheEntries wpHash = new CacheEntries();
 
                     // count the number of versions being imported
                     int imVersions = fileElement.Versions.Count;
@@ -219,7 +218,7 @@ namespace AldaTec.Platform.Deployment
                                         fvTemp = fvElement.Properties["vti_sourcecontrolversion"].ValueStr;
                                     }
 
-                                    _log.Debug("Skipping import of version {0} because it is an in-place record lock", fvTemp, sourceControlCheckedOutBy);
+                                    log.Debug("Skipping import of version {0} because it is an in-place record lock", fvTemp, sourceControlCheckedOutBy);
                                     continue;
                                 }
                             }
@@ -231,7 +230,7 @@ namespace AldaTec.Platform.Deployment
                     int svVersions = savedVersions.Count;
 
                     // identify the startint version
-                    if (ImportProperties.IncludeVersions == BRIRERELIncludeVersions.PublishedVersion)
+                    if (Settings.IncludeVersions == BRIRERELIncludeVersions.PublishedVersion)
                     {
                         // Ends on the last major version, so import starts there. For example,
                         // with 1.0, 1.1, 2.0 and 2.1 the index becomes 2, so 2.0 and 2.1 are
@@ -246,7 +245,7 @@ namespace AldaTec.Platform.Deployment
                             }
                         }
                     }
-                    else if (ImportProperties.IncludeVersions == BRIRERELIncludeVersions.CurrentVersion)
+                    else if (Settings.IncludeVersions == BRIRERELIncludeVersions.CurrentVersion)
                     {
                         // Only the last saved version is considered.
                         fvIndex = svVersions - 1;
@@ -265,10 +264,10 @@ namespace AldaTec.Platform.Deployment
                         if (new System.Version(fvElement.Version) <= fvThreshold) continue;
 
                         // filter the minor version series
-                        if (isMinor && ImportProperties.IncludeVersions == BRIRERELIncludeVersions.AllMajor) continue;
+                        if (isMinor && Settings.IncludeVersions == BRIRERELIncludeVersions.AllMajor) continue;
 
                         // filter published minor versions
-                        if (isMinor && ImportProperties.IncludeVersions == BRIRERELIncludeVersions.PublishedVersion) continue;
+                        if (isMinor && Settings.IncludeVersions == BRIRERELIncludeVersions.PublishedVersion) continue;
 
                         // The last saved version is always imported. Earlier versions are imported
                         // only when the list keeps versions, so an unversioned list receives just
@@ -315,7 +314,7 @@ namespace AldaTec.Platform.Deployment
                                 }
                             }
 
-                            _log.Debug("Trimming import from {0} to {1} major versions", majVersions, fxVersions);
+                            log.Debug("Trimming import from {0} to {1} major versions", majVersions, fxVersions);
                         }
                     }
 
@@ -342,16 +341,16 @@ namespace AldaTec.Platform.Deployment
                     object autoDeclare = importList.RootFolder.Properties["ecm_AutoDeclareRecords"];
                     if (autoDeclare != null && "True".Equals(autoDeclare.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
-                        _log.Debug("Disabling auto declaration of records for the current thread");
+                        log.Debug("Disabling auto declaration of records for the current thread");
                         needsRecordDeclaration = true;
 
-                        recordEventsScope = new AutoDeclareRecordEvents();
+                        recordEventsScope = new DisabledItemEventsScope();
                     }
                     else if (itemDeleteBlock != null && itemDeleteBlock.ValueStr.Contains("_dlc_holds_lock"))
                     {
-                        _log.Debug("Disabling event receiver for enforcing item record holds in the current thread");
+                        log.Debug("Disabling event receiver for enforcing item record holds in the current thread");
 
-                        recordEventsScope = new AutoDeclareRecordEvents();
+                        recordEventsScope = new DisabledItemEventsScope();
                     }
 
                     // initialize the version enumerator
@@ -382,7 +381,7 @@ namespace AldaTec.Platform.Deployment
                         {
                             if (importList.EnableVersioning && importList.EnableMinorVersions)
                             {
-                                if (fvElement.IsMinorVersion || ((ImportProperties.IncludeVersions == BRIRERELIncludeVersions.CurrentVersion) && !ImportProperties.PreserveDocumentIds))
+                                if (fvElement.IsMinorVersion || ((Settings.IncludeVersions == BRIRERELIncludeVersions.CurrentVersion) && !Settings.PreserveDocumentIds))
                                 {
                                     checkinType = SPCheckinType.MinorCheckIn;
                                 }
@@ -405,7 +404,7 @@ namespace AldaTec.Platform.Deployment
                                 if (!string.IsNullOrEmpty(itemVersion.ContentTypeId))
                                 {
                                     SPContentTypeId pageCt = new SPContentTypeId(itemVersion.ContentTypeId);
-                                    if (pageCt.IsChildOf(PublishingPageContentTypeId))
+                                    if (pageCt.IsChildOf(BaseContentTypeId))
                                     {
                                         file = UpgradeXmlFormItem(importContext, targetFileRootName, fvElement);
                                         pageAdded = true;
@@ -420,13 +419,13 @@ namespace AldaTec.Platform.Deployment
                                 // the retry counter reset.
                                 if ("External".Equals(fileElement.Manifest.Generator))
                                 {
-                                    ImportContext parentContext = RefreshListContext(folderUrl);
+                                    DeploymentContext parentContext = SystemContextForUrl(folderUrl);
                                     file = UpgradeExternalItem(parentContext, targetFileRootName, fvElement);
                                     bytesProcessed += fvElement.Length;
                                     continue;
                                 }
 
-                                _log.Debug("Importing database file version {0}", fvElement.Version);
+                                log.Debug("Importing database file version {0}", fvElement.Version);
                                 file = UpgradeItem(importContext, targetFileRootName, fvElement);
                                 bytesProcessed += fvElement.Length;
                             }
@@ -434,20 +433,20 @@ namespace AldaTec.Platform.Deployment
                             // When web parts are versioned, each version brings its own. Otherwise
                             // the file-level web parts are applied once, on the version that
                             // creates the file.
-                            if (IsUpgradeActionSet(BRIRERELDeploymentElements.WebParts))
+                            if (IsIncluded(BRIRERELDeploymentElements.WebParts))
                             {
                                 if (hasVersionedWebParts)
                                 {
                                     // check the file version for web parts
                                     if (fvElement.HasWebParts)
                                     {
-                                        UpgradeSharedWebParts(importContext, fvElement, file, wpHash);
+                                        ProvisionFileWebParts(importContext, fvElement, file, wpHash);
                                     }
                                 }
                                 else if (fileElement.HasWebParts)
                                 {
                                     // check the file element for web parts
-                                    UpgradeSharedWebParts(importContext, fileElement, file, wpHash);
+                                    ProvisionFileWebParts(importContext, fileElement, file, wpHash);
                                 }
                             }
 
@@ -459,11 +458,11 @@ namespace AldaTec.Platform.Deployment
                                 // import the version field values
                                 if (itemVersion != null)
                                 {
-                                    fieldsUpdated = UpgradeItemFields(importContext, file.Item, itemVersion, true, wpHash);
+                                    fieldsUpdated = ImportListItemVersion(importContext, file.Item, itemVersion, true, wpHash);
                                 }
 
                                 // update the creator metadata
-                                if (UpgradeItemFieldsExceptAuthorEditor(importContext, file.Item, itemElement))
+                                if (RestoreDocumentId(importContext, file.Item, itemElement))
                                 {
                                     fieldsUpdated = true;
                                 }
@@ -483,12 +482,12 @@ namespace AldaTec.Platform.Deployment
                                         // set the field values without incrementing metadata values
                                         if ((file.CheckOutType == SPFile.SPCheckOutType.None) && importList.EnableVersioning)
                                         {
-                                            _log.Debug("SystemUpdating database file item");
+                                            log.Debug("SystemUpdating database file item");
                                             file.Item.SystemUpdate();
                                         }
                                         else
                                         {
-                                            _log.Debug("Updating database file item");
+                                            log.Debug("Updating database file item");
                                             file.Item.Update();
                                         }
                                     }
@@ -498,34 +497,34 @@ namespace AldaTec.Platform.Deployment
                                         // With HaltOnWarning a failed save aborts the import and
                                         // triggers rollback. Otherwise the import continues with
                                         // the values the upload set.
-                                        if (ImportProperties.HaltOnWarning)
+                                        if (Settings.HaltOnWarning)
                                         {
                                             throw new BRIRERELImportException(fileElement, message, ex);
                                         }
 
                                         // Support import without authorship information
-                                        _log.Warn(message, ex);
+                                        log.Warn(message, ex);
                                     }
                                 }
 
                                 // check in the file when it is checked out
                                 if (file.CheckOutType != SPFile.SPCheckOutType.None)
                                 {
-                                    _log.Debug("Checking in database file version {0}", fvElement.Version);
+                                    log.Debug("Checking in database file version {0}", fvElement.Version);
                                     file.CheckIn(fvElement.CheckInComment, checkinType);
                                 }
                                 else if ((checkinType == SPCheckinType.MajorCheckIn) && importList.EnableVersioning && importList.EnableMinorVersions)
                                 {
-                                    _log.Debug("Publishing database file version {0}", fvElement.Version);
+                                    log.Debug("Publishing database file version {0}", fvElement.Version);
                                     file.Publish(fvElement.CheckInComment);
                                 }
 
                                 // import moderation status even if document isn't checked in
-                                if ((itemVersion != null) && ImportProperties.PreserveModerationStatus)
+                                if ((itemVersion != null) && Settings.PreserveModerationStatus)
                                 {
-                                    if (UpgradeItemModerationStatus(importList, itemVersion, file.Item))
+                                    if (ProcessListItemVersion(importList, itemVersion, file.Item))
                                     {
-                                        _log.Debug("Updating moderation status on database file version {0}", file.UIVersionLabel);
+                                        log.Debug("Updating moderation status on database file version {0}", file.UIVersionLabel);
                                         try
                                         {
                                             file.Item.Update();
@@ -533,31 +532,31 @@ namespace AldaTec.Platform.Deployment
                                         catch (SPException ex)
                                         {
                                             string message = String.Format("Failed to update moderation status on the item '{0}' version {1}", targetUrl, fvElement.Version);
-                                            if (ImportProperties.HaltOnWarning)
+                                            if (Settings.HaltOnWarning)
                                             {
                                                 throw new BRIRERELImportException(fileElement, message);
                                             }
 
                                             // Support import with default moderation status
-                                            _log.Warn(message, ex);
+                                            log.Warn(message, ex);
                                         }
                                     }
                                 }
 
                                 // create the role assignments for the list item (if not inherited from the source)
-                                if (IsUpgradeActionSet(BRIRERELDeploymentElements.ListItemRoleAssignments))
+                                if (IsIncluded(BRIRERELDeploymentElements.ListItemRoleAssignments))
                                 {
                                     if (itemElement.HasRoleAssignments)
                                     {
-                                        UpgradeItemRoleAssignments(importContext, itemElement, file.Item);
+                                        ImportRoleAssignments(importContext, itemElement, file.Item);
                                     }
                                 }
 
                                 // set the last updated metadata
-                                _log.Debug("Updating system properties on database file version {0}", file.UIVersionLabel);
+                                log.Debug("Updating system properties on database file version {0}", file.UIVersionLabel);
                                 // Last-modified data is written last, after every other save, so
                                 // later saves do not change it.
-                                UpgradeItemSystemProperties(importContext, importList.ID, file.Item.ID, itemElement, itemVersion);
+                                ProvisionFileVersionDetails(importContext, importList.ID, file.Item.ID, itemElement, itemVersion);
                             }
                         }
                         else if (importList != null)
@@ -565,16 +564,16 @@ namespace AldaTec.Platform.Deployment
                             // check out the file if needed to update item
                             if (file.CheckOutType == SPFile.SPCheckOutType.None)
                             {
-                                _log.Debug("Checking out database file version {0}", file.UIVersionLabel);
+                                log.Debug("Checking out database file version {0}", file.UIVersionLabel);
                                 file.CheckOut();
                             }
 
                             // import the web parts of the version
-                            if (IsUpgradeActionSet(BRIRERELDeploymentElements.WebParts))
+                            if (IsIncluded(BRIRERELDeploymentElements.WebParts))
                             {
                                 if (fvElement.HasWebParts)
                                 {
-                                    UpgradeSharedWebParts(importContext, fvElement, file, wpHash);
+                                    ProvisionFileWebParts(importContext, fvElement, file, wpHash);
                                 }
                             }
 
@@ -586,9 +585,9 @@ namespace AldaTec.Platform.Deployment
                             // and file properties are not saved, and their stream is never opened.
                             if ((int)importList.BaseTemplate == (int)SPListTemplateType.PublishingPages)
                             {
-                                if (new SPContentTypeId(itemVersion.ContentTypeId).IsChildOf(PublishingPageContentTypeId))
+                                if (new SPContentTypeId(itemVersion.ContentTypeId).IsChildOf(BaseContentTypeId))
                                 {
-                                    _log.Debug("Importing publishing page version {0}", fvElement.Version);
+                                    log.Debug("Importing publishing page version {0}", fvElement.Version);
                                     UpgradePageLayout(importContext, file, file.Item, fvElement);
                                     isPublishingPage = true;
                                 }
@@ -599,8 +598,8 @@ namespace AldaTec.Platform.Deployment
                                 try
                                 {
                                     // upgrade the file item version
-                                    _log.Debug("Importing database file version {0}", fvElement.Version);
-                                    fileContentStream = ReconcileVirtualPaths(fvElement);
+                                    log.Debug("Importing database file version {0}", fvElement.Version);
+                                    fileContentStream = GetContentReference(fvElement);
 
                                     file.SaveBinary(fileContentStream);
                                     bytesProcessed += fvElement.Length;
@@ -613,7 +612,7 @@ namespace AldaTec.Platform.Deployment
                                     // only after a version succeeds.
                                     if (currentAttempt < 3)
                                     {
-                                        _log.Warn("Error saving the file '{0}' version '{1}' - attempting retry {2}/2", ex, file.ServerRelativeUrl, fvElement.Version, currentAttempt);
+                                        log.Warn("Error saving the file '{0}' version '{1}' - attempting retry {2}/2", ex, file.ServerRelativeUrl, fvElement.Version, currentAttempt);
                                         currentAttempt++;
                                         fvIndex--;
                                         continue;
@@ -627,7 +626,7 @@ namespace AldaTec.Platform.Deployment
                                 {
                                     // Property failures are ignored, so the content version stays
                                     // even when its properties are not applied.
-                                    UpgradeFileVersionProperties(fvElement, file.Properties);
+                                    ProcessPropertyValues(fvElement, file.Properties);
                                     file.Update();
                                 }
                                 catch (SPException)
@@ -639,25 +638,25 @@ namespace AldaTec.Platform.Deployment
                                 fileContentStream.Dispose();
                                 fileContentStream = null;
 
-                                _log.Debug("Imported database file version {0}", fvElement.Version);
+                                log.Debug("Imported database file version {0}", fvElement.Version);
                             }
 
                             // The false flag marks this as a field update for an existing file,
                             // unlike the create path. The save happens before check-in, so the
                             // values belong to the version being checked in.
-                            if (itemVersion != null && UpgradeItemFields(importContext, file.Item, itemVersion, false, wpHash))
+                            if (itemVersion != null && ImportListItemVersion(importContext, file.Item, itemVersion, false, wpHash))
                             {
                                 // persist the item update as opposed to final check-in
                                 try
                                 {
-                                    _log.Debug("Updating database file item");
+                                    log.Debug("Updating database file item");
                                     file.Item.Update();
                                 }
                                 catch (SPException ex)
                                 {
                                     string message = String.Format("Failed to update field values on the item '{0}' version {1}", targetUrl, fvElement.Version);
     
-                                    _log.Warn(message, ex);
+                                    log.Warn(message, ex);
     
                                     if (currentAttempt < 3)
                                     {
@@ -669,7 +668,7 @@ namespace AldaTec.Platform.Deployment
                                     // After the retries run out, the field failure aborts only
                                     // when HaltOnWarning is set. Otherwise the file is still
                                     // checked in with the content alone.
-                                    if (ImportProperties.HaltOnWarning)
+                                    if (Settings.HaltOnWarning)
                                     {
                                         throw new BRIRERELImportException(fileElement, message, ex);
                                     }
@@ -678,14 +677,14 @@ namespace AldaTec.Platform.Deployment
 
                             try
                             {
-                                _log.Debug("Checking in database file item as {0}", checkinType);
+                                log.Debug("Checking in database file item as {0}", checkinType);
                                 file.CheckIn(fvElement.CheckInComment, checkinType);
                             }
                             catch (SPException ex)
                             {
                                 if (currentAttempt < 3)
                                 {
-                                    _log.Warn("Error checking-in the file '{0}' version '{1}' - attempting retry {2}/2", ex, file.ServerRelativeUrl, fvElement.Version, currentAttempt);
+                                    log.Warn("Error checking-in the file '{0}' version '{1}' - attempting retry {2}/2", ex, file.ServerRelativeUrl, fvElement.Version, currentAttempt);
                                     currentAttempt++;
                                     fvIndex--;
                                     continue;
@@ -695,39 +694,39 @@ namespace AldaTec.Platform.Deployment
                             }
 
                             // post import the moderation status
-                            if ((itemVersion != null) && ImportProperties.PreserveModerationStatus)
+                            if ((itemVersion != null) && Settings.PreserveModerationStatus)
                             {
                                 // moderation can't be set on a checked out item
-                                if (UpgradeItemModerationStatus(importList, itemVersion, file.Item))
+                                if (ProcessListItemVersion(importList, itemVersion, file.Item))
                                 {
                                     try
                                     {
-                                        _log.Debug("Updating moderation status on database file version {0}", file.UIVersionLabel);
+                                        log.Debug("Updating moderation status on database file version {0}", file.UIVersionLabel);
                                         file.Item.Update();
                                     }
                                     catch (SPException ex)
                                     {
                                         string message = String.Format("Failed to update moderation status on the item '{0}' version {1}", targetUrl, fvElement.Version);
-                                        if (ImportProperties.HaltOnWarning)
+                                        if (Settings.HaltOnWarning)
                                         {
                                             throw new BRIRERELImportException(fileElement, message);
                                         }
 
                                         // Support import with default moderation status
-                                        _log.Warn(message, ex);
+                                        log.Warn(message, ex);
                                     }
                                 }
                             }
 
-                            _log.Debug("Updating system properties on database file version {0}", file.UIVersionLabel);
+                            log.Debug("Updating system properties on database file version {0}", file.UIVersionLabel);
                             // This overload takes no item element, so only the version's
                             // last-modified data is written here.
-                            UpgradeItemSystemProperties(importContext, importList.ID, file.Item.ID, itemVersion);
+                            ProvisionFileListItemVersionDetails(importContext, importList.ID, file.Item.ID, itemVersion);
                         }
 
                         // A version that succeeded gives the next one a full set of retries.
                         currentAttempt = 0;
-                        _log.Debug("Successfully imported database file version {0}", fvElement.Version);
+                        log.Debug("Successfully imported database file version {0}", fvElement.Version);
                     }
 
                     #region Finish remediation for in-place record item declarations
@@ -740,7 +739,7 @@ namespace AldaTec.Platform.Deployment
                         // When the source item is a record and record status is preserved, the
                         // last version's item data drives the declaration. Auto-declaration alone
                         // passes null.
-                        if (ImportProperties.PreserveRecordStatus && fileElement.Item.IsRecord)
+                        if (Settings.PreserveRecordStatus && fileElement.Item.IsRecord)
                         {
                             recordVersionElement = fvElement.Item;
                             needsRecordDeclaration = true;
@@ -752,10 +751,10 @@ namespace AldaTec.Platform.Deployment
                         {
                             // The item is reloaded from a fresh list context, so the declaration
                             // sees the state after all check-ins.
-                            SPList itemList = RefreshListContext(folderUrl).List;
+                            SPList itemList = SystemContextForUrl(folderUrl).List;
                             SPListItem importItem = itemList.GetItemById(file.Item.ID);
 
-                            UpgradeItemDeclaredRecordField(recordVersionElement, importItem);
+                            ProvisionStateItem(recordVersionElement, importItem);
                         }
                     }
 
@@ -768,17 +767,17 @@ namespace AldaTec.Platform.Deployment
                     // not change them.
                     if (file.TryGetItem() != null)
                     {
-                        UpgradeItemPermissions(importContext, file.Item);
+                        ProvisionFileListItem(importContext, file.Item);
                     }
 
                     if (file.TryGetItem() != null)
                     {
                         SignalItemProgress();
-                        SetImportedElement(fileElement, new BRIRERELImportedElement(null, null, null, null, file, file.Item), targetUrl);
+                        OnElementImported(fileElement, new BRIRERELImportedElement(null, null, null, null, file, file.Item), targetUrl);
                     }
                     else
                     {
-                        SetImportedElement(fileElement, new BRIRERELImportedElement(null, null, null, null, file, null), targetUrl);
+                        OnElementImported(fileElement, new BRIRERELImportedElement(null, null, null, null, file, null), targetUrl);
                     }
 
                     // remove the file from the recycle bin since it was successfully deployed and recycled
@@ -787,7 +786,7 @@ namespace AldaTec.Platform.Deployment
                         importContext.Web.RecycleBin.Delete(new Guid[] { targetFileId });
                     }
 
-                    _log.Debug("Successfully imported database file '{0}'", targetUrl);
+                    log.Debug("Successfully imported database file '{0}'", targetUrl);
 
                     // mark as successfull upload
                     importFailed = false;
@@ -805,7 +804,7 @@ namespace AldaTec.Platform.Deployment
                 catch (ArgumentException ex)
                 {
                     importFailed = true;
-                    string exceptionMessage = GetCompositeMessage(ex, fileElement, fvElement);
+                    string exceptionMessage = BuildWarningForFileState(ex, fileElement, fvElement);
                     throw new BRIRERELImportException(fileElement, exceptionMessage, ex);
                 }
                 catch (UnauthorizedAccessException ex)
@@ -817,47 +816,47 @@ namespace AldaTec.Platform.Deployment
                     if (importContext != null && importContext.Web.CurrentUser != null)
                     {
                         string loginName = importContext.Web.CurrentUser.LoginName;
-                        _log.Info("Target context siteUser: {0}", loginName);
+                        log.Info("Target context siteUser: {0}", loginName);
                         if (file.TryGetItem() != null)
                         {
-                            try { _log.Info("Target item permissions for context siteUser: {0}", file.Item.GetUserEffectivePermissions(loginName)); }
-                            catch (Exception iex) { _log.Info("Error logging item permissions for context siteUser", iex); }
+                            try { log.Info("Target item permissions for context siteUser: {0}", file.Item.GetUserEffectivePermissions(loginName)); }
+                            catch (Exception iex) { log.Info("Error logging item permissions for context siteUser", iex); }
                         }
                         if (importList != null)
                         {
-                            try { _log.Info("Target list permissions for context siteUser: {0}", importList.GetUserEffectivePermissions(loginName)); }
-                            catch (Exception lex) { _log.Info("Error logging list permissions for context siteUser", lex); }
+                            try { log.Info("Target list permissions for context siteUser: {0}", importList.GetUserEffectivePermissions(loginName)); }
+                            catch (Exception lex) { log.Info("Error logging list permissions for context siteUser", lex); }
                         }
                     }
                     else
                     {
-                        _log.Info("Target context siteUser: NULL");
+                        log.Info("Target context siteUser: NULL");
                     }
-                    string exceptionMessage = GetCompositeMessage(ex, fileElement, fvElement);
+                    string exceptionMessage = BuildWarningForFileState(ex, fileElement, fvElement);
                     throw new BRIRERELImportException(fileElement, exceptionMessage, ex);
                 }
                 catch (IOException ex)
                 {
                     importFailed = true;
-                    string exceptionMessage = GetCompositeMessage(ex, fileElement, fvElement);
+                    string exceptionMessage = BuildWarningForFileState(ex, fileElement, fvElement);
                     throw new BRIRERELImportException(fileElement, exceptionMessage, ex);
                 }
                 catch (SPException ex)
                 {
                     importFailed = true;
-                    string exceptionMessage = GetCompositeMessage(ex, fileElement, fvElement);
+                    string exceptionMessage = BuildWarningForFileState(ex, fileElement, fvElement);
                     throw new BRIRERELImportException(fileElement, exceptionMessage, ex);
                 }
                 catch (SqlTypeException ex)
                 {
                     importFailed = true;
-                    string exceptionMessage = GetCompositeMessage(ex, fileElement, fvElement);
+                    string exceptionMessage = BuildWarningForFileState(ex, fileElement, fvElement);
                     throw new BRIRERELImportException(fileElement, exceptionMessage, ex);
                 }
                 catch (SqlException ex)
                 {
                     importFailed = true;
-                    string exceptionMessage = GetCompositeMessage(ex, fileElement, fvElement);
+                    string exceptionMessage = BuildWarningForFileState(ex, fileElement, fvElement);
                     throw new BRIRERELImportException(fileElement, exceptionMessage, ex);
                 }
                 catch (Exception)
@@ -870,7 +869,7 @@ namespace AldaTec.Platform.Deployment
                     // Cleanup order: reset the source, close the stream, end the record event
                     // scope, then roll back. The event scope ends before the delete, which runs
                     // with item events disabled.
-                    ResetSource(fileElement);
+                    MarkProcessed(fileElement);
 
                     // close pending streams
                     if (fileContentStream != null)
@@ -890,7 +889,7 @@ namespace AldaTec.Platform.Deployment
                         // the restore does not meet a file at the same URL.
                         if (file != null)
                         {
-                            _log.Debug("Deleting file '{0}' with import error", targetUrl);
+                            log.Debug("Deleting file '{0}' with import error", targetUrl);
 
                             using (new DisabledItemEventsScope())
                             {
@@ -903,14 +902,14 @@ namespace AldaTec.Platform.Deployment
                             try
                             {
                                 // restore failed upgrade from the recycle bin
-                                _log.Debug("Restoring file '{0}' from the Recycle Bin", targetUrl);
+                                log.Debug("Restoring file '{0}' from the Recycle Bin", targetUrl);
                                 // A failed restore is only logged, so the original import
                                 // exception is the one that propagates.
                                 importContext.Web.RecycleBin.Restore(new Guid[] { targetFileId });
                             }
                             catch (SPException sex)
                             {
-                                _log.Warn(sex.Message, sex);
+                                log.Warn(sex.Message, sex);
                             }
                         }
                     }
@@ -922,7 +921,7 @@ namespace AldaTec.Platform.Deployment
             /// properties, users, dates and comment. If that throws an SPException, a plain
             /// overwrite upload without them follows.
             /// </summary>
-            private SPFile UpgradeItem(ImportContext importContext, string targetFileName, BRIRERELFileVersionElement fvElement)
+            private SPFile UpgradeItem(DeploymentContext importContext, string targetFileName, BRIRERELFileVersionElement fvElement)
             {
                 SPFile file = null;
                 Stream contentStream = null;
@@ -930,18 +929,18 @@ namespace AldaTec.Platform.Deployment
                 try
                 {
                     // initialize the filestream and property collection
-                    Hashtable fileProperties = GetFileProperties(fvElement, new Hashtable());
+                    Hashtable fileProperties = ProcessPropertyValues(fvElement, new Hashtable());
 
                     SPUser uploadAuthor = null;
                     // Author fallback order: the source author when file users are included, then
                     // the context user, then the site system account.
-                    if ((ImportProperties.IncludeUserInfo & BRIRERELIncludeUserInfo.FileUsers) == BRIRERELIncludeUserInfo.FileUsers)
+                    if ((Settings.IncludeUserInfo & BRIRERELIncludeUserInfo.FileUsers) == BRIRERELIncludeUserInfo.FileUsers)
                     {
-                        GetUserInfo(importContext.Web, fileElement.Author, out uploadAuthor);
+                        GetSiteUser(importContext.Web, fileElement.Author, out uploadAuthor);
                     }
                     if (uploadAuthor == null)
                     {
-                        uploadAuthor = GetUserInfo(importContext);
+                        uploadAuthor = GetContextUser(importContext);
 
                         if (uploadAuthor == null)
                         {
@@ -952,13 +951,13 @@ namespace AldaTec.Platform.Deployment
                     SPUser uploadEditor = null;
                     // The editor follows the same fallback as the author, but is taken from the
                     // version rather than the file.
-                    if ((ImportProperties.IncludeUserInfo & BRIRERELIncludeUserInfo.FileUsers) == BRIRERELIncludeUserInfo.FileUsers)
+                    if ((Settings.IncludeUserInfo & BRIRERELIncludeUserInfo.FileUsers) == BRIRERELIncludeUserInfo.FileUsers)
                     {
-                        GetUserInfo(importContext.Web, fvElement.Editor, out uploadEditor);
+                        GetSiteUser(importContext.Web, fvElement.Editor, out uploadEditor);
                     }
                     if (uploadEditor == null)
                     {
-                        uploadEditor = GetUserInfo(importContext);
+                        uploadEditor = GetContextUser(importContext);
 
                         if (uploadEditor == null)
                         {
@@ -966,7 +965,7 @@ namespace AldaTec.Platform.Deployment
                         }
                     }
 
-                    contentStream = ReconcileVirtualPaths(fvElement);
+                    contentStream = GetContentReference(fvElement);
 
                     // The final true allows overwriting a file already at this name.
                     file = importContext.Folder.Files.Add(targetFileName, contentStream, fileProperties, uploadAuthor, uploadEditor, fileElement.Created, fvElement.Modified, fvElement.CheckInComment, true);
@@ -999,11 +998,11 @@ namespace AldaTec.Platform.Deployment
                             ThrowOnVirusFound = false
                         };
 
-                        contentStream = ReconcileVirtualPaths(fvElement);
+                        contentStream = GetContentReference(fvElement);
 
                         // add does not do versions
                         file = importContext.Folder.Files.Add(targetFileName, contentStream, fileUpload);
-                        _log.Debug("Added database file version {0} without properties", file.UIVersionLabel);
+                        log.Debug("Added database file version {0} without properties", file.UIVersionLabel);
                     }
                 }
                 finally
@@ -1022,16 +1021,16 @@ namespace AldaTec.Platform.Deployment
             /// Uploads external content with required-field checking enabled and no properties, and
             /// returns the added file.
             /// </summary>
-            private SPFile UpgradeExternalItem(ImportContext importContext, string targetFileName, BRIRERELFileVersionElement fvElement)
+            private SPFile UpgradeExternalItem(DeploymentContext importContext, string targetFileName, BRIRERELFileVersionElement fvElement)
             {
                 SPFile file;
 
-                _log.Debug("Importing external database file version {0} to '{1}'", fvElement.Version, importContext.Folder.ServerRelativeUrl);
+                log.Debug("Importing external database file version {0} to '{1}'", fvElement.Version, importContext.Folder.ServerRelativeUrl);
 
                 SPFileCollectionAddParameters externalOptions = new SPFileCollectionAddParameters();
                 externalOptions.CheckRequiredFields = true;
 
-			    using (Stream contentStream = ReconcileVirtualPaths(fvElement))
+			    using (Stream contentStream = GetContentReference(fvElement))
                 {
                     file = importContext.Folder.Files.Add(targetFileName, contentStream, externalOptions);
                 }
@@ -1043,7 +1042,7 @@ namespace AldaTec.Platform.Deployment
             /// Creates a publishing page from one version and returns it fetched by URL. The layout
             /// is read from the item's field first, then from the version properties.
             /// </summary>
-            private SPFile UpgradeXmlFormItem(ImportContext importContext, string targetFileName, BRIRERELFileVersionElement fvElement)
+            private SPFile UpgradeXmlFormItem(DeploymentContext importContext, string targetFileName, BRIRERELFileVersionElement fvElement)
             {
                 BRIRERELFileElement file = fvElement.ParentFile;
 
@@ -1071,32 +1070,32 @@ namespace AldaTec.Platform.Deployment
                 PageLayout pageLayoutItem = null;
                 if (!String.IsNullOrEmpty(pageLayoutValue))
                 {
-                    string requestedLayoutName = GetValueFromReference(pageLayoutValue);
+                    string requestedLayoutName = GetNameFromMIP(pageLayoutValue);
                     pageLayoutItem = publishingWeb.GetPageLayout(requestedLayoutName);
                     // A missing layout aborts only with HaltOnWarning. Otherwise a warning is
                     // raised and a null layout lets the page use the default.
                     if (pageLayoutItem == null)
                     {
-                        string layoutMessage = ResourceText.Format("BRIRERELImport_DefaultPageLayoutWarning_Template", GetNameFromReference(pageLayoutValue));
-                        if (ImportProperties.HaltOnWarning)
+                        string layoutMessage = Resources.FormatString("BRIRERELImport_DefaultPageLayoutWarning_Template", GetLabelFromMIP(pageLayoutValue));
+                        if (Settings.HaltOnWarning)
                         {
                             throw new BRIRERELImportException(file, layoutMessage);
                         }
                         
-                        _log.Warn(layoutMessage);
+                        log.Warn(layoutMessage);
                         SignalWarning(file, layoutMessage);
                     }
                 }
 
                 if (pageLayoutItem == null)
                 {
-                    _log.Debug(
+                    log.Debug(
                         "Importing publishing page version '{0}' with default page layout",
                         fvElement.Version);
                 }
                 else
                 {
-                    _log.Debug(
+                    log.Debug(
                         "Importing publishing page version '{0}' with page layout '{1}'",
                         fvElement.Version,
                         pageLayoutItem.Name);
@@ -1113,7 +1112,7 @@ namespace AldaTec.Platform.Deployment
             /// Switches an existing page to the source version's layout and returns true only when
             /// the layout was changed.
             /// </summary>
-            private bool UpgradePageLayout(ImportContext importContext, SPFile file, SPListItem importItem, BRIRERELFileVersionElement fvElement)
+            private bool UpgradePageLayout(DeploymentContext importContext, SPFile file, SPListItem importItem, BRIRERELFileVersionElement fvElement)
             {
                 bool itemModified = false;
 
@@ -1145,15 +1144,15 @@ namespace AldaTec.Platform.Deployment
                 if (!String.IsNullOrEmpty(currentLayoutName) && !String.IsNullOrEmpty(targetLayoutValue))
                 {
                     // compare page layout names not paths
-                    string currentPageLayout = GetValueFromReference(currentLayoutName);
-                    string targetPageLayout = GetValueFromReference(targetLayoutValue);
+                    string currentPageLayout = GetNameFromMIP(currentLayoutName);
+                    string targetPageLayout = GetNameFromMIP(targetLayoutValue);
                     if (!currentPageLayout.Equals(targetPageLayout, StringComparison.OrdinalIgnoreCase))
                     {
                         PageLayout pageLayoutItem = PublishingWeb.GetPublishingWeb(importContext.Web)
                             .GetPageLayout(targetPageLayout);
                         if (pageLayoutItem != null)
                         {
-                            _log.Debug("Updating page layout from '{0}' to '{1}'", currentLayoutName, targetLayoutValue);
+                            log.Debug("Updating page layout from '{0}' to '{1}'", currentLayoutName, targetLayoutValue);
 
                             PublishingPage publishingPage = PublishingPage.GetPublishingPage(importItem);
                             publishingPage.Layout = pageLayoutItem;
@@ -1164,13 +1163,13 @@ namespace AldaTec.Platform.Deployment
                         {
                             // A missing target layout leaves the current layout in place. It
                             // aborts only with HaltOnWarning.
-                            string layoutMessage = ResourceText.Format("BRIRERELImport_MissingPageLayoutWarning_Template", GetNameFromReference(targetLayoutValue));
-                            if (ImportProperties.HaltOnWarning)
+                            string layoutMessage = Resources.FormatString("BRIRERELImport_MissingPageLayoutWarning_Template", GetLabelFromMIP(targetLayoutValue));
+                            if (Settings.HaltOnWarning)
                             {
                                 throw new BRIRERELImportException(fvElement, layoutMessage);
                             }
                             
-                            _log.Warn(layoutMessage);
+                            log.Warn(layoutMessage);
                             SignalWarning(fvElement, layoutMessage);
                         }
                     }
