@@ -197,7 +197,7 @@ namespace AldaTec.Platform.Deployment
                         log.Debug("Importing list item attachment '{0}'", fileName);
                     }
 
-                    byte[] buffer = DownloadAttachment(attachment);
+                    byte[] buffer = GetContentReference(attachment);
 
                     item.Attachments.Add(fileName, buffer);
                 }

@@ -100,7 +100,7 @@ namespace AldaTec.Platform.Deployment
 						else
 						{
 							Guid wpStorageKey = WPManager.GetStorageKey(wpExisting);
-							var wpEntry = Cache.V(wpStorageKey);
+							var wpEntry = Cache.GetByStorageKey(wpStorageKey);
 							if (wpEntry != null)
 							{
 								// A part placed earlier whose package id is no longer listed is
@@ -175,7 +175,7 @@ namespace AldaTec.Platform.Deployment
 							xmlObj = xmlObj.Replace(deploymentSiteSQ, currentSiteSQ);
 						}
 
-						var entry = Cache.K(wp.Id);
+						var entry = Cache.Get(wp.Id);
 						if (entry == null)
 							AddWebPart(WPManager, wp, xmlObj, SPFile, Cache);
 						else
@@ -193,7 +193,7 @@ namespace AldaTec.Platform.Deployment
 								}
 								// The old cache entry is dropped before AddWebPart stores the new
 								// storage key under the same package id.
-								Cache.bk(wp.Id);
+								Cache.Remove(wp.Id);
 
 								AddWebPart(WPManager, wp, xmlObj, SPFile, Cache);
 							}
@@ -237,7 +237,7 @@ namespace AldaTec.Platform.Deployment
 						var webpartKey = WPManager.GetStorageKey(ImportWebPart);
 						// The storage key is cached only after a successful add. This is what lets
 						// a later run recognise the part on the page.
-						Cache.K(Part.Id, webpartKey, XmlObj);
+						Cache.Add(Part.Id, webpartKey, XmlObj);
 					}
 				}
 				catch (Exception Ex)
@@ -739,18 +739,18 @@ namespace AldaTec.Platform.Deployment
 			string GetContentPath(string Content)
 			{
 				// With no content folder set, Content is used as given.
-				if (string.IsNullOrEmpty(FileLocation))
+				if (string.IsNullOrEmpty(Settings.FileLocation))
 					return Content;
 
-				var path = Path.Combine(FileLocation, Content);
-				var root = Path.GetFullPath(FileLocation);
+				var path = Path.Combine(Settings.FileLocation, Content);
+				var root = Path.GetFullPath(Settings.FileLocation);
 				if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
 					root += Path.DirectorySeparatorChar;
 				// The resolved path must stay under the content folder. Paths like "..\x" that
 				// escape it are rejected. The trailing separator stops "C:\data2" from matching
 				// the root "C:\data".
 				if (!Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase))
-					throw new UnauthorizedAccessException(string.Format("The content file {0} is outside the content folder {1}", Content, FileLocation));
+					throw new UnauthorizedAccessException(string.Format("The content file {0} is outside the content folder {1}", Content, Settings.FileLocation));
 
 				return path;
 			}
