@@ -25,6 +25,7 @@ namespace AldaTec.Platform.Deployment
     using AldaTec.Platform.Deployment.Model;
     using AldaTec.Platform.Extensions;
     using AldaTec.Platform.Query;
+    using AldaTec.Platform.Localization;
 
     /// <summary>
     /// Initiates the Exporting process of contents and settings.
@@ -117,18 +118,18 @@ namespace AldaTec.Platform.Deployment
                 handler = this.CreateHandler(this.settings.Format);
 
                 this.deployment = new ExportProcessor(this.settings);
-                this.deployment.BeforeElementReady += (obj, evengargs) =>
+                this.deployment.ElementReady += (obj, evengargs) =>
                 {
                     handler.Transform(evengargs.SourceElement);
                 };
 
                 this.deployment.BeforeList += this.HandleBeforeElement;
                 this.deployment.AfterList += this.HandleAfterElement;
-                this.deployment.BeginStatistics += this.HandleBeginStatistics;
-                this.deployment.ProgressStatistics += this.HandleProgressStatistics;
-                this.deployment.EndStatistics += this.HandleEndStatistics;
-                this.deployment.ErrorMessage += this.HandleErrorMessage;
-                this.deployment.WarningMessage += this.HandleWarningMessage;
+                this.deployment.Started2 += this.HandleBeginStatistics;
+                this.deployment.Progress2 += this.HandleProgressStatistics;
+                this.deployment.Completed2 += this.HandleEndStatistics;
+                this.deployment.Error2 += this.HandleErrorMessage;
+                this.deployment.Warning2 += this.HandleWarningMessage;
 
                 try
                 {
@@ -150,7 +151,7 @@ namespace AldaTec.Platform.Deployment
                          ex);
                 }
 
-                this.deployment.Run();
+                this.deployment.Process();
             }
             finally
             {
@@ -186,7 +187,7 @@ namespace AldaTec.Platform.Deployment
             {
                 if (this.deployment != null)
                 {
-                    this.deployment.Cancel();
+                    this.deployment.RequestCancel();
                 }
             }
         }
@@ -1063,7 +1064,7 @@ namespace AldaTec.Platform.Deployment
             /// <returns>
             /// <c>true</c> if succesful; otherwise <c>false</c>.
             /// </returns>
-            internal override bool OnRun(object context)
+            internal override bool Process(object context)
             {
                 try
                 {
