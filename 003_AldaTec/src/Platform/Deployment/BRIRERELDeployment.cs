@@ -229,7 +229,7 @@ namespace AldaTec.Platform.Deployment
 					// Name is the qualified name and Equals is ordinal, so a root written with a
 					// prefix (for example "x:DeploymentManifest") or in other casing is not
 					// recognised, even in the right namespace.
-					if (xmlReader.Name.Equals("DeploymentManifest") && xmlReader.NamespaceURI.Equals("http://www.deployvendor.example/platform/deployment"))
+					if (xmlReader.Name.Equals("DeploymentManifest") && xmlReader.NamespaceURI.Equals(DeploymentModel.SchemaNamespace))
 					{
 						result = BRIRERELDeploymentFormat.BRIREREL;
 					}

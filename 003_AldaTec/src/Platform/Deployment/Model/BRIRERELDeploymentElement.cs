@@ -104,7 +104,7 @@ namespace AldaTec.Platform.Deployment.Model
 
 		protected override string GetXmlNamespace()
 		{
-			return "http://www.aldatec.example/platform/deployment";
+			return DeploymentModel.SchemaNamespace;
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace AldaTec.Platform.Deployment.Model
 	/// <para>This class represents the site metadata navigation of a site.</para>
 	/// </summary>
 	[Serializable]
-	[XmlRoot("Navigation", Namespace = NameSpace, IsNullable = false)]
+	[XmlRoot("Navigation", Namespace = DeploymentModel.SchemaNamespace, IsNullable = false)]
 	public class BRIRERELNavigationElement : BRIRERELDeploymentElement
 	{
 		private Boolean _useShared = false;

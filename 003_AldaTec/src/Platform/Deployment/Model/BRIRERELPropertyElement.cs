@@ -11,7 +11,7 @@ namespace AldaTec.Platform.Deployment.Model
 	/// text from XML or a typed object, and Type says how to read it.
 	/// </summary>
 	[Serializable]
-	[XmlRoot("Property", Namespace = NameSpace, IsNullable = false)]
+	[XmlRoot("Property", Namespace = DeploymentModel.SchemaNamespace, IsNullable = false)]
 	public class BRIRERELPropertyElement : BRIRERELDeploymentElement
 	{
 		private String _name;

@@ -8,7 +8,7 @@ namespace AldaTec.Platform.Deployment.Model
 	/// Represents the metadata Regional Setting element from the WSS 4.0 schema.
 	/// </summary>
 	[Serializable]
-	[XmlRoot("RegionalSettings", Namespace = NameSpace, IsNullable = false)]
+	[XmlRoot("RegionalSettings", Namespace = DeploymentModel.SchemaNamespace, IsNullable = false)]
 	public class BRIRERELRegionalSettingsElement : BRIRERELDeploymentElement
 	{
 		/// <summary>

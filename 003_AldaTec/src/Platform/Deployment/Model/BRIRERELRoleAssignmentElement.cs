@@ -10,7 +10,7 @@ namespace AldaTec.Platform.Deployment.Model
 	/// <para>This class represents an assignment of a user or group to a role.</para>
 	/// </summary>
 	[Serializable]
-	[XmlRoot("RoleAssignment", Namespace = NameSpace, IsNullable = false)]
+	[XmlRoot("RoleAssignment", Namespace = DeploymentModel.SchemaNamespace, IsNullable = false)]
 	public class BRIRERELRoleAssignmentElement : BRIRERELDeploymentElement
 	{
 		/// <summary>
