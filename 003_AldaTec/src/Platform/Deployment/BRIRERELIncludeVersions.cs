@@ -1,13 +1,3 @@
-using System.Web;
-using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Administration.Health;
-using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Navigation;
-using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Diagnostics;
-using Microsoft.SharePoint.WebControls;
-
 namespace AldaTec.Platform.Deployment
 {
     /// <summary>

@@ -291,7 +291,7 @@ namespace Microsoft.SharePoint
                 case SPFieldType.Calculated: return new SPFieldCalculated(fields, data);
                 case SPFieldType.Computed: return new SPFieldComputed(fields, data);
                 case SPFieldType.Guid: return new SPFieldGuid(fields, data);
-                default: return new SPField(fields, data);
+                default: return data.TypeAsString != null && data.TypeAsString.StartsWith("TaxonomyFieldType", StringComparison.Ordinal) ? new Microsoft.SharePoint.Taxonomy.TaxonomyField(fields, data) : data.TypeAsString == "BusinessData" ? new SPBusinessDataField(fields, data) : new SPField(fields, data);
             }
         }
     }

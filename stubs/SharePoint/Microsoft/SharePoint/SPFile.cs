@@ -254,6 +254,11 @@ namespace Microsoft.SharePoint
             get { return new SPFileVersionCollection(this); }
         }
 
+        public Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(this, 0);
+        }
+
         public byte[] OpenBinary()
         {
             return (byte[])this.Data.Content.Clone();
@@ -296,6 +301,40 @@ namespace Microsoft.SharePoint
         public void SaveBinary(Stream file, bool checkRequiredFields)
         {
             this.SaveBinary(file);
+        }
+
+        /// <summary>Saves new content; a migration save keeps the given editor and time.</summary>
+        public void SaveBinary(Stream file, SPFileSaveBinaryParameters parameters)
+        {
+            this.SaveBinary(file, parameters != null && parameters.CheckRequiredFields);
+            if (parameters != null && parameters.IsMigrate && (parameters.ModifiedBy != null || parameters.TimeLastModified > DateTime.MinValue))
+            {
+                FarmStore.Write(f =>
+                {
+                    Locator.Found here = this.Found;
+                    FileData data = this.Data;
+                    if (parameters.TimeLastModified > DateTime.MinValue)
+                    {
+                        data.Modified = parameters.TimeLastModified;
+                    }
+
+                    if (parameters.ModifiedBy != null)
+                    {
+                        data.ModifiedById = parameters.ModifiedBy.ID;
+                    }
+
+                    if (here.Item != null)
+                    {
+                        here.Item.Values["Modified"] = data.Modified;
+                        here.Item.Values["Editor"] = Content.UserValue(this.web.Site.Data, data.ModifiedById);
+                    }
+                });
+            }
+
+            if (parameters != null && !string.IsNullOrEmpty(parameters.CheckInComment))
+            {
+                FarmStore.Write(f => this.Data.CheckInComment = parameters.CheckInComment);
+            }
         }
 
         /// <summary>Writes the file's property bag.</summary>

@@ -123,6 +123,20 @@ namespace Microsoft.SharePoint
             get { return this.id == 0 || this.Data.Folder == null ? null : new SPFolder(this.list.ParentWeb, this.Data.Url); }
         }
 
+        public SPContentTypeId ContentTypeId
+        {
+            get
+            {
+                object changed;
+                if (this.changes.TryGetValue("ContentTypeId", out changed) && changed != null)
+                {
+                    return new SPContentTypeId(changed.ToString());
+                }
+
+                return new SPContentTypeId(this.id == 0 ? Content.DefaultContentTypeId(this.list.Data, this.newType == SPFileSystemObjectType.Folder) : this.Data.ContentTypeId);
+            }
+        }
+
         public SPContentType ContentType
         {
             get

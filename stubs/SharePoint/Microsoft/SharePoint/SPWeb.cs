@@ -248,6 +248,25 @@ namespace Microsoft.SharePoint
             get { return new SPRecycleBinItemCollection(this.site, this); }
         }
 
+        /// <summary>What anonymous users may see of the web.</summary>
+        public enum WebAnonymousState
+        {
+            Disabled = 0,
+            Enabled = 1,
+            On = 2
+        }
+
+        public WebAnonymousState AnonymousState
+        {
+            get { return (WebAnonymousState)this.Data.AnonymousState; }
+            set { this.pending.Set(() => this.Data.AnonymousState = (int)value); }
+        }
+
+        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        {
+            get { return new Microsoft.SharePoint.Navigation.SPNavigation(this); }
+        }
+
         public SPAudit Audit
         {
             get { return new SPAudit(this.site, this.id.ToString(), SPAuditItemType.Web, this.ServerRelativeUrl); }
@@ -333,6 +352,18 @@ namespace Microsoft.SharePoint
             }
 
             return new SPUser(this, user.Id);
+        }
+
+        /// <summary>The Web Part manager of a former version of a page (SharePoint's internal member the solution reaches by reflection).</summary>
+        internal Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManagerInternal(Uri pageUrl, int versionId, Microsoft.SharePoint.WebPartPages.PageView view, bool forRender, bool includeHidden)
+        {
+            SPFile file = this.GetFile(pageUrl.AbsolutePath);
+            if (!file.Exists)
+            {
+                throw new FileNotFoundException("The page " + pageUrl + " does not exist.");
+            }
+
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(file, versionId);
         }
 
         public SPList GetList(string strUrl)

@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using AldaTec.Common;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using AldaTec.Platform.ObjectModel;
-using AldaTec.Platform.System;
 using AldaTec.Platform.Extensions;
 
 using SPFileSystemObjectType = Microsoft.SharePoint.SPFileSystemObjectType;

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using Microsoft.SharePoint;
 using AldaTec.Common;
-using AldaTec.Platform.System;
 using AldaTec.Platform.Extensions;
 
 using SPFileSystemObjectType = Microsoft.SharePoint.SPFileSystemObjectType;

@@ -18,11 +18,14 @@ namespace Microsoft.SharePoint.StandIn
         public bool Sealed;
         public string DocumentTemplate = string.Empty;
         public List<FieldLinkData> FieldLinks = new List<FieldLinkData>();
+        /// <summary>Of a document set content type: the ids of the content types allowed in its sets.</summary>
+        public List<string> AllowedContentTypes = new List<string>();
 
         public ContentTypeData Clone()
         {
             ContentTypeData copy = (ContentTypeData)this.MemberwiseClone();
             copy.FieldLinks = this.FieldLinks.ConvertAll(l => (FieldLinkData)l.Clone());
+            copy.AllowedContentTypes = new List<string>(this.AllowedContentTypes ?? new List<string>());
             return copy;
         }
     }

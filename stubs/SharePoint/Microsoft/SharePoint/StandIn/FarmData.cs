@@ -11,6 +11,7 @@ namespace Microsoft.SharePoint.StandIn
         public Guid Id;
         public List<PersistedObjectData> Objects = new List<PersistedObjectData>();
         public List<SiteData> Sites = new List<SiteData>();
+        public List<TermStoreData> TermStores = new List<TermStoreData>();
 
         public PersistedObjectData FindObject(Guid id)
         {

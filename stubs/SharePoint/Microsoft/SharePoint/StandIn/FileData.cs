@@ -25,5 +25,6 @@ namespace Microsoft.SharePoint.StandIn
         public int CustomizedPageStatus;
         public List<FileVersionData> Versions = new List<FileVersionData>();
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        public List<WebPartData> WebParts = new List<WebPartData>();
     }
 }

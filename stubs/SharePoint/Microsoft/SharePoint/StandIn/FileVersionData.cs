@@ -16,5 +16,6 @@ namespace Microsoft.SharePoint.StandIn
         public string CheckInComment = string.Empty;
         public int Level = 1;
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        public List<WebPartData> WebParts = new List<WebPartData>();
     }
 }

@@ -33,6 +33,8 @@ namespace Microsoft.SharePoint.StandIn
         public int AssociatedOwnerGroupId;
         public int AssociatedMemberGroupId;
         public int AssociatedVisitorGroupId;
+        public NavigationData Navigation = new NavigationData();
+        public int AnonymousState;
 
         public ListData FindList(Guid id)
         {

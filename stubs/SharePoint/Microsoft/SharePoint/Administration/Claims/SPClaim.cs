@@ -1,0 +1,22 @@
+// Stand-in for SharePoint Server 2013: an identity claim.
+namespace Microsoft.SharePoint.Administration.Claims
+{
+    public class SPClaim
+    {
+        public SPClaim(string claimType, string value, string valueType, string originalIssuer)
+        {
+            this.ClaimType = claimType;
+            this.Value = value;
+            this.ValueType = valueType;
+            this.OriginalIssuer = originalIssuer;
+        }
+
+        public string ClaimType { get; private set; }
+
+        public string Value { get; private set; }
+
+        public string ValueType { get; private set; }
+
+        public string OriginalIssuer { get; private set; }
+    }
+}
