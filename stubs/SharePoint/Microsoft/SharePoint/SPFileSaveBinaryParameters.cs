@@ -1,9 +1,15 @@
-// Stand-in for SharePoint Server 2013: the options of saving new content into a file.
+// Stand-in for SharePoint Server 2013: the options of SPFile.SaveBinary (the migration values have non-public setters, as in SharePoint).
+using System;
+
 namespace Microsoft.SharePoint
 {
-    /// <summary>Check-in comment, required field check, whether a version is made, and (non-public, set by migration code) who and when.</summary>
-    public class SPFileSaveBinaryParameters
+    public sealed class SPFileSaveBinaryParameters
     {
+        public SPFileSaveBinaryParameters()
+        {
+            this.CreateVersion = true;
+        }
+
         public string CheckInComment { get; set; }
 
         public bool CheckRequiredFields { get; set; }
@@ -12,7 +18,7 @@ namespace Microsoft.SharePoint
 
         internal SPUser ModifiedBy { get; set; }
 
-        internal System.DateTime TimeLastModified { get; set; }
+        internal DateTime TimeLastModified { get; set; }
 
         internal bool IsMigrate { get; set; }
     }

@@ -123,20 +123,6 @@ namespace Microsoft.SharePoint
             get { return this.id == 0 || this.Data.Folder == null ? null : new SPFolder(this.list.ParentWeb, this.Data.Url); }
         }
 
-        public SPContentTypeId ContentTypeId
-        {
-            get
-            {
-                object changed;
-                if (this.changes.TryGetValue("ContentTypeId", out changed) && changed != null)
-                {
-                    return new SPContentTypeId(changed.ToString());
-                }
-
-                return new SPContentTypeId(this.id == 0 ? Content.DefaultContentTypeId(this.list.Data, this.newType == SPFileSystemObjectType.Folder) : this.Data.ContentTypeId);
-            }
-        }
-
         public SPContentType ContentType
         {
             get
@@ -144,6 +130,12 @@ namespace Microsoft.SharePoint
                 string contentTypeId = this.id == 0 ? Content.DefaultContentTypeId(this.list.Data, this.newType == SPFileSystemObjectType.Folder) : this.Data.ContentTypeId;
                 return this.list.ContentTypes[new SPContentTypeId(contentTypeId)];
             }
+        }
+
+        /// <summary>The id of the item's content type (as stored, also when the list has no such content type).</summary>
+        public SPContentTypeId ContentTypeId
+        {
+            get { return new SPContentTypeId(this.id == 0 ? Content.DefaultContentTypeId(this.list.Data, this.newType == SPFileSystemObjectType.Folder) : this.Data.ContentTypeId); }
         }
 
         public override SPFieldCollection Fields
@@ -363,7 +355,8 @@ namespace Microsoft.SharePoint
                 ListData listData = this.list.Data;
                 SPWeb web = this.list.ParentWeb;
                 ItemData item;
-                if (this.id == 0)
+                bool created = this.id == 0;
+                if (created)
                 {
                     string leaf = this.newLeafName;
                     object value;
@@ -447,6 +440,11 @@ namespace Microsoft.SharePoint
                 }
 
                 listData.LastItemModifiedDate = DateTime.UtcNow;
+                if (!created)
+                {
+                    Content.LogChange(web, listData, item, stamp ? SPChangeType.Update : SPChangeType.SystemUpdate);
+                }
+
                 this.changes.Clear();
                 this.data = item;
                 this.generation = FarmStore.Generation;

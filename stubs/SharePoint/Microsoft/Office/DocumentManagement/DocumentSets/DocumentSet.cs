@@ -1,33 +1,32 @@
-// Stand-in for SharePoint Server 2013: a document set (a folder of a document set content type).
-using System;
-using System.Collections;
-using Microsoft.SharePoint;
-
+// Stand-in for SharePoint Server 2013: a document set (a folder of a document set content type with its shared properties).
 namespace Microsoft.Office.DocumentManagement.DocumentSets
 {
-    /// <summary>A folder whose item has a content type derived from Document Set (0x0120D520).</summary>
+    using System;
+    using System.Collections;
+    using Microsoft.SharePoint;
+
     public class DocumentSet
     {
-        private readonly SPFolder folder;
-
         private DocumentSet(SPFolder folder)
         {
-            this.folder = folder;
+            this.Folder = folder;
         }
 
-        public SPFolder Folder
-        {
-            get { return this.folder; }
-        }
+        public SPFolder Folder { get; private set; }
 
         public SPListItem Item
         {
-            get { return this.folder.Item; }
+            get { return this.Folder.Item; }
+        }
+
+        public SPList ParentList
+        {
+            get { return this.Folder.ParentWeb.Lists[this.Folder.ParentListId]; }
         }
 
         public SPContentType ContentType
         {
-            get { return this.folder.Item.ContentType; }
+            get { return this.Folder.Item.ContentType; }
         }
 
         public DocumentSetTemplate ContentTypeTemplate
@@ -40,28 +39,23 @@ namespace Microsoft.Office.DocumentManagement.DocumentSets
             return Create(parentFolder, name, ctid, properties, true);
         }
 
-        /// <summary>Adds a folder item of the content type to the parent folder's list and writes the properties into its fields.</summary>
+        /// <summary>
+        /// Creates the document set as a folder of the content type in the parent folder, with the
+        /// given field values (by internal name).
+        /// </summary>
         public static DocumentSet Create(SPFolder parentFolder, string name, SPContentTypeId ctid, Hashtable properties, bool provisionDefaultContent)
         {
-            if (!ctid.IsChildOf(SPBuiltInContentTypeId.DocumentSet))
-            {
-                throw new ArgumentException("The content type " + ctid + " is not a document set content type.");
-            }
-
-            SPList list = parentFolder.DocumentLibrary;
-            if (list == null)
-            {
-                throw new ArgumentException("Document sets can only be created in a document library.");
-            }
-
+            SPList list = parentFolder.ParentWeb.Lists[parentFolder.ParentListId];
             SPListItem item = list.AddItem(parentFolder.ServerRelativeUrl, SPFileSystemObjectType.Folder, name);
-            item["ContentTypeId"] = ctid.ToString();
-            item["Title"] = name;
+            item["ContentTypeId"] = ctid;
             if (properties != null)
             {
-                foreach (DictionaryEntry property in properties)
+                foreach (DictionaryEntry entry in properties)
                 {
-                    item[property.Key.ToString()] = property.Value;
+                    if (list.Fields.ContainsField((string)entry.Key))
+                    {
+                        item[(string)entry.Key] = entry.Value;
+                    }
                 }
             }
 
@@ -69,11 +63,14 @@ namespace Microsoft.Office.DocumentManagement.DocumentSets
             return new DocumentSet(item.Folder);
         }
 
-        /// <summary>The document set of the folder, or null when the folder is no document set.</summary>
         public static DocumentSet GetDocumentSet(SPFolder folder)
         {
-            SPListItem item = folder.Item;
-            return item != null && item.ContentTypeId.IsChildOf(SPBuiltInContentTypeId.DocumentSet) ? new DocumentSet(folder) : null;
+            if (folder == null || folder.Item == null || !folder.Item.ContentTypeId.IsChildOf(SPBuiltInContentTypeId.DocumentSet))
+            {
+                return null;
+            }
+
+            return new DocumentSet(folder);
         }
     }
 }
