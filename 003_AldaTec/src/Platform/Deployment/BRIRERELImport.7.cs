@@ -11,7 +11,6 @@ using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.Office.DocumentManagement.DocumentSets;
 using Microsoft.SharePoint.Publishing;
-using Microsoft.SharePoint.Publishing.Navigation;
 using Microsoft.SharePoint.Taxonomy;
 using AldaTec.ComponentModel;
 using AldaTec.Common;

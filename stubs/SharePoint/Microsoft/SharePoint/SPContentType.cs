@@ -39,6 +39,11 @@ namespace Microsoft.SharePoint
             this.id = data.Id;
         }
 
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, this); }
+        }
+
         internal ContentTypeData Data
         {
             get

@@ -329,6 +329,11 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>A new item in the list's root folder; Update stores it.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, null); }
+        }
+
         public SPListItem AddItem()
         {
             return this.AddItem(this.Data.RootFolder.Url, SPFileSystemObjectType.File, null);

@@ -20,6 +20,7 @@ namespace Microsoft.SharePoint.StandIn
         public List<FieldLinkData> FieldLinks = new List<FieldLinkData>();
         /// <summary>Of a document set content type: the ids of the content types allowed in its sets.</summary>
         public List<string> AllowedContentTypes = new List<string>();
+        public List<WorkflowAssociationData> WorkflowAssociations = new List<WorkflowAssociationData>();
 
         public ContentTypeData Clone()
         {

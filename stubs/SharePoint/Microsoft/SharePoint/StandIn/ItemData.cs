@@ -25,6 +25,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<FileData> Attachments = new List<FileData>();
+        public List<WorkflowInstanceData> Workflows = new List<WorkflowInstanceData>();
 
         public string Url
         {

@@ -41,6 +41,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<EventReceiverData> EventReceivers = new List<EventReceiverData>();
+        public List<WorkflowAssociationData> WorkflowAssociations = new List<WorkflowAssociationData>();
 
         public ItemData FindItem(int id)
         {
