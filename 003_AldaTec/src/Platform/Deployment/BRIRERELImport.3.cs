@@ -492,7 +492,7 @@ namespace AldaTec.Platform.Deployment {
                     // stops before anything is created.
                     if (!HasPermissions(context, (SPListItem)null, permEdit)) {
                         string innerMessage =
-                          string.Format(Strings.BRIRERELImport_ImportFolder_AccessError_Template, user, folderUrl);
+                          Resources.FormatString("BRIRERELImport_ImportFolder_AccessError_Template", user, folderUrl);
                         throw new BRIRERELImportException(element, innerMessage);
                     }
 

@@ -50,7 +50,7 @@ namespace AldaTec.Platform.Deployment
                     // deleted or created.
                     if( !HasPermissions(objParent, (SPListItem) null, SPBasePermissions.AddListItems) )
                     {
-                        string strMessage = string.Format(Strings.BRIRERELImport_ImportListItem_AccessError_Template, user, objUrl);
+                        string strMessage = Resources.FormatString("BRIRERELImport_ImportListItem_AccessError_Template", user, objUrl);
                         throw new BRIRERELImportException(objElement, strMessage);
                     }
 
@@ -372,8 +372,7 @@ namespace AldaTec.Platform.Deployment
                         if( names.Contains(strFieldKey) == false )
                         {
                             string strWarning =
-                                string.Format(Strings.BRIRERELImport_ListFieldWarning_Template,
-                                    objList.RootFolder.ServerRelativeUrl, strFieldName);
+                                Resources.FormatString("BRIRERELImport_ListFieldWarning_Template", objList.RootFolder.ServerRelativeUrl, strFieldName);
                             if( Settings.HaltOnWarning == true )
                                 throw new BRIRERELImportException(objVersionItem, strWarning);
 
@@ -497,8 +496,7 @@ namespace AldaTec.Platform.Deployment
                     if( names.Contains(strContentTypeKey) == false )
                     {
                         string strWarning =
-                            string.Format(Strings.BRIRERELImport_ListContentTypeWarning_Template,
-                                strContentType, objList.RootFolder.ServerRelativeUrl);
+                            Resources.FormatString("BRIRERELImport_ListContentTypeWarning_Template", strContentType, objList.RootFolder.ServerRelativeUrl);
                         if( Settings.HaltOnWarning == true )
                             throw new BRIRERELImportException(objVersionItem, strWarning);
 

@@ -19,7 +19,6 @@ namespace AldaTec.Platform.Deployment
     using AldaTec.Platform.Deployment.Batch;
     using AldaTec.Platform.Deployment.Model;
     using AldaTec.Platform.Extensions;
-    using ResourcesFile = AldaTec.Platform.Strings;
 
     public partial class BRIRERELImport : BRIRERELDeployment
     {
@@ -384,7 +383,7 @@ namespace AldaTec.Platform.Deployment
                     // cannot create pages of that kind.
                     if (hivePageLibrary != null && (int)hivePageLibrary.BaseTemplate == PublishingPagesTemplateId)
                     {
-                        string message = string.Format(ResourcesFile.BRIRERELImport_UncustomizedPageInPublishingLibraryNotSupported_Template, fileUrl);
+                        string message = Resources.FormatString("BRIRERELImport_UncustomizedPageInPublishingLibraryNotSupported_Template", fileUrl);
 
                         throw new BRIRERELImportException(spFile, message);
                     }
@@ -457,7 +456,7 @@ namespace AldaTec.Platform.Deployment
                         }
                         else
                         {
-                            string message = string.Format(ResourcesFile.BRIRERELImport_UnsupportedSetupPath_Template, fileUrl, setupPath);
+                            string message = Resources.FormatString("BRIRERELImport_UnsupportedSetupPath_Template", fileUrl, setupPath);
 
                             throw new BRIRERELImportException(spFile, message);
                         }

@@ -110,6 +110,12 @@ namespace Microsoft.SharePoint
             set { this.Data.Sealed = value; }
         }
 
+        /// <summary>The feature that provisioned the content type (Guid.Empty when made by code).</summary>
+        public Guid FeatureId
+        {
+            get { return this.Data.FeatureId; }
+        }
+
         public string DocumentTemplate
         {
             get { return this.Data.DocumentTemplate; }

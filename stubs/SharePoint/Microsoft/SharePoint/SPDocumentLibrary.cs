@@ -12,6 +12,12 @@ namespace Microsoft.SharePoint
         {
         }
 
+        /// <summary>Whether the library is a gallery of the site collection (its folder is under "_catalogs").</summary>
+        public bool IsCatalog
+        {
+            get { return this.RootFolder.Url.StartsWith("_catalogs/", System.StringComparison.OrdinalIgnoreCase); }
+        }
+
         public string DocumentTemplateUrl
         {
             get { return this.Data.DocumentTemplateUrl; }

@@ -170,6 +170,31 @@ namespace Microsoft.SharePoint
             get { return !this.Data.FromBaseType; }
         }
 
+        /// <summary>Whether the field may be deleted (null when the schema does not say).</summary>
+        public bool? AllowDeletion
+        {
+            get { string value = this.Data.Attribute("AllowDeletion"); return value == null ? (bool?)null : value == "TRUE"; }
+            set { if (value.HasValue) { this.Data.Attributes["AllowDeletion"] = value.Value ? "TRUE" : "FALSE"; } else { this.Data.Attributes.Remove("AllowDeletion"); } }
+        }
+
+        public bool NoCrawl
+        {
+            get { return this.Data.Attribute("NoCrawl") == "TRUE"; }
+            set { this.Data.Attributes["NoCrawl"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public string ValidationFormula
+        {
+            get { return this.Data.Attribute("ValidationFormula"); }
+            set { this.Data.Attributes["ValidationFormula"] = value; }
+        }
+
+        public string ValidationMessage
+        {
+            get { return this.Data.Attribute("ValidationMessage"); }
+            set { this.Data.Attributes["ValidationMessage"] = value; }
+        }
+
         public bool ReadOnlyField
         {
             get { return this.Data.ReadOnlyField; }

@@ -29,6 +29,30 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["Formula"] = value; }
         }
 
+        public SPDateTimeFieldFormatType DateFormat
+        {
+            get { return this.Data.Attribute("Format") == "DateTime" ? SPDateTimeFieldFormatType.DateTime : SPDateTimeFieldFormatType.DateOnly; }
+            set { this.Data.Attributes["Format"] = value.ToString(); }
+        }
+
+        public SPNumberFormatTypes DisplayFormat
+        {
+            get { string value = this.Data.Attribute("Decimals"); int decimals; return value != null && int.TryParse(value, out decimals) ? (SPNumberFormatTypes)(decimals + 1) : SPNumberFormatTypes.Automatic; }
+            set { if (value == SPNumberFormatTypes.Automatic) { this.Data.Attributes.Remove("Decimals"); } else { this.Data.Attributes["Decimals"] = ((int)value - 1).ToString(CultureInfo.InvariantCulture); } }
+        }
+
+        public int CurrencyLocaleId
+        {
+            get { int value; return int.TryParse(this.Data.Attribute("LCID"), out value) ? value : 0; }
+            set { this.Data.Attributes["LCID"] = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+        }
+
+        public bool ShowAsPercentage
+        {
+            get { return this.Data.Attribute("Percentage") == "TRUE"; }
+            set { this.Data.Attributes["Percentage"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public SPFieldType OutputType
         {
             get { return (SPFieldType)Enum.Parse(typeof(SPFieldType), this.Data.Attribute("ResultType") ?? "Text"); }

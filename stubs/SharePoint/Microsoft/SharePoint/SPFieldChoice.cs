@@ -23,6 +23,13 @@ namespace Microsoft.SharePoint
         {
         }
 
+        /// <summary>The field a fill-in choice jumps to (schema attribute).</summary>
+        public string FillinChoiceJumpTo
+        {
+            get { return this.Data.Attribute("FillInChoiceJumpTo"); }
+            set { this.Data.Attributes["FillInChoiceJumpTo"] = value; }
+        }
+
         public SPChoiceFormatType EditFormat
         {
             get { return this.Data.Attribute("Format") == "RadioButtons" ? SPChoiceFormatType.RadioButtons : SPChoiceFormatType.Dropdown; }

@@ -23,5 +23,11 @@ namespace Microsoft.SharePoint
         {
         }
 
+
+        public bool EnableLookup
+        {
+            get { return this.Data.Attribute("EnableLookup") == "TRUE"; }
+            set { this.Data.Attributes["EnableLookup"] = value ? "TRUE" : "FALSE"; }
+        }
     }
 }

@@ -23,6 +23,24 @@ namespace Microsoft.SharePoint
         {
         }
 
+        public bool RestrictedMode
+        {
+            get { return this.Data.Attribute("RestrictedMode") == "TRUE"; }
+            set { this.Data.Attributes["RestrictedMode"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public bool AllowHyperlink
+        {
+            get { return this.Data.Attribute("AllowHyperlink") == "TRUE"; }
+            set { this.Data.Attributes["AllowHyperlink"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public bool IsolateStyles
+        {
+            get { return this.Data.Attribute("IsolateStyles") == "TRUE"; }
+            set { this.Data.Attributes["IsolateStyles"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public int NumberOfLines
         {
             get { return int.Parse(this.Data.Attribute("NumLines") ?? "6", CultureInfo.InvariantCulture); }

@@ -23,6 +23,13 @@ namespace Microsoft.SharePoint
         {
         }
 
+        /// <summary>The text length up to which versions show differences (0 = the default).</summary>
+        public int DifferencingLimit
+        {
+            get { int value; return int.TryParse(this.Data.Attribute("DifferencingLimit"), out value) ? value : 0; }
+            set { this.Data.Attributes["DifferencingLimit"] = value.ToString(CultureInfo.InvariantCulture); }
+        }
+
         public int MaxLength
         {
             get { return int.Parse(this.Data.Attribute("MaxLength") ?? "255", CultureInfo.InvariantCulture); }

@@ -34,6 +34,12 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["UserSelectionMode"] = value.ToString(); }
         }
 
+        public bool AllowDisplay
+        {
+            get { return this.Data.Attribute("ShowField") != "None" && this.Data.Attribute("AllowDisplay") != "FALSE"; }
+            set { this.Data.Attributes["AllowDisplay"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public int SelectionGroup
         {
             get { return int.Parse(this.Data.Attribute("UserSelectionScope") ?? "0", CultureInfo.InvariantCulture); }

@@ -132,6 +132,26 @@ namespace Microsoft.SharePoint
             get { return new SPFolder(this.web, Urls.Parent(this.url)); }
         }
 
+        /// <summary>Whether the file is a document of a document library.</summary>
+        public bool InDocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.Item != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary;
+            }
+        }
+
+        /// <summary>The library of the file, or null.</summary>
+        public SPDocumentLibrary DocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary ? (SPDocumentLibrary)SPList.Create(this.web, f.List) : null;
+            }
+        }
+
         public SPListItem Item
         {
             get

@@ -62,6 +62,11 @@ namespace Microsoft.SharePoint
             get { return (SPFileLevel)this.Data.Level; }
         }
 
+        public long Length
+        {
+            get { return this.Data.Content.LongLength; }
+        }
+
         public long Size
         {
             get { return this.Data.Content.LongLength; }

@@ -60,6 +60,24 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.OwnerId = value == null ? 0 : value.ID); }
         }
 
+        public bool AllowRequestToJoinLeave
+        {
+            get { return this.Data.AllowRequestToJoinLeave; }
+            set { this.pending.Set(() => this.Data.AllowRequestToJoinLeave = value); }
+        }
+
+        public bool AutoAcceptRequestToJoinLeave
+        {
+            get { return this.Data.AutoAcceptRequestToJoinLeave; }
+            set { this.pending.Set(() => this.Data.AutoAcceptRequestToJoinLeave = value); }
+        }
+
+        public string RequestToJoinLeaveEmailSetting
+        {
+            get { return this.Data.RequestToJoinLeaveEmailSetting; }
+            set { this.pending.Set(() => this.Data.RequestToJoinLeaveEmailSetting = value ?? string.Empty); }
+        }
+
         public bool OnlyAllowMembersViewMembership
         {
             get { return this.Data.OnlyAllowMembersViewMembership; }

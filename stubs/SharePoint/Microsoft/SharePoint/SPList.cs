@@ -128,6 +128,24 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.MajorWithMinorVersionsLimit = value); }
         }
 
+        /// <summary>The feature of the list's template.</summary>
+        public Guid TemplateFeatureId
+        {
+            get { return this.Data.TemplateFeatureId; }
+        }
+
+        /// <summary>Whether the list shows an external content type (an external list).</summary>
+        public bool HasExternalDataSource
+        {
+            get { return this.Data.HasExternalDataSource; }
+        }
+
+        public bool EnableAssignToEmail
+        {
+            get { return this.Data.EnableAssignToEmail; }
+            set { this.pending.Set(() => this.Data.EnableAssignToEmail = value); }
+        }
+
         public bool ForceCheckout
         {
             get { return this.Data.ForceCheckout; }
@@ -280,6 +298,36 @@ namespace Microsoft.SharePoint
         public SPListItemCollection GetItems(SPQuery query)
         {
             return Caml.Run(this, query);
+        }
+
+        /// <summary>The items of the query run within the view (id or title): the view gives the fields and scope the query leaves out.</summary>
+        public SPListItemCollection GetItems(SPQuery query, string viewId)
+        {
+            Guid id;
+            ViewData view = Guid.TryParse(viewId, out id) ? this.Data.Views.FirstOrDefault(v => v.Id == id) : this.Data.Views.FirstOrDefault(v => string.Equals(v.Title, viewId, StringComparison.OrdinalIgnoreCase));
+            if (view == null)
+            {
+                throw new ArgumentException("The view " + viewId + " does not exist in the list " + this.Title + ".");
+            }
+
+            SPQuery viewQuery = new SPQuery(new SPView(this, view.Id));
+            SPQuery combined = new SPQuery(query);
+            if (string.IsNullOrEmpty(combined.Query))
+            {
+                combined.Query = viewQuery.Query;
+            }
+
+            if (string.IsNullOrEmpty(combined.ViewFields))
+            {
+                combined.ViewFields = viewQuery.ViewFields;
+            }
+
+            if (string.IsNullOrEmpty(combined.ViewAttributes))
+            {
+                combined.ViewAttributes = viewQuery.ViewAttributes;
+            }
+
+            return Caml.Run(this, combined);
         }
 
         public SPListItemCollection GetItems(SPView view)

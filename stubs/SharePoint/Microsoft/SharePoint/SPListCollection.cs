@@ -10,10 +10,22 @@ namespace Microsoft.SharePoint
     public class SPListCollection : IEnumerable
     {
         private readonly SPWeb web;
+        private readonly Func<ListData, bool> filter;
 
         internal SPListCollection(SPWeb web)
         {
             this.web = web;
+        }
+
+        internal SPListCollection(SPWeb web, Func<ListData, bool> filter)
+        {
+            this.web = web;
+            this.filter = filter;
+        }
+
+        private List<ListData> Lists
+        {
+            get { return this.filter == null ? this.web.Data.Lists : this.web.Data.Lists.Where(this.filter).ToList(); }
         }
 
         public SPWeb Web
@@ -23,12 +35,12 @@ namespace Microsoft.SharePoint
 
         public int Count
         {
-            get { return this.web.Data.Lists.Count; }
+            get { return this.Lists.Count; }
         }
 
         public SPList this[int index]
         {
-            get { return SPList.Create(this.web, this.web.Data.Lists[index]); }
+            get { return SPList.Create(this.web, this.Lists[index]); }
         }
 
         public SPList this[Guid uniqueID]
@@ -114,7 +126,7 @@ namespace Microsoft.SharePoint
 
         public IEnumerator GetEnumerator()
         {
-            return this.web.Data.Lists.Select(l => SPList.Create(this.web, l)).ToList().GetEnumerator();
+            return this.Lists.Select(l => SPList.Create(this.web, l)).ToList().GetEnumerator();
         }
     }
 }

@@ -18,9 +18,17 @@ namespace Microsoft.SharePoint
             get { return this.web.Language; }
         }
 
-        public uint Collation
+        public short Collation
         {
-            get { return 25; }
+            get { return this.web.Data.Collation; }
+            set { StandIn.FarmStore.Write(f => this.web.Data.Collation = value); }
+        }
+
+        /// <summary>0 = Sunday … 6 = Saturday.</summary>
+        public uint FirstDayOfWeek
+        {
+            get { return this.web.Data.FirstDayOfWeek; }
+            set { StandIn.FarmStore.Write(f => this.web.Data.FirstDayOfWeek = value); }
         }
 
         public string DecimalSeparator
@@ -38,9 +46,11 @@ namespace Microsoft.SharePoint
             get { return (short)SPCalendarType.Gregorian; }
         }
 
+        /// <summary>24-hour clock: as set, else as the web's locale writes times.</summary>
         public bool Time24
         {
-            get { return !this.web.Locale.DateTimeFormat.ShortTimePattern.Contains("t"); }
+            get { return this.web.Data.Time24 != 0 ? this.web.Data.Time24 > 0 : !this.web.Locale.DateTimeFormat.ShortTimePattern.Contains("t"); }
+            set { StandIn.FarmStore.Write(f => this.web.Data.Time24 = value ? 1 : -1); }
         }
 
         /// <summary>The server's time zone (the web keeps no other).</summary>

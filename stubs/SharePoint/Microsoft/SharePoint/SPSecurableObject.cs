@@ -88,6 +88,11 @@ namespace Microsoft.SharePoint
             return this.DoesUserHavePermissions(this.SecurableWeb.Site.LoginName, permissionMask);
         }
 
+        public bool DoesUserHavePermissions(SPUser user, SPBasePermissions permissionMask)
+        {
+            return this.DoesUserHavePermissions(user.LoginName, permissionMask);
+        }
+
         public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
         {
             return (this.GetUserEffectivePermissions(login) & permissionMask) == permissionMask;

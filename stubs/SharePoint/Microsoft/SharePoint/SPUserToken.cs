@@ -29,6 +29,12 @@ namespace Microsoft.SharePoint
             get { return new SPUserToken(StandIn.Principals.SystemAccountLogin); }
         }
 
+        /// <summary>Whether the token is the system account's.</summary>
+        public bool IsSystemAccount
+        {
+            get { return string.Equals(this.LoginName, StandIn.Principals.SystemAccountLogin, StringComparison.OrdinalIgnoreCase); }
+        }
+
         public bool CompareUser(SPUserToken userTokenCheck)
         {
             return userTokenCheck != null && string.Equals(this.LoginName, userTokenCheck.LoginName, StringComparison.OrdinalIgnoreCase);

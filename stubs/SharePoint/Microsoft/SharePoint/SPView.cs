@@ -99,6 +99,46 @@ namespace Microsoft.SharePoint
             get { return this.Data.Type; }
         }
 
+        public bool ReadOnlyView
+        {
+            get { return this.Data.ReadOnlyView; }
+        }
+
+        public string AggregationsStatus
+        {
+            get { return this.Data.AggregationsStatus ?? string.Empty; }
+            set { this.Data.AggregationsStatus = value ?? string.Empty; }
+        }
+
+        public string Aggregations
+        {
+            get { return this.Data.Aggregations ?? string.Empty; }
+            set { this.Data.Aggregations = value ?? string.Empty; }
+        }
+
+        public SPContentTypeId ContentTypeId
+        {
+            get { return new SPContentTypeId(string.IsNullOrEmpty(this.Data.ContentTypeId) ? "0x" : this.Data.ContentTypeId); }
+            set { this.Data.ContentTypeId = value.ToString(); }
+        }
+
+        public string Formats
+        {
+            get { return this.Data.Formats ?? string.Empty; }
+            set { this.Data.Formats = value ?? string.Empty; }
+        }
+
+        public bool DefaultViewForContentType
+        {
+            get { return this.Data.DefaultViewForContentType; }
+            set { this.Data.DefaultViewForContentType = value; }
+        }
+
+        public bool PersonalView
+        {
+            get { return this.Data.PersonalView; }
+        }
+
         public SPViewFieldCollection ViewFields
         {
             get { return new SPViewFieldCollection(this); }

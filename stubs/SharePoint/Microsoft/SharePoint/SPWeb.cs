@@ -262,6 +262,42 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.AnonymousState = (int)value); }
         }
 
+        /// <summary>Whether the web has its own permission levels (a root web always has).</summary>
+        public bool HasUniqueRoleDefinitions
+        {
+            get { return this.IsRootWeb || this.Data.HasUniqueRoleDefinitions; }
+        }
+
+        public string MasterUrl
+        {
+            get { return this.Data.MasterUrl ?? (this.site.ServerRelativeUrl.TrimEnd('/') + "/_catalogs/masterpage/seattle.master"); }
+            set { this.pending.Set(() => this.Data.MasterUrl = value); }
+        }
+
+        public string CustomMasterUrl
+        {
+            get { return this.Data.CustomMasterUrl ?? (this.site.ServerRelativeUrl.TrimEnd('/') + "/_catalogs/masterpage/seattle.master"); }
+            set { this.pending.Set(() => this.Data.CustomMasterUrl = value); }
+        }
+
+        /// <summary>The subwebs the current user may open.</summary>
+        public SPWebCollection GetSubwebsForCurrentUser()
+        {
+            return new SPWebCollection(this, () => this.site.Data.Webs.Where(w => w.ParentWebId == this.id).Where(w => new SPWeb(this.site, w.Id).DoesUserHavePermissions(SPBasePermissions.Open)).Select(w => w.Id).ToList());
+        }
+
+        /// <summary>The lists of the base type.</summary>
+        public SPListCollection GetListsOfType(SPBaseType baseType)
+        {
+            return new SPListCollection(this, l => l.BaseType == (int)baseType);
+        }
+
+        /// <summary>Runs a CAML batch (see StandIn.Batch): the result XML has one Result per Method.</summary>
+        public string ProcessBatchData(string strBatchData)
+        {
+            return Batch.Process(this, strBatchData);
+        }
+
         public Microsoft.SharePoint.Navigation.SPNavigation Navigation
         {
             get { return new Microsoft.SharePoint.Navigation.SPNavigation(this); }

@@ -345,6 +345,15 @@ namespace AldaTec.ComponentModel
 		}
 
 		/// <summary>
+		/// Sorts the elements contained in this list with a comparer of the element type.
+		/// </summary>
+		/// <param name="comparer">The comparer.</param>
+		public void Sort(IComparer<T> comparer) {
+			this.FailIfFrozen();
+			this.internalList.Sort((x, y) => comparer.Compare((T)x, (T)y));
+		}
+
+		/// <summary>
 		/// Sorts the elements contained in this list.
 		/// </summary>
 		/// <param name="comparer">The <see cref="IComparer&lt;Element&gt;"/> to use.</param>

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.SharePoint;
 
 namespace AldaTec.Platform.Deployment.Model {
     /// <summary>
@@ -9,5 +10,14 @@ namespace AldaTec.Platform.Deployment.Model {
         internal BRIRERELRoleDefinitionElementCollection() {}
 
         internal BRIRERELRoleDefinitionElementCollection(BRIRERELDeploymentElement parent) : base(parent) {}
+
+        /// <summary>
+        /// Adds a role definition by id, name and permissions.
+        /// </summary>
+        public BRIRERELRoleDefinitionElement Add(int id, string name, SPBasePermissions permissions) {
+            var element = new BRIRERELRoleDefinitionElement { IntId = id, Name = name, Permissions = (long)permissions };
+            Add(element);
+            return element;
+        }
     }
 }

@@ -9,5 +9,12 @@ namespace AldaTec.Platform.Deployment.Model {
         internal BRIRERELStringElementCollection() {}
 
         internal BRIRERELStringElementCollection(BRIRERELDeploymentElement parent) : base(parent) {}
+
+        /// <summary>
+        /// Adds a string element with the value.
+        /// </summary>
+        public void Add(string value) {
+            Add(new BRIRERELStringElement(value));
+        }
     }
 }

@@ -39,6 +39,53 @@ namespace Microsoft.SharePoint.Administration
         [Persisted]
         private List<Guid> features;
 
+        [Persisted]
+        private int maxItemsPerThrottledOperation = 5000;
+
+        [Persisted]
+        private bool allowOMCodeOverrideThrottleSettings = true;
+
+        [Persisted]
+        private int maxQueryLookupFields = 12;
+
+        [Persisted]
+        private List<string> explicitPrefixes;
+
+        [Persisted]
+        private List<string> wildcardPrefixes;
+
+        /// <summary>The list view threshold.</summary>
+        public int MaxItemsPerThrottledOperation
+        {
+            get { return this.maxItemsPerThrottledOperation; }
+            set { this.maxItemsPerThrottledOperation = value; }
+        }
+
+        public bool AllowOMCodeOverrideThrottleSettings
+        {
+            get { return this.allowOMCodeOverrideThrottleSettings; }
+            set { this.allowOMCodeOverrideThrottleSettings = value; }
+        }
+
+        /// <summary>The list view lookup threshold.</summary>
+        public int MaxQueryLookupFields
+        {
+            get { return this.maxQueryLookupFields; }
+            set { this.maxQueryLookupFields = value; }
+        }
+
+        /// <summary>The managed paths: "" (the root) explicit and "sites" wildcard unless changed.</summary>
+        public SPPrefixCollection Prefixes
+        {
+            get { return new SPPrefixCollection(this, this.explicitPrefixes ?? new List<string> { string.Empty }, this.wildcardPrefixes ?? new List<string> { "sites" }); }
+        }
+
+        internal void SetPrefixes(List<string> explicitNames, List<string> wildcardNames)
+        {
+            this.explicitPrefixes = explicitNames;
+            this.wildcardPrefixes = wildcardNames;
+        }
+
         public SPWebApplication()
         {
         }

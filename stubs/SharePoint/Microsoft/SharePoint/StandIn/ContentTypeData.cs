@@ -17,6 +17,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool ReadOnly;
         public bool Sealed;
         public string DocumentTemplate = string.Empty;
+        public Guid FeatureId;
         public List<FieldLinkData> FieldLinks = new List<FieldLinkData>();
         /// <summary>Of a document set content type: the ids of the content types allowed in its sets.</summary>
         public List<string> AllowedContentTypes = new List<string>();

@@ -15,6 +15,9 @@ namespace Microsoft.SharePoint.StandIn
         public int OwnerId;
         public bool OnlyAllowMembersViewMembership = true;
         public bool AllowMembersEditMembership;
+        public bool AllowRequestToJoinLeave;
+        public bool AutoAcceptRequestToJoinLeave;
+        public string RequestToJoinLeaveEmailSetting = string.Empty;
         public List<int> MemberIds = new List<int>();
     }
 }

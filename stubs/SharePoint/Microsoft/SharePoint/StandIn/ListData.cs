@@ -29,6 +29,9 @@ namespace Microsoft.SharePoint.StandIn
         public bool EnableModeration;
         public bool EnableAttachments = true;
         public bool EnableFolderCreation = true;
+        public Guid TemplateFeatureId;
+        public bool EnableAssignToEmail;
+        public bool HasExternalDataSource;
         public bool Hidden;
         public bool OnQuickLaunch;
         public bool AllowDeletion = true;

@@ -17,6 +17,10 @@ namespace Microsoft.SharePoint.StandIn
         public int NextPrincipalId = 1;
         public int AuditFlags;
         public bool ReadOnly;
+        public int SecondaryContactId;
+        public bool TrimAuditLog;
+        public int AuditLogTrimmingRetention;
+        public string AuditLogTrimmingCallout;
         public List<WebData> Webs = new List<WebData>();
         public List<UserData> Users = new List<UserData>();
         public List<GroupData> Groups = new List<GroupData>();

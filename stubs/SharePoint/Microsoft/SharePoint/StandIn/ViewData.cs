@@ -20,5 +20,12 @@ namespace Microsoft.SharePoint.StandIn
         public bool Hidden;
         public int Scope;
         public string Type = "HTML";
+        public string AggregationsStatus = string.Empty;
+        public string Aggregations = string.Empty;
+        public string ContentTypeId = "0x";
+        public string Formats = string.Empty;
+        public bool DefaultViewForContentType;
+        public bool PersonalView;
+        public bool ReadOnlyView;
     }
 }

@@ -35,6 +35,13 @@ namespace Microsoft.SharePoint.StandIn
         public int AssociatedVisitorGroupId;
         public NavigationData Navigation = new NavigationData();
         public int AnonymousState;
+        public string MasterUrl;
+        public string CustomMasterUrl;
+        public short Collation = 25;
+        public uint FirstDayOfWeek;
+        public int Time24;
+        public string ThemeUrl;
+        public bool HasUniqueRoleDefinitions;
 
         public ListData FindList(Guid id)
         {

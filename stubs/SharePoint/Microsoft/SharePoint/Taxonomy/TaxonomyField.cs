@@ -36,6 +36,13 @@ namespace Microsoft.SharePoint.Taxonomy
             set { this.Data.Attributes["Mult"] = value ? "TRUE" : "FALSE"; }
         }
 
+        /// <summary>Whether the field is the enterprise keywords field.</summary>
+        public bool IsKeyword
+        {
+            get { return this.Data.Attribute("IsKeyword") == "TRUE"; }
+            set { this.Data.Attributes["IsKeyword"] = value ? "TRUE" : "FALSE"; }
+        }
+
         public void SetFieldValue(SPListItem item, TaxonomyFieldValue value)
         {
             item[this.InternalName] = value == null || string.IsNullOrEmpty(value.TermGuid) ? null : value.ToString();
