@@ -43,6 +43,15 @@ namespace AldaTec.Platform.Deployment
         /// <summary>
         /// Each member must be a distinct single bit; the next free one is 0x04000000.
         /// </summary>
-        EventReceivers = 0x02000000
+        EventReceivers = 0x02000000,
+
+        // Names the callers use for the elements above and for groups of them.
+        ListItemData = ListItems,
+        ListItemFiles = Files,
+        Documents = Files,
+        Attachments = ListItemAttachments,
+        ListItemAttachment = ListItemAttachments,
+        Security = SiteUsers | SiteGroups | WebRoleDefinitions | WebRoleAssignments | ListRoleAssignments | ListItemRoleAssignments,
+        SiteInventory = SiteColumns | SiteContentTypes | SiteFeatures | SiteSettings | WebFeatures | WebProperties | WebNavigation | Catalogs
     }
 }

@@ -2484,9 +2484,9 @@ namespace AldaTec.Platform.Deployment
                     isPublishingPage = true;
                 }
 
-                // Customized files record their setup path so the page can be linked to its
+                // Uncustomized files record their setup path so the page can be rebuilt from its
                 // definition.
-                if (!isPublishingPage && file.CustomizedPageStatus != SPCustomizedPageStatus.Uncustomized)
+                if (!isPublishingPage && file.CustomizedPageStatus == SPCustomizedPageStatus.Uncustomized)
                 {
                     fileElement.SetupPath = (string)file.Properties["vti_setuppath"];
                 }
@@ -2507,9 +2507,9 @@ namespace AldaTec.Platform.Deployment
                     this.log.Debug("Exporting file version {0}", file.UIVersionLabel);
 
                     var ver = new BRIRERELFileVersionElement(file);
-                    // Content is saved only for uncustomized files that are not publishing pages.
-                    // Only those bytes count toward file progress.
-                    if (file.CustomizedPageStatus == SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
+                    // Content is saved for all but uncustomized files and publishing pages. Only
+                    // those bytes count toward file progress.
+                    if (file.CustomizedPageStatus != SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
                     {
                         ver.Content = ExportContentFile(file);
                         progressBytes += file.Length;
@@ -2574,7 +2574,7 @@ namespace AldaTec.Platform.Deployment
                         this.log.Debug("Exporting file version {0}", fileVersion.VersionLabel);
 
                         var versionElement = new BRIRERELFileVersionElement(fileVersion);
-                        if (file.CustomizedPageStatus == SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
+                        if (file.CustomizedPageStatus != SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
                         {
                             progressBytes += fileVersion.Length;
                             versionElement.Content = ExportContentFile(fileVersion);
