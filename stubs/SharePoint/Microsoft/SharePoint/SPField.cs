@@ -170,31 +170,6 @@ namespace Microsoft.SharePoint
             get { return !this.Data.FromBaseType; }
         }
 
-        /// <summary>Whether the field may be deleted (null when the schema does not say).</summary>
-        public bool? AllowDeletion
-        {
-            get { string value = this.Data.Attribute("AllowDeletion"); return value == null ? (bool?)null : value == "TRUE"; }
-            set { if (value.HasValue) { this.Data.Attributes["AllowDeletion"] = value.Value ? "TRUE" : "FALSE"; } else { this.Data.Attributes.Remove("AllowDeletion"); } }
-        }
-
-        public bool NoCrawl
-        {
-            get { return this.Data.Attribute("NoCrawl") == "TRUE"; }
-            set { this.Data.Attributes["NoCrawl"] = value ? "TRUE" : "FALSE"; }
-        }
-
-        public string ValidationFormula
-        {
-            get { return this.Data.Attribute("ValidationFormula"); }
-            set { this.Data.Attributes["ValidationFormula"] = value; }
-        }
-
-        public string ValidationMessage
-        {
-            get { return this.Data.Attribute("ValidationMessage"); }
-            set { this.Data.Attributes["ValidationMessage"] = value; }
-        }
-
         public bool ReadOnlyField
         {
             get { return this.Data.ReadOnlyField; }
@@ -251,6 +226,37 @@ namespace Microsoft.SharePoint
         {
             get { return this.Data.Attribute("ShowInDisplayForm") != "FALSE"; }
             set { this.Data.Attributes["ShowInDisplayForm"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        /// <summary>Whether the field may be deleted (null when the schema does not say), as SharePoint's Nullable&lt;bool&gt;.</summary>
+        public bool? AllowDeletion
+        {
+            get { string value = this.Data.Attribute("AllowDeletion"); return value == null ? (bool?)null : value != "FALSE"; }
+            set { if (value.HasValue) { this.Data.Attributes["AllowDeletion"] = value.Value ? "TRUE" : "FALSE"; } else { this.Data.Attributes.Remove("AllowDeletion"); } }
+        }
+
+        public bool NoCrawl
+        {
+            get { return this.Data.Attribute("NoCrawl") == "TRUE"; }
+            set { this.Data.Attributes["NoCrawl"] = value ? "TRUE" : "FALSE"; }
+        }
+
+        public string ValidationFormula
+        {
+            get { return this.Data.Attribute("ValidationFormula"); }
+            set { this.Data.Attributes["ValidationFormula"] = value; }
+        }
+
+        public string ValidationMessage
+        {
+            get { return this.Data.Attribute("ValidationMessage"); }
+            set { this.Data.Attributes["ValidationMessage"] = value; }
+        }
+
+        public string JSLink
+        {
+            get { return this.Data.Attribute("JSLink"); }
+            set { this.Data.Attributes["JSLink"] = value; }
         }
 
         public virtual Type FieldValueType
@@ -325,6 +331,11 @@ namespace Microsoft.SharePoint
         /// <summary>A handle of the class that belongs to the field's type.</summary>
         internal static SPField Create(SPFieldCollection fields, FieldData data)
         {
+            if (data.TypeAsString == "TaxonomyFieldType" || data.TypeAsString == "TaxonomyFieldTypeMulti")
+            {
+                return new Taxonomy.TaxonomyField(fields, data);
+            }
+
             switch ((SPFieldType)data.Type)
             {
                 case SPFieldType.Text: return new SPFieldText(fields, data);
@@ -343,7 +354,7 @@ namespace Microsoft.SharePoint
                 case SPFieldType.Calculated: return new SPFieldCalculated(fields, data);
                 case SPFieldType.Computed: return new SPFieldComputed(fields, data);
                 case SPFieldType.Guid: return new SPFieldGuid(fields, data);
-                default: return data.TypeAsString != null && data.TypeAsString.StartsWith("TaxonomyFieldType", StringComparison.Ordinal) ? new Microsoft.SharePoint.Taxonomy.TaxonomyField(fields, data) : data.TypeAsString == "BusinessData" ? new SPBusinessDataField(fields, data) : new SPField(fields, data);
+                default: return new SPField(fields, data);
             }
         }
     }

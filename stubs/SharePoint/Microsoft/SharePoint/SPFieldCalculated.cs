@@ -37,14 +37,14 @@ namespace Microsoft.SharePoint
 
         public SPNumberFormatTypes DisplayFormat
         {
-            get { string value = this.Data.Attribute("Decimals"); int decimals; return value != null && int.TryParse(value, out decimals) ? (SPNumberFormatTypes)(decimals + 1) : SPNumberFormatTypes.Automatic; }
-            set { if (value == SPNumberFormatTypes.Automatic) { this.Data.Attributes.Remove("Decimals"); } else { this.Data.Attributes["Decimals"] = ((int)value - 1).ToString(CultureInfo.InvariantCulture); } }
+            get { return this.Data.Attribute("Decimals") == null ? SPNumberFormatTypes.Automatic : (SPNumberFormatTypes)(int.Parse(this.Data.Attribute("Decimals"), CultureInfo.InvariantCulture) + 1); }
+            set { this.Data.Attributes["Decimals"] = ((int)value - 1).ToString(CultureInfo.InvariantCulture); }
         }
 
         public int CurrencyLocaleId
         {
-            get { int value; return int.TryParse(this.Data.Attribute("LCID"), out value) ? value : 0; }
-            set { this.Data.Attributes["LCID"] = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+            get { return int.Parse(this.Data.Attribute("LCID") ?? "1033", CultureInfo.InvariantCulture); }
+            set { this.Data.Attributes["LCID"] = value.ToString(CultureInfo.InvariantCulture); }
         }
 
         public bool ShowAsPercentage

@@ -23,7 +23,6 @@ namespace Microsoft.SharePoint
         {
         }
 
-        /// <summary>The field a fill-in choice jumps to (schema attribute).</summary>
         public string FillinChoiceJumpTo
         {
             get { return this.Data.Attribute("FillInChoiceJumpTo"); }

@@ -23,10 +23,10 @@ namespace Microsoft.SharePoint
         {
         }
 
-        /// <summary>The text length up to which versions show differences (0 = the default).</summary>
+        /// <summary>The longest text for which versions show differences.</summary>
         public int DifferencingLimit
         {
-            get { int value; return int.TryParse(this.Data.Attribute("DifferencingLimit"), out value) ? value : 0; }
+            get { return int.Parse(this.Data.Attribute("DifferencingLimit") ?? "1500", CultureInfo.InvariantCulture); }
             set { this.Data.Attributes["DifferencingLimit"] = value.ToString(CultureInfo.InvariantCulture); }
         }
 

@@ -132,26 +132,6 @@ namespace Microsoft.SharePoint
             get { return new SPFolder(this.web, Urls.Parent(this.url)); }
         }
 
-        /// <summary>Whether the file is a document of a document library.</summary>
-        public bool InDocumentLibrary
-        {
-            get
-            {
-                Locator.Found f = this.Found;
-                return f != null && f.Item != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary;
-            }
-        }
-
-        /// <summary>The library of the file, or null.</summary>
-        public SPDocumentLibrary DocumentLibrary
-        {
-            get
-            {
-                Locator.Found f = this.Found;
-                return f != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary ? (SPDocumentLibrary)SPList.Create(this.web, f.List) : null;
-            }
-        }
-
         public SPListItem Item
         {
             get
@@ -226,6 +206,21 @@ namespace Microsoft.SharePoint
             get { return this.Data.UIVersion % 512; }
         }
 
+        /// <summary>Whether the file is in a document library (not outside lists).</summary>
+        public bool InDocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.Item != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary;
+            }
+        }
+
+        public SPLockType LockType
+        {
+            get { return SPLockType.None; }
+        }
+
         public SPFileLevel Level
         {
             get { return this.Data.CheckedOutById != 0 ? SPFileLevel.Checkout : (SPFileLevel)this.Data.Level; }
@@ -284,6 +279,16 @@ namespace Microsoft.SharePoint
         public Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
         {
             return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(this, 0);
+        }
+
+        /// <summary>The library of the file, or null.</summary>
+        public SPDocumentLibrary DocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary ? (SPDocumentLibrary)SPList.Create(this.web, f.List) : null;
+            }
         }
 
         public byte[] OpenBinary()

@@ -60,6 +60,18 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.OwnerId = value == null ? 0 : value.ID); }
         }
 
+        public bool OnlyAllowMembersViewMembership
+        {
+            get { return this.Data.OnlyAllowMembersViewMembership; }
+            set { this.pending.Set(() => this.Data.OnlyAllowMembersViewMembership = value); }
+        }
+
+        public bool AllowMembersEditMembership
+        {
+            get { return this.Data.AllowMembersEditMembership; }
+            set { this.pending.Set(() => this.Data.AllowMembersEditMembership = value); }
+        }
+
         public bool AllowRequestToJoinLeave
         {
             get { return this.Data.AllowRequestToJoinLeave; }
@@ -72,22 +84,11 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.AutoAcceptRequestToJoinLeave = value); }
         }
 
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
         public string RequestToJoinLeaveEmailSetting
         {
-            get { return this.Data.RequestToJoinLeaveEmailSetting; }
-            set { this.pending.Set(() => this.Data.RequestToJoinLeaveEmailSetting = value ?? string.Empty); }
-        }
-
-        public bool OnlyAllowMembersViewMembership
-        {
-            get { return this.Data.OnlyAllowMembersViewMembership; }
-            set { this.pending.Set(() => this.Data.OnlyAllowMembersViewMembership = value); }
-        }
-
-        public bool AllowMembersEditMembership
-        {
-            get { return this.Data.AllowMembersEditMembership; }
-            set { this.pending.Set(() => this.Data.AllowMembersEditMembership = value); }
+            get { return this.Data.RequestToJoinLeaveEmailSetting ?? string.Empty; }
+            set { this.pending.Set(() => this.Data.RequestToJoinLeaveEmailSetting = value); }
         }
 
         public SPUserCollection Users

@@ -128,24 +128,6 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.MajorWithMinorVersionsLimit = value); }
         }
 
-        /// <summary>The feature of the list's template.</summary>
-        public Guid TemplateFeatureId
-        {
-            get { return this.Data.TemplateFeatureId; }
-        }
-
-        /// <summary>Whether the list shows an external content type (an external list).</summary>
-        public bool HasExternalDataSource
-        {
-            get { return this.Data.HasExternalDataSource; }
-        }
-
-        public bool EnableAssignToEmail
-        {
-            get { return this.Data.EnableAssignToEmail; }
-            set { this.pending.Set(() => this.Data.EnableAssignToEmail = value); }
-        }
-
         public bool ForceCheckout
         {
             get { return this.Data.ForceCheckout; }
@@ -218,6 +200,60 @@ namespace Microsoft.SharePoint
         {
             get { return (DraftVisibilityType)this.Data.DraftVersionVisibility; }
             set { this.pending.Set(() => this.Data.DraftVersionVisibility = (int)value); }
+        }
+
+        public bool EnableAssignToEmail
+        {
+            get { return this.Data.EnableAssignToEmail; }
+            set { this.pending.Set(() => this.Data.EnableAssignToEmail = value); }
+        }
+
+        /// <summary>The feature whose list template made the list (SharePoint's built-in ones: 00bfea71-…-&lt;template&gt;).</summary>
+        public Guid TemplateFeatureId
+        {
+            get { return this.Data.TemplateFeatureId; }
+        }
+
+        /// <summary>Whether the list is one of the site's catalogs (master pages, web parts, templates, solutions, themes).</summary>
+        public bool IsCatalog
+        {
+            get
+            {
+                switch (this.BaseTemplate)
+                {
+                    case SPListTemplateType.WebTemplateCatalog:
+                    case SPListTemplateType.WebPartCatalog:
+                    case SPListTemplateType.ListTemplateCatalog:
+                    case SPListTemplateType.MasterPageCatalog:
+                    case SPListTemplateType.SolutionCatalog:
+                    case SPListTemplateType.ThemeCatalog:
+                    case SPListTemplateType.DesignCatalog:
+                    case SPListTemplateType.AppDataCatalog:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+
+        public bool HasExternalDataSource
+        {
+            get { return this.BaseTemplate == SPListTemplateType.ExternalList; }
+        }
+
+        /// <summary>The list's icon under /_layouts/15/images (by template: library, picture library, survey, other lists).</summary>
+        public string ImageUrl
+        {
+            get
+            {
+                switch (this.BaseTemplate)
+                {
+                    case SPListTemplateType.PictureLibrary: return "/_layouts/15/images/itil.png";
+                    case SPListTemplateType.Survey: return "/_layouts/15/images/itsurvey.png";
+                    case SPListTemplateType.Tasks: return "/_layouts/15/images/ittask.png";
+                    default: return this.BaseType == SPBaseType.DocumentLibrary ? "/_layouts/15/images/itdl.png" : "/_layouts/15/images/itgen.png";
+                }
+            }
         }
 
         public int ItemCount
@@ -300,6 +336,11 @@ namespace Microsoft.SharePoint
             return Caml.Run(this, query);
         }
 
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, null); }
+        }
+
         /// <summary>The items of the query run within the view (id or title): the view gives the fields and scope the query leaves out.</summary>
         public SPListItemCollection GetItems(SPQuery query, string viewId)
         {
@@ -377,11 +418,6 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>A new item in the list's root folder; Update stores it.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, null); }
-        }
-
         public SPListItem AddItem()
         {
             return this.AddItem(this.Data.RootFolder.Url, SPFileSystemObjectType.File, null);

@@ -15,20 +15,22 @@ namespace Microsoft.SharePoint
 
         public uint LocaleId
         {
-            get { return this.web.Language; }
+            get { return this.web.Data.LocaleId == 0 ? this.web.Language : this.web.Data.LocaleId; }
+            set { this.web.SetPending(() => this.web.Data.LocaleId = value); }
         }
 
+        /// <summary>The sort order of text (SharePoint's collation number); written by the web's Update.</summary>
         public short Collation
         {
             get { return this.web.Data.Collation; }
-            set { StandIn.FarmStore.Write(f => this.web.Data.Collation = value); }
+            set { this.web.SetPending(() => this.web.Data.Collation = value); }
         }
 
-        /// <summary>0 = Sunday … 6 = Saturday.</summary>
+        /// <summary>The first day of the week (0 Sunday … 6 Saturday).</summary>
         public uint FirstDayOfWeek
         {
             get { return this.web.Data.FirstDayOfWeek; }
-            set { StandIn.FarmStore.Write(f => this.web.Data.FirstDayOfWeek = value); }
+            set { this.web.SetPending(() => this.web.Data.FirstDayOfWeek = value); }
         }
 
         public string DecimalSeparator
@@ -46,11 +48,10 @@ namespace Microsoft.SharePoint
             get { return (short)SPCalendarType.Gregorian; }
         }
 
-        /// <summary>24-hour clock: as set, else as the web's locale writes times.</summary>
         public bool Time24
         {
-            get { return this.web.Data.Time24 != 0 ? this.web.Data.Time24 > 0 : !this.web.Locale.DateTimeFormat.ShortTimePattern.Contains("t"); }
-            set { StandIn.FarmStore.Write(f => this.web.Data.Time24 = value ? 1 : -1); }
+            get { return this.web.Data.Time24; }
+            set { this.web.SetPending(() => this.web.Data.Time24 = value); }
         }
 
         /// <summary>The server's time zone (the web keeps no other).</summary>

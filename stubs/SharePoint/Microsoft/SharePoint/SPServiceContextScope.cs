@@ -1,16 +1,16 @@
-// Stand-in for SharePoint Server 2013: makes a service context the ambient one until disposed.
-using System;
-
+// Stand-in for SharePoint Server 2013: the scope in which a service context is the current one.
 namespace Microsoft.SharePoint
 {
+    using System;
+
     public sealed class SPServiceContextScope : IDisposable
     {
         private readonly SPServiceContext previous;
 
-        public SPServiceContextScope(SPServiceContext serviceContext)
+        public SPServiceContextScope(SPServiceContext context)
         {
             this.previous = SPServiceContext.Current;
-            SPServiceContext.Current = serviceContext;
+            SPServiceContext.Current = context;
         }
 
         public void Dispose()

@@ -94,38 +94,22 @@ namespace Microsoft.SharePoint
             set { this.Data.Scope = (int)value; }
         }
 
-        public string Type
+        public string Aggregations
         {
-            get { return this.Data.Type; }
-        }
-
-        public bool ReadOnlyView
-        {
-            get { return this.Data.ReadOnlyView; }
+            get { return this.Data.Aggregations; }
+            set { this.Data.Aggregations = value; }
         }
 
         public string AggregationsStatus
         {
-            get { return this.Data.AggregationsStatus ?? string.Empty; }
-            set { this.Data.AggregationsStatus = value ?? string.Empty; }
-        }
-
-        public string Aggregations
-        {
-            get { return this.Data.Aggregations ?? string.Empty; }
-            set { this.Data.Aggregations = value ?? string.Empty; }
+            get { return this.Data.AggregationsStatus; }
+            set { this.Data.AggregationsStatus = value; }
         }
 
         public SPContentTypeId ContentTypeId
         {
-            get { return new SPContentTypeId(string.IsNullOrEmpty(this.Data.ContentTypeId) ? "0x" : this.Data.ContentTypeId); }
+            get { return new SPContentTypeId(this.Data.ContentTypeId ?? "0x"); }
             set { this.Data.ContentTypeId = value.ToString(); }
-        }
-
-        public string Formats
-        {
-            get { return this.Data.Formats ?? string.Empty; }
-            set { this.Data.Formats = value ?? string.Empty; }
         }
 
         public bool DefaultViewForContentType
@@ -134,9 +118,25 @@ namespace Microsoft.SharePoint
             set { this.Data.DefaultViewForContentType = value; }
         }
 
+        public string Formats
+        {
+            get { return this.Data.Formats; }
+            set { this.Data.Formats = value; }
+        }
+
         public bool PersonalView
         {
             get { return this.Data.PersonalView; }
+        }
+
+        public string Type
+        {
+            get { return this.Data.Type; }
+        }
+
+        public bool ReadOnlyView
+        {
+            get { return this.Data.ReadOnlyView; }
         }
 
         public SPViewFieldCollection ViewFields

@@ -248,7 +248,6 @@ namespace Microsoft.SharePoint
             get { return new SPRecycleBinItemCollection(this.site, this); }
         }
 
-        /// <summary>What anonymous users may see of the web.</summary>
         public enum WebAnonymousState
         {
             Disabled = 0,
@@ -262,45 +261,42 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.AnonymousState = (int)value); }
         }
 
-        /// <summary>Whether the web has its own permission levels (a root web always has).</summary>
-        public bool HasUniqueRoleDefinitions
-        {
-            get { return this.IsRootWeb || this.Data.HasUniqueRoleDefinitions; }
-        }
-
         public string MasterUrl
         {
-            get { return this.Data.MasterUrl ?? (this.site.ServerRelativeUrl.TrimEnd('/') + "/_catalogs/masterpage/seattle.master"); }
+            get { return this.Data.MasterUrl ?? Urls.Combine(this.site.ServerRelativeUrl, "_catalogs/masterpage/seattle.master"); }
             set { this.pending.Set(() => this.Data.MasterUrl = value); }
         }
 
         public string CustomMasterUrl
         {
-            get { return this.Data.CustomMasterUrl ?? (this.site.ServerRelativeUrl.TrimEnd('/') + "/_catalogs/masterpage/seattle.master"); }
+            get { return this.Data.CustomMasterUrl ?? this.MasterUrl; }
             set { this.pending.Set(() => this.Data.CustomMasterUrl = value); }
         }
 
-        /// <summary>The subwebs the current user may open.</summary>
-        public SPWebCollection GetSubwebsForCurrentUser()
+        public string Theme
         {
-            return new SPWebCollection(this, () => this.site.Data.Webs.Where(w => w.ParentWebId == this.id).Where(w => new SPWeb(this.site, w.Id).DoesUserHavePermissions(SPBasePermissions.Open)).Select(w => w.Id).ToList());
+            get { return this.Data.Theme ?? string.Empty; }
         }
 
-        /// <summary>The lists of the base type.</summary>
-        public SPListCollection GetListsOfType(SPBaseType baseType)
+        /// <summary>The user interface version of the web (SharePoint 2013: 15).</summary>
+        public int UIVersion
         {
-            return new SPListCollection(this, l => l.BaseType == (int)baseType);
+            get { return 15; }
         }
 
-        /// <summary>Runs a CAML batch (see StandIn.Batch): the result XML has one Result per Method.</summary>
-        public string ProcessBatchData(string strBatchData)
+        public bool HasUniqueRoleDefinitions
         {
-            return Batch.Process(this, strBatchData);
+            get { return this.IsRootWeb; }
         }
 
-        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        internal void SetPending(Action change)
         {
-            get { return new Microsoft.SharePoint.Navigation.SPNavigation(this); }
+            this.pending.Set(change);
+        }
+
+        public Navigation.SPNavigation Navigation
+        {
+            get { return new Navigation.SPNavigation(this); }
         }
 
         public SPAudit Audit
@@ -388,6 +384,34 @@ namespace Microsoft.SharePoint
             }
 
             return new SPUser(this, user.Id);
+        }
+
+        /// <summary>The lists of the web with the base type.</summary>
+        public SPListCollection GetListsOfType(SPBaseType baseType)
+        {
+            return new SPListCollection(this, baseType);
+        }
+
+        /// <summary>The subwebs the current user may open.</summary>
+        public SPWebCollection GetSubwebsForCurrentUser()
+        {
+            return new SPWebCollection(this, () => this.site.Data.Webs.Where(w => w.ParentWebId == this.id).Select(w => w.Id).Where(id => new SPWeb(this.site, id).DoesUserHavePermissions(SPBasePermissions.Open)).ToList());
+        }
+
+        /// <summary>The text of a file of the web (UTF-8).</summary>
+        public string GetFileAsString(string strUrl)
+        {
+            SPFile file = this.GetFile(strUrl);
+            using (StreamReader reader = new StreamReader(new MemoryStream(file.OpenBinary()), System.Text.Encoding.UTF8, true))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>Runs a CAML batch (see StandIn.Batch): the result XML has one Result per Method.</summary>
+        public string ProcessBatchData(string strBatchData)
+        {
+            return Batch.Process(this, strBatchData);
         }
 
         /// <summary>The Web Part manager of a former version of a page (SharePoint's internal member the solution reaches by reflection).</summary>

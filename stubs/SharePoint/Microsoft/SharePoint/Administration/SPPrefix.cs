@@ -1,6 +1,9 @@
-// Stand-in for SharePoint Server 2013: a managed path of a web application.
+// Stand-in for SharePoint Server 2013: a managed path of a web application ("" for the root, "sites" …).
+using System;
+
 namespace Microsoft.SharePoint.Administration
 {
+    [Serializable]
     public sealed class SPPrefix
     {
         internal SPPrefix(string name, SPPrefixType prefixType)

@@ -9,41 +9,47 @@ namespace Microsoft.SharePoint.Administration
     public sealed class SPPrefixCollection : IEnumerable<SPPrefix>
     {
         private readonly SPWebApplication application;
-        private readonly List<string> explicitNames;
-        private readonly List<string> wildcardNames;
+        private readonly List<SPPrefix> prefixes;
 
-        internal SPPrefixCollection(SPWebApplication application, List<string> explicitNames, List<string> wildcardNames)
+        internal SPPrefixCollection(SPWebApplication application, List<SPPrefix> prefixes)
         {
             this.application = application;
-            this.explicitNames = new List<string>(explicitNames);
-            this.wildcardNames = new List<string>(wildcardNames);
+            this.prefixes = prefixes;
         }
 
         public int Count
         {
-            get { return this.explicitNames.Count + this.wildcardNames.Count; }
+            get { return this.prefixes.Count; }
         }
 
         public SPPrefix this[string name]
         {
-            get { return this.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)); }
+            get { return this.prefixes.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)); }
         }
 
-        /// <summary>Adds a managed path and stores the web application.</summary>
+        public bool Contains(string strPrefix)
+        {
+            return this[strPrefix] != null;
+        }
+
+        /// <summary>Adds a managed path (written to the farm at once).</summary>
         public SPPrefix Add(string strPrefix, SPPrefixType type)
         {
-            string name = (strPrefix ?? string.Empty).Trim('/');
-            (type == SPPrefixType.ExplicitInclusion ? this.explicitNames : this.wildcardNames).Add(name);
-            this.application.SetPrefixes(this.explicitNames, this.wildcardNames);
-            this.application.Update();
-            return new SPPrefix(name, type);
+            SPPrefix prefix = new SPPrefix(strPrefix.Trim('/'), type);
+            this.prefixes.Add(prefix);
+            this.application.Update(true);
+            return prefix;
+        }
+
+        public void Delete(string strPrefix)
+        {
+            this.prefixes.RemoveAll(p => string.Equals(p.Name, strPrefix.Trim('/'), StringComparison.OrdinalIgnoreCase));
+            this.application.Update(true);
         }
 
         public IEnumerator<SPPrefix> GetEnumerator()
         {
-            return this.explicitNames.Select(n => new SPPrefix(n, SPPrefixType.ExplicitInclusion))
-                .Concat(this.wildcardNames.Select(n => new SPPrefix(n, SPPrefixType.WildcardInclusion)))
-                .ToList().GetEnumerator();
+            return this.prefixes.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: the kinds of managed paths.
+// Stand-in for SharePoint Server 2013: whether a managed path holds one site collection or many.
 namespace Microsoft.SharePoint.Administration
 {
     public enum SPPrefixType

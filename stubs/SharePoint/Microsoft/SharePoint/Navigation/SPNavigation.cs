@@ -1,9 +1,8 @@
-// Stand-in for SharePoint Server 2013: the navigation of a web.
+// Stand-in for SharePoint Server 2013: the navigation of a web (top navigation bar and quick launch).
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Navigation
 {
-    /// <summary>The navigation of a web: the top navigation bar and the quick launch.</summary>
     public sealed class SPNavigation
     {
         private readonly SPWeb web;
@@ -13,39 +12,41 @@ namespace Microsoft.SharePoint.Navigation
             this.web = web;
         }
 
-        internal NavigationData Data
-        {
-            get
-            {
-                if (this.web.Data.Navigation == null)
-                {
-                    FarmStore.Write(farm => this.web.Data.Navigation = new NavigationData());
-                }
-
-                return this.web.Data.Navigation;
-            }
-        }
-
         public SPWeb Web
         {
             get { return this.web; }
         }
 
-        /// <summary>Whether the web shows the top navigation bar of its parent (always false for a root web).</summary>
+        /// <summary>Whether the web shows its parent's top navigation bar (written at once).</summary>
         public bool UseShared
         {
-            get { return !this.web.IsRootWeb && this.Data.UseShared; }
-            set { FarmStore.Write(farm => this.Data.UseShared = value); }
+            get { return this.web.Data.NavigationUseShared; }
+            set { FarmStore.Write(f => this.web.Data.NavigationUseShared = value && !this.web.IsRootWeb); }
         }
 
+        /// <summary>The top navigation bar: the web's own, or its parent's when shared.</summary>
         public SPNavigationNodeCollection TopNavigationBar
         {
-            get { return new SPNavigationNodeCollection(this, null, true); }
+            get
+            {
+                SPWeb owner = this.web;
+                while (owner.Data.NavigationUseShared && !owner.IsRootWeb)
+                {
+                    owner = owner.ParentWeb;
+                }
+
+                return new SPNavigationNodeCollection(owner, () => owner.Data.TopNavigationBar);
+            }
         }
 
         public SPNavigationNodeCollection QuickLaunch
         {
-            get { return new SPNavigationNodeCollection(this, null, false); }
+            get { return new SPNavigationNodeCollection(this.web, () => this.web.Data.QuickLaunch); }
+        }
+
+        public SPNavigationNode GetNodeById(int id)
+        {
+            return SPNavigationNodeCollection.Find(this.web, this.web.Data.TopNavigationBar, id) ?? SPNavigationNodeCollection.Find(this.web, this.web.Data.QuickLaunch, id);
         }
     }
 }

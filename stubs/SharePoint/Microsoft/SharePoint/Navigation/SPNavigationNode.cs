@@ -1,16 +1,17 @@
-// Stand-in for SharePoint Server 2013: a node of the navigation of a web.
+// Stand-in for SharePoint Server 2013: a navigation node (title, URL, visibility, child nodes).
 using System;
+using System.Collections;
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Navigation
 {
-    /// <summary>A navigation node; a new node is stored by adding it to a node collection.</summary>
     public sealed class SPNavigationNode
     {
-        private readonly SPNavigation navigation;
-        private readonly bool topBar;
-        private NavigationNodeData data;
+        private readonly SPWeb web;
+        private readonly PendingChanges pending = new PendingChanges();
+        private readonly NavigationNodeData detached;
 
+        /// <summary>A new node; adding it to a collection stores it.</summary>
         public SPNavigationNode(string title, string url)
             : this(title, url, false)
         {
@@ -18,103 +19,103 @@ namespace Microsoft.SharePoint.Navigation
 
         public SPNavigationNode(string title, string url, bool isExternal)
         {
-            this.data = new NavigationNodeData { Title = title, Url = url, IsExternal = isExternal };
+            this.detached = new NavigationNodeData { Title = title, Url = url, IsExternal = isExternal };
         }
 
-        internal SPNavigationNode(SPNavigation navigation, bool topBar, NavigationNodeData data)
+        internal SPNavigationNode(SPWeb web, int id)
         {
-            this.navigation = navigation;
-            this.topBar = topBar;
-            this.data = data;
+            this.web = web;
+            this.Id = id;
         }
 
         internal NavigationNodeData Data
         {
-            get { return this.data; }
+            get
+            {
+                if (this.detached != null)
+                {
+                    return this.detached;
+                }
+
+                NavigationNodeData data = SPNavigationNodeCollection.FindData(this.web.Data.TopNavigationBar, this.Id) ?? SPNavigationNodeCollection.FindData(this.web.Data.QuickLaunch, this.Id);
+                if (data == null)
+                {
+                    throw new SPException("The navigation node " + this.Id + " no longer exists.");
+                }
+
+                return data;
+            }
         }
 
-        internal SPNavigation Navigation
-        {
-            get { return this.navigation; }
-        }
-
-        internal bool TopBar
-        {
-            get { return this.topBar; }
-        }
-
-        public int Id
-        {
-            get { return this.data.Id; }
-        }
+        public int Id { get; private set; }
 
         public string Title
         {
-            get { return this.data.Title; }
-            set { this.data.Title = value; }
+            get { return this.Data.Title; }
+            set { this.pending.Set(() => this.Data.Title = value); }
         }
 
         public string Url
         {
-            get { return this.data.Url; }
-            set { this.data.Url = value; }
+            get { return this.Data.Url; }
+            set { this.pending.Set(() => this.Data.Url = value); }
         }
 
         public bool IsExternal
         {
-            get { return this.data.IsExternal; }
+            get { return this.Data.IsExternal; }
         }
 
         public bool IsVisible
         {
-            get { return this.data.IsVisible; }
-            set { this.data.IsVisible = value; }
+            get { return this.Data.IsVisible; }
+            set { this.pending.Set(() => this.Data.IsVisible = value); }
         }
 
         public DateTime LastModified
         {
-            get { return this.data.LastModified; }
+            get { return this.Data.LastModified; }
+        }
+
+        public Hashtable Properties
+        {
+            get { return this.Data.Properties; }
         }
 
         public SPNavigationNodeCollection Children
         {
+            get { return new SPNavigationNodeCollection(this.web, () => this.Data.Children); }
+        }
+
+        public SPNavigationNode ParentNode
+        {
             get
             {
-                if (this.navigation == null)
-                {
-                    throw new InvalidOperationException("The navigation node has not been added to a collection.");
-                }
-
-                return new SPNavigationNodeCollection(this.navigation, this, this.topBar);
+                NavigationNodeData parent = SPNavigationNodeCollection.FindParent(this.web.Data.TopNavigationBar, this.Id) ?? SPNavigationNodeCollection.FindParent(this.web.Data.QuickLaunch, this.Id);
+                return parent == null ? null : new SPNavigationNode(this.web, parent.Id);
             }
         }
 
-        /// <summary>Writes the node's title, URL and visibility.</summary>
         public void Update()
         {
-            if (this.navigation == null)
+            if (this.detached == null)
             {
-                throw new InvalidOperationException("The navigation node has not been added to a collection.");
-            }
-
-            NavigationNodeData changed = this.data;
-            FarmStore.Write(farm =>
-            {
-                NavigationNodeData stored = SPNavigationNodeCollection.Find(this.topBar ? this.navigation.Data.TopNavigationBar : this.navigation.Data.QuickLaunch, changed.Id);
-                if (stored != null)
+                FarmStore.Write(f =>
                 {
-                    stored.Title = changed.Title;
-                    stored.Url = changed.Url;
-                    stored.IsVisible = changed.IsVisible;
-                    stored.LastModified = DateTime.UtcNow;
-                    this.data = stored;
-                }
-            });
+                    this.pending.Commit();
+                    this.Data.LastModified = DateTime.UtcNow;
+                });
+            }
         }
 
         public void Delete()
         {
-            FarmStore.Write(farm => SPNavigationNodeCollection.Remove(this.topBar ? this.navigation.Data.TopNavigationBar : this.navigation.Data.QuickLaunch, this.data.Id));
+            FarmStore.Write(f =>
+            {
+                NavigationNodeData parent = SPNavigationNodeCollection.FindParent(this.web.Data.TopNavigationBar, this.Id) ?? SPNavigationNodeCollection.FindParent(this.web.Data.QuickLaunch, this.Id);
+                (parent == null ? this.web.Data.TopNavigationBar : parent.Children).RemoveAll(n => n.Id == this.Id);
+                this.web.Data.QuickLaunch.RemoveAll(n => n.Id == this.Id);
+            });
         }
     }
 }

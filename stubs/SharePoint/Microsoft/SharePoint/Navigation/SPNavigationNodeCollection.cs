@@ -1,4 +1,5 @@
-// Stand-in for SharePoint Server 2013: the nodes of the top bar, the quick launch or of a node.
+// Stand-in for SharePoint Server 2013: navigation nodes (a bar, or the children of a node).
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,74 +7,54 @@ using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Navigation
 {
-    /// <summary>Nodes of a navigation tree level, in order.</summary>
     public sealed class SPNavigationNodeCollection : IEnumerable
     {
-        private readonly SPNavigation navigation;
-        private readonly SPNavigationNode parent;
-        private readonly bool topBar;
+        private readonly SPWeb web;
+        private readonly Func<List<NavigationNodeData>> nodes;
 
-        internal SPNavigationNodeCollection(SPNavigation navigation, SPNavigationNode parent, bool topBar)
+        internal SPNavigationNodeCollection(SPWeb web, Func<List<NavigationNodeData>> nodes)
         {
-            this.navigation = navigation;
-            this.parent = parent;
-            this.topBar = topBar;
-        }
-
-        private List<NavigationNodeData> Nodes
-        {
-            get
-            {
-                if (this.parent != null)
-                {
-                    NavigationNodeData stored = Find(this.Root, this.parent.Id);
-                    return stored != null ? stored.Children : new List<NavigationNodeData>();
-                }
-
-                return this.Root;
-            }
-        }
-
-        private List<NavigationNodeData> Root
-        {
-            get { return this.topBar ? this.navigation.Data.TopNavigationBar : this.navigation.Data.QuickLaunch; }
+            this.web = web;
+            this.nodes = nodes;
         }
 
         public int Count
         {
-            get { return this.Nodes.Count; }
+            get { return this.nodes().Count; }
         }
 
         public SPNavigationNode this[int index]
         {
-            get { return new SPNavigationNode(this.navigation, this.topBar, this.Nodes[index]); }
+            get { return new SPNavigationNode(this.web, this.nodes()[index].Id); }
         }
 
-        /// <summary>Stores the node as the last of this level and returns the stored node.</summary>
         public SPNavigationNode AddAsLast(SPNavigationNode node)
         {
-            NavigationNodeData added = null;
-            FarmStore.Write(farm =>
-            {
-                added = new NavigationNodeData
-                {
-                    Id = this.navigation.Data.NextNodeId++,
-                    Title = node.Title,
-                    Url = node.Url,
-                    IsExternal = node.IsExternal,
-                    IsVisible = node.IsVisible
-                };
-                this.Nodes.Add(added);
-            });
-            return new SPNavigationNode(this.navigation, this.topBar, added);
+            return this.Insert(node, int.MaxValue);
+        }
+
+        public SPNavigationNode AddAsFirst(SPNavigationNode node)
+        {
+            return this.Insert(node, 0);
+        }
+
+        public void Delete(SPNavigationNode node)
+        {
+            FarmStore.Write(f => this.nodes().RemoveAll(n => n.Id == node.Id));
         }
 
         public IEnumerator GetEnumerator()
         {
-            return this.Nodes.ToList().Select(n => new SPNavigationNode(this.navigation, this.topBar, n)).GetEnumerator();
+            return this.nodes().Select(n => new SPNavigationNode(this.web, n.Id)).ToList().GetEnumerator();
         }
 
-        internal static NavigationNodeData Find(List<NavigationNodeData> nodes, int id)
+        internal static SPNavigationNode Find(SPWeb web, List<NavigationNodeData> nodes, int id)
+        {
+            NavigationNodeData data = FindData(nodes, id);
+            return data == null ? null : new SPNavigationNode(web, id);
+        }
+
+        internal static NavigationNodeData FindData(List<NavigationNodeData> nodes, int id)
         {
             foreach (NavigationNodeData node in nodes)
             {
@@ -82,7 +63,7 @@ namespace Microsoft.SharePoint.Navigation
                     return node;
                 }
 
-                NavigationNodeData child = Find(node.Children, id);
+                NavigationNodeData child = FindData(node.Children, id);
                 if (child != null)
                 {
                     return child;
@@ -92,14 +73,42 @@ namespace Microsoft.SharePoint.Navigation
             return null;
         }
 
-        internal static bool Remove(List<NavigationNodeData> nodes, int id)
+        internal static NavigationNodeData FindParent(List<NavigationNodeData> nodes, int id)
         {
-            if (nodes.RemoveAll(n => n.Id == id) > 0)
+            foreach (NavigationNodeData node in nodes)
             {
-                return true;
+                if (node.Children.Any(c => c.Id == id))
+                {
+                    return node;
+                }
+
+                NavigationNodeData parent = FindParent(node.Children, id);
+                if (parent != null)
+                {
+                    return parent;
+                }
             }
 
-            return nodes.Any(n => Remove(n.Children, id));
+            return null;
+        }
+
+        private SPNavigationNode Insert(SPNavigationNode node, int index)
+        {
+            int id = 0;
+            FarmStore.Write(f =>
+            {
+                WebData data = this.web.Data;
+                NavigationNodeData stored = new NavigationNodeData { Id = data.NextNavigationNodeId++, Title = node.Title, Url = node.Url, IsExternal = node.IsExternal };
+                if (!stored.IsExternal && stored.Url != null && !stored.Url.StartsWith("/", StringComparison.Ordinal) && !stored.Url.Contains("://"))
+                {
+                    stored.Url = Urls.Combine(this.web.ServerRelativeUrl, stored.Url);
+                }
+
+                List<NavigationNodeData> list = this.nodes();
+                list.Insert(Math.Min(index, list.Count), stored);
+                id = stored.Id;
+            });
+            return new SPNavigationNode(this.web, id);
         }
     }
 }

@@ -1,34 +1,33 @@
-// Stand-in for SharePoint Server 2013: a page layout of the master page gallery.
+// Stand-in for SharePoint Server 2013: a page layout (a file of the master page gallery).
 namespace Microsoft.SharePoint.Publishing
 {
-    /// <summary>A page layout: an .aspx file of the site collection's master page gallery.</summary>
     public sealed class PageLayout
     {
-        private readonly SPFile file;
+        private readonly SPListItem item;
 
-        internal PageLayout(SPFile file)
+        internal PageLayout(SPListItem item)
         {
-            this.file = file;
-        }
-
-        public string Name
-        {
-            get { return this.file.Name; }
-        }
-
-        public string Title
-        {
-            get { return string.IsNullOrEmpty(this.file.Title) ? this.file.Name : this.file.Title; }
-        }
-
-        public string ServerRelativeUrl
-        {
-            get { return this.file.ServerRelativeUrl; }
+            this.item = item;
         }
 
         public SPListItem ListItem
         {
-            get { return this.file.Item; }
+            get { return this.item; }
+        }
+
+        public string Name
+        {
+            get { return this.item.Name; }
+        }
+
+        public string Title
+        {
+            get { return this.item.Title ?? this.item.Name; }
+        }
+
+        public string ServerRelativeUrl
+        {
+            get { return (string)this.item["FileRef"]; }
         }
     }
 }

@@ -1,14 +1,14 @@
-// Stand-in for SharePoint Server 2013: a page of a publishing web.
+// Stand-in for SharePoint Server 2013: a publishing page (an item whose PublishingPageLayout names its layout).
 using System;
 
 namespace Microsoft.SharePoint.Publishing
 {
-    /// <summary>A page whose layout is its item's "PublishingPageLayout" value ("url, title").</summary>
     public sealed class PublishingPage
     {
         private readonly SPListItem item;
+        private PageLayout layout;
 
-        private PublishingPage(SPListItem item)
+        internal PublishingPage(SPListItem item)
         {
             this.item = item;
         }
@@ -18,41 +18,35 @@ namespace Microsoft.SharePoint.Publishing
             get { return this.item; }
         }
 
-        public static PublishingPage GetPublishingPage(SPListItem item)
+        public string Name
         {
-            if (item == null || item.File == null)
+            get { return this.item.Name; }
+        }
+
+        /// <summary>The page's layout; Update writes a change (as "url, title" in PublishingPageLayout).</summary>
+        public PageLayout Layout
+        {
+            get { return this.layout; }
+            set { this.layout = value; }
+        }
+
+        public static PublishingPage GetPublishingPage(SPListItem sourceListItem)
+        {
+            if (sourceListItem == null || sourceListItem.File == null)
             {
                 throw new ArgumentException("The item is no page.");
             }
 
-            return new PublishingPage(item);
-        }
-
-        public PageLayout Layout
-        {
-            get
-            {
-                string value = this.item["PublishingPageLayout"] as string;
-                if (string.IsNullOrEmpty(value))
-                {
-                    return null;
-                }
-
-                int comma = value.IndexOf(',');
-                string url = comma < 0 ? value : value.Substring(0, comma);
-                SPFile file = this.item.Web.Site.RootWeb.GetFile(url.Trim());
-                return file.Exists ? new PageLayout(file) : null;
-            }
-
-            set
-            {
-                this.item["PublishingPageLayout"] = value == null ? null : value.ServerRelativeUrl + ", " + value.Title;
-            }
+            return new PublishingPage(sourceListItem);
         }
 
         public void Update()
         {
-            this.item.Update();
+            if (this.layout != null)
+            {
+                this.item.File.Properties["PublishingPageLayout"] = this.item.Web.Site.MakeFullUrl(this.layout.ServerRelativeUrl) + ", " + this.layout.Title;
+                this.item.File.Update();
+            }
         }
     }
 }

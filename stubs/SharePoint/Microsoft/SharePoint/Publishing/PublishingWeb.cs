@@ -1,19 +1,24 @@
-// Stand-in for SharePoint Server 2013: a web with the publishing feature.
+// Stand-in for SharePoint Server 2013: the publishing view of a web (a web with the publishing feature active).
 using System;
-using System.Collections.Generic;
 using System.Linq;
+using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Publishing
 {
     /// <summary>
-    /// A publishing web: the web's property "__PublishingFeatureActivated" is "True"; its welcome page
-    /// is the root folder's welcome page, its layouts the .aspx files of the master page gallery.
+    /// A web is a publishing web when the web-scoped publishing feature is active on it. Page layouts are
+    /// the files of the site collection's master page gallery (_catalogs/masterpage) whose content type is
+    /// a page layout.
     /// </summary>
     public sealed class PublishingWeb
     {
-        internal const string PageContentTypeId = "0x010100C568DB52D9D0A14D9B2FDCC96666E9F2007948130EC3DB064584E219954237AF39";
+        /// <summary>SharePoint's web-scoped publishing feature.</summary>
+        internal static readonly Guid FeatureId = new Guid("94c94ca6-b32f-4da9-a9e3-1f3d343d7ecb");
+
+        /// <summary>The content type of page layouts.</summary>
+        internal static readonly SPContentTypeId PageLayoutContentTypeId = new SPContentTypeId("0x01010007FF3E057FA8AB4AA42FCB67B453FFC100E214EEE741181F4E9F7ACC43278EE811");
+
         private readonly SPWeb web;
-        private string welcomePage;
 
         private PublishingWeb(SPWeb web)
         {
@@ -25,9 +30,26 @@ namespace Microsoft.SharePoint.Publishing
             get { return this.web; }
         }
 
+        /// <summary>The web's welcome page (its root folder's welcome page); Update writes a change.</summary>
+        public SPFile DefaultPage
+        {
+            get
+            {
+                string welcome = this.web.RootFolder.WelcomePage;
+                return string.IsNullOrEmpty(welcome) ? null : this.web.GetFile(welcome);
+            }
+
+            set
+            {
+                SPFolder root = this.web.RootFolder;
+                root.WelcomePage = value == null ? string.Empty : value.Url;
+                root.Update();
+            }
+        }
+
         public static bool IsPublishingWeb(SPWeb web)
         {
-            return "True".Equals(web.AllProperties["__PublishingFeatureActivated"] as string, StringComparison.OrdinalIgnoreCase);
+            return web.Features[FeatureId] != null;
         }
 
         public static PublishingWeb GetPublishingWeb(SPWeb web)
@@ -40,78 +62,37 @@ namespace Microsoft.SharePoint.Publishing
             return new PublishingWeb(web);
         }
 
-        /// <summary>The welcome page, or null when it names no existing file.</summary>
-        public SPFile DefaultPage
-        {
-            get
-            {
-                string page = this.welcomePage ?? this.web.RootFolder.WelcomePage;
-                if (string.IsNullOrEmpty(page))
-                {
-                    return null;
-                }
-
-                SPFile file = this.web.GetFile(page);
-                return file.Exists ? file : null;
-            }
-
-            set
-            {
-                this.welcomePage = this.web.WebRelative(value.ServerRelativeUrl);
-            }
-        }
-
-        /// <summary>Stores the welcome page set.</summary>
-        public void Update()
-        {
-            if (this.welcomePage != null)
-            {
-                SPFolder root = this.web.RootFolder;
-                root.WelcomePage = this.welcomePage;
-                root.Update();
-            }
-        }
-
+        /// <summary>The page layouts of the site collection's master page gallery.</summary>
         public PageLayout[] GetAvailablePageLayouts()
         {
-            SPWeb rootWeb = this.web.Site.RootWeb;
-            SPFolder gallery = rootWeb.GetFolder("_catalogs/masterpage");
-            var layouts = new List<PageLayout>();
-            if (gallery.Exists)
+            SPList gallery = this.web.Site.RootWeb.TryGetListByUrl("_catalogs/masterpage");
+            if (gallery == null)
             {
-                foreach (SPFile file in gallery.Files)
-                {
-                    if (file.Name.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase))
-                    {
-                        layouts.Add(new PageLayout(file));
-                    }
-                }
+                return new PageLayout[0];
             }
 
-            return layouts.ToArray();
+            return gallery.Items.Cast<SPListItem>().Where(i => i.File != null && new SPContentTypeId(i.Data.ContentTypeId).IsChildOf(PageLayoutContentTypeId)).Select(i => new PageLayout(i)).ToArray();
         }
 
-        /// <summary>Adds a page of the layout to the folder (a library of the web).</summary>
-        public SPFile AddPublishingPage(string name, PageLayout layout, SPFolder folder)
+        /// <summary>A new page (an .aspx file in the folder, by default the Pages library) made from the layout.</summary>
+        public PublishingPage AddPublishingPage(string newPageName, PageLayout layout, SPFolder folder)
         {
-            SPFile file = folder.Files.Add(name, new byte[0], false);
-            SPListItem item = file.Item;
-            if (item != null)
+            SPFolder target = folder ?? this.web.GetFolder("Pages");
+            string layoutReference = layout == null ? null : this.web.Site.MakeFullUrl(layout.ServerRelativeUrl) + ", " + layout.Title;
+            System.Collections.Hashtable properties = new System.Collections.Hashtable();
+            if (layoutReference != null)
             {
-                if (item.ParentList.ContentTypes.Cast<SPContentType>().Any(ct => ct.Id.IsChildOf(new SPContentTypeId(PageContentTypeId))))
-                {
-                    item["ContentTypeId"] = item.ParentList.ContentTypes.Cast<SPContentType>().First(ct => ct.Id.IsChildOf(new SPContentTypeId(PageContentTypeId))).Id.ToString();
-                }
-
-                if (layout != null)
-                {
-                    item["PublishingPageLayout"] = layout.ServerRelativeUrl + ", " + layout.Title;
-                }
-
-                item.SystemUpdate();
+                properties["PublishingPageLayout"] = layoutReference;
             }
 
-            return file;
+            string markup = "<%@ Page Inherits=\"Microsoft.SharePoint.Publishing.TemplateRedirectionPage\" %>";
+            SPFile file = target.Files.Add(newPageName, System.Text.Encoding.UTF8.GetBytes(markup), properties, false);
+            return new PublishingPage(file.Item);
+        }
+
+        public void Update()
+        {
+            this.web.Update();
         }
     }
 }

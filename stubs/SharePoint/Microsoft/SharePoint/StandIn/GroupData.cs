@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -15,9 +16,12 @@ namespace Microsoft.SharePoint.StandIn
         public int OwnerId;
         public bool OnlyAllowMembersViewMembership = true;
         public bool AllowMembersEditMembership;
-        public bool AllowRequestToJoinLeave;
-        public bool AutoAcceptRequestToJoinLeave;
-        public string RequestToJoinLeaveEmailSetting = string.Empty;
         public List<int> MemberIds = new List<int>();
+        [OptionalField]
+        public bool AllowRequestToJoinLeave;
+        [OptionalField]
+        public bool AutoAcceptRequestToJoinLeave;
+        [OptionalField]
+        public string RequestToJoinLeaveEmailSetting;
     }
 }

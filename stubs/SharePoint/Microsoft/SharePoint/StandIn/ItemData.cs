@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: the stored state of a list item.
 using System;
+using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -25,6 +26,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<FileData> Attachments = new List<FileData>();
+        [OptionalField]
         public List<WorkflowInstanceData> Workflows = new List<WorkflowInstanceData>();
 
         public string Url

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -29,9 +30,6 @@ namespace Microsoft.SharePoint.StandIn
         public bool EnableModeration;
         public bool EnableAttachments = true;
         public bool EnableFolderCreation = true;
-        public Guid TemplateFeatureId;
-        public bool EnableAssignToEmail;
-        public bool HasExternalDataSource;
         public bool Hidden;
         public bool OnQuickLaunch;
         public bool AllowDeletion = true;
@@ -44,6 +42,11 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<EventReceiverData> EventReceivers = new List<EventReceiverData>();
+        [OptionalField]
+        public bool EnableAssignToEmail;
+        [OptionalField]
+        public Guid TemplateFeatureId;
+        [OptionalField]
         public List<WorkflowAssociationData> WorkflowAssociations = new List<WorkflowAssociationData>();
 
         public ItemData FindItem(int id)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -17,10 +18,6 @@ namespace Microsoft.SharePoint.StandIn
         public int NextPrincipalId = 1;
         public int AuditFlags;
         public bool ReadOnly;
-        public int SecondaryContactId;
-        public bool TrimAuditLog;
-        public int AuditLogTrimmingRetention;
-        public string AuditLogTrimmingCallout;
         public List<WebData> Webs = new List<WebData>();
         public List<UserData> Users = new List<UserData>();
         public List<GroupData> Groups = new List<GroupData>();
@@ -29,6 +26,14 @@ namespace Microsoft.SharePoint.StandIn
         public List<RecycleBinItemData> RecycleBin = new List<RecycleBinItemData>();
         public List<Guid> Features = new List<Guid>();
         public List<ChangeData> Changes = new List<ChangeData>();
+        [OptionalField]
+        public bool TrimAuditLog;
+        [OptionalField]
+        public int AuditLogTrimmingRetention;
+        [OptionalField]
+        public string AuditLogTrimmingCallout;
+        [OptionalField]
+        public bool ReadLocked;
 
         public WebData RootWeb
         {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -20,12 +21,19 @@ namespace Microsoft.SharePoint.StandIn
         public bool Hidden;
         public int Scope;
         public string Type = "HTML";
-        public string AggregationsStatus = string.Empty;
-        public string Aggregations = string.Empty;
-        public string ContentTypeId = "0x";
-        public string Formats = string.Empty;
-        public bool DefaultViewForContentType;
-        public bool PersonalView;
+        [System.Runtime.Serialization.OptionalField]
         public bool ReadOnlyView;
+        [OptionalField]
+        public string Aggregations;
+        [OptionalField]
+        public string AggregationsStatus;
+        [OptionalField]
+        public string ContentTypeId;
+        [OptionalField]
+        public bool DefaultViewForContentType;
+        [OptionalField]
+        public string Formats;
+        [OptionalField]
+        public bool PersonalView;
     }
 }

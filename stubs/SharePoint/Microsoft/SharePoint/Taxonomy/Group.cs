@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: a group of term sets in a term store.
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.SharePoint.StandIn;
 
@@ -7,12 +8,15 @@ namespace Microsoft.SharePoint.Taxonomy
 {
     public sealed class Group
     {
-        private readonly TaxonomyGroupData data;
+        private readonly TermGroupData data;
 
-        internal Group(TaxonomyGroupData data)
+        internal Group(TermStore store, TermGroupData data)
         {
+            this.TermStore = store;
             this.data = data;
         }
+
+        public TermStore TermStore { get; private set; }
 
         public Guid Id
         {
@@ -24,9 +28,9 @@ namespace Microsoft.SharePoint.Taxonomy
             get { return this.data.Name; }
         }
 
-        public TermSet[] TermSets
+        public ReadOnlyCollection<TermSet> TermSets
         {
-            get { return this.data.TermSets.Select(s => new TermSet(s)).ToArray(); }
+            get { return new ReadOnlyCollection<TermSet>(this.data.TermSets.Select(s => new TermSet(this, s)).ToList()); }
         }
     }
 }

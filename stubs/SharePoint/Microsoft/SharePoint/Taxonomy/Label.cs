@@ -5,12 +5,15 @@ namespace Microsoft.SharePoint.Taxonomy
 {
     public sealed class Label
     {
-        private readonly TermLabelData data;
+        private readonly LabelData data;
 
-        internal Label(TermLabelData data)
+        internal Label(Term term, LabelData data)
         {
+            this.Term = term;
             this.data = data;
         }
+
+        public Term Term { get; private set; }
 
         public int Language
         {
@@ -20,6 +23,11 @@ namespace Microsoft.SharePoint.Taxonomy
         public string Value
         {
             get { return this.data.Value; }
+        }
+
+        public bool IsDefaultForLanguage
+        {
+            get { return this.data.IsDefaultForLanguage; }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: the value of a managed metadata field (one term).
+// Stand-in for SharePoint Server 2013: the value of a managed metadata field ("Label|TermGuid").
 using System;
 
 namespace Microsoft.SharePoint.Taxonomy
@@ -10,11 +10,15 @@ namespace Microsoft.SharePoint.Taxonomy
             this.WssId = -1;
         }
 
-        /// <summary>Reads "Label|TermGuid".</summary>
-        public TaxonomyFieldValue(string fieldValue)
+        public TaxonomyFieldValue(string value)
         {
             this.WssId = -1;
-            this.PopulateFromLabelGuidPair(fieldValue);
+            this.PopulateFromLabelGuidPair(value);
+        }
+
+        internal TaxonomyFieldValue(SPField field, string value)
+            : this(value)
+        {
         }
 
         public string Label { get; set; }
@@ -23,6 +27,7 @@ namespace Microsoft.SharePoint.Taxonomy
 
         public int WssId { get; set; }
 
+        /// <summary>Reads "Label|TermGuid".</summary>
         public void PopulateFromLabelGuidPair(string text)
         {
             if (string.IsNullOrEmpty(text))
@@ -37,7 +42,7 @@ namespace Microsoft.SharePoint.Taxonomy
 
         public override string ToString()
         {
-            return this.Label + "|" + this.TermGuid;
+            return (this.Label ?? string.Empty) + "|" + (this.TermGuid ?? string.Empty);
         }
     }
 }

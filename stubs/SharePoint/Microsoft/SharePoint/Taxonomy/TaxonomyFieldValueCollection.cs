@@ -1,4 +1,5 @@
 // Stand-in for SharePoint Server 2013: the values of a multi-value managed metadata field.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,21 +11,24 @@ namespace Microsoft.SharePoint.Taxonomy
         {
         }
 
-        /// <summary>Reads "Label|TermGuid;Label|TermGuid".</summary>
-        public TaxonomyFieldValueCollection(SPField field, string fieldValue)
+        public TaxonomyFieldValueCollection(SPField field, string value)
         {
-            if (!string.IsNullOrEmpty(fieldValue))
+            this.PopulateFromLabelGuidPairs(value);
+        }
+
+        /// <summary>Reads "Label|TermGuid;Label|TermGuid" (or ";#"-separated).</summary>
+        public void PopulateFromLabelGuidPairs(string text)
+        {
+            this.Clear();
+            foreach (string pair in (text ?? string.Empty).Split(new[] { ";#", ";" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                foreach (string pair in fieldValue.Split(';'))
-                {
-                    this.Add(new TaxonomyFieldValue(pair));
-                }
+                this.Add(new TaxonomyFieldValue(pair));
             }
         }
 
         public override string ToString()
         {
-            return string.Join(";", this.Select(v => v.ToString()));
+            return string.Join(";#", this.Select(v => v.ToString()));
         }
     }
 }

@@ -1,10 +1,10 @@
-// Stand-in for SharePoint Server 2013: a session on the managed metadata service of a site collection.
+// Stand-in for SharePoint Server 2013: a session on the managed metadata service (the term stores of the farm).
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Taxonomy
 {
-    /// <summary>The term stores a site collection can use (the farm's stored term stores).</summary>
     public sealed class TaxonomySession
     {
         private readonly SPSite site;
@@ -14,12 +14,18 @@ namespace Microsoft.SharePoint.Taxonomy
             this.site = site;
         }
 
+        public TaxonomySession(SPSite site, bool updateCache)
+            : this(site)
+        {
+        }
+
+        /// <summary>The term stores of the farm (none unless a managed metadata service holds some).</summary>
         public TermStoreCollection TermStores
         {
             get
             {
-                FarmData farm = FarmStore.Current;
-                return new TermStoreCollection(farm == null || farm.TermStores == null ? new TermStore[0] : farm.TermStores.Select(s => new TermStore(s)).ToArray());
+                List<TermStoreData> stores = FarmStore.Data.TermStores ?? new List<TermStoreData>();
+                return new TermStoreCollection(stores.Select(s => new TermStore(s)).ToList());
             }
         }
     }

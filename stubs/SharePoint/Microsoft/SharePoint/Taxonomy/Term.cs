@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: a term of a term set.
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.SharePoint.StandIn;
 
@@ -9,10 +10,13 @@ namespace Microsoft.SharePoint.Taxonomy
     {
         private readonly TermData data;
 
-        internal Term(TermData data)
+        internal Term(TermSet termSet, TermData data)
         {
+            this.TermSet = termSet;
             this.data = data;
         }
+
+        public TermSet TermSet { get; private set; }
 
         public Guid Id
         {
@@ -24,9 +28,15 @@ namespace Microsoft.SharePoint.Taxonomy
             get { return this.data.Name; }
         }
 
-        public LabelCollection Labels
+        public ReadOnlyCollection<Label> Labels
         {
-            get { return new LabelCollection(this.data.Labels.Select(l => new Label(l)).ToArray()); }
+            get { return new ReadOnlyCollection<Label>(this.data.Labels.Select(l => new Label(this, l)).ToList()); }
+        }
+
+        public string GetDefaultLabel(int lcid)
+        {
+            LabelData label = this.data.Labels.FirstOrDefault(l => l.Language == lcid && l.IsDefaultForLanguage) ?? this.data.Labels.FirstOrDefault(l => l.Language == lcid);
+            return label == null ? this.data.Name : label.Value;
         }
     }
 }

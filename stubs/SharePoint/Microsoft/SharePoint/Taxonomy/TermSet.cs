@@ -1,6 +1,6 @@
-// Stand-in for SharePoint Server 2013: a term set.
+// Stand-in for SharePoint Server 2013: a term set with its terms.
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.SharePoint.StandIn;
 
@@ -10,10 +10,13 @@ namespace Microsoft.SharePoint.Taxonomy
     {
         private readonly TermSetData data;
 
-        internal TermSet(TermSetData data)
+        internal TermSet(Group group, TermSetData data)
         {
+            this.Group = group;
             this.data = data;
         }
+
+        public Group Group { get; private set; }
 
         public Guid Id
         {
@@ -25,31 +28,24 @@ namespace Microsoft.SharePoint.Taxonomy
             get { return this.data.Name; }
         }
 
-        /// <summary>The term with the id anywhere in the set, or null.</summary>
+        public ReadOnlyCollection<Term> Terms
+        {
+            get { return new ReadOnlyCollection<Term>(this.data.Terms.Select(t => new Term(this, t)).ToList()); }
+        }
+
+        /// <summary>The term with the id; null when the set has none.</summary>
         public Term GetTerm(Guid termId)
         {
-            TermData term = All(this.data.Terms).FirstOrDefault(t => t.Id == termId);
-            return term == null ? null : new Term(term);
+            TermData term = this.data.Terms.FirstOrDefault(t => t.Id == termId);
+            return term == null ? null : new Term(this, term);
         }
 
-        /// <summary>The terms with a label equal (ignoring case) to the text; with trimUnavailable, all of them.</summary>
-        public TermCollection GetTerms(string termLabel, bool trimUnavailable)
+        /// <summary>The terms with a label equal to the text (any label, or default labels only).</summary>
+        public ReadOnlyCollection<Term> GetTerms(string termLabel, bool trimUnavailable)
         {
-            return new TermCollection(All(this.data.Terms)
+            return new ReadOnlyCollection<Term>(this.data.Terms
                 .Where(t => string.Equals(t.Name, termLabel, StringComparison.OrdinalIgnoreCase) || t.Labels.Any(l => string.Equals(l.Value, termLabel, StringComparison.OrdinalIgnoreCase)))
-                .Select(t => new Term(t)).ToArray());
-        }
-
-        private static IEnumerable<TermData> All(List<TermData> terms)
-        {
-            foreach (TermData term in terms)
-            {
-                yield return term;
-                foreach (TermData child in All(term.Terms))
-                {
-                    yield return child;
-                }
-            }
+                .Select(t => new Term(this, t)).ToList());
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: a term store of the managed metadata service.
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.SharePoint.StandIn;
 
@@ -24,16 +25,29 @@ namespace Microsoft.SharePoint.Taxonomy
             get { return this.data.Name; }
         }
 
-        public GroupCollection Groups
+        public int DefaultLanguage
         {
-            get { return new GroupCollection(this.data.Groups.Select(g => new Group(g)).ToArray()); }
+            get { return this.data.DefaultLanguage; }
         }
 
-        /// <summary>The term set with the id in any group of the store, or null.</summary>
+        public ReadOnlyCollection<Group> Groups
+        {
+            get { return new ReadOnlyCollection<Group>(this.data.Groups.Select(g => new Group(this, g)).ToList()); }
+        }
+
+        /// <summary>The term set with the id in any group of the store; null when there is none.</summary>
         public TermSet GetTermSet(Guid termSetId)
         {
-            TermSetData set = this.data.Groups.SelectMany(g => g.TermSets).FirstOrDefault(s => s.Id == termSetId);
-            return set == null ? null : new TermSet(set);
+            foreach (TermGroupData group in this.data.Groups)
+            {
+                TermSetData set = group.TermSets.FirstOrDefault(s => s.Id == termSetId);
+                if (set != null)
+                {
+                    return new TermSet(new Group(this, group), set);
+                }
+            }
+
+            return null;
         }
     }
 }

@@ -1,36 +1,26 @@
 // Stand-in for SharePoint Server 2013: the term stores of a taxonomy session.
-using System.Collections;
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Taxonomy
 {
-    public sealed class TermStoreCollection : IEnumerable<TermStore>
+    public sealed class TermStoreCollection : ReadOnlyCollection<TermStore>
     {
-        private readonly TermStore[] stores;
-
-        internal TermStoreCollection(TermStore[] stores)
+        internal TermStoreCollection(IList<TermStore> stores)
+            : base(stores)
         {
-            this.stores = stores;
         }
 
-        public int Count
+        public TermStore this[Guid id]
         {
-            get { return this.stores.Length; }
+            get { return this.FirstOrDefault(s => s.Id == id); }
         }
 
-        public TermStore this[int index]
+        public TermStore this[string name]
         {
-            get { return this.stores[index]; }
-        }
-
-        public IEnumerator<TermStore> GetEnumerator()
-        {
-            return ((IEnumerable<TermStore>)this.stores).GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return this.stores.GetEnumerator();
+            get { return this.FirstOrDefault(s => s.Name == name); }
         }
     }
 }

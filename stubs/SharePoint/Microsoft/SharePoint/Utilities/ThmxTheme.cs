@@ -1,87 +1,67 @@
-// Stand-in for SharePoint Server 2013: a theme (.thmx) of the site collection's theme gallery.
+// Stand-in for SharePoint Server 2013: a theme (.thmx file) of the site collection's theme gallery.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.SharePoint.StandIn;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Utilities
 {
-    /// <summary>
-    /// A theme file: the managed themes are the .thmx files of the root web's "_catalogs/theme"
-    /// gallery; a web's theme is the URL stored when a theme was applied to it.
-    /// </summary>
+    /// <summary>Themes are the .thmx files of the theme gallery (_catalogs/theme); the theme applied to a web is named in its property bag.</summary>
     public sealed class ThmxTheme : IDisposable
     {
-        private readonly string url;
+        private const string ThemeProperty = "vti_themedefault";
 
-        private ThmxTheme(string url)
+        private readonly SPSite site;
+        private readonly string serverRelativeUrl;
+
+        private ThmxTheme(SPSite site, string serverRelativeUrl)
         {
-            this.url = url;
+            this.site = site;
+            this.serverRelativeUrl = serverRelativeUrl;
         }
 
         public string Name
         {
-            get { return Path.GetFileNameWithoutExtension(this.url); }
+            get { return Path.GetFileNameWithoutExtension(this.serverRelativeUrl); }
         }
 
         public string ServerRelativeUrl
         {
-            get { return this.url; }
+            get { return this.serverRelativeUrl; }
         }
 
-        /// <summary>The server-relative URL of the theme applied to the web, or null.</summary>
+        /// <summary>The URL of the theme applied to the web; null when it has none.</summary>
         public static string GetThemeUrlForWeb(SPWeb web)
         {
-            return web.Data.ThemeUrl;
+            return web.AllProperties[ThemeProperty] as string;
         }
 
         public static ThmxTheme Open(SPSite site, string themeUrl)
         {
-            SPFile file = site.RootWeb.GetFile(themeUrl);
-            if (!file.Exists)
-            {
-                throw new FileNotFoundException("The theme " + themeUrl + " does not exist.");
-            }
-
-            return new ThmxTheme(file.ServerRelativeUrl);
+            return new ThmxTheme(site, themeUrl);
         }
 
+        /// <summary>The .thmx files of the site collection's theme gallery.</summary>
         public static ThmxTheme[] GetManagedThemes(SPSite site)
         {
-            var themes = new List<ThmxTheme>();
-            SPFolder gallery = site.RootWeb.GetFolder("_catalogs/theme");
-            if (gallery.Exists)
+            SPList gallery = site.RootWeb.TryGetListByUrl("_catalogs/theme");
+            if (gallery == null)
             {
-                Collect(gallery, themes);
+                return new ThmxTheme[0];
             }
 
-            return themes.ToArray();
+            return gallery.Items.Cast<SPListItem>().Where(i => i.File != null && i.Name.EndsWith(".thmx", StringComparison.OrdinalIgnoreCase)).Select(i => new ThmxTheme(site, (string)i["FileRef"])).ToArray();
         }
 
-        /// <summary>Makes this the web's theme.</summary>
+        /// <summary>Applies the theme to the web (and, when asked, its subwebs): their property bag names it.</summary>
         public void ApplyTo(SPWeb web, bool shareGenerated)
         {
-            FarmStore.Write(f => web.Data.ThemeUrl = this.url);
+            web.AllProperties[ThemeProperty] = this.serverRelativeUrl;
+            web.Update();
         }
 
         public void Dispose()
         {
-        }
-
-        private static void Collect(SPFolder folder, List<ThmxTheme> themes)
-        {
-            foreach (SPFile file in folder.Files)
-            {
-                if (file.Name.EndsWith(".thmx", StringComparison.OrdinalIgnoreCase))
-                {
-                    themes.Add(new ThmxTheme(file.ServerRelativeUrl));
-                }
-            }
-
-            foreach (SPFolder sub in folder.SubFolders)
-            {
-                Collect(sub, themes);
-            }
         }
     }
 }

@@ -1,19 +1,10 @@
-// Stand-in for SharePoint Server 2013: the profile of a user.
-using System;
-
+// Stand-in for SharePoint Server 2013: a user's profile (with the URL of the user's My Site).
 namespace Microsoft.Office.Server.UserProfiles
 {
+    using System;
+
     public class UserProfile
     {
-        internal UserProfile(string accountName, Uri personalUrl)
-        {
-            this.AccountName = accountName;
-            this.PersonalUrl = personalUrl;
-        }
-
-        public string AccountName { get; private set; }
-
-        /// <summary>The user's My Site, or null when none was created.</summary>
-        public Uri PersonalUrl { get; private set; }
+        public Uri PersonalUrl { get; internal set; }
     }
 }

@@ -1,17 +1,11 @@
-// Stand-in for SharePoint Server 2013: an error of the user profile service.
-using System;
-
+// Stand-in for SharePoint Server 2013: the error of the user profile service.
 namespace Microsoft.Office.Server.UserProfiles
 {
-    [Serializable]
+    using System;
+
     public class UserProfileException : Exception
     {
-        public UserProfileException()
-        {
-        }
-
-        public UserProfileException(string message)
-            : base(message)
+        public UserProfileException(string message) : base(message)
         {
         }
     }

@@ -1,33 +1,31 @@
-// Stand-in for SharePoint Server 2013: the user profile service of a service context.
-using Microsoft.SharePoint;
-
+// Stand-in for SharePoint Server 2013: the user profile service's profile store.
 namespace Microsoft.Office.Server.UserProfiles
 {
+    using Microsoft.SharePoint;
+
     /// <summary>
-    /// The stand-in farm runs no User Profile service application (none can be provisioned here), so,
-    /// as SharePoint does for a context without one, making a manager fails with
-    /// UserProfileApplicationNotAvailableException.
+    /// The farm of the stand-in has no User Profile service application, so, as SharePoint does
+    /// when a site is connected to none, the profile store cannot be opened.
     /// </summary>
     public class UserProfileManager
     {
-        public UserProfileManager()
-            : this(SPServiceContext.Current)
+        public UserProfileManager() : this(SPServiceContext.Current)
         {
         }
 
-        public UserProfileManager(SPServiceContext serviceContext)
+        public UserProfileManager(SPServiceContext context)
         {
-            throw new UserProfileApplicationNotAvailableException("No User Profile Application available to service the request. Contact your farm administrator.");
+            throw new UserProfileException("No User Profile Application available to service the request. Contact your farm administrator.");
+        }
+
+        public UserProfile GetUserProfile(bool createIfNotExists)
+        {
+            throw new UserProfileException("No User Profile Application available to service the request.");
         }
 
         public UserProfile GetUserProfile(string accountName)
         {
-            throw new UserProfileApplicationNotAvailableException("No User Profile Application available to service the request.");
-        }
-
-        public UserProfile GetUserProfile(bool createIfNotExist)
-        {
-            throw new UserProfileApplicationNotAvailableException("No User Profile Application available to service the request.");
+            throw new UserProfileException("No User Profile Application available to service the request.");
         }
     }
 }
