@@ -1,12 +1,22 @@
-// Stand-in for SharePoint Server 2013: an external data (Business Data Connectivity) column.
+// Stand-in for SharePoint Server 2013: an external data (Business Connectivity Services) field.
 using System;
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint
 {
-    /// <summary>A column bound to an external content type; its binding is kept in the field's schema attributes.</summary>
+    /// <summary>Its schema names the external entity, the field shown and the related and secondary fields.</summary>
     public class SPBusinessDataField : SPFieldText
     {
+        public SPBusinessDataField(SPFieldCollection fields, string fieldName)
+            : base(fields, fieldName)
+        {
+        }
+
+        public SPBusinessDataField(SPFieldCollection fields, string typeName, string displayName)
+            : base(fields, typeName, displayName)
+        {
+        }
+
         internal SPBusinessDataField(SPFieldCollection fields, FieldData data)
             : base(fields, data)
         {
@@ -54,16 +64,16 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["HasActions"] = value ? "TRUE" : "FALSE"; }
         }
 
-        /// <summary>The names of the secondary fields, kept ":"-separated.</summary>
+        /// <summary>The names of the secondary fields shown with the field (":"-separated in the schema's SecondaryFieldBdcNames).</summary>
         public string[] GetSecondaryFieldsNames()
         {
             string names = this.Data.Attribute("SecondaryFieldBdcNames");
-            return string.IsNullOrEmpty(names) ? new string[0] : names.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+            return string.IsNullOrEmpty(names) ? new string[0] : Uri.UnescapeDataString(names).Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
-        public void SetSecondaryFieldsNames(string[] names)
+        public void SetSecondaryFieldsNames(string[] fieldNames)
         {
-            this.Data.Attributes["SecondaryFieldBdcNames"] = string.Join(":", names ?? new string[0]);
+            this.Data.Attributes["SecondaryFieldBdcNames"] = fieldNames == null ? string.Empty : Uri.EscapeDataString(string.Join(":", fieldNames));
         }
     }
 }

@@ -39,6 +39,38 @@ namespace Microsoft.SharePoint.Administration
         [Persisted]
         private List<Guid> features;
 
+        [Persisted]
+        private int maxItemsPerThrottledOperation = 5000;
+
+        [Persisted]
+        private bool allowOMCodeOverrideThrottleSettings = true;
+
+        [Persisted]
+        private int maxQueryLookupFields = 12;
+
+        [Persisted]
+        private List<SPPrefix> prefixes;
+
+        /// <summary>The list view threshold.</summary>
+        public int MaxItemsPerThrottledOperation
+        {
+            get { return this.maxItemsPerThrottledOperation; }
+            set { this.maxItemsPerThrottledOperation = value; }
+        }
+
+        public bool AllowOMCodeOverrideThrottleSettings
+        {
+            get { return this.allowOMCodeOverrideThrottleSettings; }
+            set { this.allowOMCodeOverrideThrottleSettings = value; }
+        }
+
+        /// <summary>The list view lookup threshold.</summary>
+        public int MaxQueryLookupFields
+        {
+            get { return this.maxQueryLookupFields; }
+            set { this.maxQueryLookupFields = value; }
+        }
+
         public SPWebApplication()
         {
         }
@@ -139,6 +171,12 @@ namespace Microsoft.SharePoint.Administration
         public Collection<string> BlockedFileExtensions
         {
             get { return new Collection<string>(this.blockedFileExtensions ?? (this.blockedFileExtensions = new List<string>())); }
+        }
+
+        /// <summary>The managed paths: the root ("", explicit) and "sites" (wildcard) as SharePoint makes them.</summary>
+        public SPPrefixCollection Prefixes
+        {
+            get { return new SPPrefixCollection(this, this.prefixes ?? (this.prefixes = new List<SPPrefix> { new SPPrefix(string.Empty, SPPrefixType.ExplicitInclusion), new SPPrefix("sites", SPPrefixType.WildcardInclusion) })); }
         }
 
         public SPSiteCollection Sites

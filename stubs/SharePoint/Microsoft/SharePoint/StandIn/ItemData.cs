@@ -1,8 +1,8 @@
 // Stand-in for SharePoint Server 2013: the stored state of a list item.
 using System;
-using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
@@ -26,6 +26,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool HasUniqueRoleAssignments;
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public List<FileData> Attachments = new List<FileData>();
+        [OptionalField]
+        public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
         [OptionalField]
         public List<WorkflowInstanceData> Workflows = new List<WorkflowInstanceData>();
 

@@ -1,34 +1,50 @@
-// Stand-in for SharePoint Server 2013: in-place records management.
+// Stand-in for SharePoint Server 2013: declaring items as records (in-place records management).
 using System;
 using Microsoft.SharePoint;
 
 namespace Microsoft.Office.RecordsManagement.RecordsRepository
 {
+    /// <summary>A record is an item whose property bag holds _vti_ItemDeclaredRecord (the time it was declared).</summary>
     public static class Records
     {
-        /// <summary>An in-place record carries "_vti_ItemHoldRecordStatus" 273 and its declaration time in "_vti_ItemDeclaredRecord".</summary>
+        private const string DeclaredProperty = "_vti_ItemDeclaredRecord";
+
+        public static bool IsRecord(SPListItem item)
+        {
+            return item.Properties[DeclaredProperty] != null;
+        }
+
         public static void DeclareItemAsRecord(SPListItem item)
         {
             if (IsRecord(item))
             {
-                throw new SPException("The item " + item.Url + " is already a record.");
+                return;
             }
 
-            item.Properties["_vti_ItemHoldRecordStatus"] = 273;
-            item.Properties["_vti_ItemDeclaredRecord"] = DateTime.UtcNow;
-            if (item.Fields.ContainsField("_vti_ItemDeclaredRecord"))
-            {
-                item["_vti_ItemDeclaredRecord"] = DateTime.Now;
-            }
-
-            item.SystemUpdate();
+            item.Properties[DeclaredProperty] = DateTime.UtcNow;
+            Write(item);
         }
 
-        public static bool IsRecord(SPListItem item)
+        public static void UndeclareItemAsRecord(SPListItem item)
         {
-            object status = item.Properties["_vti_ItemHoldRecordStatus"];
-            int value;
-            return status != null && int.TryParse(status.ToString(), out value) && (value & 0x110) != 0;
+            item.Properties.Remove(DeclaredProperty);
+            Write(item);
+        }
+
+        private static void Write(SPListItem item)
+        {
+            if (item.File != null)
+            {
+                item.File.Update();
+            }
+            else if (item.Folder != null)
+            {
+                item.Folder.Update();
+            }
+            else
+            {
+                item.SystemUpdate(false);
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: an identity claim.
+// Stand-in for SharePoint Server 2013: a claim (type, value, value type, original issuer).
 namespace Microsoft.SharePoint.Administration.Claims
 {
     public class SPClaim
@@ -18,5 +18,10 @@ namespace Microsoft.SharePoint.Administration.Claims
         public string ValueType { get; private set; }
 
         public string OriginalIssuer { get; private set; }
+
+        public override string ToString()
+        {
+            return SPClaimProviderManager.Local.EncodeClaim(this);
+        }
     }
 }

@@ -4,15 +4,14 @@ using System;
 namespace Microsoft.SharePoint.Administration.Claims
 {
     /// <summary>
-    /// Identity claims are encoded as SharePoint encodes them: "i:0" + claim type character ('#' for
-    /// the logon name, '.' …) + value type character ('.' for string) + issuer character ('w' Windows,
-    /// 'f' forms, 't' trusted, 'c' claim provider, 's' token service) + '|' (+ issuer identifier + '|')
-    /// + value; for example "i:0#.w|contoso\user" or "i:0#.f|provider|user".
+    /// The encoded form of an identity claim: "i:0", a character for the claim type ('#' user logon name,
+    /// '5' user id, '?' other), one for the value type ('.' string), one for the issuer ('w' Windows,
+    /// 'f' forms, 't' trusted provider, 's' security token service), "|", for forms and trusted
+    /// providers the provider name and "|", then the value.
     /// </summary>
     public sealed class SPClaimProviderManager
     {
-        private const string StringValueType = "http://www.w3.org/2001/XMLSchema#string";
-        private static readonly SPClaimProviderManager local = new SPClaimProviderManager();
+        private static readonly SPClaimProviderManager LocalManager = new SPClaimProviderManager();
 
         private SPClaimProviderManager()
         {
@@ -20,53 +19,70 @@ namespace Microsoft.SharePoint.Administration.Claims
 
         public static SPClaimProviderManager Local
         {
-            get { return local; }
+            get { return LocalManager; }
+        }
+
+        public static bool IsEncodedClaim(string value)
+        {
+            return value != null && value.Length > 6 && (value.StartsWith("i:0", StringComparison.Ordinal) || value.StartsWith("c:0", StringComparison.Ordinal)) && value.IndexOf('|') > 5;
         }
 
         public string EncodeClaim(SPClaim claim)
         {
-            char claimType = claim.ClaimType == SPClaimTypes.UserLogonName ? '#' : '.';
+            char type = claim.ClaimType == SPClaimTypes.UserLogonName ? '#' : claim.ClaimType == SPClaimTypes.UserIdentifier ? '5' : '?';
             string issuer = claim.OriginalIssuer ?? "Windows";
-            int colon = issuer.IndexOf(':');
-            string kind = colon < 0 ? issuer : issuer.Substring(0, colon);
-            string name = colon < 0 ? null : issuer.Substring(colon + 1);
             char issuerChar;
-            switch (kind)
+            string provider = null;
+            if (issuer == "Windows")
             {
-                case "Windows": issuerChar = 'w'; break;
-                case "Forms": issuerChar = 'f'; break;
-                case "TrustedProvider": issuerChar = 't'; break;
-                case "ClaimProvider": issuerChar = 'c'; break;
-                case "SecurityTokenService": issuerChar = 's'; break;
-                default: throw new ArgumentException("Unknown claim issuer " + issuer);
+                issuerChar = 'w';
+            }
+            else if (issuer == "SecurityTokenService")
+            {
+                issuerChar = 's';
+            }
+            else if (issuer.StartsWith("Forms:", StringComparison.Ordinal))
+            {
+                issuerChar = 'f';
+                provider = issuer.Substring(6);
+            }
+            else
+            {
+                issuerChar = 't';
+                provider = issuer.Substring(issuer.IndexOf(':') + 1);
             }
 
-            return "i:0" + claimType + "." + issuerChar + "|" + (name != null ? name + "|" : string.Empty) + claim.Value;
+            return "i:0" + type + "." + issuerChar + "|" + (provider == null ? string.Empty : provider + "|") + claim.Value;
         }
 
-        public SPClaim DecodeClaim(string encodedClaim)
+        public SPClaim DecodeClaim(string encodedValue)
         {
-            if (encodedClaim == null || !encodedClaim.StartsWith("i:0", StringComparison.Ordinal) || encodedClaim.Length < 7 || encodedClaim[6] != '|')
+            if (!IsEncodedClaim(encodedValue))
             {
-                throw new ArgumentException("The value is not an encoded claim: " + encodedClaim);
+                throw new ArgumentException("The value " + encodedValue + " is no encoded claim.");
             }
 
-            string claimType = encodedClaim[3] == '#' ? SPClaimTypes.UserLogonName : SPClaimTypes.UserIdentifier;
-            string rest = encodedClaim.Substring(7);
+            char type = encodedValue[3];
+            char issuerChar = encodedValue[5];
+            string rest = encodedValue.Substring(encodedValue.IndexOf('|') + 1);
             string issuer;
-            switch (encodedClaim[5])
+            switch (issuerChar)
             {
-                case 'w': issuer = SPOriginalIssuers.Format(SPOriginalIssuerType.Windows); break;
-                case 's': issuer = SPOriginalIssuers.Format(SPOriginalIssuerType.SecurityTokenService); break;
+                case 'w':
+                    issuer = SPOriginalIssuers.Format(SPOriginalIssuerType.Windows);
+                    break;
+                case 's':
+                    issuer = SPOriginalIssuers.Format(SPOriginalIssuerType.SecurityTokenService);
+                    break;
                 default:
                     int bar = rest.IndexOf('|');
-                    SPOriginalIssuerType kind = encodedClaim[5] == 'f' ? SPOriginalIssuerType.Forms : encodedClaim[5] == 't' ? SPOriginalIssuerType.TrustedProvider : SPOriginalIssuerType.ClaimProvider;
-                    issuer = SPOriginalIssuers.Format(kind, bar < 0 ? string.Empty : rest.Substring(0, bar));
+                    issuer = SPOriginalIssuers.Format(issuerChar == 'f' ? SPOriginalIssuerType.Forms : SPOriginalIssuerType.TrustedProvider, bar < 0 ? string.Empty : rest.Substring(0, bar));
                     rest = bar < 0 ? rest : rest.Substring(bar + 1);
                     break;
             }
 
-            return new SPClaim(claimType, rest, StringValueType, issuer);
+            string claimType = type == '#' ? SPClaimTypes.UserLogonName : type == '5' ? SPClaimTypes.UserIdentifier : SPClaimTypes.IdentityProvider;
+            return new SPClaim(claimType, rest, "http://www.w3.org/2001/XMLSchema#string", issuer);
         }
     }
 }

@@ -1,13 +1,13 @@
-// Stand-in for SharePoint Server 2013: the kinds of claim issuers.
+// Stand-in for SharePoint Server 2013: who issued a claim.
 namespace Microsoft.SharePoint.Administration.Claims
 {
     public enum SPOriginalIssuerType
     {
-        Unknown,
-        Windows,
-        TrustedProvider,
-        ClaimProvider,
-        Forms,
-        SecurityTokenService
+        Unknown = 0,
+        SecurityTokenService = 1,
+        Windows = 2,
+        Forms = 3,
+        TrustedProvider = 4,
+        ClaimProvider = 5
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: the names of claim issuers.
+// Stand-in for SharePoint Server 2013: the names of claim issuers ("Windows", "Forms:provider" …).
 namespace Microsoft.SharePoint.Administration.Claims
 {
     public static class SPOriginalIssuers
@@ -8,14 +8,14 @@ namespace Microsoft.SharePoint.Administration.Claims
             return Format(issuerType, null);
         }
 
-        /// <summary>"Windows", "SecurityTokenService", or "Forms:name" / "TrustedProvider:name" / "ClaimProvider:name".</summary>
         public static string Format(SPOriginalIssuerType issuerType, string issuerIdentifier)
         {
             switch (issuerType)
             {
                 case SPOriginalIssuerType.Windows:
+                    return "Windows";
                 case SPOriginalIssuerType.SecurityTokenService:
-                    return issuerType.ToString();
+                    return "SecurityTokenService";
                 default:
                     return issuerType + ":" + issuerIdentifier;
             }
