@@ -39,6 +39,17 @@ namespace Microsoft.SharePoint
             this.id = data.Id;
         }
 
+        /// <summary>The feature that provisioned the content type (Guid.Empty when made by code).</summary>
+        public Guid FeatureId
+        {
+            get { return this.Data.FeatureId; }
+        }
+
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, this); }
+        }
+
         internal ContentTypeData Data
         {
             get
@@ -130,11 +141,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return new Workflow.SPWorkflowAssociationCollection(this.collection.List, this, () => this.Data.WorkflowAssociations ?? (this.Data.WorkflowAssociations = new System.Collections.Generic.List<WorkflowAssociationData>())); }
-        }
-
         /// <summary>The folder of the content type's resources (its document template) in the list or web.</summary>
         public SPFolder ResourceFolder
         {
@@ -144,11 +150,6 @@ namespace Microsoft.SharePoint
                 string url = list != null ? list.RootFolder.Url + "/Forms/" + this.Name : "_cts/" + this.Name;
                 return new SPFolder(this.collection.Web, url);
             }
-        }
-
-        public Guid FeatureId
-        {
-            get { return Guid.Empty; }
         }
 
         public SPFieldLinkCollection FieldLinks

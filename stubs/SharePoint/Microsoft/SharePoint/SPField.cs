@@ -228,10 +228,11 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["ShowInDisplayForm"] = value ? "TRUE" : "FALSE"; }
         }
 
-        public bool AllowDeletion
+        /// <summary>Whether the field may be deleted (null when the schema does not say), as SharePoint's Nullable&lt;bool&gt;.</summary>
+        public bool? AllowDeletion
         {
-            get { return this.Data.Attribute("AllowDeletion") != "FALSE"; }
-            set { this.Data.Attributes["AllowDeletion"] = value ? "TRUE" : "FALSE"; }
+            get { string value = this.Data.Attribute("AllowDeletion"); return value == null ? (bool?)null : value != "FALSE"; }
+            set { if (value.HasValue) { this.Data.Attributes["AllowDeletion"] = value.Value ? "TRUE" : "FALSE"; } else { this.Data.Attributes.Remove("AllowDeletion"); } }
         }
 
         public bool NoCrawl

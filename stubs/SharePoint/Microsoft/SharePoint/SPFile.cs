@@ -276,15 +276,24 @@ namespace Microsoft.SharePoint
             get { return this.Data.WebParts != null && this.Data.WebParts.Count > 0; }
         }
 
-        /// <summary>The manager of the web parts on the page (shared scope: the page's own parts).</summary>
-        public WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
-        {
-            return new WebPartPages.SPLimitedWebPartManager(this.web, () => this.Data.WebParts ?? (this.Data.WebParts = new System.Collections.Generic.List<WebPartData>()), true);
-        }
-
         public SPFileVersionCollection Versions
         {
             get { return new SPFileVersionCollection(this); }
+        }
+
+        public Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(this, 0);
+        }
+
+        /// <summary>The library of the file, or null.</summary>
+        public SPDocumentLibrary DocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary ? (SPDocumentLibrary)SPList.Create(this.web, f.List) : null;
+            }
         }
 
         /// <summary>The file's bytes; for the user who has it checked out, the bytes saved since.</summary>

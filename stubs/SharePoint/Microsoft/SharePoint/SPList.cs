@@ -311,11 +311,6 @@ namespace Microsoft.SharePoint
             get { return new SPListItemCollection(this, this.Data.Items.Where(i => i.FileSystemObjectType == 1).Select(i => i.Id).ToList()); }
         }
 
-        public Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return new Workflow.SPWorkflowAssociationCollection(this, null, () => this.Data.WorkflowAssociations ?? (this.Data.WorkflowAssociations = new List<WorkflowAssociationData>())); }
-        }
-
         public SPEventReceiverDefinitionCollection EventReceivers
         {
             get { return new SPEventReceiverDefinitionCollection(this); }
@@ -339,6 +334,41 @@ namespace Microsoft.SharePoint
         public SPListItemCollection GetItems(SPQuery query)
         {
             return Caml.Run(this, query);
+        }
+
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, null); }
+        }
+
+        /// <summary>The items of the query run within the view (id or title): the view gives the fields and scope the query leaves out.</summary>
+        public SPListItemCollection GetItems(SPQuery query, string viewId)
+        {
+            Guid id;
+            ViewData view = Guid.TryParse(viewId, out id) ? this.Data.Views.FirstOrDefault(v => v.Id == id) : this.Data.Views.FirstOrDefault(v => string.Equals(v.Title, viewId, StringComparison.OrdinalIgnoreCase));
+            if (view == null)
+            {
+                throw new ArgumentException("The view " + viewId + " does not exist in the list " + this.Title + ".");
+            }
+
+            SPQuery viewQuery = new SPQuery(new SPView(this, view.Id));
+            SPQuery combined = new SPQuery(query);
+            if (string.IsNullOrEmpty(combined.Query))
+            {
+                combined.Query = viewQuery.Query;
+            }
+
+            if (string.IsNullOrEmpty(combined.ViewFields))
+            {
+                combined.ViewFields = viewQuery.ViewFields;
+            }
+
+            if (string.IsNullOrEmpty(combined.ViewAttributes))
+            {
+                combined.ViewAttributes = viewQuery.ViewAttributes;
+            }
+
+            return Caml.Run(this, combined);
         }
 
         public SPListItemCollection GetItems(SPView view)

@@ -289,19 +289,6 @@ namespace Microsoft.SharePoint
             get { return this.IsRootWeb; }
         }
 
-        /// <summary>SharePoint's internal entry for the web parts of a page in a former version (read-only).</summary>
-        internal WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManagerInternal(Uri pageUrl, int pageVersion, WebPartPages.PageView requestedView, bool forRender, bool includeHidden)
-        {
-            SPFile file = this.GetFile(pageUrl.AbsoluteUri);
-            FileVersionData version = file.Data.Versions.FirstOrDefault(v => v.Id == pageVersion);
-            if (version == null)
-            {
-                throw new SPException("The page " + pageUrl + " has no version " + pageVersion + ".");
-            }
-
-            return new WebPartPages.SPLimitedWebPartManager(this, () => version.WebParts ?? (version.WebParts = new List<WebPartData>()), false);
-        }
-
         internal void SetPending(Action change)
         {
             this.pending.Set(change);
@@ -419,6 +406,24 @@ namespace Microsoft.SharePoint
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>Runs a CAML batch (see StandIn.Batch): the result XML has one Result per Method.</summary>
+        public string ProcessBatchData(string strBatchData)
+        {
+            return Batch.Process(this, strBatchData);
+        }
+
+        /// <summary>The Web Part manager of a former version of a page (SharePoint's internal member the solution reaches by reflection).</summary>
+        internal Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManagerInternal(Uri pageUrl, int versionId, Microsoft.SharePoint.WebPartPages.PageView view, bool forRender, bool includeHidden)
+        {
+            SPFile file = this.GetFile(pageUrl.AbsolutePath);
+            if (!file.Exists)
+            {
+                throw new FileNotFoundException("The page " + pageUrl + " does not exist.");
+            }
+
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(file, versionId);
         }
 
         public SPList GetList(string strUrl)

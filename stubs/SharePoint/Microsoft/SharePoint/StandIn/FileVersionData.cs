@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: one stored version of a file.
 using System;
+using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -28,6 +28,8 @@ namespace Microsoft.SharePoint.StandIn
         public List<FileData> Attachments = new List<FileData>();
         [OptionalField]
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        [OptionalField]
+        public List<WorkflowInstanceData> Workflows = new List<WorkflowInstanceData>();
 
         public string Url
         {

@@ -21,6 +21,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool Hidden;
         public int Scope;
         public string Type = "HTML";
+        [System.Runtime.Serialization.OptionalField]
+        public bool ReadOnlyView;
         [OptionalField]
         public string Aggregations;
         [OptionalField]

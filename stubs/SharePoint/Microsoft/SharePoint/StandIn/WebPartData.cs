@@ -1,21 +1,19 @@
-// Stand-in for SharePoint Server 2013: a web part stored on a page (its zone and its exported definition).
+// Stand-in for SharePoint Server 2013: a Web Part stored on a page.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.StandIn
 {
-    /// <summary>A web part of a page: storage key, zone, position, closed state and its definition (.webpart XML).</summary>
+    /// <summary>A Web Part of a page: storage key, zone and its exported properties.</summary>
     [Serializable]
     internal class WebPartData
     {
         public Guid StorageKey = Guid.NewGuid();
-        public string ZoneId;
+        public string ZoneId = string.Empty;
         public int ZoneIndex;
+        public string TypeName;
         public bool IsClosed;
-        public string Xml;
-
-        public WebPartData Clone()
-        {
-            return (WebPartData)this.MemberwiseClone();
-        }
+        public bool Hidden;
+        public Dictionary<string, string> Properties = new Dictionary<string, string>(StringComparer.Ordinal);
     }
 }

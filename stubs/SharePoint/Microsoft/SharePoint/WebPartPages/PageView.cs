@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: the views of a web part page (internal in SharePoint).
+// Stand-in for SharePoint Server 2013: the view of a Web Part page (shared or personal).
 namespace Microsoft.SharePoint.WebPartPages
 {
     internal enum PageView

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: the web parts of a page.
+// Stand-in for SharePoint Server 2013: the Web Parts of a page as the limited manager sees them.
 using System.Collections;
 using System.Collections.Generic;
 using System.Web.UI.WebControls.WebParts;
@@ -26,7 +26,7 @@ namespace Microsoft.SharePoint.WebPartPages
 
         public IEnumerator GetEnumerator()
         {
-            return this.parts.GetEnumerator();
+            return this.parts.ToArray().GetEnumerator();
         }
     }
 }

@@ -1,24 +1,51 @@
-// Stand-in for SharePoint Server 2013: the web part that shows a view of a list.
+// Stand-in for SharePoint Server 2013: the list view Web Part.
 using System;
-using System.Web.UI.WebControls.WebParts;
 
 namespace Microsoft.SharePoint.WebPartPages
 {
-    public class XsltListViewWebPart : WebPart
+    /// <summary>Shows a view of a list, bound by list id (or URL).</summary>
+    public class XsltListViewWebPart : StoredWebPart
     {
-        [Personalizable]
-        public Guid ListId { get; set; }
+        public XsltListViewWebPart()
+        {
+            this.TypeName = typeof(XsltListViewWebPart).FullName;
+        }
 
-        [Personalizable]
-        public string ListUrl { get; set; }
+        public Guid ListId
+        {
+            get { return ReadGuid("ListId"); }
+            set { this.Properties["ListId"] = value.ToString("B"); }
+        }
 
-        [Personalizable]
-        public string ListName { get; set; }
+        public Guid WebId
+        {
+            get { return ReadGuid("WebId"); }
+            set { this.Properties["WebId"] = value.ToString("B"); }
+        }
 
-        [Personalizable]
-        public Guid WebId { get; set; }
+        public string ListUrl
+        {
+            get { return Read("ListUrl"); }
+            set { this.Properties["ListUrl"] = value; }
+        }
 
-        [Personalizable]
-        public string ViewGuid { get; set; }
+        public string ListName
+        {
+            get { return Read("ListName"); }
+            set { this.Properties["ListName"] = value; }
+        }
+
+        private string Read(string name)
+        {
+            string value;
+            return this.Properties.TryGetValue(name, out value) ? value : null;
+        }
+
+        private Guid ReadGuid(string name)
+        {
+            string value = Read(name);
+            Guid id;
+            return value != null && Guid.TryParse(value, out id) ? id : Guid.Empty;
+        }
     }
 }

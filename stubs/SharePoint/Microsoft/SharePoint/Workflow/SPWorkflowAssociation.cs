@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: a workflow (2010) associated with a list or content type.
+// Stand-in for SharePoint Server 2013: a workflow associated with a list or a content type.
 using System;
 using Microsoft.SharePoint.StandIn;
 
@@ -7,12 +7,17 @@ namespace Microsoft.SharePoint.Workflow
     public sealed class SPWorkflowAssociation
     {
         private readonly WorkflowAssociationData data;
+        private readonly SPContentType contentType;
 
-        internal SPWorkflowAssociation(SPList list, SPContentType contentType, WorkflowAssociationData data)
+        internal SPWorkflowAssociation(WorkflowAssociationData data, SPContentType contentType)
         {
-            this.ParentList = list;
-            this.ParentContentType = contentType;
             this.data = data;
+            this.contentType = contentType;
+        }
+
+        internal WorkflowAssociationData Data
+        {
+            get { return this.data; }
         }
 
         public Guid Id
@@ -20,7 +25,6 @@ namespace Microsoft.SharePoint.Workflow
             get { return this.data.Id; }
         }
 
-        /// <summary>The workflow template's id.</summary>
         public Guid BaseId
         {
             get { return this.data.BaseId; }
@@ -46,19 +50,15 @@ namespace Microsoft.SharePoint.Workflow
             get { return this.data.AutoStartChange; }
         }
 
-        public bool AllowManual
-        {
-            get { return this.data.AllowManual; }
-        }
-
         public string AssociationData
         {
             get { return this.data.AssociationData; }
         }
 
-        public SPList ParentList { get; private set; }
-
-        /// <summary>The content type the workflow is associated with; null for a list association.</summary>
-        public SPContentType ParentContentType { get; private set; }
+        /// <summary>The content type the workflow is associated with, or null for a list association.</summary>
+        public SPContentType ParentContentType
+        {
+            get { return this.contentType; }
+        }
     }
 }

@@ -1,9 +1,13 @@
-// Stand-in for SharePoint Server 2013: starts workflows (2010) on items.
-using Microsoft.SharePoint.Administration;
+// Stand-in for SharePoint Server 2013: starts workflows on items of a site collection.
+using System;
+using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Workflow
 {
-    /// <summary>A workflow starts from its template, which a feature installs in the farm; the stand-in farm runs no workflow templates.</summary>
+    /// <summary>
+    /// Starting a workflow records an instance of the association on the item (the stand-in has no
+    /// workflow host that would run it further).
+    /// </summary>
     public sealed class SPWorkflowManager
     {
         private readonly SPSite site;
@@ -13,10 +17,28 @@ namespace Microsoft.SharePoint.Workflow
             this.site = site;
         }
 
-        public void StartWorkflow(object context, SPWorkflowAssociation association, string eventData, SPWorkflowRunOptions runOptions)
+        public SPWorkflow StartWorkflow(object context, SPWorkflowAssociation association, string eventData, SPWorkflowRunOptions runOptions)
         {
-            SPFeatureDefinition template = SPFarm.Local.FeatureDefinitions[association.BaseId];
-            throw new SPException("The workflow template " + association.BaseId + " of \"" + association.Name + "\" is not installed in this farm" + (template == null ? "." : " as a workflow template."));
+            SPListItem item = context as SPListItem;
+            if (item == null || association == null)
+            {
+                throw new ArgumentException("A workflow is started on a list item with an association.");
+            }
+
+            if (!association.Enabled)
+            {
+                throw new SPException("The workflow association " + association.Name + " is not enabled.");
+            }
+
+            var instance = new WorkflowInstanceData
+            {
+                AssociationId = association.Id,
+                EventData = eventData,
+                RunOptions = (int)runOptions,
+                AuthorId = item.Web.CurrentUser != null ? item.Web.CurrentUser.ID : 0
+            };
+            FarmStore.Write(farm => item.Data.Workflows.Add(instance));
+            return new SPWorkflow(instance);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint Server 2013: how a workflow is started.
+// Stand-in for SharePoint Server 2013: how a started workflow runs.
 using System;
 
 namespace Microsoft.SharePoint.Workflow
@@ -8,8 +8,6 @@ namespace Microsoft.SharePoint.Workflow
     {
         Synchronous = 0,
         Asynchronous = 1,
-        SynchronousAllowPostpone = 2,
-        AsynchronousAllowPostpone = 3,
-        SkipEventRaising = 4
+        SynchronousAllowPostpone = 2
     }
 }

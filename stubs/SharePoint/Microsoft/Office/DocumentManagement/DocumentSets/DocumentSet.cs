@@ -24,6 +24,21 @@ namespace Microsoft.Office.DocumentManagement.DocumentSets
             get { return this.Folder.ParentWeb.Lists[this.Folder.ParentListId]; }
         }
 
+        public SPContentType ContentType
+        {
+            get { return this.Folder.Item.ContentType; }
+        }
+
+        public DocumentSetTemplate ContentTypeTemplate
+        {
+            get { return DocumentSetTemplate.GetDocumentSetTemplate(this.ContentType); }
+        }
+
+        public static DocumentSet Create(SPFolder parentFolder, string name, SPContentTypeId ctid, Hashtable properties)
+        {
+            return Create(parentFolder, name, ctid, properties, true);
+        }
+
         /// <summary>
         /// Creates the document set as a folder of the content type in the parent folder, with the
         /// given field values (by internal name).
