@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using AldaTec.Host;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+
+namespace AldaTec.Tests.LegacyPages
+{
+    /// <summary>
+    /// A farm in a temp folder (a content web application with a team site) whose IIS site is served
+    /// in process by the host's ASP.NET application (its AppHost, web.config and master page), with
+    /// the solution's layouts pages under _layouts/15 and _layouts; requests go straight to it.
+    /// </summary>
+    internal sealed class LegacyPageHost : IDisposable
+    {
+        internal const string Url = "http://localhost:18280/";
+
+        private readonly string folder;
+        private readonly AppHost host;
+
+        internal LegacyPageHost()
+        {
+            this.folder = Path.Combine(Path.GetTempPath(), "legacy-" + Guid.NewGuid().ToString("N"));
+            string site = Path.Combine(this.folder, "web");
+            Directory.CreateDirectory(site);
+            SPFarm.Create(Path.Combine(this.folder, "farm.bin"));
+            SPWebApplication app = SPWebApplication.Create(SPWebService.ContentService, "Content", new Uri(Url), site);
+            app.Sites.Add("/", "Team Site", "", 1033, "STS#0", "SHAREPOINT\\system", "System Account", "");
+
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string solution = FindSolutionFolder(baseDirectory);
+            string bin = Path.Combine(site, "bin");
+            Directory.CreateDirectory(bin);
+            foreach (string file in Directory.GetFiles(baseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
+            {
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
+            }
+            File.Copy(Path.Combine(solution, "stubs", "Host", "web", "web.config"), Path.Combine(site, "web.config"), true);
+            string layouts = Path.Combine(site, "_layouts", "15");
+            CopyFolder(Path.Combine(solution, "stubs", "Host", "web", "LAYOUTS"), layouts);
+            CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), layouts);
+            CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
+
+            this.host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);
+        }
+
+        internal string Folder
+        {
+            get { return this.folder; }
+        }
+
+        internal ResponseData Get(string pathAndQuery)
+        {
+            return this.Send("GET", pathAndQuery, null);
+        }
+
+        internal ResponseData Post(string pathAndQuery, IDictionary<string, string> form)
+        {
+            string body = string.Join("&", form.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
+            return this.Send("POST", pathAndQuery, Encoding.UTF8.GetBytes(body));
+        }
+
+        internal static string Text(ResponseData response)
+        {
+            return Encoding.UTF8.GetString(response.Body);
+        }
+
+        internal static string Header(ResponseData response, string name)
+        {
+            return response.Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The value of a hidden or text input of the page, as a browser would post it back.
+        /// </summary>
+        internal static string FieldValue(string html, string name)
+        {
+            System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(html,
+                "<input[^>]*name=\"" + System.Text.RegularExpressions.Regex.Escape(name) + "\"[^>]*value=\"([^\"]*)\"");
+            return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(this.folder, true);
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+        }
+
+        private ResponseData Send(string method, string pathAndQuery, byte[] body)
+        {
+            Uri uri = new Uri(new Uri(Url), pathAndQuery);
+            RequestData request = new RequestData
+            {
+                Method = method,
+                Path = Uri.UnescapeDataString(uri.AbsolutePath),
+                Query = uri.Query.TrimStart('?'),
+                RawUrl = uri.PathAndQuery,
+                Protocol = "HTTP/1.1",
+                RemoteAddress = "127.0.0.1",
+                RemotePort = 50000,
+                LocalAddress = "127.0.0.1",
+                LocalPort = uri.Port,
+                HostName = uri.Host
+            };
+            request.Headers.Add(new KeyValuePair<string, string>("Host", uri.Authority));
+            if (body != null)
+            {
+                request.Headers.Add(new KeyValuePair<string, string>("Content-Type", "application/x-www-form-urlencoded"));
+                request.Headers.Add(new KeyValuePair<string, string>("Content-Length", body.Length.ToString()));
+                request.Body = body;
+            }
+            return this.host.Process(request);
+        }
+
+        private static string FindSolutionFolder(string start)
+        {
+            DirectoryInfo directory = new DirectoryInfo(start);
+            while (directory != null && !File.Exists(Path.Combine(directory.FullName, "AldaTec.sln")))
+            {
+                directory = directory.Parent;
+            }
+            if (directory == null)
+            {
+                throw new DirectoryNotFoundException("No AldaTec.sln above " + start);
+            }
+            return directory.FullName;
+        }
+
+        private static void CopyFolder(string source, string target)
+        {
+            Directory.CreateDirectory(target);
+            foreach (string file in Directory.GetFiles(source))
+            {
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+            }
+            foreach (string directory in Directory.GetDirectories(source))
+            {
+                CopyFolder(directory, Path.Combine(target, Path.GetFileName(directory)));
+            }
+        }
+    }
+}
