@@ -30,7 +30,7 @@ namespace AldaTec.Tests.LegacyPages
             Directory.CreateDirectory(site);
             SPFarm.Create(Path.Combine(this.folder, "farm.bin"));
             SPWebApplication app = SPWebApplication.Create(SPWebService.ContentService, "Content", new Uri(Url), site);
-            app.Sites.Add("/", "Team Site", "", 1033, "STS#0", "SHAREPOINT\\system", "System Account", "");
+            app.Sites.Add("/", "Team Site", "", 1033, "STS#0", Environment.UserDomainName + "\\" + Environment.UserName, Environment.UserName, "");
 
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             string solution = FindSolutionFolder(baseDirectory);
@@ -83,6 +83,27 @@ namespace AldaTec.Tests.LegacyPages
             System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(html,
                 "<input[^>]*name=\"" + System.Text.RegularExpressions.Regex.Escape(name) + "\"[^>]*value=\"([^\"]*)\"");
             return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
+        }
+
+        /// <summary>
+        /// The form a browser posts back from the page: its hidden fields (view state, event
+        /// validation) and the given values under the full names of the page's controls.
+        /// </summary>
+        internal static Dictionary<string, string> PostBackForm(string html, IDictionary<string, string> values)
+        {
+            Dictionary<string, string> form = new Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match hidden in System.Text.RegularExpressions.Regex.Matches(html,
+                "<input[^>]*type=\"hidden\"[^>]*name=\"(__[A-Z]+)\"[^>]*value=\"([^\"]*)\""))
+            {
+                form[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+            }
+            foreach (KeyValuePair<string, string> value in values)
+            {
+                System.Text.RegularExpressions.Match name = System.Text.RegularExpressions.Regex.Match(html,
+                    "name=\"([^\"]*\\$" + value.Key + ")\"");
+                form[name.Success ? name.Groups[1].Value : value.Key] = value.Value;
+            }
+            return form;
         }
 
         public void Dispose()
