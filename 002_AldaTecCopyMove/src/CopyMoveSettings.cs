@@ -63,6 +63,7 @@ namespace AldaTec.CopyMove
         private int _maxTransactionSize = 250;
         private int _maxAdminTransactionItemCount = 2000;
         private int _maxAdminTransactionSize = 2000;
+        private int _recentDestinationLinksRetentionDays = 90;
 
         private CopyMoveOptionState _copyPropertiesOptionState = CopyMoveOptionState.Unchecked;
         private CopyMoveOptionState _copyVersionsOptionState = CopyMoveOptionState.Unchecked;
@@ -381,6 +382,16 @@ namespace AldaTec.CopyMove
         {
             get { return _linksListUrl; }
             set { FailIfFrozen(); _linksListUrl = value; }
+        }
+
+        /// <summary>
+        /// Days a recent destination link is kept in the user links lists (farm value).
+        /// </summary>
+        [XmlElement(ElementName = "RecentDestinationLinksRetentionDays")]
+        public int RecentDestinationLinksRetentionDays
+        {
+            get { return _recentDestinationLinksRetentionDays; }
+            set { FailIfFrozen(); _recentDestinationLinksRetentionDays = value; }
         }
 
         [XmlElement(ElementName = "CustomJSUrl")]

@@ -164,7 +164,7 @@ namespace AldaTec.CopyMove
 
         private bool EnsureSiteCollection(SPWebApplication webApp, Url linksListUrl)
         {
-            if (!SPSite.Exists(linksListUrl, true))
+            if (!SPSite.Exists(linksListUrl))
             {
                 CreateSiteCollection(webApp, linksListUrl);
                 return true;
@@ -271,7 +271,7 @@ namespace AldaTec.CopyMove
 
         private Url GetLegacyLinksListUrl(SPWebApplication webApp)
         {
-            var globalConfiguration = CopyMoveSettings.Load(false);
+            var globalConfiguration = CopyMoveSettings.Load(SPFarm.Local);
             var linksListUrl = globalConfiguration.LinksListUrl;
 
             if (string.IsNullOrEmpty(linksListUrl))

@@ -110,7 +110,7 @@ namespace AldaTec.CopyMove.Administration
         private void CopyMoveLogData()
         {
             // Get the setting for RecentDestinationLinksRetentionDays
-            CopyMoveSettings settings = CopyMoveSettings.Load(false);
+            CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
 
             CleanupUserLinks(settings.RecentDestinationLinksRetentionDays);
         }

@@ -90,7 +90,7 @@ namespace AldaTec.CopyMove.Administration {
         private void CleanupUserLinkLists() {
             // The retention period comes from the stored settings and applies to every web
             // application.
-            CopyMoveSettings settings = CopyMoveSettings.Load(false);
+            CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
             int retentionDays = settings.RecentDestinationLinksRetentionDays;
 
             this.CleanupUserLinkLists(retentionDays);

@@ -45,7 +45,14 @@ namespace Microsoft.SharePoint
 
         public short CalendarType
         {
-            get { return (short)SPCalendarType.Gregorian; }
+            get { return this.web.Data.CalendarType == 0 ? (short)SPCalendarType.Gregorian : this.web.Data.CalendarType; }
+            set { this.web.SetPending(() => this.web.Data.CalendarType = value); }
+        }
+
+        public short FirstWeekOfYear
+        {
+            get { return this.web.Data.FirstWeekOfYear; }
+            set { this.web.SetPending(() => this.web.Data.FirstWeekOfYear = value); }
         }
 
         public bool Time24

@@ -338,6 +338,47 @@ namespace Microsoft.SharePoint
             get { return new SPGroupCollection(this, () => this.RoleAssignmentData.Select(a => a.PrincipalId).Where(p => this.site.Data.FindGroup(p) != null).ToList()); }
         }
 
+        /// <summary>
+        /// Makes sure the web has its owners, members and visitors groups (named after the seed when
+        /// they are made here) and that the given users are owners.
+        /// </summary>
+        public void CreateDefaultAssociatedGroups(string userLogin, string userLogin2, string groupNameSeed)
+        {
+            FarmStore.Write(farm =>
+            {
+                SiteData site = this.Site.Data;
+                WebData web = this.Data;
+                if (web.AssociatedOwnerGroupId == 0)
+                {
+                    string seed = string.IsNullOrEmpty(groupNameSeed) ? web.Title : groupNameSeed;
+                    GroupData owners = Provisioning.AddGroup(site, seed + " Owners", 0, null);
+                    GroupData members = Provisioning.AddGroup(site, seed + " Members", owners.Id, null);
+                    GroupData visitors = Provisioning.AddGroup(site, seed + " Visitors", owners.Id, null);
+                    web.RoleAssignments.Add(new RoleAssignmentData { PrincipalId = owners.Id, RoleDefinitionIds = { 1073741829 } });
+                    web.RoleAssignments.Add(new RoleAssignmentData { PrincipalId = members.Id, RoleDefinitionIds = { 1073741830 } });
+                    web.RoleAssignments.Add(new RoleAssignmentData { PrincipalId = visitors.Id, RoleDefinitionIds = { 1073741826 } });
+                    web.AssociatedOwnerGroupId = owners.Id;
+                    web.AssociatedMemberGroupId = members.Id;
+                    web.AssociatedVisitorGroupId = visitors.Id;
+                }
+
+                GroupData ownerGroup = site.Groups.Find(g => g.Id == web.AssociatedOwnerGroupId);
+                foreach (string login in new[] { userLogin, userLogin2 })
+                {
+                    if (string.IsNullOrEmpty(login) || ownerGroup == null)
+                    {
+                        continue;
+                    }
+
+                    UserData user = site.FindUser(login) ?? Provisioning.AddUser(site, login, null, null, false);
+                    if (!ownerGroup.MemberIds.Contains(user.Id))
+                    {
+                        ownerGroup.MemberIds.Add(user.Id);
+                    }
+                }
+            });
+        }
+
         public SPGroup AssociatedOwnerGroup
         {
             get { return this.Data.AssociatedOwnerGroupId == 0 ? null : new SPGroup(this, this.Data.AssociatedOwnerGroupId); }

@@ -48,6 +48,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool Time24;
         [OptionalField]
         public uint FirstDayOfWeek;
+        public short FirstWeekOfYear;
+        public short CalendarType;
         [OptionalField]
         public uint LocaleId;
         [OptionalField]
