@@ -29,6 +29,13 @@ namespace AldaTec.CopyMove.Administration
             // the stored settings version, not by this call.
             UpgradeJob.Enable();
             DeployWebConfigChanges();
+            // The data store, user links and timer service jobs.
+            UserLinkListCreateJob.Register();
+            CopyMoveSiteCreateJob.CreateJobInstance();
+            UserLinkListCleanupJob.Register();
+            CopyMoveSiteCleanupJob.CreateJobInstance();
+            UpdateSiteCollectionSettingsJob.Create();
+            CopyMoveTimerServiceJob.CreateJobInstances();
         }
 
         /// <summary>
@@ -41,6 +48,12 @@ namespace AldaTec.CopyMove.Administration
             TemporaryFilesCleanupJob.Remove();
             LinksListCleanupJob.Remove();
             RetractWebConfigChanges();
+            UserLinkListCreateJob.Unregister();
+            CopyMoveSiteCreateJob.RemoveJobInstance();
+            UserLinkListCleanupJob.Unregister();
+            CopyMoveSiteCleanupJob.RemoveJobInstance();
+            UpdateSiteCollectionSettingsJob.Remove();
+            CopyMoveTimerServiceJob.RemoveJobInstances();
         }
 
         [SuppressMessage("SPCAF.Rules.DeploymentGroup", "SPC060209:DoNotDeploySPWebConfigModificationsViaFeatures", Justification = "By design - needed to deploy authorizedType elements for CopyMove workflow actions to existing Web Applications.")]
