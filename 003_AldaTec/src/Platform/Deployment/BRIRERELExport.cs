@@ -25,6 +25,7 @@ namespace AldaTec.Platform.Deployment
     using AldaTec.Platform.Deployment.Model;
     using AldaTec.Platform.Extensions;
     using AldaTec.Platform.Query;
+    using AldaTec.Platform.Localization;
 
     /// <summary>
     /// Initiates the Exporting process of contents and settings.
@@ -117,18 +118,18 @@ namespace AldaTec.Platform.Deployment
                 handler = this.CreateHandler(this.settings.Format);
 
                 this.deployment = new ExportProcessor(this.settings);
-                this.deployment.BeforeElementReady += (obj, evengargs) =>
+                this.deployment.ElementReady += (obj, evengargs) =>
                 {
                     handler.Transform(evengargs.SourceElement);
                 };
 
                 this.deployment.BeforeList += this.HandleBeforeElement;
                 this.deployment.AfterList += this.HandleAfterElement;
-                this.deployment.BeginStatistics += this.HandleBeginStatistics;
-                this.deployment.ProgressStatistics += this.HandleProgressStatistics;
-                this.deployment.EndStatistics += this.HandleEndStatistics;
-                this.deployment.ErrorMessage += this.HandleErrorMessage;
-                this.deployment.WarningMessage += this.HandleWarningMessage;
+                this.deployment.Started2 += this.HandleBeginStatistics;
+                this.deployment.Progress2 += this.HandleProgressStatistics;
+                this.deployment.Completed2 += this.HandleEndStatistics;
+                this.deployment.Error2 += this.HandleErrorMessage;
+                this.deployment.Warning2 += this.HandleWarningMessage;
 
                 try
                 {
@@ -150,7 +151,7 @@ namespace AldaTec.Platform.Deployment
                          ex);
                 }
 
-                this.deployment.Run();
+                this.deployment.Process();
             }
             finally
             {
@@ -186,7 +187,7 @@ namespace AldaTec.Platform.Deployment
             {
                 if (this.deployment != null)
                 {
-                    this.deployment.Cancel();
+                    this.deployment.RequestCancel();
                 }
             }
         }
@@ -1063,7 +1064,7 @@ namespace AldaTec.Platform.Deployment
             /// <returns>
             /// <c>true</c> if succesful; otherwise <c>false</c>.
             /// </returns>
-            internal override bool OnRun(object context)
+            internal override bool Process(object context)
             {
                 try
                 {
@@ -2483,9 +2484,9 @@ namespace AldaTec.Platform.Deployment
                     isPublishingPage = true;
                 }
 
-                // Customized files record their setup path so the page can be linked to its
+                // Uncustomized files record their setup path so the page can be rebuilt from its
                 // definition.
-                if (!isPublishingPage && file.CustomizedPageStatus != SPCustomizedPageStatus.Uncustomized)
+                if (!isPublishingPage && file.CustomizedPageStatus == SPCustomizedPageStatus.Uncustomized)
                 {
                     fileElement.SetupPath = (string)file.Properties["vti_setuppath"];
                 }
@@ -2506,9 +2507,9 @@ namespace AldaTec.Platform.Deployment
                     this.log.Debug("Exporting file version {0}", file.UIVersionLabel);
 
                     var ver = new BRIRERELFileVersionElement(file);
-                    // Content is saved only for uncustomized files that are not publishing pages.
-                    // Only those bytes count toward file progress.
-                    if (file.CustomizedPageStatus == SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
+                    // Content is saved for all but uncustomized files and publishing pages. Only
+                    // those bytes count toward file progress.
+                    if (file.CustomizedPageStatus != SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
                     {
                         ver.Content = ExportContentFile(file);
                         progressBytes += file.Length;
@@ -2573,7 +2574,7 @@ namespace AldaTec.Platform.Deployment
                         this.log.Debug("Exporting file version {0}", fileVersion.VersionLabel);
 
                         var versionElement = new BRIRERELFileVersionElement(fileVersion);
-                        if (file.CustomizedPageStatus == SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
+                        if (file.CustomizedPageStatus != SPCustomizedPageStatus.Uncustomized && !isPublishingPage)
                         {
                             progressBytes += fileVersion.Length;
                             versionElement.Content = ExportContentFile(fileVersion);

@@ -5,7 +5,7 @@ using Microsoft.SharePoint.StandIn;
 namespace Microsoft.SharePoint
 {
     /// <summary>Its schema names the external entity, the field shown and the related and secondary fields.</summary>
-    public class SPBusinessDataField : SPField
+    public class SPBusinessDataField : SPFieldText
     {
         public SPBusinessDataField(SPFieldCollection fields, string fieldName)
             : base(fields, fieldName)

@@ -40,7 +40,36 @@ namespace Microsoft.SharePoint.Administration
         private List<Guid> features;
 
         [Persisted]
+        private int maxItemsPerThrottledOperation = 5000;
+
+        [Persisted]
+        private bool allowOMCodeOverrideThrottleSettings = true;
+
+        [Persisted]
+        private int maxQueryLookupFields = 12;
+
+        [Persisted]
         private List<SPPrefix> prefixes;
+
+        /// <summary>The list view threshold.</summary>
+        public int MaxItemsPerThrottledOperation
+        {
+            get { return this.maxItemsPerThrottledOperation; }
+            set { this.maxItemsPerThrottledOperation = value; }
+        }
+
+        public bool AllowOMCodeOverrideThrottleSettings
+        {
+            get { return this.allowOMCodeOverrideThrottleSettings; }
+            set { this.allowOMCodeOverrideThrottleSettings = value; }
+        }
+
+        /// <summary>The list view lookup threshold.</summary>
+        public int MaxQueryLookupFields
+        {
+            get { return this.maxQueryLookupFields; }
+            set { this.maxQueryLookupFields = value; }
+        }
 
         public SPWebApplication()
         {
