@@ -3,6 +3,7 @@
 namespace AldaTec.CopyMove
 {
     using Common;
+    using Internal;
     using Diagnostics;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Workflow;
@@ -291,7 +292,7 @@ namespace AldaTec.CopyMove
             [SuppressMessage("SPCAF.Rules.PerformanceGroup", "SPC220203:DoNotRetrieveListItemsInLoop", Justification = "By design - querying items in batches")]
             private ItemIdentifierCollection ResolveWildcard(BRIRERELContext context, String pattern, Boolean recursive)
             {
-                S.Debug("Resolving item wildcard '{0}' from folder '{1}'", pattern, context.Folder.ServerRelativeUrl);
+                theLogger.Debug("Resolving item wildcard '{0}' from folder '{1}'", pattern, context.Folder.ServerRelativeUrl);
 
                 //--------------------------------------------------
                 // Setup new items
@@ -430,9 +431,9 @@ namespace AldaTec.CopyMove
 
                     do
                     {
-                        S.Debug("Querying wildcard items in '{0}'. Query='{1}'", context.Folder.ServerRelativeUrl, query.Query);
+                        theLogger.Debug("Querying wildcard items in '{0}'. Query='{1}'", context.Folder.ServerRelativeUrl, query.Query);
                         items = context.List.GetItems(query);
-                        S.Debug("Found {0} item(s)", items.Count);
+                        theLogger.Debug("Found {0} item(s)", items.Count);
 
                         foreach (SPListItem item in items)
                         {
@@ -444,7 +445,7 @@ namespace AldaTec.CopyMove
                             });
                         }
 
-                        S.Debug("Processed {0} wildcard items", identifiers.Count);
+                        theLogger.Debug("Processed {0} wildcard items", identifiers.Count);
                         // Carrying the position forward makes the next GetItems call return the
                         // next page instead of the first page again.
                         query.ListItemCollectionPosition = items.ListItemCollectionPosition;
@@ -747,7 +748,7 @@ namespace AldaTec.CopyMove
                         result.RedirectUrl = _redirectUrl;
                         // A redirect sets code 5, but warnings or errors found later overwrite it;
                         // precedence is errors 2, then warnings 1, then redirect 5, then 0.
-                        result.ErrorCode = 5;
+                        result.ErrorCode = CopyMoveErrorCode.Redirect;
                     }
                     //
                     //--------------------------------------
@@ -763,7 +764,7 @@ namespace AldaTec.CopyMove
                     // Setup warnings if found
                     if (_warnings.Count > 0)
                     {
-                        result.ErrorCode = 1;
+                        result.ErrorCode = CopyMoveErrorCode.Warnings;
                         result.Warnings = _warnings.ToArray();
                     }
                     //
@@ -775,7 +776,7 @@ namespace AldaTec.CopyMove
                     {
                         // Checked last, so errors always win over warnings and redirection in the
                         // final code.
-                        result.ErrorCode = 2;
+                        result.ErrorCode = CopyMoveErrorCode.Errors;
                         result.Errors = _errors.ToArray();
                     }
                     //

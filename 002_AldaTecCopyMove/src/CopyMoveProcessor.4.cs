@@ -116,7 +116,7 @@ namespace AldaTec.CopyMove
 
                     if (processor.Operation == CopyMoveOperation.Move && !listSite.ReadOnly)
                     {
-                        S.Debug("Locking list '{0}' for transaction '{1}'",
+                        _log.Debug("Locking list '{0}' for transaction '{1}'",
                             rootFolder.ServerRelativeUrl, processor.TransactionId);
 
                         // Ticks are written with the current culture's formatting, and
@@ -132,7 +132,7 @@ namespace AldaTec.CopyMove
                 catch (IOException ex)
                 {
                     string logMessage = String.Format("Error enforcing locking on list '{0}'", processor.SourceUrl);
-                    S.Error(logMessage, ex);
+                    _log.Error(logMessage, ex);
 
                     string message = Resources.GetString("Error_ConcurrentMove_Template", Culture, processor.SourceUrl);
                     throw new CopyMoveException(ConcurrentMoveErrorCode, message);
@@ -140,7 +140,7 @@ namespace AldaTec.CopyMove
                 catch (SPException ex)
                 {
                     string logMessage = String.Format("Error enforcing locking on list '{0}'", processor.SourceUrl);
-                    S.Error(logMessage, ex);
+                    _log.Error(logMessage, ex);
 
                     string message = Resources.GetString("Error_ConcurrentMove_Template", Culture, processor.SourceUrl);
                     throw new CopyMoveException(ConcurrentMoveErrorCode, message);
@@ -162,7 +162,7 @@ namespace AldaTec.CopyMove
             /// </summary>
             private void RunThread()
             {
-                S.Debug("Processor thread started");
+                _log.Debug("Processor thread started");
 
                 // Puts the context user into a named slot so code running later on this thread can
                 // read it.
@@ -199,15 +199,15 @@ namespace AldaTec.CopyMove
                 }
                 catch (CopyMoveException ex)
                 {
-                    S.Warn("Processor thread terminated by an error");
-                    Errors.Add(ex.ErrorCode, ex.Message, ex);
+                    _log.Warn("Processor thread terminated by an error");
+                    Errors.AddMessage(ex.ErrorCode, ex.Message, ex);
                     UpdateStatus(aggregator, (int)CopyMoveState.Failed, 0);
                 }
                 catch (Exception ex)
                 {
-                    S.Warn("Processor thread terminated by an unexpected error");
-                    S.Error(ex.Message, ex);
-                    Errors.Add(UnexpectedErrorCode, ex.Message, ex);
+                    _log.Warn("Processor thread terminated by an unexpected error");
+                    _log.Error(ex.Message, ex);
+                    Errors.AddMessage(UnexpectedErrorCode, ex.Message, ex);
                     UpdateStatus(aggregator, (int)CopyMoveState.Failed, 0);
                 }
                 finally
@@ -226,7 +226,7 @@ namespace AldaTec.CopyMove
                 else
                     OnCompleted();
 
-                S.Debug("Processor thread completed");
+                _log.Debug("Processor thread completed");
             }
 
             /// <summary>
@@ -239,9 +239,9 @@ namespace AldaTec.CopyMove
 
                 try
                 {
-                    if (L)
+                    if (eventFiringDisabled)
                     {
-                        S.Debug("Disabling SharePoint event firing");
+                        _log.Debug("Disabling SharePoint event firing");
                         eventsScope = new DisabledItemEventsScope();
                     }
 
@@ -259,7 +259,7 @@ namespace AldaTec.CopyMove
                             // the finally block still restores event firing.
                             if (!String.IsNullOrEmpty(properties.RedirectUrl))
                             {
-                                S.Debug("Processor thread aborted by custom redirect");
+                                _log.Debug("Processor thread aborted by custom redirect");
                                 RedirectUrl = properties.RedirectUrl;
                                 return;
                             }
@@ -297,7 +297,7 @@ namespace AldaTec.CopyMove
                             // already run.
                             if (!String.IsNullOrEmpty(properties.RedirectUrl))
                             {
-                                S.Debug("Processor thread aborted by custom redirect");
+                                _log.Debug("Processor thread aborted by custom redirect");
                                 RedirectUrl = properties.RedirectUrl;
                             }
                         }
@@ -359,7 +359,7 @@ namespace AldaTec.CopyMove
                     if (File.Exists(zipFile))
                         File.Delete(zipFile);
 
-                    S.Debug("Creating ZIP file '{0}'", zipFile);
+                    _log.Debug("Creating ZIP file '{0}'", zipFile);
                     ZipHelper.CreateFromDirectory(exportDirectory, zipFile);
 
                     // The export directory is removed only after the ZIP has been written. If
@@ -409,7 +409,7 @@ namespace AldaTec.CopyMove
                     SPException spException = ex.InnerException as SPException;
 
                     if (spException != null && spException.ErrorCode == HandledImportSPErrorCode)
-                        Errors.Add(ImportErrorCode, ex.Message);
+                        Errors.AddMessage(ImportErrorCode, ex.Message);
                     else
                         throw;
                 }
@@ -437,7 +437,7 @@ namespace AldaTec.CopyMove
                     }
                     catch (Exception ex)
                     {
-                        S.Error("Could not load customer event receiver type '{0}'", ex, Settings.EventReceiverClass);
+                        _log.Error("Could not load customer event receiver type '{0}'", ex, Settings.EventReceiverClass);
                     }
                 }
 
@@ -459,7 +459,7 @@ namespace AldaTec.CopyMove
                 // Items are included only for item processors; for other processors Items stays
                 // unset.
                 if (itemProcessor != null)
-                    properties.Items = itemProcessor.Items.ToArray();
+                    properties.Items = itemProcessor.Items.AllIds();
 
                 return properties;
             }
@@ -474,14 +474,14 @@ namespace AldaTec.CopyMove
                 {
                     if (directory != null && Directory.Exists(directory) && !Settings.KeepTemporaryFilesUntilCleanup)
                     {
-                        S.Debug("Deleting temporary directory '{0}'", directory);
+                        _log.Debug("Deleting temporary directory '{0}'", directory);
                         Directory.Delete(directory, true);
                     }
                 }
                 catch (Exception ex)
                 {
                     string logMessage = String.Format("Failed to delete the temporary directory '{0}'", directory);
-                    S.Error(logMessage, ex);
+                    _log.Error(logMessage, ex);
                 }
             }
 

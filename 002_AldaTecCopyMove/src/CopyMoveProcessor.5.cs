@@ -8,7 +8,6 @@ using AldaTec.Platform;
 using AldaTec.Platform.Deployment;
 using AldaTec.Platform.Deployment.Model;
 using AldaTec.Platform.Extensions;
-using AldaTec.Platform.Security;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -149,7 +148,7 @@ namespace AldaTec.CopyMove
             /// <param name="e">Statistics event arguments</param>
             private void ExportStatistics(object sender, BRIRERELDeploymentStatisticsEventArgs e)
             {
-                this.ReportStatistics(13, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
+                this.PushTotals(13, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
             }
 
             /// <summary>
@@ -183,7 +182,7 @@ namespace AldaTec.CopyMove
             /// <param name="e">Statistics event arguments</param>
             private void ImportStatistics(object sender, BRIRERELDeploymentStatisticsEventArgs e)
             {
-                this.ReportStatistics(17, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
+                this.PushTotals(17, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
             }
 
             /// <summary>
@@ -203,7 +202,7 @@ namespace AldaTec.CopyMove
             /// <param name="e">Statistics event arguments</param>
             private void SecondaryExportStatistics(object sender, BRIRERELDeploymentStatisticsEventArgs e)
             {
-                this.ReportStatistics(13, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
+                this.PushTotals(13, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
             }
 
             /// <summary>
@@ -223,7 +222,7 @@ namespace AldaTec.CopyMove
             /// <param name="e">Statistics event arguments</param>
             private void SecondaryImportStatistics(object sender, BRIRERELDeploymentStatisticsEventArgs e)
             {
-                this.ReportStatistics(17, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
+                this.PushTotals(17, e.Progress.Folders, e.Progress.Files, e.Progress.ListItems, e.Progress.Bytes);
             }
 
             /// <summary>

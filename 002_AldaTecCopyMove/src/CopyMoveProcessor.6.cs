@@ -176,7 +176,7 @@ namespace AldaTec.CopyMove
 
         // The legacy OverwriteFiles flag applies only while FileExistsAction is DoNotSet; an
         // explicit action always wins.
-        if (settings.FileExistsAction == CopyMoveFileExistsAction.DoNotSet && settings.OverwriteFiles)
+        if (settings.FileExistsAction == CopyMoveFileExistsAction.Default && settings.OverwriteFiles)
         {
           this.fileExistsAction = CopyMoveFileExistsAction.Overwrite;
         }
@@ -191,20 +191,20 @@ namespace AldaTec.CopyMove
     {
       private readonly BRIRERELContext context;
       private readonly ISet<string> blockedFileExtensions = new HashSet<string>();
-      private readonly List<CopyMoveLockedFile> checkedOutFiles = new List<CopyMoveLockedFile>();
-      private readonly List<CopyMoveLockedFile> spLockedFiles = new List<CopyMoveLockedFile>();
-      private readonly List<CopyMoveLockedFile> spOtherLockedFiles = new List<CopyMoveLockedFile>();
-      private readonly List<CopyMoveLockedFile> inplaceRecordFiles = new List<CopyMoveLockedFile>();
-      private readonly List<CopyMoveLockedFile> overwriteFiles = new List<CopyMoveLockedFile>();
-      private readonly List<CopyMoveItemInfo> majorHistoryItemWarnings = new List<CopyMoveItemInfo>();
-      private readonly List<CopyMoveItemInfo> minorHistoryItemWarnings = new List<CopyMoveItemInfo>();
-      private readonly List<CopyMoveItemInfo> majorHistoryWarnings = new List<CopyMoveItemInfo>();
-      private readonly List<CopyMoveMissingContentTypeInfo> missingContentTypeWarnings = new List<CopyMoveMissingContentTypeInfo>();
-      private readonly List<CopyMoveFieldInfo> missingListFields = new List<CopyMoveFieldInfo>();
-      private readonly List<CopyMoveFieldInfo> missingListFieldWarnings = new List<CopyMoveFieldInfo>();
-      private readonly List<CopyMoveFieldInfo> requiredFieldWarnings = new List<CopyMoveFieldInfo>();
-      private readonly List<CopyMoveLockedFile> blockedFiles = new List<CopyMoveLockedFile>();
-      private readonly Dictionary<string, List<CopyMoveLockedFile>> duplicateTargetFiles = new Dictionary<string, List<CopyMoveLockedFile>>();
+      private readonly List<FileReference> checkedOutFiles = new List<FileReference>();
+      private readonly List<FileReference> spLockedFiles = new List<FileReference>();
+      private readonly List<FileReference> spOtherLockedFiles = new List<FileReference>();
+      private readonly List<FileReference> inplaceRecordFiles = new List<FileReference>();
+      private readonly List<FileReference> overwriteFiles = new List<FileReference>();
+      private readonly List<ItemReference> majorHistoryItemWarnings = new List<ItemReference>();
+      private readonly List<ItemReference> minorHistoryItemWarnings = new List<ItemReference>();
+      private readonly List<ItemReference> majorHistoryWarnings = new List<ItemReference>();
+      private readonly List<ContentTypeReference> missingContentTypeWarnings = new List<ContentTypeReference>();
+      private readonly List<FieldReference> missingListFields = new List<FieldReference>();
+      private readonly List<FieldReference> missingListFieldWarnings = new List<FieldReference>();
+      private readonly List<FieldReference> requiredFieldWarnings = new List<FieldReference>();
+      private readonly List<FileReference> blockedFiles = new List<FileReference>();
+      private readonly Dictionary<string, List<FileReference>> duplicateTargetFiles = new Dictionary<string, List<FileReference>>();
       private readonly long maxFileSize;
       private readonly ILog _staticLog = LogManager.GetLogger();
       private readonly long maxStorage = Int64.MaxValue;
@@ -327,14 +327,14 @@ namespace AldaTec.CopyMove
         return true;
       }
 
-      protected void ValidateListFields(IEnumerable<CopyMoveFieldInfo> fields)
+      protected void ValidateListFields(IEnumerable<FieldReference> fields)
       {
         var targetFields = Context.List.Fields;
         foreach (var field in fields)
         {
           // A field counts as present in the target list if either its id or its title is found
           // there.
-          if ((targetFields.TryGetField(field.Id) ?? targetFields.TryGetField(field.Title)) == null)
+          if (((targetFields.Contains(field.Id) ? targetFields[field.Id] : null) ?? targetFields.TryGetField(field.Title)) == null)
           {
             missingListFields.Add(field);
           }
@@ -351,7 +351,7 @@ namespace AldaTec.CopyMove
 
         if (!found)
         {
-          var warning = new CopyMoveMissingContentTypeInfo(id, name);
+          var warning = new ContentTypeReference(id, name);
           // Each missing content type is reported once, however many items use it.
           if (!missingContentTypeWarnings.Contains(warning))
           {
@@ -437,7 +437,7 @@ namespace AldaTec.CopyMove
             var fieldInfo = requiredFieldWarnings.Find(fi => fi.InternalName == field.InternalName);
             if (fieldInfo == null)
             {
-              requiredFieldWarnings.Add(new CopyMoveFieldInfo(field));
+              requiredFieldWarnings.Add(new FieldReference(field));
             }
           }
         }
@@ -481,7 +481,7 @@ namespace AldaTec.CopyMove
 
           if (requiredFieldWarnings.Find(fi => fi.InternalName == field.InternalName) == null)
           {
-            requiredFieldWarnings.Add(new CopyMoveFieldInfo(field));
+            requiredFieldWarnings.Add(new FieldReference(field));
           }
           }
         }
@@ -518,7 +518,7 @@ namespace AldaTec.CopyMove
               {
                 _staticLog.Debug(
                   "Target file validation error - the file '{0}' was never checked in and cannot be overwritten", file.Url);
-                checkedOutFiles.Add(new CopyMoveLockedFile(file));
+                checkedOutFiles.Add(new FileReference(file));
                 return FileValidationResult.Error;
               }
             }
@@ -736,19 +736,19 @@ namespace AldaTec.CopyMove
         return false;
       }
 
-      protected CopyMoveItemInfo GetCopyMoveItemInfo(SPListItem item)
+      protected ItemReference GetCopyMoveItemInfo(SPListItem item)
       {
-        return new CopyMoveItemInfo(item)
+        return new ItemReference(item)
           {
             VersionId = GetVersionId(item),
             VersionLabel = GetVersionLabel(item)
           };
       }
 
-      protected CopyMoveLockedFile GetLockedFileInfo(SPFile file)
+      protected FileReference GetLockedFileInfo(SPFile file)
       {
         SPListItem item = file.Item;
-        return new CopyMoveLockedFile(file)
+        return new FileReference(file)
           {
             VersionId = GetVersionId(item),
             VersionLabel = GetVersionLabel(item)
@@ -757,7 +757,7 @@ namespace AldaTec.CopyMove
 
       protected void AddMajorHistoryItemWarning(int code, string id, string versionId, string versionLabel)
       {
-        var info = new CopyMoveItemInfo(code, id);
+        var info = new ItemReference(code, id);
         info.VersionId = versionId;
         info.VersionLabel = versionLabel;
         majorHistoryItemWarnings.Add(info);
@@ -765,7 +765,7 @@ namespace AldaTec.CopyMove
 
       protected void AddMinorHistoryItemWarning(int code, string id, string versionId, string versionLabel)
       {
-        var info = new CopyMoveItemInfo(code, id);
+        var info = new ItemReference(code, id);
         info.VersionId = versionId;
         info.VersionLabel = versionLabel;
         minorHistoryItemWarnings.Add(info);
@@ -773,7 +773,7 @@ namespace AldaTec.CopyMove
 
       protected void AddMajorHistoryWarning(int code, string id, string versionId, string versionLabel)
       {
-        var info = new CopyMoveItemInfo(code, id);
+        var info = new ItemReference(code, id);
         info.VersionId = versionId;
         info.VersionLabel = versionLabel;
         majorHistoryWarnings.Add(info);
@@ -782,9 +782,9 @@ namespace AldaTec.CopyMove
       /// <summary>
       /// Returns true if the target file url was already registered, false if new
       /// </summary>
-      protected bool Warn(string targetFileUrl, CopyMoveLockedFile file)
+      protected bool Warn(string targetFileUrl, FileReference file)
       {
-        List<CopyMoveLockedFile> warnings = null;
+        List<FileReference> warnings = null;
 
         if (duplicateTargetFiles.TryGetValue(targetFileUrl, out warnings))
         {
@@ -792,21 +792,21 @@ namespace AldaTec.CopyMove
           return true;
         }
 
-        warnings = new List<CopyMoveLockedFile>();
+        warnings = new List<FileReference>();
         warnings.Add(file);
         duplicateTargetFiles.Add(targetFileUrl, warnings);
 
         return false;
       }
 
-      protected void Throw(CopyMoveLockedFile file)
+      protected void Throw(FileReference file)
       {
         blockedFiles.Add(file);
       }
 
       private void AddProtectedFile(SPFile file, bool item)
       {
-        var info = new CopyMoveLockedFile(file);
+        var info = new FileReference(file);
         if (item)
         {
           info.VersionId = GetVersionId(file.Item);
@@ -840,46 +840,46 @@ namespace AldaTec.CopyMove
       /// Each report list is cleared after it is reported, so a second call reports only what was
       /// added since the last call.
       /// </summary>
-      internal override void Validate()
+      internal override void EndValidation()
       {
-        base.Validate();
+        base.EndValidation();
 
         if (blockedFiles != null && blockedFiles.Count > 0)
         {
-          AddError(258, blockedFiles, "Error_BlockedFile_Template", "Error_BlockedFiles_Template");
+          LogMessage(258, blockedFiles, "Error_BlockedFile_Template", "Error_BlockedFiles_Template");
           blockedFiles.Clear();
         }
 
         if (spLockedFiles != null && spLockedFiles.Count > 0)
         {
-          AddError(221, spLockedFiles, "Error_OverwriteProtectedFile_Template", "Error_OverwriteProtectedFiles_Template");
+          LogMessage(221, spLockedFiles, "Error_OverwriteProtectedFile_Template", "Error_OverwriteProtectedFiles_Template");
           spLockedFiles.Clear();
         }
 
         if (checkedOutFiles != null && checkedOutFiles.Count > 0)
         {
-          AddError(240, checkedOutFiles, "Error_OverwriteCheckedOutFile_Template", "Error_OverwriteCheckedOutFiles_Template");
+          LogMessage(240, checkedOutFiles, "Error_OverwriteCheckedOutFile_Template", "Error_OverwriteCheckedOutFiles_Template");
           checkedOutFiles.Clear();
         }
 
         if (spOtherLockedFiles != null && spOtherLockedFiles.Count > 0)
         {
-          AddError(241, spOtherLockedFiles, "Error_OverwriteLockedFile_Template", "Error_OverwriteLockedFiles_Template");
+          LogMessage(241, spOtherLockedFiles, "Error_OverwriteLockedFile_Template", "Error_OverwriteLockedFiles_Template");
           spOtherLockedFiles.Clear();
         }
 
         if (inplaceRecordFiles != null && inplaceRecordFiles.Count > 0)
         {
-          AddError(242, inplaceRecordFiles, "Error_OverwriteInPlaceRecord_Template", "Error_OverwriteInPlaceRecords_Template");
+          LogMessage(242, inplaceRecordFiles, "Error_OverwriteInPlaceRecord_Template", "Error_OverwriteInPlaceRecords_Template");
           inplaceRecordFiles.Clear();
         }
 
         foreach(string key in duplicateTargetFiles.Keys)
         {
-          List<CopyMoveLockedFile> files = duplicateTargetFiles[key];
+          List<FileReference> files = duplicateTargetFiles[key];
           if (files.Count > 1)
           {
-            AddError(249, files, "Error_DuplicateTargetFiles_Template", "Error_DuplicateTargetFiles_Template");
+            LogMessage(249, files, "Error_DuplicateTargetFiles_Template", "Error_DuplicateTargetFiles_Template");
           }
         }
         duplicateTargetFiles.Clear();
@@ -896,41 +896,41 @@ namespace AldaTec.CopyMove
           {
             warningCode = 102;
           }
-          Warn(warningCode, overwriteFiles, "Warning_OverwriteFile_Template", "Warning_OverwriteFiles_Template", null);
+          LogDetail(warningCode, overwriteFiles, "Warning_OverwriteFile_Template", "Warning_OverwriteFiles_Template", null);
           overwriteFiles.Clear();
         }
 
         if (majorHistoryItemWarnings != null && majorHistoryItemWarnings.Count > 0)
         {
-          Warn(110, majorHistoryItemWarnings, "Warning_ItemsWithLossOfMajorVersionHistory_Template",
+          LogDetail(110, majorHistoryItemWarnings, "Warning_ItemsWithLossOfMajorVersionHistory_Template",
             "Warning_ItemWithLossOfMajorVersionHistory_Template", null);
           majorHistoryItemWarnings.Clear();
         }
 
         if (minorHistoryItemWarnings != null && minorHistoryItemWarnings.Count > 0)
         {
-          Warn(111, minorHistoryItemWarnings, "Warning_ItemsWithLossOfMinorVersionHistory_Template",
+          LogDetail(111, minorHistoryItemWarnings, "Warning_ItemsWithLossOfMinorVersionHistory_Template",
             "Warning_ItemWithLossOfMinorVersionHistory_Template", null);
           minorHistoryItemWarnings.Clear();
         }
 
         if (majorHistoryWarnings != null && majorHistoryWarnings.Count > 0)
         {
-          Warn(116, majorHistoryWarnings, "Warning_ItemsWithLossOfPartialMajorVersionHistory_Template",
+          LogDetail(116, majorHistoryWarnings, "Warning_ItemsWithLossOfPartialMajorVersionHistory_Template",
             "Warning_ItemWithLossOfPartialMajorVersionHistory_Template", Context.List.MajorVersionLimit);
           majorHistoryWarnings.Clear();
         }
 
         if (missingContentTypeWarnings != null && missingContentTypeWarnings.Count > 0)
         {
-          Warn(112, missingContentTypeWarnings, "Warning_MissingContentType_Template",
+          LogDetail(112, missingContentTypeWarnings, "Warning_MissingContentType_Template",
             "Warning_MissingContentTypes_Template", null);
           missingContentTypeWarnings.Clear();
         }
 
         if (missingListFieldWarnings != null && missingListFieldWarnings.Count > 0)
         {
-          Warn(113, missingListFieldWarnings, "Warning_MissingListField_Template",
+          LogDetail(113, missingListFieldWarnings, "Warning_MissingListField_Template",
             "Warning_MissingListFields_Template", null);
           missingListFieldWarnings.Clear();
         }
@@ -944,7 +944,7 @@ namespace AldaTec.CopyMove
           requiredFieldWarnings.Clear();
         }
       }
-      internal abstract bool ValidateFile();
+      internal abstract bool ValidateTargetList();
     }
     #endregion
   }

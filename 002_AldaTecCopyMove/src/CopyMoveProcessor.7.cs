@@ -1,6 +1,7 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Publishing;
 using AldaTec.Collections.Generic;
+using AldaTec.CopyMove.Internal;
 using AldaTec.Diagnostics;
 using AldaTec.Platform;
 using AldaTec.Platform.Deployment.Model;
@@ -18,13 +19,13 @@ namespace AldaTec.CopyMove
 		{
 			private void ValidatePublishingPage(SPFile file, SPListItem item)
 			{
-				this.S.Debug("Validating Publishing Page", new object[0]);
+				this.log.Debug("Validating Publishing Page", new object[0]);
 				string pageLayout;
 				if (!PublishingWeb.IsPublishingWeb(TargetContext.Web))
 				{
 					string message = string.Format(Resources.Format("Error_TargetSiteNoPublishing_Template", Request.Culture, new object[0]), new object[]
 					{
-						CopyMoveProcessor.L(item),
+						CopyMoveProcessor.GetVersionId(item),
 						file.ServerRelativeUrl,
 						TargetContext.Web.Url,
 						TargetContext.Web.Title
@@ -47,8 +48,8 @@ namespace AldaTec.CopyMove
 							string warning = string.Format(Resources.Format("Warning_LossOfPageLayout_Template", Request.Culture, new object[0]), new object[]
 							{
 								layoutTitle,
-								CopyMoveProcessor.L(item),
-								CopyMoveProcessor.R(item),
+								CopyMoveProcessor.GetVersionId(item),
+								CopyMoveProcessor.GetVersionLabel(item),
 								TargetContext.Web.Url,
 								TargetContext.Web.Title
 							});
@@ -62,7 +63,7 @@ namespace AldaTec.CopyMove
 			{
 				if (this.sourceContext.List.EnableVersioning && !TargetContext.List.EnableVersioning && item.Versions.Count > 1)
 				{
-					this.AddMajorHistoryItemWarning(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					this.AddMajorHistoryItemWarning(item.ID, item.Url, CopyMoveProcessor.GetVersionId(item), CopyMoveProcessor.GetVersionLabel(item));
 				}
 				else if (this.sourceContext.List.EnableMinorVersions && TargetContext.List.EnableVersioning && !TargetContext.List.EnableMinorVersions)
 				{
@@ -78,7 +79,7 @@ namespace AldaTec.CopyMove
 					}
 					if (hasMinorVersions)
 					{
-						this.AddMinorHistoryItemWarning(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+						this.AddMinorHistoryItemWarning(item.ID, item.Url, CopyMoveProcessor.GetVersionId(item), CopyMoveProcessor.GetVersionLabel(item));
 					}
 				}
 				if (this.sourceContext.List.EnableVersioning && TargetContext.List.EnableVersioning && TargetContext.List.MajorVersionLimit > 0)
@@ -96,7 +97,7 @@ namespace AldaTec.CopyMove
 						}
 						if (majorVersionCount > TargetContext.List.MajorVersionLimit)
 						{
-							this.AddMajorHistoryWarning(item.ID, item.Url, CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+							this.AddMajorHistoryWarning(item.ID, item.Url, CopyMoveProcessor.GetVersionId(item), CopyMoveProcessor.GetVersionLabel(item));
 						}
 					}
 				}
@@ -176,7 +177,7 @@ namespace AldaTec.CopyMove
 				if (Request.Operation == CopyMoveOperation.Move && folder.ServerRelativeUrl.Equals(TargetContext.Folder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
 				{
 					SPListItem item = folder.Item;
-					string message = string.Format(Resources.Format("Error_MoveFolderToSelf_Template", Request.Culture, new object[0]), CopyMoveProcessor.L(item), CopyMoveProcessor.R(item));
+					string message = string.Format(Resources.Format("Error_MoveFolderToSelf_Template", Request.Culture, new object[0]), CopyMoveProcessor.GetVersionId(item), CopyMoveProcessor.GetVersionLabel(item));
 					base.AddError(246, message);
 				}
 			}
@@ -281,7 +282,7 @@ namespace AldaTec.CopyMove
 			internal CopyMoveProcessor.FileValidationResult ValidateItem(BRIRERELListItemElement item)
 			{
 				base.EnsureValidating();
-				((CopyMoveProcessor.TransactionValidator)this).ValidatedItemCount++;
+				this.ValidatedItemCount++;
 				CopyMoveProcessor.FileValidationResult result;
 				BRIRERELFileElement file = item.File;
 				SPFile targetFile = null;
@@ -319,7 +320,7 @@ namespace AldaTec.CopyMove
 				{
 					this.ValidateVersioning(item);
 				}
-				if (base.Request.A)
+				if (base.Request.WarnOnContentTypeLoss)
 				{
 					BRIRERELListItemVersionElement lastVersion = item.Versions.Last<BRIRERELListItemVersionElement>();
 					string contentTypeName = lastVersion.ContentType;
@@ -469,7 +470,7 @@ namespace AldaTec.CopyMove
 				{
 					foreach (BRIRERELFileVersionElement version in file.Versions)
 					{
-						((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize += version.Length;
+						this.ValidatedFilesSize += version.Length;
 						if (MaxFileSize > 0L && version.Length > MaxFileSize)
 						{
 							string versionMessage = string.Format(Resources.Format("Error_FileVersionSizeExceeded_Template", Request.Culture, new object[0]), new object[]
@@ -486,16 +487,16 @@ namespace AldaTec.CopyMove
 				}
 				else
 				{
-					((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize += file.Length;
+					this.ValidatedFilesSize += file.Length;
 				}
 				maxTransactionSize = Request.MaxTransactionSize;
-				if (maxTransactionSize > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > maxTransactionSize)
+				if (maxTransactionSize > 0L && this.ValidatedFilesSize > maxTransactionSize)
 				{
 					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", Request.Culture, new object[0]), maxTransactionSize.ToFileSizeString());
 					base.AddError(237, transactionMessage);
 					return false;
 				}
-				if (MaxAvailableStorage > 0L && ((CopyMoveProcessor.TransactionValidator)this).ValidatedFilesSize > MaxAvailableStorage)
+				if (MaxAvailableStorage > 0L && this.ValidatedFilesSize > MaxAvailableStorage)
 				{
 					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", Request.Culture, new object[0]), MaxAvailableStorage.ToFileSizeString());
 					base.AddError(257, quotaMessage);
@@ -742,6 +743,10 @@ namespace AldaTec.CopyMove
 					this.displayName = value;
 				}
 			}
+
+			internal string VersionId { get; set; }
+
+			internal string VersionLabel { get; set; }
 
 			internal string Link
 			{
@@ -1009,7 +1014,7 @@ namespace AldaTec.CopyMove
 
 			protected void AddError(int code, string message)
 			{
-				this.errors.S(code, message);
+				this.errors.AddMessage(code, message);
 			}
 
 			protected void AddError(int code, CopyMoveProcessor.MessageSubject subject, string resourceKey)
@@ -1019,7 +1024,7 @@ namespace AldaTec.CopyMove
 				{
 					subject.CreateMessageData()
 				};
-				this.errors.S(code, message, null, data);
+				this.errors.AddMessage(code, message, null, data);
 			}
 		}
 	}

@@ -35,7 +35,7 @@ namespace AldaTec.CopyMove
             //************************************************************************
             // Log message
             //************************************************************************
-            protected void LogMessage(int eventId, IEnumerable<CopyMoveItemInfo> items, string singleResourceKey, string multipleResourceKey)
+            protected void LogMessage(int eventId, IEnumerable<MessageSubject> items, string singleResourceKey, string multipleResourceKey)
             {
                 // A null message means no items were given, so nothing is logged for an empty
                 // sequence.
@@ -57,7 +57,7 @@ namespace AldaTec.CopyMove
             }
 
             // Log detail message
-            protected void LogDetail(int eventId, IEnumerable<CopyMoveItemInfo> items, string singleResourceKey, string multipleResourceKey, object argument = null)
+            protected void LogDetail(int eventId, IEnumerable<MessageSubject> items, string singleResourceKey, string multipleResourceKey, object argument = null)
             {
                 string message = FormatMessage(items, singleResourceKey, multipleResourceKey, argument);
                 if (message != null)
@@ -69,7 +69,7 @@ namespace AldaTec.CopyMove
             //************************************************************************
             // Format a message detail message and header.
             //************************************************************************
-            string FormatMessage(IEnumerable<CopyMoveItemInfo> items, string singleResourceKey, string multipleResourceKey, object argument = null)
+            string FormatMessage(IEnumerable<MessageSubject> items, string singleResourceKey, string multipleResourceKey, object argument = null)
             {
                 // Stays null when items is empty; callers test for null and skip logging.
                 string message = null;
@@ -77,11 +77,11 @@ namespace AldaTec.CopyMove
                 int count = 0;
                 StringBuilder list = new StringBuilder();
                 list.Append("<ul>");
-                foreach (CopyMoveItemInfo info in items)
+                foreach (MessageSubject info in items)
                 {
                     // Paths are HTML-encoded because the message carries an HTML list and each
                     // path is inserted into it.
-                    string path = HttpUtility.HtmlEncode(info.GetDisplayPath());
+                    string path = HttpUtility.HtmlEncode(info.GetDisplayText());
                     // Only the first item fills the single-item template: {0} is the path and {1}
                     // the optional argument.
                     if (count == 0)
@@ -131,10 +131,10 @@ namespace AldaTec.CopyMove
             /// Builds one data entry per item, in the same order as the items appear in the
             /// message.
             /// </summary>
-            CopyMoveMessageData[] GetMessageData(IEnumerable<CopyMoveItemInfo> items)
+            CopyMoveMessageData[] GetMessageData(IEnumerable<MessageSubject> items)
             {
                 List<CopyMoveMessageData> messages = new List<CopyMoveMessageData>();
-                foreach (CopyMoveItemInfo info in items)
+                foreach (MessageSubject info in items)
                 {
                     messages.Add(info.CreateMessageData());
                 }
@@ -148,7 +148,7 @@ namespace AldaTec.CopyMove
             [SuppressMessage("SPCAF.Rules.SupportabilityGroup", "SPC030207:DoNotWriteToFileSystem", Justification = "By design - temporary disk storage is required for storing files being copied, moved, exported or imported.")]
             internal bool ValidatePermissionsForTemporaryFilesLocation()
             {
-                S.Debug("ValidatePermissionsForTemporaryFilesLocation()");
+                log.Debug("ValidatePermissionsForTemporaryFilesLocation()");
                 EnsureValidating();
 
                 bool success = false;
@@ -188,7 +188,7 @@ namespace AldaTec.CopyMove
                     // The detailed text with the account name and the path is always logged,
                     // whatever the display setting.
                     string message = Resources.Format("Error_AccessDenied_TemporaryFilesLocation_Template", Settings.Culture, userName, this.Settings.TemporaryFilesLocation);
-                    S.Error(message, failure);
+                    log.Error(message, failure);
 
                     // When detailed errors are off, the reported text omits the account name and
                     // the path and adds a troubleshooting link instead.

@@ -241,7 +241,7 @@ namespace AldaTec.CopyMove
 						}
 						if (xB.HasErrors)
 						{
-							base.Errors.AddRange(xB.HasErrors);
+							base.Errors.AddRange(xB.Errors);
 						}
 						if (xB.HasWarnings && S.First)
 						{
@@ -478,7 +478,7 @@ namespace AldaTec.CopyMove
 					// Manifests built outside SharePoint export turn off a validator option.
 					if ("External".Equals(brireRelDeploymentManifest.Generator))
 					{
-						pB.ValidateRequiredFields = false;
+						pB.EnforceRequiredFieldValues = false;
 					}
 					// Mappings run from the most specific to the most general: the manifest's own
 					// item mappings, then list, web and site wildcards.
@@ -612,7 +612,7 @@ namespace AldaTec.CopyMove
 						cB.EndValidation();
 						if (cB.HasErrors)
 						{
-							base.Errors.AddRange(cB.HasErrors);
+							base.Errors.AddRange(cB.Errors);
 						}
 						if (cB.HasWarnings && S.First)
 						{

@@ -10,6 +10,26 @@ namespace AldaTec.CopyMove
     public sealed partial class CopyMoveProcessor
     {
         /// <summary>
+        /// The id of the item's current version (SharePoint's _UIVersion, 512 for 1.0), or null
+        /// for an item that has no version.
+        /// </summary>
+        internal static string GetVersionId(SPListItem item)
+        {
+            object value = item == null ? null : item["_UIVersion"];
+            return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The label of the item's current version ("1.0", "2.3"), or null for an item that has no
+        /// version.
+        /// </summary>
+        internal static string GetVersionLabel(SPListItem item)
+        {
+            object value = item == null ? null : item["_UIVersionString"];
+            return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// What the processor's pieces read from a transaction under their own names. The third
         /// value given to the transaction (its visual id) is the login of the user it runs for.
         /// </summary>
@@ -71,6 +91,14 @@ namespace AldaTec.CopyMove
             }
         }
 
+        private abstract partial class TransactionValidator
+        {
+            protected void AddWarning(int code, string message)
+            {
+                this.warnings.AddMessage(code, message);
+            }
+        }
+
         private abstract partial class TransactionContext
         {
             /// <summary>
@@ -98,6 +126,12 @@ namespace AldaTec.CopyMove
 
                 internal BRIRERELImportSettings ImportSettings => this.settings as BRIRERELImportSettings;
             }
+
+            /// <summary>
+            /// Item events stay off on the transaction's thread when they were off on the thread
+            /// that created the transaction (SharePoint keeps the switch per thread).
+            /// </summary>
+            private readonly bool eventFiringDisabled = new CopyMoveMarkerItemEventReceiver().IsEventFiringDisabled;
 
             private bool isDebugMode;
 
@@ -136,6 +170,92 @@ namespace AldaTec.CopyMove
             protected virtual ProcessingPackage CreateImportPackage(string packageFolder)
             {
                 return null;
+            }
+
+            /// <summary>
+            /// Reports the progress of a step: the step's share of the whole runs from firstPct to
+            /// lastPct and is reached in proportion to the elements done out of the step's totals.
+            /// </summary>
+            private void ReportProgress(int state, int firstPct, int lastPct, int folderCount, int fileCount, int itemCount)
+            {
+                long total = (long)Status.TotalFolderCount + Status.TotalFileCount + Status.TotalItemCount;
+                long done = (long)folderCount + fileCount + itemCount;
+                int progressPct = firstPct;
+                if (total > 0)
+                {
+                    progressPct = firstPct + (int)((lastPct - firstPct) * Math.Min(done, total) / total);
+                }
+
+                PushProgress(state, folderCount, fileCount, itemCount, (int)Status.ProgressByteCount, progressPct);
+            }
+
+            /// <summary>
+            /// Sets a property on the list item of an element before it is imported, so the target
+            /// item receives it.
+            /// </summary>
+            private void UpdateSourceProperties(BRIRERELDeploymentElement element, string name, object value)
+            {
+                BRIRERELListItemElement item = GetListItemElement(element);
+                if (item == null || item.Properties == null)
+                {
+                    return;
+                }
+
+                BRIRERELPropertyElement property = item.Properties[name];
+                if (property != null)
+                {
+                    property.Value = value;
+                }
+                else
+                {
+                    item.Properties.Add(new BRIRERELPropertyElement(name, value));
+                }
+            }
+
+            /// <summary>
+            /// Marks the element with the operation that imports it: "4" for a copy, "5" for a move.
+            /// </summary>
+            private void UpdateSourceProperties(BRIRERELFileElement file, CopyMoveOperation operation)
+            {
+                this.UpdateSourceProperties(file, "BRIRERELCopyMoveEvent", operation == CopyMoveOperation.Move ? "5" : "4");
+            }
+
+            /// <summary>
+            /// Removes a property that was set on the element for its import.
+            /// </summary>
+            private void UpdateSourceProperties(BRIRERELFileElement file, string name)
+            {
+                BRIRERELListItemElement item = GetListItemElement(file);
+                BRIRERELPropertyElement property = item != null && item.Properties != null ? item.Properties[name] : null;
+                if (property != null)
+                {
+                    item.Properties.Remove(property);
+                }
+            }
+
+            private static BRIRERELListItemElement GetListItemElement(BRIRERELDeploymentElement element)
+            {
+                BRIRERELFileElement file = element as BRIRERELFileElement;
+                return file != null ? file.Item : element as BRIRERELListItemElement;
+            }
+
+            /// <summary>
+            /// Item events of SharePoint are off on this thread while the scope is open.
+            /// </summary>
+            private sealed class DisabledItemEventsScope : SPItemEventReceiver, IDisposable
+            {
+                private readonly bool enabled;
+
+                internal DisabledItemEventsScope()
+                {
+                    this.enabled = this.EventFiringEnabled;
+                    this.EventFiringEnabled = false;
+                }
+
+                public void Dispose()
+                {
+                    this.EventFiringEnabled = this.enabled;
+                }
             }
 
             /// <summary>

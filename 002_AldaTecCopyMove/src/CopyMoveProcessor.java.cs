@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Publishing.Fields;
 using Microsoft.SharePoint.Publishing;
 using Microsoft.SharePoint.Utilities;
 using AldaTec.Collections.Generic;
@@ -32,7 +31,7 @@ namespace AldaTec.CopyMove
             }
             internal FileValidationResult ValidateTargetPermissions()
             {
-                S.Debug("ValidateTargetPermissions()");
+                _staticLog.Debug("ValidateTargetPermissions()");
                 EnsureValidating();
                 SPBasePermissions requiredPermissions = SPBasePermissions.AddListItems;
                 // Import into the target needs one extra permission bit beyond AddListItems, but
@@ -49,14 +48,14 @@ namespace AldaTec.CopyMove
                 // single site error and never a folder or list error.
                 if (!TargetContext.Web.DoesUserHavePermissions(loginName, SPBasePermissions.Open))
                 {
-                    S.Info("Validation failed - the user '{0}' does not have access to the target site '{1}'", loginName, TargetContext.Web.Url);
+                    _staticLog.Info("Validation failed - the user '{0}' does not have access to the target site '{1}'", loginName, TargetContext.Web.Url);
                     string message = Resources.Format("Error_AccessDenied_OpenSite_Template", Request.Culture, TargetContext.User.LoginName, TargetContext.Web.Url);
                     AddError(210, message);
                     result = FileValidationResult.Error;
                 }
                 else if (folderItem != null && !folderItem.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
                 {
-                    S.Info("Validation failed - the user '{0}' does not have access to the target folder '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.Folder.ServerRelativeUrl, requiredPermissions
+                    _staticLog.Info("Validation failed - the user '{0}' does not have access to the target folder '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.Folder.ServerRelativeUrl, requiredPermissions
                        );
                     // The resource key is built from the operation name, giving one template per
                     // operation, for example "Error_AccessDenied_CopyToTargetFolder_Template" for
@@ -67,7 +66,7 @@ namespace AldaTec.CopyMove
                 }
                 else if (folderItem == null && !TargetContext.List.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
                 {
-                    S.Info("Validation failed - the user '{0}' does not have access to the target list '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.List.RootFolder.ServerRelativeUrl, requiredPermissions
+                    _staticLog.Info("Validation failed - the user '{0}' does not have access to the target list '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.List.RootFolder.ServerRelativeUrl, requiredPermissions
                        );
                     string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetList_Template", Request.Operation), Request.Culture), TargetContext.List.RootFolder.ServerRelativeUrl);
                     AddError(219, message);
@@ -87,14 +86,14 @@ namespace AldaTec.CopyMove
                     string loginName = TargetContext.User.LoginName;
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.ViewListItems))
                     {
-                        this.S.Info("Validation failed - the user '{0}' does not have any access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
+                        this._staticLog.Info("Validation failed - the user '{0}' does not have any access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
                         string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder", Request.Culture), folder.ServerRelativeUrl);
                         AddError(220, message);
                         return FileValidationResult.Error;
                     }
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.AddListItems))
                     {
-                        this.S.Info("Validation failed - the user '{0}' does not have AddListItems access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
+                        this._staticLog.Info("Validation failed - the user '{0}' does not have AddListItems access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
                         string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder_Template", Request.Culture), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
                         AddError(220, message);
                         return FileValidationResult.Error;
@@ -174,13 +173,13 @@ namespace AldaTec.CopyMove
             private readonly BRIRERELContext sourceContext;
             private readonly SPBasePermissions requiredSourcePermissions;
             private readonly ISet<string> blockedExtensions;
-            private readonly List<CopyMoveItemInfo> accessDeniedItems;
-            private readonly List<CopyMoveItemInfo> blockedRecords;
-            private readonly List<CopyMoveItemInfo> warnedRecords;
-            private readonly List<CopyMoveItemInfo> blockedHeldItems;
-            private readonly List<CopyMoveItemInfo> warnedHeldItems;
-            private readonly List<CopyMoveLockedFile> checkedOutFiles;
-            private readonly List<CopyMoveLockedFile> lockedFiles;
+            private readonly List<ItemReference> accessDeniedItems;
+            private readonly List<ItemReference> blockedRecords;
+            private readonly List<ItemReference> warnedRecords;
+            private readonly List<ItemReference> blockedHeldItems;
+            private readonly List<ItemReference> warnedHeldItems;
+            private readonly List<FileReference> checkedOutFiles;
+            private readonly List<FileReference> lockedFiles;
             private readonly SPListItemIterator iterator;
             private GuidList secondaryIds;
             private GuidList collectedIds;
@@ -195,13 +194,13 @@ namespace AldaTec.CopyMove
                 this.log = LogManager.GetLogger();
                 this.sourceContext = sourceContext;
                 this.blockedExtensions = new HashSet<string>();
-                accessDeniedItems = new List<CopyMoveItemInfo>();
-                blockedRecords = new List<CopyMoveItemInfo>();
-                this.warnedRecords = new List<CopyMoveItemInfo>();
-                this.blockedHeldItems = new List<CopyMoveItemInfo>();
-                warnedHeldItems = new List<CopyMoveItemInfo>();
-                this.checkedOutFiles = new List<CopyMoveLockedFile>();
-                this.lockedFiles = new List<CopyMoveLockedFile>();
+                accessDeniedItems = new List<ItemReference>();
+                blockedRecords = new List<ItemReference>();
+                this.warnedRecords = new List<ItemReference>();
+                this.blockedHeldItems = new List<ItemReference>();
+                warnedHeldItems = new List<ItemReference>();
+                this.checkedOutFiles = new List<FileReference>();
+                this.lockedFiles = new List<FileReference>();
                 // Stays EmptyMask for operations other than Copy, Move and Export, such as Import,
                 // where no source rights are checked.
                 this.requiredSourcePermissions = SPBasePermissions.EmptyMask;
@@ -442,7 +441,7 @@ namespace AldaTec.CopyMove
             }
             private void CollectSourceFields()
             {
-                List<CopyMoveFieldInfo> fields = new List<CopyMoveFieldInfo>();
+                List<FieldReference> fields = new List<FieldReference>();
                 foreach (SPField field in sourceContext.List.Fields)
                 {
                     // Leaves out hidden, calculated, computed and workflow status fields, "_vti_"
@@ -451,7 +450,7 @@ namespace AldaTec.CopyMove
                     if (!field.Hidden && field.Type != SPFieldType.Calculated && field.Type != SPFieldType.Computed && field.Type != SPFieldType.WorkflowStatus
                         && !field.InternalName.StartsWith("_vti_") && field.FieldValueType != null)
                     {
-                        fields.Add(new CopyMoveFieldInfo(field));
+                        fields.Add(new FieldReference(field));
                     }
                 }
                 ValidateListFields(fields);
@@ -636,9 +635,9 @@ namespace AldaTec.CopyMove
                 {
                     string targetUrl = Request.UrlMappings.GetTargetUrl(sourceFile.ServerRelativeUrl);
                     log.Debug("Validating target file '{0}'", targetUrl);
-                    CopyMoveLockedFile fileEntry = new CopyMoveLockedFile(sourceFile);
-                    fileEntry.G = sourceFile.Url;
-                    fileEntry.K = CopyMoveProcessor.L(sourceFile.Item);
+                    FileReference fileEntry = new FileReference(sourceFile);
+                    fileEntry.DisplayName = sourceFile.Url;
+                    fileEntry.VersionId = CopyMoveProcessor.GetVersionId(sourceFile.Item);
                     // A true result means this target URL is already taken in the batch, so the
                     // file is skipped.
                     if (Warn(targetUrl, fileEntry))
@@ -691,7 +690,7 @@ namespace AldaTec.CopyMove
                     // skipped.
                     if (targetUrl.Length > 260)
                     {
-                        string message = string.Format(Resources.Format("Error_FolderTargetUrlTooLong_Template", Request.Culture), CopyMoveProcessor.L(folderItem), CopyMoveProcessor.R(folderItem));
+                        string message = string.Format(Resources.Format("Error_FolderTargetUrlTooLong_Template", Request.Culture), CopyMoveProcessor.GetVersionId(folderItem), CopyMoveProcessor.GetVersionLabel(folderItem));
                         AddError(231, message);
                         return FileValidationResult.Skip;
                     }

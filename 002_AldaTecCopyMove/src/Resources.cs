@@ -114,6 +114,14 @@ namespace AldaTec.CopyMove
             return culture ?? CultureInfo.CurrentUICulture;
         }
 
+        /// <summary>
+        /// Fills the arguments into a text of the table, in the current UI culture.
+        /// </summary>
+        internal static string FormatWith(this string text, params object[] args)
+        {
+            return FormatWith(text, CultureInfo.CurrentUICulture, args);
+        }
+
         private static string FormatWith(string text, CultureInfo culture, object[] args)
         {
             if (text == null || args == null || args.Length == 0)

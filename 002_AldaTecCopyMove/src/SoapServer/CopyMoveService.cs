@@ -305,17 +305,17 @@ namespace AldaTec.CopyMove.SoapServer
                 // Warnings, 0 means neither. When both occurred, the warnings are not returned.
                 if (bgOp.ItemProcessor.HasErrors)
                 {
-                    result.ErrorCode = 2;
+                    result.ErrorCode = CopyMoveErrorCode.Errors;
                     result.Errors = bgOp.ItemProcessor.ErrorList.ToArray();
                 }
                 else if (bgOp.ItemProcessor.HasWarnings)
                 {
-                    result.ErrorCode = 1;
+                    result.ErrorCode = CopyMoveErrorCode.Warnings;
                     result.Warnings = bgOp.ItemProcessor.WarningList.ToArray();
                 }
                 else
                 {
-                    result.ErrorCode = 0;
+                    result.ErrorCode = CopyMoveErrorCode.Success;
                 }
             }
             finally

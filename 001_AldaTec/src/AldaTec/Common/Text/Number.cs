@@ -5,7 +5,7 @@ namespace AldaTec.Text
 	/// </summary>
 	public static class Number
 	{
-		public static string ToFileSizeString(long size)
+		public static string ToFileSizeString(this long size)
 		{
 			string result = null;
 			
