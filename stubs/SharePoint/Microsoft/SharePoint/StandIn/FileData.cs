@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: the stored state of a file with its versions.
 using System;
+using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -25,5 +26,7 @@ namespace Microsoft.SharePoint.StandIn
         public int CustomizedPageStatus;
         public List<FileVersionData> Versions = new List<FileVersionData>();
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        [OptionalField]
+        public List<WebPartData> WebParts = new List<WebPartData>();
     }
 }
