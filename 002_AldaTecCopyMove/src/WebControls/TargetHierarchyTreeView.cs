@@ -7,7 +7,6 @@ using Microsoft.SharePoint;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using Common = AldaTec.Common.Resources.AldaTec_CopyMove;
 using AldaTec.Platform;
 using AldaTec.Common;
 using AldaTec.Collections;
@@ -920,7 +919,7 @@ namespace AldaTec.CopyMove.WebControls
                 writer.AddAttribute("href", "javascript:RemoveSite(" + siteNodeIndex + ")");
                 writer.RenderBeginTag("a");
                 writer.Write("(");
-                writer.Write(Common.UserInputPage_RemoveSite);
+                writer.Write(Resources.GetString("UserInputPage_RemoveSite"));
                 writer.Write(")");
                 writer.RenderEndTag();
 

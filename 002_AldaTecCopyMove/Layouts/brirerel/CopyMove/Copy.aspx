@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="AldaTec.CopyMove.WebPages.CopyPage, AldaTec.CopyMove" MasterPageFile="~/_layouts/15/application.master" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="AldaTec.CopyMove.WebPages.CopyPage, AldaTec.CopyMove" MasterPageFile="~/_layouts/15/application.master" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="CopyMove" Namespace="AldaTec.CopyMove.WebControls" Assembly="AldaTec.CopyMove" %>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server"><SharePoint:EncodedLiteral ID="titleLiteral1" runat="server" /></asp:Content>

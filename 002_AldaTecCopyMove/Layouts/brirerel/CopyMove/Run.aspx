@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="AldaTec.CopyMove.WebPages.RunPage, AldaTec.CopyMove" MasterPageFile="~/_layouts/15/application.master" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="AldaTec.CopyMove.WebPages.RunPage, AldaTec.CopyMove" MasterPageFile="~/_layouts/15/application.master" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server"><SharePoint:EncodedLiteral ID="titleLiteral1" runat="server" /></asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server"><SharePoint:EncodedLiteral ID="titleLiteral2" runat="server" /></asp:Content>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="AldaTec.CopyMove.WebPages.WarningPage, AldaTec.CopyMove" MasterPageFile="~/_layouts/15/application.master" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="AldaTec.CopyMove.WebPages.WarningPage, AldaTec.CopyMove" MasterPageFile="~/_layouts/15/application.master" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server">Warning</asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Warning</asp:Content>
