@@ -1,0 +1,20 @@
+using System.Security.Principal;
+using Microsoft.SharePoint;
+
+namespace A
+{
+    /// <summary>
+    /// The user a links store call is made for.
+    /// </summary>
+    internal static class L
+    {
+        /// <summary>
+        /// Gets the login name of the request's user; outside a request, the process account's.
+        /// </summary>
+        internal static string B()
+        {
+            SPContext context = SPContext.Current;
+            return context != null ? context.Web.CurrentUser.LoginName : WindowsIdentity.GetCurrent().Name;
+        }
+    }
+}
