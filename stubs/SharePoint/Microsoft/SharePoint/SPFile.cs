@@ -276,6 +276,21 @@ namespace Microsoft.SharePoint
             get { return new SPFileVersionCollection(this); }
         }
 
+        public Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(this, 0);
+        }
+
+        /// <summary>The library of the file, or null.</summary>
+        public SPDocumentLibrary DocumentLibrary
+        {
+            get
+            {
+                Locator.Found f = this.Found;
+                return f != null && f.List != null && f.List.BaseType == (int)SPBaseType.DocumentLibrary ? (SPDocumentLibrary)SPList.Create(this.web, f.List) : null;
+            }
+        }
+
         public byte[] OpenBinary()
         {
             return (byte[])this.Data.Content.Clone();
