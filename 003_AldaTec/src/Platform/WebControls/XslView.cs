@@ -2,7 +2,7 @@ namespace AldaTec.Platform.WebControls
 {
     using Microsoft.JScript;
     using Microsoft.SharePoint;
-    using AldaTec.Collections.Generic;
+    using AldaTec.Collections;
     using AldaTec.Diagnostics;
     using System;
     using System.Collections;
