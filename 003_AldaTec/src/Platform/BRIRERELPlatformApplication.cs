@@ -196,6 +196,7 @@ namespace AldaTec.Platform
             try
             {
                 _logCfg = new LogConfiguration();
+                BRIRERELDiagnosticsService.Register(SPFarm.Local);
                 BRIRERELDiagnosticsService service = BRIRERELDiagnosticsService.Local;
                 if (service != null)
                 {

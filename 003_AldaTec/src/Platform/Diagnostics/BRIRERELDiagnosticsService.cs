@@ -45,6 +45,19 @@ namespace AldaTec.Platform.Diagnostics
         }
 
         /// <summary>
+        /// Registers the service in the farm, unless it is registered already, so that
+        /// <see cref="Local"/> finds it.
+        /// </summary>
+        /// <param name="farm">The farm.</param>
+        internal static void Register(SPFarm farm)
+        {
+            if (farm != null && farm.Services.GetValue<BRIRERELDiagnosticsService>() == null)
+            {
+                new BRIRERELDiagnosticsService("BRIRERELDiagnosticsService", farm).Update();
+            }
+        }
+
+        /// <summary>
         /// Provides the diagnostics areas for this instance.
         /// </summary>
         /// <returns>Collection of <see cref="SPDiagnosticsArea"/></returns>

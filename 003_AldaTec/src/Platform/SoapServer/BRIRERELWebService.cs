@@ -21,13 +21,13 @@ namespace AldaTec.Platform.SoapServer
             base.Dispose(disposing);
             if (disposing && Context != null)
             {
-                SPWeb web = Context.Items["HttpHandlerSPWeb"] as SPWeb;
+                SPWeb web = Context.Items["CustomWeb"] as SPWeb;
                 if (web != null)
                 {
                     web.Dispose();
                 }
 
-                SPSite site = Context.Items["HttpHandlerSPSite"] as SPSite;
+                SPSite site = Context.Items["CustomSite"] as SPSite;
                 if (site != null)
                 {
                     site.Dispose();

@@ -38,7 +38,7 @@ namespace AldaTec.Platform.WebParts
 			base.CreateChildControls();
 
 			literal = new EncodedLiteral();
-			literal.EncodeMethod = SPEncodeMethod.HtmlEncode;
+			literal.EncodeMethod = SPEncodeMethod.NoEncode;
 			Controls.Add(literal);
 		}
 
