@@ -39,6 +39,17 @@ namespace Microsoft.SharePoint
             this.id = data.Id;
         }
 
+        /// <summary>The feature that provisioned the content type (Guid.Empty when made by code).</summary>
+        public Guid FeatureId
+        {
+            get { return this.Data.FeatureId; }
+        }
+
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, this); }
+        }
+
         internal ContentTypeData Data
         {
             get

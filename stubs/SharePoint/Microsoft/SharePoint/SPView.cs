@@ -134,6 +134,11 @@ namespace Microsoft.SharePoint
             get { return this.Data.Type; }
         }
 
+        public bool ReadOnlyView
+        {
+            get { return this.Data.ReadOnlyView; }
+        }
+
         public SPViewFieldCollection ViewFields
         {
             get { return new SPViewFieldCollection(this); }

@@ -408,6 +408,24 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>Runs a CAML batch (see StandIn.Batch): the result XML has one Result per Method.</summary>
+        public string ProcessBatchData(string strBatchData)
+        {
+            return Batch.Process(this, strBatchData);
+        }
+
+        /// <summary>The Web Part manager of a former version of a page (SharePoint's internal member the solution reaches by reflection).</summary>
+        internal Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManagerInternal(Uri pageUrl, int versionId, Microsoft.SharePoint.WebPartPages.PageView view, bool forRender, bool includeHidden)
+        {
+            SPFile file = this.GetFile(pageUrl.AbsolutePath);
+            if (!file.Exists)
+            {
+                throw new FileNotFoundException("The page " + pageUrl + " does not exist.");
+            }
+
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(file, versionId);
+        }
+
         public SPList GetList(string strUrl)
         {
             SPList list = this.TryGetListByUrl(strUrl);

@@ -1,5 +1,6 @@
 // Stand-in for SharePoint Server 2013: one stored version of a file.
 using System;
+using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -16,5 +17,7 @@ namespace Microsoft.SharePoint.StandIn
         public string CheckInComment = string.Empty;
         public int Level = 1;
         public Hashtable Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
+        [OptionalField]
+        public List<WebPartData> WebParts = new List<WebPartData>();
     }
 }
