@@ -1,0 +1,8 @@
+<%@ Assembly Name="AldaTec.Platform" %>
+<%@ Page Language="C#" Inherits="AldaTec.Platform.WebPages.BRIRERELWebPartPage" MasterPageFile="~/_layouts/15/application.master" %>
+<%@ Register TagPrefix="BRIREREL" Namespace="AldaTec.Platform.WebParts" Assembly="AldaTec.Platform" %>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server">Web Parts</asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Web Parts</asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
+    <BRIREREL:HtmlViewer ID="HtmlViewer" runat="server" PageUrl="~site/Shared Documents/Welcome.html" />
+</asp:Content>
