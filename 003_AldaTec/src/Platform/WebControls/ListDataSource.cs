@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
+using AldaTec.Collections;
 using AldaTec.Diagnostics;
 using AldaTec.Platform.Query;
 using AldaTec.Query;
@@ -112,7 +113,7 @@ namespace AldaTec.Platform.WebControls
                     SPList list = web.GetList(aspnetUrl.CanonicalPath);
                     BRIRERELListQuery query = new BRIRERELListQuery(list);
                     query.SelectColumns.Add(dataSource.ViewFields);
-                    query.SortColumns.Add(dataSource.SortFields);
+                    query.SortColumns.Add(dataSource.OrderByFields);
                     if (!string.IsNullOrEmpty(dataSource.WhereExpression))
                     {
                         query.WhereExpression = QueryExpression.Parse(dataSource.WhereExpression);
@@ -125,7 +126,7 @@ namespace AldaTec.Platform.WebControls
                     }
                     else if (dataSource.RowLimit > 0)
                     {
-                        query.RowLimit = dataSource.RowLimit;
+                        query.RowLimit = (int)dataSource.RowLimit;
                     }
                     SPListItemCollection items;
                     if (dataSource.ListView != null)
@@ -332,27 +333,25 @@ namespace AldaTec.Platform.WebControls
             set { listView = value; }
         }
 
-        private int rowLimit;
+        private uint rowLimit;
 
-        public int RowLimit
+        public uint RowLimit
         {
             get { return rowLimit; }
             set { rowLimit = value; }
         }
 
-        private string viewFields;
+        private readonly StringList viewFields = new StringList();
 
-        public string ViewFields
+        public StringList ViewFields
         {
             get { return viewFields; }
-            set { viewFields = value; }
         }
 
-        private string sortFields;
-        public string SortFields
+        private readonly StringList orderByFields = new StringList();
+        public StringList OrderByFields
         {
-            get { return sortFields; }
-            set { sortFields = value; }
+            get { return orderByFields; }
         }
 
         private string whereExpression;

@@ -144,7 +144,7 @@ namespace AldaTec.Platform.WebParts
                     view.DataBind();
                 }
 			}
-            catch (BRIRERELDataSourceException dve)
+            catch (ListDataSourceException dve)
             {
                 SetError(dve.Message, dve);
             }
