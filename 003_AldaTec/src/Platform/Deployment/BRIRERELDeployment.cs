@@ -368,6 +368,11 @@ namespace AldaTec.Platform.Deployment
 				}
 			}
 
+			protected void SignalWarning(BRIRERELDeploymentElement element, string message)
+			{
+				SignalWarning(element, message, null);
+			}
+
 			protected void SignalError(BRIRERELDeploymentElement element, string message, Exception error)
 			{
 				var dError = Error2;

@@ -854,7 +854,7 @@ namespace AldaTec.Platform.Deployment
 
                         // An existing site column with the same name is reused before a new field
                         // is created from schema XML.
-                        SPField siteColumn = context.FieldsCache[columnSetting.Name];
+                        SPField siteColumn = context.AnnotationFields[columnSetting.Name];
 
                         if (siteColumn != null)
                         {

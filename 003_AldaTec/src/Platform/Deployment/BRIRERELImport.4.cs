@@ -698,16 +698,16 @@ namespace AldaTec.Platform.Deployment
                                 if( objLookupValues.Length > i )
                                 {
                                     strLookupValue = objLookupValues[i++];
-                                    strLookupValue = tracker.V(objParent, field, strLookupValue);
+                                    strLookupValue = tracker.FromValue(objParent, field, strLookupValue);
                                 }
                                 else
                                 {
-                                    strLookupValue = tracker.V(objParent, field, iLookupId);
+                                    strLookupValue = tracker.FromId(objParent, field, iLookupId);
                                 }
                             }
                             else
                             {
-                                strLookupValue = tracker.V(objParent, field, strLookupValue);
+                                strLookupValue = tracker.FromValue(objParent, field, strLookupValue);
                             }
                             // Values that U.V cannot resolve are dropped from the result instead
                             // of being written empty.

@@ -146,6 +146,18 @@ namespace AldaTec.Platform.Deployment
                 }
             }
 
+            /// <summary>
+            /// Notifies clients that an element has been deployed, with the objects it became
+            /// </summary>
+            protected void OnElementImported(BRIRERELDeploymentElement element, BRIRERELImportedElement imported, BRIRERELUrl url)
+            {
+                _processedUrLs.Add(url);
+                if (ElementImported != null)
+                {
+                    ElementImported(this, new BRIRERELImportEventArgs(element, imported, url));
+                }
+            }
+
             protected void OnElementImporting(BRIRERELDeploymentElement element, BRIRERELUrl url)
             {
                 // This overload is for elements that have no matching imported element. It

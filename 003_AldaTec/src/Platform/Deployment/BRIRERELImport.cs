@@ -382,7 +382,7 @@ namespace AldaTec.Platform.Deployment {
             /// processed.
             /// </summary>
             private void ImportWeb(BRIRERELWebElement web) {
-                HQ context;
+                DeploymentContext context;
                 BRIRERELUrl webUrl = MapUrl(web.ServerUrl);
                 // Both versions are reset for each web so a value read for a previous web is never
                 // compared here.
@@ -543,9 +543,7 @@ namespace AldaTec.Platform.Deployment {
             /// more than one matches the last one applied wins.
             /// </summary>
             private static void ApplyTheme(SPSite site, SPWeb web, string themeName) {
-                v filter = new v();
-                filter.K = themeName;
-                foreach (ThmxTheme theme in ThmxTheme.GetManagedThemes(site).Where(filter.Q)) {
+                foreach (ThmxTheme theme in ThmxTheme.GetManagedThemes(site).Where(t => t.Name == themeName)) {
                     theme.ApplyTo(web, true);
                 }
             }

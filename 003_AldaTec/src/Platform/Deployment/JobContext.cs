@@ -643,9 +643,9 @@ namespace AldaTec.Platform.Deployment
 				var contentTypeName = ListItemVersion.ContentType;
 				// The lookup order is explicit mappings first, then the exact name on the target,
 				// then a best match on the id. If none applies, Empty is returned.
-				if (HasContentTypeMappings)
+				if (Settings.HasContentTypeMappings)
 				{
-					var type = ContentTypeMappings.GetTargetContentType(ListItemVersion.ContentTypeId, contentTypeName, targetContentTypes);
+					var type = Settings.ContentTypeMappings.GetTargetContentType(ListItemVersion.ContentTypeId, contentTypeName, targetContentTypes);
 					if (type != null)
 						return type.Id;
 				}
@@ -665,7 +665,7 @@ namespace AldaTec.Platform.Deployment
 
 			Hashtable ProcessItemPropertyValues(BRIRERELListItemElement TargetItem, Hashtable propertyValues)
 			{
-				TargetItem.Properties.MergeItemPropertyValues(propertyValues, ExcludeProperty);
+				TargetItem.Properties.MergeItemPropertyValues(propertyValues, Settings.ExcludeProperty);
 
 				ProcessShredderStorageKey(propertyValues);
 
@@ -674,7 +674,7 @@ namespace AldaTec.Platform.Deployment
 
 			Hashtable ProcessPropertyValues(BRIRERELFileVersionElement TargetFile, Hashtable propertyValues)
 			{
-				TargetFile.Properties.MergeFilePropertyValues(propertyValues, ExcludeProperty);
+				TargetFile.Properties.MergeFilePropertyValues(propertyValues, Settings.ExcludeProperty);
 
 				ProcessShredderStorageKey(propertyValues);
 
@@ -718,7 +718,7 @@ namespace AldaTec.Platform.Deployment
 				if (!PropertyValues.ContainsKey("_dlc_DocId"))
 					return;
 
-				if (PreserveDocumentIds)
+				if (Settings.PreserveDocumentIds)
 				{
 					var storageKey = PropertyValues["_dlc_DocIdPersistId"];
 					// When document ids are preserved, the persist flag keeps its original type:
@@ -829,17 +829,17 @@ namespace AldaTec.Platform.Deployment
 
 				// Users are resolved only when the package carries user data. The string id is the
 				// cache key here, so an id cache entry is kept apart from one keyed by login.
-				if (A == null)
+				if (currentSiteElement == null)
 					return false;
 
-				if (!A.HasUsers)
+				if (!currentSiteElement.HasUsers)
 					return false;
 
 				var idStr = Id.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
 				if (!users.TryGetValue(idStr, out SiteUser))
 				{
-					User = A.Users.GetByID(Id);
+					User = currentSiteElement.Users.GetByID(Id);
 					if (User != null)
 					{
 						try
@@ -878,10 +878,10 @@ namespace AldaTec.Platform.Deployment
 			{
 				SiteUser = null;
 
-				if (A == null)
+				if (currentSiteElement == null)
 					return false;
 
-				if (!A.HasUsers)
+				if (!currentSiteElement.HasUsers)
 					return false;
 
 				if (!users.TryGetValue(Login, out SiteUser))
@@ -915,10 +915,10 @@ namespace AldaTec.Platform.Deployment
 				SiteGroup = null;
 				Group = null;
 
-				if (A == null)
+				if (currentSiteElement == null)
 					return false;
 
-				if (!A.HasUsers)
+				if (!currentSiteElement.HasUsers)
 					return false;
 
 				var idStr = Id.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -928,7 +928,7 @@ namespace AldaTec.Platform.Deployment
 				if (groups.TryGetValue(idStr, out SiteGroup))
 					return true;
 
-				Group = A.Groups.GetByID(Id);
+				Group = currentSiteElement.Groups.GetByID(Id);
 				if (Group == null)
 					return false;
 

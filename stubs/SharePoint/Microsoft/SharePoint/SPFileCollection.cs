@@ -103,6 +103,26 @@ namespace Microsoft.SharePoint
             return this.Add(urlOfFile, file, properties, createdBy, modifiedBy, timeCreated, timeLastModified, string.Empty, overwrite);
         }
 
+        public SPFile Add(string urlOfFile, Stream file, Hashtable properties, SPUser createdBy, SPUser modifiedBy, DateTime timeCreated, DateTime timeLastModified, string checkInComment, bool overwrite)
+        {
+            return this.Add(urlOfFile, ReadAll(file), properties, createdBy, modifiedBy, timeCreated, timeLastModified, checkInComment, overwrite);
+        }
+
+        /// <summary>Adds an empty page of the kind: a wiki page carries its "WikiField" (empty), a standard or form page a minimal page body.</summary>
+        public SPFile Add(string urlOfFile, SPTemplateFileType templateFileType)
+        {
+            string page = templateFileType == SPTemplateFileType.WikiPage
+                ? "<%@ Page Inherits=\"Microsoft.SharePoint.WebPartPages.WikiEditPage\" %>"
+                : "<%@ Page Inherits=\"Microsoft.SharePoint.WebPartPages.WebPartPage\" %>";
+            SPFile added = this.Add(urlOfFile, System.Text.Encoding.UTF8.GetBytes(page), null, false);
+            if (templateFileType == SPTemplateFileType.WikiPage)
+            {
+                FarmStore.Write(f => added.Data.Properties["vti_setuppath"] = "DocumentTemplates\\wkpstd.aspx");
+            }
+
+            return added;
+        }
+
         public SPFile Add(string urlOfFile, byte[] file, Hashtable properties, bool overwrite)
         {
             return this.Add(urlOfFile, file, properties, null, null, DateTime.MinValue, DateTime.MinValue, string.Empty, overwrite);

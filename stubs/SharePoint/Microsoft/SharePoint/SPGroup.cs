@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.Description = value ?? string.Empty); }
         }
 
-        public SPPrincipal Owner
+        public SPMember Owner
         {
             get
             {

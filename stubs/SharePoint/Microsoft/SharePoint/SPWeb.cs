@@ -146,7 +146,8 @@ namespace Microsoft.SharePoint
 
         public System.Globalization.CultureInfo Locale
         {
-            get { return new System.Globalization.CultureInfo((int)this.Data.Language); }
+            get { return new System.Globalization.CultureInfo((int)(this.Data.LocaleId != 0 ? this.Data.LocaleId : this.Data.Language)); }
+            set { this.pending.Set(() => this.Data.LocaleId = (uint)value.LCID); }
         }
 
         public SPRegionalSettings RegionalSettings

@@ -26,6 +26,11 @@ namespace Microsoft.SharePoint.WorkflowServices
             get { return false; }
         }
 
+        public WorkflowSubscriptionService GetWorkflowSubscriptionService()
+        {
+            throw new InvalidOperationException(string.Format("The web '{0}' is not connected to a workflow service.", this.web.Url));
+        }
+
         public WorkflowInstanceService GetWorkflowInstanceService()
         {
             throw new InvalidOperationException(string.Format("The web '{0}' is not connected to a workflow service.", this.web.Url));
