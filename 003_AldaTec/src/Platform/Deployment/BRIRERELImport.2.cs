@@ -676,7 +676,7 @@ namespace AldaTec.Platform.Deployment
             private void ImportList(BRIRERELListElement list)
             {
                 BRIRERELUrl siteUrl = MapUrl(list.ServerUrl);
-                BRIRERELContext context = GetContext(siteUrl);
+                BRIRERELContext context = SystemContextForUrl(siteUrl);
                 SPList newList = null;
 
                 if (IsIncluded(BRIRERELDeploymentElements.Lists))

@@ -442,8 +442,8 @@ namespace AldaTec.Platform.Deployment {
                         int.TryParse((string)context.Web.AllProperties["BRIREREL_SiteVersion"], out targetSiteVersion);
                     }
                 }
-                ImportWebFolders(web);
                 ImportLists(web);
+                ImportWebFolders(web);
                 if (web.HasLists && IsIncluded(BRIRERELDeploymentElements.ListItems)) {
                     foreach (BRIRERELListElement list in web.Lists) {
                         ImportListItems(list);

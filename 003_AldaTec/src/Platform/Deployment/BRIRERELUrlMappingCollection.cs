@@ -118,7 +118,7 @@ namespace AldaTec.Platform.Deployment
          {
             var sourceUrlPattern = mapping.SourceUrlPattern;
             var wildcard = sourceUrlPattern.IndexOf("/**");
-            if (wildcard > 0) sourceUrlPattern = sourceUrlPattern.Substring(0, wildcard);
+            if (wildcard >= 0) sourceUrlPattern = sourceUrlPattern.Substring(0, wildcard);
             // The prefix is tested against the raw, undecoded sourceUrl, even though the mapping
             // itself decodes it.
             if (sourceUrl.StartsWith(sourceUrlPattern, StringComparison.OrdinalIgnoreCase))

@@ -259,7 +259,8 @@ namespace AldaTec.Platform.Workflow
 					transaction.Rollback();
 				}
 				Thread.Sleep(100);
-				// Unlike the full update, a failure in this retry is rethrown to the caller.
+				// As in the full update, every exception of this retry is swallowed and reported as
+				// false.
 				retVal = UpdateItemLower(listId, itemId, modified, editor);
 			}
 			catch (Exception)
@@ -412,7 +413,6 @@ namespace AldaTec.Platform.Workflow
 				{
 					transaction.Rollback();
 				}
-				throw;
 			}
 			finally
 			{
@@ -429,11 +429,13 @@ namespace AldaTec.Platform.Workflow
 		/// </summary>
 		private SqlConnection PrepareConnection()
 		{
-			// Opened on first use and kept open until Dispose.
+			// Opened on first use and kept open until Dispose; a connection that failed to open is
+			// not kept, so the next call tries again.
 			if (_connection == null)
 			{
-				_connection = new SqlConnection(_dbConnectionString);
-				_connection.Open();
+				var connection = new SqlConnection(_dbConnectionString);
+				connection.Open();
+				_connection = connection;
 			}
 
 			return _connection;

@@ -12,6 +12,7 @@ namespace Microsoft.SharePoint
     {
         private readonly SPList list;
         private readonly Dictionary<string, object> changes = new Dictionary<string, object>(StringComparer.Ordinal);
+        private Hashtable newProperties;
         private int id;
         private string newFolderUrl;
         private SPFileSystemObjectType newType;
@@ -163,6 +164,12 @@ namespace Microsoft.SharePoint
         {
             get
             {
+                if (this.id == 0)
+                {
+                    // A new item keeps its properties until its first Update stores them.
+                    return this.newProperties ?? (this.newProperties = new Hashtable(StringComparer.OrdinalIgnoreCase));
+                }
+
                 ItemData item = this.Data;
                 if (item.File != null)
                 {
@@ -380,6 +387,16 @@ namespace Microsoft.SharePoint
 
                     item = Content.NewItem(web, listData, this.newFolderUrl, this.newType == SPFileSystemObjectType.Folder ? leaf : null, this.newType);
                     this.id = item.Id;
+                    if (this.newProperties != null)
+                    {
+                        Hashtable bag = item.File != null ? item.File.Properties : item.Folder != null ? item.Folder.Properties : item.Properties ?? (item.Properties = new Hashtable(StringComparer.OrdinalIgnoreCase));
+                        foreach (DictionaryEntry entry in this.newProperties)
+                        {
+                            bag[entry.Key] = entry.Value;
+                        }
+
+                        this.newProperties = null;
+                    }
                 }
                 else
                 {

@@ -24,7 +24,7 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>The content database's "connection": the farm file it lives in.</summary>
         public string DatabaseConnectionString
         {
-            get { return "Data Source=" + FarmStore.FilePath + ";Initial Catalog=" + this.Name; }
+            get { return "Data Source=" + FarmStore.FilePath + ";Initial Catalog=" + this.Name + ";Connect Timeout=1"; }
         }
 
         public int CurrentSiteCount
