@@ -3,6 +3,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint.StandIn
 {
