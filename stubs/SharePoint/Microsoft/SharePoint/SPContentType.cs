@@ -50,12 +50,6 @@ namespace Microsoft.SharePoint
             get { return new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(this.Data.WorkflowAssociations, this); }
         }
 
-        /// <summary>The folder of the content type's resources (its document template): "_cts/&lt;name&gt;" of its web.</summary>
-        public SPFolder ResourceFolder
-        {
-            get { return this.ParentWeb.GetFolder("_cts/" + this.Name); }
-        }
-
         internal ContentTypeData Data
         {
             get
