@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AldaTec.Host;
 using Microsoft.SharePoint;
 using Xunit;
@@ -34,6 +35,52 @@ namespace AldaTec.Tests.LegacyPages
                 Assert.Equal(LegacyPageHost.Url + "Shared Documents", LegacyPageHost.FieldValue(html, "SourceUrl"));
                 Assert.Contains("Team Site", html);
                 Assert.Contains("License error", html);
+            }
+        }
+    
+
+        [Fact]
+        public void MovePageOffersTheMoveOfTheSourceList()
+        {
+            using (LegacyPageHost host = new LegacyPageHost())
+            {
+                string html = LegacyPageHost.Text(host.Get("/_layouts/brirerel/CopyMove/Move.aspx?List=" + DocumentsId().ToString("B")));
+
+                Assert.Contains("Move items from Documents", html);
+                Assert.Contains("Run.aspx?Operation=Move", html);
+            }
+        }
+
+        [Fact]
+        public void AUserSiteAddedThroughThePageIsKeptInTheCookieUntilRemoved()
+        {
+            using (LegacyPageHost host = new LegacyPageHost())
+            {
+                string page = "/_layouts/brirerel/CopyMove/Copy.aspx?List=" + DocumentsId().ToString("B");
+                string html = LegacyPageHost.Text(host.Get(page));
+                Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "NewSiteUrl", "HTTP://LOCALHOST:18280/" } });
+                form["__EVENTTARGET"] = System.Text.RegularExpressions.Regex.Match(html, "__doPostBack\\(&#39;([^&]*addSiteButton)&#39;|__doPostBack\\('([^']*addSiteButton)'").Groups.Cast<System.Text.RegularExpressions.Group>().Skip(1).First(g => g.Success).Value;
+
+                ResponseData added = host.Post(page, form);
+                string cookie = LegacyPageHost.SetCookie(added, "BRIRERELCopyMove");
+
+                Assert.StartsWith("BRIRERELCopyMove=http://localhost:18280", cookie);
+
+                html = LegacyPageHost.Text(added);
+                form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string>());
+                form["__EVENTTARGET"] = "__Page";
+                form["__EVENTARGUMENT"] = "RemoveSite:0";
+                ResponseData removed = host.Post(page, form, cookie.Split(';')[0]);
+
+                Assert.StartsWith("BRIRERELCopyMove=;", LegacyPageHost.SetCookie(removed, "BRIRERELCopyMove"));
+            }
+        }
+
+        private static Guid DocumentsId()
+        {
+            using (SPSite site = new SPSite(LegacyPageHost.Url))
+            {
+                return site.RootWeb.Lists["Documents"].ID;
             }
         }
     }

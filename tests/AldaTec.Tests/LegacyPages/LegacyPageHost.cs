@@ -56,13 +56,13 @@ namespace AldaTec.Tests.LegacyPages
 
         internal ResponseData Get(string pathAndQuery)
         {
-            return this.Send("GET", pathAndQuery, null);
+            return this.Send("GET", pathAndQuery, null, null);
         }
 
-        internal ResponseData Post(string pathAndQuery, IDictionary<string, string> form)
+        internal ResponseData Post(string pathAndQuery, IDictionary<string, string> form, string cookie = null)
         {
             string body = string.Join("&", form.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
-            return this.Send("POST", pathAndQuery, Encoding.UTF8.GetBytes(body));
+            return this.Send("POST", pathAndQuery, Encoding.UTF8.GetBytes(body), cookie);
         }
 
         internal static string Text(ResponseData response)
@@ -73,6 +73,14 @@ namespace AldaTec.Tests.LegacyPages
         internal static string Header(ResponseData response, string name)
         {
             return response.Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The Set-Cookie header of the response that sets the named cookie.
+        /// </summary>
+        internal static string SetCookie(ResponseData response, string name)
+        {
+            return response.Headers.Where(h => string.Equals(h.Key, "Set-Cookie", StringComparison.OrdinalIgnoreCase) && h.Value.StartsWith(name + "=")).Select(h => h.Value).FirstOrDefault();
         }
 
         /// <summary>
@@ -120,7 +128,7 @@ namespace AldaTec.Tests.LegacyPages
             }
         }
 
-        private ResponseData Send(string method, string pathAndQuery, byte[] body)
+        private ResponseData Send(string method, string pathAndQuery, byte[] body, string cookie)
         {
             Uri uri = new Uri(new Uri(Url), pathAndQuery);
             RequestData request = new RequestData
@@ -137,6 +145,10 @@ namespace AldaTec.Tests.LegacyPages
                 HostName = uri.Host
             };
             request.Headers.Add(new KeyValuePair<string, string>("Host", uri.Authority));
+            if (cookie != null)
+            {
+                request.Headers.Add(new KeyValuePair<string, string>("Cookie", cookie));
+            }
             if (body != null)
             {
                 request.Headers.Add(new KeyValuePair<string, string>("Content-Type", "application/x-www-form-urlencoded"));

@@ -25,7 +25,7 @@
     <h3><asp:Literal ID="gridViewHeaderLiteral" runat="server" /></h3>
     <SharePoint:SPGridView ID="itemGrid" runat="server" />
     <h3><asp:Literal ID="treeViewHeaderLiteral" runat="server" Text="Destination" /></h3>
-    <CopyMove:TargetHierarchyTreeView ID="targetTree" runat="server" />
+    <CopyMove:TargetHierarchyTreeView ID="targetTree" runat="server" EnableViewState="false" />
     <p><asp:LinkButton ID="addSiteButton" runat="server" Text="Add a site" /></p>
     <p>Destination: <span id="TargetUrlText"></span></p>
     <p>
