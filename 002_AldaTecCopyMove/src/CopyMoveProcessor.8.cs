@@ -29,7 +29,7 @@ namespace AldaTec.CopyMove
         abstract partial class TransactionValidator
         {
             internal IEnumerable<CopyMoveMessage> Messages { get; }
-            internal ProcessorSettings Settings { get; }
+            internal ProcessorSettings Settings => this.Request;
 
             // Log trace, error, warning and information messages.
             //************************************************************************

@@ -10,6 +10,15 @@ namespace AldaTec.CopyMove
     public sealed partial class CopyMoveProcessor
     {
         /// <summary>
+        /// The run of an item transaction behind the licence check that Copy, Move, Export and
+        /// Import make first; returns the transaction id for GetStatus and GetResult.
+        /// </summary>
+        internal string TransactLicensed(CopyMoveOperation operation, CopyMoveItemTransaction transaction)
+        {
+            return this.TransactLicensed(new CopyItemTransaction(operation, transaction, this.theContextUserLogin));
+        }
+
+        /// <summary>
         /// The id of the item's current version (SharePoint's _UIVersion, 512 for 1.0), or null
         /// for an item that has no version.
         /// </summary>
@@ -237,25 +246,6 @@ namespace AldaTec.CopyMove
             {
                 BRIRERELFileElement file = element as BRIRERELFileElement;
                 return file != null ? file.Item : element as BRIRERELListItemElement;
-            }
-
-            /// <summary>
-            /// Item events of SharePoint are off on this thread while the scope is open.
-            /// </summary>
-            private sealed class DisabledItemEventsScope : SPItemEventReceiver, IDisposable
-            {
-                private readonly bool enabled;
-
-                internal DisabledItemEventsScope()
-                {
-                    this.enabled = this.EventFiringEnabled;
-                    this.EventFiringEnabled = false;
-                }
-
-                public void Dispose()
-                {
-                    this.EventFiringEnabled = this.enabled;
-                }
             }
 
             /// <summary>

@@ -155,6 +155,14 @@ namespace AldaTec.CopyMove
 			// no entry behind.
 			this.EnsureLicensed();
 
+			return this.TransactLicensed(transaction);
+		}
+
+		/// <summary>
+		/// Runs a transaction whose licence was checked.
+		/// </summary>
+		private string TransactLicensed(BasicCopyItemTransaction transaction)
+		{
 			// Registers event handlers to the transaction context
 			CopyMoveStatusEventHandler statusHandler = new CopyMoveStatusEventHandler(this.ProcessProgressEvent);
 			CopyMoveResultEventHandler completeHandler = new CopyMoveResultEventHandler(this.ProcessCompletedEvent);

@@ -565,7 +565,7 @@ namespace AldaTec.CopyMove
                         }
                     }
                 }
-                if (Request.Operation != CopyMoveOperation.Export && Request.IncludeVersions && Request.WarnOnVersionHistoryLoss && sourceContext.List.EnableVersioning)
+                if (TargetContext != null && Request.IncludeVersions && Request.WarnOnVersionHistoryLoss && sourceContext.List.EnableVersioning)
                 {
                     ValidateVersioning(sourceItem);
                 }

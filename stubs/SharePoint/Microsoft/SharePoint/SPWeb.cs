@@ -609,7 +609,8 @@ namespace Microsoft.SharePoint
             string relative;
             try
             {
-                relative = this.WebRelative(url);
+                // A URL taken from a Uri's path comes escaped ("Shared%20Documents"); SharePoint finds the list either way.
+                relative = this.WebRelative(url != null && url.Contains("%") ? Uri.UnescapeDataString(url) : url);
             }
             catch (ArgumentException)
             {

@@ -109,6 +109,12 @@ namespace Microsoft.SharePoint.Administration
                 .FirstOrDefault(a => a.AlternateUrls.Any(u => string.Equals(u.IncomingUrl, authority, StringComparison.OrdinalIgnoreCase)));
         }
 
+        /// <summary>The application pool: its process runs as the farm's system account here.</summary>
+        public SPApplicationPool ApplicationPool
+        {
+            get { return new SPApplicationPool(this.Name, Microsoft.SharePoint.StandIn.Principals.SystemAccountLogin); }
+        }
+
         public SPWebService WebService
         {
             get { return this.Parent as SPWebService; }

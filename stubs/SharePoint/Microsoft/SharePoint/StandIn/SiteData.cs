@@ -18,6 +18,7 @@ namespace Microsoft.SharePoint.StandIn
         public int NextPrincipalId = 1;
         public int AuditFlags;
         public bool ReadOnly;
+        public long QuotaStorageMaximumLevel;
         public List<WebData> Webs = new List<WebData>();
         public List<UserData> Users = new List<UserData>();
         public List<GroupData> Groups = new List<GroupData>();
