@@ -141,6 +141,17 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The folder of the content type's resources (its document template) in the list or web.</summary>
+        public SPFolder ResourceFolder
+        {
+            get
+            {
+                SPList list = this.collection.List;
+                string url = list != null ? list.RootFolder.Url + "/Forms/" + this.Name : "_cts/" + this.Name;
+                return new SPFolder(this.collection.Web, url);
+            }
+        }
+
         public SPFieldLinkCollection FieldLinks
         {
             get { return new SPFieldLinkCollection(this); }
