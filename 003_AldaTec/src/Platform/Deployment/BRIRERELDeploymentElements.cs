@@ -51,6 +51,9 @@ namespace AldaTec.Platform.Deployment
         Documents = Files,
         Attachments = ListItemAttachments,
         ListItemAttachment = ListItemAttachments,
+        ListItemContent = ListItems,
+        ListItemDisplayFormUrl = FormFiles,
+        ListItemEditFormUrl = FormFiles,
         Security = SiteUsers | SiteGroups | WebRoleDefinitions | WebRoleAssignments | ListRoleAssignments | ListItemRoleAssignments,
         SiteInventory = SiteColumns | SiteContentTypes | SiteFeatures | SiteSettings | WebFeatures | WebProperties | WebNavigation | Catalogs
     }
