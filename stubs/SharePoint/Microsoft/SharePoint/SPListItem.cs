@@ -216,7 +216,14 @@ namespace Microsoft.SharePoint
                     return ItemValues.Computed(this.list.ParentWeb, this.list.Data, this.Data, name);
                 }
 
-                return this.Data.Values.TryGetValue(name, out value) ? value : null;
+                if (!this.Data.Values.TryGetValue(name, out value))
+                {
+                    return null;
+                }
+
+                // A publishing image field gives its value as an ImageFieldValue, as SharePoint does.
+                FieldData field = this.list.Data.FindField(name);
+                return field != null && field.TypeAsString == "Image" && value is string ? new Publishing.Fields.ImageFieldValue((string)value) : value;
             }
 
             set
