@@ -44,6 +44,7 @@ namespace AldaTec.Tests.LegacyPages
             string layouts = Path.Combine(site, "_layouts", "15");
             CopyFolder(Path.Combine(solution, "stubs", "Host", "web", "LAYOUTS"), layouts);
             CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), layouts);
+            CopyFolder(Path.Combine(solution, "003_AldaTec", "Layouts"), layouts);
             CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
 
             this.host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);

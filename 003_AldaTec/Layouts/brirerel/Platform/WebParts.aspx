@@ -5,4 +5,5 @@
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Web Parts</asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
     <BRIREREL:HtmlViewer ID="HtmlViewer" runat="server" PageUrl="~site/Shared Documents/Welcome.html" />
+    <BRIREREL:ListViewer ID="ListViewer" runat="server" ListUrl="~site/Shared Documents" ViewFields="FileLeafRef;Title" WhereExpression="FileLeafRef={name}" OrderByFields="FileLeafRef" />
 </asp:Content>
