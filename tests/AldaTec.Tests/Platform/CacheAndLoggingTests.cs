@@ -49,6 +49,11 @@ namespace AldaTec.Tests.Platform
         [Fact]
         public void LogEntriesGoToTheTraceLogUnderTheirCategoryAboveTheCategoryThreshold()
         {
+            BRIRERELDiagnosticsService.Register(this.farm.Farm);
+            BRIRERELDiagnosticsService.Register(this.farm.Farm);
+            Assert.Single(this.farm.Farm.Services.OfType<BRIRERELDiagnosticsService>());
+            Assert.Equal(this.farm.Farm.Services.GetValue<BRIRERELDiagnosticsService>().Id, BRIRERELDiagnosticsService.Local.Id);
+
             BRIRERELDiagnosticsServiceAppender appender = new BRIRERELDiagnosticsServiceAppender();
             appender.Append(new LogEntry(LogLevel.Info) { Category = "AldaTec.Platform.Test", Message = "platform entry" });
             appender.Append(new LogEntry(LogLevel.Error) { Category = "Some.Other", Message = "other entry" });
