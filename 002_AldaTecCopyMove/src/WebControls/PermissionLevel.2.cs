@@ -17,9 +17,8 @@ namespace AldaTec.CopyMove.WebControls
         /// are stored on the role definition (named by "role" when it is edited, by the posted
         /// name when it is added); the others are removed from it.
         /// </summary>
-        protected override void OnLoad(EventArgs e)
+        private void ControlLoad(object sender, EventArgs e)
         {
-            base.OnLoad(e);
             if (!this.Page.IsPostBack)
             {
                 return;

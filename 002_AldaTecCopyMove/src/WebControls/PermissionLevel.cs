@@ -23,6 +23,7 @@ namespace AldaTec.CopyMove.WebControls
         /// </summary>
         public PermissionLevel()
         {
+            Load += ControlLoad;
             PreRender += ControlPreRender;
         }
 
