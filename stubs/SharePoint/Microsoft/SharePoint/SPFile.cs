@@ -271,6 +271,11 @@ namespace Microsoft.SharePoint
             get { return new SPAudit(this.web.Site, this.UniqueId.ToString(), SPAuditItemType.Document, this.ServerRelativeUrl); }
         }
 
+        public bool HasWebParts
+        {
+            get { return this.Data.WebParts != null && this.Data.WebParts.Count > 0; }
+        }
+
         public SPFileVersionCollection Versions
         {
             get { return new SPFileVersionCollection(this); }
@@ -291,9 +296,16 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The file's bytes; for the user who has it checked out, the bytes saved since.</summary>
         public byte[] OpenBinary()
         {
-            return (byte[])this.Data.Content.Clone();
+            FileData file = this.Data;
+            if (file.CheckedOutById != 0 && file.CheckedOutContent != null && this.web.Site.Data.FindUser(file.CheckedOutById).LoginName == this.web.Site.LoginName)
+            {
+                return (byte[])file.CheckedOutContent.Clone();
+            }
+
+            return (byte[])file.Content.Clone();
         }
 
         public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
@@ -391,17 +403,27 @@ namespace Microsoft.SharePoint
                 }
 
                 file.CheckedOutById = 0;
-                file.CheckInComment = comment ?? string.Empty;
                 if (here.Item != null && checkinType != SPCheckinType.OverwriteCheckIn)
                 {
                     Content.NextVersion(here.List, here.Item, checkinType == SPCheckinType.MajorCheckIn);
+                }
+
+                file.CheckInComment = comment ?? string.Empty;
+                if (file.CheckedOutContent != null)
+                {
+                    file.Content = file.CheckedOutContent;
+                    file.CheckedOutContent = null;
                 }
             });
         }
 
         public void UndoCheckOut()
         {
-            FarmStore.Write(f => this.Data.CheckedOutById = 0);
+            FarmStore.Write(f =>
+            {
+                this.Data.CheckedOutById = 0;
+                this.Data.CheckedOutContent = null;
+            });
         }
 
         /// <summary>Publishes the current minor version as the next major version.</summary>
@@ -557,7 +579,15 @@ namespace Microsoft.SharePoint
                     Content.NextVersion(here.List, here.Item, false);
                 }
 
-                file.Content = (byte[])bytes.Clone();
+                if (file.CheckedOutById != 0)
+                {
+                    file.CheckedOutContent = (byte[])bytes.Clone();
+                }
+                else
+                {
+                    file.Content = (byte[])bytes.Clone();
+                }
+
                 file.Modified = modified != DateTime.MinValue ? modified : DateTime.Now;
                 file.ModifiedById = modifiedBy != null ? modifiedBy.ID : Content.CurrentUserId(this.web);
                 if (checkInComment != null)
