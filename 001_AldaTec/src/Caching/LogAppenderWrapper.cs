@@ -88,7 +88,15 @@ namespace Caching
             string str = null;
             // The Windows account comes first. If it has no name, the thread principal's name is
             // used.
-            WindowsIdentity current = WindowsIdentity.GetCurrent();
+            WindowsIdentity current = null;
+            try
+            {
+                current = WindowsIdentity.GetCurrent();
+            }
+            catch ( PlatformNotSupportedException )
+            {
+                // No Windows account where .NET runs on another system (PowerShell 7 on Linux).
+            }
             if ( current != null )
             {
                 str = current.Name;

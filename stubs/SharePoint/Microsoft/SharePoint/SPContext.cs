@@ -63,28 +63,30 @@ namespace Microsoft.SharePoint
         /// <summary>The context of the current request; null outside a request or when the URL is in no site collection.</summary>
         public static SPContext Current
         {
-            get
+            get { return Requests.SystemWebAvailable ? FromCurrentRequest() : null; }
+        }
+
+        private static SPContext FromCurrentRequest()
+        {
+            HttpContext context = HttpContext.Current;
+            if (context == null)
             {
-                HttpContext context = HttpContext.Current;
-                if (context == null)
+                return null;
+            }
+
+            SPContext current = context.Items[ItemsKey] as SPContext;
+            if (current == null)
+            {
+                if (FarmStore.Data == null || SPSite.FindSite(context.Request.Url) == null)
                 {
                     return null;
                 }
 
-                SPContext current = context.Items[ItemsKey] as SPContext;
-                if (current == null)
-                {
-                    if (FarmStore.Data == null || SPSite.FindSite(context.Request.Url) == null)
-                    {
-                        return null;
-                    }
-
-                    current = new SPContext(context);
-                    context.Items[ItemsKey] = current;
-                }
-
-                return current;
+                current = new SPContext(context);
+                context.Items[ItemsKey] = current;
             }
+
+            return current;
         }
 
         public static SPContext GetContext(HttpContext context)

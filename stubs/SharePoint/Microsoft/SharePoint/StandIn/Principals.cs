@@ -30,14 +30,20 @@ namespace Microsoft.SharePoint.StandIn
                     return SystemAccountLogin;
                 }
 
-                HttpContext context = HttpContext.Current;
-                if (context != null && context.User != null && context.User.Identity != null && context.User.Identity.IsAuthenticated && !string.IsNullOrEmpty(context.User.Identity.Name))
-                {
-                    return context.User.Identity.Name;
-                }
-
-                return SystemAccountLogin;
+                return (Requests.SystemWebAvailable ? RequestLoginName() : null) ?? SystemAccountLogin;
             }
+        }
+
+        /// <summary>The authenticated user of the current request; null outside a request.</summary>
+        private static string RequestLoginName()
+        {
+            HttpContext context = HttpContext.Current;
+            if (context != null && context.User != null && context.User.Identity != null && context.User.Identity.IsAuthenticated && !string.IsNullOrEmpty(context.User.Identity.Name))
+            {
+                return context.User.Identity.Name;
+            }
+
+            return null;
         }
 
         public static bool IsSystemAccount(string login)
