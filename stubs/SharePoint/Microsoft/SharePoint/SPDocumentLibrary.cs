@@ -17,10 +17,10 @@ namespace Microsoft.SharePoint
             get { return this.Data.DocumentTemplateUrl; }
         }
 
-        /// <summary>The files of the library checked out by their users.</summary>
+        /// <summary>The files of the library that are checked out and were never checked in (uploaded while check-out is required).</summary>
         public IList<SPCheckedOutFile> CheckedOutFiles
         {
-            get { return this.Data.Items.Where(i => i.File != null && i.File.CheckedOutById != 0).Select(i => new SPCheckedOutFile(this, i.Id)).ToList(); }
+            get { return this.Data.Items.Where(i => i.File != null && i.File.CheckedOutById != 0 && i.File.NeverCheckedIn).Select(i => new SPCheckedOutFile(this, i.Id)).ToList(); }
         }
     }
 }

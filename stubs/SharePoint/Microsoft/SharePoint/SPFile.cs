@@ -403,6 +403,7 @@ namespace Microsoft.SharePoint
                 }
 
                 file.CheckedOutById = 0;
+                file.NeverCheckedIn = false;
                 if (here.Item != null && checkinType != SPCheckinType.OverwriteCheckIn)
                 {
                     Content.NextVersion(here.List, here.Item, checkinType == SPCheckinType.MajorCheckIn);

@@ -177,6 +177,7 @@ namespace Microsoft.SharePoint
                         {
                             data.CheckedOutById = userId;
                             data.CheckedOutDate = DateTime.Now;
+                            data.NeverCheckedIn = true;
                         }
 
                         if (properties != null)

@@ -29,6 +29,9 @@ namespace Microsoft.SharePoint.StandIn
         /// <summary>The bytes saved while the file is checked out (its current version keeps the others until check-in).</summary>
         [OptionalField]
         public byte[] CheckedOutContent;
+        /// <summary>Uploaded checked out (the library requires check-out) and not checked in since.</summary>
+        [OptionalField]
+        public bool NeverCheckedIn;
         [OptionalField]
         public List<WebPartData> WebParts = new List<WebPartData>();
     }
