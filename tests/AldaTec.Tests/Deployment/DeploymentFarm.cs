@@ -53,6 +53,17 @@ namespace AldaTec.Tests.Deployment
             }
         }
 
+        /// <summary>Makes the custom list "Notes" (versioning on, field "Category") in the site collection and returns it.</summary>
+        internal static SPList CreateNotesList(SPWeb web)
+        {
+            Guid id = web.Lists.Add("Notes", "Notes", SPListTemplateType.GenericList);
+            SPList list = web.Lists[id];
+            list.EnableVersioning = true;
+            list.Update();
+            list.Fields.Add("Category", SPFieldType.Text, false);
+            return list;
+        }
+
         private static void AddFile(SPWeb web, SPFolder folder, string name, string text, string category, SPUser reviewer)
         {
             SPFile file = folder.Files.Add(name, Encoding.UTF8.GetBytes(text + " 1"));

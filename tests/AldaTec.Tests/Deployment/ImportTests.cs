@@ -44,5 +44,49 @@ namespace AldaTec.Tests.Deployment
                 Assert.Equal(3, list.ItemCount);
             }
         }
+
+        [Fact]
+        public void ExportAndImportOfOneListItemCarryItsValuesAndVersionsIntoTheTargetList()
+        {
+            Guid itemId, listId;
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList list = DeploymentFarm.CreateNotesList(web);
+                SPListItem item = list.AddItem();
+                item["Title"] = "First";
+                item["Category"] = "Draft";
+                item.Update();
+                item["Category"] = "Final";
+                item.Update();
+                list.AddItem().Update();
+                itemId = item.UniqueId;
+                listId = list.ID;
+            }
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                DeploymentFarm.CreateNotesList(web);
+            }
+
+            var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
+            export.ExportObjects.Add(new BRIRERELExportObject(BRIRERELObjectType.ListItem, "/Lists/Notes") { Id = itemId, ParentId = listId });
+            Assert.True(new BRIRERELExport(export).Run());
+
+            var settings = new BRIRERELImportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
+            settings.UrlMappings.Add("/**", "/sites/target/**");
+            Assert.True(new BRIRERELImport(settings).Run());
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList list = web.GetList("/sites/target/Lists/Notes");
+                SPListItem imported = list.Items.Cast<SPListItem>().Single();
+                Assert.Equal("First", imported["Title"]);
+                Assert.Equal("Final", imported["Category"]);
+                Assert.Equal("Draft", imported.Versions[imported.Versions.Count - 1]["Category"]);
+            }
+        }
     }
 }

@@ -1113,6 +1113,7 @@ namespace AldaTec.Platform.Crawler
 
 		private void CrawlWebApplication(string url)
 		{
+			CrawlWebApplication(SPWebApplication.Lookup(new Uri(url)));
 		}
 
 		private void CrawlWebApplication(SPWebApplication webApp)
@@ -1480,6 +1481,13 @@ namespace AldaTec.Platform.Crawler
 					}
 				}
 
+				// Below the list level, folders and then items are visited, each between its
+				// Before and After event.
+				if (this._crawlDepth >= SPCrawler.Scope.Folder)
+				{
+					this.CrawlSiteContent(list.RootFolder);
+				}
+
 				if (this._afterList != null)
 				{
 					try
@@ -1510,6 +1518,61 @@ namespace AldaTec.Platform.Crawler
 			finally
 			{
 				this._context.List = null;
+			}
+		}
+
+		/// <summary>
+		/// Visits the subfolders of the folder (depth first, except the "Forms" folder of a library),
+		/// then, at item depth, the items directly in the folder.
+		/// </summary>
+		private void CrawlSiteContent(SPFolder folder)
+		{
+			foreach (SPFolder subFolder in folder.SubFolders)
+			{
+				SPListItem folderItem = subFolder.Item;
+				if (folderItem == null)
+					continue;
+
+				this._context.Item = folderItem;
+				this.RaiseCrawlerEvent(this._beforeFolder, "BeforeFolder");
+				this.CrawlSiteContent(subFolder);
+				this._context.Item = folderItem;
+				this.RaiseCrawlerEvent(this._afterFolder, "AfterFolder");
+				this._context.Item = null;
+			}
+
+			if (this._crawlDepth < SPCrawler.Scope.ListItem)
+				return;
+
+			var query = new SPQuery { Folder = folder };
+			foreach (SPListItem item in this._context.List.GetItems(query))
+			{
+				if (item.FileSystemObjectType == SPFileSystemObjectType.Folder)
+					continue;
+
+				this._context.Item = item;
+				this.RaiseCrawlerEvent(this._beforeItem, "BeforeItem");
+				this.RaiseCrawlerEvent(this._afterItem, "AfterItem");
+				this._result.ItemCount++;
+				this._context.Item = null;
+			}
+		}
+
+		private void RaiseCrawlerEvent(SPCrawlerEventHandler handler, string name)
+		{
+			if (handler == null)
+				return;
+
+			try
+			{
+				handler(this, new SPCrawlerEventArgs(_context));
+			}
+			catch (Exception exeption)
+			{
+				string message = "An error occured in the " + name + " event";
+				this._result.ErrorCount++;
+				SPCrawler._log.Error(message, exeption);
+				throw new SPCrawlerException(message, exeption);
 			}
 		}
 
