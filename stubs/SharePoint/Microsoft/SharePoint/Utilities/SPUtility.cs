@@ -9,13 +9,16 @@ namespace Microsoft.SharePoint.Utilities
 {
     public static class SPUtility
     {
-        /// <summary>The "hive" (SharePoint's setup folder) of the stand-in: the folder "hive" beside the farm file.</summary>
+        /// <summary>
+        /// The folder holding SharePoint's setup folders ("Web Server Extensions"): the farm file's folder,
+        /// so the setup folder of version 15 (the "hive") is &lt;folder of the farm file&gt;/15.
+        /// </summary>
         internal static string HiveRoot
         {
             get
             {
                 string farmFile = FarmStore.FilePath;
-                return Path.Combine(farmFile == null ? AppDomain.CurrentDomain.BaseDirectory : Path.GetDirectoryName(farmFile), "hive");
+                return farmFile == null ? AppDomain.CurrentDomain.BaseDirectory : Path.GetDirectoryName(farmFile);
             }
         }
 
