@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Microsoft.SharePoint;
 using AldaTec.Diagnostics;
+using AldaTec.Licensing;
 
 namespace AldaTec.CopyMove.WebPages
 {
@@ -166,6 +167,15 @@ namespace AldaTec.CopyMove.WebPages
                         this.progressMessages.Push(result.Message);
                     }
                 }
+            }
+            catch (LicenseException e)
+            {
+                // The processor refuses a job the licence does not cover; the log says why, in
+                // the words the pages use for the licence.
+                log.Warn(e.Message, e);
+                string description, warning, information;
+                CopyMoveApplication.LookupLicenseStatus(out description, out warning, out information);
+                newErrors.Add(Resources.GetString("LicenseError_Title") + ": " + description);
             }
             catch (Exception e)
             {
