@@ -24,6 +24,15 @@ namespace AldaTec.Tests.LegacyPages
         private readonly AppHost host;
 
         internal LegacyPageHost()
+            : this(typeof(AppHost))
+        {
+        }
+
+        /// <summary>
+        /// The ASP.NET application is made of the given type: the host's AppHost or a test's own
+        /// kind of it.
+        /// </summary>
+        internal LegacyPageHost(Type hostType)
         {
             this.folder = Path.Combine(Path.GetTempPath(), "legacy-" + Guid.NewGuid().ToString("N"));
             string site = Path.Combine(this.folder, "web");
@@ -46,7 +55,15 @@ namespace AldaTec.Tests.LegacyPages
             CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), layouts);
             CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
 
-            this.host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);
+            this.host = (AppHost)ApplicationHost.CreateApplicationHost(hostType, "/", site);
+        }
+
+        /// <summary>
+        /// The web application's ASP.NET application, in its own AppDomain.
+        /// </summary>
+        internal AppHost Application
+        {
+            get { return this.host; }
         }
 
         internal string Folder
