@@ -146,7 +146,8 @@ namespace Microsoft.SharePoint
 
         public System.Globalization.CultureInfo Locale
         {
-            get { return new System.Globalization.CultureInfo((int)this.Data.Language); }
+            get { return new System.Globalization.CultureInfo((int)(this.Data.LocaleId != 0 ? this.Data.LocaleId : this.Data.Language)); }
+            set { this.pending.Set(() => this.Data.LocaleId = (uint)value.LCID); }
         }
 
         public SPRegionalSettings RegionalSettings
@@ -609,7 +610,8 @@ namespace Microsoft.SharePoint
             string relative;
             try
             {
-                relative = this.WebRelative(url);
+                // A URL taken from a Uri's path comes escaped ("Shared%20Documents"); SharePoint finds the list either way.
+                relative = this.WebRelative(url != null && url.Contains("%") ? Uri.UnescapeDataString(url) : url);
             }
             catch (ArgumentException)
             {
