@@ -228,7 +228,8 @@ namespace Microsoft.SharePoint
 
             set
             {
-                this.changes[this.InternalName(fieldName)] = ItemValues.Normalize(value);
+                string name = this.InternalName(fieldName);
+                this.changes[name] = ItemValues.Normalize(this.list.ParentWeb, this.list.Data.FindField(name), value);
             }
         }
 

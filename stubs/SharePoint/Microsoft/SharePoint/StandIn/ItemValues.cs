@@ -29,6 +29,51 @@ namespace Microsoft.SharePoint.StandIn
             return value.ToString();
         }
 
+        /// <summary>
+        /// The stored form of a value set on a field: a user field takes a user, a principal id or
+        /// "id;#name" and keeps "id;#name"; a lookup field takes an item id and keeps "id;#value" (the
+        /// looked-up item's shown field); other values as Normalize(value).
+        /// </summary>
+        public static object Normalize(SPWeb web, FieldData field, object value)
+        {
+            if (field == null || value == null)
+            {
+                return Normalize(value);
+            }
+
+            if (field.Type == (int)SPFieldType.User)
+            {
+                SPPrincipal principal = value as SPPrincipal;
+                int id = principal != null ? principal.ID : value is int ? (int)value : 0;
+                if (id > 0)
+                {
+                    SiteData site = web.Site.Data;
+                    GroupData group = site.FindGroup(id);
+                    return group != null ? id.ToString(CultureInfo.InvariantCulture) + ";#" + group.Name : Content.UserValue(site, id);
+                }
+            }
+            else if (field.Type == (int)SPFieldType.Lookup && value is int && field.Attribute("List") != null)
+            {
+                int id = (int)value;
+                Guid listId;
+                if (Guid.TryParse(field.Attribute("List"), out listId))
+                {
+                    WebData lookupWeb = field.Attribute("WebId") != null ? web.Site.Data.FindWeb(new Guid(field.Attribute("WebId"))) ?? web.Data : web.Data;
+                    ListData list = lookupWeb.FindList(listId);
+                    ItemData item = list == null ? null : list.FindItem(id);
+                    if (item != null)
+                    {
+                        object shown;
+                        string showField = field.Attribute("ShowField") ?? "Title";
+                        string text = IsComputed(showField) ? Convert.ToString(Computed(web, list, item, showField), CultureInfo.InvariantCulture) : item.Values.TryGetValue(showField, out shown) ? Convert.ToString(shown, CultureInfo.InvariantCulture) : string.Empty;
+                        return id.ToString(CultureInfo.InvariantCulture) + ";#" + text;
+                    }
+                }
+            }
+
+            return Normalize(value);
+        }
+
         /// <summary>Whether the name is a field whose value the item computes (not stored in its values).</summary>
         public static bool IsComputed(string name)
         {
