@@ -126,6 +126,9 @@ namespace AldaTec.Host
                     return SPWebService.ContentService.Features;
                 case SPFeatureScope.WebApplication:
                     return SPWebService.ContentService.WebApplications.First().Features;
+                case SPFeatureScope.Site:
+                    // Site collection features on the content web application's root site collection.
+                    return new SPSite(SPWebService.ContentService.WebApplications.First().GetResponseUri(SPUrlZone.Default).ToString()).Features;
                 default:
                     return null;
             }
