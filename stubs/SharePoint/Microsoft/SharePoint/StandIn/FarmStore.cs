@@ -9,7 +9,8 @@ using System.Threading;
 namespace Microsoft.SharePoint.StandIn
 {
     /// <summary>
-    /// Keeps the farm in one file shared by every process. The path comes from one setting: the
+    /// Keeps the farm in one file shared by every process (and, within a process, changes a copy of
+    /// the farm, so readers on other threads keep a consistent one). The path comes from one setting: the
     /// environment variable SPFARM_FILE, else the appSetting SPFarmFile of the current (web.)config.
     /// The file is read on first use and again whenever it changed since it was read; every write
     /// takes a lock file, reads the file again if it changed, applies the change and writes the
@@ -122,6 +123,12 @@ namespace Microsoft.SharePoint.StandIn
                         throw new SPException("The farm file '" + path + "' does not exist.");
                     }
 
+                    // Copy on write: the change is made on a copy, so what other threads of this process
+                    // are reading (the previous farm) does not change under them; handles find their
+                    // data again in the copy.
+                    FarmData previous = data;
+                    data = Copy(previous);
+                    Invalidate();
                     writeDepth++;
                     try
                     {
@@ -129,8 +136,8 @@ namespace Microsoft.SharePoint.StandIn
                     }
                     catch
                     {
-                        // A change that failed half way is dropped: the farm is read again from its file.
-                        data = null;
+                        // A change that failed half way is dropped: the farm is as it was before.
+                        data = previous;
                         Invalidate();
                         throw;
                     }
