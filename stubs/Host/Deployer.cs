@@ -134,12 +134,15 @@ namespace AldaTec.Host
         private static void CopyFiles(HostSettings settings)
         {
             string hive = settings.HiveFolder;
-            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "LAYOUTS"), Path.Combine(hive, "TEMPLATE", "LAYOUTS"));
+            // SharePoint's own pages, installed once into the 15 hive and the 14 hive of the older compatibility level.
+            string sharePointLayouts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "LAYOUTS");
+            CopyFolder(sharePointLayouts, Path.Combine(hive, "TEMPLATE", "LAYOUTS"), false);
+            CopyFolder(sharePointLayouts, Path.Combine(Path.GetDirectoryName(hive), "14", "TEMPLATE", "LAYOUTS"), false);
             foreach (string project in Projects)
             {
                 foreach (string[] folder in HiveFolders)
                 {
-                    CopyFolder(Path.Combine(settings.SolutionFolder, project, folder[0]), Path.Combine(hive, folder[1]));
+                    CopyFolder(Path.Combine(settings.SolutionFolder, project, folder[0]), Path.Combine(hive, folder[1]), true);
                 }
             }
 
@@ -164,7 +167,7 @@ namespace AldaTec.Host
             }
         }
 
-        private static void CopyFolder(string source, string target)
+        private static void CopyFolder(string source, string target, bool overwrite)
         {
             if (!Directory.Exists(source))
             {
@@ -174,12 +177,16 @@ namespace AldaTec.Host
             Directory.CreateDirectory(target);
             foreach (string file in Directory.GetFiles(source))
             {
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+                string copy = Path.Combine(target, Path.GetFileName(file));
+                if (overwrite || !File.Exists(copy))
+                {
+                    File.Copy(file, copy, true);
+                }
             }
 
             foreach (string folder in Directory.GetDirectories(source))
             {
-                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)), overwrite);
             }
         }
 

@@ -3,12 +3,13 @@ namespace AldaTec.Host
 {
     using System;
     using System.IO;
+    using Microsoft.SharePoint.Utilities;
 
     /// <summary>
     /// The host's settings: the farm file (SPFARM_FILE, the one setting the SharePoint stand-in reads;
     /// default farm/farm.dat under the working folder), the ports of Central Administration and of the
     /// content web application (SP_ADMIN_PORT / SP_CONTENT_PORT or --admin-port / --port; 8081 and 8080).
-    /// The hive and the web applications' folders lie beside the farm file.
+    /// The hive and the web applications' folders lie beside the farm file (hive/15, VirtualDirectories).
     /// </summary>
     internal class HostSettings
     {
@@ -21,10 +22,10 @@ namespace AldaTec.Host
             get { return Path.GetDirectoryName(this.FarmFile); }
         }
 
-        /// <summary>SharePoint's hive (15\): TEMPLATE\LAYOUTS, TEMPLATE\ADMIN, TEMPLATE\FEATURES, ISAPI.</summary>
+        /// <summary>SharePoint's hive (15\): TEMPLATE\LAYOUTS, TEMPLATE\ADMIN, TEMPLATE\FEATURES, ISAPI (where the stand-in keeps it).</summary>
         public string HiveFolder
         {
-            get { return Path.Combine(this.DataFolder, "15"); }
+            get { return SPUtility.GetVersionedGenericSetupPath(string.Empty, 15).TrimEnd(Path.DirectorySeparatorChar); }
         }
 
         /// <summary>The folder of a web application's IIS site (web.config, bin\).</summary>

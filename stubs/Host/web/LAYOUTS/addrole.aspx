@@ -1,0 +1,9 @@
+<%@ Page Language="C#" MasterPageFile="~/_layouts/15/application.master" %>
+<%@ Register TagPrefix="wssawc" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
+<%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
+<%-- Stand-in for SharePoint Server 2013: SharePoint's own addrole.aspx (Add a Permission Level), the page the platform's PostInstallJob patches. --%>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server">Add a Permission Level</asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Add a Permission Level</asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
+<wssawc:InputFormCustomValidator id="CusValRightsSelected" runat="server" ErrorMessage="Select at least one permission." />
+</asp:Content>
