@@ -31,12 +31,12 @@ namespace AldaTec.CopyMove
             /// <summary>
             /// Gets or sets the copy/move settings
             /// </summary>
-            protected CopyMoveSettings CopyMoveSettings { get; set; }
+            protected CopyMoveSettings CopyMoveSettings => this.Settings;
 
             /// <summary>
             /// Gets the initial copy/move settings
             /// </summary>
-            protected CopyMoveSettings InitialSettings { get; }
+            protected CopyMoveSettings InitialSettings => this.Settings;
 
             /// <summary>
             /// Stores the full source URL on the imported file or list item

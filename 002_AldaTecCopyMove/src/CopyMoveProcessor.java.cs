@@ -610,7 +610,7 @@ namespace AldaTec.CopyMove
                 }
                 // On Move, any lock other than a shared lock is recorded for the locked-files
                 // error.
-                if (Request.Operation == CopyMoveOperation.Move && sourceFile.LockType != SPFile.SPLockType.Shared)
+                if (Request.Operation == CopyMoveOperation.Move && sourceFile.LockType == SPFile.SPLockType.Exclusive)
                 {
                     AddFlaggedFile(sourceFile);
                 }

@@ -77,7 +77,7 @@ namespace Microsoft.SharePoint.StandIn
                     return new Found { List = list, Folder = list.RootFolder, WebRelativeUrl = list.RootFolder.Url };
                 }
 
-                ItemData item = list.Items.FirstOrDefault(i => i.UniqueId == uniqueId);
+                ItemData item = list.Items.FirstOrDefault(i => i.UniqueId == uniqueId || (i.Folder != null && i.Folder.UniqueId == uniqueId));
                 if (item != null)
                 {
                     return new Found { List = list, Item = item, Folder = item.Folder, File = item.File, WebRelativeUrl = item.Url };
