@@ -1,0 +1,146 @@
+using System;
+using System.Linq;
+using AldaTec.CopyMove;
+using Microsoft.SharePoint;
+using Xunit;
+
+namespace AldaTec.Tests.CopyMove
+{
+    /// <summary>
+    /// CopyMove's processor run behind its licence check: the export of the source through the
+    /// platform's deployment engine and the import into the target.
+    /// </summary>
+    [Collection("SharePoint farm")]
+    public class ProcessorTests : IDisposable
+    {
+        private readonly ProcessorFarm farm = new ProcessorFarm();
+
+        public void Dispose()
+        {
+            this.farm.Dispose();
+        }
+
+        [Fact]
+        public void CopiesTwoDocumentsWithMetadataAndVersionsToAnotherSitesLibrary()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                SPList source = site.RootWeb.Lists["Documents"];
+                source.EnableVersioning = true;
+                source.Update();
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "First", "a one", "a two");
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "b.txt", "Second", "b one");
+            }
+
+            using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
+            {
+                SPList library = target.RootWeb.Lists["Documents"];
+                library.EnableVersioning = true;
+                library.Update();
+            }
+
+            CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            transaction.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            transaction.Items = new[] { "a.txt", "b.txt" };
+            transaction.IncludeVersions = true;
+
+            CopyMoveResult result = this.Run(CopyMoveOperation.Copy, transaction);
+
+            using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
+            {
+                SPFile a = target.RootWeb.GetFile("Shared Documents/a.txt");
+                SPFile b = target.RootWeb.GetFile("Shared Documents/b.txt");
+                Assert.True(a.Exists && b.Exists);
+                Assert.Equal("a two", ProcessorFarm.ReadText(a));
+                Assert.Equal("First", a.Item["Title"]);
+                Assert.Equal("Second", b.Item["Title"]);
+                Assert.Equal("a one", System.Text.Encoding.UTF8.GetString(a.Versions[0].OpenBinary()));
+            }
+
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                Assert.True(site.RootWeb.GetFile("Shared Documents/a.txt").Exists);
+            }
+        }
+
+        [Fact]
+        public void MovesAFolderWithItsFileAndLocksTheSourceListDuringTheMove()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                site.RootWeb.GetFolder("Shared Documents").SubFolders.Add("Reports");
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents/Reports", "r.txt", "Report", "report");
+            }
+
+            CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            transaction.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            transaction.Items = new[] { "Reports" };
+
+            this.Run(CopyMoveOperation.Move, transaction);
+
+            using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
+            {
+                Assert.True(target.RootWeb.GetFolder("Shared Documents/Reports").Exists);
+                Assert.Equal("report", ProcessorFarm.ReadText(target.RootWeb.GetFile("Shared Documents/Reports/r.txt")));
+            }
+
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                Assert.False(site.RootWeb.GetFolder("Shared Documents/Reports").Exists);
+                Assert.False(site.RootWeb.GetFile("Shared Documents/Reports/r.txt").Exists);
+                string listLock = (string)site.RootWeb.Lists["Documents"].RootFolder.Properties["sppcopymove_lock"];
+                Assert.EndsWith("|" + transaction.Id, listLock);
+            }
+        }
+
+        [Fact]
+        public void AFileThatExistsAtTheTargetIsOverwrittenWhenTheTransactionSaysSo()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "New", "new text");
+            }
+
+            using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
+            {
+                ProcessorFarm.AddDocument(target.RootWeb, "Shared Documents", "a.txt", "Old", "old text");
+            }
+
+            CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            transaction.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            transaction.Items = new[] { "a.txt" };
+            transaction.FileExistsAction = CopyMoveFileExistsAction.Overwrite;
+
+            this.Run(CopyMoveOperation.Copy, transaction);
+
+            using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
+            {
+                SPFile file = target.RootWeb.GetFile("Shared Documents/a.txt");
+                Assert.Equal("new text", ProcessorFarm.ReadText(file));
+                Assert.Equal("New", file.Item["Title"]);
+            }
+        }
+
+        [Fact]
+        public void WithoutALicenceTheApiRefusesTheCopy()
+        {
+            CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            transaction.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            transaction.Items = new[] { "a.txt" };
+
+            Assert.Throws<AldaTec.Licensing.LicenseException>(() => this.farm.CreateProcessor().Copy(transaction));
+        }
+
+        private CopyMoveResult Run(CopyMoveOperation operation, CopyMoveItemTransaction transaction)
+        {
+            CopyMoveProcessor processor = this.farm.CreateProcessor();
+            CopyMoveResult result = processor.GetResult(processor.TransactLicensed(operation, transaction));
+            Assert.True(result.ErrorCode == CopyMoveErrorCode.Success, string.Join(" | ", (result.Errors ?? new CopyMoveMessage[0]).Concat(result.Warnings ?? new CopyMoveMessage[0]).Select(m => m.Id + " " + m.Text + " " + m.Exception)));
+            return result;
+        }
+    }
+}
