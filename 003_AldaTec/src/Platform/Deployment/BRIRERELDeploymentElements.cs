@@ -54,9 +54,6 @@ namespace AldaTec.Platform.Deployment
         ListItemContent = ListItems,
         ListItemDisplayFormUrl = FormFiles,
         ListItemEditFormUrl = FormFiles,
-        ListItemContent = ListItems,
-        ListItemDisplayFormUrl = FormFiles,
-        ListItemEditFormUrl = FormFiles,
         Security = SiteUsers | SiteGroups | WebRoleDefinitions | WebRoleAssignments | ListRoleAssignments | ListItemRoleAssignments,
         SiteInventory = SiteColumns | SiteContentTypes | SiteFeatures | SiteSettings | WebFeatures | WebProperties | WebNavigation | Catalogs
     }
