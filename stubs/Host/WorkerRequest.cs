@@ -37,8 +37,17 @@ namespace AldaTec.Host
         }
 
         public override string GetUriPath() { return this.request.Path; }
-        public override string GetFilePath() { return this.request.Path; }
-        public override string GetPathInfo() { return string.Empty; }
+        public override string GetFilePath() { return this.request.Path.Substring(0, this.request.Path.Length - this.GetPathInfo().Length); }
+
+        /// <summary>
+        /// What follows a handler's file in the URL, as IIS hands it on: "/Version" of
+        /// "/_vti_bin/x.svc/Version".
+        /// </summary>
+        public override string GetPathInfo()
+        {
+            System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(this.request.Path, @"^.*?\.(svc|asmx|ashx|aspx)(/.*)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return match.Success ? match.Groups[2].Value : string.Empty;
+        }
         public override string GetRawUrl() { return this.request.RawUrl; }
         public override string GetQueryString() { return this.request.Query ?? string.Empty; }
         public override string GetHttpVerbName() { return this.request.Method; }
@@ -55,7 +64,7 @@ namespace AldaTec.Host
 
         public override string GetFilePathTranslated()
         {
-            return this.MapPath(this.request.Path);
+            return this.MapPath(this.GetFilePath());
         }
 
         public override string MapPath(string virtualPath)

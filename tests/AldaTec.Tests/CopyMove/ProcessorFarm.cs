@@ -35,6 +35,12 @@ namespace AldaTec.Tests.CopyMove
 
         internal string Folder { get; private set; }
 
+        /// <summary>CopyMove's temporary files folder (packages, ZIP files).</summary>
+        internal string Temporary
+        {
+            get { return Path.Combine(this.Folder, "temp"); }
+        }
+
         internal CopyMoveProcessor CreateProcessor()
         {
             return new CopyMoveProcessor(CopyMoveSettings.Load(SPFarm.Local), User);

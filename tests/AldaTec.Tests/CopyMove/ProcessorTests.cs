@@ -137,7 +137,16 @@ namespace AldaTec.Tests.CopyMove
 
         private CopyMoveResult Run(CopyMoveOperation operation, CopyMoveItemTransaction transaction)
         {
-            CopyMoveProcessor processor = this.farm.CreateProcessor();
+            return Run(this.farm, operation, transaction);
+        }
+
+        /// <summary>
+        /// Runs the transaction behind the licence check and waits for its result, which must hold
+        /// no error and no warning.
+        /// </summary>
+        internal static CopyMoveResult Run(ProcessorFarm farm, CopyMoveOperation operation, CopyMoveItemTransaction transaction)
+        {
+            CopyMoveProcessor processor = farm.CreateProcessor();
             CopyMoveResult result = processor.GetResult(processor.TransactLicensed(operation, transaction));
             Assert.True(result.ErrorCode == CopyMoveErrorCode.Success, string.Join(" | ", (result.Errors ?? new CopyMoveMessage[0]).Concat(result.Warnings ?? new CopyMoveMessage[0]).Select(m => m.Id + " " + m.Text + " " + m.Exception)));
             return result;
