@@ -112,6 +112,19 @@ namespace AldaTec.CopyMove.WebPages
         /// </summary>
         internal void AcceptResponsability()
         {
+            this.Run(delegate(CopyMoveProcessor processor, CopyMoveItemTransaction transaction)
+            {
+                return this.operationInfo.Operation == CopyMoveOperation.Move
+                    ? processor.MoveAsync(transaction)
+                    : processor.CopyAsync(transaction);
+            });
+        }
+
+        /// <summary>
+        /// Runs the job, which the given call of the processor starts, and follows it to its end.
+        /// </summary>
+        internal void Run(Func<CopyMoveProcessor, CopyMoveItemTransaction, string> start)
+        {
             this.initialized = true;
             this.progress = 0;
             this.errors = new List<string>();
@@ -137,9 +150,7 @@ namespace AldaTec.CopyMove.WebPages
                 jobSettings.UseRecycleBin = this.operationInfo.TaskOptions.Recycle;
                 CopyMoveProcessor processor = new CopyMoveProcessor(jobSettings, this.loginName);
 
-                string transactionId = this.operationInfo.Operation == CopyMoveOperation.Move
-                    ? processor.MoveAsync(transaction)
-                    : processor.CopyAsync(transaction);
+                string transactionId = start(processor, transaction);
 
                 CopyMoveStatus status = processor.GetStatus(transactionId);
                 while (status.Running)

@@ -19,9 +19,10 @@ namespace AldaTec.Tests.LegacyPages
     {
         /// <summary>
         /// Runs a copy of the items under the source folder to the target folder, as the Run page's
-        /// thread does, and keeps it under a new job id; the job's warnings are added to its log.
+        /// thread does (or behind the licence check), and keeps it under a new job id; the job's
+        /// warnings are added to its log.
         /// </summary>
-        public string RunJob(string sourceUrl, string targetUrl, string[] warnings)
+        public string RunJob(string sourceUrl, string targetUrl, string[] warnings, bool behindTheLicenceCheck)
         {
             string page = new Uri(new Uri(sourceUrl), "/_layouts/brirerel/CopyMove/Run.aspx").ToString();
             HttpContext.Current = new HttpContext(new HttpRequest("Run.aspx", page, "Operation=Copy"), new HttpResponse(TextWriter.Null));
@@ -43,7 +44,14 @@ namespace AldaTec.Tests.LegacyPages
                 LogFile log = new LogFile(id, SPContext.Current, SPContext.Current.Web.CurrentUser.LoginName, CultureInfo.InvariantCulture, operationInfo);
                 BRIRERELApplication.Cache.Put(id, new ExecutionContext(new UserInput(HttpContext.Current.Request), log), TimeSpan.FromMinutes(60));
 
-                log.AcceptResponsability();
+                if (behindTheLicenceCheck)
+                {
+                    log.Run((processor, transaction) => processor.TransactLicensed(CopyMoveOperation.Copy, transaction));
+                }
+                else
+                {
+                    log.AcceptResponsability();
+                }
                 foreach (string warning in warnings)
                 {
                     log.Warnings.Add(warning);

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Text;
+using Microsoft.SharePoint;
 using AldaTec.Host;
 using Xunit;
 
@@ -43,7 +45,7 @@ namespace AldaTec.Tests.LegacyPages
         {
             using (LegacyPageHost host = new LegacyPageHost(typeof(LegacyAppHost)))
             {
-                string id = ((LegacyAppHost)host.Application).RunJob(Source, Target, new string[0]);
+                string id = ((LegacyAppHost)host.Application).RunJob(Source, Target, new string[0], false);
 
                 string html = LegacyPageHost.Text(host.Get(Folder + "Run.aspx?JobId=" + id));
                 Dictionary<string, string> callback = LegacyPageHost.PostBackForm(html, new Dictionary<string, string>());
@@ -64,7 +66,7 @@ namespace AldaTec.Tests.LegacyPages
         {
             using (LegacyPageHost host = new LegacyPageHost(typeof(LegacyAppHost)))
             {
-                string id = ((LegacyAppHost)host.Application).RunJob(Source, Target, new[] { "Report.txt loses its version history", "Minutes.docx loses its content type" });
+                string id = ((LegacyAppHost)host.Application).RunJob(Source, Target, new[] { "Report.txt loses its version history", "Minutes.docx loses its content type" }, false);
 
                 string html = LegacyPageHost.Text(host.Get(Folder + "Warning.aspx?JobId=" + id));
                 Assert.Contains("The operation reported 2 warnings.", html);
@@ -75,6 +77,37 @@ namespace AldaTec.Tests.LegacyPages
                 Assert.Equal(302, continued.Status);
                 Assert.Equal("/_layouts/brirerel/CopyMove/Run.aspx?JobId=" + id, LegacyPageHost.Header(continued, "Location"));
                 Assert.False(((LegacyAppHost)host.Application).RunsDetailed(id));
+            }
+        }
+    
+
+        [Fact]
+        public void BehindTheLicenceCheckTheJobCopiesTheItemsAndTheProgressCallbackReportsItsEnd()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(LegacyAppHost)))
+            {
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    site.RootWeb.Lists["Documents"].RootFolder.Files.Add("Report.txt", Encoding.UTF8.GetBytes("report"));
+                    site.RootWeb.Lists.Add("Archive", "", SPListTemplateType.DocumentLibrary);
+                }
+
+                string id = ((LegacyAppHost)host.Application).RunJob(Source, Target, new string[0], true);
+
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    Assert.True(site.RootWeb.GetFile("Archive/Report.txt").Exists);
+                }
+                string html = LegacyPageHost.Text(host.Get(Folder + "Run.aspx?JobId=" + id));
+                Dictionary<string, string> callback = LegacyPageHost.PostBackForm(html, new Dictionary<string, string>());
+                callback["__CALLBACKID"] = "__Page";
+                callback["__CALLBACKPARAM"] = "Progress:" + id;
+                string answer = LegacyPageHost.Text(host.Post(Folder + "Run.aspx?JobId=" + id, callback));
+                if (answer.Contains("Progress:Message_"))
+                {
+                    answer = LegacyPageHost.Text(host.Post(Folder + "Run.aspx?JobId=" + id, callback));
+                }
+                Assert.EndsWith("Progress:100", answer);
             }
         }
     }
