@@ -12,12 +12,14 @@ namespace Microsoft.SharePoint
         private readonly SPWeb web;
         private readonly Func<List<int>> ids;
         private readonly SPGroup group;
+        private readonly bool webUsers;
 
-        internal SPUserCollection(SPWeb web, Func<List<int>> ids, SPGroup group = null)
+        internal SPUserCollection(SPWeb web, Func<List<int>> ids, SPGroup group = null, bool webUsers = false)
         {
             this.web = web;
             this.ids = ids;
             this.group = group;
+            this.webUsers = webUsers;
         }
 
         private IEnumerable<SPUser> Users
@@ -90,7 +92,8 @@ namespace Microsoft.SharePoint
                 }
 
                 user.Notes = notes ?? user.Notes;
-                List<int> target = this.group != null ? this.group.Data.MemberIds : this.ids() == null ? null : this.web.Data.UserIds;
+                // Site users are the site collection's; a web's users and a group's members are kept with them too.
+                List<int> target = this.group != null ? this.group.Data.MemberIds : this.webUsers ? this.web.Data.UserIds : null;
                 if (target != null && !target.Contains(user.Id))
                 {
                     target.Add(user.Id);
@@ -112,9 +115,26 @@ namespace Microsoft.SharePoint
                 {
                     this.group.Data.MemberIds.Remove(id);
                 }
-                else
+                else if (this.webUsers)
                 {
                     this.web.Data.UserIds.Remove(id);
+                }
+                else
+                {
+                    // Removed from the site collection: from its groups, webs and role assignments as well.
+                    SiteData site = this.web.Site.Data;
+                    site.Users.RemoveAll(u => u.Id == id);
+                    site.Groups.ForEach(g => g.MemberIds.Remove(id));
+                    foreach (WebData w in site.Webs)
+                    {
+                        w.UserIds.Remove(id);
+                        w.RoleAssignments.RemoveAll(a => a.PrincipalId == id);
+                        foreach (ListData l in w.Lists)
+                        {
+                            l.RoleAssignments.RemoveAll(a => a.PrincipalId == id);
+                            l.Items.ForEach(i => i.RoleAssignments.RemoveAll(a => a.PrincipalId == id));
+                        }
+                    }
                 }
             });
         }

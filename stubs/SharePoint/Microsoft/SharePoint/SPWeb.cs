@@ -319,7 +319,7 @@ namespace Microsoft.SharePoint
         /// <summary>The users that were given rights on the web explicitly.</summary>
         public SPUserCollection Users
         {
-            get { return new SPUserCollection(this, () => this.Data.UserIds.ToList()); }
+            get { return new SPUserCollection(this, () => this.Data.UserIds.ToList(), null, true); }
         }
 
         /// <summary>The users who are members of the web or have browsed to it.</summary>
