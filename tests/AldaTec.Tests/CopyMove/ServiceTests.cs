@@ -104,5 +104,26 @@ namespace AldaTec.Tests.CopyMove
             A.BN.N(transaction.Id, out result);
             Assert.Null(result);
         }
+
+        [Fact]
+        public void TheSoapServiceRefusesACopyWithoutALicence()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "First", "a one");
+            }
+
+            string envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+                + "<Copy xmlns=\"http://www.aldatec.example/copymove\"><transaction><SourceUrl>" + ProcessorFarm.Root + "/Shared Documents</SourceUrl><TargetUrl>"
+                + ProcessorFarm.Root + "/sites/target/Shared Documents</TargetUrl><Items><string>a.txt</string></Items></transaction></Copy></soap:Body></soap:Envelope>";
+            ResponseData refused = new ServiceHost(this.farm).Send("POST", "/_vti_bin/brirerel/CopyMove.asmx", "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(envelope));
+
+            Assert.Equal(500, refused.Status);
+            Assert.Contains("LicenseException", ServiceHost.Text(refused));
+            using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
+            {
+                Assert.False(target.RootWeb.GetFile("Shared Documents/a.txt").Exists);
+            }
+        }
     }
 }
