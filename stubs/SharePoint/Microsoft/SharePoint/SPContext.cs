@@ -177,11 +177,6 @@ namespace Microsoft.SharePoint
             get { return this.context.Request.QueryString["IsDlg"] == "1"; }
         }
 
-        public bool IsDesignTime
-        {
-            get { return false; }
-        }
-
         public SPRegionalSettings RegionalSettings
         {
             get { return this.Web.RegionalSettings; }

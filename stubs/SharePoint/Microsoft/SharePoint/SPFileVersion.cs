@@ -37,11 +37,6 @@ namespace Microsoft.SharePoint
             get { return Content.VersionLabel(this.id); }
         }
 
-        public bool IsCurrentVersion
-        {
-            get { return false; }
-        }
-
         public DateTime Created
         {
             get { return this.Data.Created; }

@@ -67,11 +67,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.IsDomainGroup; }
         }
 
-        public bool IsSiteAuditor
-        {
-            get { return false; }
-        }
-
         public SPUserToken UserToken
         {
             get { return new SPUserToken(this.LoginName); }

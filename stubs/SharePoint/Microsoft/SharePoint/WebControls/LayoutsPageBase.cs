@@ -11,11 +11,6 @@ namespace Microsoft.SharePoint.WebControls
             get { return SPBasePermissions.Open | SPBasePermissions.ViewPages; }
         }
 
-        protected virtual bool RequireDefaultLayoutsRights
-        {
-            get { return true; }
-        }
-
         protected override void OnLoadComplete(EventArgs e)
         {
             this.CheckRights();

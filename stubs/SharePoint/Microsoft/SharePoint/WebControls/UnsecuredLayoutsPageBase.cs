@@ -32,11 +32,6 @@ namespace Microsoft.SharePoint.WebControls
             get { return false; }
         }
 
-        protected virtual bool AllowNullWeb
-        {
-            get { return false; }
-        }
-
         protected virtual bool RequireSiteAdministrator
         {
             get { return false; }
