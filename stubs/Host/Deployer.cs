@@ -11,7 +11,7 @@ namespace AldaTec.Host
     using Microsoft.SharePoint.Administration;
 
     /// <summary>
-    /// Deploys the solution as SharePoint does: its Layouts, ADMIN, ISAPI and Features folders go into
+    /// Deploys the solution as SharePoint does: its Layouts, ADMIN, ISAPI, Features and TEMPLATE folders go into
     /// the hive, its assemblies into each web application's bin, and each feature is installed
     /// (FeatureInstalled) and activated at its scope (FeatureActivated); retracting deactivates and
     /// uninstalls them again.
@@ -19,7 +19,7 @@ namespace AldaTec.Host
     internal static class Deployer
     {
         /// <summary>The solution's projects, in the order their features are activated (the platform first).</summary>
-        private static readonly string[] Projects = { "003_AldaTec", "002_AldaTecCopyMove" };
+        private static readonly string[] Projects = { "003_AldaTec", "002_AldaTecCopyMove", "005_AldaTecCopyMoveWorkflow" };
 
         /// <summary>A solution folder and where SharePoint puts it in the hive.</summary>
         private static readonly string[][] HiveFolders =
@@ -28,6 +28,7 @@ namespace AldaTec.Host
             new[] { "ADMIN", "TEMPLATE/ADMIN" },
             new[] { "ISAPI", "ISAPI" },
             new[] { "Features", "TEMPLATE/FEATURES" },
+            new[] { "TEMPLATE", "TEMPLATE" },
         };
 
         /// <summary>Deploys the solution; gives the Feature.xml files whose feature failed to install or activate.</summary>

@@ -51,6 +51,7 @@ namespace AldaTec.Tests.Host
 
             string webConfig = File.ReadAllText(Path.Combine(this.settings.SiteFolder(this.settings.ContentPort), "web.config"));
             Assert.Contains("<authorizedType Assembly=\"AldaTec.CopyMove.Workflow, Version=4.0.0.0", webConfig);
+            Assert.True(File.Exists(Path.Combine(this.settings.HiveFolder, "TEMPLATE", "1033", "Workflow", "AldaTecCopyMove.ACTIONS")));
         }
 
         [Fact]
