@@ -902,22 +902,22 @@ namespace AldaTec.CopyMove
 
         if (majorHistoryItemWarnings != null && majorHistoryItemWarnings.Count > 0)
         {
-          LogDetail(110, majorHistoryItemWarnings, "Warning_ItemsWithLossOfMajorVersionHistory_Template",
-            "Warning_ItemWithLossOfMajorVersionHistory_Template", null);
+          LogDetail(110, majorHistoryItemWarnings, "Warning_ItemWithLossOfMajorVersionHistory_Template",
+            "Warning_ItemsWithLossOfMajorVersionHistory_Template", null);
           majorHistoryItemWarnings.Clear();
         }
 
         if (minorHistoryItemWarnings != null && minorHistoryItemWarnings.Count > 0)
         {
-          LogDetail(111, minorHistoryItemWarnings, "Warning_ItemsWithLossOfMinorVersionHistory_Template",
-            "Warning_ItemWithLossOfMinorVersionHistory_Template", null);
+          LogDetail(111, minorHistoryItemWarnings, "Warning_ItemWithLossOfMinorVersionHistory_Template",
+            "Warning_ItemsWithLossOfMinorVersionHistory_Template", null);
           minorHistoryItemWarnings.Clear();
         }
 
         if (majorHistoryWarnings != null && majorHistoryWarnings.Count > 0)
         {
-          LogDetail(116, majorHistoryWarnings, "Warning_ItemsWithLossOfPartialMajorVersionHistory_Template",
-            "Warning_ItemWithLossOfPartialMajorVersionHistory_Template", Context.List.MajorVersionLimit);
+          LogDetail(116, majorHistoryWarnings, "Warning_ItemWithLossOfPartialMajorVersionHistory_Template",
+            "Warning_ItemsWithLossOfPartialMajorVersionHistory_Template", Context.List.MajorVersionLimit);
           majorHistoryWarnings.Clear();
         }
 

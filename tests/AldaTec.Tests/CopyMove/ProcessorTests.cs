@@ -96,17 +96,27 @@ namespace AldaTec.Tests.CopyMove
         }
 
         [Fact]
-        public void AFileThatExistsAtTheTargetIsOverwrittenWhenTheTransactionSaysSo()
+        public void AFileThatExistsAtTheTargetIsOverwrittenOrSkippedAsTheTransactionSays()
         {
             using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
             {
                 ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "New", "new text");
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "b.txt", "New", "new text");
             }
 
             using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
             {
                 ProcessorFarm.AddDocument(target.RootWeb, "Shared Documents", "a.txt", "Old", "old text");
+                ProcessorFarm.AddDocument(target.RootWeb, "Shared Documents", "b.txt", "Old", "old text");
             }
+
+            CopyMoveItemTransaction skip = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            skip.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            skip.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            skip.Items = new[] { "b.txt" };
+            skip.FileExistsAction = CopyMoveFileExistsAction.Skip;
+            CopyMoveProcessor processor = this.farm.CreateProcessor();
+            processor.GetResult(processor.TransactLicensed(CopyMoveOperation.Copy, skip));
 
             CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
             transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
@@ -121,6 +131,7 @@ namespace AldaTec.Tests.CopyMove
                 SPFile file = target.RootWeb.GetFile("Shared Documents/a.txt");
                 Assert.Equal("new text", ProcessorFarm.ReadText(file));
                 Assert.Equal("New", file.Item["Title"]);
+                Assert.Equal("old text", ProcessorFarm.ReadText(target.RootWeb.GetFile("Shared Documents/b.txt")));
             }
         }
 
