@@ -96,6 +96,33 @@ namespace AldaTec.Tests.CopyMove
         }
 
         [Fact]
+        public void AMoveFromAListThatAnotherRunningMoveLocksIsRefused()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "First", "a one");
+                SPFolder root = site.RootWeb.Lists["Documents"].RootFolder;
+                root.Properties["sppcopymove_lock"] = DateTime.UtcNow.Ticks + "|other-transaction";
+                root.Update();
+            }
+
+            CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            transaction.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            transaction.Items = new[] { "a.txt" };
+
+            CopyMoveProcessor processor = this.farm.CreateProcessor();
+            CopyMoveResult result = processor.GetResult(processor.TransactLicensed(CopyMoveOperation.Move, transaction));
+
+            Assert.Equal(CopyMoveErrorCode.Errors, result.ErrorCode);
+            Assert.Equal(251, result.Errors.Single().Id);
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                Assert.True(site.RootWeb.GetFile("Shared Documents/a.txt").Exists);
+            }
+        }
+
+        [Fact]
         public void AFileThatExistsAtTheTargetIsOverwrittenOrSkippedAsTheTransactionSays()
         {
             using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
