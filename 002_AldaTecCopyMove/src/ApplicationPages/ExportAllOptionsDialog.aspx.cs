@@ -165,7 +165,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                     using (var webContext = this.TransactionInfo.GetBRIRERELContext())
                     {
                         var view = webContext.List.GetView(this.TransactionInfo.ViewId);
-                        transaction.Filter = CreateExportFilter(view);
+                        transaction.ExportFilter = CreateExportFilter(view);
                     }
                 }
             }

@@ -29,8 +29,8 @@ namespace AldaTec.CopyMove.ApplicationPages
 		private const int FilesExistWarningId = 102;
 		private const int ContentTypeMissingWarningId = 112;
 		private const int IgnoredWarningId = 113;
-		private const int NoErrorCode = 0;
-		private const int RedirectErrorCode = 5;
+		private const CopyMoveErrorCode NoErrorCode = CopyMoveErrorCode.Success;
+		private const CopyMoveErrorCode RedirectErrorCode = CopyMoveErrorCode.Redirect;
 
 		protected System.Web.UI.WebControls.Literal Message;
 		protected System.Web.UI.WebControls.Button ContinueButton;

@@ -83,6 +83,12 @@ namespace Microsoft.SharePoint
             return this[uniqueID];
         }
 
+        /// <summary>The list of the id (what is fetched with it makes no difference here).</summary>
+        public SPList GetList(Guid uniqueID, bool fetchMetadata, bool bFetchPropertiesForGetItems, bool bFetchSecurityData)
+        {
+            return this[uniqueID];
+        }
+
         public Guid Add(string title, string description, SPListTemplateType templateType)
         {
             bool library = Provisioning.IsLibrary((int)templateType);
