@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using System.Workflow.Activities;
 using System.Workflow.Runtime;
 using AldaTec.CopyMove.Workflow;
 using AldaTec.Licensing;
+using AldaTec.Tests.Platform;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.WorkflowActions;
 using Xunit;
@@ -23,21 +22,11 @@ namespace AldaTec.Tests.Workflow
     [Collection("SharePoint farm")]
     public class ItemActivityTests : IDisposable
     {
-        private readonly string folder;
-
-        public ItemActivityTests()
-        {
-            this.folder = Path.Combine(Path.GetTempPath(), "pswf-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(this.folder);
-            SPFarm.Create(Path.Combine(this.folder, "farm.bin"));
-            SPWebApplication app = SPWebApplication.Create(SPWebService.ContentService, "Content",
-                new Uri("http://localhost:8080/"), Path.Combine(this.folder, "web"));
-            app.Sites.Add("/", "Team Site", "", 1033, "STS#0", "SHAREPOINT\\system", "System Account", "");
-        }
+        private readonly PlatformFarm farm = new PlatformFarm();
 
         public void Dispose()
         {
-            try { Directory.Delete(this.folder, true); } catch (IOException) { }
+            this.farm.Dispose();
         }
 
         public class CopyItemWorkflow : SequentialWorkflowActivity
@@ -95,36 +84,19 @@ namespace AldaTec.Tests.Workflow
             return ended;
         }
 
-        [Fact]
-        public void CopyItemStopsAtTheLicenceCheckAndCopiesNothing()
+        [Theory]
+        [InlineData(typeof(CopyItemWorkflow))]
+        [InlineData(typeof(MoveItemWorkflow))]
+        public void CopyAndMoveItemStopAtTheLicenceCheckAndLeaveTheItem(Type workflowType)
         {
-            using (SPSite site = new SPSite("http://localhost:8080/"))
+            using (SPSite site = new SPSite(this.farm.Url))
             {
                 SPWeb web = site.RootWeb;
                 SPList library = web.Lists["Documents"];
                 library.RootFolder.SubFolders.Add("Target");
                 SPListItem item = library.RootFolder.Files.Add("a.txt", new byte[] { 1, 2, 3 }).Item;
 
-                Exception ended = RunOnDocument(typeof(CopyItemWorkflow), web, library, item);
-
-                Assert.IsAssignableFrom<LicenseException>(ended);
-                Assert.Equal("EnsureLicensed", ended.TargetSite.Name);
-                Assert.False(web.GetFile("/Shared Documents/Target/a.txt").Exists);
-                Assert.Null(web.Lists.TryGetList("Workflow History"));
-            }
-        }
-
-        [Fact]
-        public void MoveItemStopsAtTheLicenceCheckAndLeavesTheItem()
-        {
-            using (SPSite site = new SPSite("http://localhost:8080/"))
-            {
-                SPWeb web = site.RootWeb;
-                SPList library = web.Lists["Documents"];
-                library.RootFolder.SubFolders.Add("Target");
-                SPListItem item = library.RootFolder.Files.Add("a.txt", new byte[] { 1, 2, 3 }).Item;
-
-                Exception ended = RunOnDocument(typeof(MoveItemWorkflow), web, library, item);
+                Exception ended = RunOnDocument(workflowType, web, library, item);
 
                 Assert.IsAssignableFrom<LicenseException>(ended);
                 Assert.Equal("EnsureLicensed", ended.TargetSite.Name);
