@@ -167,7 +167,21 @@ namespace Microsoft.SharePoint
 
         public bool CanToggleHidden
         {
-            get { return !this.Data.FromBaseType; }
+            get { return this.Data.CanToggleHidden ?? !this.Data.FromBaseType; }
+        }
+
+        // SharePoint's own setter of a field's boolean attributes (reached by reflection by callers
+        // that unlock CanToggleHidden); changes the field's schema until Update.
+        internal void SetFieldBoolValue(string name, bool value)
+        {
+            if (name == "CanToggleHidden")
+            {
+                this.Data.CanToggleHidden = value;
+            }
+            else
+            {
+                throw new ArgumentException("Unknown field attribute " + name, "name");
+            }
         }
 
         public bool ReadOnlyField

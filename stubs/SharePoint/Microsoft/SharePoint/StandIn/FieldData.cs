@@ -23,6 +23,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool ReadOnlyField;
         public bool Sealed;
         public bool FromBaseType;
+        public bool? CanToggleHidden;
         public bool Indexed;
         public bool EnforceUniqueValues;
         public List<string> Choices = new List<string>();

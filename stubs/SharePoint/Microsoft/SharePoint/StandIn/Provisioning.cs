@@ -62,6 +62,7 @@ namespace Microsoft.SharePoint.StandIn
                 new ContentTypeData { Id = "0x01", Name = "Item", Group = "List Content Types", FieldLinks = Links("ContentType", "Title") },
                 new ContentTypeData { Id = "0x0101", Name = "Document", Group = "Document Content Types", FieldLinks = Links("ContentType", "FileLeafRef", "Title") },
                 new ContentTypeData { Id = "0x0120", Name = "Folder", Group = "Folder Content Types", FieldLinks = Links("ContentType", "FileLeafRef", "Title") },
+                new ContentTypeData { Id = "0x0105", Name = "Link", Group = "List Content Types", FieldLinks = Links("ContentType", "Title") },
             };
         }
 
@@ -199,8 +200,27 @@ namespace Microsoft.SharePoint.StandIn
                 list.Fields.Find(f => f.InternalName == "Title").Required = true;
             }
 
+            if (templateType == (int)SPListTemplateType.Links)
+            {
+                // A links list: the URL (link and description) and notes of each link, Title hidden.
+                FieldData url = new FieldData { Id = new Guid("c29e077d-f466-4d8e-8bbe-72b66c5f205c"), InternalName = "URL", StaticName = "URL", Title = "URL", Type = (int)SPFieldType.URL, TypeAsString = "URL", Required = true, FromBaseType = true };
+                FieldData comments = new FieldData { Id = new Guid("9da97a8a-1da5-4a77-98d3-4bc10456e700"), InternalName = "Comments", StaticName = "Comments", Title = "Notes", Type = (int)SPFieldType.Note, TypeAsString = "Note", FromBaseType = true };
+                list.Fields.Add(url);
+                list.Fields.Add(comments);
+                FieldData titleField = list.Fields.Find(f => f.InternalName == "Title");
+                titleField.Required = false;
+                titleField.Hidden = true;
+                list.ContentTypes.Add(new ContentTypeData
+                {
+                    Id = "0x0105" + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant(),
+                    Name = "Link",
+                    Group = "List Content Types",
+                    FieldLinks = new List<FieldLinkData> { new FieldLinkData { Id = url.Id, Name = "URL" }, new FieldLinkData { Id = comments.Id, Name = "Comments" } },
+                });
+            }
+
             WebData rootWeb = site.RootWeb ?? web;
-            foreach (ContentTypeData siteType in rootWeb.ContentTypes.Where(c => c.Id == (library ? "0x0101" : "0x01") || c.Id == "0x0120"))
+            foreach (ContentTypeData siteType in rootWeb.ContentTypes.Where(c => (templateType != (int)SPListTemplateType.Links && c.Id == (library ? "0x0101" : "0x01")) || c.Id == "0x0120"))
             {
                 ContentTypeData copy = siteType.Clone();
                 copy.Id = siteType.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant();
