@@ -40,6 +40,13 @@ namespace Microsoft.SharePoint
             set { this.Data.Hidden = value; }
         }
 
+        /// <summary>Whether the field shows on the display form of items of the content type (not when hidden).</summary>
+        public bool ShowInDisplayForm
+        {
+            get { return this.Data.ShowInDisplayForm ?? !this.Data.Hidden; }
+            set { this.Data.ShowInDisplayForm = value; }
+        }
+
         public bool ReadOnly
         {
             get { return this.Data.ReadOnly; }

@@ -45,6 +45,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool Required;
         public bool Hidden;
         public bool ReadOnly;
+        public bool? ShowInDisplayForm;
 
         public object Clone()
         {

@@ -19,6 +19,9 @@ namespace Microsoft.SharePoint.WebControls
 
         public bool DateOnly { get; set; }
 
+        /// <summary>Only the hour and minute lists, no date box.</summary>
+        public bool TimeOnly { get; set; }
+
         public string DatePickerFrameUrl { get; set; }
 
         public DateTime SelectedDate
