@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using AldaTec.Diagnostics;
-using AldaTec.Common.WebControls;
 
 namespace AldaTec.CopyMove.WebControls {
     /// <summary>
