@@ -56,6 +56,7 @@ namespace AldaTec.Tests.CopyMove
                 Assert.Equal("First", a.Item["Title"]);
                 Assert.Equal("Second", b.Item["Title"]);
                 Assert.Equal("a one", System.Text.Encoding.UTF8.GetString(a.Versions[0].OpenBinary()));
+                Assert.Equal(new[] { "2.0", "1.0" }, a.Item.Versions.Cast<SPListItemVersion>().Select(v => v.VersionLabel));
             }
 
             using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))

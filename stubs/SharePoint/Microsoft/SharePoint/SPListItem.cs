@@ -409,7 +409,7 @@ namespace Microsoft.SharePoint
                 else
                 {
                     item = this.Data;
-                    if (newVersion)
+                    if (newVersion && (item.File == null || item.File.CheckedOutById == 0))
                     {
                         Content.NextVersion(listData, item, false);
                     }
