@@ -19,17 +19,23 @@ namespace AldaTec.Tests.Deployment
             this.farm.Dispose();
         }
 
-        [Fact]
-        public void ImportOfAnExportedListRecreatesItsFolderFilesBytesFieldValuesAndVersions()
+        /// <summary>Exports the object into the package and imports the package with "/" mapped to the site collection "/sites/target".</summary>
+        private void ExportAndImportIntoTarget(BRIRERELExportObject exported)
         {
-            this.farm.CreateSourceLibrary();
             var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
-            export.ExportObjects.Add(BRIRERELObjectType.List, "/Docs");
+            export.ExportObjects.Add(exported);
             Assert.True(new BRIRERELExport(export).Run());
 
             var settings = new BRIRERELImportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
             settings.UrlMappings.Add("/**", "/sites/target/**");
             Assert.True(new BRIRERELImport(settings).Run());
+        }
+
+        [Fact]
+        public void ImportOfAnExportedListRecreatesItsFolderFilesBytesFieldValuesAndVersions()
+        {
+            this.farm.CreateSourceLibrary();
+            this.ExportAndImportIntoTarget(new BRIRERELExportObject(BRIRERELObjectType.List, "/Docs"));
 
             using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
             using (SPWeb web = site.OpenWeb())
@@ -70,13 +76,7 @@ namespace AldaTec.Tests.Deployment
                 DeploymentFarm.CreateNotesList(web);
             }
 
-            var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
-            export.ExportObjects.Add(new BRIRERELExportObject(BRIRERELObjectType.ListItem, "/Lists/Notes") { Id = itemId, ParentId = listId });
-            Assert.True(new BRIRERELExport(export).Run());
-
-            var settings = new BRIRERELImportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
-            settings.UrlMappings.Add("/**", "/sites/target/**");
-            Assert.True(new BRIRERELImport(settings).Run());
+            this.ExportAndImportIntoTarget(new BRIRERELExportObject(BRIRERELObjectType.ListItem, "/Lists/Notes") { Id = itemId, ParentId = listId });
 
             using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
             using (SPWeb web = site.OpenWeb())

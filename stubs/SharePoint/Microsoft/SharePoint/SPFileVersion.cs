@@ -92,11 +92,5 @@ namespace Microsoft.SharePoint
         {
             this.file.Versions.DeleteByID(this.id);
         }
-
-        public Guid Recycle()
-        {
-            this.Delete();
-            return Guid.Empty;
-        }
     }
 }

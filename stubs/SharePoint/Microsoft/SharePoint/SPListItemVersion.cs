@@ -95,10 +95,5 @@ namespace Microsoft.SharePoint
         {
             FarmStore.Write(f => this.item.Data.Versions.RemoveAll(v => v.VersionId == this.versionId));
         }
-
-        public void Recycle()
-        {
-            this.Delete();
-        }
     }
 }
