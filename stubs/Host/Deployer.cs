@@ -171,7 +171,8 @@ namespace AldaTec.Host
             }
         }
 
-        private static void CopyFolder(string source, string target, bool overwrite)
+        /// <summary>Copies the folder with its subfolders (a file already there is kept unless overwrite).</summary>
+        internal static void CopyFolder(string source, string target, bool overwrite)
         {
             if (!Directory.Exists(source))
             {

@@ -51,10 +51,10 @@ namespace AldaTec.Tests.LegacyPages
             }
             File.Copy(Path.Combine(solution, "stubs", "Host", "web", "web.config"), Path.Combine(site, "web.config"), true);
             string layouts = Path.Combine(site, "_layouts", "15");
-            CopyFolder(Path.Combine(solution, "stubs", "Host", "web", "LAYOUTS"), layouts);
-            CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), layouts);
-            CopyFolder(Path.Combine(solution, "003_AldaTec", "Layouts"), layouts);
-            CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
+            Deployer.CopyFolder(Path.Combine(solution, "stubs", "Host", "web", "LAYOUTS"), layouts, true);
+            Deployer.CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), layouts, true);
+            Deployer.CopyFolder(Path.Combine(solution, "003_AldaTec", "Layouts"), layouts, true);
+            Deployer.CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts", "brirerel"), Path.Combine(site, "_layouts", "brirerel"), true);
 
             this.host = (AppHost)ApplicationHost.CreateApplicationHost(hostType, "/", site);
         }
@@ -188,19 +188,6 @@ namespace AldaTec.Tests.LegacyPages
                 throw new DirectoryNotFoundException("No AldaTec.sln above " + start);
             }
             return directory.FullName;
-        }
-
-        private static void CopyFolder(string source, string target)
-        {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-            {
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
-            }
-            foreach (string directory in Directory.GetDirectories(source))
-            {
-                CopyFolder(directory, Path.Combine(target, Path.GetFileName(directory)));
-            }
         }
     }
 }
