@@ -11,6 +11,7 @@ namespace AldaTec.CopyMove
     {
         private bool _enforceRequiredFieldValues = false;
         private string[] _defaultFieldValues = null;
+        private string[] _overrideFieldValues = null;
         private string[] _contentTypeMappings = null;
         private string[] _fieldMappings = null;
 
@@ -41,6 +42,18 @@ namespace AldaTec.CopyMove
             set { _defaultFieldValues = value; }
         }
 
+        /// <summary>
+        /// Field values as "FieldName=Value" set on the copied item over what it brings
+        /// (NewFileDialog: one document copied with a new name and the values of its form).
+        /// </summary>
+        [XmlArray(ElementName = "OverrideFieldValues")]
+        [XmlArrayItem(ElementName = "Value")]
+        public string[] OverrideFieldValues
+        {
+            get { return _overrideFieldValues; }
+            set { _overrideFieldValues = value; }
+        }
+
         [XmlArray(ElementName = "ContentTypeMappings")]
         [XmlArrayItem(ElementName = "Mapping")]
         public string[] ContentTypeMappings
@@ -60,6 +73,10 @@ namespace AldaTec.CopyMove
         internal bool HasItems => this.Items != null && this.Items.Length > 0;
 
         internal bool HasDefaultFieldValues => _defaultFieldValues != null && _defaultFieldValues.Length > 0;
+
+        internal bool HasOverrideFieldValues => _overrideFieldValues != null && _overrideFieldValues.Length > 0;
+
+        internal CopyMoveItemTransaction Clone() => (CopyMoveItemTransaction)this.MemberwiseClone();
 
         internal bool HasContentTypeMappings => _contentTypeMappings != null && _contentTypeMappings.Length > 0;
 

@@ -470,7 +470,7 @@ namespace AldaTec.CopyMove
         /// <summary>
         /// This class represents a Copy, Move, Export or Import transaction request
         /// </summary>
-        private class CopyItemTransaction : BasicCopyItemTransaction
+        private partial class CopyItemTransaction : BasicCopyItemTransaction
         {
             private readonly ItemIdentifierCollection _items;
             private readonly DefaultFieldValueCollection _defaultFieldValues;
@@ -478,7 +478,7 @@ namespace AldaTec.CopyMove
             private readonly BRIRERELFieldMappingCollection _fieldMappings;
             private readonly Boolean _enforceRequiredFieldValues;
 
-            internal CopyItemTransaction(CopyMoveOperation operation, CopyMoveItemTransaction transaction, String contextUserLogin) : base(operation, transaction, contextUserLogin)
+            private CopyItemTransaction(CopyMoveItemTransaction transaction, CopyMoveOperation operation, String contextUserLogin) : base(operation, transaction, contextUserLogin)
             {
                 //--------------------------------------
                 // Setup items
@@ -591,6 +591,7 @@ namespace AldaTec.CopyMove
                 }
                 //
                 //--------------------------------------
+                _overrideFieldValues = ReadFieldValues(transaction.OverrideFieldValues);
             }
 
             internal Boolean EnforceRequiredFieldValues => _enforceRequiredFieldValues;

@@ -111,6 +111,23 @@ namespace AldaTec.CopyMove
         private abstract partial class TransactionContext
         {
             /// <summary>
+            /// Sets the values a copy of one document brings (NewFileDialog: the values of its
+            /// form and the new name) on the imported item, over what the import wrote.
+            /// </summary>
+            private void SetOverrideFieldValues(object sender, BRIRERELImportEventArgs e)
+            {
+                CopyItemTransaction request = this.Transaction as CopyItemTransaction;
+                SPListItem targetItem = e.TargetElement.Item;
+                if (request == null || request.OverrideFieldValues == null || targetItem == null)
+                    return;
+
+                foreach (DefaultFieldValue value in request.OverrideFieldValues)
+                    targetItem[value.Name] = value.Value.Length == 0 ? null : value.Value;
+
+                targetItem.SystemUpdate();
+            }
+
+            /// <summary>
             /// What one step of a transaction runs: the export or import settings built and
             /// validated for it, with the type of the list it works on.
             /// </summary>
@@ -328,6 +345,7 @@ namespace AldaTec.CopyMove
                     import.Completed += ImportStatistics;
                     import.BeforeImport += StoreSourceUrl;
                     import.BeforeImport += StoreCopyMoveEvent;
+                    import.AfterImport += SetOverrideFieldValues;
                     import.AfterImport += ResetCopyMoveEvent;
                     import.AfterImport += UpdateTargetCopyMoveEvent;
                     import.AfterImport += TrackImportedItem;
@@ -693,6 +711,61 @@ namespace AldaTec.CopyMove
             File,
 
             Folder
+        }
+
+        private partial class CopyItemTransaction
+        {
+            private readonly DefaultFieldValueCollection _overrideFieldValues;
+
+            internal CopyItemTransaction(CopyMoveOperation operation, CopyMoveItemTransaction transaction, String contextUserLogin)
+                : this(OneDocument(transaction), operation, contextUserLogin)
+            {
+            }
+
+            internal DefaultFieldValueCollection OverrideFieldValues => _overrideFieldValues;
+
+            /// <summary>
+            /// NewFileDialog's copy of one document names the document in SourceUrl and its new
+            /// name in TargetUrl, with the values of its form in OverrideFieldValues. The processor
+            /// reads it as that document in its folder, copied to the target folder; the new name
+            /// goes on as the FileLeafRef value set on the copy.
+            /// </summary>
+            private static CopyMoveItemTransaction OneDocument(CopyMoveItemTransaction transaction)
+            {
+                if (transaction == null || !transaction.HasOverrideFieldValues || string.IsNullOrEmpty(transaction.SourceUrl) || string.IsNullOrEmpty(transaction.TargetUrl))
+                    return transaction;
+
+                CopyMoveItemTransaction copy = transaction.Clone();
+                int source = copy.SourceUrl.LastIndexOf('/');
+                copy.Items = new[] { copy.SourceUrl.Substring(source + 1) };
+                copy.SourceUrl = copy.SourceUrl.Substring(0, source);
+
+                int target = copy.TargetUrl.LastIndexOf('/');
+                List<string> values = new List<string>(copy.OverrideFieldValues);
+                if (target < copy.TargetUrl.Length - 1)
+                    values.Add("FileLeafRef=" + copy.TargetUrl.Substring(target + 1));
+                copy.OverrideFieldValues = values.ToArray();
+                copy.TargetUrl = copy.TargetUrl.Substring(0, target);
+                return copy;
+            }
+
+            /// <summary>
+            /// Reads "FieldName=Value" pairs as the default field values are read; null for none.
+            /// </summary>
+            private static DefaultFieldValueCollection ReadFieldValues(string[] pairs)
+            {
+                if (pairs == null || pairs.Length == 0)
+                    return null;
+
+                DefaultFieldValueCollection values = new DefaultFieldValueCollection();
+                foreach (string pair in pairs)
+                {
+                    int index = pair.IndexOf('=');
+                    values.Add(pair.Substring(0, index).Trim(), pair.Substring(index + 1));
+                }
+
+                return values;
+            }
         }
 
         /// <summary>

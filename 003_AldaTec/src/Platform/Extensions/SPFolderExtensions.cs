@@ -134,6 +134,42 @@ namespace AldaTec.Platform.Extensions
         }
 
         /// <summary>
+        /// Validates if the given name is a valid name for a new file in the folder:
+        /// no existing file or folder with the same name and no invalid characters.
+        /// </summary>
+        /// <param name="folder">The folder to use as parent.</param>
+        /// <param name="name">The new file name, with its extension.</param>
+        /// <param name="errorMessage">The error message describing any error.</param>
+        /// <returns>True or false.</returns>
+        public static bool ValidateNewFile(this SPFolder folder, string name, out string errorMessage)
+        {
+            errorMessage = null;
+
+            if (string.IsNullOrEmpty(name))
+            {
+                errorMessage = Texts.GetText("SPFolderExtensions_ErrorMissingFileName");
+            }
+            else
+            {
+                string invalidCharacters;
+                if (!ValidateFolderName(name, out invalidCharacters))
+                {
+                    errorMessage = Texts.GetText(invalidCharacters.Length == 1 ? "SPFolderExtensions_IllegalCharcter_Template" : "SPFolderExtensions_IllegalCharcters_Template", invalidCharacters);
+                }
+                else
+                {
+                    string url = Common.Url.Combine(folder.ServerRelativeUrl, name);
+                    if (folder.ParentWeb.GetFile(url).Exists || folder.ParentWeb.GetFolder(url).Exists)
+                    {
+                        errorMessage = Texts.GetText("SPFolderExtensions_ErrorDuplicateFolderName_Template", name);
+                    }
+                }
+            }
+
+            return errorMessage == null;
+        }
+
+        /// <summary>
         /// Validates if this is a valid name for a new folder.
         /// </summary>
         /// <param name="name">The name to validate.</param>
@@ -342,6 +378,24 @@ namespace AldaTec.Platform.Extensions
             if (IsDocumentSet(folder))
             {
                 result = GetAllowedContentTypesForDocumentSet(folder);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Gets the allowed contenttypes; with <paramref name="explicitOnly"/> only those the
+        /// document set names itself, without the folder content type added for folder creation.
+        /// </summary>
+        /// <param name="folder">The instance calling the extension metod.</param>
+        /// <param name="explicitOnly">True to leave out the folder content type.</param>
+        /// <returns>A collection or null.</returns>
+        public static SPContentTypeIdCollection GetAllowedContentTypes(this SPFolder folder, bool explicitOnly)
+        {
+            SPContentTypeIdCollection result = GetAllowedContentTypes(folder);
+            if (explicitOnly && result != null && folder.DocumentLibrary.EnableFolderCreation)
+            {
+                result.RemoveAt(0);
             }
 
             return result;

@@ -29,5 +29,18 @@ namespace AldaTec.Platform.Extensions
                 return null;
             }
         }
+
+        /// <summary>
+        /// Returns the specified user in <paramref name="user"/>. Does not throw an exception if the user is not found.
+        /// </summary>
+        /// <param name="users">Represents the users belonging to a SharePoint site.</param>
+        /// <param name="id">Represents an Integer that specifies the numeric site identifier of the user to be returned.</param>
+        /// <param name="user">The user if found; otherwise <c>null</c>.</param>
+        /// <returns><c>true</c> if the user was found.</returns>
+        public static bool TryGetByID(this SPUserCollection users, int id, out SPUser user)
+        {
+            user = users.TryGetByID(id);
+            return user != null;
+        }
     }
 }
