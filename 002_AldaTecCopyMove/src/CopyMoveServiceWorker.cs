@@ -280,13 +280,13 @@ namespace AldaTec.CopyMove
 			{
 				SPContext.Current.Web.ValidateFormDigest();
 				JSTreeNode node;
-				LinksListItem link;
+				LinkStd link;
 				// On failure the out node is already an error node and nothing is written to the
 				// links list. The error node is returned to the client as the result.
 				if (TryCreateListItem(siteUrl, out node, out link))
 				{
-					var linksWorker = new LinksListWorker();
-					link = linksWorker.Add(link);
+					var linksWorker = new A.M();
+					link = linksWorker.AddSiteLink(link);
 					// The "UserWeb_" prefix and the item id must match what DeleteUserSite parses
 					// back.
 					node.id = string.Concat("UserWeb_", link.ItemId);
@@ -320,8 +320,8 @@ namespace AldaTec.CopyMove
 			try
 			{
 				SPContext.Current.Web.ValidateFormDigest();
-				var linksWorker = new LinksListWorker();
-				linksWorker.Delete(userWebId);
+				var linksWorker = new A.M();
+				linksWorker.DeleteLink(userWebId);
 				return WriteToStream("OK");
 			}
 			catch (Exception e)
@@ -350,7 +350,7 @@ namespace AldaTec.CopyMove
 				result = new DestinationSearchResult();
 				// Search errors are translated for the user. Any other error is returned in full
 				// through the result's error field.
-				result.error = Translator.Translate("CopyMoveController_SearchQueryException_Template", new object[]
+				result.error = Resources.Get("CopyMoveController_SearchQueryException_Template", new object[]
 				    {
 				        e.Message
 				    });
@@ -690,7 +690,7 @@ namespace AldaTec.CopyMove
 		/// <param name="node">The tree node, or the error node.</param>
 		/// <param name="item">The item.</param>
 		/// <returns><c>true</c> if the item was created; <c>false</c> otherwise.</returns>
-		private static bool TryCreateListItem(string siteUrl, out JSTreeNode node, out LinksListItem item)
+		private static bool TryCreateListItem(string siteUrl, out JSTreeNode node, out LinkStd item)
 		{
 			node = null;
 			item = null;
@@ -711,7 +711,7 @@ namespace AldaTec.CopyMove
 					type = "userweb",
 					a_attr = new JSTreeNodeAttributes(web.Url, JSTreeMenuMask.Remove)
 				};
-				item = new LinksListItem
+				item = new LinkStd
 				{
 					ObjId = web.ID,
 					Url = web.Url,
@@ -721,30 +721,30 @@ namespace AldaTec.CopyMove
 			}
 			catch (ArgumentException)
 			{
-				errorMessage = Translator.Translate("TargetTextBox_ErrorMessage_InvalidSite", new object[0]);
+				errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidSite", new object[0]);
 			}
 			catch (UriFormatException)
 			{
-				errorMessage = Translator.Translate("TargetTextBox_ErrorMessage_InvalidUrl", new object[0]);
+				errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidUrl", new object[0]);
 			}
 			catch (UnauthorizedAccessException)
 			{
-				errorMessage = Translator.Translate("TargetTextBox_ErrorMessage_AccessDenied", new object[0]);
+				errorMessage = Resources.Get("TargetTextBox_ErrorMessage_AccessDenied", new object[0]);
 			}
 			catch (IOException)
 			{
-				errorMessage = Translator.Translate("TargetTextBox_ErrorMessage_InvalidSite", new object[0]);
+				errorMessage = Resources.Get("TargetTextBox_ErrorMessage_InvalidSite", new object[0]);
 			}
 			catch (SPException e)
 			{
-				errorMessage = Translator.Translate("TargetTextBox_ErrorMessage_SharePointError_Template", new object[]
+				errorMessage = Resources.Get("TargetTextBox_ErrorMessage_SharePointError_Template", new object[]
 				{
 					e.Message
 				});
 			}
 			catch (SqlException)
 			{
-				errorMessage = Translator.Translate("Error_AccessDenied_TargetWebApplication", new object[0]);
+				errorMessage = Resources.Get("Error_AccessDenied_TargetWebApplication", new object[0]);
 			}
 			finally
 			{
@@ -850,7 +850,7 @@ namespace AldaTec.CopyMove
 			/// </summary>
 			internal void AddTranslation(string key)
 			{
-				this.Add(key, Translator.Translate(key, new object[0]));
+				this.Add(key, Resources.Get(key, new object[0]));
 			}
 		}
 
@@ -1020,7 +1020,7 @@ namespace AldaTec.CopyMove
 				if (this._enableLinks)
 				{
 					var recentNode = new JSTreeNodeWithLazyChildren("RecentDestinations");
-					recentNode.text = Translator.Translate("TargetTreeView_RecentRootNode_Title", new object[0]);
+					recentNode.text = Resources.Get("TargetTreeView_RecentRootNode_Title", new object[0]);
 					recentNode.icon = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/brirerel/recent16.png");
 					collection.Add(recentNode);
 				}
@@ -1045,7 +1045,7 @@ namespace AldaTec.CopyMove
 				if (this._allowLinkAdd)
 				{
 					var userSitesNode = new JSTreeNodeWithLazyChildren("UserSites");
-					userSitesNode.text = Translator.Translate("TreeView_UserSitesNode_Title", new object[0]);
+					userSitesNode.text = Resources.Get("TreeView_UserSitesNode_Title", new object[0]);
 					userSitesNode.type = "root";
 					userSitesNode.icon = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/brirerel/Pin16.png");
 					userSitesNode.a_attr = new JSTreeNodeAttributes(null, JSTreeMenuMask.Add);
@@ -1073,11 +1073,11 @@ namespace AldaTec.CopyMove
 			internal ICollection<JSTreeNode> GetChildrenOfRecentDestinations(SPList list)
 			{
 				ICollection<JSTreeNode> collection = new JSTreeNodeList();
-				var linksWorker = new LinksListWorker();
-				var destinations = linksWorker.GetRecentDestinations((int)list.BaseType, (int)list.BaseTemplate);
+				var linksWorker = new A.M();
+				var destinations = linksWorker.GetTargetLinks((int)list.BaseType, (int)list.BaseTemplate);
 				if (destinations != null && destinations.Length != 0)
 				{
-					foreach (LinksListEntry destination in destinations)
+					foreach (Link destination in destinations)
 					{
 						string icon;
 						if (string.IsNullOrEmpty(destination.Image))
@@ -1106,7 +1106,7 @@ namespace AldaTec.CopyMove
 				// than nothing.
 				if (collection.Count == 0)
 				{
-					string message = Translator.Translate("TreeView_UserTargetsNode_Empty", new object[0]);
+					string message = Resources.Get("TreeView_UserTargetsNode_Empty", new object[0]);
 					collection.Add(CreateInfoTreeNode(message));
 				}
 				return collection;
@@ -1114,11 +1114,11 @@ namespace AldaTec.CopyMove
 			internal ICollection<JSTreeNode> GetChildrenOfUserSites()
 			{
 				var list = new JSTreeNodeList();
-				var linksWorker = new LinksListWorker();
-				var links = linksWorker.GetUserLinks();
+				var linksWorker = new A.M();
+				var links = linksWorker.GetAllSiteLinks();
 				if (links != null && links.Length != 0)
 				{
-					foreach (LinksListEntry link in links)
+					foreach (Link link in links)
 					{
 						list.Add(new JSTreeNodeWithLazyChildren
 						{
@@ -1138,7 +1138,7 @@ namespace AldaTec.CopyMove
 				}
 				else
 				{
-					var message = Translator.Translate("TreeView_UserSitesNode_Empty", new object[0]);
+					var message = Resources.Get("TreeView_UserSitesNode_Empty", new object[0]);
 					list.Add(CreateInfoTreeNode(message));
 				}
 				return list;
@@ -1389,7 +1389,7 @@ namespace AldaTec.CopyMove
 				{
 					var message = string.Format("Error populating the folder '{0}'", Url.Combine(new string[] { web.Url, folder.Url }));
 					this._log.Warn(message, e);
-					message = Translator.Translate("TreeView_PopulateFolder_SPQueryThrottledException", new object[0]);
+					message = Resources.Get("TreeView_PopulateFolder_SPQueryThrottledException", new object[0]);
 					subFolders.Add(CreateWarningTreeNode(message));
 				}
 				stopwatch.Stop();
@@ -1416,7 +1416,7 @@ namespace AldaTec.CopyMove
 					{
 						nodes.Add(new JSTreeNodeWithLazyChildren
 						{
-							text = Translator.Translate("TargetTreeView_MySite_Title", new object[0]),
+							text = Resources.Get("TargetTreeView_MySite_Title", new object[0]),
 							icon = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/perssite.gif"),
 							a_attr = new JSTreeNodeAttributes(personalUrl, JSTreeMenuMask.None)
 						});
@@ -1426,7 +1426,7 @@ namespace AldaTec.CopyMove
 					{
 						nodes.Add(new JSTreeNodeWithLazyChildren("FollowedSites")
 						{
-							text = Translator.Translate("TargetTreeView_FollowedSites_Title", new object[0]),
+							text = Resources.Get("TargetTreeView_FollowedSites_Title", new object[0]),
 							icon = BRIRERELUrl.GetServerRelativeUrl("/~layouts/images/star.png")
 						});
 					}
@@ -1590,7 +1590,7 @@ namespace AldaTec.CopyMove
 				if (isCurrent)
 				{
 					jSTreeNode.id = "current";
-					jSTreeNode.text = string.Format("{0} {1}", title, Translator.Translate("TargetPage_CurrentFolder", new object[0]));
+					jSTreeNode.text = string.Format("{0} {1}", title, Resources.Get("TargetPage_CurrentFolder", new object[0]));
 				}
 				// All requested permission bits must be present. Having only part of them marks
 				// the node as disabled.
@@ -1751,7 +1751,7 @@ namespace AldaTec.CopyMove
 				if (isCurrent)
 				{
 					jSTreeNode.id = "current";
-					jSTreeNode.text = string.Format("{0} {1}", text, Translator.Translate("TargetPage_CurrentFolder", new object[0]));
+					jSTreeNode.text = string.Format("{0} {1}", text, Resources.Get("TargetPage_CurrentFolder", new object[0]));
 				}
 				var allowed = (item.EffectiveBasePermissions & _requestedPermissions) == _requestedPermissions;
 				if (allowed && (this._allowCurrentFolder || !isCurrent))
@@ -2112,15 +2112,15 @@ namespace AldaTec.CopyMove
 				{
 					// The message template receives the exception as argument 0 and the URL as
 					// argument 1. The URL is the zone-mapped one once it has been computed.
-					throw new CopyMoveException(string.Format(Translator.Translate("TreeView_SiteAccessError_Template", new object[0]), ex, (urlString != null) ? urlString : this._siteUrl), ex);
+					throw new CopyMoveException(string.Format(Resources.Get("TreeView_SiteAccessError_Template", new object[0]), ex, (urlString != null) ? urlString : this._siteUrl), ex);
 				}
 				catch (IOException ex)
 				{
-					throw new CopyMoveException(string.Format(Translator.Translate("TreeView_SiteIOError_Template", new object[0]), ex, (urlString != null) ? urlString : this._siteUrl), ex);
+					throw new CopyMoveException(string.Format(Resources.Get("TreeView_SiteIOError_Template", new object[0]), ex, (urlString != null) ? urlString : this._siteUrl), ex);
 				}
 				catch (SPException ex)
 				{
-					throw new CopyMoveException(string.Format(Translator.Translate("TreeView_SiteSPError_Template", new object[0]), ex, (urlString != null) ? urlString : this._siteUrl), ex);
+					throw new CopyMoveException(string.Format(Resources.Get("TreeView_SiteSPError_Template", new object[0]), ex, (urlString != null) ? urlString : this._siteUrl), ex);
 				}
 				finally
 				{

@@ -45,5 +45,11 @@ namespace Microsoft.SharePoint
             get { return this.Data.ReadOnly; }
             set { this.Data.ReadOnly = value; }
         }
+
+        public bool ShowInDisplayForm
+        {
+            get { return !this.Data.HiddenInDisplayForm; }
+            set { this.Data.HiddenInDisplayForm = !value; }
+        }
     }
 }

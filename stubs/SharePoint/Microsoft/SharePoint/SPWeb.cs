@@ -172,6 +172,39 @@ namespace Microsoft.SharePoint
 
         public bool AllowUnsafeUpdates { get; set; }
 
+        /// <summary>
+        /// Checks the form digest of the current request (header X-RequestDigest, else the form field
+        /// __REQUESTDIGEST), as SharePoint does before a change: the digest has SharePoint's form
+        /// "0x&lt;hex&gt;,&lt;time&gt;" and is at most 30 minutes old; otherwise the request is refused.
+        /// Outside a request there is nothing to check.
+        /// </summary>
+        public bool ValidateFormDigest()
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            if (http == null)
+            {
+                return true;
+            }
+
+            string digest = http.Request.Headers["X-RequestDigest"];
+            if (digest == null && http.Request.ContentType.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
+            {
+                digest = http.Request.Form["__REQUESTDIGEST"];
+            }
+
+            int comma = digest == null ? -1 : digest.IndexOf(',');
+            DateTime issued;
+            if (comma > 2 && digest.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
+                && digest.Substring(2, comma - 2).All(Uri.IsHexDigit)
+                && DateTime.TryParse(digest.Substring(comma + 1), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out issued)
+                && DateTime.UtcNow - issued < TimeSpan.FromMinutes(30))
+            {
+                return true;
+            }
+
+            throw new SPException("The security validation for this page is invalid. Click Back in your Web browser, refresh the page, and try your operation again.");
+        }
+
         public bool NoCrawl
         {
             get { return this.Data.Properties["vti_nocrawl"] as string == "true"; }

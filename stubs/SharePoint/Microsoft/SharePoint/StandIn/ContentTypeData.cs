@@ -45,6 +45,8 @@ namespace Microsoft.SharePoint.StandIn
         public bool Required;
         public bool Hidden;
         public bool ReadOnly;
+        [OptionalField]
+        public bool HiddenInDisplayForm;
 
         public object Clone()
         {
