@@ -21,7 +21,7 @@ namespace AldaTec.Tests.Destinations
 
         private readonly ProcessorFarm farm = new ProcessorFarm();
 
-        private readonly ServiceHost host;
+        private ServiceHost host;
 
         private readonly Guid documents;
 
@@ -43,7 +43,6 @@ namespace AldaTec.Tests.Destinations
                 projects.Dispose();
             }
 
-            this.host = new ServiceHost(this.farm);
         }
 
         public void Dispose()
@@ -53,6 +52,7 @@ namespace AldaTec.Tests.Destinations
 
         private string Get(string path)
         {
+            this.host = this.host ?? new ServiceHost(this.farm);
             ResponseData response = this.host.Send("GET", Service + path, null, null);
             string text = ServiceHost.Text(response);
             Assert.True(response.Status == 200, response.Status + ": " + text);
@@ -61,6 +61,7 @@ namespace AldaTec.Tests.Destinations
 
         private string Post(string path, string json, bool digest = true)
         {
+            this.host = this.host ?? new ServiceHost(this.farm);
             ResponseData response = this.host.Send("POST", Service + path, "application/json", Encoding.UTF8.GetBytes(json));
             string text = ServiceHost.Text(response);
             Assert.True(response.Status == 200, response.Status + ": " + text);

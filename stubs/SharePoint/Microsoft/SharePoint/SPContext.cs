@@ -1,5 +1,8 @@
 // Stand-in for SharePoint Server 2013: the site, web, list and item of the current HTTP request.
 using System;
+using System.Collections.Specialized;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Web;
 using Microsoft.SharePoint.StandIn;
 
@@ -8,12 +11,15 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// From HttpContext.Current: the site collection and web of the request URL, the list of ?List=
     /// (a Guid) and the item of ?ID=; null outside a request. Kept in HttpContext.Items for the request.
+    /// In a WCF operation (which Mono's System.Web runs without HttpContext.Current, where ASP.NET
+    /// compatibility sets it on the server) the request is the operation's incoming HTTP request.
     /// </summary>
     public sealed class SPContext
     {
         private const string ItemsKey = "Microsoft.SharePoint.SPContext";
 
-        private readonly HttpContext context;
+        private readonly Uri url;
+        private readonly NameValueCollection query;
         private SPSite site;
         private SPWeb web;
         private SPList list;
@@ -24,15 +30,17 @@ namespace Microsoft.SharePoint
         // The content type of the item the context stands for (SharePoint keeps it in m_ct).
         private SPContentType m_ct;
 
-        private SPContext(HttpContext context)
+        private SPContext(Uri url)
         {
-            this.context = context;
+            this.url = url;
+            this.query = HttpUtility.ParseQueryString(url.Query);
         }
 
         /// <summary>A context for an item (0: a new item) of a list of the web, as field controls use.</summary>
         private SPContext(HttpContext context, int itemId, Guid listId, SPWeb web)
         {
-            this.context = context;
+            this.url = context != null ? context.Request.Url : new Uri(web.Url);
+            this.query = context != null ? context.Request.QueryString : new NameValueCollection();
             this.site = web.Site;
             this.web = web;
             this.list = web.Lists[listId];
@@ -71,7 +79,7 @@ namespace Microsoft.SharePoint
             HttpContext context = HttpContext.Current;
             if (context == null)
             {
-                return null;
+                return FromCurrentOperation();
             }
 
             SPContext current = context.Items[ItemsKey] as SPContext;
@@ -82,11 +90,32 @@ namespace Microsoft.SharePoint
                     return null;
                 }
 
-                current = new SPContext(context);
+                current = new SPContext(context.Request.Url);
                 context.Items[ItemsKey] = current;
             }
 
             return current;
+        }
+
+        /// <summary>The context of the HTTP request of the current WCF operation, kept in its message properties.</summary>
+        private static SPContext FromCurrentOperation()
+        {
+            OperationContext operation = OperationContext.Current;
+            if (operation == null || operation.IncomingMessageHeaders == null || operation.IncomingMessageHeaders.To == null
+                || !operation.IncomingMessageProperties.ContainsKey(HttpRequestMessageProperty.Name))
+            {
+                return null;
+            }
+
+            object current;
+            if (!operation.IncomingMessageProperties.TryGetValue(ItemsKey, out current))
+            {
+                Uri url = operation.IncomingMessageHeaders.To;
+                current = FarmStore.Data == null || SPSite.FindSite(url) == null ? null : new SPContext(url);
+                operation.IncomingMessageProperties[ItemsKey] = current;
+            }
+
+            return (SPContext)current;
         }
 
         public static SPContext GetContext(HttpContext context)
@@ -101,7 +130,7 @@ namespace Microsoft.SharePoint
 
         public SPSite Site
         {
-            get { return this.site ?? (this.site = new SPSite(this.context.Request.Url.AbsoluteUri)); }
+            get { return this.site ?? (this.site = new SPSite(this.url.AbsoluteUri)); }
         }
 
         public SPWeb Web
@@ -114,7 +143,7 @@ namespace Microsoft.SharePoint
             get
             {
                 Guid id;
-                return Guid.TryParse(this.context.Request.QueryString["List"], out id) ? id : Guid.Empty;
+                return Guid.TryParse(this.query["List"], out id) ? id : Guid.Empty;
             }
         }
 
@@ -141,7 +170,7 @@ namespace Microsoft.SharePoint
             get
             {
                 int id;
-                return int.TryParse(this.context.Request.QueryString["ID"], out id) ? id : 0;
+                return int.TryParse(this.query["ID"], out id) ? id : 0;
             }
         }
 
@@ -174,7 +203,7 @@ namespace Microsoft.SharePoint
 
         public bool IsPopUI
         {
-            get { return this.context.Request.QueryString["IsDlg"] == "1"; }
+            get { return this.query["IsDlg"] == "1"; }
         }
 
         public bool IsDesignTime

@@ -174,22 +174,25 @@ namespace Microsoft.SharePoint
 
         /// <summary>
         /// Checks the form digest of the current request (header X-RequestDigest, else the form field
-        /// __REQUESTDIGEST), as SharePoint does before a change: the digest has SharePoint's form
+        /// __REQUESTDIGEST; of a WCF operation's request, the header), as SharePoint does before a change: the digest has SharePoint's form
         /// "0x&lt;hex&gt;,&lt;time&gt;" and is at most 30 minutes old; otherwise the request is refused.
         /// Outside a request there is nothing to check.
         /// </summary>
         public bool ValidateFormDigest()
         {
             System.Web.HttpContext http = System.Web.HttpContext.Current;
-            if (http == null)
+            string digest;
+            if (http != null)
+            {
+                digest = http.Request.Headers["X-RequestDigest"];
+                if (digest == null && http.Request.ContentType.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
+                {
+                    digest = http.Request.Form["__REQUESTDIGEST"];
+                }
+            }
+            else if (!OperationRequestDigest(out digest))
             {
                 return true;
-            }
-
-            string digest = http.Request.Headers["X-RequestDigest"];
-            if (digest == null && http.Request.ContentType.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
-            {
-                digest = http.Request.Form["__REQUESTDIGEST"];
             }
 
             int comma = digest == null ? -1 : digest.IndexOf(',');
@@ -203,6 +206,21 @@ namespace Microsoft.SharePoint
             }
 
             throw new SPException("The security validation for this page is invalid. Click Back in your Web browser, refresh the page, and try your operation again.");
+        }
+
+        /// <summary>The digest header of the HTTP request of the current WCF operation; false outside one.</summary>
+        private static bool OperationRequestDigest(out string digest)
+        {
+            digest = null;
+            System.ServiceModel.OperationContext operation = System.ServiceModel.OperationContext.Current;
+            object property;
+            if (operation == null || !operation.IncomingMessageProperties.TryGetValue(System.ServiceModel.Channels.HttpRequestMessageProperty.Name, out property))
+            {
+                return false;
+            }
+
+            digest = ((System.ServiceModel.Channels.HttpRequestMessageProperty)property).Headers["X-RequestDigest"];
+            return true;
         }
 
         public bool NoCrawl
