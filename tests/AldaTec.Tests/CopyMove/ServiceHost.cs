@@ -43,7 +43,8 @@ namespace AldaTec.Tests.CopyMove
             this.host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);
         }
 
-        internal ResponseData Send(string method, string pathAndQuery, string contentType, byte[] body)
+        /// <param name="header">A header of the request as name and value, or null.</param>
+        internal ResponseData Send(string method, string pathAndQuery, string contentType, byte[] body, string[] header = null)
         {
             Uri uri = new Uri(new Uri(ProcessorFarm.Root + "/"), pathAndQuery);
             RequestData request = new RequestData
@@ -60,6 +61,10 @@ namespace AldaTec.Tests.CopyMove
                 HostName = uri.Host
             };
             request.Headers.Add(new KeyValuePair<string, string>("Host", uri.Authority));
+            if (header != null)
+            {
+                request.Headers.Add(new KeyValuePair<string, string>(header[0], header[1]));
+            }
             if (body != null)
             {
                 request.Headers.Add(new KeyValuePair<string, string>("Content-Type", contentType));

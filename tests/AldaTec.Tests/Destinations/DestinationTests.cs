@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Web.Script.Serialization;
 using System.Text;
 using AldaTec.CopyMove;
 using AldaTec.Host;
 using AldaTec.Tests.CopyMove;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Utilities;
 using Xunit;
 
 namespace AldaTec.Tests.Destinations
@@ -34,6 +40,11 @@ namespace AldaTec.Tests.Destinations
             settings.AllowUserSites = true;
             settings.Update();
 
+            // SharePoint's file type icons, in the farm's hive as the host installs them.
+            string icons = SPUtility.GetVersionedGenericSetupPath(@"TEMPLATE\XML", 15);
+            Directory.CreateDirectory(icons);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "TEMPLATE", "XML", "DOCICON.XML"), Path.Combine(icons, "DOCICON.XML"));
+
             using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
             {
                 this.documents = site.RootWeb.Lists["Documents"].ID;
@@ -62,18 +73,78 @@ namespace AldaTec.Tests.Destinations
         private string Post(string path, string json, bool digest = true)
         {
             this.host = this.host ?? new ServiceHost(this.farm);
-            ResponseData response = this.host.Send("POST", Service + path, "application/json", Encoding.UTF8.GetBytes(json));
+            string query = digest ? "X-RequestDigest" : null;
+            ResponseData response = this.host.Send("POST", Service + path, "application/json", Encoding.UTF8.GetBytes(json), query == null ? null : new[] { query, Digest() });
             string text = ServiceHost.Text(response);
             Assert.True(response.Status == 200, response.Status + ": " + text);
             return text;
+        }
+
+        /// <summary>A form digest as SharePoint hands it to its pages.</summary>
+        private static string Digest()
+        {
+            return "0x" + Guid.NewGuid().ToString("N").ToUpperInvariant() + "," + DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss -0000", CultureInfo.InvariantCulture);
+        }
+
+        private string[] Links()
+        {
+            using (SPSite store = new SPSite(ProcessorFarm.Root + "/sites/copymove"))
+            {
+                SPList list = store.RootWeb.Lists.TryGetList("userlinks") ?? store.RootWeb.GetList("/sites/copymove/Lists/userlinks");
+                return list.Items.Cast<SPListItem>().Select(i => i["URL"] + "|" + i.Title).ToArray();
+            }
         }
 
         [Fact]
         public void TheTreeOfTheCurrentWebShowsItsSubWebsAndTheLibrariesTheUserMayCopyTo()
         {
             string root = this.Get("GetTreeNode/root?sort=NameAsc&List=" + this.documents);
-            Console.WriteLine(root);
-            Assert.Contains("Projects", root);
+            Assert.Contains("\"text\":\"Projects\"", root);
+            Assert.DoesNotContain("Tasks", root);
+
+            string projects = this.Get("GetTreeNode/projects?sort=NameAsc&List=" + this.documents + "&value=" + Uri.EscapeDataString(ProcessorFarm.Root + "/projects"));
+            Console.WriteLine(projects);
+            Assert.Contains("\"text\":\"Plans\"", projects);
+        }
+
+        [Fact]
+        public void SearchFindsALibraryByItsTitle()
+        {
+            string found = this.Get("SearchDestinations?query=Plans&sort=TitleAsc");
+            Console.WriteLine(found);
+            Assert.Contains(ProcessorFarm.Root + "/projects/Plans", found);
+        }
+
+        [Fact]
+        public void AUserSiteIsStoredInTheDataStoreShownInTheTreeAndRemovedAgain()
+        {
+            string added = this.Post("AddUserSite", "{\"url\":\"" + ProcessorFarm.Root + "/projects\"}");
+            Console.WriteLine(added);
+            Console.WriteLine(string.Join(";", this.Links()));
+            string sites = this.Get("GetTreeNode/UserSites?List=" + this.documents);
+            Console.WriteLine(sites);
+            Assert.Contains("\"text\":\"Projects\"", sites);
+
+            string id = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(added)["id"].ToString();
+            this.Post("RemoveUserLink/" + id, "{}");
+            Assert.Empty(this.Links());
+            Assert.DoesNotContain("Projects", this.Get("GetTreeNode/UserSites?List=" + this.documents));
+        }
+
+        [Fact]
+        public void AUserSiteWithoutAFormDigestIsRefusedAndNotStored()
+        {
+            ResponseData response = new ServiceHost(this.farm).Send("POST", Service + "AddUserSite", "application/json", Encoding.UTF8.GetBytes("{\"url\":\"" + ProcessorFarm.Root + "/projects\"}"));
+            Assert.NotEqual(200, response.Status);
+            Assert.DoesNotContain("Projects", this.Get("GetTreeNode/UserSites?List=" + this.documents));
+        }
+
+        [Fact]
+        public void TheLabelsAreTheTextsOfTheTreeView()
+        {
+            Dictionary<string, object> labels = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(this.Get("GetLabels"));
+            Assert.Equal(12, labels.Count);
+            Assert.False(string.IsNullOrEmpty((string)labels["TreeView_AddSite_Label"]));
         }
     }
 }

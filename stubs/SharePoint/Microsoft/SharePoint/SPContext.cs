@@ -97,11 +97,15 @@ namespace Microsoft.SharePoint
             return current;
         }
 
-        /// <summary>The context of the HTTP request of the current WCF operation, kept in its message properties.</summary>
+        /// <summary>
+        /// The context of the HTTP request of the current WCF operation, kept in its message properties.
+        /// Mono dispatches operations on pool threads; a thread the operation starts itself has no
+        /// request, as a new thread has no HttpContext.
+        /// </summary>
         private static SPContext FromCurrentOperation()
         {
             OperationContext operation = OperationContext.Current;
-            if (operation == null || operation.IncomingMessageHeaders == null || operation.IncomingMessageHeaders.To == null
+            if (operation == null || !System.Threading.Thread.CurrentThread.IsThreadPoolThread || operation.IncomingMessageHeaders == null || operation.IncomingMessageHeaders.To == null
                 || !operation.IncomingMessageProperties.ContainsKey(HttpRequestMessageProperty.Name))
             {
                 return null;

@@ -37,6 +37,13 @@ namespace Microsoft.SharePoint.StandIn
             new object[] { "6b4e226d-3d88-4a36-808d-a129bf52bccf", "_CopySource", "Copy Source", SPFieldType.Text, true, true, true },
         };
 
+        /// <summary>The fields a links list (template 103) adds to the base fields.</summary>
+        internal static readonly object[][] LinkFields =
+        {
+            new object[] { "c29e077d-f466-4d8e-8bbe-72b66c5f205c", "URL", "URL", SPFieldType.URL, false, false, false },
+            new object[] { "9da97a8a-1da5-4a77-98d3-4bc10456e700", "Comments", "Notes", SPFieldType.Note, false, false, false },
+        };
+
         public static FieldData NewField(object[] row)
         {
             SPFieldType type = (SPFieldType)row[3];
@@ -62,12 +69,13 @@ namespace Microsoft.SharePoint.StandIn
                 new ContentTypeData { Id = "0x01", Name = "Item", Group = "List Content Types", FieldLinks = Links("ContentType", "Title") },
                 new ContentTypeData { Id = "0x0101", Name = "Document", Group = "Document Content Types", FieldLinks = Links("ContentType", "FileLeafRef", "Title") },
                 new ContentTypeData { Id = "0x0120", Name = "Folder", Group = "Folder Content Types", FieldLinks = Links("ContentType", "FileLeafRef", "Title") },
+                new ContentTypeData { Id = "0x0105", Name = "Link", Group = "List Content Types", FieldLinks = Links("ContentType", "Title", "URL", "Comments") },
             };
         }
 
         private static List<FieldLinkData> Links(params string[] names)
         {
-            return names.Select(n => new FieldLinkData { Id = new Guid((string)BaseFields.First(r => (string)r[1] == n)[0]), Name = n }).ToList();
+            return names.Select(n => new FieldLinkData { Id = new Guid((string)BaseFields.Concat(LinkFields).First(r => (string)r[1] == n)[0]), Name = n }).ToList();
         }
 
         public static int TemplateId(string template)
@@ -189,6 +197,10 @@ namespace Microsoft.SharePoint.StandIn
             }
 
             list.Fields.AddRange(BaseFields.Where(r => library || !(bool)r[6]).Select(NewField));
+            if (templateType == (int)SPListTemplateType.Links)
+            {
+                list.Fields.AddRange(LinkFields.Select(NewField));
+            }
             if (library)
             {
                 list.Fields.Find(f => f.InternalName == "Title").Required = false;
@@ -200,7 +212,7 @@ namespace Microsoft.SharePoint.StandIn
             }
 
             WebData rootWeb = site.RootWeb ?? web;
-            foreach (ContentTypeData siteType in rootWeb.ContentTypes.Where(c => c.Id == (library ? "0x0101" : "0x01") || c.Id == "0x0120"))
+            foreach (ContentTypeData siteType in rootWeb.ContentTypes.Where(c => c.Id == (library ? "0x0101" : templateType == (int)SPListTemplateType.Links ? "0x0105" : "0x01") || c.Id == "0x0120"))
             {
                 ContentTypeData copy = siteType.Clone();
                 copy.Id = siteType.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant();
