@@ -21,60 +21,75 @@ namespace AldaTec.Tests.Destinations
     /// holding the user links list.
     /// </summary>
     [Collection("SharePoint farm")]
-    public class DestinationTests : IDisposable
+    public class DestinationTests : IClassFixture<DestinationTests.Site>
     {
         private const string Service = "/_vti_bin/brirerel/CopyMoveController.svc/";
 
-        private readonly ProcessorFarm farm = new ProcessorFarm();
-
-        private ServiceHost host;
+        private readonly ServiceHost host;
 
         private readonly Guid documents;
 
-        public DestinationTests()
+        public DestinationTests(Site site)
         {
-            SPWebApplication app = SPWebService.ContentService.WebApplications[0];
-            app.Sites.Add("/sites/copymove", "CopyMove", "CopyMove Data Store", 1033, "STS#0", ProcessorFarm.User, "System Account", "");
-            CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
-            settings.LinksListUrl = ProcessorFarm.Root + "/sites/copymove/Lists/userlinks";
-            settings.AllowUserSites = true;
-            settings.Update();
-
-            // SharePoint's file type icons, in the farm's hive as the host installs them.
-            string icons = SPUtility.GetVersionedGenericSetupPath(@"TEMPLATE\XML", 15);
-            Directory.CreateDirectory(icons);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "TEMPLATE", "XML", "DOCICON.XML"), Path.Combine(icons, "DOCICON.XML"));
-
-            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
-            {
-                this.documents = site.RootWeb.Lists["Documents"].ID;
-                site.RootWeb.Lists.Add("Tasks", "", SPListTemplateType.GenericList);
-                SPWeb projects = site.RootWeb.Webs.Add("projects", "Projects", "", 1033, "STS#0", false, false);
-                projects.Lists.Add("Plans", "", SPListTemplateType.DocumentLibrary);
-                projects.Dispose();
-            }
-
+            this.host = site.Host;
+            this.documents = site.Documents;
         }
 
-        public void Dispose()
+        /// <summary>
+        /// The site of the tests, served by one host for all of them (Mono's runtime does not bear
+        /// many ASP.NET domains with WCF services in one process).
+        /// </summary>
+        public sealed class Site : IDisposable
         {
-            this.farm.Dispose();
+            private readonly ProcessorFarm farm = new ProcessorFarm();
+
+            public Site()
+            {
+                SPWebApplication app = SPWebService.ContentService.WebApplications[0];
+                app.Sites.Add("/sites/copymove", "CopyMove", "CopyMove Data Store", 1033, "STS#0", ProcessorFarm.User, "System Account", "");
+                CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
+                settings.LinksListUrl = ProcessorFarm.Root + "/sites/copymove/Lists/userlinks";
+                settings.AllowUserSites = true;
+                settings.Update();
+
+                // SharePoint's file type icons, in the farm's hive as the host installs them.
+                string icons = SPUtility.GetVersionedGenericSetupPath(@"TEMPLATE\XML", 15);
+                Directory.CreateDirectory(icons);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "TEMPLATE", "XML", "DOCICON.XML"), Path.Combine(icons, "DOCICON.XML"));
+
+                using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+                {
+                    this.Documents = site.RootWeb.Lists["Documents"].ID;
+                    site.RootWeb.Lists.Add("Tasks", "", SPListTemplateType.GenericList);
+                    SPWeb projects = site.RootWeb.Webs.Add("projects", "Projects", "", 1033, "STS#0", false, false);
+                    projects.Lists.Add("Plans", "", SPListTemplateType.DocumentLibrary);
+                    projects.Dispose();
+                }
+
+                this.Host = new ServiceHost(this.farm);
+            }
+
+            internal ServiceHost Host { get; private set; }
+
+            internal Guid Documents { get; private set; }
+
+            public void Dispose()
+            {
+                this.farm.Dispose();
+            }
         }
 
         private string Get(string path)
         {
-            this.host = this.host ?? new ServiceHost(this.farm);
             ResponseData response = this.host.Send("GET", Service + path, null, null);
             string text = ServiceHost.Text(response);
             Assert.True(response.Status == 200, response.Status + ": " + text);
             return text;
         }
 
-        private string Post(string path, string json, bool digest = true)
+        private string Post(string path, string json)
         {
-            this.host = this.host ?? new ServiceHost(this.farm);
-            string query = digest ? "X-RequestDigest" : null;
-            ResponseData response = this.host.Send("POST", Service + path, "application/json", Encoding.UTF8.GetBytes(json), query == null ? null : new[] { query, Digest() });
+            ResponseData response = this.host.Send("POST", Service + path, "application/json", Encoding.UTF8.GetBytes(json), new[] { "X-RequestDigest", Digest() });
             string text = ServiceHost.Text(response);
             Assert.True(response.Status == 200, response.Status + ": " + text);
             return text;
@@ -90,8 +105,8 @@ namespace AldaTec.Tests.Destinations
         {
             using (SPSite store = new SPSite(ProcessorFarm.Root + "/sites/copymove"))
             {
-                SPList list = store.RootWeb.Lists.TryGetList("userlinks") ?? store.RootWeb.GetList("/sites/copymove/Lists/userlinks");
-                return list.Items.Cast<SPListItem>().Select(i => i["URL"] + "|" + i.Title).ToArray();
+                SPList list = store.RootWeb.GetList("/sites/copymove/Lists/userlinks");
+                return list.Items.Cast<SPListItem>().Select(i => (string)i["URL"]).ToArray();
             }
         }
 
@@ -103,7 +118,6 @@ namespace AldaTec.Tests.Destinations
             Assert.DoesNotContain("Tasks", root);
 
             string projects = this.Get("GetTreeNode/projects?sort=NameAsc&List=" + this.documents + "&value=" + Uri.EscapeDataString(ProcessorFarm.Root + "/projects"));
-            Console.WriteLine(projects);
             Assert.Contains("\"text\":\"Plans\"", projects);
         }
 
@@ -111,7 +125,6 @@ namespace AldaTec.Tests.Destinations
         public void SearchFindsALibraryByItsTitle()
         {
             string found = this.Get("SearchDestinations?query=Plans&sort=TitleAsc");
-            Console.WriteLine(found);
             Assert.Contains(ProcessorFarm.Root + "/projects/Plans", found);
         }
 
@@ -119,10 +132,8 @@ namespace AldaTec.Tests.Destinations
         public void AUserSiteIsStoredInTheDataStoreShownInTheTreeAndRemovedAgain()
         {
             string added = this.Post("AddUserSite", "{\"url\":\"" + ProcessorFarm.Root + "/projects\"}");
-            Console.WriteLine(added);
-            Console.WriteLine(string.Join(";", this.Links()));
+            Assert.Equal(new[] { ProcessorFarm.Root + "/projects, Projects" }, this.Links());
             string sites = this.Get("GetTreeNode/UserSites?List=" + this.documents);
-            Console.WriteLine(sites);
             Assert.Contains("\"text\":\"Projects\"", sites);
 
             string id = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(added)["id"].ToString();
@@ -134,7 +145,7 @@ namespace AldaTec.Tests.Destinations
         [Fact]
         public void AUserSiteWithoutAFormDigestIsRefusedAndNotStored()
         {
-            ResponseData response = new ServiceHost(this.farm).Send("POST", Service + "AddUserSite", "application/json", Encoding.UTF8.GetBytes("{\"url\":\"" + ProcessorFarm.Root + "/projects\"}"));
+            ResponseData response = this.host.Send("POST", Service + "AddUserSite", "application/json", Encoding.UTF8.GetBytes("{\"url\":\"" + ProcessorFarm.Root + "/projects\"}"));
             Assert.NotEqual(200, response.Status);
             Assert.DoesNotContain("Projects", this.Get("GetTreeNode/UserSites?List=" + this.documents));
         }

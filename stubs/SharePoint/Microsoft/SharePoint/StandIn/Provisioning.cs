@@ -127,6 +127,8 @@ namespace Microsoft.SharePoint.StandIn
             AddRole(site, 1073741825, "Limited Access", "Can view specific lists, document libraries, list items, folders, or documents when given permissions.", LimitedAccess, 6, SPRoleType.Guest).Hidden = true;
 
             UserData owner = AddUser(site, ownerLogin ?? Principals.SystemAccountLogin, ownerName, ownerEmail, true);
+            // The claim of all users ("Everyone"), which SharePoint's site collections know as a user.
+            AddUser(site, "c:0(.s|true", "Everyone", null, false).IsDomainGroup = true;
             WebData root = CreateWeb(site, null, serverRelativeUrl, title, description, lcid, template);
             root.AuthorId = owner.Id;
             root.HasUniqueRoleAssignments = true;
