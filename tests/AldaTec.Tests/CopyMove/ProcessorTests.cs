@@ -56,6 +56,7 @@ namespace AldaTec.Tests.CopyMove
                 Assert.Equal("First", a.Item["Title"]);
                 Assert.Equal("Second", b.Item["Title"]);
                 Assert.Equal("a one", System.Text.Encoding.UTF8.GetString(a.Versions[0].OpenBinary()));
+                Assert.Equal(new[] { "2.0", "1.0" }, a.Item.Versions.Cast<SPListItemVersion>().Select(v => v.VersionLabel));
             }
 
             using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
@@ -96,17 +97,54 @@ namespace AldaTec.Tests.CopyMove
         }
 
         [Fact]
-        public void AFileThatExistsAtTheTargetIsOverwrittenWhenTheTransactionSaysSo()
+        public void AMoveFromAListThatAnotherRunningMoveLocksIsRefused()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "First", "a one");
+                SPFolder root = site.RootWeb.Lists["Documents"].RootFolder;
+                root.Properties["sppcopymove_lock"] = DateTime.UtcNow.Ticks + "|other-transaction";
+                root.Update();
+            }
+
+            CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            transaction.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            transaction.Items = new[] { "a.txt" };
+
+            CopyMoveProcessor processor = this.farm.CreateProcessor();
+            CopyMoveResult result = processor.GetResult(processor.TransactLicensed(CopyMoveOperation.Move, transaction));
+
+            Assert.Equal(CopyMoveErrorCode.Errors, result.ErrorCode);
+            Assert.Equal(251, result.Errors.Single().Id);
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                Assert.True(site.RootWeb.GetFile("Shared Documents/a.txt").Exists);
+            }
+        }
+
+        [Fact]
+        public void AFileThatExistsAtTheTargetIsOverwrittenOrSkippedAsTheTransactionSays()
         {
             using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
             {
                 ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "a.txt", "New", "new text");
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "b.txt", "New", "new text");
             }
 
             using (SPSite target = new SPSite(ProcessorFarm.Root + "/sites/target"))
             {
                 ProcessorFarm.AddDocument(target.RootWeb, "Shared Documents", "a.txt", "Old", "old text");
+                ProcessorFarm.AddDocument(target.RootWeb, "Shared Documents", "b.txt", "Old", "old text");
             }
+
+            CopyMoveItemTransaction skip = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            skip.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
+            skip.TargetUrl = ProcessorFarm.Root + "/sites/target/Shared Documents";
+            skip.Items = new[] { "b.txt" };
+            skip.FileExistsAction = CopyMoveFileExistsAction.Skip;
+            CopyMoveProcessor processor = this.farm.CreateProcessor();
+            processor.GetResult(processor.TransactLicensed(CopyMoveOperation.Copy, skip));
 
             CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
             transaction.SourceUrl = ProcessorFarm.Root + "/Shared Documents";
@@ -121,6 +159,7 @@ namespace AldaTec.Tests.CopyMove
                 SPFile file = target.RootWeb.GetFile("Shared Documents/a.txt");
                 Assert.Equal("new text", ProcessorFarm.ReadText(file));
                 Assert.Equal("New", file.Item["Title"]);
+                Assert.Equal("old text", ProcessorFarm.ReadText(target.RootWeb.GetFile("Shared Documents/b.txt")));
             }
         }
 

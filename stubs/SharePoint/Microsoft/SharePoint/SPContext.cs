@@ -210,11 +210,6 @@ namespace Microsoft.SharePoint
             get { return this.query["IsDlg"] == "1"; }
         }
 
-        public bool IsDesignTime
-        {
-            get { return false; }
-        }
-
         public SPRegionalSettings RegionalSettings
         {
             get { return this.Web.RegionalSettings; }

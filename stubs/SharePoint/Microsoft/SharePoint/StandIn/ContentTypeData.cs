@@ -45,8 +45,7 @@ namespace Microsoft.SharePoint.StandIn
         public bool Required;
         public bool Hidden;
         public bool ReadOnly;
-        [OptionalField]
-        public bool HiddenInDisplayForm;
+        public bool? ShowInDisplayForm;
 
         public object Clone()
         {

@@ -37,13 +37,6 @@ namespace Microsoft.SharePoint.StandIn
             new object[] { "6b4e226d-3d88-4a36-808d-a129bf52bccf", "_CopySource", "Copy Source", SPFieldType.Text, true, true, true },
         };
 
-        /// <summary>The fields a links list (template 103) adds to the base fields.</summary>
-        internal static readonly object[][] LinkFields =
-        {
-            new object[] { "c29e077d-f466-4d8e-8bbe-72b66c5f205c", "URL", "URL", SPFieldType.URL, false, false, false },
-            new object[] { "9da97a8a-1da5-4a77-98d3-4bc10456e700", "Comments", "Notes", SPFieldType.Note, false, false, false },
-        };
-
         public static FieldData NewField(object[] row)
         {
             SPFieldType type = (SPFieldType)row[3];
@@ -69,13 +62,13 @@ namespace Microsoft.SharePoint.StandIn
                 new ContentTypeData { Id = "0x01", Name = "Item", Group = "List Content Types", FieldLinks = Links("ContentType", "Title") },
                 new ContentTypeData { Id = "0x0101", Name = "Document", Group = "Document Content Types", FieldLinks = Links("ContentType", "FileLeafRef", "Title") },
                 new ContentTypeData { Id = "0x0120", Name = "Folder", Group = "Folder Content Types", FieldLinks = Links("ContentType", "FileLeafRef", "Title") },
-                new ContentTypeData { Id = "0x0105", Name = "Link", Group = "List Content Types", FieldLinks = Links("ContentType", "Title", "URL", "Comments") },
+                new ContentTypeData { Id = "0x0105", Name = "Link", Group = "List Content Types", FieldLinks = Links("ContentType", "Title") },
             };
         }
 
         private static List<FieldLinkData> Links(params string[] names)
         {
-            return names.Select(n => new FieldLinkData { Id = new Guid((string)BaseFields.Concat(LinkFields).First(r => (string)r[1] == n)[0]), Name = n }).ToList();
+            return names.Select(n => new FieldLinkData { Id = new Guid((string)BaseFields.First(r => (string)r[1] == n)[0]), Name = n }).ToList();
         }
 
         public static int TemplateId(string template)
@@ -199,10 +192,6 @@ namespace Microsoft.SharePoint.StandIn
             }
 
             list.Fields.AddRange(BaseFields.Where(r => library || !(bool)r[6]).Select(NewField));
-            if (templateType == (int)SPListTemplateType.Links)
-            {
-                list.Fields.AddRange(LinkFields.Select(NewField));
-            }
             if (library)
             {
                 list.Fields.Find(f => f.InternalName == "Title").Required = false;
@@ -213,8 +202,27 @@ namespace Microsoft.SharePoint.StandIn
                 list.Fields.Find(f => f.InternalName == "Title").Required = true;
             }
 
+            if (templateType == (int)SPListTemplateType.Links)
+            {
+                // A links list: the URL (link and description) and notes of each link, Title hidden.
+                FieldData url = new FieldData { Id = new Guid("c29e077d-f466-4d8e-8bbe-72b66c5f205c"), InternalName = "URL", StaticName = "URL", Title = "URL", Type = (int)SPFieldType.URL, TypeAsString = "URL", Required = true, FromBaseType = true };
+                FieldData comments = new FieldData { Id = new Guid("9da97a8a-1da5-4a77-98d3-4bc10456e700"), InternalName = "Comments", StaticName = "Comments", Title = "Notes", Type = (int)SPFieldType.Note, TypeAsString = "Note", FromBaseType = true };
+                list.Fields.Add(url);
+                list.Fields.Add(comments);
+                FieldData titleField = list.Fields.Find(f => f.InternalName == "Title");
+                titleField.Required = false;
+                titleField.Hidden = true;
+                list.ContentTypes.Add(new ContentTypeData
+                {
+                    Id = "0x0105" + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant(),
+                    Name = "Link",
+                    Group = "List Content Types",
+                    FieldLinks = new List<FieldLinkData> { new FieldLinkData { Id = url.Id, Name = "URL" }, new FieldLinkData { Id = comments.Id, Name = "Comments" } },
+                });
+            }
+
             WebData rootWeb = site.RootWeb ?? web;
-            foreach (ContentTypeData siteType in rootWeb.ContentTypes.Where(c => c.Id == (library ? "0x0101" : templateType == (int)SPListTemplateType.Links ? "0x0105" : "0x01") || c.Id == "0x0120"))
+            foreach (ContentTypeData siteType in rootWeb.ContentTypes.Where(c => (templateType != (int)SPListTemplateType.Links && c.Id == (library ? "0x0101" : "0x01")) || c.Id == "0x0120"))
             {
                 ContentTypeData copy = siteType.Clone();
                 copy.Id = siteType.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant();
