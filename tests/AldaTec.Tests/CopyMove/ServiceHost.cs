@@ -15,12 +15,28 @@ namespace AldaTec.Tests.CopyMove
     /// </summary>
     internal sealed class ServiceHost
     {
+        /// <summary>
+        /// The one ASP.NET application of the test process: Mono's runtime crashes once a second
+        /// application domain hosts WCF services, so the tests share it. It serves the farm of the
+        /// running test (the farm file the stand-in reads is the one the test created).
+        /// </summary>
+        private static AppHost shared;
+
         private readonly AppHost host;
 
         internal ServiceHost(ProcessorFarm farm)
         {
-            string site = Path.Combine(farm.Folder, "web");
+            this.host = shared ?? (shared = CreateHost());
+        }
+
+        private static AppHost CreateHost()
+        {
+            string site = Path.Combine(Path.GetTempPath(), "aldatec-services-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(site);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                try { Directory.Delete(site, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            };
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             string solution = baseDirectory;
             while (!File.Exists(Path.Combine(solution, "AldaTec.sln")))
@@ -40,7 +56,7 @@ namespace AldaTec.Tests.CopyMove
             CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), Path.Combine(site, "_layouts", "15"));
             CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "ISAPI"), Path.Combine(site, "_vti_bin"));
 
-            this.host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);
+            return (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);
         }
 
         /// <param name="header">A header of the request as name and value, or null.</param>
