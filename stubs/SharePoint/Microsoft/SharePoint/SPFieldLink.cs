@@ -52,5 +52,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.ReadOnly; }
             set { this.Data.ReadOnly = value; }
         }
+
     }
 }
