@@ -283,9 +283,7 @@ namespace AldaTec.Platform
             }
             catch (UnauthorizedAccessException ue)
             {
-                // Exceptions are wrapped so callers see BRIRERELPlatformException; under
-                // RunAsProcessAccount with a SharePoint context they arrive further wrapped in an
-                // AggregateException.
+                // Exceptions are wrapped so callers see BRIRERELPlatformException.
                 throw (new BRIRERELPlatformException(ue.Message, ue));
             }
             catch (XmlException xe)

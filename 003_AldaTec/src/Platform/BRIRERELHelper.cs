@@ -88,9 +88,9 @@ namespace AldaTec.Platform
 
                 if (ex != null)
                 {
-                    // The original exception becomes the InnerException, so catch blocks for
-                    // specific types will not match.
-                    throw new AggregateException("Unexpected error in process thread", ex);
+                    // The original exception is rethrown with its stack trace, so the caller's
+                    // catch blocks match it as they do without a SharePoint context.
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
                 }
             }
             else

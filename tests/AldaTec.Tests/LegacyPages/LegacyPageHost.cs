@@ -176,7 +176,7 @@ namespace AldaTec.Tests.LegacyPages
             return this.host.Process(request);
         }
 
-        private static string FindSolutionFolder(string start)
+        internal static string FindSolutionFolder(string start)
         {
             DirectoryInfo directory = new DirectoryInfo(start);
             while (directory != null && !File.Exists(Path.Combine(directory.FullName, "AldaTec.sln")))

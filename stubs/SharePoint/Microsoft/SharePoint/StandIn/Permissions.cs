@@ -7,12 +7,11 @@ namespace Microsoft.SharePoint.StandIn
 {
     internal static class Permissions
     {
-        /// <summary>The user's own principal id and the ids of the groups holding the user.</summary>
+        /// <summary>The user's own principal id, that of the "Everyone" claim the user holds, and the ids of the groups holding either.</summary>
         public static List<int> PrincipalIds(SiteData site, string login)
         {
             List<int> ids = new List<int>();
-            UserData user = site.FindUser(login);
-            if (user != null)
+            foreach (UserData user in new[] { site.FindUser(login), string.IsNullOrEmpty(login) ? null : site.FindUser(Principals.EveryoneLogin) }.Where(u => u != null).Distinct())
             {
                 ids.Add(user.Id);
                 ids.AddRange(site.Groups.Where(g => g.MemberIds.Contains(user.Id)).Select(g => g.Id));

@@ -13,6 +13,9 @@ namespace Microsoft.SharePoint.StandIn
         public const string SystemAccountLogin = "SHAREPOINT\\system";
         public const string SystemAccountName = "System Account";
 
+        /// <summary>The claim every authenticated user holds ("Everyone").</summary>
+        public const string EveryoneLogin = "c:0(.s|true";
+
         [ThreadStatic]
         private static int elevated;
 

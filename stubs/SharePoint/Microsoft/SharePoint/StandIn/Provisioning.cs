@@ -108,7 +108,7 @@ namespace Microsoft.SharePoint.StandIn
             return group;
         }
 
-        /// <summary>A new site collection at <paramref name="serverRelativeUrl"/>: owner (site collection administrator), permission levels, root web from the template, owners/members/visitors groups.</summary>
+        /// <summary>A new site collection at <paramref name="serverRelativeUrl"/>: owner (site collection administrator), permission levels, root web from the template, owners/members/visitors groups, and the Style Resource Readers group holding the "Everyone" claim (which puts it in AllUsers, as in SharePoint 2013).</summary>
         public static SiteData CreateSite(Guid webApplicationId, Guid contentDatabaseId, string serverRelativeUrl, string title, string description, uint lcid, string template, string ownerLogin, string ownerName, string ownerEmail)
         {
             SiteData site = new SiteData { Id = Guid.NewGuid(), WebApplicationId = webApplicationId, ContentDatabaseId = contentDatabaseId, ServerRelativeUrl = serverRelativeUrl };
@@ -127,6 +127,8 @@ namespace Microsoft.SharePoint.StandIn
             GroupData members = AddGroup(site, title + " Members", owners.Id, "Use this group to grant people contribute permissions to the SharePoint site: " + title);
             GroupData visitors = AddGroup(site, title + " Visitors", owners.Id, "Use this group to grant people read permissions to the SharePoint site: " + title);
             owners.MemberIds.Add(owner.Id);
+            GroupData styleReaders = AddGroup(site, "Style Resource Readers", owner.Id, "Members of this group are given read permissions to the master page gallery and the Restricted read permission to the Style Library.");
+            styleReaders.MemberIds.Add(AddUser(site, Principals.EveryoneLogin, "Everyone", null, false).Id);
             root.RoleAssignments.Add(new RoleAssignmentData { PrincipalId = owners.Id, RoleDefinitionIds = { 1073741829 } });
             root.RoleAssignments.Add(new RoleAssignmentData { PrincipalId = members.Id, RoleDefinitionIds = { 1073741830 } });
             root.RoleAssignments.Add(new RoleAssignmentData { PrincipalId = visitors.Id, RoleDefinitionIds = { 1073741826 } });

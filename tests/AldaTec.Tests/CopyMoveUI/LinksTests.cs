@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using AldaTec.CopyMove;
+using AldaTec.CopyMove.Administration;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Xunit;
+
+namespace AldaTec.Tests.CopyMoveUI
+{
+    /// <summary>
+    /// The user links list in the data store site collection that the create job provisions, as the
+    /// copy dialog records its destination there.
+    /// </summary>
+    [Collection("SharePoint farm")]
+    public class LinksTests : IDisposable
+    {
+        private const string Url = "http://localhost:18281/";
+
+        private readonly string folder;
+
+        public LinksTests()
+        {
+            this.folder = Path.Combine(Path.GetTempPath(), "links-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(this.folder);
+            SPFarm.Create(Path.Combine(this.folder, "farm.bin"));
+            SPWebApplication app = SPWebApplication.Create(SPWebService.ContentService, "Content", new Uri(Url), this.folder);
+            SPFarm.Local.FeatureDefinitions.Add(Path.Combine(LegacyPages.LegacyPageHost.FindSolutionFolder(AppDomain.CurrentDomain.BaseDirectory), "002_AldaTecCopyMove", "Features", "CopyMoveSite", "Feature.xml"), Guid.Empty, false);
+            using (SPSite site = app.Sites.Add("/", "Team Site", "", 1033, "STS#0", Environment.UserDomainName + "\\" + Environment.UserName, Environment.UserName, ""))
+            {
+                site.Features.Add(CopyMoveApplication.SiteFeatureId, true);
+            }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(this.folder, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void AfterTheCreateJobRanATargetLinkIsSavedInTheDataStoreLinksList()
+        {
+            new CopyMoveSiteCreateJob().Execute(Guid.Empty);
+
+            string linksListUrl = CopyMoveWebApplicationConfiguration.Load(SPWebApplication.Lookup(new Uri(Url))).LinksListUrl;
+            Assert.Equal(Url + "sites/sppcopymove/Lists/userlinks", linksListUrl);
+            CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
+            settings.LinksListUrl = linksListUrl;
+            settings.Update();
+
+            Guid target = Guid.NewGuid();
+            using (SPSite site = new SPSite(Url))
+            {
+                new A.M(site, CopyMoveSettings.Load(SPFarm.Local)).SaveTargetLink(new LinkList { ObjId = target, Url = Url + "Archive", Name = "Archive", Title = "Archive" });
+            }
+
+            using (SPSite store = new SPSite(linksListUrl))
+            {
+                Assert.Equal("/sites/sppcopymove", store.ServerRelativeUrl);
+                SPList list = store.RootWeb.GetList("/sites/sppcopymove/Lists/userlinks");
+                Assert.Equal(target, new LinkList(list.GetItemById(1)).ObjId);
+            }
+        }
+    }
+}
