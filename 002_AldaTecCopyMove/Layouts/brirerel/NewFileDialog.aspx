@@ -6,16 +6,16 @@
         <tr><td>File name</td><td><asp:TextBox ID="FileName" runat="server" Columns="50" /><asp:Label ID="FileExtension" runat="server" />
             <asp:CustomValidator ID="FileNameValidator" runat="server" ControlToValidate="FileName" ValidateEmptyText="true" Display="Dynamic" /></td></tr>
     </table>
+    <table>
     <asp:Repeater ID="FormRepeater" runat="server">
-        <HeaderTemplate><table></HeaderTemplate>
         <ItemTemplate>
             <tr>
                 <td><asp:Literal ID="FormFieldTitle" runat="server" /></td>
                 <td><asp:Panel ID="FormFieldInput" runat="server" /><div class="cm-description"><asp:Literal ID="FormFieldDescription" runat="server" /></div></td>
             </tr>
         </ItemTemplate>
-        <FooterTemplate></table></FooterTemplate>
     </asp:Repeater>
+    </table>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderButtons" runat="server">
     <asp:Button ID="ContinueButton" runat="server" Text="Continue" />

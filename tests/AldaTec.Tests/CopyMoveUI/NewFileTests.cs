@@ -1,5 +1,6 @@
 using System;
 using AldaTec.CopyMove;
+using AldaTec.Tests.LegacyPages;
 using AldaTec.Tests.CopyMove;
 using Microsoft.SharePoint;
 using Xunit;
@@ -57,6 +58,37 @@ namespace AldaTec.Tests.CopyMoveUI
                 Assert.Equal("text", ProcessorFarm.ReadText(file));
                 Assert.Equal("New title", file.Item["Title"]);
                 Assert.Equal(contractType, file.Item.ContentTypeId.ToString());
+            }
+        }
+
+        [Fact]
+        public void TheDialogShowsTheDocumentsNameAndTheTargetsContentTypesAndCopiesNothingWithoutALicence()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(NewFileAppHost)))
+            {
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "Report.final.txt", "Report", "report");
+                    site.RootWeb.Lists.Add("Archive", string.Empty, SPListTemplateType.DocumentLibrary);
+                }
+
+                string id = ((NewFileAppHost)host.Application).StoreCopy(LegacyPageHost.Url + "Shared Documents/Report.final.txt", LegacyPageHost.Url + "Archive/");
+                string html = LegacyPageHost.Text(host.Get("/_layouts/15/brirerel/NewFileDialog.aspx?TID=" + id));
+
+                Assert.Contains("value=\"Report.final\"", html);
+                Assert.Contains(">.txt<", html);
+                Assert.Contains(">Document</option>", html);
+                Assert.Contains("The license is not valid.", html);
+
+                string posted = LegacyPageHost.Text(host.Post("/_layouts/15/brirerel/NewFileDialog.aspx?TID=" + id, LegacyPageHost.PostBackForm(html, new System.Collections.Generic.Dictionary<string, string>
+                {
+                    { "FileName", "Renamed" }, { "ContinueButton", "Continue" }
+                })));
+                Assert.Contains("The license is not valid.", posted);
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    Assert.Equal(0, site.RootWeb.Lists["Archive"].ItemCount);
+                }
             }
         }
     }
