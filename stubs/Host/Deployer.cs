@@ -142,6 +142,7 @@ namespace AldaTec.Host
             string sharePointLayouts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "LAYOUTS");
             CopyFolder(sharePointLayouts, Path.Combine(hive, "TEMPLATE", "LAYOUTS"), false);
             CopyFolder(sharePointLayouts, Path.Combine(Path.GetDirectoryName(hive), "14", "TEMPLATE", "LAYOUTS"), false);
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "TEMPLATE", "XML"), Path.Combine(hive, "TEMPLATE", "XML"), false);
             foreach (string project in Projects)
             {
                 foreach (string[] folder in HiveFolders)
@@ -171,7 +172,8 @@ namespace AldaTec.Host
             }
         }
 
-        private static void CopyFolder(string source, string target, bool overwrite)
+        /// <summary>Copies the folder with its subfolders (a file already there is kept unless overwrite).</summary>
+        internal static void CopyFolder(string source, string target, bool overwrite)
         {
             if (!Directory.Exists(source))
             {
