@@ -1,5 +1,5 @@
 using Xunit;
 
-// The tests run one at a time: under Mono, type loading on several threads while other tests create
-// ASP.NET application domains or start PowerShell was seen crashing the test host.
+// The tests share process-wide state the product keeps (LogManager's configuration, the current farm file,
+// ASP.NET application domains): they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
