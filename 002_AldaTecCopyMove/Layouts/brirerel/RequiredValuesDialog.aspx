@@ -1,16 +1,16 @@
 <%@ Page Language="C#" Inherits="AldaTec.CopyMove.ApplicationPages.RequiredValuesDialog, AldaTec.CopyMove" MasterPageFile="DialogMasterPage.master" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
+    <table>
     <asp:Repeater ID="FormRepeater" runat="server">
-        <HeaderTemplate><table></HeaderTemplate>
         <ItemTemplate>
             <tr>
                 <td><asp:Literal ID="FormFieldTitle" runat="server" /></td>
                 <td><asp:Panel ID="FormFieldInput" runat="server" /><div class="cm-description"><asp:Literal ID="FormFieldDescription" runat="server" /></div></td>
             </tr>
         </ItemTemplate>
-        <FooterTemplate></table></FooterTemplate>
     </asp:Repeater>
+    </table>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderButtons" runat="server">
     <asp:Button ID="ContinueButton" runat="server" Text="Continue" />
