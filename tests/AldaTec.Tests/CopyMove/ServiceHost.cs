@@ -38,11 +38,7 @@ namespace AldaTec.Tests.CopyMove
                 try { Directory.Delete(site, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             };
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            string solution = baseDirectory;
-            while (!File.Exists(Path.Combine(solution, "AldaTec.sln")))
-            {
-                solution = Path.GetDirectoryName(solution);
-            }
+            string solution = LegacyPages.LegacyPageHost.FindSolutionFolder(baseDirectory);
 
             string bin = Path.Combine(site, "bin");
             Directory.CreateDirectory(bin);
@@ -52,9 +48,9 @@ namespace AldaTec.Tests.CopyMove
             }
 
             File.Copy(Path.Combine(solution, "stubs", "Host", "web", "web.config"), Path.Combine(site, "web.config"), true);
-            CopyFolder(Path.Combine(solution, "stubs", "Host", "web", "LAYOUTS"), Path.Combine(site, "_layouts", "15"));
-            CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), Path.Combine(site, "_layouts", "15"));
-            CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "ISAPI"), Path.Combine(site, "_vti_bin"));
+            Deployer.CopyFolder(Path.Combine(solution, "stubs", "Host", "web", "LAYOUTS"), Path.Combine(site, "_layouts", "15"), true);
+            Deployer.CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "Layouts"), Path.Combine(site, "_layouts", "15"), true);
+            Deployer.CopyFolder(Path.Combine(solution, "002_AldaTecCopyMove", "ISAPI"), Path.Combine(site, "_vti_bin"), true);
 
             return (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", site);
         }
@@ -62,30 +58,10 @@ namespace AldaTec.Tests.CopyMove
         /// <param name="header">A header of the request as name and value, or null.</param>
         internal ResponseData Send(string method, string pathAndQuery, string contentType, byte[] body, string[] header = null)
         {
-            Uri uri = new Uri(new Uri(ProcessorFarm.Root + "/"), pathAndQuery);
-            RequestData request = new RequestData
-            {
-                Method = method,
-                Path = Uri.UnescapeDataString(uri.AbsolutePath),
-                Query = uri.Query.TrimStart('?'),
-                RawUrl = uri.PathAndQuery,
-                Protocol = "HTTP/1.1",
-                RemoteAddress = "127.0.0.1",
-                RemotePort = 50000,
-                LocalAddress = "127.0.0.1",
-                LocalPort = uri.Port,
-                HostName = uri.Host
-            };
-            request.Headers.Add(new KeyValuePair<string, string>("Host", uri.Authority));
+            RequestData request = LegacyPages.LegacyPageHost.CreateRequest(method, new Uri(new Uri(ProcessorFarm.Root + "/"), pathAndQuery), contentType, body);
             if (header != null)
             {
                 request.Headers.Add(new KeyValuePair<string, string>(header[0], header[1]));
-            }
-            if (body != null)
-            {
-                request.Headers.Add(new KeyValuePair<string, string>("Content-Type", contentType));
-                request.Headers.Add(new KeyValuePair<string, string>("Content-Length", body.Length.ToString()));
-                request.Body = body;
             }
 
             return this.host.Process(request);
@@ -94,19 +70,6 @@ namespace AldaTec.Tests.CopyMove
         internal static string Text(ResponseData response)
         {
             return Encoding.UTF8.GetString(response.Body);
-        }
-
-        private static void CopyFolder(string source, string target)
-        {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-            {
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
-            }
-            foreach (string directory in Directory.GetDirectories(source))
-            {
-                CopyFolder(directory, Path.Combine(target, Path.GetFileName(directory)));
-            }
         }
     }
 }

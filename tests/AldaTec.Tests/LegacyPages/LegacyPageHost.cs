@@ -148,7 +148,17 @@ namespace AldaTec.Tests.LegacyPages
 
         private ResponseData Send(string method, string pathAndQuery, byte[] body, string cookie)
         {
-            Uri uri = new Uri(new Uri(Url), pathAndQuery);
+            RequestData request = CreateRequest(method, new Uri(new Uri(Url), pathAndQuery), "application/x-www-form-urlencoded", body);
+            if (cookie != null)
+            {
+                request.Headers.Add(new KeyValuePair<string, string>("Cookie", cookie));
+            }
+            return this.host.Process(request);
+        }
+
+        /// <summary>A request for the host's ASP.NET application: method, URL, Host header and body.</summary>
+        internal static RequestData CreateRequest(string method, Uri uri, string contentType, byte[] body)
+        {
             RequestData request = new RequestData
             {
                 Method = method,
@@ -163,17 +173,13 @@ namespace AldaTec.Tests.LegacyPages
                 HostName = uri.Host
             };
             request.Headers.Add(new KeyValuePair<string, string>("Host", uri.Authority));
-            if (cookie != null)
-            {
-                request.Headers.Add(new KeyValuePair<string, string>("Cookie", cookie));
-            }
             if (body != null)
             {
-                request.Headers.Add(new KeyValuePair<string, string>("Content-Type", "application/x-www-form-urlencoded"));
+                request.Headers.Add(new KeyValuePair<string, string>("Content-Type", contentType));
                 request.Headers.Add(new KeyValuePair<string, string>("Content-Length", body.Length.ToString()));
                 request.Body = body;
             }
-            return this.host.Process(request);
+            return request;
         }
 
         internal static string FindSolutionFolder(string start)
