@@ -13,16 +13,16 @@
                 <asp:CustomValidator ID="NameValidator" runat="server" ControlToValidate="NameTextBox" ValidateEmptyText="true" Display="Dynamic" /></td>
         </tr>
     </table>
+    <table>
     <asp:Repeater ID="FormRepeater" runat="server">
-        <HeaderTemplate><table></HeaderTemplate>
         <ItemTemplate>
             <tr>
-                <td><asp:Literal ID="FormFieldTitle" runat="server" /></td>
+                <td><%# Eval("Title") %><%# Eval("Required") %></td>
                 <td><asp:Panel ID="FormFieldInput" runat="server" /><div class="cm-description"><asp:Literal ID="FormFieldDescription" runat="server" /></div></td>
             </tr>
         </ItemTemplate>
-        <FooterTemplate></table></FooterTemplate>
     </asp:Repeater>
+    </table>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderButtons" runat="server">
     <asp:Button ID="CreateButton" runat="server" Text="Create" />
