@@ -79,9 +79,10 @@ namespace AldaTec.CopyMove
         }
 
         /// <summary>
-        /// Checks the installed licence for this product. The licensee is the licence's customer.
+        /// Checks the installed licence for this product. The error message is the licence's own
+        /// text of why it is not valid, the one its callers refuse the work with.
         /// </summary>
-        public static LicenseKeyStatus GetLicenseKeyStatus(out string licensee)
+        public static LicenseKeyStatus GetLicenseKeyStatus(out string errorMessage)
         {
             if (!isInitialized)
             {
@@ -89,9 +90,9 @@ namespace AldaTec.CopyMove
             }
 
             BRIRERELLicense license = BRIRERELApplication.License;
-            licensee = license.Customer;
+            string warningMessage, infoMessage;
 
-            LicenseStatus status = license.GetStatus(CopyMoveInfo.Name, CopyMoveInfo.ReleaseDate);
+            LicenseStatus status = license.CheckStatus(CopyMoveInfo.Name, CopyMoveInfo.ReleaseDate, CopyMoveInfo.ReleaseDate, out errorMessage, out warningMessage, out infoMessage);
             LicenseKeyStatus result = LicenseKeyStatus.None;
 
             if ((status & LicenseStatus.Ok) == LicenseStatus.Ok)

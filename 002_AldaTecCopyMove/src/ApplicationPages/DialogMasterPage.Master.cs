@@ -105,7 +105,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 string licenseError = Resources.Get("LicenseError_Title") + "! " + licenseScope;
 
                 // license error
-                this.LicenseLiteral.Text += "<span style=\"color:red\">";
+                this.LicenseLiteral.Text = "<span style=\"color:red\">";
                 this.LicenseLiteral.Text += licenseError;
                 this.LicenseLiteral.Text += "</span>";
 

@@ -55,7 +55,7 @@ namespace AldaTec.Tests.CopyMoveUI
                 {
                     { "TargetTextBox", LegacyPageHost.Url + "Archive" }, { "CopyButton", "Copy" }
                 })));
-                Assert.Contains("LicenseException", refused);
+                Assert.Contains("The license is not valid.", refused);
                 using (SPSite site = new SPSite(LegacyPageHost.Url))
                 {
                     Assert.Equal(0, site.RootWeb.Lists["Archive"].ItemCount);
