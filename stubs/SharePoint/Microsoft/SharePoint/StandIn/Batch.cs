@@ -9,8 +9,9 @@ namespace Microsoft.SharePoint.StandIn
 {
     /// <summary>
     /// Runs the Methods of a &lt;Batch&gt;: Cmd "NewWebPage" (Type WebPartPage: a page "Title.aspx" in the
-    /// list's root folder, replaced when Overwrite is true) and Cmd "Save" (field values
-    /// "urn:schemas-microsoft-com:office:office#Field" on the item ID, or a new item for ID "New").
+    /// list's root folder, replaced when Overwrite is true), Cmd "Save" (field values
+    /// "urn:schemas-microsoft-com:office:office#Field" on the item ID, or a new item for ID "New") and
+    /// Cmd "Delete" (the item ID).
     /// The result has one &lt;Result ID Code&gt; per method; Code 0 is success, otherwise ErrorText says why.
     /// </summary>
     internal static class Batch
@@ -42,6 +43,9 @@ namespace Microsoft.SharePoint.StandIn
                             break;
                         case "Save":
                             Save(list, method);
+                            break;
+                        case "Delete":
+                            list.GetItemById(int.Parse(Var(method, "ID"), CultureInfo.InvariantCulture)).Delete();
                             break;
                         default:
                             throw new SPException("Unknown batch command '" + cmd + "'.");
