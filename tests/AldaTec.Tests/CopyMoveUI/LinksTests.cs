@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using AldaTec.CopyMove;
 using AldaTec.CopyMove.Administration;
 using Microsoft.SharePoint;
@@ -59,6 +60,38 @@ namespace AldaTec.Tests.CopyMoveUI
                 Assert.Equal("/sites/sppcopymove", store.ServerRelativeUrl);
                 SPList list = store.RootWeb.GetList("/sites/sppcopymove/Lists/userlinks");
                 Assert.Equal(target, new LinkList(list.GetItemById(1)).ObjId);
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(LinksListCleanupJob))]
+        [InlineData(typeof(UserLinkListCleanupJob))]
+        [InlineData(typeof(CopyMoveSiteCleanupJob))]
+        public void ALinksCleanupJobDeletesTheExpiredTargetLinkAndKeepsTheRecentOne(Type jobType)
+        {
+            new CopyMoveSiteCreateJob().Execute(Guid.Empty);
+            CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
+            settings.LinksListUrl = CopyMoveWebApplicationConfiguration.Load(SPWebApplication.Lookup(new Uri(Url))).LinksListUrl;
+            settings.Update();
+            Guid old = Guid.NewGuid(), recent = Guid.NewGuid();
+            using (SPSite site = new SPSite(Url))
+            {
+                new A.M(site, settings).SaveTargetLink(new LinkList { ObjId = old, Url = Url + "Old", Name = "Old", Title = "Old" });
+                new A.M(site, settings).SaveTargetLink(new LinkList { ObjId = recent, Url = Url + "Recent", Name = "Recent", Title = "Recent" });
+            }
+            using (SPSite store = new SPSite(settings.LinksListUrl))
+            {
+                SPListItem item = store.RootWeb.GetList("/sites/sppcopymove/Lists/userlinks").GetItemById(1);
+                item["Modified"] = DateTime.Now.AddDays(-settings.RecentDestinationLinksRetentionDays - 1);
+                item.SystemUpdate(false);
+            }
+
+            ((SPJobDefinition)Activator.CreateInstance(jobType)).Execute(Guid.Empty);
+
+            using (SPSite store = new SPSite(settings.LinksListUrl))
+            {
+                SPList list = store.RootWeb.GetList("/sites/sppcopymove/Lists/userlinks");
+                Assert.Equal(new[] { recent }, list.Items.Cast<SPListItem>().Select(item => new LinkList(item).ObjId).ToArray());
             }
         }
     }
