@@ -420,6 +420,8 @@ namespace AldaTec.CopyMove
           if (!String.IsNullOrEmpty(field.DefaultValue) || HasDefaultMetadata(field.InternalName)) continue;
           if (Settings.ExcludeProperties != null &&
               Settings.ExcludeProperties.Contains(field.InternalName)) continue;
+          if (Settings.DefaultFieldNames != null &&
+              Settings.DefaultFieldNames.Contains(field.InternalName)) continue;
 
           var lastItemVersion = item.Versions.Last();
           BRIRERELFieldValueElement valueElement = null;
@@ -464,6 +466,8 @@ namespace AldaTec.CopyMove
           if (!String.IsNullOrEmpty(field.DefaultValue) || HasDefaultMetadata(field.InternalName)) continue;
           if (Settings.ExcludeProperties != null &&
               Settings.ExcludeProperties.Contains(field.InternalName)) continue;
+          if (Settings.DefaultFieldNames != null &&
+              Settings.DefaultFieldNames.Contains(field.InternalName)) continue;
 
           // The target field is looked up by internal name first and then by title, to tolerate
           // differences between site collections.

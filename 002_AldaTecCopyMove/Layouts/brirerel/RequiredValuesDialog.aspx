@@ -5,7 +5,7 @@
     <asp:Repeater ID="FormRepeater" runat="server">
         <ItemTemplate>
             <tr>
-                <td><asp:Literal ID="FormFieldTitle" runat="server" /></td>
+                <td><%# Eval("Title") %></td>
                 <td><asp:Panel ID="FormFieldInput" runat="server" /><div class="cm-description"><asp:Literal ID="FormFieldDescription" runat="server" /></div></td>
             </tr>
         </ItemTemplate>

@@ -26,13 +26,14 @@ namespace AldaTec.Tests.CopyMoveUI
         /// Stores a copy that halts on warnings, as the services hand theirs on, and starts it through
         /// the store in a request of the site, as a dialog does.
         /// </summary>
-        public string StartCopy(string sourceUrl, string item, string targetUrl)
+        public string StartCopy(string sourceUrl, string item, string targetUrl, bool enforceRequiredFieldValues)
         {
             CopyMoveItemTransaction transaction = new CopyMoveItemTransaction(Guid.NewGuid().ToString("N"));
             transaction.SourceUrl = sourceUrl;
             transaction.TargetUrl = targetUrl;
             transaction.Items = new[] { item };
             transaction.HaltOnWarning = true;
+            transaction.EnforceRequiredFieldValues = enforceRequiredFieldValues;
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest(string.Empty, sourceUrl, string.Empty), new System.Web.HttpResponse(System.IO.TextWriter.Null));
             try
             {
@@ -48,7 +49,8 @@ namespace AldaTec.Tests.CopyMoveUI
         public string Describe(string transactionId)
         {
             CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(transactionId);
-            return transaction.FileExistsAction + " " + transaction.HaltOnWarning;
+            CopyMoveItemTransaction items = transaction as CopyMoveItemTransaction;
+            return transaction.FileExistsAction + " " + transaction.HaltOnWarning + (items != null && items.DefaultFieldValues != null ? " " + string.Join(",", items.DefaultFieldValues) : string.Empty);
         }
     }
 
@@ -64,23 +66,16 @@ namespace AldaTec.Tests.CopyMoveUI
         {
             using (LegacyPageHost host = new LegacyPageHost(typeof(ResultAppHost)))
             {
-                Guid listId;
                 using (SPSite site = new SPSite(LegacyPageHost.Url))
                 {
                     ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "Report.txt", "New", "new report");
                     site.RootWeb.Lists.Add("Archive", string.Empty, SPListTemplateType.DocumentLibrary);
                     ProcessorFarm.AddDocument(site.RootWeb, "Archive", "Report.txt", "Old", "old report");
-                    listId = site.RootWeb.Lists["Documents"].ID;
                 }
 
-                CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
-                settings.LinksListUrl = string.Empty;
-                settings.TemporaryFilesLocation = System.IO.Path.Combine(host.Folder, "temp");
-                settings.Update();
-                ResultAppHost application = (ResultAppHost)host.Application;
-                application.StartBehindTheLicenceCheck();
+                ResultAppHost application = StartBehindTheLicenceCheck(host);
 
-                string id = application.StartCopy(LegacyPageHost.Url + "Shared Documents", "Report.txt", LegacyPageHost.Url + "Archive");
+                string id = application.StartCopy(LegacyPageHost.Url + "Shared Documents", "Report.txt", LegacyPageHost.Url + "Archive", false);
                 string result = "/_layouts/15/brirerel/ResultDialog.aspx?TID=" + id + "&TO=Copy";
                 string html = LegacyPageHost.Text(host.Get(result));
                 Assert.Contains("already exists at the target", html);
@@ -107,6 +102,68 @@ namespace AldaTec.Tests.CopyMoveUI
                     Assert.Equal("new report", ProcessorFarm.ReadText(site.RootWeb.GetFile("Archive/Report.txt")));
                 }
             }
+        }
+
+        [Fact]
+        public void ARequiredFieldWithoutValueIsAskedForAndItsValueGoesWithTheTransaction()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(ResultAppHost)))
+            {
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "Report.txt", "New", "new report");
+                    site.RootWeb.Lists.Add("Archive", string.Empty, SPListTemplateType.DocumentLibrary);
+                    site.RootWeb.Lists["Archive"].Fields.Add("Code", SPFieldType.Text, true);
+                }
+
+                ResultAppHost application = StartBehindTheLicenceCheck(host);
+
+                string id = application.StartCopy(LegacyPageHost.Url + "Shared Documents", "Report.txt", LegacyPageHost.Url + "Archive", true);
+                string result = "_layouts/15/brirerel/ResultDialog.aspx?TID=" + id + "&TO=Copy";
+                ResponseData unchanged = FromProgressPage(application, result, id);
+                Assert.Equal(302, unchanged.Status);
+                string required = new Uri(LegacyPageHost.Header(unchanged, "Location")).PathAndQuery;
+                Assert.StartsWith("/_layouts/15/brirerel/RequiredValuesDialog.aspx?TID=" + id, required);
+
+                string html = LegacyPageHost.Text(host.Get(required));
+                Assert.Contains("<td>Code</td>", html);
+                Assert.Contains("RequiredFieldValue_Code$TextField", html);
+                ResponseData continued = host.Post(required, LegacyPageHost.PostBackForm(html, new Dictionary<string, string>
+                {
+                    { "TextField", "A-17" }, { "ContinueButton", "Continue" }
+                }));
+                Assert.Equal(302, continued.Status);
+                Assert.Equal("/_layouts/15/brirerel/ProgressDialog.aspx?TID=" + id + "&TO=Copy", new Uri(LegacyPageHost.Header(continued, "Location")).PathAndQuery);
+                Assert.Equal("Default True Code=A-17", application.Describe(id));
+
+                Assert.Contains("The selected items were copied.", LegacyPageHost.Text(FromProgressPage(application, result, id)));
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    Assert.Equal("A-17", site.RootWeb.GetFile("Archive/Report.txt").Item["Code"]);
+                }
+            }
+        }
+
+        private static ResultAppHost StartBehindTheLicenceCheck(LegacyPageHost host)
+        {
+            CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
+            settings.LinksListUrl = string.Empty;
+            settings.TemporaryFilesLocation = System.IO.Path.Combine(host.Folder, "temp");
+            settings.Update();
+            ResultAppHost application = (ResultAppHost)host.Application;
+            application.StartBehindTheLicenceCheck();
+            return application;
+        }
+
+        /// <summary>
+        /// The result page as the progress page opens it: the browser names the progress page as the
+        /// referrer, which the result page hands on as the page to return to.
+        /// </summary>
+        private static ResponseData FromProgressPage(ResultAppHost application, string result, string id)
+        {
+            RequestData request = LegacyPageHost.CreateRequest("GET", new Uri(LegacyPageHost.Url + result), null, null);
+            request.Headers.Add(new KeyValuePair<string, string>("Referer", LegacyPageHost.Url + "_layouts/15/brirerel/ProgressDialog.aspx?TID=" + id + "&TO=Copy"));
+            return application.Process(request);
         }
     }
 }
