@@ -2,20 +2,25 @@
 namespace AldaTec.Host
 {
     using System;
+    using System.IO;
+    using System.Linq;
     using System.Security.Principal;
     using System.Threading;
     using System.Web;
+    using Microsoft.SharePoint;
 
     /// <summary>
     /// Authenticates each request as the farm account that set up the farm (the host's process
     /// account, as Windows authentication would on the server itself), so that SPContext (made from
-    /// the request URL by the stand-in) opens the site as that user.
+    /// the request URL by the stand-in) opens the site as that user; serves a list's view URL by
+    /// the view page.
     /// </summary>
     public class SPRequestModule : IHttpModule
     {
         public void Init(HttpApplication application)
         {
             application.AuthenticateRequest += OnAuthenticateRequest;
+            application.PostAuthenticateRequest += OnPostAuthenticateRequest;
         }
 
         public void Dispose()
@@ -28,6 +33,27 @@ namespace AldaTec.Host
             IPrincipal user = new GenericPrincipal(new GenericIdentity(HostFarm.FarmAccount, "NTLM"), new string[0]);
             context.User = user;
             Thread.CurrentPrincipal = user;
+        }
+
+        /// <summary>
+        /// A list's view URL (e.g. /Shared Documents/Forms/AllItems.aspx), which SharePoint serves
+        /// from the site definition, is served by the view page; SPContext, made before, keeps the
+        /// view URL and its list.
+        /// </summary>
+        private static void OnPostAuthenticateRequest(object sender, EventArgs e)
+        {
+            HttpContext context = ((HttpApplication)sender).Context;
+            string path = context.Request.Path;
+            if (!path.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase) || File.Exists(context.Request.PhysicalPath))
+            {
+                return;
+            }
+
+            SPContext current = SPContext.Current;
+            if (current != null && current.List != null && current.List.Views.Cast<SPView>().Any(v => string.Equals(v.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase)))
+            {
+                context.RewritePath("/_layouts/15/viewpage.aspx", string.Empty, context.Request.QueryString.ToString());
+            }
         }
     }
 }

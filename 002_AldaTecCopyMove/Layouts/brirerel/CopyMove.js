@@ -43,7 +43,7 @@ BRIREREL.CopyMove = (function () {
         moveItems: function () { open('MoveItemsDialog.aspx', null, null, selectedIds(), 'Move'); },
         exportItems: function () { open('ExportItemsDialog.aspx', null, null, selectedIds(), 'Export'); },
         exportAll: function () { open('ExportAllOptionsDialog.aspx', null, null, null, 'Export'); },
-        importItems: function (webUrl, listId, unused, title) { open('ImportUploadDialog.aspx', webUrl, listId, null, title || 'Import'); },
+        importItems: function (title) { open('ImportUploadDialog.aspx', null, null, null, title || 'Import'); },
         copyItem: function (id) { open('CopyItemsDialog.aspx', null, null, [id], 'Copy'); },
         moveItem: function (webUrl, listId, unused, title) {
             if (listId === undefined) { open('MoveItemsDialog.aspx', null, null, [webUrl], 'Move'); return; }

@@ -1,6 +1,7 @@
 // Stand-in for SharePoint Server 2013: the site, web, list and item of the current HTTP request.
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Web;
@@ -10,7 +11,7 @@ namespace Microsoft.SharePoint
 {
     /// <summary>
     /// From HttpContext.Current: the site collection and web of the request URL, the list of ?List=
-    /// (a Guid) and the item of ?ID=; null outside a request. Kept in HttpContext.Items for the request.
+    /// (a Guid) or of the view page the URL is, and the item of ?ID=; null outside a request. Kept in HttpContext.Items for the request.
     /// In a WCF operation (which Mono's System.Web runs without HttpContext.Current, where ASP.NET
     /// compatibility sets it on the server) the request is the operation's incoming HTTP request.
     /// </summary>
@@ -162,6 +163,16 @@ namespace Microsoft.SharePoint
                     if (id != Guid.Empty && this.Web.Data.FindList(id) != null)
                     {
                         this.list = this.Web.Lists[id];
+                    }
+                    else if (id == Guid.Empty)
+                    {
+                        // On a view page of a list (e.g. Shared Documents/Forms/AllItems.aspx), the list of the view.
+                        string path = Uri.UnescapeDataString(this.url.AbsolutePath);
+                        SPList viewed = this.Web.TryGetListByUrl(path);
+                        if (viewed != null && viewed.Views.Cast<SPView>().Any(v => string.Equals(v.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            this.list = viewed;
+                        }
                     }
                 }
 

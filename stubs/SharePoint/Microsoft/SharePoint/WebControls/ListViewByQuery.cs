@@ -1,0 +1,68 @@
+// Stand-in for SharePoint Server 2013: a list view of the items a query finds, each with its selection box and item menu.
+namespace Microsoft.SharePoint.WebControls
+{
+    using System.Web.UI;
+    using System.Xml.Linq;
+    using Microsoft.SharePoint.StandIn;
+
+    public class ListViewByQuery : Control
+    {
+        public SPList List { get; set; }
+
+        public SPQuery Query { get; set; }
+
+        /// <summary>
+        /// A row for each item: the box that selects it (name "BRIREREL_item", the item's id as its
+        /// value, which the solution's script reads where SharePoint's selection script is absent), its
+        /// name and its item menu (Edit Control Block): one link per custom action of Location
+        /// "EditControlBlock" for the list, marked with the action's id, its {ItemId}, {ListId},
+        /// {ItemUrl} and {SiteUrl} tokens filled in.
+        /// </summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            SPContext context = SPContext.Current;
+            writer.AddAttribute(HtmlTextWriterAttribute.Class, "ms-listviewtable");
+            writer.RenderBeginTag(HtmlTextWriterTag.Table);
+            foreach (SPListItem item in this.List.GetItems(this.Query))
+            {
+                writer.RenderBeginTag(HtmlTextWriterTag.Tr);
+                writer.RenderBeginTag(HtmlTextWriterTag.Td);
+                writer.AddAttribute(HtmlTextWriterAttribute.Type, "checkbox");
+                writer.AddAttribute(HtmlTextWriterAttribute.Name, "BRIREREL_item");
+                writer.AddAttribute(HtmlTextWriterAttribute.Value, item.ID.ToString());
+                writer.RenderBeginTag(HtmlTextWriterTag.Input);
+                writer.RenderEndTag();
+                writer.RenderEndTag();
+                writer.RenderBeginTag(HtmlTextWriterTag.Td);
+                writer.AddAttribute(HtmlTextWriterAttribute.Href, this.List.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + item.Url);
+                writer.RenderBeginTag(HtmlTextWriterTag.A);
+                writer.WriteEncodedText(item.DisplayName);
+                writer.RenderEndTag();
+                writer.RenderEndTag();
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, "ms-ecb");
+                writer.RenderBeginTag(HtmlTextWriterTag.Td);
+                foreach (XElement action in FeatureElements.CustomActions(context, "EditControlBlock", this.List))
+                {
+                    XElement urlAction = action.Element(FeatureElements.Ns + "UrlAction");
+                    string url = urlAction == null ? "#" : ((string)urlAction.Attribute("Url") ?? "#")
+                        .Replace("{ItemId}", item.ID.ToString())
+                        .Replace("{ListId}", this.List.ID.ToString("B"))
+                        .Replace("{ItemUrl}", this.List.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + item.Url)
+                        .Replace("{SiteUrl}", this.List.ParentWeb.Url);
+                    writer.AddAttribute("data-custom-action", (string)action.Attribute("Id"));
+                    writer.AddAttribute(HtmlTextWriterAttribute.Href, url);
+                    writer.AddAttribute(HtmlTextWriterAttribute.Class, "ms-menuitem");
+                    writer.RenderBeginTag(HtmlTextWriterTag.A);
+                    writer.WriteEncodedText((string)action.Attribute("Title") ?? string.Empty);
+                    writer.RenderEndTag();
+                    writer.Write(" ");
+                }
+
+                writer.RenderEndTag();
+                writer.RenderEndTag();
+            }
+
+            writer.RenderEndTag();
+        }
+    }
+}
