@@ -1,5 +1,4 @@
 <%@ Page Language="C#" %>
-<%@ Import Namespace="System.Linq" %>
 <%@ Import Namespace="Microsoft.SharePoint" %>
 <%-- Stand-in for SharePoint Server 2013: the view page of a list (SharePoint's TEMPLATE\Pages\viewpage.aspx, which SPRequestModule serves at each view's URL) with what the site's master page holds around it: the AdditionalPageHead delegate control, the ScriptLinks of the active custom actions, the page context script, the ribbon, the list's Actions menu and the view's items with their item menus. --%>
 <script runat="server">
@@ -7,7 +6,18 @@
 
     protected SPView View
     {
-        get { return this.List.Views.Cast<SPView>().First(v => string.Equals(v.ServerRelativeUrl, Uri.UnescapeDataString(Request.RawUrl.Split('?')[0]), StringComparison.OrdinalIgnoreCase)); }
+        get
+        {
+            foreach (SPView view in this.List.Views)
+            {
+                if (string.Equals(view.ServerRelativeUrl, Uri.UnescapeDataString(Request.RawUrl.Split('?')[0]), StringComparison.OrdinalIgnoreCase))
+                {
+                    return view;
+                }
+            }
+
+            return this.List.DefaultView;
+        }
     }
 
     protected override void OnInit(EventArgs e)
