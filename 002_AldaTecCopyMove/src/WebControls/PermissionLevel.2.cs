@@ -11,11 +11,12 @@ namespace AldaTec.CopyMove.WebControls
     public partial class PermissionLevel
     {
         private const string CheckBoxNamePrefix = "BRIRERELCopyMovePermission_";
+        private const string EditableFieldName = "BRIRERELCopyMovePermissions";
 
         /// <summary>
         /// On the post of the permission level page, the CopyMove permissions ticked in the form
         /// are stored on the role definition (named by "role" when it is edited, by the posted
-        /// name when it is added); the others are removed from it.
+        /// name when it is added); the others the page showed for editing are removed from it.
         /// </summary>
         private void ControlLoad(object sender, EventArgs e)
         {
@@ -28,7 +29,8 @@ namespace AldaTec.CopyMove.WebControls
             var role = this.Page.Request.QueryString["role"];
             if (string.IsNullOrEmpty(role))
             {
-                role = this.Page.Request.Form["txtRoleName"];
+                var roleName = this.NamingContainer.FindControl("txtRoleName") as ITextControl;
+                role = roleName != null ? roleName.Text.Trim() : null;
             }
 
             if (string.IsNullOrEmpty(role) || !CopyMoveSettings.Load(SPContext.Current.Site).UsePermissionLevels)
@@ -46,11 +48,14 @@ namespace AldaTec.CopyMove.WebControls
                 return;
             }
 
-            SPBasePermissions permissions = roleDefinition.BasePermissions & ~CopyMovePermissions.All;
-            permissions |= this.PostedPermission("Copy", CopyMovePermissions.Copy);
-            permissions |= this.PostedPermission("Move", CopyMovePermissions.Move);
-            permissions |= this.PostedPermission("Export", CopyMovePermissions.Export);
-            permissions |= this.PostedPermission("Import", CopyMovePermissions.Import);
+            // Only the rows the page showed for editing are posted as editable; the bits of rows not
+            // shown or shown read-only stay as they are.
+            var editable = this.Page.Request.Form.GetValues(EditableFieldName) ?? new string[0];
+            SPBasePermissions permissions = roleDefinition.BasePermissions;
+            permissions = this.PostedPermission(permissions, editable, "Copy", CopyMovePermissions.Copy);
+            permissions = this.PostedPermission(permissions, editable, "Move", CopyMovePermissions.Move);
+            permissions = this.PostedPermission(permissions, editable, "Export", CopyMovePermissions.Export);
+            permissions = this.PostedPermission(permissions, editable, "Import", CopyMovePermissions.Import);
             if (permissions != roleDefinition.BasePermissions)
             {
                 roleDefinition.BasePermissions = permissions;
@@ -58,9 +63,14 @@ namespace AldaTec.CopyMove.WebControls
             }
         }
 
-        private SPBasePermissions PostedPermission(string name, SPBasePermissions permission)
+        private SPBasePermissions PostedPermission(SPBasePermissions permissions, string[] editable, string name, SPBasePermissions permission)
         {
-            return string.IsNullOrEmpty(this.Page.Request.Form[CheckBoxNamePrefix + name]) ? SPBasePermissions.EmptyMask : permission;
+            if (Array.IndexOf(editable, name) < 0)
+            {
+                return permissions;
+            }
+
+            return string.IsNullOrEmpty(this.Page.Request.Form[CheckBoxNamePrefix + name]) ? permissions & ~permission : permissions | permission;
         }
 
         /// <summary>
@@ -83,6 +93,10 @@ namespace AldaTec.CopyMove.WebControls
             if (_topLevel)
             {
                 writer.Write(@" disabled=""disabled""");
+            }
+            else
+            {
+                writer.Write(@" /><input type=""hidden"" name=""" + EditableFieldName + @""" value=""" + name + @"""");
             }
 
             writer.Write(@" /></td><td valign=""top"" class=""ms-authoringcontrols""><label for=""");

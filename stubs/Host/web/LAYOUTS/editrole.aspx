@@ -6,4 +6,5 @@
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Edit Permission Level</asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
 <wssawc:InputFormCustomValidator id="CusValRightsSelected" runat="server" ErrorMessage="Select at least one permission." />
+<div><asp:Button id="BtnSubmit" runat="server" Text="Submit" /></div>
 </asp:Content>
