@@ -11,7 +11,7 @@ namespace AldaTec.CopyMove.WebControls
     public partial class PermissionLevel
     {
         private const string CheckBoxNamePrefix = "BRIRERELCopyMovePermission_";
-        private const string EditableFieldName = "BRIRERELCopyMovePermissions";
+        private const string EditableFieldNamePrefix = "BRIRERELCopyMovePermissionEditable_";
 
         /// <summary>
         /// On the post of the permission level page, the CopyMove permissions ticked in the form
@@ -48,14 +48,11 @@ namespace AldaTec.CopyMove.WebControls
                 return;
             }
 
-            // Only the rows the page showed for editing are posted as editable; the bits of rows not
-            // shown or shown read-only stay as they are.
-            var editable = this.Page.Request.Form.GetValues(EditableFieldName) ?? new string[0];
             SPBasePermissions permissions = roleDefinition.BasePermissions;
-            permissions = this.PostedPermission(permissions, editable, "Copy", CopyMovePermissions.Copy);
-            permissions = this.PostedPermission(permissions, editable, "Move", CopyMovePermissions.Move);
-            permissions = this.PostedPermission(permissions, editable, "Export", CopyMovePermissions.Export);
-            permissions = this.PostedPermission(permissions, editable, "Import", CopyMovePermissions.Import);
+            permissions = this.PostedPermission(permissions, "Copy", CopyMovePermissions.Copy);
+            permissions = this.PostedPermission(permissions, "Move", CopyMovePermissions.Move);
+            permissions = this.PostedPermission(permissions, "Export", CopyMovePermissions.Export);
+            permissions = this.PostedPermission(permissions, "Import", CopyMovePermissions.Import);
             if (permissions != roleDefinition.BasePermissions)
             {
                 roleDefinition.BasePermissions = permissions;
@@ -63,9 +60,13 @@ namespace AldaTec.CopyMove.WebControls
             }
         }
 
-        private SPBasePermissions PostedPermission(SPBasePermissions permissions, string[] editable, string name, SPBasePermissions permission)
+        /// <summary>
+        /// Only a row the page showed for editing posts its hidden field; the bit of a row not
+        /// shown or shown read-only stays as it is.
+        /// </summary>
+        private SPBasePermissions PostedPermission(SPBasePermissions permissions, string name, SPBasePermissions permission)
         {
-            if (Array.IndexOf(editable, name) < 0)
+            if (string.IsNullOrEmpty(this.Page.Request.Form[EditableFieldNamePrefix + name]))
             {
                 return permissions;
             }
@@ -96,7 +97,7 @@ namespace AldaTec.CopyMove.WebControls
             }
             else
             {
-                writer.Write(@" /><input type=""hidden"" name=""" + EditableFieldName + @""" value=""" + name + @"""");
+                writer.Write(@" /><input type=""hidden"" name=""" + EditableFieldNamePrefix + name + @""" value=""on""");
             }
 
             writer.Write(@" /></td><td valign=""top"" class=""ms-authoringcontrols""><label for=""");

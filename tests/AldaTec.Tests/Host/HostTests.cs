@@ -81,7 +81,7 @@ namespace AldaTec.Tests.Host
             Assert.True(File.Exists(newFile));
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
