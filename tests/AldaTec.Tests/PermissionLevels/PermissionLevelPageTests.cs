@@ -22,7 +22,7 @@ namespace AldaTec.Tests.PermissionLevels
     [Collection("SharePoint farm")]
     public class PermissionLevelPageTests : IDisposable
     {
-        private const string EditRole = "/_layouts/15/editrole.aspx?role=Contribute";
+        private const string EditRole = "/_layouts/15/editrole.aspx?role=";
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "perm-" + Guid.NewGuid().ToString("N"));
 
@@ -46,27 +46,33 @@ namespace AldaTec.Tests.PermissionLevels
             copyMoveSettings.Update();
 
             AppHost host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", settings.SiteFolder(port));
-            Uri url = new Uri("http://localhost:" + port + EditRole);
-            string html = LegacyPageHost.Text(host.Process(LegacyPageHost.CreateRequest("GET", url, null, null)));
+            Func<string, string> get = role => LegacyPageHost.Text(host.Process(LegacyPageHost.CreateRequest("GET", new Uri("http://localhost:" + port + EditRole + Uri.EscapeDataString(role)), null, null)));
+            Action<string, Dictionary<string, string>> post = (role, values) =>
+            {
+                Dictionary<string, string> form = LegacyPageHost.PostBackForm(get(role), values);
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => System.Web.HttpUtility.UrlEncode(f.Key) + "=" + System.Web.HttpUtility.UrlEncode(f.Value))));
+                Assert.Equal(200, host.Process(LegacyPageHost.CreateRequest("POST", new Uri("http://localhost:" + port + EditRole + Uri.EscapeDataString(role)), "application/x-www-form-urlencoded", body)).Status);
+            };
+            string html = get("Contribute");
             Assert.Contains("CopyMove permissions", html);
             Assert.Contains("<input type=\"checkbox\" id=\"BRIRERELCopyMovePermission_Copy\" name=\"BRIRERELCopyMovePermission_Copy\" value=\"on\" />", html);
 
-            Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string>
+            post("Contribute", new Dictionary<string, string>
             {
                 { "BRIRERELCopyMovePermission_Copy", "on" },
                 { "BRIRERELCopyMovePermissionEditable_Copy", "on" },
                 { "BRIRERELCopyMovePermissionEditable_Move", "on" },
                 { "BtnSubmit", "Submit" }
             });
-            byte[] body = System.Text.Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => System.Web.HttpUtility.UrlEncode(f.Key) + "=" + System.Web.HttpUtility.UrlEncode(f.Value))));
-            Assert.Equal(200, host.Process(LegacyPageHost.CreateRequest("POST", url, "application/x-www-form-urlencoded", body)).Status);
+            // Full Control's rows are shown read-only (their boxes are not posted): its bits stay.
+            post("Full Control", new Dictionary<string, string> { { "BtnSubmit", "Submit" } });
 
             using (SPSite site = new SPSite("http://localhost:" + port + "/"))
             {
-                SPBasePermissions permissions = site.RootWeb.RoleDefinitions["Contribute"].BasePermissions;
-                Assert.Equal(CopyMovePermissions.Copy, permissions & CopyMovePermissions.All);
+                Assert.Equal(CopyMovePermissions.Copy, site.RootWeb.RoleDefinitions["Contribute"].BasePermissions & CopyMovePermissions.All);
+                Assert.Equal(CopyMovePermissions.All, site.RootWeb.RoleDefinitions["Full Control"].BasePermissions & CopyMovePermissions.All);
             }
-            Assert.Contains("name=\"BRIRERELCopyMovePermission_Copy\" value=\"on\" checked=\"checked\"", LegacyPageHost.Text(host.Process(LegacyPageHost.CreateRequest("GET", url, null, null))));
+            Assert.Contains("name=\"BRIRERELCopyMovePermission_Copy\" value=\"on\" checked=\"checked\"", get("Contribute"));
         }
     }
 }
