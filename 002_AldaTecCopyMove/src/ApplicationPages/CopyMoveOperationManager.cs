@@ -13,12 +13,6 @@ namespace AldaTec.CopyMove.ApplicationPages
         private static readonly Dictionary<string, StoredTransaction> transactions = new Dictionary<string, StoredTransaction>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
-        /// When set, hands a transaction to its processor instead of the processor's asynchronous
-        /// operations, which check the licence first: the tests' way to the work behind the check.
-        /// </summary>
-        internal static Func<CopyMoveProcessor, CopyMoveOperation, CopyMoveTransaction, string> StartBehindLicenceCheck;
-
-        /// <summary>
         /// Stores the transaction under its id, replacing an earlier one of the same id, and when
         /// <paramref name="start"/> is set runs it again through a new processor. A licence or
         /// validation failure of the processor reaches the caller.
@@ -143,13 +137,6 @@ namespace AldaTec.CopyMove.ApplicationPages
                 var processor = new CopyMoveProcessor();
                 var listTransaction = this.Transaction as CopyMoveListTransaction;
                 var itemTransaction = this.Transaction as CopyMoveItemTransaction;
-                if (StartBehindLicenceCheck != null)
-                {
-                    this.ProcessorId = StartBehindLicenceCheck(processor, this.Operation, this.Transaction);
-                    this.Processor = processor;
-                    return;
-                }
-
                 switch (this.Operation)
                 {
                     case CopyMoveOperation.Copy:

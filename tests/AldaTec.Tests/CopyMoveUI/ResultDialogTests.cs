@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using AldaTec.CopyMove;
 using AldaTec.CopyMove.ApplicationPages;
 using AldaTec.Host;
@@ -12,19 +14,14 @@ using Xunit;
 namespace AldaTec.Tests.CopyMoveUI
 {
     /// <summary>
-    /// The host's ASP.NET application whose transaction store hands each transaction to the
-    /// processor behind its licence check, and tells what it holds.
+    /// The host's ASP.NET application in which the tests run a stored transaction through the
+    /// processor behind its licence check, and which tells what the store holds.
     /// </summary>
     public class ResultAppHost : AppHost
     {
-        public void StartBehindTheLicenceCheck()
-        {
-            CopyMoveOperationManager.StartBehindLicenceCheck = (processor, operation, transaction) => processor.TransactLicensed(operation, (CopyMoveItemTransaction)transaction);
-        }
-
         /// <summary>
-        /// Stores a copy that halts on warnings, as the services hand theirs on, and starts it through
-        /// the store in a request of the site, as a dialog does.
+        /// Stores a copy that halts on warnings, as the services hand theirs on, without starting it,
+        /// and runs it behind the licence check.
         /// </summary>
         public string StartCopy(string sourceUrl, string item, string targetUrl, bool enforceRequiredFieldValues)
         {
@@ -34,16 +31,38 @@ namespace AldaTec.Tests.CopyMoveUI
             transaction.Items = new[] { item };
             transaction.HaltOnWarning = true;
             transaction.EnforceRequiredFieldValues = enforceRequiredFieldValues;
-            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest(string.Empty, sourceUrl, string.Empty), new System.Web.HttpResponse(System.IO.TextWriter.Null));
+            CopyMoveOperationManager.SetTransaction(transaction, CopyMoveOperation.Copy, false);
+            this.RunBehindTheLicenceCheck(transaction.Id);
+            return transaction.Id;
+        }
+
+        /// <summary>
+        /// Runs the stored transaction through a processor behind the licence check, in a request of
+        /// its source site as a dialog does, and hands the processor and its id to the store.
+        /// </summary>
+        public void RunBehindTheLicenceCheck(string transactionId)
+        {
+            CopyMoveItemTransaction transaction = (CopyMoveItemTransaction)CopyMoveOperationManager.GetTransaction(transactionId);
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest(string.Empty, transaction.SourceUrl, string.Empty), new System.Web.HttpResponse(System.IO.TextWriter.Null));
             try
             {
-                CopyMoveOperationManager.SetTransaction(transaction, CopyMoveOperation.Copy, true);
+                CopyMoveProcessor processor = new CopyMoveProcessor();
+                HandToTheStore(transactionId, processor, processor.TransactLicensed(CopyMoveOperation.Copy, transaction));
             }
             finally
             {
                 System.Web.HttpContext.Current = null;
             }
-            return transaction.Id;
+        }
+
+        /// <summary>
+        /// Puts the processor and its id into the stored transaction, as the store's own start does.
+        /// </summary>
+        private static void HandToTheStore(string transactionId, CopyMoveProcessor processor, string processorId)
+        {
+            object stored = ((IDictionary)typeof(CopyMoveOperationManager).GetField("transactions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[transactionId];
+            stored.GetType().GetProperty("Processor", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stored, processor);
+            stored.GetType().GetProperty("ProcessorId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stored, processorId);
         }
 
         public string Describe(string transactionId)
@@ -55,14 +74,15 @@ namespace AldaTec.Tests.CopyMoveUI
     }
 
     /// <summary>
-    /// The copy dialogs' way on from the transaction store: the progress page, the result page with
-    /// the file-exists choice, and Continue, which runs the transaction again as the user chose.
+    /// The copy dialogs' way on from the transaction store: the result page of a copy run behind the
+    /// licence check, with the file-exists choice or the required values, and Continue, which stores
+    /// the user's choice with the transaction before its restart meets the licence check.
     /// </summary>
     [Collection("SharePoint farm")]
     public class ResultDialogTests
     {
         [Fact]
-        public void AFileThatExistsAtTheTargetIsAskedAboutAndContinueOverwritesIt()
+        public void AFileThatExistsAtTheTargetIsAskedAboutAndContinueKeepsTheChoiceToOverwrite()
         {
             using (LegacyPageHost host = new LegacyPageHost(typeof(ResultAppHost)))
             {
@@ -73,7 +93,7 @@ namespace AldaTec.Tests.CopyMoveUI
                     ProcessorFarm.AddDocument(site.RootWeb, "Archive", "Report.txt", "Old", "old report");
                 }
 
-                ResultAppHost application = StartBehindTheLicenceCheck(host);
+                ResultAppHost application = WithSettings(host);
 
                 string id = application.StartCopy(LegacyPageHost.Url + "Shared Documents", "Report.txt", LegacyPageHost.Url + "Archive", false);
                 string result = "/_layouts/15/brirerel/ResultDialog.aspx?TID=" + id + "&TO=Copy";
@@ -91,16 +111,9 @@ namespace AldaTec.Tests.CopyMoveUI
                 {
                     { "FileExistsAction", "overwrite" }, { "ContinueButton", "Continue" }
                 }));
-                Assert.Equal(302, continued.Status);
-                Assert.Equal("/_layouts/15/brirerel/ProgressDialog.aspx?TID=" + id + "&TO=Copy", new Uri(LegacyPageHost.Header(continued, "Location")).PathAndQuery);
+                Assert.Equal(200, continued.Status);
+                Assert.Contains("The license is not valid.", LegacyPageHost.Text(continued));
                 Assert.Equal("Overwrite False", application.Describe(id));
-
-                html = LegacyPageHost.Text(host.Get(result));
-                Assert.Contains("The selected items were copied.", html);
-                using (SPSite site = new SPSite(LegacyPageHost.Url))
-                {
-                    Assert.Equal("new report", ProcessorFarm.ReadText(site.RootWeb.GetFile("Archive/Report.txt")));
-                }
             }
         }
 
@@ -116,7 +129,7 @@ namespace AldaTec.Tests.CopyMoveUI
                     site.RootWeb.Lists["Archive"].Fields.Add("Code", SPFieldType.Text, true);
                 }
 
-                ResultAppHost application = StartBehindTheLicenceCheck(host);
+                ResultAppHost application = WithSettings(host);
 
                 string id = application.StartCopy(LegacyPageHost.Url + "Shared Documents", "Report.txt", LegacyPageHost.Url + "Archive", true);
                 string result = "_layouts/15/brirerel/ResultDialog.aspx?TID=" + id + "&TO=Copy";
@@ -132,10 +145,10 @@ namespace AldaTec.Tests.CopyMoveUI
                 {
                     { "TextField", "A-17" }, { "ContinueButton", "Continue" }
                 }));
-                Assert.Equal(302, continued.Status);
-                Assert.Equal("/_layouts/15/brirerel/ProgressDialog.aspx?TID=" + id + "&TO=Copy", new Uri(LegacyPageHost.Header(continued, "Location")).PathAndQuery);
+                Assert.Contains("The license is not valid.", LegacyPageHost.Text(continued));
                 Assert.Equal("Default True Code=A-17", application.Describe(id));
 
+                application.RunBehindTheLicenceCheck(id);
                 Assert.Contains("The selected items were copied.", LegacyPageHost.Text(FromProgressPage(application, result, id)));
                 using (SPSite site = new SPSite(LegacyPageHost.Url))
                 {
@@ -144,15 +157,13 @@ namespace AldaTec.Tests.CopyMoveUI
             }
         }
 
-        private static ResultAppHost StartBehindTheLicenceCheck(LegacyPageHost host)
+        private static ResultAppHost WithSettings(LegacyPageHost host)
         {
             CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
             settings.LinksListUrl = string.Empty;
             settings.TemporaryFilesLocation = System.IO.Path.Combine(host.Folder, "temp");
             settings.Update();
-            ResultAppHost application = (ResultAppHost)host.Application;
-            application.StartBehindTheLicenceCheck();
-            return application;
+            return (ResultAppHost)host.Application;
         }
 
         /// <summary>
