@@ -1,6 +1,6 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="Microsoft.SharePoint" %>
-<%-- Stand-in for SharePoint Server 2013: the view page of a list (SharePoint's TEMPLATE\Pages\viewpage.aspx, which SPRequestModule serves at each view's URL) with what the site's master page holds around it: the AdditionalPageHead delegate control, the ScriptLinks of the active custom actions, the page context script, the ribbon, the list's Actions menu and the view's items with their item menus. --%>
+<%-- Stand-in for SharePoint Server 2013: the view page of a list (SharePoint's TEMPLATE\Pages\viewpage.aspx, which SPRequestModule serves at each view's URL) with what the site's master page holds around it: the AdditionalPageHead delegate control, the ScriptLinks of the active custom actions, the page context script, the ribbon, the list's Actions menu and the view's items (of the folder ?RootFolder= opens) with their item menus. --%>
 <script runat="server">
     protected SPList List { get { return SPContext.Current.List; } }
 
@@ -25,6 +25,11 @@
         base.OnInit(e);
         this.aspnetForm.Action = Request.RawUrl;
         this.Items.Query = new SPQuery(this.View);
+        if (!string.IsNullOrEmpty(Request.QueryString["RootFolder"]))
+        {
+            this.Items.Query.Folder = SPContext.Current.Web.GetFolder(Request.QueryString["RootFolder"]);
+        }
+
         this.Items.List = this.List;
     }
 </script>

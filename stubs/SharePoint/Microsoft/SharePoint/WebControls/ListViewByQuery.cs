@@ -1,6 +1,7 @@
 // Stand-in for SharePoint Server 2013: a list view of the items a query finds, each with its selection box and item menu.
 namespace Microsoft.SharePoint.WebControls
 {
+    using System;
     using System.Web.UI;
     using System.Xml.Linq;
     using Microsoft.SharePoint.StandIn;
@@ -34,9 +35,10 @@ namespace Microsoft.SharePoint.WebControls
                 writer.RenderEndTag();
                 writer.RenderEndTag();
                 writer.RenderBeginTag(HtmlTextWriterTag.Td);
-                writer.AddAttribute(HtmlTextWriterAttribute.Href, this.List.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + item.Url);
+                string itemUrl = this.List.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + item.Url;
+                writer.AddAttribute(HtmlTextWriterAttribute.Href, item.FileSystemObjectType == SPFileSystemObjectType.Folder ? this.Page.Request.RawUrl.Split('?')[0] + "?RootFolder=" + Uri.EscapeDataString(itemUrl) : itemUrl);
                 writer.RenderBeginTag(HtmlTextWriterTag.A);
-                writer.WriteEncodedText(item.DisplayName);
+                writer.WriteEncodedText(item.Name);
                 writer.RenderEndTag();
                 writer.RenderEndTag();
                 writer.AddAttribute(HtmlTextWriterAttribute.Class, "ms-ecb");
@@ -47,7 +49,7 @@ namespace Microsoft.SharePoint.WebControls
                     string url = urlAction == null ? "#" : ((string)urlAction.Attribute("Url") ?? "#")
                         .Replace("{ItemId}", item.ID.ToString())
                         .Replace("{ListId}", this.List.ID.ToString("B"))
-                        .Replace("{ItemUrl}", this.List.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + item.Url)
+                        .Replace("{ItemUrl}", itemUrl)
                         .Replace("{SiteUrl}", this.List.ParentWeb.Url);
                     writer.AddAttribute("data-custom-action", (string)action.Attribute("Id"));
                     writer.AddAttribute(HtmlTextWriterAttribute.Href, url);
