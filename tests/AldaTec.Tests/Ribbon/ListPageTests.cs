@@ -24,27 +24,27 @@ namespace AldaTec.Tests.Ribbon
             using (LegacyPageHost host = new LegacyPageHost())
             {
                 SPFarm.Local.FeatureDefinitions.Add(Path.Combine(LegacyPageHost.FindSolutionFolder(AppDomain.CurrentDomain.BaseDirectory), "002_AldaTecCopyMove", "Features", "CopyMoveSite", "Feature.xml"), Guid.Empty, false);
-                SPList list;
                 using (SPSite site = new SPSite(LegacyPageHost.Url))
                 {
                     site.Features.Add(CopyMoveApplication.SiteFeatureId, true);
-                    list = site.RootWeb.Lists["Documents"];
+                    SPList list = site.RootWeb.Lists["Documents"];
                     list.RootFolder.Files.Add(list.RootFolder.Url + "/Report.txt", Encoding.UTF8.GetBytes("report"), true);
+
+                    string html = LegacyPageHost.Text(host.Get(ViewPage));
+                    Assert.Contains("id=\"Ribbon.Documents.CopyMove.CopyButton\"", html);
+                    Assert.Contains("id=\"Ribbon.Documents.CopyMove.MoveButton\"", html);
+                    Assert.Contains("name=\"BRIREREL_item\" value=\"1\"", html);
+
+                    // The list settings page stores this when Move is unticked.
+                    CopyMoveListConfiguration configuration = CopyMoveListConfiguration.Create(list);
+                    configuration.OverrideEnabledActions = true;
+                    configuration.EnabledActions = CopyMoveOperation.Copy | CopyMoveOperation.Export | CopyMoveOperation.Import;
+                    configuration.Update();
                 }
 
-                string html = LegacyPageHost.Text(host.Get(ViewPage));
-                Assert.Contains("id=\"Ribbon.Documents.CopyMove.CopyButton\"", html);
-                Assert.Contains("id=\"Ribbon.Documents.CopyMove.MoveButton\"", html);
-                Assert.Contains("name=\"BRIREREL_item\" value=\"1\"", html);
-
-                CopyMoveListConfiguration configuration = CopyMoveListConfiguration.Create(list);
-                configuration.OverrideEnabledActions = true;
-                configuration.EnabledActions = CopyMoveOperation.Copy | CopyMoveOperation.Export | CopyMoveOperation.Import;
-                configuration.Update();
-
-                html = LegacyPageHost.Text(host.Get(ViewPage));
-                Assert.Contains("id=\"Ribbon.Documents.CopyMove.CopyButton\"", html);
-                Assert.DoesNotContain("id=\"Ribbon.Documents.CopyMove.MoveButton\"", html);
+                string trimmed = LegacyPageHost.Text(host.Get(ViewPage));
+                Assert.Contains("id=\"Ribbon.Documents.CopyMove.CopyButton\"", trimmed);
+                Assert.DoesNotContain("id=\"Ribbon.Documents.CopyMove.MoveButton\"", trimmed);
             }
         }
     }
