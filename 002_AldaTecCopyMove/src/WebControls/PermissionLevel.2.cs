@@ -11,11 +11,12 @@ namespace AldaTec.CopyMove.WebControls
     public partial class PermissionLevel
     {
         private const string CheckBoxNamePrefix = "BRIRERELCopyMovePermission_";
+        private const string EditableFieldNamePrefix = "BRIRERELCopyMovePermissionEditable_";
 
         /// <summary>
         /// On the post of the permission level page, the CopyMove permissions ticked in the form
         /// are stored on the role definition (named by "role" when it is edited, by the posted
-        /// name when it is added); the others are removed from it.
+        /// name when it is added); the others the page showed for editing are removed from it.
         /// </summary>
         private void ControlLoad(object sender, EventArgs e)
         {
@@ -28,7 +29,8 @@ namespace AldaTec.CopyMove.WebControls
             var role = this.Page.Request.QueryString["role"];
             if (string.IsNullOrEmpty(role))
             {
-                role = this.Page.Request.Form["txtRoleName"];
+                var roleName = this.NamingContainer.FindControl("txtRoleName") as ITextControl;
+                role = roleName != null ? roleName.Text.Trim() : null;
             }
 
             if (string.IsNullOrEmpty(role) || !CopyMoveSettings.Load(SPContext.Current.Site).UsePermissionLevels)
@@ -46,11 +48,11 @@ namespace AldaTec.CopyMove.WebControls
                 return;
             }
 
-            SPBasePermissions permissions = roleDefinition.BasePermissions & ~CopyMovePermissions.All;
-            permissions |= this.PostedPermission("Copy", CopyMovePermissions.Copy);
-            permissions |= this.PostedPermission("Move", CopyMovePermissions.Move);
-            permissions |= this.PostedPermission("Export", CopyMovePermissions.Export);
-            permissions |= this.PostedPermission("Import", CopyMovePermissions.Import);
+            SPBasePermissions permissions = roleDefinition.BasePermissions;
+            permissions = this.PostedPermission(permissions, "Copy", CopyMovePermissions.Copy);
+            permissions = this.PostedPermission(permissions, "Move", CopyMovePermissions.Move);
+            permissions = this.PostedPermission(permissions, "Export", CopyMovePermissions.Export);
+            permissions = this.PostedPermission(permissions, "Import", CopyMovePermissions.Import);
             if (permissions != roleDefinition.BasePermissions)
             {
                 roleDefinition.BasePermissions = permissions;
@@ -58,9 +60,18 @@ namespace AldaTec.CopyMove.WebControls
             }
         }
 
-        private SPBasePermissions PostedPermission(string name, SPBasePermissions permission)
+        /// <summary>
+        /// Only a row the page showed for editing posts its hidden field; the bit of a row not
+        /// shown or shown read-only stays as it is.
+        /// </summary>
+        private SPBasePermissions PostedPermission(SPBasePermissions permissions, string name, SPBasePermissions permission)
         {
-            return string.IsNullOrEmpty(this.Page.Request.Form[CheckBoxNamePrefix + name]) ? SPBasePermissions.EmptyMask : permission;
+            if (string.IsNullOrEmpty(this.Page.Request.Form[EditableFieldNamePrefix + name]))
+            {
+                return permissions;
+            }
+
+            return string.IsNullOrEmpty(this.Page.Request.Form[CheckBoxNamePrefix + name]) ? permissions & ~permission : permissions | permission;
         }
 
         /// <summary>
@@ -83,6 +94,10 @@ namespace AldaTec.CopyMove.WebControls
             if (_topLevel)
             {
                 writer.Write(@" disabled=""disabled""");
+            }
+            else
+            {
+                writer.Write(@" /><input type=""hidden"" name=""" + EditableFieldNamePrefix + name + @""" value=""on""");
             }
 
             writer.Write(@" /></td><td valign=""top"" class=""ms-authoringcontrols""><label for=""");
