@@ -213,6 +213,11 @@ namespace AldaTec.CopyMove.ApplicationPages
         {
             bool result = false;
             BRIRERELHelper.RunAsProcessAccount(() => result = this.LoadZipFile(guid));
+            if (!result)
+            {
+                this.SetErrorStatus(Resources.GetText("ImportUploadPage_InvalidZipFileError_Text"));
+            }
+
             return result;
         }
 
@@ -381,7 +386,8 @@ namespace AldaTec.CopyMove.ApplicationPages
             }
             catch (InvalidDataException)
             {
-                this.SetErrorStatus(Resources.GetText("ImportUploadPage_InvalidZipFileError_Text"));
+                // LoadItems shows the error on the request's thread: the process account's code
+                // runs on a thread of its own, without the page's context.
             }
 
             return false;

@@ -121,6 +121,8 @@ namespace AldaTec.Tests.CopyMoveUI
                 string html = LegacyPageHost.Text(host.Get(upload));
                 Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "NextButton", "Next" } });
                 string fileField = System.Text.RegularExpressions.Regex.Match(html, "name=\"([^\"]*\\$ZipFileUpload)\"").Groups[1].Value;
+                string invalid = LegacyPageHost.Text(host.Application.Process(Multipart(upload, form, fileField, Encoding.UTF8.GetBytes("no zip"))));
+                Assert.Contains("The uploaded file is not a valid ZIP package.", invalid);
                 ResponseData next = host.Application.Process(Multipart(upload, form, fileField, Package()));
                 string items = new Uri(LegacyPageHost.Header(next, "Location")).PathAndQuery;
                 Assert.StartsWith(Layouts + "ImportItemsDialog.aspx?TID=", items);
