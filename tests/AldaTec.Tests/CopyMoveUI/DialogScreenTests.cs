@@ -72,6 +72,27 @@ namespace AldaTec.Tests.CopyMoveUI
         }
 
         [Fact]
+        public void TheItemExportDialogsStoreTheChosenItemsForAZipAndAreRefusedWithoutALicence()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(StoreAppHost)))
+            {
+                Guid listId = Fill(host);
+                string id = Guid.NewGuid().ToString("N");
+                string items = Layouts + "ExportItemsDialog.aspx?TID=" + id + "&List=" + listId + "&Items=1";
+                string html = LegacyPageHost.Text(host.Get(items));
+                string refused = LegacyPageHost.Text(host.Post(items, LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "items", "1,2" }, { "ExportButton", "Export" } })));
+                Assert.Contains("The license is not valid.", refused);
+                Assert.Equal(new[] { "CopyMoveItemTransaction", LegacyPageHost.Url + "Shared Documents", "1|2", "True", null, id + ".zip" }, ((StoreAppHost)host.Application).StoredExport(id));
+
+                string options = Layouts + "ExportOptionsDialog.aspx?TID=" + id + "&List=" + listId + "&Items=2";
+                html = LegacyPageHost.Text(host.Get(options));
+                refused = LegacyPageHost.Text(host.Post(options, LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "ExportButton", "Export" } })));
+                Assert.Contains("The license is not valid.", refused);
+                Assert.Equal(new[] { "CopyMoveItemTransaction", LegacyPageHost.Url + "Shared Documents", "2", "True", null, id + ".zip" }, ((StoreAppHost)host.Application).StoredExport(id));
+            }
+        }
+
+        [Fact]
         public void ExportOfAFolderInAViewStoresTheFolderWithoutSubfoldersAndTheViewsFilterAndIsRefusedWithoutALicence()
         {
             using (LegacyPageHost host = new LegacyPageHost(typeof(StoreAppHost)))
