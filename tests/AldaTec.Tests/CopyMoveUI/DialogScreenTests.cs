@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Text;
 using System.Web;
 using AldaTec.CopyMove;
@@ -175,10 +174,7 @@ namespace AldaTec.Tests.CopyMoveUI
                 Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "TargetTextBox", LegacyPageHost.Url + "Archive" } });
                 string button = System.Text.RegularExpressions.Regex.Match(html, "name=\"([^\"]*\\$NewFolderButton)\"").Groups[1].Value;
                 form["__EVENTTARGET"] = button;
-                RequestData click = LegacyPageHost.CreateRequest("POST", new Uri(new Uri(LegacyPageHost.Url), target), "application/x-www-form-urlencoded",
-                    Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)))));
-                click.Headers.Add(new KeyValuePair<string, string>("Referer", LegacyPageHost.Url.TrimEnd('/') + target));
-                string newFolder = new Uri(LegacyPageHost.Header(host.Application.Process(click), "Location")).PathAndQuery;
+                string newFolder = new Uri(LegacyPageHost.Header(host.Post(target, form, referer: LegacyPageHost.Url.TrimEnd('/') + target), "Location")).PathAndQuery;
                 Assert.StartsWith(Layouts + "NewFolderDialog.aspx?", newFolder);
 
                 html = LegacyPageHost.Text(host.Get(newFolder));

@@ -133,7 +133,7 @@ namespace AldaTec.Tests.CopyMoveUI
 
                 string id = application.StartCopy(LegacyPageHost.Url + "Shared Documents", "Report.txt", LegacyPageHost.Url + "Archive", true);
                 string result = "_layouts/15/brirerel/ResultDialog.aspx?TID=" + id + "&TO=Copy";
-                ResponseData unchanged = FromProgressPage(application, result, id);
+                ResponseData unchanged = FromProgressPage(host, result, id);
                 Assert.Equal(302, unchanged.Status);
                 string required = new Uri(LegacyPageHost.Header(unchanged, "Location")).PathAndQuery;
                 Assert.StartsWith("/_layouts/15/brirerel/RequiredValuesDialog.aspx?TID=" + id, required);
@@ -149,7 +149,7 @@ namespace AldaTec.Tests.CopyMoveUI
                 Assert.Equal("Default True Code=A-17", application.Describe(id));
 
                 application.RunBehindTheLicenceCheck(id);
-                Assert.Contains("The selected items were copied.", LegacyPageHost.Text(FromProgressPage(application, result, id)));
+                Assert.Contains("The selected items were copied.", LegacyPageHost.Text(FromProgressPage(host, result, id)));
                 using (SPSite site = new SPSite(LegacyPageHost.Url))
                 {
                     Assert.Equal("A-17", site.RootWeb.GetFile("Archive/Report.txt").Item["Code"]);
@@ -170,11 +170,9 @@ namespace AldaTec.Tests.CopyMoveUI
         /// The result page as the progress page opens it: the browser names the progress page as the
         /// referrer, which the result page hands on as the page to return to.
         /// </summary>
-        private static ResponseData FromProgressPage(ResultAppHost application, string result, string id)
+        private static ResponseData FromProgressPage(LegacyPageHost host, string result, string id)
         {
-            RequestData request = LegacyPageHost.CreateRequest("GET", new Uri(LegacyPageHost.Url + result), null, null);
-            request.Headers.Add(new KeyValuePair<string, string>("Referer", LegacyPageHost.Url + "_layouts/15/brirerel/ProgressDialog.aspx?TID=" + id + "&TO=Copy"));
-            return application.Process(request);
+            return host.Get(result, LegacyPageHost.Url + "_layouts/15/brirerel/ProgressDialog.aspx?TID=" + id + "&TO=Copy");
         }
     }
 }

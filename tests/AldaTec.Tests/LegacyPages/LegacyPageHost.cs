@@ -72,15 +72,16 @@ namespace AldaTec.Tests.LegacyPages
             get { return this.folder; }
         }
 
-        internal ResponseData Get(string pathAndQuery)
+        /// <summary>A page as the browser asks for it, naming the page it comes from when <paramref name="referer"/> is given.</summary>
+        internal ResponseData Get(string pathAndQuery, string referer = null)
         {
-            return this.Send("GET", pathAndQuery, null, null);
+            return this.Send("GET", pathAndQuery, null, null, referer);
         }
 
-        internal ResponseData Post(string pathAndQuery, IDictionary<string, string> form, string cookie = null)
+        internal ResponseData Post(string pathAndQuery, IDictionary<string, string> form, string cookie = null, string referer = null)
         {
             string body = string.Join("&", form.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
-            return this.Send("POST", pathAndQuery, Encoding.UTF8.GetBytes(body), cookie);
+            return this.Send("POST", pathAndQuery, Encoding.UTF8.GetBytes(body), cookie, referer);
         }
 
         internal static string Text(ResponseData response)
@@ -146,12 +147,16 @@ namespace AldaTec.Tests.LegacyPages
             }
         }
 
-        private ResponseData Send(string method, string pathAndQuery, byte[] body, string cookie)
+        private ResponseData Send(string method, string pathAndQuery, byte[] body, string cookie, string referer)
         {
             RequestData request = CreateRequest(method, new Uri(new Uri(Url), pathAndQuery), "application/x-www-form-urlencoded", body);
             if (cookie != null)
             {
                 request.Headers.Add(new KeyValuePair<string, string>("Cookie", cookie));
+            }
+            if (referer != null)
+            {
+                request.Headers.Add(new KeyValuePair<string, string>("Referer", referer));
             }
             return this.host.Process(request);
         }
