@@ -25,6 +25,16 @@ namespace ListViewBinding
 		
 		private readonly string selectedKeys;
 		
+		internal SharePointListDataSource(SPList list, SPView listView, SPFolder folder, string query, string pagingPosition, string selectedKeys)
+		{
+			this.list = list;
+			this.listView = listView;
+			this.folder = folder;
+			this.query = query;
+			this.pagingPosition = pagingPosition;
+			this.selectedKeys = selectedKeys;
+		}
+		
 		internal SPList GetList()
 		{
 			return list;
@@ -139,6 +149,12 @@ namespace ListViewBinding
 			static SharePointListView()
 			{
 				DefaultViewName = "DefaultView";
+			}
+
+			internal SharePointListView(SharePointListDataSource owner, string viewName)
+				: base(owner, viewName)
+			{
+				this.owner = owner;
 			}
 
 			public override bool CanInsert

@@ -16,6 +16,7 @@ using AldaTec.CopyMove.Configuration;
 using AldaTec.CopyMove.WebControls;
 using AldaTec.Platform;
 using AldaTec.Platform.Configuration;
+using ListViewBinding;
 
 namespace AldaTec.CopyMove.WebPages {
     /// <summary>
@@ -600,7 +601,7 @@ namespace AldaTec.CopyMove.WebPages {
 
         private void RefreshGridViewDataSource() {
             if (this.sourceList != null) {
-                DataSourceControl dataSource = new ListItemsDataSource(this.sourceList, this.sourceListView, this.sourceListFolder, this.sourceListQuery, this.listFilter, this.viewFilter.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+                DataSourceControl dataSource = new SharePointListDataSource(this.sourceList, this.sourceListView, this.sourceListFolder, this.sourceListQuery, this.listFilter, this.viewFilter);
                 this.itemGrid.DataSource = dataSource;
                 this.itemGrid.DataBind();
             }

@@ -40,6 +40,33 @@ namespace AldaTec.Tests.LegacyPages
     
 
         [Fact]
+        public void CopyPageShowsEachItemsValueOfATextFieldOfTheView()
+        {
+            using (LegacyPageHost host = new LegacyPageHost())
+            {
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    SPList list = site.RootWeb.Lists["Documents"];
+                    list.Fields.Add("Category", SPFieldType.Text, false);
+                    SPView view = list.DefaultView;
+                    view.ViewFields.Add("Category");
+                    view.Update();
+                    foreach (string name in new[] { "a.txt", "b.txt" })
+                    {
+                        SPListItem item = list.RootFolder.Files.Add(name, new byte[] { 1 }).Item;
+                        item["Category"] = "Category of " + name;
+                        item.Update();
+                    }
+                }
+
+                string html = LegacyPageHost.Text(host.Get("/_layouts/brirerel/CopyMove/Copy.aspx?List=" + DocumentsId().ToString("B")));
+
+                Assert.Contains("<td>Category of a.txt</td>", html);
+                Assert.Contains("<td>Category of b.txt</td>", html);
+            }
+        }
+
+        [Fact]
         public void MovePageOffersTheMoveOfTheSourceList()
         {
             using (LegacyPageHost host = new LegacyPageHost())
