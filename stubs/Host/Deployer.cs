@@ -142,6 +142,7 @@ namespace AldaTec.Host
             string sharePointLayouts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "LAYOUTS");
             CopyFolder(sharePointLayouts, Path.Combine(hive, "TEMPLATE", "LAYOUTS"), false);
             CopyFolder(sharePointLayouts, Path.Combine(Path.GetDirectoryName(hive), "14", "TEMPLATE", "LAYOUTS"), false);
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "ADMIN"), Path.Combine(hive, "TEMPLATE", "ADMIN"), false);
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "TEMPLATE", "XML"), Path.Combine(hive, "TEMPLATE", "XML"), false);
             foreach (string project in Projects)
             {

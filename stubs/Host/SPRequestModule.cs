@@ -12,8 +12,9 @@ namespace AldaTec.Host
     /// <summary>
     /// Authenticates each request as the farm account that set up the farm (the host's process
     /// account, as Windows authentication would on the server itself), so that SPContext (made from
-    /// the request URL by the stand-in) opens the site as that user; serves a list's view URL by
-    /// the view page, and a file of a library as SharePoint does: GET reads it, PUT stores it.
+    /// the request URL by the stand-in) opens the site as that user; serves a site's URL by its
+    /// welcome page, a list's view URL by the view page, and a file of a library as SharePoint
+    /// does: GET reads it, PUT stores it.
     /// </summary>
     public class SPRequestModule : IHttpModule
     {
@@ -54,6 +55,14 @@ namespace AldaTec.Host
             if (current != null && (context.Request.HttpMethod == "PUT" || context.Request.HttpMethod == "GET") && ServeFile(context, current.Web, path))
             {
                 application.CompleteRequest();
+                return;
+            }
+
+            // The site's URL and its welcome page are served by the welcome page.
+            string web = current == null ? null : current.Web.ServerRelativeUrl.TrimEnd('/') + "/";
+            if (web != null && (string.Equals(path.TrimEnd('/') + "/", web, StringComparison.OrdinalIgnoreCase) || string.Equals(path, web + "default.aspx", StringComparison.OrdinalIgnoreCase)))
+            {
+                context.RewritePath("/_layouts/15/default.aspx", string.Empty, context.Request.QueryString.ToString());
                 return;
             }
 
