@@ -163,8 +163,12 @@ namespace AldaTec.Host
                 }
 
                 Link(Path.Combine(hive, "TEMPLATE", "LAYOUTS"), Path.Combine(site, "_layouts", "15"));
-                // The SharePoint 2010-style address of the older pages (_layouts/brirerel/CopyMove/).
-                Link(Path.Combine(hive, "TEMPLATE", "LAYOUTS", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
+                // The SharePoint 2010-style address: each folder of LAYOUTS at _layouts/ too.
+                foreach (string folder in Directory.GetDirectories(Path.Combine(hive, "TEMPLATE", "LAYOUTS")))
+                {
+                    Link(folder, Path.Combine(site, "_layouts", Path.GetFileName(folder)));
+                }
+
                 Link(Path.Combine(hive, "ISAPI"), Path.Combine(site, "_vti_bin"));
                 if (application.WebService.Name == SPWebService.AdministrationService.Name)
                 {

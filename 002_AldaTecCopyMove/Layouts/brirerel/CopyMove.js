@@ -3,24 +3,14 @@
 var BRIREREL = BRIREREL || {};
 BRIREREL.CopyMove = (function () {
     function pageContext() {
-        // SharePoint's own page context when present, else the list page's BRIREREL_ListContext.
-        var c = window.BRIREREL_ListContext || {};
-        if (window._spPageContextInfo) {
-            c.webUrl = c.webUrl || _spPageContextInfo.webServerRelativeUrl;
-            c.listId = c.listId || _spPageContextInfo.pageListId;
-        }
-        return c;
+        // SharePoint's own page context: the page's web and list.
+        return { webUrl: _spPageContextInfo.webServerRelativeUrl, listId: _spPageContextInfo.pageListId };
     }
 
     function selectedIds() {
-        if (window.SP && SP.ListOperation && SP.ListOperation.Selection) {
-            var items = SP.ListOperation.Selection.getSelectedItems(), ids = [];
-            for (var i = 0; i < items.length; i++) { ids.push(items[i].id); }
-            return ids;
-        }
-        var boxes = document.querySelectorAll('input[name="BRIREREL_item"]:checked'), result = [];
-        for (var j = 0; j < boxes.length; j++) { result.push(boxes[j].value); }
-        return result;
+        var items = SP.ListOperation.Selection.getSelectedItems(), ids = [];
+        for (var i = 0; i < items.length; i++) { ids.push(items[i].id); }
+        return ids;
     }
 
     function open(page, webUrl, listId, ids, title) {
@@ -28,7 +18,6 @@ BRIREREL.CopyMove = (function () {
         webUrl = webUrl || c.webUrl || '';
         listId = listId || c.listId;
         var url = webUrl.replace(/\/$/, '') + '/_layouts/15/brirerel/' + page + '?List=' + encodeURIComponent(listId || '');
-        if (c.viewId) { url += '&View=' + encodeURIComponent(c.viewId); }
         if (ids && ids.length) { url += '&Items=' + ids.join('-'); }
         url += '&Source=' + encodeURIComponent(window.location.href) + '&RootFolder=' + encodeURIComponent(window.location.href);
         if (window.SP && SP.UI && SP.UI.ModalDialog) {

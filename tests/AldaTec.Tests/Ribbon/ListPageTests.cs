@@ -33,7 +33,7 @@ namespace AldaTec.Tests.Ribbon
                     string html = LegacyPageHost.Text(host.Get(ViewPage));
                     Assert.Contains("id=\"Ribbon.Documents.CopyMove.CopyButton\"", html);
                     Assert.Contains("id=\"Ribbon.Documents.CopyMove.MoveButton\"", html);
-                    Assert.Contains("name=\"BRIREREL_item\" value=\"1\"", html);
+                    Assert.Contains("class=\"s4-itm-cbx\" value=\"1\"", html);
 
                     // The list settings page stores this when Move is unticked.
                     CopyMoveListConfiguration configuration = CopyMoveListConfiguration.Create(list);

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="Microsoft.SharePoint" %>
-<%-- Stand-in for SharePoint Server 2013: the view page of a list (SharePoint's TEMPLATE\Pages\viewpage.aspx, which SPRequestModule serves at each view's URL) with what the site's master page holds around it: the AdditionalPageHead delegate control, the ScriptLinks of the active custom actions, the page context script, the ribbon, the list's Actions menu and the view's items (of the folder ?RootFolder= opens) with their item menus. --%>
+<%-- Stand-in for SharePoint Server 2013: the view page of a list (SharePoint's TEMPLATE\Pages\viewpage.aspx, which SPRequestModule serves at each view's URL) with what the site's master page holds around it: the AdditionalPageHead delegate control, the ScriptLinks of the active custom actions, the page context script, the selection of the client API (SP.ListOperation.Selection, over the items' boxes), the ribbon, the list's Actions menu and the view's items (of the folder ?RootFolder= opens) with their item menus. --%>
 <script runat="server">
     protected SPList List { get { return SPContext.Current.List; } }
 
@@ -40,6 +40,7 @@
     <script type="text/javascript">
         var _spBodyOnLoadFunctionNames = [];
         var _spPageContextInfo = { webServerRelativeUrl: <%= HttpUtility.JavaScriptStringEncode(SPContext.Current.Web.ServerRelativeUrl, true) %>, siteServerRelativeUrl: <%= HttpUtility.JavaScriptStringEncode(SPContext.Current.Site.ServerRelativeUrl, true) %>, pageListId: "<%= List.ID.ToString("B") %>" };
+        var SP = { ListOperation: { Selection: { getSelectedItems: function () { var boxes = document.querySelectorAll("input.s4-itm-cbx:checked"), items = []; for (var i = 0; i < boxes.length; i++) { items.push({ id: Number(boxes[i].value) }); } return items; } } } };
         window.onload = function () { for (var i = 0; i < _spBodyOnLoadFunctionNames.length; i++) { window[_spBodyOnLoadFunctionNames[i]](); } };
     </script>
     <SharePoint:ScriptLink runat="server" />

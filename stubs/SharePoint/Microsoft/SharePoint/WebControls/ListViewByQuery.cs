@@ -13,11 +13,11 @@ namespace Microsoft.SharePoint.WebControls
         public SPQuery Query { get; set; }
 
         /// <summary>
-        /// A row for each item: the box that selects it (name "BRIREREL_item", the item's id as its
-        /// value, which the solution's script reads where SharePoint's selection script is absent), its
-        /// name and its item menu (Edit Control Block): one link per custom action of Location
-        /// "EditControlBlock" for the list, marked with the action's id, its {ItemId}, {ListId},
-        /// {ItemUrl} and {SiteUrl} tokens filled in.
+        /// A row for each item: the box that selects it (SharePoint's class "s4-itm-cbx", the item's id
+        /// as its value, which the page's SP.ListOperation.Selection reads), its name and its item menu
+        /// (Edit Control Block): one link per custom action of Location "EditControlBlock" for the
+        /// list, marked with the action's id, its {ItemId}, {ListId}, {ItemUrl} and {SiteUrl} tokens
+        /// filled in.
         /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
@@ -29,7 +29,7 @@ namespace Microsoft.SharePoint.WebControls
                 writer.RenderBeginTag(HtmlTextWriterTag.Tr);
                 writer.RenderBeginTag(HtmlTextWriterTag.Td);
                 writer.AddAttribute(HtmlTextWriterAttribute.Type, "checkbox");
-                writer.AddAttribute(HtmlTextWriterAttribute.Name, "BRIREREL_item");
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, "s4-itm-cbx");
                 writer.AddAttribute(HtmlTextWriterAttribute.Value, item.ID.ToString());
                 writer.RenderBeginTag(HtmlTextWriterTag.Input);
                 writer.RenderEndTag();
