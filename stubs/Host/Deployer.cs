@@ -142,6 +142,7 @@ namespace AldaTec.Host
             string sharePointLayouts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "LAYOUTS");
             CopyFolder(sharePointLayouts, Path.Combine(hive, "TEMPLATE", "LAYOUTS"), false);
             CopyFolder(sharePointLayouts, Path.Combine(Path.GetDirectoryName(hive), "14", "TEMPLATE", "LAYOUTS"), false);
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "ADMIN"), Path.Combine(hive, "TEMPLATE", "ADMIN"), false);
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web", "TEMPLATE", "XML"), Path.Combine(hive, "TEMPLATE", "XML"), false);
             foreach (string project in Projects)
             {
@@ -162,8 +163,12 @@ namespace AldaTec.Host
                 }
 
                 Link(Path.Combine(hive, "TEMPLATE", "LAYOUTS"), Path.Combine(site, "_layouts", "15"));
-                // The SharePoint 2010-style address of the older pages (_layouts/brirerel/CopyMove/).
-                Link(Path.Combine(hive, "TEMPLATE", "LAYOUTS", "brirerel"), Path.Combine(site, "_layouts", "brirerel"));
+                // The SharePoint 2010-style address: each folder of LAYOUTS at _layouts/ too.
+                foreach (string folder in Directory.GetDirectories(Path.Combine(hive, "TEMPLATE", "LAYOUTS")))
+                {
+                    Link(folder, Path.Combine(site, "_layouts", Path.GetFileName(folder)));
+                }
+
                 Link(Path.Combine(hive, "ISAPI"), Path.Combine(site, "_vti_bin"));
                 if (application.WebService.Name == SPWebService.AdministrationService.Name)
                 {
