@@ -57,13 +57,13 @@ namespace AldaTec.CopyMove.ApplicationPages
         }
 
         /// <summary>
-        /// Unchecked forces an option off and Hidden forces it on, whatever the form submitted;
-        /// Checked leaves the base class's checkbox-derived value unchanged.
+        /// Disabled forces an option off and Hidden forces it on, whatever the form submitted;
+        /// Unchecked and Checked leave the base class's checkbox-derived value unchanged.
         /// </summary>
         protected internal override CopyMoveItemTransaction CreateItemTransaction()
         {
             CopyMoveItemTransaction transaction = base.CreateItemTransaction();
-            if (this.Settings.CopyPropertiesOptionState == CopyMoveOptionState.Unchecked)
+            if (this.Settings.CopyPropertiesOptionState == CopyMoveOptionState.Disabled)
             {
                 transaction.IncludeTimestamps = false;
                 transaction.IncludeUserInfo = false;
@@ -74,7 +74,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 transaction.IncludeUserInfo = true;
             }
 
-            if (this.Settings.CopyVersionsOptionState == CopyMoveOptionState.Unchecked)
+            if (this.Settings.CopyVersionsOptionState == CopyMoveOptionState.Disabled)
             {
                 transaction.IncludeVersions = false;
             }
@@ -83,7 +83,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 transaction.IncludeVersions = true;
             }
 
-            if (this.Settings.CopyPermissionsOptionState == CopyMoveOptionState.Unchecked)
+            if (this.Settings.CopyPermissionsOptionState == CopyMoveOptionState.Disabled)
             {
                 transaction.IncludeSecurity = false;
             }
@@ -118,14 +118,14 @@ namespace AldaTec.CopyMove.ApplicationPages
         }
 
         /// <summary>
-        /// Hides each option block whose state is Unchecked or Hidden, since those values are
+        /// Hides each option block whose state is Disabled or Hidden, since those values are
         /// forced in CreateItemTransaction, and pre-ticks boxes whose state is Checked.
         /// </summary>
         private void LoadViewState()
         {
             if (this.IncludeSystemPropertiesDiv != null)
             {
-                if (this.Settings.CopyPropertiesOptionState == CopyMoveOptionState.Unchecked
+                if (this.Settings.CopyPropertiesOptionState == CopyMoveOptionState.Disabled
                     || this.Settings.CopyPropertiesOptionState == CopyMoveOptionState.Hidden)
                 {
                     this.IncludeSystemPropertiesDiv.Visible = false;
@@ -139,7 +139,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.IncludeVersionsDiv != null)
             {
-                if (this.Settings.CopyVersionsOptionState == CopyMoveOptionState.Unchecked
+                if (this.Settings.CopyVersionsOptionState == CopyMoveOptionState.Disabled
                     || this.Settings.CopyVersionsOptionState == CopyMoveOptionState.Hidden)
                 {
                     this.IncludeVersionsDiv.Visible = false;
@@ -153,7 +153,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.IncludeSecurityDiv != null)
             {
-                if (this.Settings.CopyPermissionsOptionState == CopyMoveOptionState.Unchecked
+                if (this.Settings.CopyPermissionsOptionState == CopyMoveOptionState.Disabled
                     || this.Settings.CopyPermissionsOptionState == CopyMoveOptionState.Hidden)
                 {
                     this.IncludeSecurityDiv.Visible = false;

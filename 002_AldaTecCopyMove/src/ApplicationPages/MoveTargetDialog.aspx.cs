@@ -114,9 +114,9 @@ namespace AldaTec.CopyMove.ApplicationPages
         {
             CopyMoveItemTransaction transaction = base.CreateItemTransaction();
 
-            // Unchecked and Hidden settings override the user's choices; with Checked, the values
-            // from the base transaction are kept.
-            if (Settings.MovePropertiesOptionState == CopyMoveOptionState.Unchecked)
+            // Disabled and Hidden settings override the user's choices; with Unchecked or Checked,
+            // the values from the base transaction are kept.
+            if (Settings.MovePropertiesOptionState == CopyMoveOptionState.Disabled)
             {
                 transaction.IncludeTimestamps = false;
                 transaction.IncludeUserInfo = false;
@@ -127,7 +127,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 transaction.IncludeUserInfo = true;
             }
 
-            if (Settings.MoveVersionsOptionState == CopyMoveOptionState.Unchecked)
+            if (Settings.MoveVersionsOptionState == CopyMoveOptionState.Disabled)
             {
                 transaction.IncludeVersions = false;
             }
@@ -136,7 +136,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 transaction.IncludeVersions = true;
             }
 
-            if (Settings.MovePermissionsOptionState == CopyMoveOptionState.Unchecked)
+            if (Settings.MovePermissionsOptionState == CopyMoveOptionState.Disabled)
             {
                 transaction.IncludeSecurity = false;
             }
@@ -195,8 +195,8 @@ namespace AldaTec.CopyMove.ApplicationPages
         {
             if (this.IncludeSystemPropertiesDiv != null)
             {
-                // Unchecked and Hidden both hide the option; only Checked pre-ticks the box.
-                if (Settings.MovePropertiesOptionState == CopyMoveOptionState.Unchecked ||
+                // Disabled and Hidden both hide the option; only Checked pre-ticks the box.
+                if (Settings.MovePropertiesOptionState == CopyMoveOptionState.Disabled ||
                     Settings.MovePropertiesOptionState == CopyMoveOptionState.Hidden)
                 {
                     this.IncludeSystemPropertiesDiv.Visible = false;
@@ -213,7 +213,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.IncludeVersionsDiv != null)
             {
-                if (Settings.MoveVersionsOptionState == CopyMoveOptionState.Unchecked ||
+                if (Settings.MoveVersionsOptionState == CopyMoveOptionState.Disabled ||
                     Settings.MoveVersionsOptionState == CopyMoveOptionState.Hidden)
                 {
                     this.IncludeVersionsDiv.Visible = false;
@@ -230,7 +230,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
             if (this.IncludeSecurityDiv != null)
             {
-                if (Settings.MovePermissionsOptionState == CopyMoveOptionState.Unchecked ||
+                if (Settings.MovePermissionsOptionState == CopyMoveOptionState.Disabled ||
                     Settings.MovePermissionsOptionState == CopyMoveOptionState.Hidden)
                 {
                     this.IncludeSecurityDiv.Visible = false;
