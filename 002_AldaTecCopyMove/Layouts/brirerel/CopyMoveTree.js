@@ -1,6 +1,6 @@
 // The destination tree of the target dialogs: the nodes come from CopyMoveController.svc (GetTreeNode) of the
 // dialog's web for the dialog's list; a click opens a node, and a click on a list or folder writes its URL into
-// the dialog's TargetTextBox, the field the page reads the destination from.
+// the dialog's TargetTextBox, the field the page reads the destination from, and posts it back.
 (function () {
     var tree = document.getElementById('DestinationTree');
     var target = document.querySelector('input[id$="TargetTextBox"]');
@@ -87,6 +87,10 @@
         selected = link;
         link.style.fontWeight = 'bold';
         target.value = url;
+        // The box posts a change back (its AutoPostBack), so the page's rules see the chosen destination.
+        if (target.onchange) {
+            target.onchange();
+        }
     }
 
     function render(nodes, parent, ul) {

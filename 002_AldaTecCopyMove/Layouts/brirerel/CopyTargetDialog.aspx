@@ -3,7 +3,7 @@
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
     <div class="cm-field">
         <label for="TargetTextBox">Destination folder</label>
-        <asp:TextBox ID="TargetTextBox" runat="server" Columns="70" />
+        <asp:TextBox ID="TargetTextBox" runat="server" Columns="70" AutoPostBack="true" />
         <asp:ImageButton ID="NewFolderButton" runat="server" ImageUrl="/_layouts/15/images/brirerel/NewFolder16.png" AlternateText="New folder" ToolTip="New folder" />
         <asp:CustomValidator ID="TargetTextBoxValidator" runat="server" ControlToValidate="TargetTextBox" ValidateEmptyText="true" Display="None" />
     </div>

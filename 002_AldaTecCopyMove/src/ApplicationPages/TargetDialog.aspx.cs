@@ -73,11 +73,13 @@ namespace AldaTec.CopyMove.ApplicationPages
             if (!Page.IsPostBack && TargetTextBox != null)
             {
                 TargetTextBox.Text = this.Data.Target;
-                if (NewFolderButton != null)
-                {
-                    // The new-folder button is enabled only when a target URL is present.
-                    NewFolderButton.Enabled = TargetTextBox.Text.Length > 0;
-                }
+            }
+
+            if (NewFolderButton != null && TargetTextBox != null)
+            {
+                // The new-folder button is enabled only when a target URL is present: the dialog's
+                // own or the one the box posts back (chosen in the tree or typed).
+                NewFolderButton.Enabled = TargetTextBox.Text.Length > 0;
             }
         }
 
