@@ -16,7 +16,7 @@ namespace AldaTec.Tests.CopyMoveUI
 {
     /// <summary>
     /// The host's ASP.NET application with a door for the tests into its AppDomain: it tells what an
-    /// export dialog put into the dialogs' transaction store.
+    /// export or target dialog put into the dialogs' transaction store.
     /// </summary>
     public class StoreAppHost : AppHost
     {
@@ -29,6 +29,13 @@ namespace AldaTec.Tests.CopyMoveUI
                 transaction.GetType().Name, transaction.SourceUrl, items == null ? null : string.Join("|", items.Items),
                 transaction.IncludeFolders.ToString(), transaction.ExportFilter, Path.GetFileName(transaction.TargetUrl)
             };
+        }
+
+        /// <summary>The stored transaction's options: timestamps, user info, versions, permissions.</summary>
+        public bool[] StoredOptions(string id)
+        {
+            CopyMoveTransaction transaction = CopyMoveOperationManager.GetTransaction(id);
+            return new[] { transaction.IncludeTimestamps, transaction.IncludeUserInfo, transaction.IncludeVersions, transaction.IncludeSecurity };
         }
     }
 
@@ -66,6 +73,42 @@ namespace AldaTec.Tests.CopyMoveUI
                 {
                     Assert.True(site.RootWeb.GetFile("Shared Documents/Budget.txt").Exists);
                     Assert.Equal(0, site.RootWeb.Lists["Archive"].ItemCount);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheCopyTargetDialogOffersItsOptionsUntickedByDefaultAndHidesDisabledOnesAndSendsThemOff()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(StoreAppHost)))
+            {
+                Guid listId = Fill(host);
+                foreach (bool disabled in new[] { false, true })
+                {
+                    if (disabled)
+                    {
+                        CopyMoveSettings settings = CopyMoveSettings.Load(SPFarm.Local);
+                        settings.CopyPropertiesOptionState = settings.CopyVersionsOptionState = settings.CopyPermissionsOptionState = CopyMoveOptionState.Disabled;
+                        settings.Update();
+                    }
+
+                    string id = Guid.NewGuid().ToString("N");
+                    string target = Layouts + "CopyTargetDialog.aspx?TID=" + id + "&List=" + listId + "&Items=1";
+                    string html = LegacyPageHost.Text(host.Get(target));
+                    Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "TargetTextBox", LegacyPageHost.Url + "Archive" }, { "CopyButton", "Copy" } });
+                    foreach (string option in new[] { "IncludeSystemPropertiesCheckBox", "IncludeVersionsCheckBox", "IncludeSecurityCheckBox" })
+                    {
+                        System.Text.RegularExpressions.Match box = System.Text.RegularExpressions.Regex.Match(html, "<input[^>]*\\$" + option + "\"[^>]*>");
+                        Assert.Equal(!disabled, box.Success);
+                        Assert.DoesNotContain("checked", box.Value);
+                        if (!disabled)
+                        {
+                            form["ctl00$PlaceHolderMain$" + option] = "on";
+                        }
+                    }
+
+                    host.Post(target, form);
+                    Assert.Equal(new[] { !disabled, !disabled, !disabled, !disabled }, ((StoreAppHost)host.Application).StoredOptions(id));
                 }
             }
         }
@@ -172,8 +215,11 @@ namespace AldaTec.Tests.CopyMoveUI
                 string target = new Uri(LegacyPageHost.Header(host.Post(items, LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "NextButton", "Next" } })), "Location")).PathAndQuery;
                 html = LegacyPageHost.Text(host.Get(target));
                 Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "TargetTextBox", LegacyPageHost.Url + "Archive" } });
+                form["__EVENTTARGET"] = System.Text.RegularExpressions.Regex.Match(html, "name=\"([^\"]*\\$TargetTextBox)\"").Groups[1].Value;
+                html = LegacyPageHost.Text(host.Post(target, form));
+                form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "TargetTextBox", LegacyPageHost.Url + "Archive" } });
                 string button = System.Text.RegularExpressions.Regex.Match(html, "name=\"([^\"]*\\$NewFolderButton)\"").Groups[1].Value;
-                form["__EVENTTARGET"] = button;
+                form[button + ".x"] = form[button + ".y"] = "8";
                 string newFolder = new Uri(LegacyPageHost.Header(host.Post(target, form, referer: LegacyPageHost.Url.TrimEnd('/') + target), "Location")).PathAndQuery;
                 Assert.StartsWith(Layouts + "NewFolderDialog.aspx?", newFolder);
 
