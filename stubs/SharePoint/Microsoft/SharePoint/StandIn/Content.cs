@@ -76,6 +76,8 @@ namespace Microsoft.SharePoint.StandIn
             if (type == SPFileSystemObjectType.Folder)
             {
                 item.Folder = new FolderData { Url = item.Url };
+                // As SharePoint gives every folder made in a list: the list's base template number.
+                item.Folder.Properties["vti_listservertemplate"] = list.BaseTemplate;
                 item.Values["Title"] = leafName;
             }
 
