@@ -14,15 +14,17 @@ namespace Microsoft.SharePoint
         private readonly Func<List<Guid>> ids;
         private readonly Action<Action<List<Guid>>> change;
 
-        /// <summary>Features stored in a persisted object's list (farm or web application).</summary>
-        internal SPFeatureCollection(SPPersistedObject parent, List<Guid> ids)
+        /// <summary>Features stored in a persisted object's list (farm or web application); a change is stored on the object as the farm holds it now, not on the caller's earlier copy.</summary>
+        internal SPFeatureCollection(SPPersistedObject parent, Func<SPPersistedObject, List<Guid>> ids)
         {
             this.parent = parent;
-            this.ids = () => ids;
+            this.ids = () => ids(parent);
             this.change = edit =>
             {
-                edit(ids);
-                parent.Update(true);
+                SPPersistedObject stored = SPPersistedObject.Materialize(parent.Id) ?? parent;
+                edit(ids(parent));
+                edit(ids(stored));
+                stored.Update(true);
             };
         }
 

@@ -37,7 +37,7 @@ namespace Microsoft.SharePoint.Administration
         private List<SPWebConfigModification> appliedModifications;
 
         [Persisted]
-        private List<Guid> features;
+        private List<Guid> features = new List<Guid>();
 
         [Persisted]
         private int maxItemsPerThrottledOperation = 5000;
@@ -207,7 +207,7 @@ namespace Microsoft.SharePoint.Administration
 
         public SPFeatureCollection Features
         {
-            get { return new SPFeatureCollection(this, this.features ?? (this.features = new List<Guid>())); }
+            get { return new SPFeatureCollection(this, o => ((SPWebApplication)o).features); }
         }
 
         /// <summary>The site-scoped (or web-scoped) features with the definition id activated in the web application's site collections.</summary>

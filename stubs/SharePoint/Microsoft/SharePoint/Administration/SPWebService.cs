@@ -17,7 +17,7 @@ namespace Microsoft.SharePoint.Administration
         private List<SPWebConfigModification> modifications;
 
         [Persisted]
-        private List<Guid> features;
+        private List<Guid> features = new List<Guid>();
 
         public SPWebService()
         {
@@ -61,7 +61,7 @@ namespace Microsoft.SharePoint.Administration
 
         public SPFeatureCollection Features
         {
-            get { return new SPFeatureCollection(this, this.features ?? (this.features = new List<Guid>())); }
+            get { return new SPFeatureCollection(this, o => ((SPWebService)o).features); }
         }
 
         /// <summary>Writes the stored modifications of the service and of each web application into the web.config of every web application.</summary>
