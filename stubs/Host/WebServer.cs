@@ -117,7 +117,14 @@ namespace AldaTec.Host
             catch (Exception ex)
             {
                 Console.Error.WriteLine("{0} {1}: {2}", req.HttpMethod, req.RawUrl, ex);
-                res.StatusCode = 500;
+                try
+                {
+                    res.StatusCode = 500;
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The listener answered and closed the response itself (Mono's 411 for a POST without a body).
+                }
             }
             finally
             {
