@@ -49,6 +49,10 @@ namespace AldaTec.Host
 
         private static void Start()
         {
+            // Mono's inotify file watcher does not follow a watched folder that is a symbolic link (_layouts/15, linked to
+            // the hive's LAYOUTS), so System.Web missed a change of a page there; its polling watcher follows it, and a
+            // changed page is compiled again, as in IIS.
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "enabled");
             List<WebServer> servers = new List<WebServer>();
             foreach (SPWebApplication application in HostFarm.WebApplications())
             {
