@@ -630,9 +630,10 @@ namespace AldaTec.CopyMove
 								if (!string.IsNullOrEmpty(title))
 								{
 									var contentTypeId = resultTable.GetString(contentTypeIdOrdinal);
-									// A row is kept when isDefaultView is missing or true. Rows
-									// explicitly marked as non-default views are skipped.
-									if (resultTable.IsDBNull(isDefaultViewOrdinal) || resultTable.GetBoolean(isDefaultViewOrdinal))
+									// A row is kept when isDefaultView is missing or true and its list is
+									// not hidden as a destination. Rows explicitly marked as non-default
+									// views are skipped.
+									if ((resultTable.IsDBNull(isDefaultViewOrdinal) || resultTable.GetBoolean(isDefaultViewOrdinal)) && !IsHiddenDestination(url))
 									{
 										string date;
 										string displayDate;
@@ -683,6 +684,17 @@ namespace AldaTec.CopyMove
 			}
 		}
 		
+		/// <summary>
+		/// Whether the list of a list's or folder's URL is hidden as a destination by its list settings.
+		/// </summary>
+		private static bool IsHiddenDestination(string url)
+		{
+			using (var context = new BRIRERELContext(new Url(url)))
+			{
+				return context.List != null && true.Equals(CopyMoveListConfiguration.Load(context.List)?.HideDestination);
+			}
+		}
+
 		/// <summary>
 		/// Tries to create a list item based on the specified destination.
 		/// </summary>
@@ -1243,7 +1255,7 @@ namespace AldaTec.CopyMove
 				var list = new List<JSTreeNode>();
 				foreach (SPList current in lists)
 				{
-					if (!current.Hidden && this.IsCompatible(current))
+					if (!current.Hidden && this.IsCompatible(current) && !true.Equals(CopyMoveListConfiguration.Load(current)?.HideDestination))
 					{
 						JSTreeNode jSTreeNode = this.CreateListNode(web, current);
 						var listUrl = Url.Combine(new string[]

@@ -443,7 +443,7 @@ namespace AldaTec.CopyMove.WebControls
 
             foreach (SPList list in lists)
             {
-                if (!list.Hidden && this.IsListAllowed(list))
+                if (!list.Hidden && this.IsListAllowed(list) && !true.Equals(CopyMoveListConfiguration.Load(list)?.HideDestination))
                 {
                     TreeNode listNode = CreateListNode(web, list);
 

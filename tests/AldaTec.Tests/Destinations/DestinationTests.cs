@@ -129,6 +129,24 @@ namespace AldaTec.Tests.Destinations
         }
 
         [Fact]
+        public void ALibraryHiddenAsADestinationIsOfferedNeitherByTheTreeNorByTheSearch()
+        {
+            using (SPSite site = new SPSite(ProcessorFarm.Root + "/"))
+            {
+                SPList archive = site.RootWeb.Lists[site.RootWeb.Lists.Add("Archive", "", SPListTemplateType.DocumentLibrary)];
+                Assert.Contains("\"text\":\"Archive\"", this.Get("GetTreeNode/root?List=" + this.documents));
+                Assert.Contains(ProcessorFarm.Root + "/Archive", this.Get("SearchDestinations?query=Archive"));
+
+                CopyMoveListConfiguration configuration = CopyMoveListConfiguration.Create(archive);
+                configuration.HideDestination = true;
+                configuration.Update();
+            }
+
+            Assert.DoesNotContain("Archive", this.Get("GetTreeNode/root?List=" + this.documents));
+            Assert.DoesNotContain("Archive", this.Get("SearchDestinations?query=Archive"));
+        }
+
+        [Fact]
         public void AUserSiteIsStoredInTheDataStoreShownInTheTreeAndRemovedAgain()
         {
             string added = this.Post("AddUserSite", "{\"url\":\"" + ProcessorFarm.Root + "/projects\"}");
