@@ -157,6 +157,26 @@ namespace AldaTec.CopyMove
             }
 
             /// <summary>
+            /// Removes the lock a Move wrote on the source list when its transaction ends, and only
+            /// while the lock is still this transaction's own.
+            /// </summary>
+            private void ReleaseListLock(BasicCopyItemTransaction processor)
+            {
+                using (SPSite listSite = new SPSite(processor.SourceUrl))
+                using (SPWeb listWeb = listSite.OpenWeb())
+                {
+                    SPFolder rootFolder = listWeb.GetList(new AldaTec.Common.Url(processor.SourceUrl).Path).RootFolder;
+                    string listLock = (string)rootFolder.Properties[LockKey];
+
+                    if (listLock != null && listLock.EndsWith("|" + processor.TransactionId, StringComparison.Ordinal))
+                    {
+                        rootFolder.DeleteProperty(LockKey);
+                        rootFolder.Update();
+                    }
+                }
+            }
+
+            /// <summary>
             /// Thread body for one transaction. Outcomes are reported only through Status, Errors,
             /// Warnings and the four events; no exception leaves this method.
             /// </summary>

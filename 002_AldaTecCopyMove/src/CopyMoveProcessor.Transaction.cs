@@ -393,6 +393,8 @@ namespace AldaTec.CopyMove
 
                     if (export != null)
                         export.Dispose();
+
+                    this.ReleaseListLock(this.Transaction);
                 }
             }
         }

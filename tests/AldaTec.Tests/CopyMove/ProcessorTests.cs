@@ -91,9 +91,14 @@ namespace AldaTec.Tests.CopyMove
             {
                 Assert.False(site.RootWeb.GetFolder("Shared Documents/Reports").Exists);
                 Assert.False(site.RootWeb.GetFile("Shared Documents/Reports/r.txt").Exists);
-                string listLock = (string)site.RootWeb.Lists["Documents"].RootFolder.Properties["sppcopymove_lock"];
-                Assert.EndsWith("|" + transaction.Id, listLock);
+                ProcessorFarm.AddDocument(site.RootWeb, "Shared Documents", "b.txt", "Second", "b one");
             }
+
+            CopyMoveItemTransaction copy = new CopyMoveItemTransaction(Guid.NewGuid().ToString());
+            copy.SourceUrl = transaction.SourceUrl;
+            copy.TargetUrl = transaction.TargetUrl;
+            copy.Items = new[] { "b.txt" };
+            this.Run(CopyMoveOperation.Copy, copy);
         }
 
         [Fact]
