@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using AldaTec.Diagnostics;
@@ -99,11 +100,36 @@ namespace AldaTec.CopyMove.Administration
         }
 
         /// <summary>
-        /// This method does nothing for each web application, so a run only walks the web
-        /// applications and writes log entries.
+        /// Gives the root web of each site collection that is neither read-only nor read-locked the
+        /// CopyMove permission levels it lacks, named in the web's language, with their CopyMove
+        /// permissions.
         /// </summary>
         private static void UpdateSiteCollectionSettings(SPWebApplication webApplication)
         {
+            foreach (SPSite site in webApplication.Sites)
+            {
+                try
+                {
+                    if (site.ReadOnly || site.IsReadLocked)
+                    {
+                        continue;
+                    }
+
+                    var web = site.RootWeb;
+                    foreach (var level in UpgradeJob.PermissionLevels)
+                    {
+                        var name = UpgradeJob.GetPermissionLevelName(web, level.Key);
+                        if (!web.RoleDefinitions.Cast<SPRoleDefinition>().Any(role => string.Equals(role.Name, name, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            web.RoleDefinitions.Add(new SPRoleDefinition { Name = name, BasePermissions = level.Value });
+                        }
+                    }
+                }
+                finally
+                {
+                    site.Dispose();
+                }
+            }
         }
     }
 }

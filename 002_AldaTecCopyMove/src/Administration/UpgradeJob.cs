@@ -21,6 +21,16 @@ namespace AldaTec.CopyMove.Administration
         private const int CurrentVersion = 3;
 
         /// <summary>
+        /// The CopyMove permission levels: the resource key of each one's name and the CopyMove
+        /// permissions it holds.
+        /// </summary>
+        internal static readonly KeyValuePair<string, SPBasePermissions>[] PermissionLevels =
+        {
+            new KeyValuePair<string, SPBasePermissions>("PermissionLevel_CopyMoveUser_Name", CopyMovePermissions.Copy | CopyMovePermissions.Move),
+            new KeyValuePair<string, SPBasePermissions>("PermissionLevel_CopyMovePowerUser_Name", CopyMovePermissions.All)
+        };
+
+        /// <summary>
         /// Initializes a new instance of the UpgradeJob class.
         /// </summary>
         public UpgradeJob() { }
@@ -191,8 +201,8 @@ namespace AldaTec.CopyMove.Administration
                     url = site.Url;
 
                     SPWeb web = site.RootWeb;
-                    UpgradePermissionLevel(web, "PermissionLevel_CopyMoveUser_Name", CopyMovePermissions.Copy | CopyMovePermissions.Move);
-                    UpgradePermissionLevel(web, "PermissionLevel_CopyMovePowerUser_Name", CopyMovePermissions.All);
+                    foreach (KeyValuePair<string, SPBasePermissions> level in PermissionLevels)
+                        UpgradePermissionLevel(web, level.Key, level.Value);
                 }
                 catch (Exception x)
                 {
@@ -209,14 +219,7 @@ namespace AldaTec.CopyMove.Administration
 
         private void UpgradePermissionLevel(SPWeb web, string resourceKey, SPBasePermissions addPermissions)
         {
-            // A Language value of 0 falls back to culture 1033. The localized role name has to
-            // match the display language of the web, because the role definition is looked up by
-            // name.
-            System.Globalization.CultureInfo culture = web.Language > 0 ?
-                new System.Globalization.CultureInfo((int)web.Language) :
-                new System.Globalization.CultureInfo((int)1033);
-
-            string roleName = Resources.GetString(resourceKey, culture);
+            string roleName = GetPermissionLevelName(web, resourceKey);
             try
             {
                 SPRoleDefinition role = web.RoleDefinitions[roleName];
@@ -229,6 +232,18 @@ namespace AldaTec.CopyMove.Administration
             catch (SPException)
             {
             }
+        }
+
+        internal static string GetPermissionLevelName(SPWeb web, string resourceKey)
+        {
+            // A Language value of 0 falls back to culture 1033. The localized role name has to
+            // match the display language of the web, because the role definition is looked up by
+            // name.
+            System.Globalization.CultureInfo culture = web.Language > 0 ?
+                new System.Globalization.CultureInfo((int)web.Language) :
+                new System.Globalization.CultureInfo((int)1033);
+
+            return Resources.GetString(resourceKey, culture);
         }
     }
 }

@@ -87,5 +87,21 @@ namespace AldaTec.Tests.CopyMoveUI
                 Assert.Equal(SPBasePermissions.ViewListItems | CopyMovePermissions.All, site.RootWeb.RoleDefinitions["CopyMove Power User"].BasePermissions);
             }
         }
+
+        [Fact]
+        public void TheEnsurePermissionLevelsJobGivesASiteCollectionTheCopyMovePermissionLevels()
+        {
+            SPWebApplication app = SPWebApplication.Create(SPWebService.ContentService, "Content", new Uri("http://localhost:18282/"), this.folder);
+            app.Sites.Add("/", "Team Site", "", 1033, "STS#0", "SHAREPOINT\\system", "System Account", "").Dispose();
+
+            UpdateSiteCollectionSettingsJob.Create();
+            SPTimerService.RunDueJobs(DateTime.Now.AddMinutes(1));
+
+            using (SPSite site = new SPSite("http://localhost:18282/"))
+            {
+                Assert.Equal(CopyMovePermissions.Copy | CopyMovePermissions.Move, site.RootWeb.RoleDefinitions["CopyMove User"].BasePermissions);
+                Assert.Equal(CopyMovePermissions.All, site.RootWeb.RoleDefinitions["CopyMove Power User"].BasePermissions);
+            }
+        }
     }
 }
