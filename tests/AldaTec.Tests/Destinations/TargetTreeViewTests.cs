@@ -24,6 +24,9 @@ namespace AldaTec.Tests.Destinations
                     site.RootWeb.Lists.Add("Archive", "", SPListTemplateType.DocumentLibrary);
                     site.RootWeb.Lists.Add("Tasks", "", SPListTemplateType.GenericList);
                     site.RootWeb.Webs.Add("projects", "Projects", "", 1033, "STS#0", false, false).Dispose();
+                    SPFolder reports = site.RootWeb.Lists["Documents"].RootFolder.SubFolders.Add("Reports");
+                    reports.Properties["vti_listservertemplate"] = 101;
+                    reports.Update();
                 }
 
                 ResponseData response = host.Get("/_layouts/brirerel/CopyMove/Copy.aspx?List=" + listId.ToString("B"));
@@ -33,6 +36,7 @@ namespace AldaTec.Tests.Destinations
                 Assert.Contains(">Projects<", html);
                 Assert.Contains(">Archive<", html);
                 Assert.DoesNotContain(">Tasks<", html);
+                Assert.Contains(">Reports<", html);
             }
         }
     }

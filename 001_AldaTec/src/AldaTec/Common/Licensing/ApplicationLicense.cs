@@ -23,12 +23,12 @@ namespace AldaTec.Licensing
         public Guid Id
         {
             // Guid.Empty doubles as the not-loaded marker. An Empty stored value is therefore
-            // looked up again on every read.
+            // looked up again on every read, and a license without an Id answers Guid.Empty.
             get
             {
                 if (id == Guid.Empty)
                 {
-                    id = (Guid)GetParameter("Id");
+                    id = (Guid)(GetParameter("Id") ?? Guid.Empty);
                 }
 
                 return id;
