@@ -24,9 +24,7 @@ namespace AldaTec.Tests.Destinations
                     site.RootWeb.Lists.Add("Archive", "", SPListTemplateType.DocumentLibrary);
                     site.RootWeb.Lists.Add("Tasks", "", SPListTemplateType.GenericList);
                     site.RootWeb.Webs.Add("projects", "Projects", "", 1033, "STS#0", false, false).Dispose();
-                    SPFolder reports = site.RootWeb.Lists["Documents"].RootFolder.SubFolders.Add("Reports");
-                    reports.Properties["vti_listservertemplate"] = 101;
-                    reports.Update();
+                    site.RootWeb.Lists["Documents"].RootFolder.SubFolders.Add("Reports");
                 }
 
                 ResponseData response = host.Get("/_layouts/brirerel/CopyMove/Copy.aspx?List=" + listId.ToString("B"));
