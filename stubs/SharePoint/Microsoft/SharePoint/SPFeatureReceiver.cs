@@ -19,9 +19,5 @@ namespace Microsoft.SharePoint
         public virtual void FeatureUninstalling(SPFeatureReceiverProperties properties)
         {
         }
-
-        public virtual void FeatureUpgrading(SPFeatureReceiverProperties properties, string upgradeActionName, System.Collections.Generic.IDictionary<string, string> parameters)
-        {
-        }
     }
 }

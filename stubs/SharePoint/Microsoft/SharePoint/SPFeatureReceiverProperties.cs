@@ -15,10 +15,5 @@ namespace Microsoft.SharePoint
 
         /// <summary>The activated feature (null while installing or uninstalling).</summary>
         public SPFeature Feature { get; private set; }
-
-        public System.Guid UserCodeSiteCollectionId
-        {
-            get { return System.Guid.Empty; }
-        }
     }
 }

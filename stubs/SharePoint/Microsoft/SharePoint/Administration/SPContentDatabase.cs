@@ -27,11 +27,6 @@ namespace Microsoft.SharePoint.Administration
             get { return "Data Source=" + FarmStore.FilePath + ";Initial Catalog=" + this.Name + ";Connect Timeout=1"; }
         }
 
-        public int CurrentSiteCount
-        {
-            get { return FarmStore.Data.Sites.Count(s => s.ContentDatabaseId == this.Id); }
-        }
-
         /// <summary>The change token of the database's latest change.</summary>
         public SPChangeToken CurrentChangeToken
         {

@@ -16,8 +16,6 @@ namespace Microsoft.SharePoint.Administration
 
         public int EndMinute { get; set; }
 
-        public int EndSecond { get; set; }
-
         public override DateTime NextOccurrence(DateTime datum)
         {
             DateTime start = datum.Date.AddHours(this.BeginHour).AddMinutes(this.BeginMinute).AddSeconds(this.BeginSecond);

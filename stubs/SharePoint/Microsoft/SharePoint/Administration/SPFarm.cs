@@ -74,11 +74,6 @@ namespace Microsoft.SharePoint.Administration
             get { return "SharePoint_Config"; }
         }
 
-        public Version BuildVersion
-        {
-            get { return new Version(15, 0, 4569, 1000); }
-        }
-
         public SPServerCollection Servers
         {
             get { return new SPServerCollection(this.GetChildren<SPServer>()); }

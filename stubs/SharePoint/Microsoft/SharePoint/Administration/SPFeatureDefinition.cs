@@ -89,11 +89,6 @@ namespace Microsoft.SharePoint.Administration
             get { return new SPFeaturePropertyCollection(this.properties ?? new Dictionary<string, string>()); }
         }
 
-        public string GetTitle(System.Globalization.CultureInfo culture)
-        {
-            return this.DisplayName;
-        }
-
         /// <summary>An instance of the feature's receiver class, or null when the feature has none.</summary>
         internal SPFeatureReceiver CreateReceiver()
         {

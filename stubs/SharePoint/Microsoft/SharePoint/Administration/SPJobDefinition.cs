@@ -80,12 +80,6 @@ namespace Microsoft.SharePoint.Administration
             get { return this.lockType; }
         }
 
-        /// <summary>When the timer service last ran the job; DateTime.MinValue before its first run.</summary>
-        public DateTime LastRunTime
-        {
-            get { return this.lastRunTime; }
-        }
-
         public bool IsDisabled
         {
             get { return this.isDisabled; }

@@ -8,8 +8,6 @@ namespace Microsoft.SharePoint.Administration
     {
         public int BeginSecond { get; set; }
 
-        public int EndSecond { get; set; }
-
         public int Interval { get; set; }
 
         public override DateTime NextOccurrence(DateTime datum)

@@ -20,8 +20,6 @@ namespace Microsoft.SharePoint.Administration
 
         public int EndMinute { get; set; }
 
-        public int EndSecond { get; set; }
-
         public override DateTime NextOccurrence(DateTime datum)
         {
             DateTime month = new DateTime(datum.Year, datum.Month, 1, 0, 0, 0, datum.Kind);

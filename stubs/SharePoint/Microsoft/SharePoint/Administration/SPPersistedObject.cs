@@ -169,15 +169,6 @@ namespace Microsoft.SharePoint.Administration
             SPFarm.RaiseObjectChanged(this, SPConfigurationChangeType.Delete);
         }
 
-        public virtual void Provision()
-        {
-            this.Update();
-        }
-
-        public virtual void Unprovision()
-        {
-        }
-
         /// <summary>The child of this object with the given name and type.</summary>
         public T GetChild<T>(string name) where T : SPPersistedObject
         {

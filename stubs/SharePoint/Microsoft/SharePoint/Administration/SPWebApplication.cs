@@ -120,11 +120,6 @@ namespace Microsoft.SharePoint.Administration
             get { return this.Parent as SPWebService; }
         }
 
-        public bool IsAdministrationWebApplication
-        {
-            get { return this.ParentId != Guid.Empty && this.WebService != null && this.WebService.Name == SPWebService.AdministrationServiceName; }
-        }
-
         public IList<SPAlternateUrl> AlternateUrls
         {
             get { return this.alternateUrls ?? (this.alternateUrls = new List<SPAlternateUrl>()); }

@@ -35,7 +35,5 @@ namespace Microsoft.SharePoint.Administration
         public SPWebConfigModificationType Type { get; set; }
 
         public string Value { get; set; }
-
-        public bool UpgradePersistedProperties { get; set; }
     }
 }

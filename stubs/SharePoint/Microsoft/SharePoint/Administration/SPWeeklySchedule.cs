@@ -14,13 +14,9 @@ namespace Microsoft.SharePoint.Administration
 
         public int BeginSecond { get; set; }
 
-        public DayOfWeek EndDayOfWeek { get; set; }
-
         public int EndHour { get; set; }
 
         public int EndMinute { get; set; }
-
-        public int EndSecond { get; set; }
 
         public override DateTime NextOccurrence(DateTime datum)
         {

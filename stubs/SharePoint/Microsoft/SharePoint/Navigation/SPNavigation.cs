@@ -43,10 +43,5 @@ namespace Microsoft.SharePoint.Navigation
         {
             get { return new SPNavigationNodeCollection(this.web, () => this.web.Data.QuickLaunch); }
         }
-
-        public SPNavigationNode GetNodeById(int id)
-        {
-            return SPNavigationNodeCollection.Find(this.web, this.web.Data.TopNavigationBar, id) ?? SPNavigationNodeCollection.Find(this.web, this.web.Data.QuickLaunch, id);
-        }
     }
 }

@@ -33,11 +33,6 @@ namespace Microsoft.SharePoint.Navigation
             return this.Insert(node, int.MaxValue);
         }
 
-        public SPNavigationNode AddAsFirst(SPNavigationNode node)
-        {
-            return this.Insert(node, 0);
-        }
-
         public void Delete(SPNavigationNode node)
         {
             FarmStore.Write(f => this.nodes().RemoveAll(n => n.Id == node.Id));
@@ -46,12 +41,6 @@ namespace Microsoft.SharePoint.Navigation
         public IEnumerator GetEnumerator()
         {
             return this.nodes().Select(n => new SPNavigationNode(this.web, n.Id)).ToList().GetEnumerator();
-        }
-
-        internal static SPNavigationNode Find(SPWeb web, List<NavigationNodeData> nodes, int id)
-        {
-            NavigationNodeData data = FindData(nodes, id);
-            return data == null ? null : new SPNavigationNode(web, id);
         }
 
         internal static NavigationNodeData FindData(List<NavigationNodeData> nodes, int id)

@@ -32,11 +32,5 @@ namespace Microsoft.SharePoint.Taxonomy
         {
             get { return new ReadOnlyCollection<Label>(this.data.Labels.Select(l => new Label(this, l)).ToList()); }
         }
-
-        public string GetDefaultLabel(int lcid)
-        {
-            LabelData label = this.data.Labels.FirstOrDefault(l => l.Language == lcid && l.IsDefaultForLanguage) ?? this.data.Labels.FirstOrDefault(l => l.Language == lcid);
-            return label == null ? this.data.Name : label.Value;
-        }
     }
 }

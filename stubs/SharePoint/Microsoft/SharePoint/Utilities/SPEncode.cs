@@ -15,16 +15,6 @@ namespace Microsoft.SharePoint.Utilities
             return HttpUtility.UrlEncode(strUrlToEncode);
         }
 
-        public static string UrlEncodeAsUrl(string strUrlToEncode)
-        {
-            return HttpUtility.UrlPathEncode(strUrlToEncode);
-        }
-
-        public static string ScriptEncode(string strScript)
-        {
-            return HttpUtility.JavaScriptStringEncode(strScript);
-        }
-
         /// <summary>The text as it is.</summary>
         public static string NoEncode(string str)
         {

@@ -20,11 +20,6 @@ namespace Microsoft.SharePoint.Utilities
             return HttpUtility.HtmlAttributeEncode(urlAttributeValue);
         }
 
-        public static string UrlKeyValueEncode(string keyOrValueToEncode)
-        {
-            return HttpUtility.UrlEncode(keyOrValueToEncode);
-        }
-
         public static string UrlPathEncode(string urlToEncode, bool allowHashParameter)
         {
             return HttpUtility.UrlPathEncode(urlToEncode);

@@ -1,5 +1,4 @@
 // Stand-in for SharePoint Server 2013: URL helpers.
-using System;
 
 namespace Microsoft.SharePoint.Utilities
 {
@@ -58,17 +57,6 @@ namespace Microsoft.SharePoint.Utilities
                 default:
                     return false;
             }
-        }
-
-        public static bool IsUrlRelative(string url)
-        {
-            return !string.IsNullOrEmpty(url) && !IsUrlFull(url);
-        }
-
-        public static bool IsUrlFull(string url)
-        {
-            Uri uri;
-            return Uri.TryCreate(url, UriKind.Absolute, out uri) && !url.StartsWith("/", StringComparison.Ordinal);
         }
     }
 }

@@ -74,11 +74,6 @@ namespace Microsoft.SharePoint.Utilities
             context.ApplicationInstance.CompleteRequest();
         }
 
-        public static void TransferToErrorPage(string message)
-        {
-            throw new SPException(message);
-        }
-
         public static bool Redirect(string url, SPRedirectFlags flags, HttpContext context)
         {
             context.Response.Redirect(url, false);
@@ -88,21 +83,6 @@ namespace Microsoft.SharePoint.Utilities
         public static bool Redirect(string url, SPRedirectFlags flags, HttpContext context, string queryString)
         {
             return Redirect(string.IsNullOrEmpty(queryString) ? url : url + (url.Contains("?") ? "&" : "?") + queryString, flags, context);
-        }
-
-        public static string GetFullUrl(SPSite site, string webUrl)
-        {
-            return site.MakeFullUrl(webUrl);
-        }
-
-        public static DateTime CreateDateTimeFromISO8601DateTimeString(string strDT)
-        {
-            return DateTime.Parse(strDT, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal).ToLocalTime();
-        }
-
-        public static string CreateISO8601DateTimeFromSystemDateTime(DateTime dtIn)
-        {
-            return dtIn.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>The form of a property bag that SharePoint's internal file methods take (key/value pairs in one array).</summary>

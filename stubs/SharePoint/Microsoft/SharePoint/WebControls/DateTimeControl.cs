@@ -30,11 +30,6 @@ namespace Microsoft.SharePoint.WebControls
             set { this.selectedDate = value; }
         }
 
-        public bool IsDateEmpty
-        {
-            get { return !this.selectedDate.HasValue && !this.PostedDate(false).HasValue; }
-        }
-
         /// <summary>The date posted in the date box (yyyy-MM-dd or the current culture), with the posted hours and minutes when asked.</summary>
         internal DateTime? PostedDate(bool withTime)
         {

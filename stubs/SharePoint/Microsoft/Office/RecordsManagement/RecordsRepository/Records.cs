@@ -25,12 +25,6 @@ namespace Microsoft.Office.RecordsManagement.RecordsRepository
             Write(item);
         }
 
-        public static void UndeclareItemAsRecord(SPListItem item)
-        {
-            item.Properties.Remove(DeclaredProperty);
-            Write(item);
-        }
-
         private static void Write(SPListItem item)
         {
             if (item.File != null)

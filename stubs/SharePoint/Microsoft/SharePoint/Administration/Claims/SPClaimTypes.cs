@@ -6,6 +6,5 @@ namespace Microsoft.SharePoint.Administration.Claims
         public const string UserLogonName = "http://schemas.microsoft.com/sharepoint/2009/08/claims/userlogonname";
         public const string UserIdentifier = "http://schemas.microsoft.com/sharepoint/2009/08/claims/userid";
         public const string IdentityProvider = "http://schemas.microsoft.com/sharepoint/2009/08/claims/identityprovider";
-        public const string ProviderUserKey = "http://schemas.microsoft.com/sharepoint/2009/08/claims/provideruserkey";
     }
 }

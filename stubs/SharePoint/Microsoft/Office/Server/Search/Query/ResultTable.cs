@@ -32,11 +32,6 @@ namespace Microsoft.Office.Server.Search.Query
             get { return this.Table.Rows.Count; }
         }
 
-        public int FieldCount
-        {
-            get { return this.Table.Columns.Count; }
-        }
-
         public bool Read()
         {
             return this.reader.Read();
