@@ -33,8 +33,6 @@ namespace Microsoft.SharePoint
             set { this.pendingFlags = (int)value; }
         }
 
-        public bool UseAuditFlagCache { get; set; }
-
         public void Update()
         {
             if (this.pendingFlags >= 0)
@@ -59,11 +57,6 @@ namespace Microsoft.SharePoint
         public SPAuditEntryCollection GetEntries()
         {
             return new SPAuditEntryCollection(this.site.Data.AuditEntries.Where(e => this.itemType == SPAuditItemType.Site || e.ItemId == this.itemId).Select(e => new SPAuditEntry(e)).ToList());
-        }
-
-        public void DeleteEntries(DateTime deleteEndDate)
-        {
-            FarmStore.Write(f => this.site.Data.AuditEntries.RemoveAll(e => e.Occurred < deleteEndDate));
         }
 
         private void WriteAuditEvent(string eventName, string sourceName, string xmlData, SPAuditEventType eventType)

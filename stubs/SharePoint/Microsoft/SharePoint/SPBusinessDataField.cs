@@ -70,10 +70,5 @@ namespace Microsoft.SharePoint
             string names = this.Data.Attribute("SecondaryFieldBdcNames");
             return string.IsNullOrEmpty(names) ? new string[0] : Uri.UnescapeDataString(names).Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
         }
-
-        public void SetSecondaryFieldsNames(string[] fieldNames)
-        {
-            this.Data.Attributes["SecondaryFieldBdcNames"] = fieldNames == null ? string.Empty : Uri.EscapeDataString(string.Join(":", fieldNames));
-        }
     }
 }

@@ -60,11 +60,6 @@ namespace Microsoft.SharePoint
             get { return this.Item.File.Modified; }
         }
 
-        public void TakeOverCheckOut()
-        {
-            FarmStore.Write(f => this.Item.File.CheckedOutById = Content.CurrentUserId(this.library.ParentWeb));
-        }
-
         public void Delete()
         {
             this.library.GetItemById(this.itemId).Delete();

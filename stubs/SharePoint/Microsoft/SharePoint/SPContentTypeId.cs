@@ -54,30 +54,10 @@ namespace Microsoft.SharePoint
             return left.CompareTo(right) > 0;
         }
 
-        public static bool IsValidContentTypeId(string id)
-        {
-            return !string.IsNullOrEmpty(id) && id.StartsWith("0x", StringComparison.OrdinalIgnoreCase) && id.Length % 2 == 0;
-        }
-
         /// <summary>Whether this id is <paramref name="id"/> or one of its descendants.</summary>
         public bool IsChildOf(SPContentTypeId id)
         {
             return (this.id ?? string.Empty).StartsWith(id.id ?? string.Empty, StringComparison.OrdinalIgnoreCase);
-        }
-
-        public bool IsParentOf(SPContentTypeId id)
-        {
-            return id.IsChildOf(this);
-        }
-
-        public static SPContentTypeId FindCommonParent(SPContentTypeId a, SPContentTypeId b)
-        {
-            while (!b.IsChildOf(a))
-            {
-                a = a.Parent;
-            }
-
-            return a;
         }
 
         public int CompareTo(object obj)

@@ -216,11 +216,6 @@ namespace Microsoft.SharePoint
             get { return this.ListItem == null ? null : this.ListItem.File; }
         }
 
-        public bool IsPopUI
-        {
-            get { return this.query["IsDlg"] == "1"; }
-        }
-
         public SPRegionalSettings RegionalSettings
         {
             get { return this.Web.RegionalSettings; }

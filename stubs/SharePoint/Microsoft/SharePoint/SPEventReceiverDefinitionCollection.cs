@@ -41,11 +41,6 @@ namespace Microsoft.SharePoint
             FarmStore.Write(f => this.list.Data.EventReceivers.Add(new EventReceiverData { Type = (int)receiverType, Assembly = assembly, Class = className, SequenceNumber = 10000 }));
         }
 
-        public bool EventReceiverDefinitionExist(Guid eventReceiverId)
-        {
-            return this.list.Data.EventReceivers.Any(r => r.Id == eventReceiverId);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return this.list.Data.EventReceivers.Select(r => new SPEventReceiverDefinition(this.list, r)).ToList().GetEnumerator();

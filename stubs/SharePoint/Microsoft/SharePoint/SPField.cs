@@ -2,7 +2,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Security;
 using System.Xml.Linq;
 using Microsoft.SharePoint.StandIn;
 
@@ -87,11 +86,6 @@ namespace Microsoft.SharePoint
             set { this.Data.StaticName = value; }
         }
 
-        public string EntityPropertyName
-        {
-            get { return this.Data.InternalName; }
-        }
-
         public string Title
         {
             get { return this.Data.Title; }
@@ -134,11 +128,6 @@ namespace Microsoft.SharePoint
         public string TypeAsString
         {
             get { return this.Data.TypeAsString ?? this.Type.ToString(); }
-        }
-
-        public string TypeDisplayName
-        {
-            get { return this.TypeAsString; }
         }
 
         public string Group
@@ -299,16 +288,6 @@ namespace Microsoft.SharePoint
         public virtual string GetFieldValueAsText(object value)
         {
             return value == null ? string.Empty : Convert.ToString(value, CultureInfo.CurrentCulture);
-        }
-
-        public virtual string GetFieldValueAsHtml(object value)
-        {
-            return SecurityElement.Escape(this.GetFieldValueAsText(value));
-        }
-
-        public virtual string GetValidatedString(object value)
-        {
-            return value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Writes the changed field definition.</summary>

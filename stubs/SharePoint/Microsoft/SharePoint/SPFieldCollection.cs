@@ -119,11 +119,6 @@ namespace Microsoft.SharePoint
             return this.Stored.Any(f => f.InternalName == fieldName || f.Title == fieldName);
         }
 
-        public bool ContainsFieldWithStaticName(string staticName)
-        {
-            return this.Stored.Any(f => f.StaticName == staticName);
-        }
-
         public bool Contains(Guid id)
         {
             return this.Stored.Any(f => f.Id == id);
@@ -224,16 +219,6 @@ namespace Microsoft.SharePoint
                 field.LookupWebId = lookupWebId;
             }
 
-            return this.Add(field);
-        }
-
-        public string AddDependentLookup(string displayName, Guid primaryLookupFieldId)
-        {
-            SPFieldLookup primary = (SPFieldLookup)this[primaryLookupFieldId];
-            SPFieldLookup field = new SPFieldLookup(this, "Lookup", displayName);
-            field.LookupList = primary.LookupList;
-            field.PrimaryFieldId = primaryLookupFieldId.ToString();
-            field.ReadOnlyField = true;
             return this.Add(field);
         }
 

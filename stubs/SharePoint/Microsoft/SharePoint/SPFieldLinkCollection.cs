@@ -60,15 +60,6 @@ namespace Microsoft.SharePoint
             this.contentType.Data.FieldLinks.RemoveAll(l => l.Name == fieldName);
         }
 
-        public void Reorder(string[] internalNames)
-        {
-            var links = this.contentType.Data.FieldLinks;
-            var ordered = internalNames.Select(n => links.Find(l => l.Name == n)).Where(l => l != null).ToList();
-            ordered.AddRange(links.Where(l => !ordered.Contains(l)));
-            links.Clear();
-            links.AddRange(ordered);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return this.contentType.Data.FieldLinks.Select(l => new SPFieldLink(l)).ToList().GetEnumerator();

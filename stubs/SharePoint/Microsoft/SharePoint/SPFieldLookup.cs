@@ -53,26 +53,10 @@ namespace Microsoft.SharePoint
             set { this.Data.Attributes["Mult"] = value ? "TRUE" : "FALSE"; }
         }
 
-        public bool IsRelationship
-        {
-            get { return this.Data.Attribute("RelationshipDeleteBehavior") != null; }
-        }
-
         public SPRelationshipDeleteBehavior RelationshipDeleteBehavior
         {
             get { return (SPRelationshipDeleteBehavior)Enum.Parse(typeof(SPRelationshipDeleteBehavior), this.Data.Attribute("RelationshipDeleteBehavior") ?? "None"); }
             set { this.Data.Attributes["RelationshipDeleteBehavior"] = value.ToString(); }
-        }
-
-        public string PrimaryFieldId
-        {
-            get { return this.Data.Attribute("FieldRef"); }
-            set { this.Data.Attributes["FieldRef"] = value; }
-        }
-
-        public bool IsDependentLookup
-        {
-            get { return this.PrimaryFieldId != null; }
         }
 
         public override object GetFieldValue(string value)

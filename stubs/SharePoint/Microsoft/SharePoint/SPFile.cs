@@ -151,11 +151,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public SPListItem ListItemAllFields
-        {
-            get { return this.Item; }
-        }
-
         public long Length
         {
             get { return this.Data.Content.LongLength; }
@@ -448,31 +443,6 @@ namespace Microsoft.SharePoint
             });
         }
 
-        public void UnPublish(string comment)
-        {
-            FarmStore.Write(f =>
-            {
-                Locator.Found here = this.Found;
-                if (here.Item != null && here.Item.UIVersion % 512 == 0)
-                {
-                    Content.KeepVersion(here.Item);
-                    here.Item.UIVersion++;
-                    this.Data.UIVersion = here.Item.UIVersion;
-                    this.Data.Level = 2;
-                }
-            });
-        }
-
-        public void Approve(string comment)
-        {
-            this.Moderate(0, comment);
-        }
-
-        public void Deny(string comment)
-        {
-            this.Moderate(1, comment);
-        }
-
         public void Delete()
         {
             this.Remove(false);
@@ -610,21 +580,6 @@ namespace Microsoft.SharePoint
                     here.Item.Values["Modified"] = file.Modified;
                     here.Item.Values["Editor"] = Content.UserValue(this.web.Site.Data, file.ModifiedById);
                 }
-            });
-        }
-
-        private void Moderate(int status, string comment)
-        {
-            FarmStore.Write(f =>
-            {
-                Locator.Found here = this.Found;
-                if (here.Item == null || !here.List.EnableModeration)
-                {
-                    throw new SPException("Content approval is not enabled for the list of " + this.ServerRelativeUrl + ".");
-                }
-
-                here.Item.ModerationStatus = status;
-                here.Item.Values["_ModerationComments"] = comment;
             });
         }
 

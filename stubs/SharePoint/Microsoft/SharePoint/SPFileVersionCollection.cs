@@ -46,32 +46,9 @@ namespace Microsoft.SharePoint
             this.Change(item => item.File.Versions.RemoveAll(v => v.Id == vid), item => item.Versions.RemoveAll(v => v.VersionId == vid));
         }
 
-        public void DeleteByLabel(string strLabel)
-        {
-            FileVersionData version = this.file.Data.Versions.First(v => Content.VersionLabel(v.Id) == strLabel);
-            this.DeleteByID(version.Id);
-        }
-
         public void DeleteAll()
         {
             this.Change(item => item.File.Versions.Clear(), item => item.Versions.Clear());
-        }
-
-        public void DeleteAllMinorVersions()
-        {
-            this.Change(item => item.File.Versions.RemoveAll(v => v.Id % 512 != 0), item => item.Versions.RemoveAll(v => v.VersionId % 512 != 0));
-        }
-
-        /// <summary>Makes the version's bytes the file's content again, as a new version.</summary>
-        public void RestoreByID(int vid)
-        {
-            byte[] content = this.file.Data.Versions.First(v => v.Id == vid).Content;
-            this.file.SaveBinary(content);
-        }
-
-        public void RestoreByLabel(string strLabel)
-        {
-            this.RestoreByID(this.file.Data.Versions.First(v => Content.VersionLabel(v.Id) == strLabel).Id);
         }
 
         public IEnumerator GetEnumerator()

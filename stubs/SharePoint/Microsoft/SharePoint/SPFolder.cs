@@ -201,11 +201,6 @@ namespace Microsoft.SharePoint
             this.Data.Properties[key] = value;
         }
 
-        public void AddProperty(object key, object value)
-        {
-            this.Data.Properties.Add(key, value);
-        }
-
         public void DeleteProperty(string key)
         {
             this.Data.Properties.Remove(key);

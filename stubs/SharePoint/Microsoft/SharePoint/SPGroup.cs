@@ -96,15 +96,6 @@ namespace Microsoft.SharePoint
             get { return new SPUserCollection(this.ParentWeb, () => this.Data.MemberIds.ToList(), this); }
         }
 
-        public bool ContainsCurrentUser
-        {
-            get
-            {
-                UserData user = this.ParentWeb.Site.Data.FindUser(this.ParentWeb.Site.LoginName);
-                return user != null && this.Data.MemberIds.Contains(user.Id);
-            }
-        }
-
         public void AddUser(SPUser user)
         {
             FarmStore.Write(f =>

@@ -391,16 +391,6 @@ namespace Microsoft.SharePoint
             return new SPListItem(this, id);
         }
 
-        public SPListItem GetItemByIdAllFields(int id)
-        {
-            return this.GetItemById(id);
-        }
-
-        public SPListItem GetItemByIdSelectedFields(int id, params string[] fields)
-        {
-            return this.GetItemById(id);
-        }
-
         public SPListItem GetItemByUniqueId(Guid uniqueId)
         {
             ItemData item = this.Data.Items.FirstOrDefault(i => i.UniqueId == uniqueId);

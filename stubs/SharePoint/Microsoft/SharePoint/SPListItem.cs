@@ -149,11 +149,6 @@ namespace Microsoft.SharePoint
             get { return (SPFileLevel)(int)this["_Level"]; }
         }
 
-        public bool HasPublishedVersion
-        {
-            get { return this.Data.UIVersion >= 512; }
-        }
-
         public SPModerationInformation ModerationInformation
         {
             get { return this.list.EnableModeration ? new SPModerationInformation(this) : null; }
@@ -245,12 +240,6 @@ namespace Microsoft.SharePoint
             set { this[this.list.Fields[index].InternalName] = value; }
         }
 
-        public string GetFormattedValue(string fieldName)
-        {
-            object value = this[fieldName];
-            return value == null ? string.Empty : this.list.Fields.GetFieldByInternalName(this.InternalName(fieldName)).GetFieldValueAsText(value);
-        }
-
         public override void Update()
         {
             this.Write(true, true);
@@ -264,11 +253,6 @@ namespace Microsoft.SharePoint
         public void SystemUpdate(bool incrementListItemVersion)
         {
             this.Write(false, incrementListItemVersion);
-        }
-
-        public void UpdateOverwriteVersion()
-        {
-            this.Write(true, false);
         }
 
         public override void Delete()

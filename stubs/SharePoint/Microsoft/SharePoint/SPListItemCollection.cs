@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 
 namespace Microsoft.SharePoint
@@ -67,44 +66,6 @@ namespace Microsoft.SharePoint
         {
             this[index].Delete();
             this.ids.RemoveAt(index);
-        }
-
-        public void DeleteItemById(int id)
-        {
-            new SPListItem(this.list, id).Delete();
-            this.ids.Remove(id);
-        }
-
-        /// <summary>The items as a table: one column per field of the list (internal names), one row per item.</summary>
-        public DataTable GetDataTable()
-        {
-            if (this.ids.Count == 0)
-            {
-                return null;
-            }
-
-            DataTable table = new DataTable();
-            List<SPField> fields = this.list.Fields.Cast<SPField>().ToList();
-            foreach (SPField field in fields)
-            {
-                if (!table.Columns.Contains(field.InternalName))
-                {
-                    table.Columns.Add(field.InternalName, typeof(object));
-                }
-            }
-
-            foreach (SPListItem item in this)
-            {
-                DataRow row = table.NewRow();
-                foreach (DataColumn column in table.Columns)
-                {
-                    row[column] = item[column.ColumnName] ?? DBNull.Value;
-                }
-
-                table.Rows.Add(row);
-            }
-
-            return table;
         }
 
         public IEnumerator GetEnumerator()

@@ -50,24 +50,6 @@ namespace Microsoft.SharePoint
             return id == 0 ? null : new SPListItemVersion(this.item, id);
         }
 
-        /// <summary>Makes the former version's values the item's values again, as a new version.</summary>
-        public void Restore(int index)
-        {
-            SPListItemVersion version = this[index];
-            ItemVersionData stored = this.item.Data.Versions.First(v => v.VersionId == version.VersionId);
-            foreach (KeyValuePair<string, object> value in stored.Values.Where(v => v.Key != "Modified" && v.Key != "Editor" && v.Key != "Created" && v.Key != "Author"))
-            {
-                this.item[value.Key] = value.Value;
-            }
-
-            this.item.Update();
-        }
-
-        public void RestoreByID(int vid)
-        {
-            this.Restore(this.Ids.IndexOf(vid));
-        }
-
         public IEnumerator GetEnumerator()
         {
             return this.Ids.Select(v => new SPListItemVersion(this.item, v)).ToList().GetEnumerator();

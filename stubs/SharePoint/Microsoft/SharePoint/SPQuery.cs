@@ -36,12 +36,8 @@ namespace Microsoft.SharePoint
 
         public bool ViewFieldsOnly { get; set; }
 
-        public bool IncludeMandatoryColumns { get; set; }
-
         /// <summary>E.g. Scope="Recursive" (files in all folders), "RecursiveAll" (files and folders in all folders), "FilesOnly".</summary>
         public string ViewAttributes { get; set; }
-
-        public string ViewXml { get; set; }
 
         public uint RowLimit { get; set; }
 
@@ -50,30 +46,10 @@ namespace Microsoft.SharePoint
 
         public SPListItemCollectionPosition ListItemCollectionPosition { get; set; }
 
-        public bool DatesInUtc { get; set; }
-
-        public bool ExpandRecurrence { get; set; }
-
-        public bool IncludeAllUserPermissions { get; set; }
-
-        public bool IncludePermissions { get; set; }
-
-        public bool IncludeAttachmentUrls { get; set; }
-
-        public bool IncludeAttachmentVersion { get; set; }
-
-        public bool ItemIdQuery { get; set; }
-
         public string Joins { get; set; }
-
-        public string ProjectedFields { get; set; }
 
         public SPQueryThrottleOption QueryThrottleMode { get; set; }
 
         public bool RecurrenceOrderBy { get; set; }
-
-        public bool AutoHyperlink { get; set; }
-
-        public bool IndividualProperties { get; set; }
     }
 }

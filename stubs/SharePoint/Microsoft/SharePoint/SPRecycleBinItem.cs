@@ -33,13 +33,6 @@ namespace Microsoft.SharePoint
 
         public int DeletedById { get { return this.data.DeletedById; } }
 
-        public SPRecycleBinStage ItemState { get { return (SPRecycleBinStage)this.data.Stage; } }
-
-        public void Restore()
-        {
-            new SPRecycleBinItemCollection(this.site, null).Restore(new[] { this.data.Id });
-        }
-
         public void Delete()
         {
             new SPRecycleBinItemCollection(this.site, null).Delete(new[] { this.data.Id });

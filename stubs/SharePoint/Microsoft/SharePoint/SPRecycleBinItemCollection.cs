@@ -88,11 +88,6 @@ namespace Microsoft.SharePoint
             FarmStore.Write(f => this.site.Data.RecycleBin.RemoveAll(e => this.web == null || e.WebId == this.web.ID));
         }
 
-        public void RestoreAll()
-        {
-            this.Restore(this.Entries.Select(e => e.Id).ToArray());
-        }
-
         public IEnumerator GetEnumerator()
         {
             return this.Entries.Select(e => new SPRecycleBinItem(this.site, e)).ToList().GetEnumerator();

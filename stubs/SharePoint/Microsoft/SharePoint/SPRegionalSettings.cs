@@ -33,11 +33,6 @@ namespace Microsoft.SharePoint
             set { this.web.SetPending(() => this.web.Data.FirstDayOfWeek = value); }
         }
 
-        public string DecimalSeparator
-        {
-            get { return this.web.Locale.NumberFormat.NumberDecimalSeparator; }
-        }
-
         public string DateSeparator
         {
             get { return this.web.Locale.DateTimeFormat.DateSeparator; }

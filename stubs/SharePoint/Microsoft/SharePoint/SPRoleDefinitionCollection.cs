@@ -45,11 +45,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public SPRoleDefinition GetById(int id)
-        {
-            return new SPRoleDefinition(this.web, this.Roles.First(r => r.Id == id).Id);
-        }
-
         public SPRoleDefinition GetByType(SPRoleType roleType)
         {
             SPRoleDefinition role = this.Roles.FirstOrDefault(r => r.Type == roleType);

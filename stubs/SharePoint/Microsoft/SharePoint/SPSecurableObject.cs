@@ -40,15 +40,6 @@ namespace Microsoft.SharePoint
             get { return this.GetUserEffectivePermissions(this.SecurableWeb.Site.LoginName); }
         }
 
-        public SPRoleDefinitionBindingCollection AllRolesForCurrentUser
-        {
-            get
-            {
-                List<int> principals = Permissions.PrincipalIds(this.SecurableWeb.Site.Data, this.SecurableWeb.Site.LoginName);
-                return new SPRoleDefinitionBindingCollection(this.SecurableWeb, this.RoleAssignmentData.Where(a => principals.Contains(a.PrincipalId)).SelectMany(a => a.RoleDefinitionIds).Distinct().ToList());
-            }
-        }
-
         public virtual void BreakRoleInheritance(bool copyRoleAssignments)
         {
             this.BreakRoleInheritance(copyRoleAssignments, true);
@@ -96,15 +87,6 @@ namespace Microsoft.SharePoint
         public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
         {
             return (this.GetUserEffectivePermissions(login) & permissionMask) == permissionMask;
-        }
-
-        /// <summary>Throws UnauthorizedAccessException (access denied) when the current user lacks a permission of the mask.</summary>
-        public void CheckPermissions(SPBasePermissions permissionMask)
-        {
-            if (!this.DoesUserHavePermissions(permissionMask))
-            {
-                throw new UnauthorizedAccessException("Access denied.");
-            }
         }
 
         public SPBasePermissions GetUserEffectivePermissions(string userName)

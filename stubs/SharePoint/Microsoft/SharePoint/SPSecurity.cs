@@ -27,11 +27,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public static SPUserToken SystemAccountToken
-        {
-            get { return SPUserToken.SystemAccount; }
-        }
-
         /// <summary>Within the scope access denied errors are thrown to the caller instead of redirecting.</summary>
         public sealed class SuppressAccessDeniedRedirectInScope : IDisposable
         {

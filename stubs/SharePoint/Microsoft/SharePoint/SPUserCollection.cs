@@ -63,17 +63,6 @@ namespace Microsoft.SharePoint
             return user;
         }
 
-        public SPUser GetByEmail(string emailAddress)
-        {
-            SPUser user = this.Users.FirstOrDefault(u => string.Equals(u.Email, emailAddress, StringComparison.OrdinalIgnoreCase));
-            if (user == null)
-            {
-                throw new SPException("User cannot be found.");
-            }
-
-            return user;
-        }
-
         /// <summary>Adds the user (to the site collection, and to the web or group this collection belongs to).</summary>
         public void Add(string loginName, string email, string name, string notes)
         {

@@ -24,20 +24,10 @@ namespace Microsoft.SharePoint
             get { return Encoding.UTF8.GetString(this.BinaryToken); }
         }
 
-        public static SPUserToken SystemAccount
-        {
-            get { return new SPUserToken(StandIn.Principals.SystemAccountLogin); }
-        }
-
         /// <summary>Whether the token is the system account's.</summary>
         public bool IsSystemAccount
         {
             get { return string.Equals(this.LoginName, StandIn.Principals.SystemAccountLogin, StringComparison.OrdinalIgnoreCase); }
-        }
-
-        public bool CompareUser(SPUserToken userTokenCheck)
-        {
-            return userTokenCheck != null && string.Equals(this.LoginName, userTokenCheck.LoginName, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

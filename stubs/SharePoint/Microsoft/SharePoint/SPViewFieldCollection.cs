@@ -1,6 +1,5 @@
 // Stand-in for SharePoint Server 2013: the fields a view shows.
 using System.Collections;
-using System.Collections.Specialized;
 
 namespace Microsoft.SharePoint
 {
@@ -46,13 +45,6 @@ namespace Microsoft.SharePoint
         public void DeleteAll()
         {
             this.view.Data.ViewFields.Clear();
-        }
-
-        public StringCollection ToStringCollection()
-        {
-            StringCollection names = new StringCollection();
-            names.AddRange(this.view.Data.ViewFields.ToArray());
-            return names;
         }
 
         public IEnumerator GetEnumerator()

@@ -123,11 +123,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.Template; }
         }
 
-        public int WebTemplateId
-        {
-            get { return Provisioning.TemplateId(this.Data.Template); }
-        }
-
         /// <summary>The web's template with its configuration ("STS#0").</summary>
         public string Template
         {
@@ -169,8 +164,6 @@ namespace Microsoft.SharePoint
         {
             get { return this.Data.AuthorId == 0 ? null : new SPUser(this, this.Data.AuthorId); }
         }
-
-        public bool AllowUnsafeUpdates { get; set; }
 
         /// <summary>
         /// Checks the form digest of the current request (header X-RequestDigest, else the form field
@@ -531,11 +524,6 @@ namespace Microsoft.SharePoint
         }
 
         public SPList GetListFromUrl(string pageUrl)
-        {
-            return this.GetList(pageUrl);
-        }
-
-        public SPList GetListFromWebPartPageUrl(string pageUrl)
         {
             return this.GetList(pageUrl);
         }

@@ -14,11 +14,9 @@ namespace Microsoft.SharePoint.StandIn
         public int ItemType;
         public int UserId;
         public string DocLocation;
-        public int LocationType;
         public DateTime Occurred;
         public int Event;
         public string EventName;
-        public int EventSource;
         public string SourceName;
         public string EventData;
         public string MachineName;

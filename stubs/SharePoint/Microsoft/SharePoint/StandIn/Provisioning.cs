@@ -71,22 +71,6 @@ namespace Microsoft.SharePoint.StandIn
             return names.Select(n => new FieldLinkData { Id = new Guid((string)BaseFields.First(r => (string)r[1] == n)[0]), Name = n }).ToList();
         }
 
-        public static int TemplateId(string template)
-        {
-            switch ((template ?? string.Empty).ToUpperInvariant())
-            {
-                case "GLOBAL": return 0;
-                case "STS": return 1;
-                case "MPS": return 2;
-                case "CENTRALADMIN": return 3;
-                case "WIKI": return 4;
-                case "BLOG": return 9;
-                case "SRCHCEN": return 50;
-                case "BLANKINTERNET": return 53;
-                default: return -1;
-            }
-        }
-
         public static UserData AddUser(SiteData site, string login, string name, string email, bool siteAdmin)
         {
             UserData user = new UserData

@@ -18,7 +18,6 @@ namespace Microsoft.SharePoint.StandIn
         public Guid ListId;
         public int DeletedById;
         public DateTime DeletedDate = DateTime.UtcNow;
-        public int Stage = 1;
         public ItemData Item;
         public List<ItemData> Children = new List<ItemData>();
         public ListData List;
