@@ -16,12 +16,6 @@ namespace Microsoft.ApplicationServer.Caching
     {
         public DataCacheNotificationProperties(long maxQueueLength, TimeSpan pollInterval)
         {
-            this.MaxQueueLength = maxQueueLength;
-            this.PollInterval = pollInterval;
         }
-
-        public long MaxQueueLength { get; private set; }
-
-        public TimeSpan PollInterval { get; private set; }
     }
 }

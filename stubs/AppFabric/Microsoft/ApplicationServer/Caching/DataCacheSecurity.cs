@@ -6,33 +6,21 @@ namespace Microsoft.ApplicationServer.Caching
     {
         public DataCacheSecurity(DataCacheSecurityMode securityMode, DataCacheProtectionLevel protectionLevel)
         {
-            this.SecurityMode = securityMode;
-            this.ProtectionLevel = protectionLevel;
         }
-
-        public DataCacheSecurityMode SecurityMode { get; private set; }
-
-        public DataCacheProtectionLevel ProtectionLevel { get; private set; }
     }
 
     public enum DataCacheSecurityMode
     {
-        None = 0,
-        Transport = 1,
-        Message = 2
+        Transport = 1
     }
 
     public enum DataCacheProtectionLevel
     {
-        None = 0,
-        Sign = 1,
         EncryptAndSign = 2
     }
 
     public enum DataCacheServiceAccountType
     {
-        DomainAccount = 0,
-        SystemAccount = 1,
         LocalSystem = 2,
         NetworkService = 3
     }

@@ -6,12 +6,6 @@ namespace Microsoft.ApplicationServer.Caching
     {
         public DataCacheServerEndpoint(string hostName, int cachePort)
         {
-            this.HostName = hostName;
-            this.CachePort = cachePort;
         }
-
-        public string HostName { get; private set; }
-
-        public int CachePort { get; private set; }
     }
 }

@@ -12,16 +12,7 @@ namespace System.Workflow.ComponentModel
             this.Name = this.GetType().Name;
         }
 
-        public Activity(string name)
-        {
-            this.Name = name;
-        }
-
         public string Name { get; set; }
-
-        public CompositeActivity Parent { get; internal set; }
-
-        public ActivityExecutionStatus ExecutionStatus { get; internal set; }
 
         /// <summary>Does the activity's work; returns Closed when it is done.</summary>
         protected internal virtual ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)

@@ -34,20 +34,10 @@ namespace System.Workflow.ComponentModel
         public void ExecuteActivity(Activity activity)
         {
             if (activity == null) throw new ArgumentNullException("activity");
-            activity.ExecutionStatus = ActivityExecutionStatus.Executing;
-            try
+            ActivityExecutionStatus status = activity.Execute(this);
+            if (status != ActivityExecutionStatus.Closed)
             {
-                ActivityExecutionStatus status = activity.Execute(this);
-                if (status != ActivityExecutionStatus.Closed)
-                {
-                    throw new InvalidOperationException("Activity '" + activity.Name + "' did not close; only activities that complete in Execute are run here.");
-                }
-                activity.ExecutionStatus = ActivityExecutionStatus.Closed;
-            }
-            catch
-            {
-                activity.ExecutionStatus = ActivityExecutionStatus.Faulting;
-                throw;
+                throw new InvalidOperationException("Activity '" + activity.Name + "' did not close; only activities that complete in Execute are run here.");
             }
         }
     }

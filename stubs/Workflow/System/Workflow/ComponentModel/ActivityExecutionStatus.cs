@@ -3,11 +3,6 @@ namespace System.Workflow.ComponentModel
 {
     public enum ActivityExecutionStatus
     {
-        Initialized = 0,
-        Executing = 1,
-        Canceling = 2,
         Closed = 3,
-        Compensating = 4,
-        Faulting = 5,
     }
 }

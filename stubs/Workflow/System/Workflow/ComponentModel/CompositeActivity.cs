@@ -9,42 +9,18 @@ namespace System.Workflow.ComponentModel
     {
         public CompositeActivity()
         {
-            this.Activities = new ActivityCollection(this);
+            this.Activities = new ActivityCollection();
         }
 
         public ActivityCollection Activities { get; private set; }
     }
 
-    /// <summary>The child activities of a <see cref="CompositeActivity"/>, each knowing its parent.</summary>
+    /// <summary>The child activities of a <see cref="CompositeActivity"/>.</summary>
     [Serializable]
     public sealed class ActivityCollection : Collection<Activity>
     {
-        private readonly CompositeActivity owner;
-
-        internal ActivityCollection(CompositeActivity owner)
+        internal ActivityCollection()
         {
-            this.owner = owner;
-        }
-
-        protected override void InsertItem(int index, Activity item)
-        {
-            if (item == null) throw new ArgumentNullException("item");
-            item.Parent = this.owner;
-            base.InsertItem(index, item);
-        }
-
-        protected override void SetItem(int index, Activity item)
-        {
-            if (item == null) throw new ArgumentNullException("item");
-            this[index].Parent = null;
-            item.Parent = this.owner;
-            base.SetItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Parent = null;
-            base.RemoveItem(index);
         }
     }
 }

@@ -3,8 +3,7 @@ namespace System.Workflow.Runtime
 {
     public class WorkflowCompletedEventArgs : WorkflowEventArgs
     {
-        internal WorkflowCompletedEventArgs(WorkflowInstance instance)
-            : base(instance)
+        internal WorkflowCompletedEventArgs()
         {
         }
     }

@@ -1,15 +1,12 @@
-// Stand-in for Windows Workflow Foundation 3 (System.Workflow.Runtime): the instance an event is about.
+// Stand-in for Windows Workflow Foundation 3 (System.Workflow.Runtime): the base of the runtime's workflow events.
 using System;
 
 namespace System.Workflow.Runtime
 {
     public class WorkflowEventArgs : EventArgs
     {
-        internal WorkflowEventArgs(WorkflowInstance instance)
+        internal WorkflowEventArgs()
         {
-            this.WorkflowInstance = instance;
         }
-
-        public WorkflowInstance WorkflowInstance { get; private set; }
     }
 }

@@ -17,17 +17,7 @@ namespace System.Workflow.Runtime
 
         public Guid InstanceId { get; private set; }
 
-        public WorkflowRuntime WorkflowRuntime
-        {
-            get { return this.runtime; }
-        }
-
         internal Activity Workflow { get; private set; }
-
-        public Activity GetWorkflowDefinition()
-        {
-            return this.Workflow;
-        }
 
         /// <summary>Starts the workflow; it runs on the runtime's scheduler thread.</summary>
         public void Start()

@@ -45,11 +45,6 @@ namespace System.Workflow.Runtime
             }
         }
 
-        public T GetService<T>()
-        {
-            return (T)this.GetService(typeof(T));
-        }
-
         public void StartRuntime()
         {
             this.IsStarted = true;
@@ -58,11 +53,6 @@ namespace System.Workflow.Runtime
         public void StopRuntime()
         {
             this.IsStarted = false;
-        }
-
-        public WorkflowInstance CreateWorkflow(Type workflowType)
-        {
-            return this.CreateWorkflow(workflowType, null);
         }
 
         /// <summary>Creates the workflow and sets each named argument on the public property of that name.</summary>
@@ -112,7 +102,7 @@ namespace System.Workflow.Runtime
                 EventHandler<WorkflowTerminatedEventArgs> terminated = this.WorkflowTerminated;
                 if (terminated != null)
                 {
-                    terminated(this, new WorkflowTerminatedEventArgs(instance, e));
+                    terminated(this, new WorkflowTerminatedEventArgs(e));
                 }
                 return;
             }
@@ -120,7 +110,7 @@ namespace System.Workflow.Runtime
             EventHandler<WorkflowCompletedEventArgs> completed = this.WorkflowCompleted;
             if (completed != null)
             {
-                completed(this, new WorkflowCompletedEventArgs(instance));
+                completed(this, new WorkflowCompletedEventArgs());
             }
         }
 

@@ -5,8 +5,7 @@ namespace System.Workflow.Runtime
 {
     public class WorkflowTerminatedEventArgs : WorkflowEventArgs
     {
-        internal WorkflowTerminatedEventArgs(WorkflowInstance instance, Exception exception)
-            : base(instance)
+        internal WorkflowTerminatedEventArgs(Exception exception)
         {
             this.Exception = exception;
         }

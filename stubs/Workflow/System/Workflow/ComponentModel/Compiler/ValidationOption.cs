@@ -3,7 +3,6 @@ namespace System.Workflow.ComponentModel.Compiler
 {
     public enum ValidationOption
     {
-        None = 0,
         Required = 1,
         Optional = 2,
     }

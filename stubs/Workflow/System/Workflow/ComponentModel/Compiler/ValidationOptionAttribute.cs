@@ -8,9 +8,6 @@ namespace System.Workflow.ComponentModel.Compiler
     {
         public ValidationOptionAttribute(ValidationOption validationOption)
         {
-            this.ValidationOption = validationOption;
         }
-
-        public ValidationOption ValidationOption { get; private set; }
     }
 }
