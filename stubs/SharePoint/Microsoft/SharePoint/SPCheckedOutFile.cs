@@ -30,19 +30,9 @@ namespace Microsoft.SharePoint
             get { return this.Item.LeafName; }
         }
 
-        public string DirName
-        {
-            get { return Urls.Combine(this.library.ParentWeb.ServerRelativeUrl, this.Item.FolderUrl).TrimStart('/'); }
-        }
-
         public string Url
         {
             get { return this.Item.Url; }
-        }
-
-        public SPUser CheckedOutBy
-        {
-            get { return new SPUser(this.library.ParentWeb, this.Item.File.CheckedOutById); }
         }
 
         public int CheckedOutById

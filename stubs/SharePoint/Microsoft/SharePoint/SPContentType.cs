@@ -127,11 +127,6 @@ namespace Microsoft.SharePoint
             get { return this.collection.List; }
         }
 
-        public SPWeb ParentWeb
-        {
-            get { return this.collection.Web; }
-        }
-
         public SPContentType Parent
         {
             get
@@ -161,19 +156,6 @@ namespace Microsoft.SharePoint
         public SPFieldCollection Fields
         {
             get { return this.collection.List != null ? this.collection.List.Fields : this.collection.Web.AvailableFields; }
-        }
-
-        public string SchemaXml
-        {
-            get
-            {
-                return new System.Xml.Linq.XElement("ContentType",
-                    new System.Xml.Linq.XAttribute("ID", this.id),
-                    new System.Xml.Linq.XAttribute("Name", this.Name),
-                    new System.Xml.Linq.XAttribute("Group", this.Group),
-                    new System.Xml.Linq.XAttribute("Description", this.Description),
-                    new System.Xml.Linq.XElement("FieldRefs", this.Data.FieldLinks.Select(l => new System.Xml.Linq.XElement("FieldRef", new System.Xml.Linq.XAttribute("ID", l.Id.ToString("B")), new System.Xml.Linq.XAttribute("Name", l.Name))))).ToString();
-            }
         }
 
         public void Update()

@@ -123,16 +123,6 @@ namespace Microsoft.SharePoint
             return (SPContext)current;
         }
 
-        public static SPContext GetContext(HttpContext context)
-        {
-            return context == HttpContext.Current ? Current : null;
-        }
-
-        public static SPContext GetContext(SPWeb web)
-        {
-            return Current;
-        }
-
         public SPSite Site
         {
             get { return this.site ?? (this.site = new SPSite(this.url.AbsoluteUri)); }

@@ -12,11 +12,6 @@ namespace Microsoft.SharePoint
         {
         }
 
-        public string DocumentTemplateUrl
-        {
-            get { return this.Data.DocumentTemplateUrl; }
-        }
-
         /// <summary>The files of the library that are checked out and were never checked in (uploaded while check-out is required).</summary>
         public IList<SPCheckedOutFile> CheckedOutFiles
         {

@@ -2,7 +2,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Xml.Linq;
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint
@@ -68,11 +67,6 @@ namespace Microsoft.SharePoint
         public SPFieldCollection ParentCollection
         {
             get { return this.fields; }
-        }
-
-        public SPList ParentList
-        {
-            get { return this.fields.List; }
         }
 
         public string InternalName
@@ -265,18 +259,6 @@ namespace Microsoft.SharePoint
         public virtual Type FieldValueType
         {
             get { return typeof(string); }
-        }
-
-        /// <summary>The field's schema: a Field element with its attributes, choices, default and formula.</summary>
-        public string SchemaXml
-        {
-            get { return Fields.ToSchema(this.Data).ToString(SaveOptions.DisableFormatting); }
-            set { Fields.FromSchema(XElement.Parse(value), this.Data); }
-        }
-
-        public string ToSchemaXml()
-        {
-            return this.SchemaXml;
         }
 
         /// <summary>The typed value of a stored (string) value: a number, date, user or lookup value …</summary>

@@ -21,11 +21,6 @@ namespace Microsoft.SharePoint
             this.available = available;
         }
 
-        public SPList List
-        {
-            get { return this.list; }
-        }
-
         public SPWeb Web
         {
             get { return this.web; }
@@ -157,11 +152,6 @@ namespace Microsoft.SharePoint
             return data.InternalName;
         }
 
-        public string AddFieldAsXml(string strXml)
-        {
-            return this.AddFieldAsXml(strXml, false, SPAddFieldOptions.Default);
-        }
-
         /// <summary>Adds the field a Field element describes (with its ID when it has one); returns its internal name.</summary>
         public string AddFieldAsXml(string schemaXml, bool addToDefaultView, SPAddFieldOptions op)
         {
@@ -203,23 +193,6 @@ namespace Microsoft.SharePoint
                 }
             });
             return data.InternalName;
-        }
-
-        public string AddLookup(string displayName, Guid lookupListId, bool bRequired)
-        {
-            return this.AddLookup(displayName, lookupListId, Guid.Empty, bRequired);
-        }
-
-        public string AddLookup(string displayName, Guid lookupListId, Guid lookupWebId, bool bRequired)
-        {
-            SPFieldLookup field = new SPFieldLookup(this, "Lookup", displayName) { Required = bRequired };
-            field.LookupList = lookupListId.ToString("B");
-            if (lookupWebId != Guid.Empty)
-            {
-                field.LookupWebId = lookupWebId;
-            }
-
-            return this.Add(field);
         }
 
         public void Delete(string strName)

@@ -82,11 +82,6 @@ namespace Microsoft.SharePoint
             get { return this.web; }
         }
 
-        public SPWeb ParentWeb
-        {
-            get { return this.web; }
-        }
-
         public string Name
         {
             get { return Urls.Leaf(this.url); }
@@ -116,15 +111,6 @@ namespace Microsoft.SharePoint
         public Guid UniqueId
         {
             get { return this.Data.UniqueId; }
-        }
-
-        public Guid ParentListId
-        {
-            get
-            {
-                Locator.Found f = this.Found;
-                return f == null || f.List == null ? Guid.Empty : f.List.Id;
-            }
         }
 
         public SPFolder ParentFolder
@@ -191,16 +177,6 @@ namespace Microsoft.SharePoint
             get { return Content.VersionLabel(this.Data.UIVersion); }
         }
 
-        public int MajorVersion
-        {
-            get { return this.Data.UIVersion / 512; }
-        }
-
-        public int MinorVersion
-        {
-            get { return this.Data.UIVersion % 512; }
-        }
-
         /// <summary>Whether the file is in a document library (not outside lists).</summary>
         public bool InDocumentLibrary
         {
@@ -236,16 +212,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.CheckedOutById == 0 ? SPCheckOutStatus.None : SPCheckOutStatus.LongTerm; }
         }
 
-        public SPUser CheckedOutByUser
-        {
-            get { return this.Data.CheckedOutById == 0 ? null : new SPUser(this.web, this.Data.CheckedOutById); }
-        }
-
-        public SPUser CheckedOutBy
-        {
-            get { return this.CheckedOutByUser; }
-        }
-
         public DateTime CheckedOutDate
         {
             get { return this.Data.CheckedOutDate; }
@@ -264,11 +230,6 @@ namespace Microsoft.SharePoint
         public SPAudit Audit
         {
             get { return new SPAudit(this.web.Site, this.UniqueId.ToString(), SPAuditItemType.Document, this.ServerRelativeUrl); }
-        }
-
-        public bool HasWebParts
-        {
-            get { return this.Data.WebParts != null && this.Data.WebParts.Count > 0; }
         }
 
         public SPFileVersionCollection Versions
@@ -303,19 +264,9 @@ namespace Microsoft.SharePoint
             return (byte[])file.Content.Clone();
         }
 
-        public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
-        {
-            return this.OpenBinary();
-        }
-
         public Stream OpenBinaryStream()
         {
             return new MemoryStream(this.OpenBinary(), false);
-        }
-
-        public Stream OpenBinaryStream(SPOpenBinaryOptions openOptions)
-        {
-            return this.OpenBinaryStream();
         }
 
         public void SaveBinary(byte[] file)
@@ -378,11 +329,6 @@ namespace Microsoft.SharePoint
                 file.CheckedOutById = user;
                 file.CheckedOutDate = DateTime.Now;
             });
-        }
-
-        public void CheckIn(string comment)
-        {
-            this.CheckIn(comment, SPCheckinType.MinorCheckIn);
         }
 
         /// <summary>Checks the file in: a new minor or major version, or the same version overwritten.</summary>
@@ -451,12 +397,6 @@ namespace Microsoft.SharePoint
         public Guid Recycle()
         {
             return this.Remove(true);
-        }
-
-        /// <summary>Moves the file to the URL (server- or web-relative); overwrite replaces a file there.</summary>
-        public void MoveTo(string newUrl)
-        {
-            this.MoveTo(newUrl, false);
         }
 
         public void MoveTo(string newUrl, bool bOverWrite)

@@ -35,20 +35,9 @@ namespace Microsoft.SharePoint
             return this.file.Data.Versions.Any(v => v.Id == vid) ? new SPFileVersion(this.file, vid) : null;
         }
 
-        public SPFileVersion GetVersionFromLabel(string versionLabel)
-        {
-            FileVersionData version = this.file.Data.Versions.FirstOrDefault(v => Content.VersionLabel(v.Id) == versionLabel);
-            return version == null ? null : new SPFileVersion(this.file, version.Id);
-        }
-
         public void DeleteByID(int vid)
         {
             this.Change(item => item.File.Versions.RemoveAll(v => v.Id == vid), item => item.Versions.RemoveAll(v => v.VersionId == vid));
-        }
-
-        public void DeleteAll()
-        {
-            this.Change(item => item.File.Versions.Clear(), item => item.Versions.Clear());
         }
 
         public IEnumerator GetEnumerator()

@@ -234,29 +234,6 @@ namespace Microsoft.SharePoint
             return this.Remove(true);
         }
 
-        /// <summary>Moves the folder with its content to the URL (server-relative or relative to the web) in the same list.</summary>
-        public void MoveTo(string strNewUrl)
-        {
-            string target = this.web.WebRelative(strNewUrl);
-            FarmStore.Write(f =>
-            {
-                Locator.Found here = this.Found;
-                if (here == null || here.Item == null)
-                {
-                    throw new SPException("The folder " + this.ServerRelativeUrl + " cannot be moved.");
-                }
-
-                if (Locator.Find(this.web, target) != null)
-                {
-                    throw new SPException("A file or folder with the name " + target + " already exists.");
-                }
-
-                Content.MoveItem(here.List, here.Item, Urls.Parent(target), Urls.Leaf(target));
-                Content.LogChange(this.web, here.List, here.Item, SPChangeType.Rename);
-            });
-            this.url = target;
-        }
-
         public void CopyTo(string strNewUrl)
         {
             string target = this.web.WebRelative(strNewUrl);

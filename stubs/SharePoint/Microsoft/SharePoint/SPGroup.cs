@@ -107,12 +107,6 @@ namespace Microsoft.SharePoint
             });
         }
 
-        public void AddUser(string loginName, string email, string name, string notes)
-        {
-            SPUser user = this.ParentWeb.EnsureUser(loginName);
-            this.AddUser(user);
-        }
-
         public void RemoveUser(SPUser user)
         {
             FarmStore.Write(f => this.Data.MemberIds.Remove(user.ID));

@@ -89,11 +89,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.Created; }
         }
 
-        public DateTime LastItemModifiedDate
-        {
-            get { return this.Data.LastItemModifiedDate; }
-        }
-
         public DateTime LastItemDeletedDate
         {
             get { return this.Data.LastItemDeletedDate; }
@@ -319,16 +314,6 @@ namespace Microsoft.SharePoint
         public SPAudit Audit
         {
             get { return new SPAudit(this.web.Site, this.id.ToString(), SPAuditItemType.List, this.Data.RootFolder.Url); }
-        }
-
-        public SPChangeToken CurrentChangeToken
-        {
-            get { return SPChangeCollection.Current(this.web.Site.Data.Changes.Where(c => c.ListId == this.id), SPChangeCollection.CollectionScope.List, this.id); }
-        }
-
-        public SPChangeCollection GetChanges(SPChangeQuery query)
-        {
-            return SPChangeCollection.Read(this.web.Site.Data.Changes.Where(c => c.ListId == this.id), query, SPChangeCollection.CollectionScope.List, this.id);
         }
 
         public SPListItemCollection GetItems(SPQuery query)

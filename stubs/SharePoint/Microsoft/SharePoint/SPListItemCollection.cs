@@ -41,16 +41,6 @@ namespace Microsoft.SharePoint
             get { return this.list.GetItemByUniqueId(uniqueId); }
         }
 
-        public SPListItem GetItemById(int id)
-        {
-            if (!this.ids.Contains(id))
-            {
-                throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
-            }
-
-            return new SPListItem(this.list, id);
-        }
-
         /// <summary>A new item in the list's root folder; Update stores it.</summary>
         public SPListItem Add()
         {

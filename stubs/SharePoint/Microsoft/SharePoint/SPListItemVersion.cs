@@ -21,11 +21,6 @@ namespace Microsoft.SharePoint
             get { return this.item.Data.Versions.FirstOrDefault(v => v.VersionId == this.versionId); }
         }
 
-        public int VersionId
-        {
-            get { return this.versionId; }
-        }
-
         public string VersionLabel
         {
             get { return Content.VersionLabel(this.versionId); }

@@ -39,11 +39,6 @@ namespace Microsoft.SharePoint
             get { return new SPListItemVersion(this.item, this.Ids[index]); }
         }
 
-        public SPListItemVersion GetVersionFromID(int vid)
-        {
-            return this.Ids.Contains(vid) ? new SPListItemVersion(this.item, vid) : null;
-        }
-
         public SPListItemVersion GetVersionFromLabel(string versionLabel)
         {
             int id = this.Ids.FirstOrDefault(v => Content.VersionLabel(v) == versionLabel);

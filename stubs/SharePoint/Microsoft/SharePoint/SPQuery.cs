@@ -46,8 +46,6 @@ namespace Microsoft.SharePoint
 
         public SPListItemCollectionPosition ListItemCollectionPosition { get; set; }
 
-        public string Joins { get; set; }
-
         public SPQueryThrottleOption QueryThrottleMode { get; set; }
 
         public bool RecurrenceOrderBy { get; set; }

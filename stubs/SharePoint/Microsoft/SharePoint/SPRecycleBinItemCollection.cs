@@ -33,11 +33,6 @@ namespace Microsoft.SharePoint
             get { return new SPRecycleBinItem(this.site, this.Entries[index]); }
         }
 
-        public SPRecycleBinItem GetItemById(Guid id)
-        {
-            return new SPRecycleBinItem(this.site, this.Entries.First(e => e.Id == id));
-        }
-
         /// <summary>Puts the deleted items, folders, files and lists back where they were.</summary>
         public void Restore(Guid[] ids)
         {
@@ -81,11 +76,6 @@ namespace Microsoft.SharePoint
         public void Delete(Guid[] ids)
         {
             FarmStore.Write(f => this.site.Data.RecycleBin.RemoveAll(e => ids.Contains(e.Id)));
-        }
-
-        public void DeleteAll()
-        {
-            FarmStore.Write(f => this.site.Data.RecycleBin.RemoveAll(e => this.web == null || e.WebId == this.web.ID));
         }
 
         public IEnumerator GetEnumerator()

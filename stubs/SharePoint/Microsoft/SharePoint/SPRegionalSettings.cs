@@ -33,11 +33,6 @@ namespace Microsoft.SharePoint
             set { this.web.SetPending(() => this.web.Data.FirstDayOfWeek = value); }
         }
 
-        public string DateSeparator
-        {
-            get { return this.web.Locale.DateTimeFormat.DateSeparator; }
-        }
-
         public short CalendarType
         {
             get { return this.web.Data.CalendarType == 0 ? (short)SPCalendarType.Gregorian : this.web.Data.CalendarType; }

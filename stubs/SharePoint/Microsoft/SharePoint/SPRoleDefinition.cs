@@ -76,11 +76,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.Hidden; }
         }
 
-        public SPWeb ParentWeb
-        {
-            get { return this.web; }
-        }
-
         public void Update()
         {
             if (this.web != null)

@@ -51,11 +51,6 @@ namespace Microsoft.SharePoint
             set { this.pending.Set(() => this.Data.Notes = value ?? string.Empty); }
         }
 
-        public string Sid
-        {
-            get { return this.Data.Sid; }
-        }
-
         public bool IsSiteAdmin
         {
             get { return this.Data.IsSiteAdmin; }

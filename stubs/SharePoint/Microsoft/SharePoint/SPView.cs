@@ -36,11 +36,6 @@ namespace Microsoft.SharePoint
             get { return this.id; }
         }
 
-        public SPList ParentList
-        {
-            get { return this.list; }
-        }
-
         public string Title
         {
             get { return this.Data.Title; }

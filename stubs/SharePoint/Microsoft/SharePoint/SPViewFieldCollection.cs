@@ -22,11 +22,6 @@ namespace Microsoft.SharePoint
             get { return this.view.Data.ViewFields[index]; }
         }
 
-        public bool Exists(string strField)
-        {
-            return this.view.Data.ViewFields.Contains(strField);
-        }
-
         public void Add(string strField)
         {
             this.view.Data.ViewFields.Add(strField);

@@ -24,7 +24,7 @@ namespace Microsoft.SharePoint
             this.id = id;
         }
 
-        /// <summary>A handle on a web that does not exist (Exists is false).</summary>
+        /// <summary>A handle on a web that does not exist (its use throws FileNotFoundException).</summary>
         internal SPWeb(SPSite site, string missingUrl)
         {
             this.site = site;
@@ -48,21 +48,6 @@ namespace Microsoft.SharePoint
                 }
 
                 return this.data;
-            }
-        }
-
-        public bool Exists
-        {
-            get
-            {
-                if (this.missingUrl != null)
-                {
-                    return false;
-                }
-
-                FarmData farm = FarmStore.Current;
-                SiteData siteData = farm == null ? null : farm.FindSite(this.site.ID);
-                return siteData != null && siteData.FindWeb(this.id) != null;
             }
         }
 
@@ -108,11 +93,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.ParentWebId == Guid.Empty; }
         }
 
-        public Guid ParentWebId
-        {
-            get { return this.Data.ParentWebId; }
-        }
-
         public SPWeb ParentWeb
         {
             get { return this.IsRootWeb ? null : new SPWeb(this.site, this.Data.ParentWebId); }
@@ -153,11 +133,6 @@ namespace Microsoft.SharePoint
         public DateTime Created
         {
             get { return this.Data.Created; }
-        }
-
-        public DateTime LastItemModifiedDate
-        {
-            get { return this.Data.LastItemModifiedDate; }
         }
 
         public SPUser Author
@@ -220,11 +195,6 @@ namespace Microsoft.SharePoint
         {
             get { return this.Data.Properties["vti_nocrawl"] as string == "true"; }
             set { this.pending.Set(() => this.Data.Properties["vti_nocrawl"] = value ? "true" : "false"); }
-        }
-
-        public string DefaultPage
-        {
-            get { return this.RootFolder.WelcomePage; }
         }
 
         /// <summary>The web's property bag (all properties, as stored).</summary>
@@ -521,11 +491,6 @@ namespace Microsoft.SharePoint
             }
 
             return list;
-        }
-
-        public SPList GetListFromUrl(string pageUrl)
-        {
-            return this.GetList(pageUrl);
         }
 
         public SPFolder GetFolder(string strUrl)

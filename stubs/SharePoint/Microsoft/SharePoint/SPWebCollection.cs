@@ -50,11 +50,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public string[] Names
-        {
-            get { return this.ids().Select(id => Urls.Leaf(this.site.Data.FindWeb(id).ServerRelativeUrl)).ToArray(); }
-        }
-
         public SPWeb Add(string strWebUrl)
         {
             return this.Add(strWebUrl, Urls.Leaf(strWebUrl), string.Empty, this.parent == null ? 1033 : this.parent.Language, "STS#1", false, false);

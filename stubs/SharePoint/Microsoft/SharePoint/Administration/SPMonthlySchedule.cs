@@ -18,8 +18,6 @@ namespace Microsoft.SharePoint.Administration
 
         public int EndHour { get; set; }
 
-        public int EndMinute { get; set; }
-
         public override DateTime NextOccurrence(DateTime datum)
         {
             DateTime month = new DateTime(datum.Year, datum.Month, 1, 0, 0, 0, datum.Kind);

@@ -89,11 +89,6 @@ namespace Microsoft.SharePoint.Administration
             get { return this.properties ?? (this.properties = new Hashtable()); }
         }
 
-        internal Guid ParentId
-        {
-            get { return this.parentId; }
-        }
-
         /// <summary>Writes the object (new or changed) to the farm.</summary>
         public virtual void Update()
         {

@@ -36,19 +36,9 @@ namespace Microsoft.SharePoint.Administration
             get { return this.items[index]; }
         }
 
-        public TValue GetValue<TValue>(string name) where TValue : T
-        {
-            return this.items.OfType<TValue>().FirstOrDefault(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
-        }
-
         public TValue GetValue<TValue>() where TValue : T
         {
             return this.items.OfType<TValue>().FirstOrDefault();
-        }
-
-        public TValue GetValue<TValue>(Guid id) where TValue : T
-        {
-            return this.items.OfType<TValue>().FirstOrDefault(i => i.Id == id);
         }
 
         public IEnumerator<T> GetEnumerator()

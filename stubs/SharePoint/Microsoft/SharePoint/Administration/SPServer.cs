@@ -39,11 +39,6 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
-        public string Address
-        {
-            get { return this.Name; }
-        }
-
         public SPServerRole Role
         {
             get { return this.role; }

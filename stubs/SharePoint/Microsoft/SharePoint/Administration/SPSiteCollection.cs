@@ -58,11 +58,6 @@ namespace Microsoft.SharePoint.Administration
             get { return new SPSite(this.Sites.First(s => s.Id == id).Id); }
         }
 
-        public ICollection<string> Names
-        {
-            get { return this.Sites.Select(s => s.ServerRelativeUrl).ToList(); }
-        }
-
         public SPSite Add(string siteUrl, string ownerLogin, string ownerEmail)
         {
             return this.Add(siteUrl, null, null, 1033, "STS#0", ownerLogin, null, ownerEmail);

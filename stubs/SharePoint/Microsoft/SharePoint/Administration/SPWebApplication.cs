@@ -231,11 +231,6 @@ namespace Microsoft.SharePoint.Administration
             return new SPFeatureQueryResultCollection(this.QueryFeatures(featureId).Where(f => !needsUpgrade || (f.Definition != null && f.Version < f.Definition.Version)).ToList());
         }
 
-        public void ApplyWebConfigModifications()
-        {
-            this.WebService.ApplyWebConfigModifications();
-        }
-
         /// <summary>
         /// Writes the modifications into the application's web.config: removes what earlier modifications
         /// that are gone added, then ensures each node, attribute or section (in Sequence order).

@@ -14,10 +14,6 @@ namespace Microsoft.SharePoint.Administration
 
         public int BeginSecond { get; set; }
 
-        public int EndHour { get; set; }
-
-        public int EndMinute { get; set; }
-
         public override DateTime NextOccurrence(DateTime datum)
         {
             DateTime start = datum.Date.AddDays(-(int)datum.DayOfWeek + (int)this.BeginDayOfWeek).AddHours(this.BeginHour).AddMinutes(this.BeginMinute).AddSeconds(this.BeginSecond);

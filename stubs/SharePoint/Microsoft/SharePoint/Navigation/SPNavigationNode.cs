@@ -87,15 +87,6 @@ namespace Microsoft.SharePoint.Navigation
             get { return new SPNavigationNodeCollection(this.web, () => this.Data.Children); }
         }
 
-        public SPNavigationNode ParentNode
-        {
-            get
-            {
-                NavigationNodeData parent = SPNavigationNodeCollection.FindParent(this.web.Data.TopNavigationBar, this.Id) ?? SPNavigationNodeCollection.FindParent(this.web.Data.QuickLaunch, this.Id);
-                return parent == null ? null : new SPNavigationNode(this.web, parent.Id);
-            }
-        }
-
         public void Update()
         {
             if (this.detached == null)

@@ -29,53 +29,6 @@ namespace Microsoft.SharePoint.StandIn
 
         private static readonly string[] Known = { "ID", "Name", "StaticName", "DisplayName", "Type", "Required", "Hidden", "ReadOnly", "Sealed", "Group", "Description", "Indexed", "EnforceUniqueValues", "FromBaseType" };
 
-        public static XElement ToSchema(FieldData field)
-        {
-            XElement element = new XElement("Field",
-                new XAttribute("ID", field.Id.ToString("B")),
-                new XAttribute("Name", field.InternalName ?? string.Empty),
-                new XAttribute("StaticName", field.StaticName ?? field.InternalName ?? string.Empty),
-                new XAttribute("DisplayName", field.Title ?? string.Empty),
-                new XAttribute("Type", field.TypeAsString ?? ((SPFieldType)field.Type).ToString()),
-                new XAttribute("Required", field.Required ? "TRUE" : "FALSE"),
-                new XAttribute("Hidden", field.Hidden ? "TRUE" : "FALSE"),
-                new XAttribute("ReadOnly", field.ReadOnlyField ? "TRUE" : "FALSE"),
-                new XAttribute("Sealed", field.Sealed ? "TRUE" : "FALSE"),
-                new XAttribute("Group", field.Group ?? string.Empty),
-                new XAttribute("Description", field.Description ?? string.Empty));
-            if (field.Indexed)
-            {
-                element.Add(new XAttribute("Indexed", "TRUE"));
-            }
-
-            if (field.EnforceUniqueValues)
-            {
-                element.Add(new XAttribute("EnforceUniqueValues", "TRUE"));
-            }
-
-            foreach (var attribute in field.Attributes.Where(a => a.Key != "Formula"))
-            {
-                element.Add(new XAttribute(attribute.Key, attribute.Value ?? string.Empty));
-            }
-
-            if (field.Choices.Count > 0)
-            {
-                element.Add(new XElement("CHOICES", field.Choices.Select(c => new XElement("CHOICE", c))));
-            }
-
-            if (field.DefaultValue != null)
-            {
-                element.Add(new XElement("Default", field.DefaultValue));
-            }
-
-            if (field.Attributes.ContainsKey("Formula"))
-            {
-                element.Add(new XElement("Formula", field.Attributes["Formula"]));
-            }
-
-            return element;
-        }
-
         /// <summary>Reads a Field element into the field's data (the id only when it has none yet).</summary>
         public static void FromSchema(XElement element, FieldData field)
         {

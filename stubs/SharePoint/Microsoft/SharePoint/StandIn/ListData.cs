@@ -34,7 +34,6 @@ namespace Microsoft.SharePoint.StandIn
         public bool OnQuickLaunch;
         public bool AllowDeletion = true;
         public int DraftVersionVisibility;
-        public string DocumentTemplateUrl;
         public DateTime Created = DateTime.UtcNow;
         public DateTime LastItemModifiedDate = DateTime.UtcNow;
         public DateTime LastItemDeletedDate = DateTime.UtcNow;

@@ -10,7 +10,6 @@ namespace Microsoft.SharePoint.StandIn
     {
         public Guid Id;
         public string Name;
-        public int DefaultLanguage = 1033;
         public List<TermGroupData> Groups = new List<TermGroupData>();
     }
 
@@ -48,6 +47,5 @@ namespace Microsoft.SharePoint.StandIn
     {
         public int Language;
         public string Value;
-        public bool IsDefaultForLanguage;
     }
 }

@@ -14,7 +14,6 @@ namespace Microsoft.SharePoint.StandIn
         public string Name;
         public string Email = string.Empty;
         public string Notes = string.Empty;
-        public string Sid = string.Empty;
         public bool IsSiteAdmin;
         public bool IsDomainGroup;
     }

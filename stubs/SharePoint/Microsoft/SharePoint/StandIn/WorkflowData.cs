@@ -8,12 +8,9 @@ namespace Microsoft.SharePoint.StandIn
     [Serializable]
     internal class WorkflowAssociationData
     {
-        public Guid Id = Guid.NewGuid();
-        public Guid BaseId;
         public string Name;
         public bool Enabled = true;
         public bool AutoStartCreate;
-        public bool AutoStartChange;
         public string AssociationData = string.Empty;
         public string ContentTypeId;
     }
@@ -22,8 +19,6 @@ namespace Microsoft.SharePoint.StandIn
     [Serializable]
     internal class WorkflowInstanceData
     {
-        public Guid InstanceId = Guid.NewGuid();
-        public Guid AssociationId;
         public string EventData;
         public int RunOptions;
         public int AuthorId;

@@ -1,7 +1,5 @@
 // Stand-in for SharePoint Server 2013: a group of term sets in a term store.
 using System;
-using System.Collections.ObjectModel;
-using System.Linq;
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint.Taxonomy
@@ -26,11 +24,6 @@ namespace Microsoft.SharePoint.Taxonomy
         public string Name
         {
             get { return this.data.Name; }
-        }
-
-        public ReadOnlyCollection<TermSet> TermSets
-        {
-            get { return new ReadOnlyCollection<TermSet>(this.data.TermSets.Select(s => new TermSet(this, s)).ToList()); }
         }
     }
 }

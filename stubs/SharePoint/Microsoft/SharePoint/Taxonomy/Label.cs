@@ -24,10 +24,5 @@ namespace Microsoft.SharePoint.Taxonomy
         {
             get { return this.data.Value; }
         }
-
-        public bool IsDefaultForLanguage
-        {
-            get { return this.data.IsDefaultForLanguage; }
-        }
     }
 }

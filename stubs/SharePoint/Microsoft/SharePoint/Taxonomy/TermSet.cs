@@ -28,11 +28,6 @@ namespace Microsoft.SharePoint.Taxonomy
             get { return this.data.Name; }
         }
 
-        public ReadOnlyCollection<Term> Terms
-        {
-            get { return new ReadOnlyCollection<Term>(this.data.Terms.Select(t => new Term(this, t)).ToList()); }
-        }
-
         /// <summary>The term with the id; null when the set has none.</summary>
         public Term GetTerm(Guid termId)
         {

@@ -25,11 +25,6 @@ namespace Microsoft.SharePoint.Taxonomy
             get { return this.data.Name; }
         }
 
-        public int DefaultLanguage
-        {
-            get { return this.data.DefaultLanguage; }
-        }
-
         public ReadOnlyCollection<Group> Groups
         {
             get { return new ReadOnlyCollection<Group>(this.data.Groups.Select(g => new Group(this, g)).ToList()); }

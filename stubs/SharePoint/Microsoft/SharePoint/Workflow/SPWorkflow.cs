@@ -13,16 +13,6 @@ namespace Microsoft.SharePoint.Workflow
             this.data = data;
         }
 
-        public Guid InstanceId
-        {
-            get { return this.data.InstanceId; }
-        }
-
-        public Guid AssociationId
-        {
-            get { return this.data.AssociationId; }
-        }
-
         public DateTime Created
         {
             get { return this.data.Created; }

@@ -20,16 +20,6 @@ namespace Microsoft.SharePoint.Workflow
             get { return this.data; }
         }
 
-        public Guid Id
-        {
-            get { return this.data.Id; }
-        }
-
-        public Guid BaseId
-        {
-            get { return this.data.BaseId; }
-        }
-
         public string Name
         {
             get { return this.data.Name; }
@@ -43,11 +33,6 @@ namespace Microsoft.SharePoint.Workflow
         public bool AutoStartCreate
         {
             get { return this.data.AutoStartCreate; }
-        }
-
-        public bool AutoStartChange
-        {
-            get { return this.data.AutoStartChange; }
         }
 
         public string AssociationData

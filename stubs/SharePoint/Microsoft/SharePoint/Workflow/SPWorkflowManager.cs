@@ -32,7 +32,6 @@ namespace Microsoft.SharePoint.Workflow
 
             var instance = new WorkflowInstanceData
             {
-                AssociationId = association.Id,
                 EventData = eventData,
                 RunOptions = (int)runOptions,
                 AuthorId = item.Web.CurrentUser != null ? item.Web.CurrentUser.ID : 0

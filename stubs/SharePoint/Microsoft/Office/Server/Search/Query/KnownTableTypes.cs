@@ -4,7 +4,5 @@ namespace Microsoft.Office.Server.Search.Query
     public static class KnownTableTypes
     {
         public const string RelevantResults = "RelevantResults";
-        public const string RefinementResults = "RefinementResults";
-        public const string SpecialTermResults = "SpecialTermResults";
     }
 }

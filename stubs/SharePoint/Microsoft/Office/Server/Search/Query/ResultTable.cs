@@ -43,11 +43,6 @@ namespace Microsoft.Office.Server.Search.Query
             return this.Table.Columns.IndexOf(name);
         }
 
-        public object GetValue(int ordinal)
-        {
-            return this.reader.GetValue(ordinal);
-        }
-
         public string GetString(int ordinal)
         {
             object value = this.reader.GetValue(ordinal);
