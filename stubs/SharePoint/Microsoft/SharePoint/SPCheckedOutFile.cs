@@ -30,19 +30,9 @@ namespace Microsoft.SharePoint
             get { return this.Item.LeafName; }
         }
 
-        public string DirName
-        {
-            get { return Urls.Combine(this.library.ParentWeb.ServerRelativeUrl, this.Item.FolderUrl).TrimStart('/'); }
-        }
-
         public string Url
         {
             get { return this.Item.Url; }
-        }
-
-        public SPUser CheckedOutBy
-        {
-            get { return new SPUser(this.library.ParentWeb, this.Item.File.CheckedOutById); }
         }
 
         public int CheckedOutById
@@ -58,11 +48,6 @@ namespace Microsoft.SharePoint
         public DateTime TimeLastModified
         {
             get { return this.Item.File.Modified; }
-        }
-
-        public void TakeOverCheckOut()
-        {
-            FarmStore.Write(f => this.Item.File.CheckedOutById = Content.CurrentUserId(this.library.ParentWeb));
         }
 
         public void Delete()

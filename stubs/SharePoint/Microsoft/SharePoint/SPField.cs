@@ -2,8 +2,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Security;
-using System.Xml.Linq;
 using Microsoft.SharePoint.StandIn;
 
 namespace Microsoft.SharePoint
@@ -71,11 +69,6 @@ namespace Microsoft.SharePoint
             get { return this.fields; }
         }
 
-        public SPList ParentList
-        {
-            get { return this.fields.List; }
-        }
-
         public string InternalName
         {
             get { return this.Data.InternalName; }
@@ -85,11 +78,6 @@ namespace Microsoft.SharePoint
         {
             get { return this.Data.StaticName; }
             set { this.Data.StaticName = value; }
-        }
-
-        public string EntityPropertyName
-        {
-            get { return this.Data.InternalName; }
         }
 
         public string Title
@@ -134,11 +122,6 @@ namespace Microsoft.SharePoint
         public string TypeAsString
         {
             get { return this.Data.TypeAsString ?? this.Type.ToString(); }
-        }
-
-        public string TypeDisplayName
-        {
-            get { return this.TypeAsString; }
         }
 
         public string Group
@@ -278,18 +261,6 @@ namespace Microsoft.SharePoint
             get { return typeof(string); }
         }
 
-        /// <summary>The field's schema: a Field element with its attributes, choices, default and formula.</summary>
-        public string SchemaXml
-        {
-            get { return Fields.ToSchema(this.Data).ToString(SaveOptions.DisableFormatting); }
-            set { Fields.FromSchema(XElement.Parse(value), this.Data); }
-        }
-
-        public string ToSchemaXml()
-        {
-            return this.SchemaXml;
-        }
-
         /// <summary>The typed value of a stored (string) value: a number, date, user or lookup value …</summary>
         public virtual object GetFieldValue(string value)
         {
@@ -299,16 +270,6 @@ namespace Microsoft.SharePoint
         public virtual string GetFieldValueAsText(object value)
         {
             return value == null ? string.Empty : Convert.ToString(value, CultureInfo.CurrentCulture);
-        }
-
-        public virtual string GetFieldValueAsHtml(object value)
-        {
-            return SecurityElement.Escape(this.GetFieldValueAsText(value));
-        }
-
-        public virtual string GetValidatedString(object value)
-        {
-            return value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Writes the changed field definition.</summary>

@@ -21,11 +21,6 @@ namespace Microsoft.SharePoint
             this.available = available;
         }
 
-        public SPList List
-        {
-            get { return this.list; }
-        }
-
         public SPWeb Web
         {
             get { return this.web; }
@@ -119,11 +114,6 @@ namespace Microsoft.SharePoint
             return this.Stored.Any(f => f.InternalName == fieldName || f.Title == fieldName);
         }
 
-        public bool ContainsFieldWithStaticName(string staticName)
-        {
-            return this.Stored.Any(f => f.StaticName == staticName);
-        }
-
         public bool Contains(Guid id)
         {
             return this.Stored.Any(f => f.Id == id);
@@ -160,11 +150,6 @@ namespace Microsoft.SharePoint
                 this.AddToContentTypes(data, SPAddFieldOptions.AddToDefaultContentType);
             });
             return data.InternalName;
-        }
-
-        public string AddFieldAsXml(string strXml)
-        {
-            return this.AddFieldAsXml(strXml, false, SPAddFieldOptions.Default);
         }
 
         /// <summary>Adds the field a Field element describes (with its ID when it has one); returns its internal name.</summary>
@@ -208,33 +193,6 @@ namespace Microsoft.SharePoint
                 }
             });
             return data.InternalName;
-        }
-
-        public string AddLookup(string displayName, Guid lookupListId, bool bRequired)
-        {
-            return this.AddLookup(displayName, lookupListId, Guid.Empty, bRequired);
-        }
-
-        public string AddLookup(string displayName, Guid lookupListId, Guid lookupWebId, bool bRequired)
-        {
-            SPFieldLookup field = new SPFieldLookup(this, "Lookup", displayName) { Required = bRequired };
-            field.LookupList = lookupListId.ToString("B");
-            if (lookupWebId != Guid.Empty)
-            {
-                field.LookupWebId = lookupWebId;
-            }
-
-            return this.Add(field);
-        }
-
-        public string AddDependentLookup(string displayName, Guid primaryLookupFieldId)
-        {
-            SPFieldLookup primary = (SPFieldLookup)this[primaryLookupFieldId];
-            SPFieldLookup field = new SPFieldLookup(this, "Lookup", displayName);
-            field.LookupList = primary.LookupList;
-            field.PrimaryFieldId = primaryLookupFieldId.ToString();
-            field.ReadOnlyField = true;
-            return this.Add(field);
         }
 
         public void Delete(string strName)

@@ -82,11 +82,6 @@ namespace Microsoft.SharePoint
             get { return this.web; }
         }
 
-        public SPWeb ParentWeb
-        {
-            get { return this.web; }
-        }
-
         public string Name
         {
             get { return Urls.Leaf(this.url); }
@@ -118,15 +113,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.UniqueId; }
         }
 
-        public Guid ParentListId
-        {
-            get
-            {
-                Locator.Found f = this.Found;
-                return f == null || f.List == null ? Guid.Empty : f.List.Id;
-            }
-        }
-
         public SPFolder ParentFolder
         {
             get { return new SPFolder(this.web, Urls.Parent(this.url)); }
@@ -149,11 +135,6 @@ namespace Microsoft.SharePoint
 
                 return this.item;
             }
-        }
-
-        public SPListItem ListItemAllFields
-        {
-            get { return this.Item; }
         }
 
         public long Length
@@ -196,16 +177,6 @@ namespace Microsoft.SharePoint
             get { return Content.VersionLabel(this.Data.UIVersion); }
         }
 
-        public int MajorVersion
-        {
-            get { return this.Data.UIVersion / 512; }
-        }
-
-        public int MinorVersion
-        {
-            get { return this.Data.UIVersion % 512; }
-        }
-
         /// <summary>Whether the file is in a document library (not outside lists).</summary>
         public bool InDocumentLibrary
         {
@@ -241,16 +212,6 @@ namespace Microsoft.SharePoint
             get { return this.Data.CheckedOutById == 0 ? SPCheckOutStatus.None : SPCheckOutStatus.LongTerm; }
         }
 
-        public SPUser CheckedOutByUser
-        {
-            get { return this.Data.CheckedOutById == 0 ? null : new SPUser(this.web, this.Data.CheckedOutById); }
-        }
-
-        public SPUser CheckedOutBy
-        {
-            get { return this.CheckedOutByUser; }
-        }
-
         public DateTime CheckedOutDate
         {
             get { return this.Data.CheckedOutDate; }
@@ -269,11 +230,6 @@ namespace Microsoft.SharePoint
         public SPAudit Audit
         {
             get { return new SPAudit(this.web.Site, this.UniqueId.ToString(), SPAuditItemType.Document, this.ServerRelativeUrl); }
-        }
-
-        public bool HasWebParts
-        {
-            get { return this.Data.WebParts != null && this.Data.WebParts.Count > 0; }
         }
 
         public SPFileVersionCollection Versions
@@ -308,19 +264,9 @@ namespace Microsoft.SharePoint
             return (byte[])file.Content.Clone();
         }
 
-        public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
-        {
-            return this.OpenBinary();
-        }
-
         public Stream OpenBinaryStream()
         {
             return new MemoryStream(this.OpenBinary(), false);
-        }
-
-        public Stream OpenBinaryStream(SPOpenBinaryOptions openOptions)
-        {
-            return this.OpenBinaryStream();
         }
 
         public void SaveBinary(byte[] file)
@@ -385,11 +331,6 @@ namespace Microsoft.SharePoint
             });
         }
 
-        public void CheckIn(string comment)
-        {
-            this.CheckIn(comment, SPCheckinType.MinorCheckIn);
-        }
-
         /// <summary>Checks the file in: a new minor or major version, or the same version overwritten.</summary>
         public void CheckIn(string comment, SPCheckinType checkinType)
         {
@@ -448,31 +389,6 @@ namespace Microsoft.SharePoint
             });
         }
 
-        public void UnPublish(string comment)
-        {
-            FarmStore.Write(f =>
-            {
-                Locator.Found here = this.Found;
-                if (here.Item != null && here.Item.UIVersion % 512 == 0)
-                {
-                    Content.KeepVersion(here.Item);
-                    here.Item.UIVersion++;
-                    this.Data.UIVersion = here.Item.UIVersion;
-                    this.Data.Level = 2;
-                }
-            });
-        }
-
-        public void Approve(string comment)
-        {
-            this.Moderate(0, comment);
-        }
-
-        public void Deny(string comment)
-        {
-            this.Moderate(1, comment);
-        }
-
         public void Delete()
         {
             this.Remove(false);
@@ -481,12 +397,6 @@ namespace Microsoft.SharePoint
         public Guid Recycle()
         {
             return this.Remove(true);
-        }
-
-        /// <summary>Moves the file to the URL (server- or web-relative); overwrite replaces a file there.</summary>
-        public void MoveTo(string newUrl)
-        {
-            this.MoveTo(newUrl, false);
         }
 
         public void MoveTo(string newUrl, bool bOverWrite)
@@ -610,21 +520,6 @@ namespace Microsoft.SharePoint
                     here.Item.Values["Modified"] = file.Modified;
                     here.Item.Values["Editor"] = Content.UserValue(this.web.Site.Data, file.ModifiedById);
                 }
-            });
-        }
-
-        private void Moderate(int status, string comment)
-        {
-            FarmStore.Write(f =>
-            {
-                Locator.Found here = this.Found;
-                if (here.Item == null || !here.List.EnableModeration)
-                {
-                    throw new SPException("Content approval is not enabled for the list of " + this.ServerRelativeUrl + ".");
-                }
-
-                here.Item.ModerationStatus = status;
-                here.Item.Values["_ModerationComments"] = comment;
             });
         }
 

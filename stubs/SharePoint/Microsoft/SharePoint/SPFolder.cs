@@ -201,11 +201,6 @@ namespace Microsoft.SharePoint
             this.Data.Properties[key] = value;
         }
 
-        public void AddProperty(object key, object value)
-        {
-            this.Data.Properties.Add(key, value);
-        }
-
         public void DeleteProperty(string key)
         {
             this.Data.Properties.Remove(key);
@@ -237,29 +232,6 @@ namespace Microsoft.SharePoint
         public Guid Recycle()
         {
             return this.Remove(true);
-        }
-
-        /// <summary>Moves the folder with its content to the URL (server-relative or relative to the web) in the same list.</summary>
-        public void MoveTo(string strNewUrl)
-        {
-            string target = this.web.WebRelative(strNewUrl);
-            FarmStore.Write(f =>
-            {
-                Locator.Found here = this.Found;
-                if (here == null || here.Item == null)
-                {
-                    throw new SPException("The folder " + this.ServerRelativeUrl + " cannot be moved.");
-                }
-
-                if (Locator.Find(this.web, target) != null)
-                {
-                    throw new SPException("A file or folder with the name " + target + " already exists.");
-                }
-
-                Content.MoveItem(here.List, here.Item, Urls.Parent(target), Urls.Leaf(target));
-                Content.LogChange(this.web, here.List, here.Item, SPChangeType.Rename);
-            });
-            this.url = target;
         }
 
         public void CopyTo(string strNewUrl)

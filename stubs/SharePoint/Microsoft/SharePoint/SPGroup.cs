@@ -96,15 +96,6 @@ namespace Microsoft.SharePoint
             get { return new SPUserCollection(this.ParentWeb, () => this.Data.MemberIds.ToList(), this); }
         }
 
-        public bool ContainsCurrentUser
-        {
-            get
-            {
-                UserData user = this.ParentWeb.Site.Data.FindUser(this.ParentWeb.Site.LoginName);
-                return user != null && this.Data.MemberIds.Contains(user.Id);
-            }
-        }
-
         public void AddUser(SPUser user)
         {
             FarmStore.Write(f =>
@@ -114,12 +105,6 @@ namespace Microsoft.SharePoint
                     this.Data.MemberIds.Add(user.ID);
                 }
             });
-        }
-
-        public void AddUser(string loginName, string email, string name, string notes)
-        {
-            SPUser user = this.ParentWeb.EnsureUser(loginName);
-            this.AddUser(user);
         }
 
         public void RemoveUser(SPUser user)

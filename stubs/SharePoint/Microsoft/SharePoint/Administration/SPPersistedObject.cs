@@ -89,11 +89,6 @@ namespace Microsoft.SharePoint.Administration
             get { return this.properties ?? (this.properties = new Hashtable()); }
         }
 
-        internal Guid ParentId
-        {
-            get { return this.parentId; }
-        }
-
         /// <summary>Writes the object (new or changed) to the farm.</summary>
         public virtual void Update()
         {
@@ -167,15 +162,6 @@ namespace Microsoft.SharePoint.Administration
                 farm.Sites.RemoveAll(s => removed.Contains(s.WebApplicationId));
             });
             SPFarm.RaiseObjectChanged(this, SPConfigurationChangeType.Delete);
-        }
-
-        public virtual void Provision()
-        {
-            this.Update();
-        }
-
-        public virtual void Unprovision()
-        {
         }
 
         /// <summary>The child of this object with the given name and type.</summary>

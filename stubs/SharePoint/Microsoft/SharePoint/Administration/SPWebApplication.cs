@@ -120,11 +120,6 @@ namespace Microsoft.SharePoint.Administration
             get { return this.Parent as SPWebService; }
         }
 
-        public bool IsAdministrationWebApplication
-        {
-            get { return this.ParentId != Guid.Empty && this.WebService != null && this.WebService.Name == SPWebService.AdministrationServiceName; }
-        }
-
         public IList<SPAlternateUrl> AlternateUrls
         {
             get { return this.alternateUrls ?? (this.alternateUrls = new List<SPAlternateUrl>()); }
@@ -234,11 +229,6 @@ namespace Microsoft.SharePoint.Administration
         public SPFeatureQueryResultCollection QueryFeatures(Guid featureId, bool needsUpgrade)
         {
             return new SPFeatureQueryResultCollection(this.QueryFeatures(featureId).Where(f => !needsUpgrade || (f.Definition != null && f.Version < f.Definition.Version)).ToList());
-        }
-
-        public void ApplyWebConfigModifications()
-        {
-            this.WebService.ApplyWebConfigModifications();
         }
 
         /// <summary>

@@ -32,11 +32,6 @@ namespace Microsoft.Office.Server.Search.Query
             get { return this.Table.Rows.Count; }
         }
 
-        public int FieldCount
-        {
-            get { return this.Table.Columns.Count; }
-        }
-
         public bool Read()
         {
             return this.reader.Read();
@@ -46,11 +41,6 @@ namespace Microsoft.Office.Server.Search.Query
         public int GetOrdinal(string name)
         {
             return this.Table.Columns.IndexOf(name);
-        }
-
-        public object GetValue(int ordinal)
-        {
-            return this.reader.GetValue(ordinal);
         }
 
         public string GetString(int ordinal)
