@@ -33,6 +33,7 @@ namespace AldaTec.Tests.LegacyPages
                 Assert.True(response.Status == 200, html);
                 Assert.Contains("Copy items from Documents", html);
                 Assert.Equal(LegacyPageHost.Url + "Shared Documents", LegacyPageHost.FieldValue(html, "SourceUrl"));
+                Assert.Contains("<td>Report.txt</td>", html);
                 Assert.Contains("Team Site", html);
                 Assert.Contains("License error", html);
             }

@@ -23,7 +23,12 @@
     <input type="hidden" id="TargetUrl" name="TargetUrl" value="" />
     <input type="hidden" name="SelectedItems" value="<%= HttpUtility.HtmlAttributeEncode(Request.QueryString["Item"]) %>" />
     <h3><asp:Literal ID="gridViewHeaderLiteral" runat="server" /></h3>
-    <SharePoint:SPGridView ID="itemGrid" runat="server" />
+    <SharePoint:SPGridView ID="itemGrid" runat="server">
+        <Columns>
+            <asp:ImageField DataImageUrlField="IconUrl" />
+            <asp:BoundField DataField="Name" HeaderText="Name" HtmlEncode="true" />
+        </Columns>
+    </SharePoint:SPGridView>
     <h3><asp:Literal ID="treeViewHeaderLiteral" runat="server" Text="Destination" /></h3>
     <CopyMove:TargetHierarchyTreeView ID="targetTree" runat="server" EnableViewState="false" />
     <p><asp:LinkButton ID="addSiteButton" runat="server" Text="Add a site" /></p>
