@@ -43,11 +43,20 @@ namespace AldaTec.Common.Caching
                 isPersisting = true;
             }
 
-            Persist();
-
-            lock(this)
+            try
             {
-                isPersisting = false;
+                Persist();
+            }
+            catch (Exception)
+            {
+                // A failed persist is tried again on the next tick.
+            }
+            finally
+            {
+                lock(this)
+                {
+                    isPersisting = false;
+                }
             }
         }
 
