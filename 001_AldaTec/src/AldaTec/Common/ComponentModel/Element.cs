@@ -226,7 +226,7 @@ namespace AldaTec.ComponentModel
         /// </summary>
         public void Freeze()
         {
-            this.flags |= 1;
+            this.flags = (this.flags | 1) & ~2;
 
             this.OnFreeze();
         }
