@@ -28,9 +28,9 @@ namespace AldaTec.Common.Data.SqlClient
 
         public SqlConnectionString(string sqlConnectionString)
         {
-            // "Server=db1;Database=app;" yields Server, db1, Database, app and a final empty
-            // token. The check below drops that last token because it has no value after it.
-            string[] tokens = sqlConnectionString.Split(TokenSeparators);
+            // "Server=db1;Database=app;" yields Server=db1, Database=app and a final empty
+            // token. The check below drops that last token because it has no equals sign.
+            string[] tokens = sqlConnectionString.Split(';');
 
             int i = 0;
             int tokenCount = tokens.Length;
@@ -39,15 +39,17 @@ namespace AldaTec.Common.Data.SqlClient
             {
                 // Keys are lowercased, so keyword matching ignores case. Keys are not trimmed, so
                 // spaces around a keyword leave it unrecognized.
-                string key = tokens[i++].ToLower();
+                string pair = tokens[i++];
+                int separator = pair.IndexOf('=');
 
-                // With an odd token count, the last key has no value and is ignored.
-                if (i == tokenCount)
+                // A token without an equals sign has no value and is ignored.
+                if (separator < 0)
                 {
-                    break;
+                    continue;
                 }
 
-                string val = tokens[i++];
+                string key = pair.Substring(0, separator).ToLower();
+                string val = pair.Substring(separator + 1);
 
                 // Unrecognized keys are skipped. Timeout is never read from the string, so it
                 // stays 0 after parsing.
@@ -83,9 +85,9 @@ namespace AldaTec.Common.Data.SqlClient
 
                     case "integrated security":
                     case "trusted_connection":
-                        // Only "yes" and "true", in any case, count as trusted. Every other value
-                        // sets the flag false.
-                        isTrusted = (val.ToLower() == "yes" || val.ToLower() == "true");
+                        // Only "yes", "true" and "sspi", in any case, count as trusted. Every other
+                        // value sets the flag false.
+                        isTrusted = (val.ToLower() == "yes" || val.ToLower() == "true" || val.ToLower() == "sspi");
                         break;
                 }
             }
