@@ -146,15 +146,19 @@ namespace AldaTec.Security
 		{
 			// If already impersonating, then just return.
 			// This allows this method to be called repeatedly without issue.
+			if (this._savedContext != null)
+			{
+				return this;
+			}
 			if(Impersonator.CurrentImpersonationContext == ImpersonationContext.Self && !this._AllowMultipleImpersonationContexts)
 			{
                 return this;
 			}
 
-			// The early return above covers only the Self state, so a thread already under an
-			// Identity impersonation goes on to impersonate again. With neither an identity nor a
-			// user name, a zero token reverts the thread to the process account, and the thread is
-			// recorded as Self.
+			// The early returns above cover only this instance and the Self state, so a thread
+			// already under another instance's Identity impersonation goes on to impersonate
+			// again. With neither an identity nor a user name, a zero token reverts the thread to
+			// the process account, and the thread is recorded as Self.
 			if (this._identity == null && this._LogonUserName == "")
 			{
 				this._savedContext = WindowsIdentity.Impersonate(IntPtr.Zero);
