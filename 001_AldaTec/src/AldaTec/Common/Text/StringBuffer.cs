@@ -402,9 +402,9 @@ namespace AldaTec.Text
             int capacity = m_length + length;
             if ( capacity > m_string.Length )
             {
-                // The doubled size is checked against the maximum. So a buffer whose required size
-                // fits can still throw once the doubled size exceeds MaxCapacity.
-                this.EnsureCapacity( capacity * 2 );
+                // The doubled size is capped at the maximum, so only a required size beyond
+                // MaxCapacity throws.
+                this.EnsureCapacity( Math.Max( capacity, (int)Math.Min( (long)capacity * 2, m_capacity ) ) );
             }
             return Capacity;
         }
