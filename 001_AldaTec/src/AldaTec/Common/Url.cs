@@ -62,7 +62,7 @@ namespace AldaTec.Common
                     // Yet that stopped working, getting pathOffset == -1.
                     // The slower code stays in just in case we'd have an unusual case
                     // that needs the slower one.
-                    int pathOffset = str.IndexOf('/', 9);
+                    int pathOffset = str.IndexOf('/', schemeSeparatorOffset + 3);
 
                     if (pathOffset > 0 && queryMarkOffset > 0)
                     {
