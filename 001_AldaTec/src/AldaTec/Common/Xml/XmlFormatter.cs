@@ -77,10 +77,9 @@ namespace AldaTec.Xml
 							{
 								reader.MoveToAttribute( i );
 								result.Append( ' ' ).Append( reader.Name ).Append( "=\"" );
-								// Attribute values are written as read, without escaping quotes or
-								// ampersands. Comments, CDATA and declarations are dropped
-								// altogether.
-								result.Append( reader.Value ).Append( '"' );
+								// Attribute values are written with quotes and ampersands escaped.
+								// Comments and declarations are dropped altogether.
+								result.Append( EscapeXml( reader.Value ) ).Append( '"' );
 							}
 						}
 						if ( isEmpty )
@@ -95,10 +94,10 @@ namespace AldaTec.Xml
 							indentToUse += indent;
 						}
 					}
-					else if ( nType == XmlNodeType.Text )
+					else if ( nType == XmlNodeType.Text || nType == XmlNodeType.CDATA )
 					{
-						// Text is written unescaped and on the same line as its element.
-						result.Append( reader.Value );
+						// Text and CDATA are written escaped and on the same line as their element.
+						result.Append( EscapeXml( reader.Value ) );
 					}
 					else if ( nType == XmlNodeType.EndElement )
 					{
@@ -127,6 +126,11 @@ namespace AldaTec.Xml
 			}
 			// Output starts with a line break before the root element.
 			return result.ToString();
+		}
+
+		private static string EscapeXml(string value)
+		{
+			return value.Replace( "&", "&amp;" ).Replace( "<", "&lt;" ).Replace( ">", "&gt;" ).Replace( "\"", "&quot;" );
 		}
 	}
 }
