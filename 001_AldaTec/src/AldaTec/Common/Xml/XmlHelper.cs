@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -38,9 +39,15 @@ namespace AldaTec.Xml
 						continue;
 				}
 
-				// Allowed ranges are 0x20–0xD7FF and 0xE000–0xFFFD. Surrogate halves
-				// (0xD800–0xDFFF) fall outside both and are replaced too, so characters above
-				// U+FFFF become two spaces.
+				// A surrogate pair is a character above U+FFFF and is kept whole.
+				if (char.IsSurrogatePair(xml, x))
+				{
+					x++;
+					continue;
+				}
+
+				// Allowed ranges are 0x20–0xD7FF and 0xE000–0xFFFD. A lone surrogate half
+				// (0xD800–0xDFFF) falls outside both and is replaced too.
 				if ((c < 0x20) || (c > 0xD7FF))
 				{
 					if ((c < 0xE000) || (c > 0xFFFD))
@@ -90,7 +97,7 @@ namespace AldaTec.Xml
 		}
 
 		/// <summary>
-		/// Rebuilds only elements, attributes, text and end tags. Comments, CDATA, processing
+		/// Rebuilds only elements, attributes, text, CDATA, comments and end tags. Processing
 		/// instructions and the declaration are dropped.
 		/// </summary>
 		private static string FormatCore(string xml, int margin, int indent)
@@ -137,10 +144,9 @@ namespace AldaTec.Xml
 									reader.MoveToAttribute(l);
 
 									builder.Append(' ').Append(reader.Name).Append("=\"");
-									// Attribute values are written as read, without re-escaping. A
-									// value containing a quote or '<' produces output that is not
-									// valid XML.
-									builder.Append(reader.Value).Append('\"');
+									// Attribute values are escaped again, so a quote or '<' in a
+									// value keeps the output valid XML.
+									builder.Append(SecurityElement.Escape(reader.Value)).Append('\"');
 								}
 							}
 
@@ -157,9 +163,15 @@ namespace AldaTec.Xml
 							}
 							break;
 						case XmlNodeType.Text:
-							// Text is appended without escaping. An entity such as &amp; in the
-							// input comes out as a bare '&'.
-							builder.Append(reader.Value);
+							// Text is escaped again, so an entity such as &amp; in the input
+							// comes out as &amp;.
+							builder.Append(SecurityElement.Escape(reader.Value));
+							break;
+						case XmlNodeType.CDATA:
+							builder.Append("<![CDATA[").Append(reader.Value).Append("]]>");
+							break;
+						case XmlNodeType.Comment:
+							builder.Append("<!--").Append(reader.Value).Append("-->");
 							break;
 						case XmlNodeType.EndElement:
 							currentIndent -= indent;
