@@ -120,7 +120,8 @@ namespace AldaTec.Web.UI.WebControls
                 DataRow dr = objectProperrties.NewRow();
                 dr[0] = property.Name;
                 dr[1] = property.PropertyType.ToString();
-                Object propVal = property.GetValue(selectedObject, null);
+                Object propVal = property.GetIndexParameters().Length == 0
+                    ? property.GetValue(selectedObject, null) : null;
                 if (propVal != null)
                 {
                     dr[2] = propVal.ToString();
