@@ -82,6 +82,7 @@ namespace Caching
     internal class FileDependencyPolicy : CacheValuePolicy
     {
         private readonly FileSystemWatcher watcher;
+        private readonly string filename;
 
         /// <summary>
         /// Valid from creation until the watcher reports the first change, creation, deletion or
@@ -90,6 +91,7 @@ namespace Caching
         internal FileDependencyPolicy(string filename)
         {
             this.hasChanged = true;
+            this.filename = filename;
 
             FileInfo info = new FileInfo(filename);
             string directory = info.DirectoryName;
@@ -126,9 +128,9 @@ namespace Caching
 
         internal override CacheValuePolicy CreateReinitializedInstance(object key, object item)
         {
-            // The cached item itself must be the watched file path, because any other type fails
-            // the cast.
-            FileDependencyPolicy policy = new FileDependencyPolicy((string)item);
+            // The original file path is watched again; only a policy built without a path uses
+            // the cached item as the path.
+            FileDependencyPolicy policy = new FileDependencyPolicy(this.filename ?? (string)item);
             return policy;
         }
 
