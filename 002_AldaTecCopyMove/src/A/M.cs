@@ -1298,7 +1298,7 @@ namespace A
 
             // Only the two link content types, plus folders, are meant to remain. The content
             // types of the Links template are removed before the custom ones are added.
-            foreach (SPContentType linksListContentType in linksList.ContentTypes)
+            foreach (SPContentType linksListContentType in linksList.ContentTypes.Cast<SPContentType>().ToList())
             {
                 if (!linksListContentType.Id.IsChildOf(SPBuiltInContentTypeId.Folder))
                 {
