@@ -109,6 +109,10 @@ namespace AldaTec.CopyMove.Administration
                 if (folderInfo.CreationTimeUtc.AddHours(12) < DateTime.UtcNow)
                 {
                     m_logger.Debug("Deleting temporary folder '{0}'", folder);
+                    foreach (var nestedFile in folderInfo.GetFiles("*", SearchOption.AllDirectories))
+                    {
+                        nestedFile.Attributes &= ~FileAttributes.ReadOnly;
+                    }
                     folderInfo.Delete(true);
                 }
             }
