@@ -139,17 +139,24 @@ namespace AldaTec.CopyMove.Administration
                 foreach (SPFeature feature in features)
                 {
                     SPSite site = (SPSite)feature.Parent;
-                    Log.Info("Upgrading feature {0} from version {1} to {2} on {3}",
-                        feature.Definition.DisplayName,
-                        feature.Version,
-                        feature.Definition.Version,
-                        site.Url);
+                    try
+                    {
+                        Log.Info("Upgrading feature {0} from version {1} to {2} on {3}",
+                            feature.Definition.DisplayName,
+                            feature.Version,
+                            feature.Definition.Version,
+                            site.Url);
 
-                    // Passing false upgrades the feature without forcing it.
-                    feature.Upgrade(false);
+                        // Passing false upgrades the feature without forcing it.
+                        feature.Upgrade(false);
+                    }
+                    catch (Exception x)
+                    {
+                        Log.Error("Error upgrading feature on site '{0}'", site.Url);
+                        Log.Error(x.Message, x);
+                    }
                     // The site returned as the feature parent is disposed here after use. An
-                    // exception in Upgrade skips this line, and the catch blocks below handle the
-                    // rest of the loop.
+                    // exception in Upgrade is logged above and the loop continues with the next site.
                     site.Dispose();
                 }
 
