@@ -210,7 +210,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 
                 // The tags are found by plain case-insensitive text search; the fragment includes
                 // both tags. A missing end tag gives -1 and no fragment.
-                if (endIndex > startIndex)
+                if (startIndex >= 0 && endIndex > startIndex)
                 {
                     int length = endIndex - startIndex + nameEndTag.Length;
                     fragment = query.Substring(startIndex, length);
