@@ -96,13 +96,13 @@ namespace AldaTec.CopyMove.ApplicationPages
                 if (!type.Hidden)
                 {
                     bool include;
-                    if (type.Id.Parent.Equals(SPBuiltInContentTypeId.Folder))
-                    {
-                        include = context.List.EnableFolderCreation;
-                    }
-                    else if (type.Id.IsChildOf(SPBuiltInContentTypeId.DocumentSet))
+                    if (type.Id.IsChildOf(SPBuiltInContentTypeId.DocumentSet))
                     {
                         include = false;
+                    }
+                    else if (type.Id.Parent.Equals(SPBuiltInContentTypeId.Folder))
+                    {
+                        include = context.List.EnableFolderCreation;
                     }
                     else if (type.Id.IsChildOf(SPBuiltInContentTypeId.Folder))
                     {
@@ -271,7 +271,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             object descValue = row["Description"];
             if (formFieldDescription != null && descValue != null && descValue != DBNull.Value)
             {
-                formFieldDescription.Text = descValue.ToString();
+                formFieldDescription.Text = SPHttpUtility.HtmlEncode(descValue.ToString());
             }
         }
 
@@ -485,7 +485,11 @@ namespace AldaTec.CopyMove.ApplicationPages
                                             hourFormValue = formValue;
                                         }
 
-                                        int hours = DateTime.Parse(hourFormValue).Hour;
+                                        int hours;
+                                        if (!int.TryParse(hourFormValue, out hours))
+                                        {
+                                            hours = DateTime.Parse(hourFormValue).Hour;
+                                        }
                                         dateValue = dateValue.AddHours(hours);
                                     }
                                     else if (formField.EndsWith("Minutes"))
