@@ -271,7 +271,7 @@ namespace AldaTec.CopyMove.ApplicationPages
             object description = dataRowView[DESCRIPTION_COLUMN_NAME];
             if (formFieldDescription != null && description != null && description != DBNull.Value)
             {
-                formFieldDescription.Text = description.ToString();
+                formFieldDescription.Text = HttpUtility.HtmlEncode(description.ToString());
             }
         }
 
@@ -410,7 +410,11 @@ namespace AldaTec.CopyMove.ApplicationPages
                                             hoursText = dateTimeFieldKeyValue;
                                         }
 
-                                        int hours = DateTime.Parse(hoursText).Hour;
+                                        int hours;
+                                        if (!int.TryParse(hoursText, out hours))
+                                        {
+                                            hours = DateTime.Parse(hoursText).Hour;
+                                        }
                                         valueDateTime = valueDateTime.AddHours(hours);
                                     }
                                     else if (key.EndsWith("Minutes"))
