@@ -124,7 +124,7 @@ namespace AldaTec.CopyMove.ApplicationPages
                 if (!this.ClientScript.IsClientScriptBlockRegistered(GetType(), "TargetButtonClick"))
                 {
                     var transaction = CopyMoveOperationManager.GetTransaction(Input.Id);
-                    var key = "function TargetButtonClick() { window.parent.location.href = '" + transaction.TargetUrl + "'; }";
+                    var key = "function TargetButtonClick() { window.parent.location.href = '" + HttpUtility.JavaScriptStringEncode(transaction.TargetUrl) + "'; }";
                     ClientScript.RegisterClientScriptBlock(GetType(), "TargetButtonClick", key, true);
                 }
 
