@@ -301,10 +301,9 @@ namespace AldaTec.CopyMove.ApplicationPages {
                     SPListItemCollection items = lookupList.GetItems(query);
                     if ((items.Count > 0)) {
                         SPListItem matchingItem = items[0];
-                        // Positions 0 and 1 follow the ViewFields order above, ID first and the
-                        // lookup field second.
-                        int id = ((int)(matchingItem[0]));
-                        object value = matchingItem[1];
+                        // The ID and the lookup field are read by name, not by position.
+                        int id = matchingItem.ID;
+                        object value = matchingItem[lookupField.LookupField];
                         if ((value != null)) {
                             fieldLookupValue = new SPFieldLookupValue(id, value.ToString());
                             this.cache.Add(cacheKey, fieldLookupValue);
