@@ -104,7 +104,7 @@ namespace AldaTec.CopyMove.ApplicationPages {
 
                 object description = row["Description"];
                 if (formFieldDescription != null && description != null && !DBNull.Value.Equals(description)) {
-                    formFieldDescription.Text = "<span class=\"ms-metadata\">" + description.ToString() + "</span>";
+                    formFieldDescription.Text = "<span class=\"ms-metadata\">" + SPHttpUtility.HtmlEncode(description.ToString()) + "</span>";
                 }
             }
             catch (Exception ex) {
@@ -326,7 +326,7 @@ namespace AldaTec.CopyMove.ApplicationPages {
 
                 // Initial values are set only on the first request, so values a user has edited
                 // survive a postback.
-                if (fieldValue != null && !DBNull.Value.Equals(fieldValue) && fieldValue.ToString() != string.Empty && !this.Page.IsPostBack) {
+                if (field != null && fieldValue != null && !DBNull.Value.Equals(fieldValue) && fieldValue.ToString() != string.Empty && !this.Page.IsPostBack) {
                     // Set the value the first time through
                     field.Value = fieldValue;
 
