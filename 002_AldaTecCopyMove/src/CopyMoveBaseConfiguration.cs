@@ -48,7 +48,7 @@ namespace AldaTec.CopyMove
         {
             if (enable)
             {
-                EnabledActions |= action;
+                EnabledActions = (EnabledActions ?? CopyMoveOperation.None) | action;
             }
             else
             {
