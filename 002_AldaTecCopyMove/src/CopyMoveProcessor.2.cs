@@ -57,18 +57,19 @@ namespace AldaTec.CopyMove
 
                     #region Query
 
-                    // The query string is kept on the suffix so the item lookup sees the same
+                    // The query string is kept on the item suffix so the item lookup sees the same
                     // address the caller gave.
+                    string sourceRootItemSuffix = sourceRootWebSuffix;
                     if (!String.IsNullOrEmpty(brirerelUrl1.Query))
-                        sourceRootWebSuffix += brirerelUrl1.Query;
+                        sourceRootItemSuffix += brirerelUrl1.Query;
 
                     #endregion
 
                     string filePath = null;
 
-                    S.Debug("Opening source item '{0}'", sourceRootWebSuffix);
+                    S.Debug("Opening source item '{0}'", sourceRootItemSuffix);
 
-                    sourceRootItem = sourceRootWeb.TryGetListItem(sourceRootWebSuffix);
+                    sourceRootItem = sourceRootWeb.TryGetListItem(sourceRootItemSuffix);
 
                     if (sourceRootItem != null)
                     {
@@ -600,6 +601,10 @@ namespace AldaTec.CopyMove
                     {
                         string error = TextResolver.Format("Error_FolderNotFound_Template", Result, (request.TargetPattern));
                         Errors.Add(203, error);
+                    }
+                    else
+                    {
+                        throw;
                     }
                 }
                 catch (System.Data.SqlClient.SqlException sqlException)
