@@ -30,6 +30,11 @@ namespace AldaTec.CopyMove
             private const string ContextUserSlotName = "CopyMoveContextUser";
 
             /// <summary>
+            /// Serializes the list lock check and write so two transactions cannot both take it.
+            /// </summary>
+            private static readonly object ListLockSync = new object();
+
+            /// <summary>
             /// Error codes are passed into CopyMoveException, CopyMoveAbortException or the message
             /// collections and reach callers as the reported code, so their values must stay
             /// stable.
@@ -59,9 +64,12 @@ namespace AldaTec.CopyMove
             {
                 SPSite listSite = null;
                 SPWeb listWeb = null;
+                bool lockTaken = false;
 
                 try
                 {
+                    Monitor.Enter(ListLockSync, ref lockTaken);
+
                     string siteUrl;
 
                     if (processor.Operation == CopyMoveOperation.Import)
@@ -153,6 +161,9 @@ namespace AldaTec.CopyMove
 
                     if (listSite != null)
                         listSite.Dispose();
+
+                    if (lockTaken)
+                        Monitor.Exit(ListLockSync);
                 }
             }
 
