@@ -1,5 +1,6 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Publishing;
+using Microsoft.SharePoint.Utilities;
 using AldaTec.Collections.Generic;
 using AldaTec.CopyMove.Internal;
 using AldaTec.Diagnostics;
@@ -889,6 +890,10 @@ namespace AldaTec.CopyMove
 				{
 					return false;
 				}
+				if (!base.Equals(obj))
+				{
+					return false;
+				}
 				return true;
 			}
 
@@ -1019,7 +1024,7 @@ namespace AldaTec.CopyMove
 
 			protected void AddError(int code, CopyMoveProcessor.MessageSubject subject, string resourceKey)
 			{
-				string message = string.Format(Resources.Format(resourceKey, Request.Culture, new object[0]), subject.GetDisplayText());
+				string message = string.Format(Resources.Format(resourceKey, Request.Culture, new object[0]), SPHttpUtility.HtmlEncode(subject.GetDisplayText()));
 				CopyMoveMessageData[] data = new CopyMoveMessageData[]
 				{
 					subject.CreateMessageData()
