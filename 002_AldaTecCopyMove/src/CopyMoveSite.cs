@@ -121,6 +121,11 @@ namespace AldaTec.CopyMove
                 {
                     // Use the standard link list URL; create site collection if it does not exist
                     linksListUrl = GetDefaultLinksListUrl(webApp);
+                    if (linksListUrl == null)
+                    {
+                        Log.Debug("Skipping the Web Application '" + webApp.Name + "' - it has no wildcard managed path for the links list");
+                        return;
+                    }
                     Log.Debug(String.Format("Using default links list {0}", linksListUrl));
                 }
                 else
