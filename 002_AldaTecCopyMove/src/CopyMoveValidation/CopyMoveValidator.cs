@@ -613,8 +613,9 @@ namespace CopyMoveValidation
                 bool isValid = true;
                 SPQuery query = new SPQuery();
                 query.Folder = folder;
-                // Children are read in pages of 500. A page shorter than RowLimit marks the last
-                // one; otherwise the position of this page is used to fetch the next.
+                // Children are read in pages of 500. A page shorter than RowLimit, or one with no
+                // next position, marks the last one; otherwise the position of this page is used
+                // to fetch the next.
                 query.RowLimit = 500u;
                 // The loop stops at the first item that returns false, so a count or size limit
                 // reached deep in the tree ends the whole walk.
@@ -630,7 +631,7 @@ namespace CopyMoveValidation
                         }
                     }
 
-                    if (items.Count < query.RowLimit)
+                    if (items.Count < query.RowLimit || items.ListItemCollectionPosition == null)
                     {
                         break;
                     }
