@@ -372,7 +372,12 @@ namespace ListViewBinding
 				// Every cell is filled at this point, so accepting changes leaves the rows in the
 				// Unchanged state before they are exposed through the view.
 				table.AcceptChanges();
-				return new DataView(table);
+				DataView dataView = new DataView(table);
+				if (arguments != null && !string.IsNullOrEmpty(arguments.SortExpression))
+				{
+					dataView.Sort = arguments.SortExpression;
+				}
+				return dataView;
 			}
 
 			private string GetTitleFieldName()
