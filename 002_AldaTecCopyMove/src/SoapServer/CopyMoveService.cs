@@ -182,6 +182,7 @@ namespace AldaTec.CopyMove.SoapServer
         private CopyMoveResult DoCopyMove(OperationType op, CopyMoveTransaction transaction)
         {
             CopyMoveResult result = new CopyMoveResult();
+            bool registered = false;
             try
             {
                 // generate transaction Id, if it doesn't exist
@@ -274,6 +275,7 @@ namespace AldaTec.CopyMove.SoapServer
                         result.TransactionId)));
                     }
                     BRIRERELApplication.Cache.Put(result.TransactionId, bgOp);
+                    registered = true;
                 }
                 finally
                 {
@@ -323,11 +325,9 @@ namespace AldaTec.CopyMove.SoapServer
                 Monitor.Enter(CopyMoveService.syncLock);
                 try
                 {
-                    // TransactionId is null only if the try block failed before assigning it. The
-                    // Contains check also keeps a duplicate-id failure from removing the other
-                    // transaction's entry? No: the entry with that id belongs to the running job,
-                    // and this removal drops it as well.
-                    if (result.TransactionId != null && BRIRERELApplication.Cache.Contains(result.TransactionId))
+                    // Only the entry this call put into the cache is removed, so a duplicate-id
+                    // failure leaves the other transaction's entry in place.
+                    if (registered && result.TransactionId != null && BRIRERELApplication.Cache.Contains(result.TransactionId))
                     {
                         BRIRERELApplication.Cache.Remove(result.TransactionId);
                     }
