@@ -358,6 +358,11 @@ namespace AldaTec.CopyMove
                 nvc.Query.Add(@"Return", this.ReturnUrl);
             }
 
+            if (!string.IsNullOrEmpty(this.RootFolder))
+            {
+                nvc.Query.Add(@"RootFolder", this.RootFolder);
+            }
+
             if (this.RequiredFields != null)
             {
                 nvc.Query.Add(@"ReqFields", string.Join(",", this.RequiredFields));
