@@ -1,5 +1,6 @@
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using AldaTec.Platform;
@@ -30,13 +31,13 @@ namespace AldaTec.CopyMove.WebControls
                     title = Resources.Get("CustomAction_PictureLibrary_ExportDialog_Title2");
                     // Picture libraries use exportPictures with the title alone, with no web URL
                     // or list id.
-                    cmd = string.Format("javascript:BRIREREL.CopyMove.exportPictures('{0}')", title);
+                    cmd = string.Format("javascript:BRIREREL.CopyMove.exportPictures('{0}')", SPHttpUtility.EcmaScriptStringLiteralEncode(title));
                     break;
                 default:
                     // The key is built from the base type, e.g.
                     // "CustomAction_GenericList_ExportDialog_Title2".
                     title = Resources.Get(string.Format("CustomAction_{0}_ExportDialog_Title2", list.BaseType));
-                    cmd = string.Format("javascript:BRIREREL.CopyMove.exportItem('{0}','{1}',null,'{2}')", web.ServerRelativeUrl, list.ID, title);
+                    cmd = string.Format("javascript:BRIREREL.CopyMove.exportItem('{0}','{1}',null,'{2}')", web.ServerRelativeUrl, list.ID, SPHttpUtility.EcmaScriptStringLiteralEncode(title));
                     break;
             }
 

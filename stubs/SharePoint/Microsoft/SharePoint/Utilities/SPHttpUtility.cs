@@ -20,6 +20,11 @@ namespace Microsoft.SharePoint.Utilities
             return HttpUtility.HtmlAttributeEncode(urlAttributeValue);
         }
 
+        public static string EcmaScriptStringLiteralEncode(string scriptLiteralToEncode)
+        {
+            return HttpUtility.JavaScriptStringEncode(scriptLiteralToEncode);
+        }
+
         /// <summary>The text as it is (what SharePoint's NoEncode does).</summary>
         public static string NoEncode(string str)
         {
