@@ -1,6 +1,7 @@
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
+using Microsoft.SharePoint.Utilities;
 using AldaTec.Platform;
 
 namespace AldaTec.CopyMove.WebControls
@@ -36,7 +37,7 @@ namespace AldaTec.CopyMove.WebControls
             }
 
             // Every list type gets the same client call, with only the title differing.
-            cmd = string.Format("javascript:BRIREREL.CopyMove.importItems('{0}')", title);
+            cmd = string.Format("javascript:BRIREREL.CopyMove.importItems('{0}')", SPHttpUtility.EcmaScriptStringLiteralEncode(title));
 
             MenuItemTemplate import = new MenuItemTemplate()
             {
