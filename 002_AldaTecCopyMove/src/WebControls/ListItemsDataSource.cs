@@ -257,9 +257,9 @@ namespace AldaTec.CopyMove.WebControls
                                 titleColumnName = GetTitleColumnName();
                             }
 
-                            // If no title column was found, titleColumnName stays null and this
-                            // indexer receives null.
-                            object titleFieldValue = item[titleColumnName];
+                            // If no title column was found, titleColumnName stays null and the
+                            // item falls back to "No Title".
+                            object titleFieldValue = titleColumnName != null ? item[titleColumnName] : null;
                             string title = titleFieldValue != null ? titleFieldValue.ToString() : "No Title";
 
                             row[(int)Column.Title] = title;
@@ -273,7 +273,12 @@ namespace AldaTec.CopyMove.WebControls
                 // Marks all rows unchanged so the table holds no pending inserts.
                 data.AcceptChanges();
 
-                return new DataView(data);
+                DataView view = new DataView(data);
+                if (!string.IsNullOrEmpty(args.SortExpression))
+                {
+                    view.Sort = args.SortExpression;
+                }
+                return view;
             }
 
             private string GetTitleColumnName()
