@@ -34,7 +34,7 @@ namespace AldaTec.CopyMove.WebControls
             // The most specific scope wins: folder, then list, then web; with none, the mask is
             // empty and only an empty requirement passes.
             SPBasePermissions userEffectivePermissions;
-            if (folder != null)
+            if (folder != null && folder.Item != null)
             {
                 userEffectivePermissions = folder.Item.EffectiveBasePermissions;
             }
@@ -138,7 +138,7 @@ namespace AldaTec.CopyMove.WebControls
         protected static SPBasePermissions GetUserEffectivePermissions(SPWeb web, SPList list, SPFolder folder)
         {
             SPBasePermissions userEffectivePermissions;
-            // Unlike DoesUserHavePermission, a folder with no list item falls through to list
+            // As in DoesUserHavePermission, a folder with no list item falls through to list
             // permissions.
             if (folder != null && folder.Item != null)
             {
