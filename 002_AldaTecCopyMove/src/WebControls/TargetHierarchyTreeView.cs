@@ -735,7 +735,7 @@ namespace AldaTec.CopyMove.WebControls
                 node.SelectAction = TreeNodeSelectAction.Select;
                 // MTSL is a page script function that receives the list URL as a quoted string
                 // argument.
-                node.NavigateUrl = "javascript:MTSL('" + GetListUrl(web, list) + "')";
+                node.NavigateUrl = "javascript:MTSL('" + GetListUrl(web, list).Replace("'", "\\'") + "')";
             }
             else
             {
