@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using AldaTec.Common;
 using AldaTec.Collections;
@@ -196,16 +197,6 @@ namespace AldaTec.CopyMove.WebPages {
                 }
             }
 
-            if (this.sourceListView == null) {
-                this.sourceListView = this.sourceList.DefaultView;
-            }
-
-            if (!string.IsNullOrEmpty(itemId)) {
-                // Runs only once a view is known, because the filter is built from the view's
-                // GroupBy fields.
-                this.sourceListQuery = CreateListQueryFilter(web, this.sourceListView, itemId);
-            }
-
             // A gallery filter string posted by the list page is added to the id filter in the
             // same ";...;" form.
             string galleryFilter = Request.Form["MSOGallery_FilterString"];
@@ -295,9 +286,9 @@ namespace AldaTec.CopyMove.WebPages {
             }
 
             if (this.sourceList != null) {
-                if (this.sourceListView == null) {
+                if (this.sourceListView == null && !string.IsNullOrEmpty(sourcePageUrl) && sourcePageUrl.Length > 9) {
                     int index = sourcePageUrl.IndexOf('/', 9);
-                    string pagePath = sourcePageUrl.Substring(index);
+                    string pagePath = index > 0 ? sourcePageUrl.Substring(index) : sourcePageUrl;
 
                     foreach (SPView view in this.sourceList.Views) {
                         if (view.ServerRelativeUrl.Equals(pagePath, StringComparison.OrdinalIgnoreCase)) {
@@ -308,6 +299,12 @@ namespace AldaTec.CopyMove.WebPages {
                 }
                 if (this.sourceListView == null) {
                     this.sourceListView = this.sourceList.DefaultView;
+                }
+
+                if (!string.IsNullOrEmpty(itemId)) {
+                    // Runs only once a view is known, because the filter is built from the view's
+                    // GroupBy fields.
+                    this.sourceListQuery = CreateListQueryFilter(web, this.sourceListView, itemId);
                 }
             }
         }
@@ -457,7 +454,7 @@ namespace AldaTec.CopyMove.WebPages {
         private void InitializeAdditionalSiteOption() {
             if (Settings.AllowUserSites) {
                 this.addSiteButton.Click += new EventHandler(addSiteButton_Click);
-                this.addSiteButton.OnClientClick = "AddSite('" + Resources.GetString("UserInputPage_AddSite_DialogText") + "')";
+                this.addSiteButton.OnClientClick = "AddSite('" + SPHttpUtility.EcmaScriptStringLiteralEncode(Resources.GetString("UserInputPage_AddSite_DialogText")) + "')";
             } else {
                 this.addSiteButton.Visible = false;
             }
@@ -610,10 +607,8 @@ namespace AldaTec.CopyMove.WebPages {
         private void WiretTargetPageEvents() {
             if (this.sourceList != null) {
                 string sourceUrl;
-                // The parent web is disposed after its URL is read.
-                using (SPWeb web = this.sourceList.ParentWeb) {
-                    sourceUrl = web.Url;
-                }
+                // The parent web belongs to the list and is not disposed here.
+                sourceUrl = this.sourceList.ParentWeb.Url;
                 int index = sourceUrl.IndexOf('/', 9);
                 if (index > 0) {
                     sourceUrl = sourceUrl.Substring(0, index);
@@ -701,9 +696,9 @@ namespace AldaTec.CopyMove.WebPages {
             if (cookie != null) {
                 oldValue = cookie.Value;
             }
-            // This is a substring test, so a URL that is contained in a stored URL is not added
+            // Each stored entry is compared whole, so a URL that is already stored is not added
             // again.
-            if (oldValue.IndexOf(serviceUrl) == -1) {
+            if (Array.IndexOf(oldValue.Split(CookieValueSeparator, StringSplitOptions.RemoveEmptyEntries), serviceUrl) == -1) {
                 if (oldValue.Length > 0) {
                     oldValue += "|";
                 }
