@@ -62,7 +62,7 @@ namespace AldaTec.Common
 
                 foreach (var t in nameValues)
                 {
-                    var nameValue = t.Split('=');
+                    var nameValue = t.Split(new[] { '=' }, 2);
 
                     if (nameValue.Length == 2)
                     {
@@ -170,20 +170,25 @@ namespace AldaTec.Common
 
             if (_query != null && _query.Count > 0)
             {
+                var first = true;
                 for (var i = 0; i < _query.Count; i++)
                 {
-                    if (i == 0)
+                    foreach (var value in _query.GetValues(i))
                     {
-                        builder.Append('?');
-                    }
-                    else
-                    {
-                        builder.Append('&');
-                    }
+                        if (first)
+                        {
+                            builder.Append('?');
+                            first = false;
+                        }
+                        else
+                        {
+                            builder.Append('&');
+                        }
 
-                    builder.Append(_query.GetKey(i));
-                    builder.Append('=');
-                    builder.Append(Uri.EscapeDataString(_query.Get(i)));
+                        builder.Append(_query.GetKey(i));
+                        builder.Append('=');
+                        builder.Append(Uri.EscapeDataString(value));
+                    }
                 }
             }
 
