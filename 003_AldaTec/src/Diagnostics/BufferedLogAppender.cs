@@ -99,6 +99,7 @@ namespace AldaTec.Diagnostics
         /// <param name="entry">Log entry to append.</param>
         public void Append(LogEntry entry)
         {
+            bool full;
             lock (this)
             {
                 _buffer[_writePosition++] = entry;
@@ -115,6 +116,13 @@ namespace AldaTec.Diagnostics
                         _readPosition = 0;
                     }
                 }
+
+                full = (_writePosition + 1) % _buffer.Length == _readPosition;
+            }
+
+            if (full)
+            {
+                Flush(null);
             }
         }
 
@@ -136,6 +144,7 @@ namespace AldaTec.Diagnostics
         /// </summary>
         public void Dispose()
         {
+            lock (_wrappee)
             lock (this)
             {
                 if (!_disposed && _flushTimer != null)
