@@ -102,7 +102,10 @@ namespace AldaTec.Platform
         /// </summary>
         public static object Get(string key, ref int retryCount)
         {
-            return Get(DistributedDefaultCache, key, ref retryCount);
+            var cache = DistributedDefaultCache;
+            if (cache == null)
+                return null;
+            return Get(cache, key, ref retryCount);
         }
 
         /// <summary>
@@ -147,7 +150,10 @@ namespace AldaTec.Platform
 
         public static DataCacheItemVersion Put(string key, object value, TimeSpan timeout, int maxRetries = 5)
         {
-            return Put(DistributedDefaultCache, key, value, timeout, maxRetries);
+            var cache = DistributedDefaultCache;
+            if (cache == null)
+                throw (new BRIRERELCacheException("The distributed default cache could not be opened."));
+            return Put(cache, key, value, timeout, maxRetries);
         }
 
         /// <summary>
@@ -190,7 +196,10 @@ namespace AldaTec.Platform
 
         public static bool Remove(string key)
         {
-            return Remove(DistributedDefaultCache, key);
+            var cache = DistributedDefaultCache;
+            if (cache == null)
+                return false;
+            return Remove(cache, key);
         }
 
         /// <summary>
