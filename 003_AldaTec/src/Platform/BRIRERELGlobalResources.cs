@@ -102,9 +102,8 @@ namespace AldaTec.Platform
 
                     string key = resourceName.Substring(11, index - 11);
                     string keyName = resourceName.Substring(index + 1, num2 - index - 1);
-                    // Returns null when the resource is missing or is not a string, which
-                    // contradicts the documented fallback to the key.
-                    str = GetResourceObject(key, keyName, culture) as string;
+                    // When the resource is missing or is not a string, the input is returned as-is.
+                    str = (GetResourceObject(key, keyName, culture) as string) ?? resourceName;
                 }
             }
             return str;
