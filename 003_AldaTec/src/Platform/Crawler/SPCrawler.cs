@@ -560,7 +560,7 @@ namespace AldaTec.Platform.Crawler
 			internal ChangeTokenCollection(string value)
 			{
 				_columns = new Dictionary<Guid, SPChangeToken>();
-				string[] tokens1 = value.Split('#');
+				string[] tokens1 = value.Split(new char[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
 				foreach (string tok in tokens1)
 				{
 					string[] tokens2 = tok.Split(';');
@@ -1131,7 +1131,7 @@ namespace AldaTec.Platform.Crawler
 				// The context holds the current object at each level. The finally block clears it
 				// so later handlers do not see a stale web application.
 				this._context.WebApplication = webApp;
-				if (_beforeWebApplication != null)
+				if (this._crawlMode != SPCrawler.CrawlMode.CrawlChanges && _beforeWebApplication != null)
 				{
 					try
 					{
@@ -1168,11 +1168,11 @@ namespace AldaTec.Platform.Crawler
                 else if (this._crawlMode == SPCrawler.CrawlMode.CrawlChanges)
                 {
                     // In changes mode the sites are not walked directly. The change log decides
-                    // which objects are visited.
+                    // which objects are visited, and the web application events are raised there.
                     UpdateTokenCollectionForWebApplication(webApp);
                 }	
 
-				if (_afterWebApplication != null)
+				if (this._crawlMode != SPCrawler.CrawlMode.CrawlChanges && _afterWebApplication != null)
 				{
 					try
 					{
@@ -1186,7 +1186,7 @@ namespace AldaTec.Platform.Crawler
 						throw new SPCrawlerException(message, exeption);
 					}
 				}
-				this._result.WebApplicationCount++;
+				if (this._crawlMode != SPCrawler.CrawlMode.CrawlChanges) this._result.WebApplicationCount++;
 			}
 			catch (SPCrawlerException)
 			{
@@ -1613,6 +1613,7 @@ namespace AldaTec.Platform.Crawler
                 changeToken = pv_db.CurrentChangeToken;
             }
             change.ChangeTokenStart = changeToken;
+            this._tokens[pv_db.Id] = changeToken;
             // Now retrieve changes until no more are found...
             while (true)
             {
