@@ -484,7 +484,7 @@ namespace AldaTec.Platform.Deployment
             {
                 _context.WebApplication = webapp;
 
-                if (BeforeWebApplication != null)
+                if (_mode != CrawlMode.CrawlChanges && BeforeWebApplication != null)
                 {
                     try
                     {
@@ -502,7 +502,7 @@ namespace AldaTec.Platform.Deployment
                 }
 
                 // Checked after BeforeWebApplication, so an offline web application gets the
-                // Before event but not the After event, and is not counted.
+                // Before event (not in change mode) but not the After event, and is not counted.
                 if (webapp.Status != SPObjectStatus.Online)
                 {
                     OnWarning("The Web application "
@@ -525,7 +525,7 @@ namespace AldaTec.Platform.Deployment
                     CrawlChangedWebApplication(webapp);
                 }
 
-                if (AfterWebApplication != null)
+                if (_mode != CrawlMode.CrawlChanges && AfterWebApplication != null)
                 {
                     try
                     {
@@ -543,7 +543,10 @@ namespace AldaTec.Platform.Deployment
                 }
 
                 // Counted only after AfterWebApplication succeeds.
-                _result.WebApplicationCount += 1;
+                if (_mode != CrawlMode.CrawlChanges)
+                {
+                    _result.WebApplicationCount += 1;
+                }
             }
             catch (BRIRERELCrawlerException)
             {
@@ -599,6 +602,7 @@ namespace AldaTec.Platform.Deployment
 
             if (_scope < Scope.SiteCollection)
             {
+                site.Dispose();
                 return;
             }
 
@@ -1074,6 +1078,7 @@ namespace AldaTec.Platform.Deployment
             }
 
             changeQuery.ChangeTokenStart = changeTokenStart;
+            _changedWebApps[contentDb.Id] = changeTokenStart;
 
             // GetChanges returns one batch at a time. The start moves to each batch's last token
             // until a batch comes back empty.
@@ -1081,8 +1086,7 @@ namespace AldaTec.Platform.Deployment
             {
                 changes = contentDb.GetChanges(changeQuery);
 
-                // If the first batch is empty, nothing is stored for this database, and any entry
-                // it already has keeps the token it started with.
+                // If the first batch is empty, the database keeps the token it started with.
                 if (changes.Count == 0)
                 {
                     break;
@@ -1830,7 +1834,7 @@ namespace AldaTec.Platform.Deployment
 
                 // '#' separates the per-database tokens. Within one token, the third ';' field is
                 // read as the content database Guid. A repeated database id throws on Add.
-                string[] tokens = startToken.Split('#');
+                string[] tokens = startToken.Split(new char[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string token in tokens)
                 {
                     string[] elems = token.Split(';');
