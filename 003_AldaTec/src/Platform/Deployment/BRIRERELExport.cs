@@ -1352,7 +1352,7 @@ namespace AldaTec.Platform.Deployment
                 {
                     this.ExportElementReady(web.ID, BRIRERELObjectType.Web, web.ServerRelativeUrl);
 
-                    var siteElement = ExportSiteDependency(site);
+                    var siteElement = (BRIRERELSiteElement)this.exportMap[site.ID] ?? ExportSiteDependency(site);
 
                     SPUser contextUser = this.GetContextUser(web);
                     var context = new ExportContext(site, web, contextUser, siteElement);
@@ -1984,7 +1984,10 @@ namespace AldaTec.Platform.Deployment
 
                         // A folder whose URL equals the export root is the list root folder. It is
                         // announced as a List root element so the import treats it as a list.
-                        bool isList = folder.ServerRelativeUrl.Equals(this.urlRoot, StringComparison.OrdinalIgnoreCase);
+                        bool isList = folder.ServerRelativeUrl.Equals(this.urlRoot, StringComparison.OrdinalIgnoreCase)
+                            || (string.IsNullOrEmpty(item.RootFolderUrl)
+                                && folder.ParentListId != Guid.Empty
+                                && folder.ServerRelativeUrl.Equals(web.Lists[folder.ParentListId].RootFolder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase));
                         if (isList)
                         {
                             // Equate SPFolder to SPList objects
@@ -2117,8 +2120,18 @@ namespace AldaTec.Platform.Deployment
                 if (!descend) return;
                 if (this.IncludesElement(BRIRERELDeploymentElements.Folders))
                 {
-                    var transform = new ExportFolderTransformer(this, context);
-                    context.ListItemIterator.EnumerateFolders(sourceFolder, transform.Process);
+                    if (context.List == null)
+                    {
+                        foreach (SPFolder subFolder in sourceFolder.SubFolders)
+                        {
+                            this.ExportFolder(context, subFolder, false);
+                        }
+                    }
+                    else
+                    {
+                        var transform = new ExportFolderTransformer(this, context);
+                        context.ListItemIterator.EnumerateFolders(sourceFolder, transform.Process);
+                    }
                 }
             }
 
@@ -2394,7 +2407,9 @@ namespace AldaTec.Platform.Deployment
                 {
                     var transform = new ExportFileTransformer(this, context);
                     SPListItem item = folder.Item;
-                    transform.Permissions = this.GetUserEffectivePermissions(item);
+                    transform.Permissions = item != null
+                        ? this.GetUserEffectivePermissions(item)
+                        : GetExportUserEffectivePermissions(context.List);
                     // Without ViewListItems on the starting folder, the whole subtree is skipped.
                     if ((transform.Permissions & SPBasePermissions.ViewListItems) == 0)
                     {
