@@ -228,9 +228,10 @@ namespace AldaTec.Platform.Deployment
                         owner = GetGroupOwner(web, ge);
                         if (owner != null)
                         {
-                            // Changing the owner alone does not set the update flag, so the owner
-                            // change is saved only if another change also triggers Update.
+                            // Changing the owner sets the update flag, so the owner change is
+                            // saved by Update.
                             sg.Owner = owner;
+                            update = true;
                         }
                     }
                 }
@@ -1021,7 +1022,7 @@ namespace AldaTec.Platform.Deployment
                 }
                 if (spColumn.Type == SPFieldType.MultiChoice)
                 {
-                    var choiceSetting = (BRIRERELFieldChoiceElement)columnSetting;
+                    var choiceSetting = (BRIRERELFieldMultiChoiceElement)columnSetting;
                     var spField = (SPFieldMultiChoice)spColumn;
 
                     if (UpdateChoiceFieldChoices(choiceSetting, spField))
