@@ -39,6 +39,7 @@ namespace AldaTec.Platform.Deployment
                 }
                 OnElementImporting(objElement, objUrl);
                 bool isFaulty = false;
+                bool isUpgrade = false;
                 SPListItem objItem = null;
                 DeploymentContext objParent = GetContext(objUrl.Parent);
                 try
@@ -109,6 +110,7 @@ namespace AldaTec.Platform.Deployment
                                 // The query selected only the ID column, so the item is reloaded
                                 // in full before _UIVersionString is read.
                                 objItem = objList.GetItemById(objItem.ID);
+                                isUpgrade = true;
                                 objVersion = new Version((string) objItem["_UIVersionString"]);
                                 // The existing item is upgraded only when the newest exported
                                 // version is higher. Otherwise the method returns without marking
@@ -265,13 +267,13 @@ namespace AldaTec.Platform.Deployment
                 }
                 finally
                 {
-                    // Cleanup runs only on failure. objItem may also be an item that existed
-                    // before the import and was being upgraded; it is deleted too.
+                    // Cleanup runs only on failure. An item that existed before the import and
+                    // was being upgraded is kept.
                     if( isFaulty )
                     {
                         try
                         {
-                            if( objItem != null && objItem.ID > 0 )
+                            if( objItem != null && objItem.ID > 0 && !isUpgrade )
                             {
                                 log.Debug("Deleting item '{0}' with import error", objItem.ID);
                                 // Item events are disabled so that deleting the partly imported
