@@ -233,13 +233,17 @@ namespace AldaTec.Platform.Deployment
 
             private SPBasePermissions GetEffectivePermissions(DeploymentContext context)
             {
-                // FullMask is the default, so an import with no configured or resolvable context
-                // user passes every permission check.
+                // FullMask is the default, so an import with no configured context user passes
+                // every permission check. A configured user that cannot be resolved gets no rights.
                 SPBasePermissions permissions = SPBasePermissions.FullMask;
                 SPUser user = GetContextUser(context);
                 if (user != null)
                 {
                     permissions = context.GetUserEffectivePermissions(user);
+                }
+                else if (!string.IsNullOrEmpty(Settings.ContextUser))
+                {
+                    permissions = SPBasePermissions.EmptyMask;
                 }
 
                 return permissions;
@@ -256,7 +260,8 @@ namespace AldaTec.Platform.Deployment
                 SPBasePermissions effective;
                 SPUser user = GetContextUser(context);
                 // Unique permissions on the item are checked only when there is a resolved user.
-                // Without one, this goes through GetEffectivePermissions, which returns FullMask.
+                // Without one, this goes through GetEffectivePermissions, which returns FullMask
+                // only when no context user is configured.
                 if (user != null && item != null && item.HasUniqueRoleAssignments)
                 {
                     effective = item.GetUserEffectivePermissions(user.LoginName);
@@ -1109,7 +1114,7 @@ namespace AldaTec.Platform.Deployment
                     SPWeb web = null;
                     try
                     {
-                        web = _folder.ParentWeb;
+                        web = _folder.ParentWeb.Site.OpenWeb(_folder.ParentWeb.ID);
 
                         XmlDocument document = new XmlDocument();
                         // With no XmlResolver set, the snapshot XML cannot pull in external
