@@ -71,9 +71,10 @@ namespace AldaTec.Platform.Deployment
                     if (include.IncludeElements == BRIRERELDeploymentElements.None ||
                         (include.IncludeElements & (BRIRERELDeploymentElements.ListItemData | BRIRERELDeploymentElements.ListItemFiles)) > 0)
                     {
-                        // A plain prefix test, so a folder "/docs/a" also takes in items under
-                        // "/docs/ab".
-                        if (item.ServerUrl.StartsWith(include.Url, StringComparison.OrdinalIgnoreCase)) return true;
+                        // A prefix test bounded at a path separator, so a folder "/docs/a" does not
+                        // take in items under "/docs/ab".
+                        if (item.ServerUrl.StartsWith(include.Url, StringComparison.OrdinalIgnoreCase) &&
+                            (item.ServerUrl.Length == include.Url.Length || include.Url.EndsWith("/") || item.ServerUrl[include.Url.Length] == '/')) return true;
                     }
                 }
             }
