@@ -514,7 +514,7 @@ namespace AldaTec.Platform.Deployment {
                     var folderItemVersion = new BRIRERELListItemVersionElement(_versionNumber) {
                         Modified = dir.LastWriteTimeUtc,
                         Editor = contextUserId,
-                        ContentTypeId = SPBuiltInContentTypeId.Document.ToString()
+                        ContentTypeId = SPBuiltInContentTypeId.Folder.ToString()
                     };
 
                     folderItem.Versions.Add(folderItemVersion);
