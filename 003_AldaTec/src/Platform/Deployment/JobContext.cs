@@ -185,8 +185,8 @@ namespace AldaTec.Platform.Deployment
 							// keeps its storage key and any edits made on the page.
 							if (!entry.Definition.Equals(xmlObj))
 							{
-								var wpExisting = wpPage[entry.WebPartKey];
-								if (wpExisting != null)
+								WebPart wpExisting;
+								if (wpPage.TryGetValue(entry.WebPartKey, out wpExisting) && wpExisting != null)
 								{
 									log.Debug("Deleting Web Part '{0}' for update", wpExisting.Title);
 									WPManager.DeleteWebPart(wpExisting);
