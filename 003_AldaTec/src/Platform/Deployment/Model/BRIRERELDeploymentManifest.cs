@@ -288,9 +288,10 @@ namespace AldaTec.Platform.Deployment.Model;
         // the Guid and string keys never collide.
         if (_history.ContainsKey(element.ElementId))
         {
-          // The array holds two entries; a third duplicate puts the previous array where an
-          // element is cast and throws InvalidCastException.
-          _history[element.ElementId] = new[] {(BRIRERELDeploymentElement) _history[element.ElementId], element};
+          // Further duplicates are appended to the existing array.
+          _history[element.ElementId] = _history[element.ElementId] is BRIRERELDeploymentElement[] ids
+            ? ids.Append(element).ToArray()
+            : new[] {(BRIRERELDeploymentElement) _history[element.ElementId], element};
         }
         else
         {
@@ -301,7 +302,9 @@ namespace AldaTec.Platform.Deployment.Model;
         var url = element.ServerUrl.ToLower();
         if (_history.ContainsKey(url))
         {
-          _history[url] = new[] {(BRIRERELDeploymentElement) _history[url], element};
+          _history[url] = _history[url] is BRIRERELDeploymentElement[] urls
+            ? urls.Append(element).ToArray()
+            : new[] {(BRIRERELDeploymentElement) _history[url], element};
         }
         else
         {
