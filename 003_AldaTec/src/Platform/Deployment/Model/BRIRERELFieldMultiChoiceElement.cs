@@ -54,9 +54,12 @@ namespace AldaTec.Platform.Deployment.Model
             _choices = new BRIRERELStringElementCollection(this);
             // Each choice is rebuilt from its value, so the copy shares no choice elements with
             // the original.
-            foreach (BRIRERELStringElement c in other.Choices)
+            if (other.HasChoices)
             {
-                _choices.Add(new BRIRERELStringElement(c.Value));
+                foreach (BRIRERELStringElement c in other.Choices)
+                {
+                    _choices.Add(new BRIRERELStringElement(c.Value));
+                }
             }
         }
 
