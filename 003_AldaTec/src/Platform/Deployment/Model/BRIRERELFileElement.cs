@@ -322,7 +322,7 @@ public class BRIRERELFileElement: BRIRERELAddressableElement {
 		/// </summary>
 		/// <remarks>Represents the length of the last version.</remarks>
 		[XmlIgnore]
-		public long Size => LastVersion.Length;
+		public long Size => LastVersion?.Length ?? 0;
 
 		/// <summary>
 		/// Gets the versions disk space usage in bytes.
@@ -334,7 +334,7 @@ public class BRIRERELFileElement: BRIRERELAddressableElement {
 				long size = 0;
 				// Sums every version except the last. Example: lengths 10, 20, 30 give 30, and a
 				// single version gives 0.
-				for (int i = _versions.Count - 1, count = 0; count < i; count++) {
+				for (int i = (_versions?.Count ?? 0) - 1, count = 0; count < i; count++) {
 					size += _versions[count].Length;
 				}
 				return size;
