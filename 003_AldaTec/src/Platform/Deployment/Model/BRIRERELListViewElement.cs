@@ -80,9 +80,12 @@ namespace AldaTec.Platform.Deployment.Model
 			// The copy gets its own collection owned by this element, filled from the source's
 			// string values, so the source's collection is never shared.
 			this._viewFields = new BRIRERELStringElementCollection( this );
-			foreach ( BRIRERELStringElement element in source.ViewFields )
+			if ( source.ViewFields != null )
 			{
-				this._viewFields.Add( element.Value );
+				foreach ( BRIRERELStringElement element in source.ViewFields )
+				{
+					this._viewFields.Add( element.Value );
+				}
 			}
 		}
 
