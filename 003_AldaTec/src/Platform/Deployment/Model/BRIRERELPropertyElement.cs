@@ -155,7 +155,7 @@ namespace AldaTec.Platform.Deployment.Model
 				// Length of the "0x" + 8 hex + "|0x" + 8 hex form.
 				const Int32 LDT = 21;
 
-				// Two hex halves of a 64-bit count, high then low, taken as ticks and shifted
+				// Two hex halves of a 64-bit count, high then low, taken as UTC ticks and shifted
 				// forward 1600 years. Example: "0x00000000|0x00000001" gives 1 tick after year 1
 				// plus 1600 years. A string of the right length without '|' throws here.
 				if (valueString.StartsWith("0x") & valueString.Length == LDT)
@@ -169,7 +169,7 @@ namespace AldaTec.Platform.Deployment.Model
 					lResult = lResult << 32;
 					lResult = lResult + low32;
 					DateTime res = new DateTime(lResult);
-					return res.AddYears(1600);
+					return DateTime.SpecifyKind(res.AddYears(1600), DateTimeKind.Utc);
 				}
 
 				// date time
@@ -278,9 +278,8 @@ namespace AldaTec.Platform.Deployment.Model
 			{
 				if (value is DateTime)
 				{
-					// The "u" form, for example "2010-05-01 13:00:00Z", with no conversion of the
-					// kind.
-					valueString = ((DateTime)value).ToString("u");
+					// The "u" form, for example "2010-05-01 13:00:00Z", after conversion to UTC.
+					valueString = ((DateTime)value).ToUniversalTime().ToString("u");
 				}
 				else if (value is Double)
 				{
