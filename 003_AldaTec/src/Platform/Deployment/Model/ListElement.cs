@@ -86,6 +86,7 @@ namespace AldaTec.Platform.Deployment.Model
          _featureId = source._featureId;
          _title = source._title;
          _description = source._description;
+         _primaryField = source._primaryField;
          _baseType = source._baseType;
          _baseTemplate = source._baseTemplate;
          _docTemplate = source._docTemplate;
@@ -129,6 +130,7 @@ namespace AldaTec.Platform.Deployment.Model
          _enableContentTypes = source.ContentTypesEnabled;
          _enableVersioning = source.EnableVersioning;
          _enableMinorVersions = source.EnableMinorVersions;
+         _enableModeration = source.EnableModeration;
          _enableAssignToEmail = source.EnableAssignToEmail;
          _forceCheckout = source.ForceCheckout;
          _onQuickLaunch = source.OnQuickLaunch;
