@@ -304,7 +304,7 @@ namespace AldaTec.Platform.Deployment.Model
          {
             // Any non-empty value of this property marks the item as a record. The content of the
             // value is not examined further.
-            BRIRERELPropertyElement propertyElement = this.Properties["ecm_RecordRestrictions"];
+            BRIRERELPropertyElement propertyElement = (this.Properties == null) ? null : this.Properties["ecm_RecordRestrictions"];
             if ((propertyElement != null) && (!String.IsNullOrEmpty(propertyElement.ValueStr)))
             {
                return true;
@@ -318,7 +318,7 @@ namespace AldaTec.Platform.Deployment.Model
       {
          get
          {
-            BRIRERELPropertyElement propertyElement = this.Properties["ecm_ItemLockHolders"];
+            BRIRERELPropertyElement propertyElement = (this.Properties == null) ? null : this.Properties["ecm_ItemLockHolders"];
             // The item counts as on hold only when the lock holders value contains the hold marker
             // as a case-sensitive substring.
             if ((propertyElement != null) && (!String.IsNullOrEmpty(propertyElement.ValueStr)) && (propertyElement.ValueStr.Contains("_dlc_holds_lock")))
@@ -439,7 +439,7 @@ namespace AldaTec.Platform.Deployment.Model
       {
          get
          {
-            return (BRIRERELWebElement)this.ParentElement;
+            return ((BRIRERELListElement)this.ParentElement).ParentWeb;
          }
       }
 
