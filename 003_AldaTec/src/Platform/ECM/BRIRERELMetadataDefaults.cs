@@ -90,7 +90,7 @@ namespace AldaTec.Platform.ECM
                                     href = Uri.UnescapeDataString(href);
 
                                     // Check if the folder path is a decendent.
-                                    if (folderPath.StartsWith(href, StringComparison.OrdinalIgnoreCase))
+                                    if (folderPath.StartsWith(href, StringComparison.OrdinalIgnoreCase) && (folderPath.Length == href.Length || href.EndsWith("/") || folderPath[href.Length] == '/'))
                                     {
                                         // Load the <DefaultValue> elements for the current <a> folder.
                                         XmlNodeList defaultValueElements = aElement.SelectNodes("DefaultValue");
