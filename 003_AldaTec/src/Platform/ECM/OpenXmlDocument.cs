@@ -73,7 +73,7 @@ namespace AldaTec.Platform.ECM
 
                     if (newContent != null)
                     {
-                        using (var stream = new StreamWriter(part.GetStream()))
+                        using (var stream = new StreamWriter(part.GetStream(FileMode.Create, FileAccess.Write)))
                         {
                             stream.Write(newContent);
                             // Overwrite the rest of the file as the content might not be identical in length as the original
