@@ -3,6 +3,7 @@ namespace AldaTec.Platform.Extensions
     using System;
     using System.Collections.Specialized;
     using System.Globalization;
+    using System.Security;
     using System.Text;
 
     using Microsoft.SharePoint;
@@ -30,7 +31,7 @@ namespace AldaTec.Platform.Extensions
         {
             // Only the first "\">" in the template is the opening tag's end, so ApplyGroup puts
             // Group there. Booleans are written in upper case, e.g. true becomes "TRUE".
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"Boolean\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\"></Field>", group), internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper());
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"Boolean\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\"></Field>", group), internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper());
             // Passing the options on means AddFieldToDefaultView also decides whether the field is
             // added to the default view.
             return AddFieldAsXml(fields, fieldTemplate, options);
@@ -53,9 +54,9 @@ namespace AldaTec.Platform.Extensions
         /// <returns>The internal name of the created field.</returns>
         public static string AddTextField(this SPFieldCollection fields, string internalName, string displayName, string description, int maxLength = 255, bool required = false, string group = null, SPAddFieldOptions options = SPAddFieldOptions.AddFieldInternalNameHint)
         {
-            // Every value is put into the XML as it stands, so a quote or angle bracket in a name
-            // or description breaks the field definition.
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" MaxLength=\"{5}\"></Field>", group), SPFieldType.Text, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), maxLength);
+            // The display name and description are XML-escaped before they go into the field
+            // definition.
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" MaxLength=\"{5}\"></Field>", group), SPFieldType.Text, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), maxLength);
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
 
@@ -79,7 +80,7 @@ namespace AldaTec.Platform.Extensions
         public static string AddNoteField(this SPFieldCollection fields, string internalName, string displayName, string description, int numLines = 6, bool richText = true, SPRichTextMode richTextMode = SPRichTextMode.FullHtml, bool required = false, string group = null, SPAddFieldOptions options = SPAddFieldOptions.AddFieldInternalNameHint)
         {
             // RichTextMode is written with the enum's name, e.g. FullHtml, not its numeric value.
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" NumLines=\"{5}\" RichText=\"{6}\" RichTextMode=\"{7}\"></Field>", group), SPFieldType.Note, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), numLines, richText.ToString(CultureInfo.InvariantCulture).ToUpper(), richTextMode);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" NumLines=\"{5}\" RichText=\"{6}\" RichTextMode=\"{7}\"></Field>", group), SPFieldType.Note, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), numLines, richText.ToString(CultureInfo.InvariantCulture).ToUpper(), richTextMode);
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
 
@@ -100,7 +101,7 @@ namespace AldaTec.Platform.Extensions
         /// <returns>The internal name of the created field.</returns>
         public static string AddDateTimeField(this SPFieldCollection fields, string internalName, string displayName, string description, SPDateTimeFieldFormatType format = SPDateTimeFieldFormatType.DateTime, bool required = false, string group = null, SPAddFieldOptions options = SPAddFieldOptions.AddFieldInternalNameHint)
         {
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" Format=\"{5}\"></Field>", group), SPFieldType.DateTime, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), format);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" Format=\"{5}\"></Field>", group), SPFieldType.DateTime, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), format);
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
 
@@ -141,9 +142,14 @@ namespace AldaTec.Platform.Extensions
                 fieldTemplate = AddAttributePlaceholder(fieldTemplate, "Max", 5);
             }
 
-            // Doubles are formatted with the current culture, so a culture with a decimal comma
-            // writes e.g. "1,5".
-            string fieldXml = string.Format(fieldTemplate, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), min, max);
+            if (decimals != 0)
+            {
+                fieldTemplate = AddAttributePlaceholder(fieldTemplate, "Decimals", 6);
+            }
+
+            // Doubles are formatted with the invariant culture, so a decimal point is always
+            // written, e.g. "1.5".
+            string fieldXml = string.Format(CultureInfo.InvariantCulture, fieldTemplate, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), min, max, decimals);
 
             return AddFieldAsXml(fields, fieldXml, options);
         }
@@ -183,7 +189,7 @@ namespace AldaTec.Platform.Extensions
 
             // The argument order here must match the placeholder indexes: lcid {4}, min {5}, max
             // {6}.
-            string fieldXml = string.Format(fieldTemplate, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), lcid, min, max);
+            string fieldXml = string.Format(CultureInfo.InvariantCulture, fieldTemplate, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), lcid, min, max);
 
             return AddFieldAsXml(fields, fieldXml, options);
         }
@@ -207,7 +213,7 @@ namespace AldaTec.Platform.Extensions
         {
             // {5} is the CHOICES block; when choices is null it is empty and the field gets no
             // choices.
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\">{5}</Field>", group), SPFieldType.Choice, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), BuildChoices(choices));
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\">{5}</Field>", group), SPFieldType.Choice, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), BuildChoices(choices));
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -229,7 +235,7 @@ namespace AldaTec.Platform.Extensions
         /// <returns>The internal name of the created field.</returns>
         public static string AddMultiChoiceField(this SPFieldCollection fields, string internalName, string displayName, string description, StringCollection choices = null, bool required = false, string group = null, SPAddFieldOptions options = SPAddFieldOptions.AddFieldInternalNameHint)
         {
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\">{5}</Field>", group), SPFieldType.MultiChoice, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), BuildChoices(choices));
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\">{5}</Field>", group), SPFieldType.MultiChoice, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), BuildChoices(choices));
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -255,7 +261,7 @@ namespace AldaTec.Platform.Extensions
         {
             // Guids are formatted with braces-less "D" format, e.g.
             // 00000000-0000-0000-0000-000000000000.
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" WebId=\"{5}\" List=\"{6}\" ShowField=\"{7}\"></Field>", group), SPFieldType.Lookup, internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), webId, listId, showField);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"{0}\" Name=\"{1}\" DisplayName=\"{2}\" Description=\"{3}\" Required=\"{4}\" StaticName=\"{1}\" WebId=\"{5}\" List=\"{6}\" ShowField=\"{7}\"></Field>", group), SPFieldType.Lookup, internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), webId, listId, showField);
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -278,7 +284,7 @@ namespace AldaTec.Platform.Extensions
         {
             // The type is written as a literal, because LookupMulti is not an SPFieldType member,
             // and Mult="TRUE" marks it multi-valued.
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"LookupMulti\" Mult=\"TRUE\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\" WebId=\"{4}\" List=\"{5}\" ShowField=\"{6}\"></Field>", group), internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), webId, listId, showField);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"LookupMulti\" Mult=\"TRUE\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\" WebId=\"{4}\" List=\"{5}\" ShowField=\"{6}\"></Field>", group), internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), webId, listId, showField);
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -303,7 +309,7 @@ namespace AldaTec.Platform.Extensions
         {
             // List="UserInfo" points the lookup at the site's user information list.
             // UserSelectionMode is written by enum name.
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"User\" List=\"UserInfo\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\" ShowField=\"{4}\" UserSelectionMode=\"{5}\"></Field>", group), internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), showField, userSelectionMode);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"User\" List=\"UserInfo\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\" ShowField=\"{4}\" UserSelectionMode=\"{5}\"></Field>", group), internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), showField, userSelectionMode);
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -326,7 +332,7 @@ namespace AldaTec.Platform.Extensions
         /// <returns>The internal name of the created field.</returns>
         public static string AddMultiUserField(this SPFieldCollection fields, string internalName, string displayName, string description, string showField, SPFieldUserSelectionMode userSelectionMode, bool required = false, string group = null, SPAddFieldOptions options = SPAddFieldOptions.AddFieldInternalNameHint)
         {
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"UserMulti\" Mult=\"TRUE\" List=\"UserInfo\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\" ShowField=\"{4}\" UserSelectionMode=\"{5}\"></Field>", group), internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), showField, userSelectionMode);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"UserMulti\" Mult=\"TRUE\" List=\"UserInfo\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" StaticName=\"{0}\" ShowField=\"{4}\" UserSelectionMode=\"{5}\"></Field>", group), internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), showField, userSelectionMode);
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -337,7 +343,7 @@ namespace AldaTec.Platform.Extensions
         /// </summary>
         public static string AddBusinessDataField(this SPFieldCollection fields, string internalName, string displayName, string description, string systemInstance, string entityNamespace, string entityName, string bdcField, bool required = false, string group = null, SPAddFieldOptions options = SPAddFieldOptions.AddFieldInternalNameHint)
         {
-            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"BusinessData\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" SystemInstance=\"{4}\" EntityNamespace=\"{5}\" EntityName=\"{6}\" BdcField=\"{7}\"></Field>", group), internalName, displayName, description, required.ToString(CultureInfo.InvariantCulture).ToUpper(), systemInstance, entityNamespace, entityName, bdcField);
+            string fieldTemplate = string.Format(ApplyGroup("<Field Type=\"BusinessData\" Name=\"{0}\" DisplayName=\"{1}\" Description=\"{2}\" Required=\"{3}\" SystemInstance=\"{4}\" EntityNamespace=\"{5}\" EntityName=\"{6}\" BdcField=\"{7}\"></Field>", group), internalName, SecurityElement.Escape(displayName), SecurityElement.Escape(description), required.ToString(CultureInfo.InvariantCulture).ToUpper(), systemInstance, entityNamespace, entityName, bdcField);
 
             return AddFieldAsXml(fields, fieldTemplate, options);
         }
@@ -442,8 +448,8 @@ namespace AldaTec.Platform.Extensions
                 foreach (string choice in choices)
                 {
                     builder.Append("<CHOICE>");
-                    // Choice text is appended without XML escaping.
-                    builder.Append(choice);
+                    // Choice text is XML-escaped before it is appended.
+                    builder.Append(SecurityElement.Escape(choice));
                     builder.Append("</CHOICE>");
                 }
 
