@@ -95,9 +95,10 @@ namespace AldaTec.Platform.Extensions
             parameters.OutVirusCheckStatus = (SPVirusCheckStatus)parameterValues[20];
             parameters.OutVirusCheckMessage = (string)parameterValues[21];
 
-            // Any status other than clean or skipped for size throws, even though the file has
-            // already been added. ThrowOnVirusFound is not consulted.
-            if (parameters.OutVirusCheckStatus != SPVirusCheckStatus.NoVirus &&
+            // When ThrowOnVirusFound is set, any status other than clean or skipped for size
+            // throws, even though the file has already been added.
+            if (parameters.ThrowOnVirusFound &&
+                parameters.OutVirusCheckStatus != SPVirusCheckStatus.NoVirus &&
                 parameters.OutVirusCheckStatus != SPVirusCheckStatus.Skipped_UploadSizeExceeded)
             {
                 throw new SPException(parameters.OutVirusCheckMessage);
@@ -129,7 +130,7 @@ namespace AldaTec.Platform.Extensions
         public DateTime CreatedTime { get; set; } = DateTime.MinValue;
         public bool Overwrite { get; set; }
         public bool AutoCheckoutOnInvalidData { get; set; }
-        public bool ThrowOnVirusFound { get; set; }
+        public bool ThrowOnVirusFound { get; set; } = true;
 
         public BRIRERELFileCollectionAddParameters() { }
     }
