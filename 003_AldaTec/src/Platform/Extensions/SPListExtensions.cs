@@ -57,8 +57,9 @@ namespace AldaTec.Platform.Extensions
             string query = value.ToString();
 
             // ...thus convert them.
+            query = query.Replace("&", "&amp;");
             query = query.Replace("<", "&lt;");
-            // Only angle brackets are escaped. An ampersand in value reaches the CAML as it is.
+            // Ampersands and angle brackets are escaped before the value reaches the CAML.
             query = query.Replace(">", "&gt;");
 
             SPQuery spquery = new SPQuery();
@@ -98,8 +99,7 @@ namespace AldaTec.Platform.Extensions
         {
             SPQuery spquery = new SPQuery();
             spquery.RowLimit = 1000; // throw in a rowlimit to ensure taht throttling do not block the query. If you hit this line, please restructure the query since this will be an ugly performance race.
-            // Unlike GetItemByField, SecurityElement.Escape also escapes ampersands and quotes
-            // here.
+            // Unlike GetItemByField, SecurityElement.Escape also escapes quotes here.
             spquery.Query = string.Format("<Where><Eq><FieldRef Name=\"Title\"/><Value Type=\"Text\">{0}</Value></Eq></Where>", System.Security.SecurityElement.Escape(title));
             return list.GetItems(spquery);
         }
