@@ -52,10 +52,9 @@ namespace AldaTec.Platform.Extensions
                 // If the value is in "user_id;user_display_name" format, then we need parse out the user id portion.
                 string s = value as string;
                 int i;
-                // A string without ';' makes IndexOf return -1, and Substring(0, -1) then throws
-                // ArgumentOutOfRangeException, which nothing here catches. A leading ';' gives an
+                // A string without ';' is parsed whole as the id. A leading ';' gives an
                 // empty prefix, TryParse fails, and the result is 0.
-                if (s != null && int.TryParse(s.Substring(0, s.IndexOf(';')), out i))
+                if (s != null && int.TryParse(s.IndexOf(';') < 0 ? s : s.Substring(0, s.IndexOf(';')), out i))
                 {
                     return i;
                 }
