@@ -10,7 +10,8 @@ namespace AldaTec.Platform.Extensions {
                 // One result is enough to answer true; the parent site is disposed before
                 // returning because the loop stops early.
                 foreach (SPFeature site in webApp.QueryFeatures(featureId)) {
-                    ((SPSite)site.Parent).Dispose();
+                    IDisposable parent = site.Parent as IDisposable;
+                    if (parent != null) parent.Dispose();
                     return true;
                 }
             } catch (ArgumentOutOfRangeException) {
