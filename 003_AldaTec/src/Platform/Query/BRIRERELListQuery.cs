@@ -1,6 +1,7 @@
 namespace AldaTec.Platform.Query
 {
     using System;
+    using System.Security;
     using System.Text;
 
     using Microsoft.SharePoint;
@@ -95,7 +96,7 @@ namespace AldaTec.Platform.Query
         /// </returns>
         public SPListItemCollection Execute(string viewName)
         {
-            return this.list.GetItems(this.CreateSPQuery(), viewName);
+            return this.list.GetItems(this.CreateSPQuery(), this.list.Views[viewName].ID.ToString());
         }
 
         /// <summary>
@@ -418,7 +419,7 @@ namespace AldaTec.Platform.Query
                         break;
                 }
 
-                this.builder.Append(result);
+                this.builder.Append(SecurityElement.Escape(result));
             }
 
             /// <summary>
