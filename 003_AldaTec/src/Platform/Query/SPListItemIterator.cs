@@ -220,9 +220,8 @@ namespace AldaTec.Platform.Query
                 // still reports success.
                 if (this.list.BaseType == SPBaseType.DocumentLibrary)
                 {
-                    // Reading folder.Files needs a non-null folder, even though the public
-                    // overloads document null as the root folder.
-                    foreach (SPFile file in folder.Files)
+                    // A null folder stands for the root folder, as the public overloads document.
+                    foreach (SPFile file in (folder ?? this.list.RootFolder).Files)
                     {
                         // Each file is resolved back to its list item by unique id, so the
                         // processor always receives an SPListItem.
@@ -306,7 +305,7 @@ namespace AldaTec.Platform.Query
             // last position.
             do
             {
-                this.logger.Debug("Querying items in '{0}' with '{1}'", query.Folder.ServerRelativeUrl, query.Query);
+                this.logger.Debug("Querying items in '{0}' with '{1}'", (query.Folder ?? this.list.RootFolder).ServerRelativeUrl, query.Query);
 
                 SPListItemCollection items = this.list.GetItems(query);
 
@@ -327,8 +326,8 @@ namespace AldaTec.Platform.Query
                 }
 
                 // A page shorter than RowLimit is the last page; for example, with RowLimit 500, a
-                // page of 137 ends the loop.
-                if (!proceed || items.Count < query.RowLimit)
+                // page of 137 ends the loop. So does a full page with no next position.
+                if (!proceed || items.Count < query.RowLimit || items.ListItemCollectionPosition == null)
                 {
                     break;
                 }
