@@ -177,7 +177,12 @@ namespace AldaTec.Platform.WebControls
 
                     table.AcceptChanges();
 
-                    return new DataView(table);
+                    DataView dataView = new DataView(table);
+                    if (!string.IsNullOrEmpty(arguments.SortExpression))
+                    {
+                        dataView.Sort = arguments.SortExpression;
+                    }
+                    return dataView;
 
                 }
                 catch (UriFormatException exception)
