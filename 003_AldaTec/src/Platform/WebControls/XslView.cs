@@ -363,7 +363,7 @@ namespace AldaTec.Platform.WebControls
                             byte[] fileBytes = templateFile.OpenBinary();
                             XsltSettings settings = new XsltSettings();
                             settings.EnableDocumentFunction = true;
-                            settings.EnableScript = true;
+                            settings.EnableScript = false;
 
                             MemoryStream aspxTransformerStream = new MemoryStream(fileBytes);
                             template.Load(new TranslatedXsltStream(aspxTransformerStream), settings, null);
