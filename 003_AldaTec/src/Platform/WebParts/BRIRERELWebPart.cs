@@ -146,16 +146,18 @@ namespace AldaTec.Platform.WebParts {
         }
 
         /// <summary>
-        /// Encodes the message and the full exception, stack trace included, in a pre block. Only
-        /// the first error is kept.
+        /// Encodes the message, and when debugging is enabled the full exception, stack trace
+        /// included, in a pre block. Only the first error is kept.
         /// </summary>
         protected void SetError(string error, Exception ex) {
             if (message == null) {
                 message = new BRIRERELMessage(HttpUtility.HtmlEncode(error), BRIRERELMessageType.Error);
                 message.Icon = BRIRERELMessageIcon.None;
-                message.Text += "<pre>";
-                message.Text += HttpUtility.HtmlEncode(ex.ToString());
-                message.Text += "</pre>";
+                if ((HttpContext.Current != null) && HttpContext.Current.IsDebuggingEnabled) {
+                    message.Text += "<pre>";
+                    message.Text += HttpUtility.HtmlEncode(ex.ToString());
+                    message.Text += "</pre>";
+                }
 
                 Controls.Add(message);
             }
