@@ -124,7 +124,7 @@ namespace AldaTec.Query
 					{
 						expressions.AddRange(and);
 					}
-					else
+					else if (expression != null)
 					{
 						expressions.Add(expression);
 					}
@@ -174,7 +174,7 @@ namespace AldaTec.Query
 					{
 						expressions.AddRange(or);
 					}
-					else
+					else if (expression != null)
 					{
 						expressions.Add(expression);
 					}
