@@ -12,7 +12,7 @@ namespace AldaTec.Query
 	[XmlInclude(typeof(QueryPropertyExpression))]
 	[XmlInclude(typeof(QueryOrExpression))]
 	[XmlInclude(typeof(QueryAndExpression))]
-	[XmlRoot("And", Namespace = "http://www.aldatec.example/query", IsNullable = false)]
+	[XmlRoot("Or", Namespace = "http://www.aldatec.example/query", IsNullable = false)]
 	public class QueryOrExpression : QueryCompositeExpression
 	{
 		/// <summary>
