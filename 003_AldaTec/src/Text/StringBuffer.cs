@@ -368,6 +368,11 @@ namespace AldaTec.Text
         /// <returns>Index of the first occurrence of the specified string.</returns>
         public int IndexOf(string value)
         {
+            if (value.Length == 0)
+            {
+                return -1;
+            }
+
             for (var i = 0; i < length; i++)
             {
                 if (buffer[i] == value[0])
@@ -449,7 +454,7 @@ namespace AldaTec.Text
                 return false;
             }
             
-            var value = obj as string;
+            var value = obj is StringBuffer ? obj.ToString() : obj as string;
             if (value != null)
             {
                 if (value.Length != length)
