@@ -77,7 +77,7 @@ namespace AldaTec.Xml
                                 {
                                     reader.MoveToAttribute(i);
                                     builder.Append(' ').Append(reader.Name).Append("=\"");
-                                    builder.Append(reader.Value).Append('"');
+                                    builder.Append(System.Security.SecurityElement.Escape(reader.Value)).Append('"');
                                 }
                             }
                             if (empty)
@@ -91,7 +91,8 @@ namespace AldaTec.Xml
                             }
                             break;
                         case XmlNodeType.Text:
-                            builder.Append(reader.Value);
+                        case XmlNodeType.CDATA:
+                            builder.Append(System.Security.SecurityElement.Escape(reader.Value));
                             break;
                         case XmlNodeType.EndElement:
                             position -= indent;
