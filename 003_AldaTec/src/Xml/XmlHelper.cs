@@ -4,6 +4,7 @@ namespace AldaTec.Xml
 
     using System;
     using System.IO;
+    using System.Security;
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
@@ -70,7 +71,11 @@ namespace AldaTec.Xml
                         break;
 
                     default:
-                        if ((ch < 0x20 || ch > 0xD7FF) && (ch < 0xE000 || ch > 0xFFFD))
+                        if (char.IsSurrogatePair(xml, i))
+                        {
+                            ++i;
+                        }
+                        else if ((ch < 0x20 || ch > 0xD7FF) && (ch < 0xE000 || ch > 0xFFFD))
                         {
                             replaced = true;
                             buffer[i] = ' ';
@@ -156,7 +161,7 @@ namespace AldaTec.Xml
                                 {
                                     reader.MoveToAttribute(i);
                                     builder.Append(' ').Append(reader.Name).Append("=\"");
-                                    builder.Append(reader.Value).Append('"');
+                                    builder.Append(SecurityElement.Escape(reader.Value)).Append('"');
                                 }
                             }
                             if (empty)
@@ -170,7 +175,13 @@ namespace AldaTec.Xml
                             }
                             break;
                         case XmlNodeType.Text:
-                            builder.Append(reader.Value);
+                            builder.Append(SecurityElement.Escape(reader.Value));
+                            break;
+                        case XmlNodeType.CDATA:
+                            builder.Append("<![CDATA[").Append(reader.Value).Append("]]>");
+                            break;
+                        case XmlNodeType.Comment:
+                            builder.Append("<!--").Append(reader.Value).Append("-->");
                             break;
                         case XmlNodeType.EndElement:
                             position -= indent;
