@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web.UI;
@@ -31,6 +32,17 @@ namespace AldaTec.Tests.Common
             Assert.Equal("System.Int32", byName["Count"]["Type"]);
             Assert.Equal(false, byName["Count"]["CanWrite"]);
             Assert.False(view.CanUpdate);
+        }
+
+        [Fact]
+        public void ObjectReflectionDataSourceListsAListWithItsIndexer()
+        {
+            DataSourceView view = ((IDataSource)new ObjectReflectionDataSource(new List<string> { "a" })).GetView("DefaultView");
+            IEnumerable rows = null;
+            view.Select(DataSourceSelectArguments.Empty, data => rows = data);
+
+            var count = rows.Cast<object>().Select(r => r is DataRowView ? ((DataRowView)r).Row : (DataRow)r).Single(r => (string)r["Name"] == "Count");
+            Assert.Equal("1", count["Value"]);
         }
     }
 }
