@@ -137,6 +137,25 @@ namespace AldaTec.Tests.Common
             }
         }
 
+        [Fact]
+        public void LayeredCacheKeepsFileDependencyOfEntryCopiedDown()
+        {
+            string file = Path.Combine(folder, "depends.txt");
+            File.WriteAllText(file, "first");
+            IMemoryCache lower = CacheFactory.CreateMemoryCache("lower", 100, 150, TimeSpan.FromMilliseconds(100), CacheFactory.CreateFIFOScavengerPolicy());
+            using (IScavengedCache cache = CacheFactory.CreateLayeredCache(CacheFactory.CreateMemoryCache("upper", 100, 150, TimeSpan.Zero, CacheFactory.CreateFIFOScavengerPolicy()), lower))
+            {
+                cache.Init();
+                cache.ReinitializeValuePoliciesOnPromotionAndDemotion = true;
+                cache.Put("report", new[] { 1, 2, 3 }, CacheFactory.CreateFileDependencyCacheValuePolicy(file));
+                cache.Persist();
+                Assert.Equal(new[] { 1, 2, 3 }, (int[])lower.Get("report"));
+
+                File.WriteAllText(file, "second");
+                Assert.True(Eventually(() => lower.Get("report") == null));
+            }
+        }
+
         private static IScavengedCache NewLayeredCache(string dir)
         {
             IMemoryCache memory = CacheFactory.CreateMemoryCache("memory", 100, 150, TimeSpan.Zero, CacheFactory.CreateFIFOScavengerPolicy());
