@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using AldaTec.Platform.Deployment;
 using AldaTec.Platform.Deployment.Model;
+using Microsoft.SharePoint;
 using Xunit;
 
 namespace AldaTec.Tests.Deployment
@@ -39,6 +40,27 @@ namespace AldaTec.Tests.Deployment
             Assert.Equal("Finance", last.Fields["Category"].ValueStr);
             Assert.Contains(reviewer.ToString(), last.Fields["Reviewer"].ValueStr);
             Assert.True(manifest.Sites[0].Users.Contains(reviewer));
+        }
+
+        [Fact]
+        public void ExportKeepsCharactersBeyondTheBasicPlaneInPropertyValues()
+        {
+            this.farm.CreateSourceLibrary();
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPListItem item = web.GetFile("Docs/Reports/a.txt").Item;
+                item.Properties["Motto"] = "Up \U0001F4C8";
+                item.SystemUpdate(false);
+            }
+            var settings = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
+            settings.ExportObjects.Add(BRIRERELObjectType.List, "/Docs");
+
+            Assert.True(new BRIRERELExport(settings).Run());
+
+            BRIRERELDeploymentManifest manifest = BRIRERELDeploymentManifest.Create(File.ReadAllText(Path.Combine(this.farm.Package, "Manifest.xml")));
+            BRIRERELFileElement fileA = manifest.Sites[0].Webs[0].Files.Cast<BRIRERELFileElement>().Single(f => f.Url.EndsWith("Reports/a.txt", StringComparison.Ordinal));
+            Assert.Equal("Up \U0001F4C8", fileA.Item.Properties.Cast<BRIRERELPropertyElement>().Single(p => p.Name == "Motto").ValueStr);
         }
 
         [Fact]
