@@ -170,6 +170,29 @@ namespace AldaTec.Tests.CopyMoveUI
         }
 
         [Fact]
+        public void ExportOfAViewWhoseOrderByTagHasAttributesStoresItsWhereAndIsRefusedWithoutALicence()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(StoreAppHost)))
+            {
+                Guid listId = Fill(host);
+                const string Where = "<Where><Eq><FieldRef Name=\"Title\"/><Value Type=\"Text\">Report</Value></Eq></Where>";
+                Guid viewId;
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    viewId = site.RootWeb.Lists[listId].Views.Add("Sorted", new System.Collections.Specialized.StringCollection(),
+                        Where + "<OrderBy Override=\"TRUE\"><FieldRef Name=\"FileLeafRef\"/></OrderBy>", 30, true, false).ID;
+                }
+
+                string id = Guid.NewGuid().ToString("N");
+                string url = Layouts + "ExportAllOptionsDialog.aspx?TID=" + id + "&List=" + listId + "&View=" + viewId;
+                string html = LegacyPageHost.Text(host.Get(url));
+                string refused = LegacyPageHost.Text(host.Post(url, LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "ViewScopeCheckBox", "on" }, { "ExportButton", "Export" } })));
+                Assert.Contains("The license is not valid.", refused);
+                Assert.Equal(Where, ((StoreAppHost)host.Application).StoredExport(id)[4]);
+            }
+        }
+
+        [Fact]
         public void AnUploadedPackageIsUnpackedForTheImportItemsDialogWhoseImportIsRefusedWithoutALicence()
         {
             using (LegacyPageHost host = new LegacyPageHost())
