@@ -267,6 +267,34 @@ namespace AldaTec.Tests.CopyMoveUI
         }
 
         [Fact]
+        public void NewFolderDialogAddsAnHourOfThe24HourClockToTheFoldersDateField()
+        {
+            using (LegacyPageHost host = new LegacyPageHost())
+            {
+                Fill(host);
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    SPList archive = site.RootWeb.Lists["Archive"];
+                    SPField due = archive.Fields.GetFieldByInternalName(archive.Fields.Add("Due", SPFieldType.DateTime, false));
+                    SPContentType folder = archive.ContentTypes[archive.ContentTypes.BestMatch(SPBuiltInContentTypeId.Folder)];
+                    folder.FieldLinks.Add(new SPFieldLink(due));
+                    folder.Update();
+                }
+
+                string url = Layouts + "NewFolderDialog.aspx?Target=" + HttpUtility.UrlEncode(LegacyPageHost.Url + "Archive") + "&Return=" + HttpUtility.UrlEncode(LegacyPageHost.Url + "_layouts/15/brirerel/CopyTargetDialog.aspx");
+                string html = LegacyPageHost.Text(host.Get(url));
+                host.Post(url, LegacyPageHost.PostBackForm(html, new Dictionary<string, string>
+                {
+                    { "NameTextBox", "Hearing" }, { "DateTimeFieldDate", "2024-05-06" }, { "DateTimeFieldDateHours", "13" }, { "DateTimeFieldDateMinutes", "30" }, { "CreateButton", "Create" }
+                }));
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    Assert.Equal(new DateTime(2024, 5, 6, 13, 30, 0), site.RootWeb.GetFolder("Archive/Hearing").Item["Due"]);
+                }
+            }
+        }
+
+        [Fact]
         public void NewDocumentSetDialogCreatesADocumentSetOfTheListsDocumentSetTypeAndReturnsWithIt()
         {
             using (LegacyPageHost host = new LegacyPageHost())
