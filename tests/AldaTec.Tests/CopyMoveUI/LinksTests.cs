@@ -63,6 +63,16 @@ namespace AldaTec.Tests.CopyMoveUI
             }
         }
 
+        [Fact]
+        public void TheUserLinksCreateJobSkipsAWebApplicationWithoutAWildcardManagedPath()
+        {
+            SPWebApplication.Lookup(new Uri(Url)).Prefixes.Delete("sites");
+
+            new UserLinkListCreateJob().Execute(Guid.Empty);
+
+            Assert.Null(CopyMoveWebApplicationConfiguration.Load(SPWebApplication.Lookup(new Uri(Url)))?.LinksListUrl);
+        }
+
         [Theory]
         [InlineData(typeof(LinksListCleanupJob))]
         [InlineData(typeof(UserLinkListCleanupJob))]
