@@ -193,6 +193,28 @@ namespace AldaTec.Tests.CopyMoveUI
         }
 
         [Fact]
+        public void AMoveOutOfASubfolderKeepsThatFolderAsItsSourceThroughTheTargetDialog()
+        {
+            using (LegacyPageHost host = new LegacyPageHost(typeof(StoreAppHost)))
+            {
+                Guid listId = Fill(host);
+                string page = LegacyPageHost.Url + "Shared Documents/Forms/AllItems.aspx?RootFolder=" + Uri.EscapeDataString("/Shared Documents/Projects");
+                string items = Layouts + "MoveItemsDialog.aspx?List=" + listId + "&Items=1&RootFolder=" + HttpUtility.UrlEncode(page);
+                string html = LegacyPageHost.Text(host.Get(items));
+                ResponseData next = host.Post(items, LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "NextButton", "Next" } }));
+                string target = new Uri(LegacyPageHost.Header(next, "Location")).PathAndQuery;
+
+                html = LegacyPageHost.Text(host.Get(target));
+                host.Post(target, LegacyPageHost.PostBackForm(html, new Dictionary<string, string>
+                {
+                    { "TargetTextBox", LegacyPageHost.Url + "Archive" }, { "MoveButton", "Move" }
+                }));
+                string id = HttpUtility.ParseQueryString(target.Substring(target.IndexOf('?')))["TID"];
+                Assert.Equal(LegacyPageHost.Url + "Shared Documents/Projects", ((StoreAppHost)host.Application).StoredExport(id)[1]);
+            }
+        }
+
+        [Fact]
         public void AnUploadedPackageIsUnpackedForTheImportItemsDialogWhoseImportIsRefusedWithoutALicence()
         {
             using (LegacyPageHost host = new LegacyPageHost())
