@@ -104,6 +104,22 @@ namespace AldaTec.Tests.LegacyPages
             }
         }
 
+        [Fact]
+        public void ASiteWhoseUrlBeginsAStoredSiteUrlIsAddedToTheCookie()
+        {
+            using (LegacyPageHost host = new LegacyPageHost())
+            {
+                string page = "/_layouts/brirerel/CopyMove/Copy.aspx?List=" + DocumentsId().ToString("B");
+                string html = LegacyPageHost.Text(host.Get(page));
+                Dictionary<string, string> form = LegacyPageHost.PostBackForm(html, new Dictionary<string, string> { { "NewSiteUrl", "HTTP://LOCALHOST:18280/" } });
+                form["__EVENTTARGET"] = System.Text.RegularExpressions.Regex.Match(html, "__doPostBack\\(&#39;([^&]*addSiteButton)&#39;|__doPostBack\\('([^']*addSiteButton)'").Groups.Cast<System.Text.RegularExpressions.Group>().Skip(1).First(g => g.Success).Value;
+
+                ResponseData added = host.Post(page, form, "BRIRERELCopyMove=http://localhost:18280/projects");
+
+                Assert.StartsWith("BRIRERELCopyMove=http://localhost:18280/projects|http://localhost:18280;", LegacyPageHost.SetCookie(added, "BRIRERELCopyMove") ?? "");
+            }
+        }
+
         private static Guid DocumentsId()
         {
             using (SPSite site = new SPSite(LegacyPageHost.Url))
