@@ -62,5 +62,32 @@ namespace AldaTec.Tests.CopyMoveUI
                 }
             }
         }
+
+        [Fact]
+        public void TheItemsDialogListsTheItemsOfAViewWithNoTitleColumn()
+        {
+            using (LegacyPageHost host = new LegacyPageHost())
+            {
+                Guid listId;
+                using (SPSite site = new SPSite(LegacyPageHost.Url))
+                {
+                    SPList list = site.RootWeb.Lists[site.RootWeb.Lists.Add("Tasks", string.Empty, SPListTemplateType.GenericList)];
+                    list.Fields.Add("Category", SPFieldType.Text, false);
+                    SPView view = list.DefaultView;
+                    view.ViewFields.DeleteAll();
+                    view.ViewFields.Add("Category");
+                    view.Update();
+                    SPListItem item = list.Items.Add();
+                    item["Title"] = "Buy milk";
+                    item.Update();
+                    listId = list.ID;
+                }
+
+                ResponseData response = host.Get("/_layouts/15/brirerel/CopyItemsDialog.aspx?List=" + listId + "&Items=1");
+
+                Assert.True(200 == response.Status, LegacyPageHost.Text(response));
+                Assert.Contains("name=\"items\" checked=\"1\" value=\"1\"", LegacyPageHost.Text(response));
+            }
+        }
     }
 }
