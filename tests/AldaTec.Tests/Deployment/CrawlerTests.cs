@@ -39,5 +39,30 @@ namespace AldaTec.Tests.Deployment
             Assert.Equal(2, result.ItemCount);
             Assert.Equal(lists.Count, result.ListCount);
         }
+
+        [Fact]
+        public void ChangeCrawlRaisesWebApplicationEventsOnceAndResumesAfterARunWithoutChanges()
+        {
+            this.farm.CreateSourceLibrary();
+            int webApplications = 0;
+            var sites = new List<string>();
+            var crawler = new SPCrawler { CrawlDepth = SPCrawler.Scope.Site, Mode = SPCrawler.CrawlMode.CrawlChanges };
+            crawler.AddStartAddress(SPCrawler.Scope.WebApplication, DeploymentFarm.Url + "/");
+            crawler.BeforeWebApplication += (sender, e) => webApplications++;
+            crawler.BeforeSiteCollection += (sender, e) => sites.Add(e.Context.Site.ServerRelativeUrl);
+
+            ISPCrawlerResult first = crawler.Run();
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                DeploymentFarm.CreateNotesList(web).AddItem().Update();
+            }
+            crawler.ChangeStartToken = first.LastChangeToken;
+            ISPCrawlerResult second = crawler.Run();
+
+            Assert.Equal(2, webApplications);
+            Assert.Equal(new[] { "/sites/target" }, sites.ToArray());
+            Assert.Equal(1, second.WebApplicationCount);
+        }
     }
 }
