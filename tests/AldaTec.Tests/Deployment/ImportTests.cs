@@ -20,7 +20,7 @@ namespace AldaTec.Tests.Deployment
         }
 
         /// <summary>Exports the object into the package and imports the package with "/" mapped to the site collection "/sites/target".</summary>
-        private void ExportAndImportIntoTarget(BRIRERELExportObject exported)
+        private void ExportAndImportIntoTarget(BRIRERELExportObject exported, string importedFolder = null)
         {
             var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
             export.ExportObjects.Add(exported);
@@ -28,6 +28,7 @@ namespace AldaTec.Tests.Deployment
 
             var settings = new BRIRERELImportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
             settings.UrlMappings.Add("/**", "/sites/target/**");
+            if (importedFolder != null) settings.ImportObjects.Add(BRIRERELObjectType.Folder, importedFolder);
             Assert.True(new BRIRERELImport(settings).Run());
         }
 
@@ -48,6 +49,26 @@ namespace AldaTec.Tests.Deployment
                 Assert.Equal("Finance", file.Item["Category"]);
                 Assert.Equal("CONTOSO\\reviewer", new SPFieldUserValue(web, file.Item["Reviewer"].ToString()).User.LoginName);
                 Assert.Equal(3, list.ItemCount);
+            }
+        }
+
+        [Fact]
+        public void ImportOfOneFolderLeavesOutASiblingFolderWhoseNameStartsWithItsName()
+        {
+            this.farm.CreateSourceLibrary();
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                web.GetFolder("/Docs").SubFolders.Add("Reports2").Files.Add("c.txt", Encoding.UTF8.GetBytes("gamma"));
+            }
+
+            this.ExportAndImportIntoTarget(new BRIRERELExportObject(BRIRERELObjectType.List, "/Docs"), "/Docs/Reports");
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                Assert.True(web.GetFile("/sites/target/Docs/Reports/a.txt").Exists);
+                Assert.False(web.GetFile("/sites/target/Docs/Reports2/c.txt").Exists);
             }
         }
 
