@@ -42,5 +42,21 @@ namespace AldaTec.Tests.Deployment
                 Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, query.Execute().Cast<SPListItem>().Select(i => (string)i["Title"]).ToArray());
             }
         }
+
+        [Fact]
+        public void ValueWithMarkupFindsTheItem()
+        {
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList list = DeploymentFarm.CreateNotesList(web);
+                SPListItem item = list.AddItem();
+                item["Title"] = "R&D <new>";
+                item.Update();
+
+                var query = new BRIRERELListQuery(list) { WhereExpression = QueryExpression.Parse("Title=\"R&D <new>\"") };
+                Assert.Equal(1, query.Execute().Count);
+            }
+        }
     }
 }
