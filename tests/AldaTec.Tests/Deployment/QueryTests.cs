@@ -58,5 +58,23 @@ namespace AldaTec.Tests.Deployment
                 Assert.Equal(1, query.Execute().Count);
             }
         }
+
+        [Fact]
+        public void IteratorWalksTheRootFolderOnceWhenTheLastPageIsFull()
+        {
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList list = web.Lists[web.Lists.Add("Bulk", "", SPListTemplateType.GenericList)];
+                for (int i = 0; i < 500; i++)
+                {
+                    list.AddItem().Update();
+                }
+
+                int count = 0;
+                new SPListItemIterator(list).EnumerateItems(null, item => ++count <= 1000);
+                Assert.Equal(500, count);
+            }
+        }
     }
 }
