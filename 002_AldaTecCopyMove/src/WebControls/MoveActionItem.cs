@@ -1,5 +1,6 @@
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using AldaTec.Platform;
@@ -34,14 +35,14 @@ namespace AldaTec.CopyMove.WebControls
                     title = Resources.Get("CustomAction_PictureLibrary_MoveDialog_Title2");
                     // Picture libraries call a separate client function that takes only the title,
                     // without web URL or list id.
-                    cmd = string.Format("javascript:BRIREREL.CopyMove.movePictures('{0}')", title);
+                    cmd = string.Format("javascript:BRIREREL.CopyMove.movePictures('{0}')", SPHttpUtility.EcmaScriptStringLiteralEncode(title));
                     break;
                 default:
                     // The resource key is built from the list's base type, e.g.
                     // "CustomAction_DocumentLibrary_MoveDialog_Title2", so each base type needs
                     // its own entry.
                     title = Resources.Get(string.Format("CustomAction_{0}_MoveDialog_Title2", list.BaseType));
-                    cmd = string.Format("javascript:BRIREREL.CopyMove.moveItem('{0}','{1}',null,'{2}')", web.ServerRelativeUrl, list.ID, title);
+                    cmd = string.Format("javascript:BRIREREL.CopyMove.moveItem('{0}','{1}',null,'{2}')", web.ServerRelativeUrl, list.ID, SPHttpUtility.EcmaScriptStringLiteralEncode(title));
                     break;
             }
 
