@@ -207,9 +207,9 @@ namespace A
             // "https".
             if (schemeIndex > 0 && schemeIndex < 8 /* FTP */)
             {
-                // The search starts at 9 to skip past "://" and the first host characters; an
+                // The search starts after "://", so the host's first slash begins the path; an
                 // absolute URL with no path is kept whole.
-                int pathIndex = folderUrl.IndexOf('/', 9);
+                int pathIndex = folderUrl.IndexOf('/', schemeIndex + 3);
                 if (pathIndex > 0)
                 {
                     folderUrl = folderUrl.Substring(pathIndex);
