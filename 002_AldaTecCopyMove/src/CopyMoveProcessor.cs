@@ -898,7 +898,7 @@ namespace AldaTec.CopyMove
 
 					if (this.Url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
 					{
-						int offset = this.Url.IndexOf('/', 9);
+						int offset = this.Url.IndexOf('/', this.Url.IndexOf("://") + 3);
 
 						absolute = this.Url.Substring(offset);
 					}
