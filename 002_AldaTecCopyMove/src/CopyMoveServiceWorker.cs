@@ -2007,7 +2007,7 @@ namespace AldaTec.CopyMove
 						var uri = site.WebApplication.GetResponseUri(zone);
 						if (uri != null)
 						{
-							var pathIndex = this._siteUrl.IndexOf('/', 9);
+							var pathIndex = this._siteUrl.IndexOf('/', this._siteUrl.IndexOf("://") + 3);
 							if (pathIndex == -1)
 							{
 								urlString = uri.ToString();
