@@ -819,7 +819,7 @@ namespace AldaTec.CopyMove.WebControls
         private static string GetListUrl(SPWeb w, SPList l)
         {
             string retVal = w.Url;
-            int idx = retVal.IndexOf('/', 9);
+            int idx = retVal.IndexOf('/', retVal.IndexOf("://") + 3);
             if (idx > 0)
             {
                 retVal = retVal.Substring(0, idx);
@@ -861,7 +861,7 @@ namespace AldaTec.CopyMove.WebControls
         private static string GetFolderUrl(SPWeb w, SPFolder f)
         {
             string retVal = w.Url;
-            int idx = retVal.IndexOf('/', 9);
+            int idx = retVal.IndexOf('/', retVal.IndexOf("://") + 3);
             if (idx > 0)
             {
                 retVal = retVal.Substring(0, idx);
