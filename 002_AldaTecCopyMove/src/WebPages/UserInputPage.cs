@@ -287,7 +287,7 @@ namespace AldaTec.CopyMove.WebPages {
 
             if (this.sourceList != null) {
                 if (this.sourceListView == null && !string.IsNullOrEmpty(sourcePageUrl) && sourcePageUrl.Length > 9) {
-                    int index = sourcePageUrl.IndexOf('/', 9);
+                    int index = sourcePageUrl.IndexOf('/', sourcePageUrl.IndexOf("://") + 3);
                     string pagePath = index > 0 ? sourcePageUrl.Substring(index) : sourcePageUrl;
 
                     foreach (SPView view in this.sourceList.Views) {
@@ -609,7 +609,7 @@ namespace AldaTec.CopyMove.WebPages {
                 string sourceUrl;
                 // The parent web belongs to the list and is not disposed here.
                 sourceUrl = this.sourceList.ParentWeb.Url;
-                int index = sourceUrl.IndexOf('/', 9);
+                int index = sourceUrl.IndexOf('/', sourceUrl.IndexOf("://") + 3);
                 if (index > 0) {
                     sourceUrl = sourceUrl.Substring(0, index);
                 }
@@ -792,7 +792,7 @@ namespace AldaTec.CopyMove.WebPages {
                         }
                     }
                 }
-                int index = url.IndexOf('/', 9);
+                int index = url.IndexOf('/', url.IndexOf("://") + 3);
                 if (index == -1) {
                     return uri.ToString();
                 } else {
