@@ -239,8 +239,8 @@ namespace AldaTec.CopyMove.WebPages {
                 NameValueCollection queryStringParameters = new NameValueCollection();
                 // Splits the query string into pairs by hand. A pair is cut at an '&' only when an
                 // '=' follows before the next '&'. A value that holds '&' with no '=' after it
-                // stays joined to the pair before it. Any pair that does not split into exactly
-                // two parts is dropped.
+                // stays joined to the pair before it. A pair is cut at its first '='; one with no
+                // '=' is dropped.
                 for (int i = 0; i < sourcePageQueryString.Length; i++) {
                     int nextCharIndex = i + 1;
                     if (sourcePageQueryString[i] == '&' && nextCharIndex < sourcePageQueryString.Length) {
@@ -248,14 +248,14 @@ namespace AldaTec.CopyMove.WebPages {
                         int nextEqualIndex = sourcePageQueryString.IndexOf('=', nextCharIndex);
                         if (nextEqualIndex > 0 && (nextParamaterSepIndex == -1 || nextParamaterSepIndex > nextEqualIndex)) {
                             int pairLen = i - nextIndex;
-                            string[] pair = sourcePageQueryString.Substring(nextIndex, pairLen).Split('=');
+                            string[] pair = sourcePageQueryString.Substring(nextIndex, pairLen).Split(new[] { '=' }, 2);
                             if (pair.Length == 2) {
                                 queryStringParameters.Add(pair[0], pair[1]);
                             }
                             nextIndex = nextCharIndex;
                         }
                     } else if (nextCharIndex == sourcePageQueryString.Length) {
-                        string[] pair = sourcePageQueryString.Substring(nextIndex).Split('=');
+                        string[] pair = sourcePageQueryString.Substring(nextIndex).Split(new[] { '=' }, 2);
                         if (pair.Length == 2) {
                             queryStringParameters.Add(pair[0], pair[1]);
                         }
