@@ -95,10 +95,11 @@ namespace AldaTec.Diagnostics
 
         public void Append(LogEntry entry)
         {
+            bool full;
             lock (this)
             {
-                // With bufferSize 3, appending A and B leaves end at 2. Appending C wraps end to
-                // 0, which equals start, so start moves to 1: A is dropped and B and C remain.
+                // With bufferSize 3, appending A and B leaves end at 2, one before start: the
+                // buffer is full and is flushed before C comes.
                 this.buffer[this.bufferEnd++] = entry;
 
                 if (bufferEnd == this.buffer.Length)
@@ -116,6 +117,13 @@ namespace AldaTec.Diagnostics
                         this.bufferStart = 0;
                     }
                 }
+
+                full = (this.bufferEnd + 1) % this.buffer.Length == this.bufferStart;
+            }
+
+            if (full)
+            {
+                PersistOnTimer(null);
             }
         }
 
