@@ -819,10 +819,9 @@ namespace AldaTec.Platform.Deployment
                             if (items.Count > 0)
                             {
                                 SPListItem item = items[0];
-                                // ViewFields lists ID first and then the lookup field, and the
-                                // code reads both by position in that order.
-                                int itemId = (int)item[0];
-                                object itemValue = item[1];
+                                // The ID and the lookup field are read by name, not by position.
+                                int itemId = item.ID;
+                                object itemValue = item[lookupField.LookupField];
                                 if (itemValue != null)
                                 {
                                     result = itemId + ";#" + itemValue;
