@@ -448,14 +448,14 @@ namespace AldaTec.Platform.Deployment {
 
                 BRIRERELListItemElement listItemElement = element.Item;
                 // When the folder's own item is filtered out, the folder is still created if it
-                // holds at least one included file. The match is a plain prefix test on the item
-                // URL.
+                // holds at least one included file. The match is a prefix test on the item URL,
+                // bounded at a '/'.
                 if (listItemElement != null && Settings.HasImportObjects && !Settings.ImportObjects.Include(listItemElement)) {
                     bool found = false;
                     // Look for an included file contained in this folder
                     foreach (BRIRERELListItemElement item in listItemElement.ParentList.Items) {
                         if (item.Type == SPFileSystemObjectType.File
-                            && item.Url.StartsWith(element.Url)
+                            && item.Url.StartsWith(element.Url + "/")
                             && Settings.ImportObjects.Include(item)
                             ) {
                             found = true;
