@@ -117,9 +117,8 @@ namespace AldaTec.Platform.Extensions
                     // string representation 2543;#name\user
                     string tmp = value as string;
                     int test;
-                    // A string with no ';' makes IndexOf return -1, and Substring then throws
-                    // ArgumentOutOfRangeException. That exception is not caught here.
-                    if (tmp != null && int.TryParse(tmp.Substring(0, tmp.IndexOf(';')), out test))
+                    // A string with no ';' is parsed whole as the id.
+                    if (tmp != null && int.TryParse(tmp.IndexOf(';') < 0 ? tmp : tmp.Substring(0, tmp.IndexOf(';')), out test))
                     {
                         return test;
                     }
