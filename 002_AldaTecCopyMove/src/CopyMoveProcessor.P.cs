@@ -216,8 +216,7 @@ namespace AldaTec.CopyMove
 				catch (IOException)
 				{
 					// An IOException is mapped by how far opening got. If it happens after the
-					// folder was opened, no message is added, and the null result then depends on
-					// errors already recorded.
+					// folder was opened, it is thrown on.
 					if (sPWeb == null)
 					{
 						string text = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{S.SourceUrl});
@@ -227,6 +226,10 @@ namespace AldaTec.CopyMove
 					{
 						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.SourceUrl});
 						base.Errors.AddMessage(203, text);
+					}
+					else
+					{
+						throw;
 					}
 				}
 				finally
@@ -601,6 +604,10 @@ namespace AldaTec.CopyMove
 					{
 						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.TargetUrl});
 						base.Errors.AddMessage(203, text2);
+					}
+					else
+					{
+						throw;
 					}
 				}
 				finally
