@@ -651,6 +651,10 @@ namespace AldaTec.CopyMove
 
 						Errors.AddMessage((int)CopyMoveOutcome.SourceListNotFound, reason);
 					}
+					else
+					{
+						throw;
+					}
 				}
 				finally
 				{
