@@ -34,7 +34,10 @@ namespace AldaTec.CopyMove.WebPages
 
         private void Page_Load(object sender, EventArgs e)
         {
-            InitializeTitles();
+            if (sourceList != null)
+            {
+                InitializeTitles();
+            }
         }
 
         private void InitializeTitles()
