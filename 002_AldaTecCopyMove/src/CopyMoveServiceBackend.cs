@@ -1,4 +1,4 @@
-namespace A
+namespace AldaTec.CopyMove
 {
     using System;
     using AldaTec.CopyMove;

@@ -9,7 +9,6 @@ namespace AldaTec.CopyMove
     using System.ServiceModel.Description;
     using System.ServiceModel.Web;
     using System.Xml.Serialization;
-    using A;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Utilities;

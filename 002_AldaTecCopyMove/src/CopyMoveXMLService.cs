@@ -8,7 +8,6 @@ namespace AldaTec.CopyMove
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Utilities;
     using AldaTec.Diagnostics;
-    using A;
 
     /// <summary>
     /// The CopyMove XML Proxy service provides file and repository-level properties copy and move

@@ -16,7 +16,7 @@ using AldaTec.Platform;
 using AldaTec.Platform.Configuration;
 using AldaTec.Platform.Extensions;
 
-namespace A
+namespace AldaTec.CopyMove
 {
     /// <summary>
     /// CopyMove Link Lists Management class.

@@ -1,7 +1,7 @@
 using System.Security.Principal;
 using Microsoft.SharePoint;
 
-namespace A
+namespace AldaTec.CopyMove
 {
     /// <summary>
     /// The user a links store call is made for.

@@ -48,7 +48,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 		{
 			try
 			{
-				var linksTracker = new A.M();
+				var linksTracker = new M();
 				linksTracker.SaveTargetLink(selection);
 			}
 			catch (UnauthorizedAccessException ex)

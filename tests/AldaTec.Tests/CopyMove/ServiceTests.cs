@@ -95,13 +95,13 @@ namespace AldaTec.Tests.CopyMove
 
             CopyMoveStatus status;
             CopyMoveResult result;
-            A.BN.N(transaction.Id, out status);
-            A.BN.N(transaction.Id, out result);
+            BN.N(transaction.Id, out status);
+            BN.N(transaction.Id, out result);
 
             Assert.NotNull(status);
             Assert.Equal(CopyMoveErrorCode.Success, result.ErrorCode);
             Assert.Equal(1, result.FileCount);
-            A.BN.N(transaction.Id, out result);
+            BN.N(transaction.Id, out result);
             Assert.Null(result);
         }
 
