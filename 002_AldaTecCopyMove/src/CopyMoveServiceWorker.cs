@@ -285,7 +285,7 @@ namespace AldaTec.CopyMove
 				// links list. The error node is returned to the client as the result.
 				if (TryCreateListItem(siteUrl, out node, out link))
 				{
-					var linksWorker = new M();
+					var linksWorker = new LinksListManager();
 					link = linksWorker.AddSiteLink(link);
 					// The "UserWeb_" prefix and the item id must match what DeleteUserSite parses
 					// back.
@@ -320,7 +320,7 @@ namespace AldaTec.CopyMove
 			try
 			{
 				SPContext.Current.Web.ValidateFormDigest();
-				var linksWorker = new M();
+				var linksWorker = new LinksListManager();
 				linksWorker.DeleteLink(userWebId);
 				return WriteToStream("OK");
 			}
@@ -1085,7 +1085,7 @@ namespace AldaTec.CopyMove
 			internal ICollection<JSTreeNode> GetChildrenOfRecentDestinations(SPList list)
 			{
 				ICollection<JSTreeNode> collection = new JSTreeNodeList();
-				var linksWorker = new M();
+				var linksWorker = new LinksListManager();
 				var destinations = linksWorker.GetTargetLinks((int)list.BaseType, (int)list.BaseTemplate);
 				if (destinations != null && destinations.Length != 0)
 				{
@@ -1126,7 +1126,7 @@ namespace AldaTec.CopyMove
 			internal ICollection<JSTreeNode> GetChildrenOfUserSites()
 			{
 				var list = new JSTreeNodeList();
-				var linksWorker = new M();
+				var linksWorker = new LinksListManager();
 				var links = linksWorker.GetAllSiteLinks();
 				if (links != null && links.Length != 0)
 				{

@@ -21,7 +21,7 @@ namespace AldaTec.CopyMove
     /// <summary>
     /// CopyMove Link Lists Management class.
     /// </summary>
-    internal class M
+    internal class LinksListManager
     {
         /// <summary>
         /// Content type Id for the site links.
@@ -49,10 +49,10 @@ namespace AldaTec.CopyMove
         private readonly CopyMoveSettings _settings;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="M"/> class.
+        /// Initializes a new instance of the <see cref="LinksListManager"/> class.
         /// </summary>
         /// <exception cref="CopyMoveException">No SharePoint context</exception>
-        internal M()
+        internal LinksListManager()
         {
             if (SPContext.Current == null)
             {
@@ -66,11 +66,11 @@ namespace AldaTec.CopyMove
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="M"/> class.
+        /// Initializes a new instance of the <see cref="LinksListManager"/> class.
         /// </summary>
         /// <param name="site">The site.</param>
         /// <param name="settings">The settings.</param>
-        internal M(SPSite site, CopyMoveSettings settings = null)
+        internal LinksListManager(SPSite site, CopyMoveSettings settings = null)
         {
             _site = site;
 

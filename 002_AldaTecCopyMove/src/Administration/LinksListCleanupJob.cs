@@ -195,7 +195,7 @@ namespace AldaTec.CopyMove.Administration
             m_logger.Debug("Deleting expired CopyMove destination links in the Site Collection '{0}'", siteCollection.Url);
 
             // Passes a fresh CopyMoveSettings object instead of the farm settings loaded earlier.
-            var client = new M(siteCollection, new CopyMoveSettings());
+            var client = new LinksListManager(siteCollection, new CopyMoveSettings());
             var context = new BRIRERELContext(null, null, siteCollection, siteCollection.RootWeb, null, null, null);
             client.ApplyDestinationLinksRetentionPolicy(context, defaultLinkExpireDays);
         }

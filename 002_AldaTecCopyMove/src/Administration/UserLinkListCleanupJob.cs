@@ -113,7 +113,7 @@ namespace AldaTec.CopyMove.Administration {
                 // A web application with no configuration, or no links list URL, is skipped.
                 if (!string.IsNullOrEmpty(config?.LinksListUrl)) {
                     using (var context = new AldaTec.Platform.BRIRERELContext(new Common.Url(config.LinksListUrl))) {
-                        new M(context.Site).ApplyDestinationLinksRetentionPolicy(context, retentionDays);
+                        new LinksListManager(context.Site).ApplyDestinationLinksRetentionPolicy(context, retentionDays);
                     }
                 }
             }

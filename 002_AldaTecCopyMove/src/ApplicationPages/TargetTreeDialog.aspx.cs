@@ -48,7 +48,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 		{
 			try
 			{
-				var linksTracker = new M();
+				var linksTracker = new LinksListManager();
 				linksTracker.SaveTargetLink(selection);
 			}
 			catch (UnauthorizedAccessException ex)

@@ -52,7 +52,7 @@ namespace AldaTec.Tests.CopyMoveUI
             Guid target = Guid.NewGuid();
             using (SPSite site = new SPSite(Url))
             {
-                new M(site, CopyMoveSettings.Load(SPFarm.Local)).SaveTargetLink(new LinkList { ObjId = target, Url = Url + "Archive", Name = "Archive", Title = "Archive" });
+                new LinksListManager(site, CopyMoveSettings.Load(SPFarm.Local)).SaveTargetLink(new LinkList { ObjId = target, Url = Url + "Archive", Name = "Archive", Title = "Archive" });
             }
 
             using (SPSite store = new SPSite(linksListUrl))
@@ -86,8 +86,8 @@ namespace AldaTec.Tests.CopyMoveUI
             Guid old = Guid.NewGuid(), recent = Guid.NewGuid();
             using (SPSite site = new SPSite(Url))
             {
-                new M(site, settings).SaveTargetLink(new LinkList { ObjId = old, Url = Url + "Old", Name = "Old", Title = "Old" });
-                new M(site, settings).SaveTargetLink(new LinkList { ObjId = recent, Url = Url + "Recent", Name = "Recent", Title = "Recent" });
+                new LinksListManager(site, settings).SaveTargetLink(new LinkList { ObjId = old, Url = Url + "Old", Name = "Old", Title = "Old" });
+                new LinksListManager(site, settings).SaveTargetLink(new LinkList { ObjId = recent, Url = Url + "Recent", Name = "Recent", Title = "Recent" });
             }
             using (SPSite store = new SPSite(settings.LinksListUrl))
             {
