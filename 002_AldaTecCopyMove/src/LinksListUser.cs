@@ -11,7 +11,7 @@ namespace AldaTec.CopyMove
         /// <summary>
         /// Gets the login name of the request's user; outside a request, the process account's.
         /// </summary>
-        internal static string B()
+        internal static string GetLoginName()
         {
             SPContext context = SPContext.Current;
             return context != null ? context.Web.CurrentUser.LoginName : WindowsIdentity.GetCurrent().Name;
