@@ -137,7 +137,7 @@ namespace AldaTec.CopyMove
             // delegate reads them when it executes. The URL and the caller's login are therefore
             // fixed here, outside the process-account block.
             listUrl = new BRIRERELUrl(_settings.LinksListUrl);
-            currentUserLogin = L.GetLoginName();
+            currentUserLogin = LinksListUser.GetLoginName();
 
             this._logger.Debug(
                 "Adding or Updating target link '{0}' for user '{1}'",
@@ -198,7 +198,7 @@ namespace AldaTec.CopyMove
             // This is captured outside the delegate, as in SaveTargetLink, so the elevated code
             // impersonates the requesting user rather than the process account.
             listUrl = new BRIRERELUrl(_settings.LinksListUrl);
-            currentUserLogin = L.GetLoginName();
+            currentUserLogin = LinksListUser.GetLoginName();
 
             this._logger.Debug(
                 "Adding site link '{0}' for user '{1}'",
@@ -373,7 +373,7 @@ namespace AldaTec.CopyMove
                 };
 
             listUrl = new BRIRERELUrl(_settings.LinksListUrl);
-            currentUserLogin = L.GetLoginName();
+            currentUserLogin = LinksListUser.GetLoginName();
 
             this._logger.Debug(
                 "Deleting link '{0}' for user '{1}'",

@@ -6,7 +6,7 @@ namespace AldaTec.CopyMove
     /// <summary>
     /// The user a links store call is made for.
     /// </summary>
-    internal static class L
+    internal static class LinksListUser
     {
         /// <summary>
         /// Gets the login name of the request's user; outside a request, the process account's.
