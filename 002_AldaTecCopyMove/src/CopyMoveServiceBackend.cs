@@ -23,7 +23,7 @@ namespace AldaTec.CopyMove
         /// transaction's state (its status and result stay readable by id); otherwise it is the
         /// final result.
         /// </summary>
-        internal static BN N(CopyMoveTransaction transaction, CopyMoveOperation operation, bool async)
+        internal static BN Start(CopyMoveTransaction transaction, CopyMoveOperation operation, bool async)
         {
             CopyMoveItemTransaction itemTransaction = (CopyMoveItemTransaction)transaction;
 

@@ -44,7 +44,7 @@ namespace AldaTec.CopyMove
             {
                 // Starts the job and returns the result stored under the transaction's own id.
                 return
-                    BN.N(
+                    BN.Start(
                         (AldaTec.CopyMove.CopyMoveTransaction)transaction,
                         CopyMoveOperation.Copy,
                         true).GetResult(transaction.Id);
@@ -75,7 +75,7 @@ namespace AldaTec.CopyMove
             try
             {
                 return
-                    BN.N(
+                    BN.Start(
                         (AldaTec.CopyMove.CopyMoveTransaction)transaction,
                         CopyMoveOperation.Move,
                         true).GetResult(transaction.Id);
