@@ -71,7 +71,7 @@ namespace AldaTec.CopyMove
         /// <summary>
         /// The status of a transaction; null when no transaction has the id.
         /// </summary>
-        internal static void N(string transactionId, out CopyMoveStatus status)
+        internal static void GetStatus(string transactionId, out CopyMoveStatus status)
         {
             try
             {

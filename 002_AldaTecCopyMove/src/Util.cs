@@ -105,7 +105,7 @@ namespace AldaTec.CopyMove
 
             try
             {
-                BN.N(transactionId, out status);
+                BN.GetStatus(transactionId, out status);
             }
             catch (Exception exception)
             {

@@ -95,7 +95,7 @@ namespace AldaTec.Tests.CopyMove
 
             CopyMoveStatus status;
             CopyMoveResult result;
-            BN.N(transaction.Id, out status);
+            BN.GetStatus(transaction.Id, out status);
             BN.N(transaction.Id, out result);
 
             Assert.NotNull(status);
