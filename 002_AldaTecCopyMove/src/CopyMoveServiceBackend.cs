@@ -87,7 +87,7 @@ namespace AldaTec.CopyMove
         /// The final result of a transaction (waiting for its end); null when no transaction has the
         /// id. Reading the result ends the transaction's registration.
         /// </summary>
-        internal static void N(string transactionId, out CopyMoveResult result)
+        internal static void GetResult(string transactionId, out CopyMoveResult result)
         {
             try
             {

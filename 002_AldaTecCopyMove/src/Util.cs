@@ -128,7 +128,7 @@ namespace AldaTec.CopyMove
 
             try
             {
-                BN.N(transactionId, out result);
+                BN.GetResult(transactionId, out result);
             }
             catch (Exception exception)
             {

@@ -96,12 +96,12 @@ namespace AldaTec.Tests.CopyMove
             CopyMoveStatus status;
             CopyMoveResult result;
             BN.GetStatus(transaction.Id, out status);
-            BN.N(transaction.Id, out result);
+            BN.GetResult(transaction.Id, out result);
 
             Assert.NotNull(status);
             Assert.Equal(CopyMoveErrorCode.Success, result.ErrorCode);
             Assert.Equal(1, result.FileCount);
-            BN.N(transaction.Id, out result);
+            BN.GetResult(transaction.Id, out result);
             Assert.Null(result);
         }
 
