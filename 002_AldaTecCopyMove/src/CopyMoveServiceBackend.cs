@@ -7,12 +7,12 @@ namespace AldaTec.CopyMove
     /// The services' back end: starts a copy or move for the calling user and reads the status and
     /// the result of a transaction by its id.
     /// </summary>
-    internal sealed class BN
+    internal sealed class CopyMoveServiceBackend
     {
         private readonly CopyMoveProcessor processor;
         private readonly bool started;
 
-        private BN(CopyMoveProcessor processor, bool started)
+        private CopyMoveServiceBackend(CopyMoveProcessor processor, bool started)
         {
             this.processor = processor;
             this.started = started;
@@ -23,7 +23,7 @@ namespace AldaTec.CopyMove
         /// transaction's state (its status and result stay readable by id); otherwise it is the
         /// final result.
         /// </summary>
-        internal static BN Start(CopyMoveTransaction transaction, CopyMoveOperation operation, bool async)
+        internal static CopyMoveServiceBackend Start(CopyMoveTransaction transaction, CopyMoveOperation operation, bool async)
         {
             CopyMoveItemTransaction itemTransaction = (CopyMoveItemTransaction)transaction;
 
@@ -44,7 +44,7 @@ namespace AldaTec.CopyMove
                 processor.CopyAsync(itemTransaction);
             }
 
-            return new BN(processor, async);
+            return new CopyMoveServiceBackend(processor, async);
         }
 
         internal CopyMoveResult GetResult(string transactionId)

@@ -44,7 +44,7 @@ namespace AldaTec.CopyMove
             {
                 // Starts the job and returns the result stored under the transaction's own id.
                 return
-                    BN.Start(
+                    CopyMoveServiceBackend.Start(
                         (AldaTec.CopyMove.CopyMoveTransaction)transaction,
                         CopyMoveOperation.Copy,
                         true).GetResult(transaction.Id);
@@ -75,7 +75,7 @@ namespace AldaTec.CopyMove
             try
             {
                 return
-                    BN.Start(
+                    CopyMoveServiceBackend.Start(
                         (AldaTec.CopyMove.CopyMoveTransaction)transaction,
                         CopyMoveOperation.Move,
                         true).GetResult(transaction.Id);
@@ -105,7 +105,7 @@ namespace AldaTec.CopyMove
 
             try
             {
-                BN.GetStatus(transactionId, out status);
+                CopyMoveServiceBackend.GetStatus(transactionId, out status);
             }
             catch (Exception exception)
             {
@@ -128,7 +128,7 @@ namespace AldaTec.CopyMove
 
             try
             {
-                BN.GetResult(transactionId, out result);
+                CopyMoveServiceBackend.GetResult(transactionId, out result);
             }
             catch (Exception exception)
             {

@@ -95,13 +95,13 @@ namespace AldaTec.Tests.CopyMove
 
             CopyMoveStatus status;
             CopyMoveResult result;
-            BN.GetStatus(transaction.Id, out status);
-            BN.GetResult(transaction.Id, out result);
+            CopyMoveServiceBackend.GetStatus(transaction.Id, out status);
+            CopyMoveServiceBackend.GetResult(transaction.Id, out result);
 
             Assert.NotNull(status);
             Assert.Equal(CopyMoveErrorCode.Success, result.ErrorCode);
             Assert.Equal(1, result.FileCount);
-            BN.GetResult(transaction.Id, out result);
+            CopyMoveServiceBackend.GetResult(transaction.Id, out result);
             Assert.Null(result);
         }
 
