@@ -45,7 +45,7 @@ namespace AldaTec.CopyMove
                 // Starts the job and returns the result stored under the transaction's own id.
                 return
                     CopyMoveServiceBackend.Start(
-                        (AldaTec.CopyMove.CopyMoveTransaction)transaction,
+                        transaction,
                         CopyMoveOperation.Copy,
                         true).GetResult(transaction.Id);
             }
@@ -76,7 +76,7 @@ namespace AldaTec.CopyMove
             {
                 return
                     CopyMoveServiceBackend.Start(
-                        (AldaTec.CopyMove.CopyMoveTransaction)transaction,
+                        transaction,
                         CopyMoveOperation.Move,
                         true).GetResult(transaction.Id);
             }
