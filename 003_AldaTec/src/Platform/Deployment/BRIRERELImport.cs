@@ -210,7 +210,7 @@ namespace AldaTec.Platform.Deployment {
             private SPWeb otherWeb;
             private BRIRERELSiteElement currentSiteElement;
             private BRIRERELWebElement currentWebElement;
-            private A.DocumentTransformer urlMapper;
+            private DocumentTransformer urlMapper;
             private int targetSiteVersion;
             private int sourceSiteVersion;
             private readonly ILog log = LogManager.GetLogger();
@@ -269,7 +269,7 @@ namespace AldaTec.Platform.Deployment {
                 }
                 // A URL mapper is created only when the settings supply URL mappings.
                 if (Settings.HasUrlMappings) {
-                    urlMapper = new A.DocumentTransformer(Settings.UrlMappings);
+                    urlMapper = new DocumentTransformer(Settings.UrlMappings);
                 }
                 if (manifest.HasSites) {
                     manifest.Sites.Accept(this, context);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Text;
 
-namespace A
+namespace AldaTec.Platform.Deployment
 {
 	/// <summary>
 	/// Copies a page's text unchanged except for the opening tags of links and images, whose href
