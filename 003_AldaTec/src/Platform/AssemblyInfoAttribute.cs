@@ -1,4 +1,4 @@
-namespace A
+namespace AldaTec.Platform
 {
 	internal class AssemblyInfoAttribute : System.Attribute
 	{
