@@ -1,4 +1,4 @@
-namespace A
+namespace AldaTec.Diagnostics
 {
     using System;
     using AldaTec.Diagnostics;

@@ -1,6 +1,5 @@
 namespace AldaTec.Diagnostics
 {
-    using A;
 
     /// <summary>
     /// Represents a base class for the concrete log appenders.
