@@ -432,19 +432,19 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             private class DeploymentContext : BRIRERELContext
             {
-                private readonly Workflow.WC _bindingEntry;
+                private readonly Workflow.ContentDatabaseHelper _bindingEntry;
                 private GenericFieldCollection _annotationFields;
                 private ContentTypeCollection _annotationContentTypes;
                 private TermStoreRepository _termStores;
                 private SPWorkflowAssociation[] _shwas;
 
-                internal DeploymentContext(Workflow.WC connectorBinding, SPSite site, SPWeb web, SPList list, SPFolder folder)
+                internal DeploymentContext(Workflow.ContentDatabaseHelper connectorBinding, SPSite site, SPWeb web, SPList list, SPFolder folder)
                     : base(null, null, site, web, list, folder, null)
                 {
                     _bindingEntry = connectorBinding;
                 }
 
-                internal Workflow.WC ConnectorBinding
+                internal Workflow.ContentDatabaseHelper ConnectorBinding
                 {
                     get
                     {

@@ -203,7 +203,7 @@ namespace AldaTec.Platform.Deployment {
             private readonly StringList names;
             private readonly LookupRemapper tracker;
             private SPUser user;
-            private Workflow.WC contentDatabaseHelper;
+            private Workflow.ContentDatabaseHelper contentDatabaseHelper;
             private SPSite targetSite;
             private SPWeb targetWeb;
             private SPSite otherSite;
@@ -313,7 +313,7 @@ namespace AldaTec.Platform.Deployment {
                                 log.Debug("Failed to get SystemAccount as '{0}'", new object[] { loginName });
                             }
                         }
-                        contentDatabaseHelper = new Workflow.WC(targetSite.ContentDatabase);
+                        contentDatabaseHelper = new Workflow.ContentDatabaseHelper(targetSite.ContentDatabase);
                         site.Webs.Accept(this, context);
                         if (IsIncluded(BRIRERELDeploymentElements.Sites)) {
                             OnElementImported(site, siteUrl);

@@ -14,7 +14,7 @@ namespace AldaTec.Platform.Workflow
 	/// Holds one lazily opened connection and two lazily prepared commands that are reused across
 	/// calls, so an instance is not meant for concurrent use; Dispose releases all three.
 	/// </summary>
-	internal class WC : IDisposable
+	internal class ContentDatabaseHelper : IDisposable
 	{
 		#region -- Private fields --
 
@@ -32,7 +32,7 @@ namespace AldaTec.Platform.Workflow
 		/// </summary>
 		/// <param name="dbConnectionString">The connection string of the content database.</param>
 		/// <exception cref="System.ArgumentNullException">If dbConnectionString is null.</exception>
-		internal WC(string dbConnectionString)
+		internal ContentDatabaseHelper(string dbConnectionString)
 		{
 			if (dbConnectionString == null)
 			{
@@ -47,7 +47,7 @@ namespace AldaTec.Platform.Workflow
 		/// </summary>
 		/// <param name="contentDb">The content database to connect to.</param>
 		/// <exception cref="ArgumentNullException">If contentDb is null.</exception>
-		internal WC(SPContentDatabase contentDb)
+		internal ContentDatabaseHelper(SPContentDatabase contentDb)
 		{
 			if (contentDb == null)
 				throw new ArgumentNullException("contentDb");
