@@ -426,29 +426,29 @@ namespace AldaTec.Platform.Deployment
             }
 
             /// <summary>
-            /// Binds a site, web, list and folder to a connector binding. The field, content type,
+            /// Binds a site, web, list and folder to a content database helper. The field, content type,
             /// term store and workflow helpers are each built on first use and then reused for the
             /// lifetime of this context.
             /// </summary>
             private class DeploymentContext : BRIRERELContext
             {
-                private readonly Workflow.ContentDatabaseHelper _bindingEntry;
+                private readonly Workflow.ContentDatabaseHelper _contentDatabaseHelper;
                 private GenericFieldCollection _annotationFields;
                 private ContentTypeCollection _annotationContentTypes;
                 private TermStoreRepository _termStores;
                 private SPWorkflowAssociation[] _shwas;
 
-                internal DeploymentContext(Workflow.ContentDatabaseHelper connectorBinding, SPSite site, SPWeb web, SPList list, SPFolder folder)
+                internal DeploymentContext(Workflow.ContentDatabaseHelper contentDatabaseHelper, SPSite site, SPWeb web, SPList list, SPFolder folder)
                     : base(null, null, site, web, list, folder, null)
                 {
-                    _bindingEntry = connectorBinding;
+                    _contentDatabaseHelper = contentDatabaseHelper;
                 }
 
-                internal Workflow.ContentDatabaseHelper ConnectorBinding
+                internal Workflow.ContentDatabaseHelper ContentDatabaseHelper
                 {
                     get
                     {
-                        return _bindingEntry;
+                        return _contentDatabaseHelper;
                     }
                 }
 

@@ -444,7 +444,7 @@ namespace AldaTec.Platform.Deployment
 					modifiedBy = GetContextUser(Context);
 				}
 
-				Context.ConnectorBinding.UpdateItem(FileId, Version, created, modified, createdBy, modifiedBy);
+				Context.ContentDatabaseHelper.UpdateItem(FileId, Version, created, modified, createdBy, modifiedBy);
 			}
 
 			void ProvisionFileListItemVersionDetails(DeploymentContext Context, Guid FileId, int Version, BRIRERELListItemVersionElement ListItemVersion)
@@ -465,7 +465,7 @@ namespace AldaTec.Platform.Deployment
 				if (modifiedBy == null)
 					modifiedBy = GetContextUser(Context);
 
-				Context.ConnectorBinding.UpdateItem(FileId, Version, modified, modifiedBy);
+				Context.ContentDatabaseHelper.UpdateItem(FileId, Version, modified, modifiedBy);
 			}
 
 			bool IsIncludeUserInfo(BRIRERELIncludeUserInfo Info)
