@@ -147,11 +147,11 @@ namespace AldaTec.Platform.WebControls
                     SPFieldCollection listFields = list.Fields;
                     // Readers line up one to one with the selected columns: reader i fills data
                     // column i+1.
-                    TV[] readers = new TV[query.SelectColumns.Count];
+                    FieldValueReader[] readers = new FieldValueReader[query.SelectColumns.Count];
                     foreach (QueryColumn colynm in query.SelectColumns)
                     {
                         SPField listField = listFields.GetFieldByInternalName(colynm.Name);
-                        TV accessor;
+                        FieldValueReader accessor;
                         DataTypeForSPField(table, listField, out column, out accessor);
                         table.Columns.Add(column);
                         readers[i++] = accessor;
@@ -217,7 +217,7 @@ namespace AldaTec.Platform.WebControls
             /// Maps a field's type to a column type and a value reader. Any type not listed throws,
             /// so one unsupported selected field fails the whole select.
             /// </summary>
-            private void DataTypeForSPField(DataTable table, SPField spField, out DataColumn dataColumn, out TV tv)
+            private void DataTypeForSPField(DataTable table, SPField spField, out DataColumn dataColumn, out FieldValueReader tv)
             {
                 Type type;
                 switch (spField.Type)
@@ -271,24 +271,24 @@ namespace AldaTec.Platform.WebControls
                 dataColumn.ReadOnly = true;
             }
 
-            #region TV
+            #region FieldValueReader
 
             /// <summary>
             /// Reads one field's value from a list item by field ID.
             /// </summary>
-            private abstract class TV
+            private abstract class FieldValueReader
             {
                 protected readonly Guid _id;
 
                 internal abstract object GetValue(SPListItem spListItem);
 
-                internal TV(Guid id)
+                internal FieldValueReader(Guid id)
                 {
                     this._id = id;
                 }
             }
 
-            private class SFieldValueToFieldArrayReader : TV
+            private class SFieldValueToFieldArrayReader : FieldValueReader
             {
                 internal SFieldValueToFieldArrayReader(Guid id)
                     : base(id)
@@ -297,7 +297,7 @@ namespace AldaTec.Platform.WebControls
                 internal override object GetValue(SPListItem spListItem) { return spListItem[_id]; }
             }
 
-            private class SPublishingFieldToStringReader : TV
+            private class SPublishingFieldToStringReader : FieldValueReader
             {
                 internal SPublishingFieldToStringReader(Guid id)
                     : base(id)
@@ -315,7 +315,7 @@ namespace AldaTec.Platform.WebControls
                 }
             }
 
-            #endregion TV
+            #endregion FieldValueReader
         }
         #endregion ListDataSourceView
 
