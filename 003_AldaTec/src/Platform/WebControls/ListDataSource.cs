@@ -217,7 +217,7 @@ namespace AldaTec.Platform.WebControls
             /// Maps a field's type to a column type and a value reader. Any type not listed throws,
             /// so one unsupported selected field fails the whole select.
             /// </summary>
-            private void DataTypeForSPField(DataTable table, SPField spField, out DataColumn dataColumn, out FieldValueReader tv)
+            private void DataTypeForSPField(DataTable table, SPField spField, out DataColumn dataColumn, out FieldValueReader reader)
             {
                 Type type;
                 switch (spField.Type)
@@ -230,24 +230,24 @@ namespace AldaTec.Platform.WebControls
                     case SPFieldType.Note:
                     case SPFieldType.File:
                         type = typeof(string);
-                        tv = new SFieldValueToFieldArrayReader(spField.Id);
+                        reader = new SFieldValueToFieldArrayReader(spField.Id);
                         break;
                     case SPFieldType.DateTime:
                         type = typeof(System.DateTime);
-                        tv = new SFieldValueToFieldArrayReader(spField.Id);
+                        reader = new SFieldValueToFieldArrayReader(spField.Id);
                         break;
                     case SPFieldType.Integer:
                     case SPFieldType.Counter:
                         type = typeof(System.Int32);
-                        tv = new SFieldValueToFieldArrayReader(spField.Id);
+                        reader = new SFieldValueToFieldArrayReader(spField.Id);
                         break;
                     case SPFieldType.Currency:
                         type = typeof(System.Double);
-                        tv = new SFieldValueToFieldArrayReader(spField.Id);
+                        reader = new SFieldValueToFieldArrayReader(spField.Id);
                         break;
                     case SPFieldType.Boolean:
                         type = typeof(System.Boolean);
-                        tv = new SFieldValueToFieldArrayReader(spField.Id);
+                        reader = new SFieldValueToFieldArrayReader(spField.Id);
                         break;
                     case SPFieldType.Invalid:
                         // Publishing image fields report an Invalid type; for them the image URL
@@ -255,12 +255,12 @@ namespace AldaTec.Platform.WebControls
                         if (spField.InternalName == "PublishingPageImage")
                         {
                             type = typeof(string);
-                            tv = new SPublishingFieldToStringReader(spField.Id);
+                            reader = new SPublishingFieldToStringReader(spField.Id);
                         }
                         else
                         {
                             type = typeof(object);
-                            tv = new SFieldValueToFieldArrayReader(spField.Id);
+                            reader = new SFieldValueToFieldArrayReader(spField.Id);
                         }
                         break;
                     default:
