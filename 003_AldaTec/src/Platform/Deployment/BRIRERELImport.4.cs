@@ -447,7 +447,7 @@ namespace AldaTec.Platform.Deployment
                                 else
                                 {
                                     // add item - don't retry if there's an exception
-                                    if( FQ(objParent, objVersionItem, objUpdateField, objItem, objField, objExportValue, objUploads) == true )
+                                    if( ImportFieldValue(objParent, objVersionItem, objUpdateField, objItem, objField, objExportValue, objUploads) == true )
                                         flag = true;
                                 }
                             }
@@ -547,7 +547,7 @@ namespace AldaTec.Platform.Deployment
                                 {
                                     log.Debug("Setting default value '{0}' on field '{1}'", objFieldValue2,
                                         objFieldValue.Name);
-                                    if( FQ(objParent, objVersionItem, objFieldValue, objItem, objField, objFieldValue2, objUploads) == true )
+                                    if( ImportFieldValue(objParent, objVersionItem, objFieldValue, objItem, objField, objFieldValue2, objUploads) == true )
                                         flag = true;
                                     continue;
                                 }
@@ -574,7 +574,7 @@ namespace AldaTec.Platform.Deployment
                 return flag;
             }
 
-            private bool FQ(DeploymentContext objParent, BRIRERELListItemVersionElement objVersionItem, BRIRERELFieldValueElement objFieldValue, SPListItem objItem,
+            private bool ImportFieldValue(DeploymentContext objParent, BRIRERELListItemVersionElement objVersionItem, BRIRERELFieldValueElement objFieldValue, SPListItem objItem,
                 SPField objField, object value, CacheEntries objUploads)
             {
                 object objValue = value;
