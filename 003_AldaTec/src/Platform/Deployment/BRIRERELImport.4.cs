@@ -441,7 +441,7 @@ namespace AldaTec.Platform.Deployment
                                 if( objExportValue == null )
                                 {
                                     // A null export value clears the target field.
-                                    FQ(objField, objItem, null);
+                                    SetFieldValue(objField, objItem, null);
                                     flag = true;
                                 }
                                 else
@@ -610,7 +610,7 @@ namespace AldaTec.Platform.Deployment
                     if( objFieldValue.Type == BRIRERELPropertyType.DateTime )
                     {
                         DateTime dtValue = (DateTime) objValue;
-                        FQ(objField, objItem, BRIRERELHelper.UTCToLocalTime(objParent.Web, dtValue.ToUniversalTime()));
+                        SetFieldValue(objField, objItem, BRIRERELHelper.UTCToLocalTime(objParent.Web, dtValue.ToUniversalTime()));
                         return true;
                     }
 
@@ -626,7 +626,7 @@ namespace AldaTec.Platform.Deployment
                             objValue = objTargetUrl + "," + objUrl[1];
                         else
                             objValue = objTargetUrl + ",";
-                        FQ(objField, objItem, objValue);
+                        SetFieldValue(objField, objItem, objValue);
                         return true;
                     }
 
@@ -674,7 +674,7 @@ namespace AldaTec.Platform.Deployment
                         // and false is returned.
                         if( users.Count > 0 )
                         {
-                            FQ(objField, objItem, users);
+                            SetFieldValue(objField, objItem, users);
                             return true;
                         }
                         return false;
@@ -722,7 +722,7 @@ namespace AldaTec.Platform.Deployment
                             if( field.AllowMultipleValues == false )
                                 break;
                         }
-                        FQ(objField, objItem, sbLookup.ToString());
+                        SetFieldValue(objField, objItem, sbLookup.ToString());
                         return true;
                     }
 
@@ -747,7 +747,7 @@ namespace AldaTec.Platform.Deployment
                             {
                                 if( !t.StartsWith("__") )
                                 {
-                                    FQ(objField, objItem, t);
+                                    SetFieldValue(objField, objItem, t);
                                     break;
                                 }
                             }
@@ -863,7 +863,7 @@ namespace AldaTec.Platform.Deployment
                             strValueWeb = strValueWeb.Replace("[[", @"\[[");
                             strValueWeb = strValueWeb.Replace("]]", @"\]]");
                         }
-                        FQ(objField, objItem, strValueWeb);
+                        SetFieldValue(objField, objItem, strValueWeb);
                         return true;
                     }
                 }
@@ -880,7 +880,7 @@ namespace AldaTec.Platform.Deployment
                 try
                 {
                     // set/update value
-                    FQ(objField, objItem, objValue);
+                    SetFieldValue(objField, objItem, objValue);
                     return true;
                 }
                 catch( Exception exc )
@@ -900,7 +900,7 @@ namespace AldaTec.Platform.Deployment
             /// <param name="objSPField">Target field definition</param>
             /// <param name="objItem">Item to be updated</param>
             /// <param name="objValue">Value or null to reset value</param>
-            private void FQ(SPField objSPField, SPListItem objItem, object objValue)
+            private void SetFieldValue(SPField objSPField, SPListItem objItem, object objValue)
             {
                 // Writable fields go through the indexer. Read-only ones are set in the property
                 // bag under their internal name.
