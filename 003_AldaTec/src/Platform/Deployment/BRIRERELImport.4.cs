@@ -831,7 +831,7 @@ namespace AldaTec.Platform.Deployment
                         {
                             // The image url has its ~site placeholders replaced first, then it is
                             // wrapped and mapped by FQ(string).
-                            var imageUrl = FQ(objParent, objValue.ToString());
+                            var imageUrl = ReplaceUrlPlaceholders(objParent, objValue.ToString());
                             objItem[objField.Id] = FQ(imageUrl);
                             return true;
                         }
@@ -848,7 +848,7 @@ namespace AldaTec.Platform.Deployment
                         // map source urls to target urls
                         if( urlMapper != null && Settings.MapUrls == true )
                             strValueWeb = urlMapper.Transform(strValueWeb);
-                        strValueWeb = FQ(objParent, strValueWeb);
+                        strValueWeb = ReplaceUrlPlaceholders(objParent, strValueWeb);
 
                         // if there are uploaded objects then remap the ID
                         if( objUploads != null && objUploads.Count > 0 &&
@@ -920,7 +920,7 @@ namespace AldaTec.Platform.Deployment
             /// Replace special placeholders with context web/site urls. Used for calculated lookup columns, 
             /// which are not able to dynamically reference the current site at list item creation.
             /// </summary>
-            private static string FQ(DeploymentContext objParent, string strValue)
+            private static string ReplaceUrlPlaceholders(DeploymentContext objParent, string strValue)
             {
                 // For example, with site collection "/sites/a", "~sitecollection/x" becomes
                 // "/sites/a/x". A trailing slash is added so no separator is lost. Text without
