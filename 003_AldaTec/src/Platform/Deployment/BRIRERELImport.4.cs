@@ -854,7 +854,7 @@ namespace AldaTec.Platform.Deployment
                         if( objUploads != null && objUploads.Count > 0 &&
                             strValueWeb.IndexOf("ms-rte-wpbox", StringComparison.Ordinal) > 0 )
                         {
-                            strValueWeb = FQ(strValueWeb, objUploads);
+                            strValueWeb = RemapUploadedIds(strValueWeb, objUploads);
                         }
 
                         // escape square brackets
@@ -945,7 +945,7 @@ namespace AldaTec.Platform.Deployment
             /// replaced by its new GUID in "D" format. The exact-case substring is replaced so the
             /// ordinal Replace finds it.
             /// </summary>
-            private string FQ(string strValue, CacheEntries objUploads)
+            private string RemapUploadedIds(string strValue, CacheEntries objUploads)
             {
                 foreach( CacheEntries.Entry kvp in objUploads )
                 {
