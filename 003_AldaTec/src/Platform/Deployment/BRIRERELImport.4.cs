@@ -830,9 +830,9 @@ namespace AldaTec.Platform.Deployment
                         if( objField.InternalName == "PublishingPageImage" )
                         {
                             // The image url has its ~site placeholders replaced first, then it is
-                            // wrapped and mapped by FQ(string).
+                            // wrapped and mapped by MapPageImage.
                             var imageUrl = ReplaceUrlPlaceholders(objParent, objValue.ToString());
-                            objItem[objField.Id] = FQ(imageUrl);
+                            objItem[objField.Id] = MapPageImage(imageUrl);
                             return true;
                         }
                     }
@@ -984,7 +984,7 @@ namespace AldaTec.Platform.Deployment
             /// A bare server-relative url, e.g. "/img/a.png", is wrapped in an img tag. Values that
             /// already contain markup are kept, and urls are mapped when S is set.
             /// </summary>
-            private string FQ(string strValue)
+            private string MapPageImage(string strValue)
             {
                 // is this a page with a nested image?
                 if( strValue.IndexOf("<img", StringComparison.Ordinal) == -1 &&
