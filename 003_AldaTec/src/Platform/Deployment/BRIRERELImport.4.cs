@@ -824,7 +824,7 @@ namespace AldaTec.Platform.Deployment
                         }
                         if( objField.InternalName == "PublishingAssociatedContentType" )
                         {
-                            objItem[objField.Id] = MQ(objParent, objValue.ToString());
+                            objItem[objField.Id] = FindContentTypeByName(objParent, objValue.ToString());
                             return true;
                         }
                         if( objField.InternalName == "PublishingPageImage" )
@@ -966,7 +966,7 @@ namespace AldaTec.Platform.Deployment
             /// <summary>
             /// Find content type by name.
             /// </summary>
-            private string MQ(DeploymentContext objParent, string strValue)
+            private string FindContentTypeByName(DeploymentContext objParent, string strValue)
             {
                 // The value's first token is a content type name, looked up in D. The result is
                 // "name;#id" of the target type, or null when the name is unknown.
