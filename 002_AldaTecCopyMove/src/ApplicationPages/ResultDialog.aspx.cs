@@ -40,7 +40,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 		protected System.Web.UI.HtmlControls.HtmlGenericControl DownloadDiv;
 
 		// Log the tool event
-		readonly ILog S = LogManager.GetLogger();
+		readonly ILog log = LogManager.GetLogger();
 
 		#region Constructor
 
@@ -74,7 +74,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 			}
 			catch (Exception ex)
 			{
-				S.Error(ex.Message, ex);
+				log.Error(ex.Message, ex);
 
 				RenderError(ex.Message, 1);
 			}
@@ -100,13 +100,13 @@ namespace AldaTec.CopyMove.ApplicationPages
 			}
 			catch (CopyMoveException ex)
 			{
-				S.Error(ex.Message, ex);
+				log.Error(ex.Message, ex);
 
 				RenderError(ex.Message, 1);
 			}
 			catch (Exception ex)
 			{
-				S.Error(ex.Message, ex);
+				log.Error(ex.Message, ex);
 
 				RenderError(ex.Message, 1);
 			}
@@ -509,11 +509,11 @@ namespace AldaTec.CopyMove.ApplicationPages
 
 			if (choices < 2)
 			{
-				S.Debug("Keeping warning message - no choices for mapping content types");
+				log.Debug("Keeping warning message - no choices for mapping content types");
 				return;
 			}
 
-			S.Debug("Transforming warning message - found choices for mapping content types");
+			log.Debug("Transforming warning message - found choices for mapping content types");
 
 			var missingMappings = 0;
 			if (message.Items.Length == 1)
@@ -645,7 +645,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 						var missingContentTypeId = data.Id;
 						var missingContentTypeName = data.Value;
 
-						this.S.Debug("Finding possible mappings for the missing content type [{0}:{1}]", missingContentTypeName, missingContentTypeId);
+						this.log.Debug("Finding possible mappings for the missing content type [{0}:{1}]", missingContentTypeName, missingContentTypeId);
 
 						var bestIdMatchLength = string.Empty;
 						var bestMatchLength = 0;
@@ -664,12 +664,12 @@ namespace AldaTec.CopyMove.ApplicationPages
 										!allowedContentTypeIds.Contains(targetContentType.Parent.Id) &&
 										!allowedContentTypeIds.Contains(targetContentType.Id))
 									{
-										this.S.Debug("Skipping content type [{0}:{1}] not allowed in the document set '{2}'",
+										this.log.Debug("Skipping content type [{0}:{1}] not allowed in the document set '{2}'",
 											targetContentType.Name, targetContentType.Id, targetFolder.ServerRelativeUrl);
 									}
 									else if (visibleContentTypeIds != null && !visibleContentTypeIds.Contains(targetContentType.Id))
 									{
-										this.S.Debug("Skipping invisible content type [{0}:{1}]", targetContentType.Name, targetContentType.Id);
+										this.log.Debug("Skipping invisible content type [{0}:{1}]", targetContentType.Name, targetContentType.Id);
 									}
 									else
 									{
@@ -680,19 +680,19 @@ namespace AldaTec.CopyMove.ApplicationPages
 										if (missingContentTypeId.StartsWith(missingDocumentName) &&
 											!targetContentTypeId.StartsWith(missingDocumentName))
 										{
-											this.S.Debug("Skipping content type [{0}:{1}] because it is not a document content type",
+											this.log.Debug("Skipping content type [{0}:{1}] because it is not a document content type",
 												targetContentType.Name, targetContentType.Id);
 										}
 										else if (missingContentTypeId.StartsWith(missingFolderName) &&
 												!targetContentTypeId.StartsWith(missingFolderName))
 										{
-											this.S.Debug("Skipping content type [{0}:{1}] because it is not a folder content type",
+											this.log.Debug("Skipping content type [{0}:{1}] because it is not a folder content type",
 												targetContentType.Name, targetContentType.Id);
 										}
 										else if (missingContentTypeId.StartsWith(missingItemName) &&
 												!targetContentTypeId.StartsWith(missingItemName))
 										{
-											this.S.Debug("Skipping content type [{0}:{1}] because it is not an item content type",
+											this.log.Debug("Skipping content type [{0}:{1}] because it is not an item content type",
 												targetContentType.Name, targetContentType.Id);
 										}
 										else
