@@ -15,7 +15,7 @@ namespace AldaTec.CopyMove.ApplicationPages
 	public abstract class TargetTreeDialog : TargetDialog
 	{
 		// Log the tool event
-		readonly ILog S = LogManager.GetLogger();
+		readonly ILog log = LogManager.GetLogger();
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="TargetTreeDialog"/> class.
@@ -53,15 +53,15 @@ namespace AldaTec.CopyMove.ApplicationPages
 			}
 			catch (UnauthorizedAccessException ex)
 			{
-				S.Warn(ex.Message, ex);
+				log.Warn(ex.Message, ex);
 			}
 			catch (CopyMoveException ex)
 			{
-				S.Warn(ex.Message, ex);
+				log.Warn(ex.Message, ex);
 			}
 			catch (SPException ex)
 			{
-				S.Warn(ex.Message, ex);
+				log.Warn(ex.Message, ex);
 			}
 		}
 	}
