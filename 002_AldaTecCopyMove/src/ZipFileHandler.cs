@@ -18,7 +18,7 @@ namespace AldaTec.CopyMove
 	/// </summary>
 	public class ZipFileHandler : IHttpHandler
 	{
-		readonly ILog S = LogManager.GetLogger();
+		readonly ILog log = LogManager.GetLogger();
 
 		public bool IsReusable { get { return false; } }
 
@@ -87,7 +87,7 @@ namespace AldaTec.CopyMove
 		/// <param name="context">The context to process.</param>
 		void SendZipFile(HttpContext context)
 		{
-			S.Debug("SendZipFile");
+			log.Debug("SendZipFile");
 			string fileName;
 			if (ParseFileName(context, out fileName))
 			{
@@ -105,7 +105,7 @@ namespace AldaTec.CopyMove
 		/// <param name="fileName">The fileName to lookup and save the file as.</param>
 		void SendZipFile(HttpContext context, string fileName)
 		{
-			S.Debug("SendZipFile: {0}", fileName);
+			log.Debug("SendZipFile: {0}", fileName);
 
 			try
 			{
@@ -132,17 +132,17 @@ namespace AldaTec.CopyMove
 			}
 			catch (FileNotFoundException e)
 			{
-				S.Info(e.Message, e);
+				log.Info(e.Message, e);
 				context.Response.StatusCode = (int)HttpStatusCode.NotFound;
 			}
 			catch (DirectoryNotFoundException e)
 			{
-				S.Info(e.Message, e);
+				log.Info(e.Message, e);
 				context.Response.StatusCode = (int)HttpStatusCode.NotFound;
 			}
 			catch (IOException e)
 			{
-				S.Error(e.Message, e);
+				log.Error(e.Message, e);
 				context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
 			}
 		}
@@ -153,7 +153,7 @@ namespace AldaTec.CopyMove
 		/// <param name="context">The context to process.</param>
 		void SaveZipFile(HttpContext context)
 		{
-			S.Debug("SaveZipFile");
+			log.Debug("SaveZipFile");
 			if (context.Request.Files.Count == 1)
 			{
 				string fileName;
@@ -179,7 +179,7 @@ namespace AldaTec.CopyMove
 		[SuppressMessage("SPCAF.Rules.SupportabilityGroup", "SPC030207:DoNotWriteToFileSystem", Justification = "By design - temporary disk storage is required for ZIP file upload.")]
 		void SaveZipFile(HttpContext context, string fileName)
 		{
-			S.Debug("SaveZipFile: {0}", fileName);
+			log.Debug("SaveZipFile: {0}", fileName);
 
 			Stream reader = null;
 			FileStream writer = null;
@@ -208,7 +208,7 @@ namespace AldaTec.CopyMove
 			}
 			catch (IOException e)
 			{
-				S.Error(e.Message, e);
+				log.Error(e.Message, e);
 				context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
 			}
 			finally
@@ -230,7 +230,7 @@ namespace AldaTec.CopyMove
 		/// <param name="context">The context to process.</param>
 		void DeleteZipFile(HttpContext context)
 		{
-			S.Debug("DeleteZipFile");
+			log.Debug("DeleteZipFile");
 			string fileName;
 			if (ParseFileName(context, out fileName))
 			{
@@ -249,7 +249,7 @@ namespace AldaTec.CopyMove
 		[SuppressMessage("SPCAF.Rules.SupportabilityGroup", "SPC030207:DoNotWriteToFileSystem", Justification = "By design - temporary disk storage is required for ZIP file upload.")]
 		void DeleteZipFile(HttpContext context, string fileName)
 		{
-			S.Debug("DeleteZipFile: {0}", fileName);
+			log.Debug("DeleteZipFile: {0}", fileName);
 			try
 			{
 				var settings = CopyMoveApplication.Settings;
@@ -258,7 +258,7 @@ namespace AldaTec.CopyMove
 			}
 			catch (IOException e)
 			{
-				S.Error(e.Message, e);
+				log.Error(e.Message, e);
 				context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
 			}
 		}
@@ -302,7 +302,7 @@ namespace AldaTec.CopyMove
 			}
 			catch (FormatException e)
 			{
-				S.Info(e.Message, e);
+				log.Info(e.Message, e);
 				context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
 			}
 			return false;
