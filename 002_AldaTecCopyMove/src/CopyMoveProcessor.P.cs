@@ -22,7 +22,7 @@ namespace AldaTec.CopyMove
 			/// any step adds an error or a warning to the collections read at the end, so a caller
 			/// gets settings only if validation fully passed.
 			/// </summary>
-			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetExportPackage(CopyMoveProcessor.CopyItemTransaction S)
+			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetExportPackage(CopyMoveProcessor.CopyItemTransaction transaction)
 			{
 				PackageProcessor xB = null;
 				BRIRERELExportSettings brireRelExportSettings = null;
@@ -36,19 +36,19 @@ namespace AldaTec.CopyMove
 				CopyMoveProcessor.TransactionContext.ProcessingPackage result;
 				try
 				{
-					this.theLogger.Debug("Opening source site: '{0}'", new object[]{S.SourceUrl});
+					this.theLogger.Debug("Opening source site: '{0}'", new object[]{transaction.SourceUrl});
 					// The SPSite and SPWeb opened here are disposed in the finally block,
 					// including on every early return below.
-					sPSite = this.CreateSite(S.SourceUrl);
+					sPSite = this.CreateSite(transaction.SourceUrl);
 					sPWeb = sPSite.OpenWeb();
 					this.theLogger.Debug("Opened source site '{0}'", new object[]{sPWeb.Url});
-					BRIRERELUrl brireRelUrl = new BRIRERELUrl(S.SourceUrl);
+					BRIRERELUrl brireRelUrl = new BRIRERELUrl(transaction.SourceUrl);
 					string canonicalPath = brireRelUrl.CanonicalPath;
 					this.theLogger.Debug("Opening source folder \'{0}\'", new object[]{canonicalPath});
 					sPFolder = sPWeb.GetFolder(canonicalPath);
 					if (!sPFolder.Exists)
 					{
-						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
 						base.Errors.AddMessage(203, text);
 						result = null;
 				
@@ -62,7 +62,7 @@ namespace AldaTec.CopyMove
 					SPList sPList = sPWeb.Lists.TryGetList(parentListId, true);
 					if (sPList == null)
 					{
-						string text = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						string text = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
 						base.Errors.AddMessage(202, text);
 						result = null;
 				
@@ -91,7 +91,7 @@ namespace AldaTec.CopyMove
 					// Site administrators and the system account are passed on as privileged,
 					// which changes how the validator checks permissions.
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(S, flag);
+					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(transaction, flag);
 					pB.RootFolderUrl = sPFolder.ServerRelativeUrl;
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, sPList, sPFolder, sPUser);
 					xB = new CopyMoveProcessor.PackageProcessor(pB, brireRelContext, null);
@@ -109,7 +109,7 @@ namespace AldaTec.CopyMove
 						return result;
 					}
 					CopyMoveProcessor.ItemIdentifierCollection u = new CopyMoveProcessor.ItemIdentifierCollection();
-					foreach (CopyMoveProcessor.ItemIdentifier current in S.Items)
+					foreach (CopyMoveProcessor.ItemIdentifier current in transaction.Items)
 					{
 						// A URL containing '*' is a wildcard. It is expanded through a separate
 						// SPSite opened with the user's token, so the matching runs as that user
@@ -124,7 +124,7 @@ namespace AldaTec.CopyMove
 							SPList sPList2 = sPWeb2.Lists.GetList(sPList.ID, false);
 							SPFolder sPFolder2 = sPWeb2.GetFolder(sPFolder.ServerRelativeUrl);
 							BRIRERELContext brireRelContext2 = new BRIRERELContext(null, null, sPSite2, sPWeb2, sPList2, sPFolder2, null);
-							u.Add(this.ResolveWildcard(brireRelContext2, current.Url, S.IncludeLists));
+							u.Add(this.ResolveWildcard(brireRelContext2, current.Url, transaction.IncludeLists));
 						}
 						else
 						{
@@ -219,12 +219,12 @@ namespace AldaTec.CopyMove
 					// folder was opened, it is thrown on.
 					if (sPWeb == null)
 					{
-						string text = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						string text = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
 						base.Errors.AddMessage(201, text);
 					}
 					else if (sPFolder == null)
 					{
-						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.SourceUrl});
+						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
 						base.Errors.AddMessage(203, text);
 					}
 					else
@@ -246,7 +246,7 @@ namespace AldaTec.CopyMove
 						{
 							base.Errors.AddRange(xB.Errors);
 						}
-						if (xB.HasWarnings && S.First)
+						if (xB.HasWarnings && transaction.First)
 						{
 							base.Warnings.AddRange(xB.Warnings);
 						}
@@ -329,7 +329,7 @@ namespace AldaTec.CopyMove
 			}
 
 			[SuppressMessage("SPCAF.Rules.SupportabilityGroup", "SPC030207:DoNotWriteToFileSystem", Justification = "By design - temporary disk storage is required for ZIP import.")]
-			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetImportPackage(CopyMoveProcessor.CopyItemTransaction S, string packageLocation)
+			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetImportPackage(CopyMoveProcessor.CopyItemTransaction transaction, string packageLocation)
 			{
 				BRIRERELImportSettings brireRelImportSettings = null;
 				CopyMoveProcessor.ElementValidator cB = null;
@@ -358,7 +358,7 @@ namespace AldaTec.CopyMove
 					}
 					// The extraction folder name comes from a value on the request, so concurrent
 					// imports do not share a directory.
-					text = Path.Combine(base.Settings.TemporaryFilesLocation, S.TransactionId);
+					text = Path.Combine(base.Settings.TemporaryFilesLocation, transaction.TransactionId);
 					try
 					{
 						CopyMovePackager.ExtractPackage(text, packageLocation);
@@ -383,17 +383,17 @@ namespace AldaTec.CopyMove
 				CopyMoveProcessor.TransactionContext.ProcessingPackage result2;
 				try
 				{
-					this.theLogger.Debug("Opening target site '{0}'", new object[]{S.TargetUrl});
-					sPSite = this.CreateSite(S.TargetUrl);
+					this.theLogger.Debug("Opening target site '{0}'", new object[]{transaction.TargetUrl});
+					sPSite = this.CreateSite(transaction.TargetUrl);
 					sPWeb = sPSite.OpenWeb();
 					this.theLogger.Debug("Opened target site '{0}'", new object[]{sPWeb.Url});
-					BRIRERELUrl brireRelUrl = new BRIRERELUrl(S.TargetUrl);
+					BRIRERELUrl brireRelUrl = new BRIRERELUrl(transaction.TargetUrl);
 					string canonicalPath = brireRelUrl.CanonicalPath;
 					this.theLogger.Debug("Opening target folder '{0}'", new object[]{canonicalPath});
 					sPFolder = sPWeb.GetFolder(canonicalPath);
 					if (!sPFolder.Exists)
 					{
-						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.TargetUrl});
+						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
 						base.Errors.AddMessage(203, text2);
 						result2 = null;
 				
@@ -477,7 +477,7 @@ namespace AldaTec.CopyMove
 						throw new CopyMoveException(2, "Missing root element(s) in the Manifest.xml file");
 					}
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(S, flag);
+					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(transaction, flag);
 					// Manifests built outside SharePoint export turn off a validator option.
 					if ("External".Equals(brireRelDeploymentManifest.Generator))
 					{
@@ -519,7 +519,7 @@ namespace AldaTec.CopyMove
 
 						return result2;
 					}
-					foreach (CopyMoveProcessor.ItemIdentifier current in S.Items)
+					foreach (CopyMoveProcessor.ItemIdentifier current in transaction.Items)
 					{
 						BRIRERELListItemElement brireRelListItemElement = current.GetItem(brireRelDeploymentManifest);
 						if (brireRelListItemElement != null)
@@ -554,7 +554,7 @@ namespace AldaTec.CopyMove
 						// validated.
 						if (!brireRelImportSettings.HasImportObjects || brireRelImportSettings.ImportObjects.Include(current2))
 						{
-							if (S.FileExistsAction == CopyMoveFileExistsAction.Rename)
+							if (transaction.FileExistsAction == CopyMoveFileExistsAction.Rename)
 							{
 								// In rename mode, each item may add mappings to new names. These
 								// are inserted into both the import settings and the validator's
@@ -584,10 +584,10 @@ namespace AldaTec.CopyMove
 					}
 					// Attachments are imported only when they were requested and the target list
 					// allows them. They are overwritten only in Overwrite mode.
-					if (S.IncludeAttachments && listOfFolder.EnableAttachments)
+					if (transaction.IncludeAttachments && listOfFolder.EnableAttachments)
 					{
 						brireRelImportSettings.IncludeElements |= BRIRERELDeploymentElements.Attachments;
-						if (S.FileExistsAction == CopyMoveFileExistsAction.Overwrite)
+						if (transaction.FileExistsAction == CopyMoveFileExistsAction.Overwrite)
 						{
 							brireRelImportSettings.OverwriteElements |= BRIRERELDeploymentElements.Attachments;
 						}
@@ -597,12 +597,12 @@ namespace AldaTec.CopyMove
 				{
 					if (sPWeb == null)
 					{
-						string text2 = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{S.TargetUrl});
+						string text2 = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
 						base.Errors.AddMessage(201, text2);
 					}
 					else if (sPFolder == null)
 					{
-						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{S.TargetUrl});
+						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
 						base.Errors.AddMessage(203, text2);
 					}
 					else
@@ -621,7 +621,7 @@ namespace AldaTec.CopyMove
 						{
 							base.Errors.AddRange(cB.Errors);
 						}
-						if (cB.HasWarnings && S.First)
+						if (cB.HasWarnings && transaction.First)
 						{
 							base.Warnings.AddRange(cB.Warnings);
 						}
