@@ -292,7 +292,7 @@ namespace AldaTec.CopyMove
 			/// folder's id, otherwise a list item by the item's id. The root folder is the URL up
 			/// to the last '/'. For example, "/sites/a/Docs/x.txt" gives "/sites/a/Docs".
 			/// </summary>
-			private static BRIRERELExportObject CreateExportObject(SPList S, SPListItem B)
+			private static BRIRERELExportObject CreateExportObject(SPList list, SPListItem B)
 			{
 				SPFile file = B.File;
 				BRIRERELExportObject result;
@@ -320,7 +320,7 @@ namespace AldaTec.CopyMove
 						result = new BRIRERELExportObject(BRIRERELObjectType.ListItem)
 						{
 							Id = B.UniqueId,
-							Url = Url.Combine(new string[]{S.ParentWebUrl, B.Url})
+							Url = Url.Combine(new string[]{list.ParentWebUrl, B.Url})
 						};
 					}
 				}
