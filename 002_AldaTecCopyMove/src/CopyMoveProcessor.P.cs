@@ -292,9 +292,9 @@ namespace AldaTec.CopyMove
 			/// folder's id, otherwise a list item by the item's id. The root folder is the URL up
 			/// to the last '/'. For example, "/sites/a/Docs/x.txt" gives "/sites/a/Docs".
 			/// </summary>
-			private static BRIRERELExportObject CreateExportObject(SPList list, SPListItem B)
+			private static BRIRERELExportObject CreateExportObject(SPList list, SPListItem item)
 			{
-				SPFile file = B.File;
+				SPFile file = item.File;
 				BRIRERELExportObject result;
 				if (file != null)
 				{
@@ -306,9 +306,9 @@ namespace AldaTec.CopyMove
 				}
 				else
 				{
-					if (B.FileSystemObjectType == SPFileSystemObjectType.Folder)
+					if (item.FileSystemObjectType == SPFileSystemObjectType.Folder)
 					{
-						SPFolder folder = B.Folder;
+						SPFolder folder = item.Folder;
 						result = new BRIRERELExportObject(BRIRERELObjectType.Folder)
 						{
 							Id = folder.UniqueId,
@@ -319,8 +319,8 @@ namespace AldaTec.CopyMove
 					{
 						result = new BRIRERELExportObject(BRIRERELObjectType.ListItem)
 						{
-							Id = B.UniqueId,
-							Url = Url.Combine(new string[]{list.ParentWebUrl, B.Url})
+							Id = item.UniqueId,
+							Url = Url.Combine(new string[]{list.ParentWebUrl, item.Url})
 						};
 					}
 				}
