@@ -236,8 +236,8 @@ namespace AldaTec.CopyMove
 				{
 					if (xB != null)
 					{
-						// xB.HB may already have run after the loop. It is called here only while
-						// xB.DB is set, for example after an early return.
+						// EndValidation may already have run after the loop. It is called here only while
+						// IsValidating is set, for example after an early return.
 						if (xB.IsValidating)
 						{
 							xB.EndValidation();
@@ -499,7 +499,7 @@ namespace AldaTec.CopyMove
 					pB.UrlMappings.AddRange(brireRelImportSettings.UrlMappings);
 					cB = new CopyMoveProcessor.ElementValidator(pB, brireRelListElement, brireRelContext);
 					cB.BeginValidation();
-					// JB returns nonzero when validation fails, and EB returns false on failure.
+					// ValidateTargetPermissions returns nonzero when validation fails, and ValidateTargetList returns false on failure.
 					// Each failure ends the import with no settings returned.
 					if (cB.ValidateTargetPermissions() != 0)
 					{
@@ -614,7 +614,7 @@ namespace AldaTec.CopyMove
 				{
 					if (cB != null)
 					{
-						// Unlike export, HB always runs on cleanup, and it is the only place it is
+						// Unlike export, EndValidation always runs on cleanup, and it is the only place it is
 						// called for import.
 						cB.EndValidation();
 						if (cB.HasErrors)

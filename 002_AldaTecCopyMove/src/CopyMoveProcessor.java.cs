@@ -35,7 +35,7 @@ namespace AldaTec.CopyMove
                 EnsureValidating();
                 SPBasePermissions requiredPermissions = SPBasePermissions.AddListItems;
                 // Import into the target needs one extra permission bit beyond AddListItems, but
-                // only when the JB.F option is set; the bit is built from its raw position because
+                // only when the UsePermissionLevels option is set; the bit is built from its raw position because
                 // it has no named SPBasePermissions member here.
                 if (Request.UsePermissionLevels && Request.Operation == CopyMoveOperation.Import)
                 {
@@ -114,7 +114,7 @@ namespace AldaTec.CopyMove
             }
             /// <summary>
             /// Builds a lookup of allowed content type names (lower-cased) and parent ids once,
-            /// caches it in P, then answers by name first and by parent id second.
+            /// caches it in allowedContentTypeNames, then answers by name first and by parent id second.
             /// </summary>
             private bool HasTargetContentType(SPContentTypeId contentTypeId, string contentTypeName)
             {
@@ -184,7 +184,7 @@ namespace AldaTec.CopyMove
             private GuidList secondaryIds;
             private GuidList collectedIds;
             /// <summary>
-            /// Counts items hidden from the user; HB reports them as a single count without naming
+            /// Counts items hidden from the user; EndValidation reports them as a single count without naming
             /// them.
             /// </summary>
             private int secretItemCount;
@@ -209,7 +209,7 @@ namespace AldaTec.CopyMove
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
                     if (Request.UsePermissionLevels)
                     {
-                        // Copy, Move and Export each add a different raw permission bit when JB.F
+                        // Copy, Move and Export each add a different raw permission bit when UsePermissionLevels
                         // is set, much as Import does for the target.
                         this.requiredSourcePermissions |= (SPBasePermissions)(1L << 56);
                     }
@@ -233,7 +233,7 @@ namespace AldaTec.CopyMove
                     }
                 }
                 this.iterator = new SPListItemIterator(this.sourceContext.List);
-                // Extensions are trimmed and lower-cased so the check in PB does not depend on
+                // Extensions are trimmed and lower-cased so the check in IsAllowedFileExtension does not depend on
                 // case or stray spaces, for example " EXE" becomes "exe".
                 foreach (string extension in sourceContext.WebApplication.BlockedFileExtensions)
                 {
@@ -427,7 +427,7 @@ namespace AldaTec.CopyMove
                 return ValidateItem(sourceItem, validateFolderContents);
             }
             /// <summary>
-            /// Source fields are collected only when JB.D is set and the source and target lists
+            /// Source fields are collected only when WarnOnMetaDataLoss is set and the source and target lists
             /// differ; within one list the fields already match.
             /// </summary>
             internal override bool ValidateTargetList()
@@ -458,7 +458,7 @@ namespace AldaTec.CopyMove
             private FileValidationResult ValidateItem(SPListItem sourceItem, bool validateFolderContents)
             {
                 ValidatedItemCount++;
-                // A non-S result from the general item check stops here, before any file, folder,
+                // A non-Success result from the general item check stops here, before any file, folder,
                 // record or hold checks.
                 FileValidationResult itemResult = ValidateItemPermissions(sourceItem, validateFolderContents);
                 if (itemResult != FileValidationResult.Success)
@@ -667,7 +667,7 @@ namespace AldaTec.CopyMove
                 }
                 log.Debug("Validating source folder '{0}'", sourceFolder.ServerRelativeUrl);
                 SPListItem folderItem = sourceFolder.Item;
-                // The starting folder, whose URL matches JB.E, is not counted toward the folder
+                // The starting folder, whose URL matches RootFolderUrl, is not counted toward the folder
                 // limit.
                 if (string.IsNullOrEmpty(Request.RootFolderUrl) || !Request.RootFolderUrl.Equals(sourceFolder.ServerRelativeUrl))
                 {
@@ -734,7 +734,7 @@ namespace AldaTec.CopyMove
                     }
                 }
                 state.Result = FileValidationResult.Success;
-                // The callbacks in state record each child's result in state.S; sub-folders are
+                // The callbacks in state record each child's result in state.Result; sub-folders are
                 // enumerated only when no child returned FileValidationResult.Error and the IncludeSubfolders option is set.
                 iterator.EnumerateItems(sourceFolder, Request.Filter, state.ValidateChildItem);
                 if (state.Result != FileValidationResult.Error && Request.IncludeSubfolders)

@@ -238,7 +238,7 @@ namespace AldaTec.Platform.Deployment {
                     }
 
                     // Properties and field links are written for new content types, and for
-                    // existing ones only when MQ allows it.
+                    // existing ones only when IsOverwritable allows it.
                     if (updated) {
                         UpdateContentTypeProperties(contentType, createdContentType);
                         if (contentType.HasFieldRefs) {
@@ -289,7 +289,7 @@ namespace AldaTec.Platform.Deployment {
                     bool updated = IsOverwritable(BRIRERELDeploymentElements.ListContentTypes);
                     if (listContentType == null) {
                         log.Debug("Importing list content type '{0}'", contentType.Name);
-                        // The parent of a list content type is looked up in context.D, not in the
+                        // The parent of a list content type is looked up in context.AnnotationContentTypes, not in the
                         // list's own collection.
                         SPContentType parentContentType = ctlist[contentType.Parent];
                         if (parentContentType == null) {
@@ -373,7 +373,7 @@ namespace AldaTec.Platform.Deployment {
                     }
                 }
 
-                // A differing document template is queued on M rather than set now, so it does not
+                // A differing document template is queued on commitActions rather than set now, so it does not
                 // make this method call Update.
                 if (!string.IsNullOrEmpty(contentTypeElement.DocumentTemplate) && !contentTypeElement.DocumentTemplate.Equals(contentType.DocumentTemplate, StringComparison.OrdinalIgnoreCase)) {
                     commitActions.Add(new ContentTypeAsTemplateStep(this, contentType, contentTypeElement.DocumentTemplate));
@@ -680,7 +680,7 @@ namespace AldaTec.Platform.Deployment {
                 // Get the snapshots for any welcome page.
                 BRIRERELPropertyElement snapshotsProperty = element.Properties["snapshots"];
                 if (snapshotsProperty != null) {
-                    // The snapshots are not applied here. They are queued on M together with the
+                    // The snapshots are not applied here. They are queued on commitActions together with the
                     // new set's folder.
                     commitActions.Add(new ImportDocumentSetSnapshotsStep(this, set.Folder, snapshotsProperty.ValueStr));
                 }

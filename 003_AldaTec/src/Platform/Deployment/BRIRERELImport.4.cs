@@ -418,7 +418,7 @@ namespace AldaTec.Platform.Deployment
                     // get the exported field value
                     object objExportValue = objUpdateField.Value;
                     // Non-empty Content holds file data. It replaces the plain value and is
-                    // converted by ZQ.
+                    // converted by GetContentProcedural.
                     if( !string.IsNullOrEmpty(objUpdateField.Content) )
                     {
                         // file field
@@ -711,7 +711,7 @@ namespace AldaTec.Platform.Deployment
                             {
                                 strLookupValue = tracker.FromValue(objParent, field, strLookupValue);
                             }
-                            // Values that U.V cannot resolve are dropped from the result instead
+                            // Values that the tracker cannot resolve are dropped from the result instead
                             // of being written empty.
                             if( string.IsNullOrEmpty(strLookupValue) == false )
                             {
@@ -968,7 +968,7 @@ namespace AldaTec.Platform.Deployment
             /// </summary>
             private string FindContentTypeByName(DeploymentContext objParent, string strValue)
             {
-                // The value's first token is a content type name, looked up in D. The result is
+                // The value's first token is a content type name, looked up in AnnotationContentTypes. The result is
                 // "name;#id" of the target type, or null when the name is unknown.
                 string strContentTypeIdWeb = null;
                 string[] objValues = strValue.Split(new[] {";#"}, StringSplitOptions.RemoveEmptyEntries);
@@ -982,7 +982,7 @@ namespace AldaTec.Platform.Deployment
 
             /// <summary>
             /// A bare server-relative url, e.g. "/img/a.png", is wrapped in an img tag. Values that
-            /// already contain markup are kept, and urls are mapped when S is set.
+            /// already contain markup are kept, and urls are mapped when urlMapper is set.
             /// </summary>
             private string MapPageImage(string strValue)
             {

@@ -315,8 +315,8 @@ namespace AldaTec.Platform.Deployment
             private bool IsNewerVersion(BRIRERELDeploymentElement element)
             {
                 int version;
-                // The check is true only when Y is below KV and the element's version parses as an
-                // int greater than Y. For example, with Y = 3 and KV = 5, version "4" is newer,
+                // The check is true only when targetSiteVersion is below sourceSiteVersion and the element's version parses as an
+                // int greater than targetSiteVersion. For example, with targetSiteVersion = 3 and sourceSiteVersion = 5, version "4" is newer,
                 // "3" is not, and a non-numeric version is never newer.
                 return targetSiteVersion < sourceSiteVersion && int.TryParse(element.ElementVersion, out version) && version > targetSiteVersion;
             }
