@@ -24,7 +24,7 @@ namespace AldaTec.CopyMove
 			/// </summary>
 			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetExportPackage(CopyMoveProcessor.CopyItemTransaction transaction)
 			{
-				PackageProcessor xB = null;
+				PackageProcessor packageProcessor = null;
 				BRIRERELExportSettings brireRelExportSettings = null;
 				SPBaseType sPBaseType = SPBaseType.Unused;
 				SPListTemplateType sPListTemplateType = SPListTemplateType.InvalidType;
@@ -94,15 +94,15 @@ namespace AldaTec.CopyMove
 					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(transaction, flag);
 					pB.RootFolderUrl = sPFolder.ServerRelativeUrl;
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, sPList, sPFolder, sPUser);
-					xB = new CopyMoveProcessor.PackageProcessor(pB, brireRelContext, null);
-					xB.BeginValidation();
-					if (!xB.ValidateSourceWebPermissions())
+					packageProcessor = new CopyMoveProcessor.PackageProcessor(pB, brireRelContext, null);
+					packageProcessor.BeginValidation();
+					if (!packageProcessor.ValidateSourceWebPermissions())
 					{
 						result = null;
 				
 						return result;
 					}
-					if (!xB.ValidateSourceFolderPermissions())
+					if (!packageProcessor.ValidateSourceFolderPermissions())
 					{
 						result = null;
 				
@@ -157,7 +157,7 @@ namespace AldaTec.CopyMove
 						{
 							// Entries that came from a wildcard are passed false here, so they are
 							// checked differently from entries the user picked directly.
-							CopyMoveProcessor.FileValidationResult uB = xB.ValidateSourceItem(sPListItem, !current2.FromWildcard);
+							CopyMoveProcessor.FileValidationResult uB = packageProcessor.ValidateSourceItem(sPListItem, !current2.FromWildcard);
 							if (uB == 0)
 							{
 								BRIRERELExportObject brireRelExportObject = CopyMoveProcessor.CopyContext.CreateExportObject(sPList, sPListItem);
@@ -187,7 +187,7 @@ namespace AldaTec.CopyMove
 						double num3 = 20.0 * ((double)num / (double)count);
 						base.UpdateStatus(null, -1, (int)num3);
 					}
-					xB.EndValidation();
+					packageProcessor.EndValidation();
 					// The wording depends on how many entries were not found: the single
 					// selection, one of several, or a count. "No items" is reported only when no
 					// entry was missing, the validator recorded no errors or warnings, and nothing
@@ -207,7 +207,7 @@ namespace AldaTec.CopyMove
 						string text5 = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{num2});
 						base.Errors.AddMessage(204, text5);
 					}
-					else if (!xB.HasErrors && !xB.HasWarnings && brireRelExportSettings.ExportObjects.Count == 0)
+					else if (!packageProcessor.HasErrors && !packageProcessor.HasWarnings && brireRelExportSettings.ExportObjects.Count == 0)
 					{
 						string text6 = Resources.Format("Error_NoItems", base.Culture, new object[0]);
 						base.Errors.AddMessage(252, text6);
@@ -234,28 +234,28 @@ namespace AldaTec.CopyMove
 				}
 				finally
 				{
-					if (xB != null)
+					if (packageProcessor != null)
 					{
 						// EndValidation may already have run after the loop. It is called here only while
 						// IsValidating is set, for example after an early return.
-						if (xB.IsValidating)
+						if (packageProcessor.IsValidating)
 						{
-							xB.EndValidation();
+							packageProcessor.EndValidation();
 						}
-						if (xB.HasErrors)
+						if (packageProcessor.HasErrors)
 						{
-							base.Errors.AddRange(xB.Errors);
+							base.Errors.AddRange(packageProcessor.Errors);
 						}
-						if (xB.HasWarnings && transaction.First)
+						if (packageProcessor.HasWarnings && transaction.First)
 						{
-							base.Warnings.AddRange(xB.Warnings);
+							base.Warnings.AddRange(packageProcessor.Warnings);
 						}
 						// Validated totals are copied even when validation failed, so callers can
 						// still read the counts.
-						base.Status.TotalFolderCount = xB.ValidatedFolderCount;
-						base.Status.TotalFileCount = xB.ValidatedFileCount;
-						base.Status.TotalItemCount = xB.ValidatedItemCount;
-						base.Status.TotalByteCount = xB.ValidatedFilesSize;
+						base.Status.TotalFolderCount = packageProcessor.ValidatedFolderCount;
+						base.Status.TotalFileCount = packageProcessor.ValidatedFileCount;
+						base.Status.TotalItemCount = packageProcessor.ValidatedItemCount;
+						base.Status.TotalByteCount = packageProcessor.ValidatedFilesSize;
 					}
 					if (sPWeb2 != null)
 					{
