@@ -91,10 +91,10 @@ namespace AldaTec.CopyMove
 					// Site administrators and the system account are passed on as privileged,
 					// which changes how the validator checks permissions.
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(transaction, flag);
-					pB.RootFolderUrl = sPFolder.ServerRelativeUrl;
+					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, flag);
+					processorSettings.RootFolderUrl = sPFolder.ServerRelativeUrl;
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, sPList, sPFolder, sPUser);
-					packageProcessor = new CopyMoveProcessor.PackageProcessor(pB, brireRelContext, null);
+					packageProcessor = new CopyMoveProcessor.PackageProcessor(processorSettings, brireRelContext, null);
 					packageProcessor.BeginValidation();
 					if (!packageProcessor.ValidateSourceWebPermissions())
 					{
@@ -477,11 +477,11 @@ namespace AldaTec.CopyMove
 						throw new CopyMoveException(2, "Missing root element(s) in the Manifest.xml file");
 					}
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.ProcessorSettings pB = base.GetSecurityFilters(transaction, flag);
+					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, flag);
 					// Manifests built outside SharePoint export turn off a validator option.
 					if ("External".Equals(brireRelDeploymentManifest.Generator))
 					{
-						pB.EnforceRequiredFieldValues = false;
+						processorSettings.EnforceRequiredFieldValues = false;
 					}
 					// Mappings run from the most specific to the most general: the manifest's own
 					// item mappings, then list, web and site wildcards.
@@ -496,8 +496,8 @@ namespace AldaTec.CopyMove
 					string sourceUrlPattern3 = Url.Combine(new string[]{brireRelSiteElement.ServerUrl, "**"});
 					string targetUrlPattern3 = Url.Combine(new string[]{sPSite.ServerRelativeUrl, "**"});
 					brireRelImportSettings.UrlMappings.Add(sourceUrlPattern3, targetUrlPattern3);
-					pB.UrlMappings.AddRange(brireRelImportSettings.UrlMappings);
-					cB = new CopyMoveProcessor.ElementValidator(pB, brireRelListElement, brireRelContext);
+					processorSettings.UrlMappings.AddRange(brireRelImportSettings.UrlMappings);
+					cB = new CopyMoveProcessor.ElementValidator(processorSettings, brireRelListElement, brireRelContext);
 					cB.BeginValidation();
 					// ValidateTargetPermissions returns nonzero when validation fails, and ValidateTargetList returns false on failure.
 					// Each failure ends the import with no settings returned.
