@@ -332,7 +332,7 @@ namespace AldaTec.CopyMove
 			private CopyMoveProcessor.TransactionContext.ProcessingPackage GetImportPackage(CopyMoveProcessor.CopyItemTransaction transaction, string packageLocation)
 			{
 				BRIRERELImportSettings brireRelImportSettings = null;
-				CopyMoveProcessor.ElementValidator cB = null;
+				CopyMoveProcessor.ElementValidator elementValidator = null;
 				SPSite sPSite = null;
 				SPWeb sPWeb = null;
 				SPFolder sPFolder = null;
@@ -497,23 +497,23 @@ namespace AldaTec.CopyMove
 					string targetUrlPattern3 = Url.Combine(new string[]{sPSite.ServerRelativeUrl, "**"});
 					brireRelImportSettings.UrlMappings.Add(sourceUrlPattern3, targetUrlPattern3);
 					processorSettings.UrlMappings.AddRange(brireRelImportSettings.UrlMappings);
-					cB = new CopyMoveProcessor.ElementValidator(processorSettings, brireRelListElement, brireRelContext);
-					cB.BeginValidation();
+					elementValidator = new CopyMoveProcessor.ElementValidator(processorSettings, brireRelListElement, brireRelContext);
+					elementValidator.BeginValidation();
 					// ValidateTargetPermissions returns nonzero when validation fails, and ValidateTargetList returns false on failure.
 					// Each failure ends the import with no settings returned.
-					if (cB.ValidateTargetPermissions() != 0)
+					if (elementValidator.ValidateTargetPermissions() != 0)
 					{
 						result2 = null;
 
 						return result2;
 					}
-					if (!cB.ValidateTargetList())
+					if (!elementValidator.ValidateTargetList())
 					{
 						result2 = null;
 
 						return result2;
 					}
-					if (cB.ValidateTargetFolder(sPFolder) != 0)
+					if (elementValidator.ValidateTargetFolder(sPFolder) != 0)
 					{
 						result2 = null;
 
@@ -568,11 +568,11 @@ namespace AldaTec.CopyMove
 										BRIRERELUrlMapping brireRelUrlMapping = array2[i];
 										this.theLogger.Debug("Configuring rename of item '{0}' to '{1}'", new object[]{brireRelUrlMapping.SourceUrlPattern, brireRelUrlMapping.TargetUrlPattern});
 										brireRelImportSettings.UrlMappings.Insert(brireRelUrlMapping);
-										cB.Request.UrlMappings.Insert(brireRelUrlMapping);
+										elementValidator.Request.UrlMappings.Insert(brireRelUrlMapping);
 									}
 								}
 							}
-							if (cB.ValidateItem(current2) == CopyMoveProcessor.FileValidationResult.Error)
+							if (elementValidator.ValidateItem(current2) == CopyMoveProcessor.FileValidationResult.Error)
 							{
 								break;
 							}
@@ -612,23 +612,23 @@ namespace AldaTec.CopyMove
 				}
 				finally
 				{
-					if (cB != null)
+					if (elementValidator != null)
 					{
 						// Unlike export, EndValidation always runs on cleanup, and it is the only place it is
 						// called for import.
-						cB.EndValidation();
-						if (cB.HasErrors)
+						elementValidator.EndValidation();
+						if (elementValidator.HasErrors)
 						{
-							base.Errors.AddRange(cB.Errors);
+							base.Errors.AddRange(elementValidator.Errors);
 						}
-						if (cB.HasWarnings && transaction.First)
+						if (elementValidator.HasWarnings && transaction.First)
 						{
-							base.Warnings.AddRange(cB.Warnings);
+							base.Warnings.AddRange(elementValidator.Warnings);
 						}
-						base.Status.TotalFolderCount = cB.ValidatedFolderCount;
-						base.Status.TotalFileCount = cB.ValidatedFileCount;
-						base.Status.TotalItemCount = cB.ValidatedItemCount;
-						base.Status.TotalByteCount = cB.ValidatedFilesSize;
+						base.Status.TotalFolderCount = elementValidator.ValidatedFolderCount;
+						base.Status.TotalFileCount = elementValidator.ValidatedFileCount;
+						base.Status.TotalItemCount = elementValidator.ValidatedItemCount;
+						base.Status.TotalByteCount = elementValidator.ValidatedFilesSize;
 					}
 					if (sPWeb != null)
 					{
