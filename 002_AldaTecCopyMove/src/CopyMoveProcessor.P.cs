@@ -108,7 +108,7 @@ namespace AldaTec.CopyMove
 				
 						return result;
 					}
-					CopyMoveProcessor.ItemIdentifierCollection u = new CopyMoveProcessor.ItemIdentifierCollection();
+					CopyMoveProcessor.ItemIdentifierCollection itemIds = new CopyMoveProcessor.ItemIdentifierCollection();
 					foreach (CopyMoveProcessor.ItemIdentifier current in transaction.Items)
 					{
 						// A URL containing '*' is a wildcard. It is expanded through a separate
@@ -124,17 +124,17 @@ namespace AldaTec.CopyMove
 							SPList sPList2 = sPWeb2.Lists.GetList(sPList.ID, false);
 							SPFolder sPFolder2 = sPWeb2.GetFolder(sPFolder.ServerRelativeUrl);
 							BRIRERELContext brireRelContext2 = new BRIRERELContext(null, null, sPSite2, sPWeb2, sPList2, sPFolder2, null);
-							u.Add(this.ResolveWildcard(brireRelContext2, current.Url, transaction.IncludeLists));
+							itemIds.Add(this.ResolveWildcard(brireRelContext2, current.Url, transaction.IncludeLists));
 						}
 						else
 						{
-							u.Add(current);
+							itemIds.Add(current);
 						}
 					}
-					int count = u.Count;
+					int count = itemIds.Count;
 					int num = 0;
 					int num2 = 0;
-					foreach (CopyMoveProcessor.ItemIdentifier current2 in u)
+					foreach (CopyMoveProcessor.ItemIdentifier current2 in itemIds)
 					{
 						SPListItem sPListItem = null;
 						try
@@ -192,12 +192,12 @@ namespace AldaTec.CopyMove
 					// selection, one of several, or a count. "No items" is reported only when no
 					// entry was missing, the validator recorded no errors or warnings, and nothing
 					// was queued.
-					if (num2 == 1 && u.Count == 1)
+					if (num2 == 1 && itemIds.Count == 1)
 					{
 						string text3 = Resources.Format("Error_SelectedItemNotFound", base.Culture, new object[0]);
 						base.Errors.AddMessage(204, text3);
 					}
-					else if (num2 == 1 && u.Count > 1)
+					else if (num2 == 1 && itemIds.Count > 1)
 					{
 						string text4 = Resources.Format("Error_ASelectedItemNotFound", base.Culture, new object[0]);
 						base.Errors.AddMessage(204, text4);
