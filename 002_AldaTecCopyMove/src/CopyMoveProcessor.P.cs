@@ -157,8 +157,8 @@ namespace AldaTec.CopyMove
 						{
 							// Entries that came from a wildcard are passed false here, so they are
 							// checked differently from entries the user picked directly.
-							CopyMoveProcessor.FileValidationResult uB = packageProcessor.ValidateSourceItem(sPListItem, !current2.FromWildcard);
-							if (uB == 0)
+							CopyMoveProcessor.FileValidationResult validationResult = packageProcessor.ValidateSourceItem(sPListItem, !current2.FromWildcard);
+							if (validationResult == 0)
 							{
 								BRIRERELExportObject brireRelExportObject = CopyMoveProcessor.CopyContext.CreateExportObject(sPList, sPListItem);
 								if (current2.FromWildcard)
@@ -174,7 +174,7 @@ namespace AldaTec.CopyMove
 								}
 								brireRelExportSettings.ExportObjects.Add(brireRelExportObject);
 							}
-							else if (uB == CopyMoveProcessor.FileValidationResult.Error)
+							else if (validationResult == CopyMoveProcessor.FileValidationResult.Error)
 							{
 								// Error stops validation of all remaining entries, not just this
 								// one.
