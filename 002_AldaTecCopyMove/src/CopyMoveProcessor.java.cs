@@ -262,18 +262,18 @@ namespace AldaTec.CopyMove
             /// Only the part after the last dot counts as the extension, so "a.tar.exe" is checked
             /// as "exe". A leading dot alone, as in ".config", is not treated as an extension.
             /// </summary>
-            protected override bool IsAllowedFileExtension(string S)
+            protected override bool IsAllowedFileExtension(string fileName)
             {
-                int dotIndex = S.LastIndexOf('.');
+                int dotIndex = fileName.LastIndexOf('.');
                 if (dotIndex > 0)
                 {
-                    string extension = S.Substring(dotIndex + 1).Trim().ToLower();
+                    string extension = fileName.Substring(dotIndex + 1).Trim().ToLower();
                     if (this.blockedExtensions.Contains(extension))
                     {
                         return false;
                     }
                 }
-                return base.IsAllowedFileExtension(S);
+                return base.IsAllowedFileExtension(fileName);
             }
             /// <summary>
             /// Turns the lists gathered during validation into user messages, then clears each list
