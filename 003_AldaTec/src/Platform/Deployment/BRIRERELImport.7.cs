@@ -436,7 +436,7 @@ namespace AldaTec.Platform.Deployment
                 private GenericFieldCollection _annotationFields;
                 private ContentTypeCollection _annotationContentTypes;
                 private TermStoreRepository _termStores;
-                private SPWorkflowAssociation[] _shwas;
+                private SPWorkflowAssociation[] _startableWorkflows;
 
                 internal DeploymentContext(Workflow.ContentDatabaseHelper contentDatabaseHelper, SPSite site, SPWeb web, SPList list, SPFolder folder)
                     : base(null, null, site, web, list, folder, null)
@@ -500,12 +500,12 @@ namespace AldaTec.Platform.Deployment
                 {
                     get
                     {
-                        if (_shwas == null)
+                        if (_startableWorkflows == null)
                         {
-                            _shwas = GetStartableWorkflows();
+                            _startableWorkflows = GetStartableWorkflows();
                         }
 
-                        return _shwas;
+                        return _startableWorkflows;
                     }
                 }
 
