@@ -320,7 +320,7 @@ namespace AldaTec.CopyMove
 
         if (Context.List.BaseType != baseType)
         {
-          AddError(232, Resources.Format("Error_IncompatibleTargetList", Settings.Culture));
+          AddError(CopyMoveMessage.Error_IncompatibleTargetList, Resources.Format("Error_IncompatibleTargetList", Settings.Culture));
           return false;
         }
 
@@ -501,7 +501,7 @@ namespace AldaTec.CopyMove
           string message = String.Format(
             Resources.Format("Error_FileTargetUrlTooLong_Template", Settings.Culture),
             targetFileTargetUrl);
-          AddError(230, message);
+          AddError(CopyMoveMessage.Error_FileTargetUrlTooLong, message);
 
           return FileValidationResult.Error;
         }
@@ -943,7 +943,7 @@ namespace AldaTec.CopyMove
         {
           foreach (var warning in requiredFieldWarnings)
           {
-            AddError(301, warning, "Error_MissingRequiredField_Template");
+            AddError(CopyMoveMessage.Error_MissingRequiredField, warning, "Error_MissingRequiredField_Template");
           }
           requiredFieldWarnings.Clear();
         }
