@@ -31,7 +31,7 @@ namespace AldaTec.CopyMove
 						TargetContext.Web.Url,
 						TargetContext.Web.Title
 					});
-					base.AddError(260, message);
+					base.AddError(CopyMoveMessage.Error_TargetSiteNoPublishing, message);
 					return;
 				}
 				pageLayout = (string)file.Properties["PublishingPageLayout"];
@@ -54,7 +54,7 @@ namespace AldaTec.CopyMove
 								TargetContext.Web.Url,
 								TargetContext.Web.Title
 							});
-							this.AddWarning(115, warning);
+							this.AddWarning(CopyMoveMessage.Warning_LossOfPageLayout, warning);
 						}
 					}
 				}
@@ -179,7 +179,7 @@ namespace AldaTec.CopyMove
 				{
 					SPListItem item = folder.Item;
 					string message = string.Format(Resources.Format("Error_MoveFolderToSelf_Template", Request.Culture, new object[0]), CopyMoveProcessor.GetVersionId(item), CopyMoveProcessor.GetVersionLabel(item));
-					base.AddError(246, message);
+					base.AddError(CopyMoveMessage.Error_MoveFolderToSelf, message);
 				}
 			}
 
@@ -189,7 +189,7 @@ namespace AldaTec.CopyMove
 				if (MaxFileSize > 0L && file.Length > MaxFileSize)
 				{
 					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", Request.Culture, new object[0]), file.Url, file.Length.ToFileSizeString(), MaxFileSize.ToFileSizeString());
-					base.AddError(255, message);
+					base.AddError(CopyMoveMessage.Error_FileSizeExceeded, message);
 					return false;
 				}
 				this.ValidatedFilesSize += file.Length;
@@ -207,7 +207,7 @@ namespace AldaTec.CopyMove
 								version.Length.ToFileSizeString(),
 								MaxFileSize.ToFileSizeString()
 							});
-							base.AddError(256, versionMessage);
+							base.AddError(CopyMoveMessage.Error_FileVersionSizeExceeded, versionMessage);
 							return false;
 						}
 					}
@@ -216,13 +216,13 @@ namespace AldaTec.CopyMove
 				if (maxTransactionSize > 0L && this.ValidatedFilesSize > maxTransactionSize)
 				{
 					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", Request.Culture, new object[0]), maxTransactionSize.ToFileSizeString());
-					base.AddError(237, transactionMessage);
+					base.AddError(CopyMoveMessage.Error_TransactionFileSizeExceeded, transactionMessage);
 					return false;
 				}
 				if (MaxAvailableStorage > 0L && this.ValidatedFilesSize > MaxAvailableStorage)
 				{
 					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", Request.Culture, new object[0]), MaxAvailableStorage.ToFileSizeString());
-					base.AddError(257, quotaMessage);
+					base.AddError(CopyMoveMessage.Error_StorageQuotaExceeded, quotaMessage);
 					return false;
 				}
 				return true;
@@ -308,7 +308,7 @@ namespace AldaTec.CopyMove
 						{
 							maxItemCount
 						});
-						base.AddError(234, message);
+						base.AddError(CopyMoveMessage.Error_TransactionItemCountExceeded, message);
 						return CopyMoveProcessor.FileValidationResult.Error;
 					}
 					result = CopyMoveProcessor.FileValidationResult.Success;
@@ -384,7 +384,7 @@ namespace AldaTec.CopyMove
 					{
 						maxFileCount
 					});
-					base.AddError(235, message);
+					base.AddError(CopyMoveMessage.Error_TransactionFileCountExceeded, message);
 					return CopyMoveProcessor.FileValidationResult.Error;
 				}
 				if (!this.ValidateFileSize(file))
@@ -464,7 +464,7 @@ namespace AldaTec.CopyMove
 				if (MaxFileSize > 0L && file.Length > MaxFileSize)
 				{
 					string message = string.Format(Resources.Format("Error_FileSizeExceeded_Template", Request.Culture, new object[0]), file.Url, file.Length.ToFileSizeString(), MaxFileSize.ToFileSizeString());
-					base.AddError(255, message);
+					base.AddError(CopyMoveMessage.Error_FileSizeExceeded, message);
 					return false;
 				}
 				if (Request.IncludeVersions && TargetContext.List.EnableVersioning)
@@ -481,7 +481,7 @@ namespace AldaTec.CopyMove
 								version.Length.ToFileSizeString(),
 								MaxFileSize.ToFileSizeString()
 							});
-							base.AddError(256, versionMessage);
+							base.AddError(CopyMoveMessage.Error_FileVersionSizeExceeded, versionMessage);
 							return false;
 						}
 					}
@@ -494,13 +494,13 @@ namespace AldaTec.CopyMove
 				if (maxTransactionSize > 0L && this.ValidatedFilesSize > maxTransactionSize)
 				{
 					string transactionMessage = string.Format(Resources.Format("Error_TransactionFileSizeExceeded_Template", Request.Culture, new object[0]), maxTransactionSize.ToFileSizeString());
-					base.AddError(237, transactionMessage);
+					base.AddError(CopyMoveMessage.Error_TransactionFileSizeExceeded, transactionMessage);
 					return false;
 				}
 				if (MaxAvailableStorage > 0L && this.ValidatedFilesSize > MaxAvailableStorage)
 				{
 					string quotaMessage = string.Format(Resources.Format("Error_StorageQuotaExceeded_Template", Request.Culture, new object[0]), MaxAvailableStorage.ToFileSizeString());
-					base.AddError(257, quotaMessage);
+					base.AddError(CopyMoveMessage.Error_StorageQuotaExceeded, quotaMessage);
 					return false;
 				}
 				return true;
