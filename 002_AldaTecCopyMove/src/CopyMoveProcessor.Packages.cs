@@ -49,7 +49,7 @@ namespace AldaTec.CopyMove
 					if (!sPFolder.Exists)
 					{
 						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
-						base.Errors.AddMessage(203, text);
+						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text);
 						result = null;
 				
 						return result;
@@ -63,7 +63,7 @@ namespace AldaTec.CopyMove
 					if (sPList == null)
 					{
 						string text = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
-						base.Errors.AddMessage(202, text);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ListNotFound, text);
 						result = null;
 				
 						return result;
@@ -78,7 +78,7 @@ namespace AldaTec.CopyMove
 					{
 						string text2 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
 						string text = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text2, sPWeb.Url});
-						base.Errors.AddMessage(210, text);
+						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, text);
 						result = null;
 				
 						return result;
@@ -195,22 +195,22 @@ namespace AldaTec.CopyMove
 					if (num2 == 1 && itemIds.Count == 1)
 					{
 						string text3 = Resources.Format("Error_SelectedItemNotFound", base.Culture, new object[0]);
-						base.Errors.AddMessage(204, text3);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text3);
 					}
 					else if (num2 == 1 && itemIds.Count > 1)
 					{
 						string text4 = Resources.Format("Error_ASelectedItemNotFound", base.Culture, new object[0]);
-						base.Errors.AddMessage(204, text4);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text4);
 					}
 					else if (num2 > 1)
 					{
 						string text5 = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{num2});
-						base.Errors.AddMessage(204, text5);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text5);
 					}
 					else if (!packageProcessor.HasErrors && !packageProcessor.HasWarnings && brireRelExportSettings.ExportObjects.Count == 0)
 					{
 						string text6 = Resources.Format("Error_NoItems", base.Culture, new object[0]);
-						base.Errors.AddMessage(252, text6);
+						base.Errors.AddMessage(CopyMoveMessage.Error_NoItems, text6);
 					}
 				}
 				catch (IOException)
@@ -220,12 +220,12 @@ namespace AldaTec.CopyMove
 					if (sPWeb == null)
 					{
 						string text = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
-						base.Errors.AddMessage(201, text);
+						base.Errors.AddMessage(CopyMoveMessage.Error_SiteNotFound, text);
 					}
 					else if (sPFolder == null)
 					{
 						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
-						base.Errors.AddMessage(203, text);
+						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text);
 					}
 					else
 					{
@@ -351,7 +351,7 @@ namespace AldaTec.CopyMove
 					if (!File.Exists(packageLocation))
 					{
 						string text2 = Resources.Format("Error_ImportSourceNotFound_Template", base.Culture, new object[]{packageLocation});
-						base.Errors.AddMessage(205, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_SourceNotFound, text2);
 						result = null;
 
 						return result;
@@ -366,7 +366,7 @@ namespace AldaTec.CopyMove
 					catch (InvalidDataException)
 					{
 						string text2 = Resources.Format("Error_ImportInvalidZipFile_Template", base.Culture, new object[]{packageLocation});
-						base.Errors.AddMessage(206, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_InvalidSource, text2);
 						result = null;
 
 						return result;
@@ -374,7 +374,7 @@ namespace AldaTec.CopyMove
 					catch (IOException ex)
 					{
 						this.theLogger.Error(ex.Message, ex, new object[0]);
-						base.Errors.AddMessage(209, ex.Message);
+						base.Errors.AddMessage(CopyMoveMessage.Error_IO, ex.Message);
 						result = null;
 
 						return result;
@@ -394,7 +394,7 @@ namespace AldaTec.CopyMove
 					if (!sPFolder.Exists)
 					{
 						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
-						base.Errors.AddMessage(203, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text2);
 						result2 = null;
 				
 						return result2;
@@ -407,7 +407,7 @@ namespace AldaTec.CopyMove
 					if (listOfFolder == null)
 					{
 						string text2 = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{sPFolder.ServerRelativeUrl});
-						base.Errors.AddMessage(202, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ListNotFound, text2);
 						result2 = null;
 				
 						return result2;
@@ -420,7 +420,7 @@ namespace AldaTec.CopyMove
 					{
 						string text3 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
 						string text2 = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text3, sPWeb.Url});
-						base.Errors.AddMessage(210, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, text2);
 						result2 = null;
 				
 						return result2;
@@ -441,7 +441,7 @@ namespace AldaTec.CopyMove
 						if (listOfFolder.BaseType != SPBaseType.DocumentLibrary)
 						{
 							string text2 = Resources.Format("Error_MissingManifest", base.Culture, new object[0]);
-							base.Errors.AddMessage(207, text2);
+							base.Errors.AddMessage(CopyMoveMessage.Error_MissingManifest, text2);
 							result2 = null;
 
 							return result2;
@@ -464,17 +464,17 @@ namespace AldaTec.CopyMove
 						string text3 = Resources.Format("Error_Import_MissingList", base.Culture, new object[0]);
 						// From here on, manifest problems throw CopyMoveException. Only
 						// IOException is caught below, so these errors propagate to the caller.
-						throw new CopyMoveException(202, text3);
+						throw new CopyMoveException(CopyMoveMessage.Error_ListNotFound, text3);
 					}
 					BRIRERELListElement brireRelListElement = brireRelWebElement.Lists[0];
 					if (!brireRelListElement.HasItems)
 					{
 						string text4 = Resources.Format("Error_Import_MissingItems", base.Culture, new object[0]);
-						throw new CopyMoveException(204, text4);
+						throw new CopyMoveException(CopyMoveMessage.Error_ItemNotFound, text4);
 					}
 					if (!brireRelDeploymentManifest.HasRootElements)
 					{
-						throw new CopyMoveException(2, "Missing root element(s) in the Manifest.xml file");
+						throw new CopyMoveException(CopyMoveMessage.Error, "Missing root element(s) in the Manifest.xml file");
 					}
 					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
 					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, flag);
@@ -598,12 +598,12 @@ namespace AldaTec.CopyMove
 					if (sPWeb == null)
 					{
 						string text2 = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
-						base.Errors.AddMessage(201, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_SiteNotFound, text2);
 					}
 					else if (sPFolder == null)
 					{
 						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
-						base.Errors.AddMessage(203, text2);
+						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text2);
 					}
 					else
 					{
