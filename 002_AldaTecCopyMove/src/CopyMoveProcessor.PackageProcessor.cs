@@ -50,7 +50,7 @@ namespace AldaTec.CopyMove
                 {
                     _staticLog.Info("Validation failed - the user '{0}' does not have access to the target site '{1}'", loginName, TargetContext.Web.Url);
                     string message = Resources.Format("Error_AccessDenied_OpenSite_Template", Request.Culture, TargetContext.User.LoginName, TargetContext.Web.Url);
-                    AddError(210, message);
+                    AddError(CopyMoveMessage.Error_AccessDenied_OpenSite, message);
                     result = FileValidationResult.Error;
                 }
                 else if (folderItem != null && !folderItem.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
@@ -61,7 +61,7 @@ namespace AldaTec.CopyMove
                     // operation, for example "Error_AccessDenied_CopyToTargetFolder_Template" for
                     // Copy.
                     string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetFolder_Template", Request.Operation), Request.Culture), TargetContext.Folder.ServerRelativeUrl);
-                    AddError(220, message);
+                    AddError(CopyMoveMessage.Error_AccessDenied_TargetFolder, message);
                     result = FileValidationResult.Error;
                 }
                 else if (folderItem == null && !TargetContext.List.DoesUserHavePermissions(TargetContext.User, requiredPermissions))
@@ -69,7 +69,7 @@ namespace AldaTec.CopyMove
                     _staticLog.Info("Validation failed - the user '{0}' does not have access to the target list '{1}'. The required permissions mask is '{2}'", loginName, TargetContext.List.RootFolder.ServerRelativeUrl, requiredPermissions
                        );
                     string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}ToTargetList_Template", Request.Operation), Request.Culture), TargetContext.List.RootFolder.ServerRelativeUrl);
-                    AddError(219, message);
+                    AddError(CopyMoveMessage.Error_AccessDenied_TargetList, message);
                     result = FileValidationResult.Error;
                 }
                 return result;
@@ -88,14 +88,14 @@ namespace AldaTec.CopyMove
                     {
                         this._staticLog.Info("Validation failed - the user '{0}' does not have any access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
                         string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder", Request.Culture), folder.ServerRelativeUrl);
-                        AddError(220, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_TargetFolder, message);
                         return FileValidationResult.Error;
                     }
                     if (!folderItem.DoesUserHavePermissions(TargetContext.User, SPBasePermissions.AddListItems))
                     {
                         this._staticLog.Info("Validation failed - the user '{0}' does not have AddListItems access to the target folder '{1}'", loginName, folder.ServerRelativeUrl);
                         string message = string.Format(Resources.Format("Error_AccessDenied_TargetFolder_Template", Request.Culture), folder.ServerRelativeUrl, folder.ServerRelativeUrl);
-                        AddError(220, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_TargetFolder, message);
                         return FileValidationResult.Error;
                     }
                 }
@@ -105,7 +105,7 @@ namespace AldaTec.CopyMove
                 if ("True".Equals(linkFile) || true.Equals(linkFile))
                 {
                     string message = string.Format(Resources.Format("Error_LinkStub_TargetFolder_Template", Request.Culture), folder.ServerRelativeUrl);
-                    AddError(238, message);
+                    AddError(CopyMoveMessage.Error_TargetFolderIsLinkStub, message);
                     // A link stub yields FileValidationResult.Skip rather than FileValidationResult.Error, so the folder is skipped but
                     // validation of other items goes on.
                     return FileValidationResult.Skip;
@@ -305,17 +305,17 @@ namespace AldaTec.CopyMove
                     if (Request.Operation == CopyMoveOperation.Move)
                     {
                         string message = Resources.Format("Error_AccessDenied_MoveSecretItem", Request.Culture);
-                        AddError(212, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_MoveItem, message);
                     }
                     else if (Request.Operation == CopyMoveOperation.Copy)
                     {
                         string message = Resources.Format("Error_AccessDenied_SecretItem", Request.Culture);
-                        AddError(211, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_CopyItem, message);
                     }
                     else if (Request.Operation == CopyMoveOperation.Export)
                     {
                         string message = Resources.Format("Error_AccessDenied_SecretItem", Request.Culture);
-                        AddError(215, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_ExportItem, message);
                     }
                 }
                 else if (this.secretItemCount > 1)
@@ -323,17 +323,17 @@ namespace AldaTec.CopyMove
                     if (Request.Operation == CopyMoveOperation.Move)
                     {
                         string message = Resources.Format("Error_AccessDenied_MoveSecretItems_Template", Request.Culture, this.secretItemCount);
-                        AddError(212, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_MoveItem, message);
                     }
                     if (Request.Operation == CopyMoveOperation.Copy)
                     {
                         string message = Resources.Format("Error_AccessDenied_SecretItems_Template", Request.Culture, this.secretItemCount);
-                        AddError(211, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_CopyItem, message);
                     }
                     else if (Request.Operation == CopyMoveOperation.Export)
                     {
                         string message = Resources.Format("Error_AccessDenied_SecretItems_Template", Request.Culture, this.secretItemCount);
-                        AddError(215, message);
+                        AddError(CopyMoveMessage.Error_AccessDenied_ExportItem, message);
                     }
                 }
                 this.secretItemCount = 0;
@@ -384,7 +384,7 @@ namespace AldaTec.CopyMove
                 {
                     log.Info("Validation failed - the user '{0}' does not have access to the source site '{1}'", loginName, sourceContext.Web.Url);
                     string message = Resources.Format("Error_AccessDenied_OpenSite_Template", Request.Culture, sourceContext.User.LoginName, sourceContext.Web.Url);
-                    AddError(210, message);
+                    AddError(CopyMoveMessage.Error_AccessDenied_OpenSite, message);
                     isValid = false;
                 }
                 return isValid;
@@ -403,7 +403,7 @@ namespace AldaTec.CopyMove
                     log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source folder '{2}'", loginName, this.requiredSourcePermissions, sourceContext.Folder.ServerRelativeUrl
                        );
                     string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceFolder_Template", Request.Operation), Request.Culture), sourceContext.Folder.ServerRelativeUrl);
-                    AddError(218, message);
+                    AddError(CopyMoveMessage.Error_AccessDenied_SourceFolder, message);
                     isValid = false;
                 }
                 else if (folderItem == null && !sourceContext.List.DoesUserHavePermissions(sourceContext.User, this.requiredSourcePermissions))
@@ -411,7 +411,7 @@ namespace AldaTec.CopyMove
                     log.Info("Validation failed - the user '{0}' does not have the required permissions '{1}' to access the source list '{2}'", loginName, this.requiredSourcePermissions, sourceContext.List.RootFolder.ServerRelativeUrl
                        );
                     string message = string.Format(Resources.Format(string.Format("Error_AccessDenied_{0}SourceList_Template", Request.Operation), Request.Culture), sourceContext.Folder.ServerRelativeUrl);
-                    AddError(217, message);
+                    AddError(CopyMoveMessage.Error_AccessDenied_SourceList, message);
                     isValid = false;
                 }
                 return isValid;
@@ -495,7 +495,7 @@ namespace AldaTec.CopyMove
                     if (maxItemCount > 0 && ValidatedItemCount > maxItemCount)
                     {
                         string message = Resources.Format("Error_TransactionItemCountExceeded_Template", Request.Culture, maxItemCount);
-                        AddError(234, message);
+                        AddError(CopyMoveMessage.Error_TransactionItemCountExceeded, message);
                         return FileValidationResult.Error;
                     }
                 }
@@ -622,7 +622,7 @@ namespace AldaTec.CopyMove
                 if (maxFileCount > 0 && ValidatedFileCount > maxFileCount)
                 {
                     string message = Resources.Format("Error_TransactionFileCountExceeded_Template", Request.Culture, maxFileCount);
-                    AddError(235, message);
+                    AddError(CopyMoveMessage.Error_TransactionFileCountExceeded, message);
                     return FileValidationResult.Error;
                 }
                 if (!ValidateFileSize(sourceFile))
@@ -677,7 +677,7 @@ namespace AldaTec.CopyMove
                 if (maxFolderCount > 0 && ValidatedFolderCount > maxFolderCount)
                 {
                     string message = Resources.Format("Error_TransactionFolderCountExceeded_Template", Request.Culture, maxFolderCount);
-                    AddError(236, message);
+                    AddError(CopyMoveMessage.Error_TransactionFolderCountExceeded, message);
                     return FileValidationResult.Error;
                 }
                 if (TargetContext != null)
@@ -691,7 +691,7 @@ namespace AldaTec.CopyMove
                     if (targetUrl.Length > 260)
                     {
                         string message = string.Format(Resources.Format("Error_FolderTargetUrlTooLong_Template", Request.Culture), CopyMoveProcessor.GetVersionId(folderItem), CopyMoveProcessor.GetVersionLabel(folderItem));
-                        AddError(231, message);
+                        AddError(CopyMoveMessage.Error_FolderTargetUrlTooLong, message);
                         return FileValidationResult.Skip;
                     }
                     targetFolder = TargetContext.Web.GetFolder(targetUrl);
@@ -728,7 +728,7 @@ namespace AldaTec.CopyMove
                         if (!canCreateFolder)
                         {
                             string message = Resources.Format("Error_TargetFolderCreationNotAllowed", Request.Culture);
-                            AddError(248, message);
+                            AddError(CopyMoveMessage.Error_TargetFolderCreationNotAllowed, message);
                             return FileValidationResult.Error;
                         }
                     }
