@@ -1094,7 +1094,7 @@ namespace AldaTec.CopyMove
                         // Only SPException is turned into a CopyMoveException with code 250. Other
                         // exceptions propagate unchanged.
                         string userMessage = Resources.FormatString("Error_DeleteSourceFolder_Template", this.Parent.CopyMoveSettings, sourceFolder.ServerUrl);
-                        throw new CopyMoveException(250, userMessage, e);
+                        throw new CopyMoveException(CopyMoveMessage.Error_CannotDeleteSourceItem, userMessage, e);
                     }
 
                     return deleted;
@@ -1179,7 +1179,7 @@ namespace AldaTec.CopyMove
                         // Every failure, including a failure to look up the file, is reported as a
                         // CopyMoveException with code 250 that names the source URL.
                         string userMessage = Resources.FormatString("Error_DeleteSourceFile_Template", this.Parent.CopyMoveSettings, sourceFile.ServerUrl);
-                        throw new CopyMoveException(250, userMessage, e);
+                        throw new CopyMoveException(CopyMoveMessage.Error_CannotDeleteSourceItem, userMessage, e);
                     }
                     finally
                     {
@@ -1249,12 +1249,12 @@ namespace AldaTec.CopyMove
                     catch (IOException e)
                     {
                         string userMessage = Resources.FormatString("Error_DeleteSourceItem_Template", this.Parent.CopyMoveSettings, sourceListItem.ServerUrl);
-                        throw new CopyMoveException(250, userMessage, e);
+                        throw new CopyMoveException(CopyMoveMessage.Error_CannotDeleteSourceItem, userMessage, e);
                     }
                     catch (SPException e)
                     {
                         string userMessage = Resources.FormatString("Error_DeleteSourceItem_Template", this.Parent.CopyMoveSettings, sourceListItem.ServerUrl);
-                        throw new CopyMoveException(250, userMessage, e);
+                        throw new CopyMoveException(CopyMoveMessage.Error_CannotDeleteSourceItem, userMessage, e);
                     }
                     finally
                     {
