@@ -35,11 +35,10 @@ namespace AldaTec.CopyMove
                 EnsureValidating();
                 SPBasePermissions requiredPermissions = SPBasePermissions.AddListItems;
                 // Import into the target needs one extra permission bit beyond AddListItems, but
-                // only when the UsePermissionLevels option is set; the bit is built from its raw position because
-                // it has no named SPBasePermissions member here.
+                // only when the UsePermissionLevels option is set.
                 if (Request.UsePermissionLevels && Request.Operation == CopyMoveOperation.Import)
                 {
-                    requiredPermissions |= (SPBasePermissions)(1L << 59);
+                    requiredPermissions |= CopyMovePermissions.Import;
                 }
                 FileValidationResult result = FileValidationResult.Success;
                 SPListItem folderItem = TargetContext.Folder.Item;
@@ -209,9 +208,9 @@ namespace AldaTec.CopyMove
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
                     if (Request.UsePermissionLevels)
                     {
-                        // Copy, Move and Export each add a different raw permission bit when UsePermissionLevels
+                        // Copy, Move and Export each add a different permission bit when UsePermissionLevels
                         // is set, much as Import does for the target.
-                        this.requiredSourcePermissions |= (SPBasePermissions)(1L << 56);
+                        this.requiredSourcePermissions |= CopyMovePermissions.Copy;
                     }
                 }
                 else if (Request.Operation == CopyMoveOperation.Move)
@@ -221,7 +220,7 @@ namespace AldaTec.CopyMove
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.DeleteListItems | SPBasePermissions.OpenItems;
                     if (Request.UsePermissionLevels)
                     {
-                        this.requiredSourcePermissions |= (SPBasePermissions)(1L << 57);
+                        this.requiredSourcePermissions |= CopyMovePermissions.Move;
                     }
                 }
                 else if (Request.Operation == CopyMoveOperation.Export)
@@ -229,7 +228,7 @@ namespace AldaTec.CopyMove
                     this.requiredSourcePermissions = SPBasePermissions.ViewListItems | SPBasePermissions.OpenItems;
                     if (Request.UsePermissionLevels)
                     {
-                        this.requiredSourcePermissions |= (SPBasePermissions)(1L << 58);
+                        this.requiredSourcePermissions |= CopyMovePermissions.Export;
                     }
                 }
                 this.iterator = new SPListItemIterator(this.sourceContext.List);
