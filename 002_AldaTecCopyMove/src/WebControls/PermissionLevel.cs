@@ -45,25 +45,25 @@ namespace AldaTec.CopyMove.WebControls
             if (_copyMoveSettings.CopyActionEnabled)
             {
                 RenderPermissionLevel(writer, "Copy", "PermissionLevel_Copy_Label",
-                    (SPBasePermissions)0x0100000000000000L);
+                    CopyMovePermissions.Copy);
             }
 
             if (_copyMoveSettings.MoveActionEnabled)
             {
                 RenderPermissionLevel(writer, "Move", "PermissionLevel_Move_Label",
-                    (SPBasePermissions)0x0200000000000000L);
+                    CopyMovePermissions.Move);
             }
 
             if (_copyMoveSettings.ExportActionEnabled)
             {
                 RenderPermissionLevel(writer, "Export", "PermissionLevel_Export_Label",
-                    (SPBasePermissions)0x0400000000000000L);
+                    CopyMovePermissions.Export);
             }
 
             if (_copyMoveSettings.ImportActionEnabled)
             {
                 RenderPermissionLevel(writer, "Import", "PermissionLevel_Import_Label",
-                    (SPBasePermissions)0x0800000000000000L);
+                    CopyMovePermissions.Import);
             }
             
             writer.Write("</table>");
