@@ -65,19 +65,19 @@ namespace AldaTec.CopyMove.WebControls
 			{
 				// With permission levels on, each operation also needs its own custom permission
 				// bit; a missing bit removes that operation even if the base checks passed.
-				if ((userEffectivePermissions & (SPBasePermissions)0x0100000000000000L) == SPBasePermissions.EmptyMask)
+				if ((userEffectivePermissions & CopyMovePermissions.Copy) == SPBasePermissions.EmptyMask)
 				{
 					copyMoveOperation &= ~CopyMoveOperation.Copy;
 				}
-				if ((userEffectivePermissions & (SPBasePermissions)0x0200000000000000L) == SPBasePermissions.EmptyMask)
+				if ((userEffectivePermissions & CopyMovePermissions.Move) == SPBasePermissions.EmptyMask)
 				{
 					copyMoveOperation &= ~CopyMoveOperation.Move;
 				}
-				if ((userEffectivePermissions & (SPBasePermissions)0x0400000000000000L) == SPBasePermissions.EmptyMask)
+				if ((userEffectivePermissions & CopyMovePermissions.Export) == SPBasePermissions.EmptyMask)
 				{
 					copyMoveOperation &= ~CopyMoveOperation.Export;
 				}
-				if ((userEffectivePermissions & (SPBasePermissions)0x0800000000000000L) == SPBasePermissions.EmptyMask)
+				if ((userEffectivePermissions & CopyMovePermissions.Import) == SPBasePermissions.EmptyMask)
 				{
 					copyMoveOperation &= ~CopyMoveOperation.Import;
 				}
