@@ -158,7 +158,7 @@ namespace AldaTec.CopyMove
 							// Entries that came from a wildcard are passed false here, so they are
 							// checked differently from entries the user picked directly.
 							CopyMoveProcessor.FileValidationResult validationResult = packageProcessor.ValidateSourceItem(sPListItem, !current2.FromWildcard);
-							if (validationResult == 0)
+							if (validationResult == CopyMoveProcessor.FileValidationResult.Success)
 							{
 								BRIRERELExportObject brireRelExportObject = CopyMoveProcessor.CopyContext.CreateExportObject(sPList, sPListItem);
 								if (current2.FromWildcard)
@@ -501,7 +501,7 @@ namespace AldaTec.CopyMove
 					elementValidator.BeginValidation();
 					// ValidateTargetPermissions returns nonzero when validation fails, and ValidateTargetList returns false on failure.
 					// Each failure ends the import with no settings returned.
-					if (elementValidator.ValidateTargetPermissions() != 0)
+					if (elementValidator.ValidateTargetPermissions() != CopyMoveProcessor.FileValidationResult.Success)
 					{
 						result2 = null;
 
@@ -513,7 +513,7 @@ namespace AldaTec.CopyMove
 
 						return result2;
 					}
-					if (elementValidator.ValidateTargetFolder(sPFolder) != 0)
+					if (elementValidator.ValidateTargetFolder(sPFolder) != CopyMoveProcessor.FileValidationResult.Success)
 					{
 						result2 = null;
 
