@@ -33,7 +33,6 @@ namespace AldaTec.CopyMove
 				SPFolder sPFolder = null;
 				SPSite sPSite2 = null;
 				SPWeb sPWeb2 = null;
-				CopyMoveProcessor.TransactionContext.ProcessingPackage result;
 				try
 				{
 					this.theLogger.Debug("Opening source site: '{0}'", new object[]{transaction.SourceUrl});
@@ -50,9 +49,7 @@ namespace AldaTec.CopyMove
 					{
 						string text = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
 						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text);
-						result = null;
-				
-						return result;
+						return null;
 					}
 					this.theLogger.Debug("Opened source folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
 					Guid parentListId = sPFolder.ParentListId;
@@ -64,9 +61,7 @@ namespace AldaTec.CopyMove
 					{
 						string text = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{transaction.SourceUrl});
 						base.Errors.AddMessage(CopyMoveMessage.Error_ListNotFound, text);
-						result = null;
-				
-						return result;
+						return null;
 					}
 					this.theLogger.Debug("Opened source list '{0}'", new object[]{sPList.RootFolder.ServerRelativeUrl});
 					sPBaseType = sPList.BaseType;
@@ -79,9 +74,7 @@ namespace AldaTec.CopyMove
 						string text2 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
 						string text = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text2, sPWeb.Url});
 						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, text);
-						result = null;
-				
-						return result;
+						return null;
 					}
 					this.theLogger.Debug("Source user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
 					brireRelExportSettings = base.CreateExportSettings(sPWeb, sPUser);
@@ -98,15 +91,11 @@ namespace AldaTec.CopyMove
 					packageProcessor.BeginValidation();
 					if (!packageProcessor.ValidateSourceWebPermissions())
 					{
-						result = null;
-				
-						return result;
+						return null;
 					}
 					if (!packageProcessor.ValidateSourceFolderPermissions())
 					{
-						result = null;
-				
-						return result;
+						return null;
 					}
 					CopyMoveProcessor.ItemIdentifierCollection itemIds = new CopyMoveProcessor.ItemIdentifierCollection();
 					foreach (CopyMoveProcessor.ItemIdentifier current in transaction.Items)
@@ -278,13 +267,9 @@ namespace AldaTec.CopyMove
 				if (brireRelExportSettings != null && base.Errors.Count == 0 && base.Warnings.Count == 0)
 				{
 					brireRelExportSettings.Freeze();
-					result = new CopyMoveProcessor.TransactionContext.ProcessingPackage(sPBaseType, sPListTemplateType, brireRelExportSettings);
-		
-					return result;
+					return new CopyMoveProcessor.TransactionContext.ProcessingPackage(sPBaseType, sPListTemplateType, brireRelExportSettings);
 				}
-				result = null;
-		
-				return result;
+				return null;
 			}
 
 			/// <summary>
@@ -338,7 +323,6 @@ namespace AldaTec.CopyMove
 				SPFolder sPFolder = null;
 				SPBaseType sPBaseType = SPBaseType.Unused;
 				SPListTemplateType sPListTemplateType = SPListTemplateType.InvalidType;
-				CopyMoveProcessor.TransactionContext.ProcessingPackage result;
 				string text;
 				// An existing directory is used as it is. Any other existing file is treated as a
 				// ZIP package, and a missing path is error 205.
@@ -352,9 +336,7 @@ namespace AldaTec.CopyMove
 					{
 						string text2 = Resources.Format("Error_ImportSourceNotFound_Template", base.Culture, new object[]{packageLocation});
 						base.Errors.AddMessage(CopyMoveMessage.Error_SourceNotFound, text2);
-						result = null;
-
-						return result;
+						return null;
 					}
 					// The extraction folder name comes from a value on the request, so concurrent
 					// imports do not share a directory.
@@ -367,20 +349,15 @@ namespace AldaTec.CopyMove
 					{
 						string text2 = Resources.Format("Error_ImportInvalidZipFile_Template", base.Culture, new object[]{packageLocation});
 						base.Errors.AddMessage(CopyMoveMessage.Error_InvalidSource, text2);
-						result = null;
-
-						return result;
+						return null;
 					}
 					catch (IOException ex)
 					{
 						this.theLogger.Error(ex.Message, ex, new object[0]);
 						base.Errors.AddMessage(CopyMoveMessage.Error_IO, ex.Message);
-						result = null;
-
-						return result;
+						return null;
 					}
 				}
-				CopyMoveProcessor.TransactionContext.ProcessingPackage result2;
 				try
 				{
 					this.theLogger.Debug("Opening target site '{0}'", new object[]{transaction.TargetUrl});
@@ -395,9 +372,7 @@ namespace AldaTec.CopyMove
 					{
 						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
 						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text2);
-						result2 = null;
-				
-						return result2;
+						return null;
 					}
 					this.theLogger.Debug("Opened target folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
 					this.theLogger.Debug("Opening target list \'{0}\'", new object[]{sPFolder.ParentListId});
@@ -408,9 +383,7 @@ namespace AldaTec.CopyMove
 					{
 						string text2 = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{sPFolder.ServerRelativeUrl});
 						base.Errors.AddMessage(CopyMoveMessage.Error_ListNotFound, text2);
-						result2 = null;
-				
-						return result2;
+						return null;
 					}
 					this.theLogger.Debug("Opened target list '{0}'", new object[]{listOfFolder.RootFolder.ServerRelativeUrl});
 					sPBaseType = listOfFolder.BaseType;
@@ -421,9 +394,7 @@ namespace AldaTec.CopyMove
 						string text3 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
 						string text2 = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text3, sPWeb.Url});
 						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, text2);
-						result2 = null;
-				
-						return result2;
+						return null;
 					}
 					this.theLogger.Debug("Target user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, listOfFolder, sPFolder, sPUser);
@@ -442,9 +413,7 @@ namespace AldaTec.CopyMove
 						{
 							string text2 = Resources.Format("Error_MissingManifest", base.Culture, new object[0]);
 							base.Errors.AddMessage(CopyMoveMessage.Error_MissingManifest, text2);
-							result2 = null;
-
-							return result2;
+							return null;
 						}
 						brireRelDeploymentManifest = new BRIRERELDeploymentManifestBuilder
 						{
@@ -503,21 +472,15 @@ namespace AldaTec.CopyMove
 					// Each failure ends the import with no settings returned.
 					if (elementValidator.ValidateTargetPermissions() != CopyMoveProcessor.FileValidationResult.Success)
 					{
-						result2 = null;
-
-						return result2;
+						return null;
 					}
 					if (!elementValidator.ValidateTargetList())
 					{
-						result2 = null;
-
-						return result2;
+						return null;
 					}
 					if (elementValidator.ValidateTargetFolder(sPFolder) != CopyMoveProcessor.FileValidationResult.Success)
 					{
-						result2 = null;
-
-						return result2;
+						return null;
 					}
 					foreach (CopyMoveProcessor.ItemIdentifier current in transaction.Items)
 					{
@@ -645,13 +608,9 @@ namespace AldaTec.CopyMove
 					// mappings take precedence over the wildcards.
 					brireRelImportSettings.UrlMappings.SortByPriority();
 					brireRelImportSettings.Freeze();
-					result2 = new CopyMoveProcessor.TransactionContext.ProcessingPackage(sPBaseType, sPListTemplateType, brireRelImportSettings);
-
-					return result2;
+					return new CopyMoveProcessor.TransactionContext.ProcessingPackage(sPBaseType, sPListTemplateType, brireRelImportSettings);
 				}
-				result = null;
-		
-				return result;
+				return null;
 			}
 		}
 	}
