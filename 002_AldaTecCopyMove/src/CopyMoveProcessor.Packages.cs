@@ -83,8 +83,8 @@ namespace AldaTec.CopyMove
 					brireRelExportSettings.KeepFilenames = true;
 					// Site administrators and the system account are passed on as privileged,
 					// which changes how the validator checks permissions.
-					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, flag);
+					bool isAdministrator = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
+					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, isAdministrator);
 					processorSettings.RootFolderUrl = sPFolder.ServerRelativeUrl;
 					BRIRERELContext brireRelContext = new BRIRERELContext(null, null, sPSite, sPWeb, sPList, sPFolder, sPUser);
 					packageProcessor = new CopyMoveProcessor.PackageProcessor(processorSettings, brireRelContext, null);
@@ -445,8 +445,8 @@ namespace AldaTec.CopyMove
 					{
 						throw new CopyMoveException(CopyMoveMessage.Error, "Missing root element(s) in the Manifest.xml file");
 					}
-					bool flag = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
-					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, flag);
+					bool isAdministrator = sPUser.IsSiteAdmin || sPUser.UserToken.IsSystemAccount;
+					CopyMoveProcessor.ProcessorSettings processorSettings = base.GetSecurityFilters(transaction, isAdministrator);
 					// Manifests built outside SharePoint export turn off a validator option.
 					if ("External".Equals(brireRelDeploymentManifest.Generator))
 					{
