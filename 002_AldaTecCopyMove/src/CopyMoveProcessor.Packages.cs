@@ -122,7 +122,7 @@ namespace AldaTec.CopyMove
 					}
 					int count = itemIds.Count;
 					int num = 0;
-					int num2 = 0;
+					int notFoundCount = 0;
 					foreach (CopyMoveProcessor.ItemIdentifier current2 in itemIds)
 					{
 						SPListItem sPListItem = null;
@@ -136,11 +136,11 @@ namespace AldaTec.CopyMove
 						}
 						catch (ArgumentException)
 						{
-							num2++;
+							notFoundCount++;
 						}
 						catch (IOException)
 						{
-							num2++;
+							notFoundCount++;
 						}
 						if (sPListItem != null)
 						{
@@ -181,19 +181,19 @@ namespace AldaTec.CopyMove
 					// selection, one of several, or a count. "No items" is reported only when no
 					// entry was missing, the validator recorded no errors or warnings, and nothing
 					// was queued.
-					if (num2 == 1 && itemIds.Count == 1)
+					if (notFoundCount == 1 && itemIds.Count == 1)
 					{
 						string text3 = Resources.Format("Error_SelectedItemNotFound", base.Culture, new object[0]);
 						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text3);
 					}
-					else if (num2 == 1 && itemIds.Count > 1)
+					else if (notFoundCount == 1 && itemIds.Count > 1)
 					{
 						string text4 = Resources.Format("Error_ASelectedItemNotFound", base.Culture, new object[0]);
 						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text4);
 					}
-					else if (num2 > 1)
+					else if (notFoundCount > 1)
 					{
-						string text5 = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{num2});
+						string text5 = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{notFoundCount});
 						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text5);
 					}
 					else if (!packageProcessor.HasErrors && !packageProcessor.HasWarnings && brireRelExportSettings.ExportObjects.Count == 0)
