@@ -173,8 +173,8 @@ namespace AldaTec.CopyMove
 						num++;
 						// Collection covers the first 20% of progress. For example, 3 of 12
 						// entries gives 20 * 3 / 12 = 5.
-						double num3 = 20.0 * ((double)num / (double)count);
-						base.UpdateStatus(null, -1, (int)num3);
+						double progress = 20.0 * ((double)num / (double)count);
+						base.UpdateStatus(null, -1, (int)progress);
 					}
 					packageProcessor.EndValidation();
 					// The wording depends on how many entries were not found: the single
@@ -541,8 +541,8 @@ namespace AldaTec.CopyMove
 							}
 							num++;
 							// Progress is capped at 20% of the total, in the same way as export.
-							double num2 = 20.0 * ((double)num / (double)count);
-							base.UpdateStatus(null, -1, (int)num2);
+							double progress = 20.0 * ((double)num / (double)count);
+							base.UpdateStatus(null, -1, (int)progress);
 						}
 					}
 					// Attachments are imported only when they were requested and the target list
