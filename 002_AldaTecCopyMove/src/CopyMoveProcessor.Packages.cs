@@ -121,7 +121,7 @@ namespace AldaTec.CopyMove
 						}
 					}
 					int count = itemIds.Count;
-					int num = 0;
+					int processedCount = 0;
 					int notFoundCount = 0;
 					foreach (CopyMoveProcessor.ItemIdentifier current2 in itemIds)
 					{
@@ -170,10 +170,10 @@ namespace AldaTec.CopyMove
 								break;
 							}
 						}
-						num++;
+						processedCount++;
 						// Collection covers the first 20% of progress. For example, 3 of 12
 						// entries gives 20 * 3 / 12 = 5.
-						double progress = 20.0 * ((double)num / (double)count);
+						double progress = 20.0 * ((double)processedCount / (double)count);
 						base.UpdateStatus(null, -1, (int)progress);
 					}
 					packageProcessor.EndValidation();
@@ -510,7 +510,7 @@ namespace AldaTec.CopyMove
 						}
 					}
 					int count = brireRelListElement.Items.Count;
-					int num = 0;
+					int processedCount = 0;
 					foreach (BRIRERELListItemElement current2 in brireRelListElement.Items)
 					{
 						// When no specific objects were selected, every manifest item is
@@ -539,9 +539,9 @@ namespace AldaTec.CopyMove
 							{
 								break;
 							}
-							num++;
+							processedCount++;
 							// Progress is capped at 20% of the total, in the same way as export.
-							double progress = 20.0 * ((double)num / (double)count);
+							double progress = 20.0 * ((double)processedCount / (double)count);
 							base.UpdateStatus(null, -1, (int)progress);
 						}
 					}
