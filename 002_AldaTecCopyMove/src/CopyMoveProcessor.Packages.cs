@@ -123,7 +123,7 @@ namespace AldaTec.CopyMove
 					int count = itemIds.Count;
 					int processedCount = 0;
 					int notFoundCount = 0;
-					foreach (CopyMoveProcessor.ItemIdentifier current2 in itemIds)
+					foreach (CopyMoveProcessor.ItemIdentifier itemId in itemIds)
 					{
 						SPListItem sPListItem = null;
 						try
@@ -131,8 +131,8 @@ namespace AldaTec.CopyMove
 							// A selected entry that cannot be resolved throws ArgumentException or
 							// IOException. It is counted as not found rather than stopping the
 							// loop.
-							sPListItem = current2.GetItem(brireRelContext);
-							current2.From(sPListItem);
+							sPListItem = itemId.GetItem(brireRelContext);
+							itemId.From(sPListItem);
 						}
 						catch (ArgumentException)
 						{
@@ -146,11 +146,11 @@ namespace AldaTec.CopyMove
 						{
 							// Entries that came from a wildcard are passed false here, so they are
 							// checked differently from entries the user picked directly.
-							CopyMoveProcessor.FileValidationResult validationResult = packageProcessor.ValidateSourceItem(sPListItem, !current2.FromWildcard);
+							CopyMoveProcessor.FileValidationResult validationResult = packageProcessor.ValidateSourceItem(sPListItem, !itemId.FromWildcard);
 							if (validationResult == CopyMoveProcessor.FileValidationResult.Success)
 							{
 								BRIRERELExportObject brireRelExportObject = CopyMoveProcessor.CopyContext.CreateExportObject(sPList, sPListItem);
-								if (current2.FromWildcard)
+								if (itemId.FromWildcard)
 								{
 									// Wildcard matches, and objects whose parent path is shorter
 									// than the source folder, are anchored at the source folder.
