@@ -511,18 +511,18 @@ namespace AldaTec.CopyMove
 					}
 					int count = brireRelListElement.Items.Count;
 					int processedCount = 0;
-					foreach (BRIRERELListItemElement current2 in brireRelListElement.Items)
+					foreach (BRIRERELListItemElement itemElement in brireRelListElement.Items)
 					{
 						// When no specific objects were selected, every manifest item is
 						// validated.
-						if (!brireRelImportSettings.HasImportObjects || brireRelImportSettings.ImportObjects.Include(current2))
+						if (!brireRelImportSettings.HasImportObjects || brireRelImportSettings.ImportObjects.Include(itemElement))
 						{
 							if (transaction.FileExistsAction == CopyMoveFileExistsAction.Rename)
 							{
 								// In rename mode, each item may add mappings to new names. These
 								// are inserted into both the import settings and the validator's
 								// mapping list, so the two resolve target URLs the same way.
-								BRIRERELUrlMapping[] array = this.GetUrlMappings(brireRelImportSettings.UrlMappings, current2, sPWeb);
+								BRIRERELUrlMapping[] array = this.GetUrlMappings(brireRelImportSettings.UrlMappings, itemElement, sPWeb);
 								if (array != null && array.Length > 0)
 								{
 									BRIRERELUrlMapping[] array2 = array;
@@ -535,7 +535,7 @@ namespace AldaTec.CopyMove
 									}
 								}
 							}
-							if (elementValidator.ValidateItem(current2) == CopyMoveProcessor.FileValidationResult.Error)
+							if (elementValidator.ValidateItem(itemElement) == CopyMoveProcessor.FileValidationResult.Error)
 							{
 								break;
 							}
