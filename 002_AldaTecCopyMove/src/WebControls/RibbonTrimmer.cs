@@ -157,15 +157,15 @@ namespace AldaTec.CopyMove.WebControls
 		{
 			// 0 keeps the menu entry, 1 hides it, 2 leaves it to the page's permission-level
 			// check.
-			int num = 0;
+			int copyTrim = 0;
 			int num2 = 0;
 			if ((operations & CopyMoveOperation.Copy) == CopyMoveOperation.None)
 			{
-				num = 1;
+				copyTrim = 1;
 			}
 			else if (usePermissionLevels)
 			{
-				num = 2;
+				copyTrim = 2;
 			}
 			if ((operations & CopyMoveOperation.Move) == CopyMoveOperation.None)
 			{
@@ -177,11 +177,11 @@ namespace AldaTec.CopyMove.WebControls
 			}
 			// No script is registered when both values are 2, since the page already checks each
 			// item.
-			if (num < 2 || num2 < 2)
+			if (copyTrim < 2 || num2 < 2)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.Append("function BRIREREL_TrimECBMenu(){");
-				stringBuilder.Append("BRIREREL_TrimECBItems(").Append(num).Append(',').Append(num2).Append(");");
+				stringBuilder.Append("BRIREREL_TrimECBItems(").Append(copyTrim).Append(',').Append(num2).Append(");");
 				stringBuilder.Append("}");
 				if (!SPPageContentManager.IsClientScriptBlockRegistered(base.Page, base.GetType(), "BRIREREL_TrimECBItems"))
 				{
