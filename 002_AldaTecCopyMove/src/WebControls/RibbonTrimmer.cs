@@ -158,7 +158,7 @@ namespace AldaTec.CopyMove.WebControls
 			// 0 keeps the menu entry, 1 hides it, 2 leaves it to the page's permission-level
 			// check.
 			int copyTrim = 0;
-			int num2 = 0;
+			int moveTrim = 0;
 			if ((operations & CopyMoveOperation.Copy) == CopyMoveOperation.None)
 			{
 				copyTrim = 1;
@@ -169,19 +169,19 @@ namespace AldaTec.CopyMove.WebControls
 			}
 			if ((operations & CopyMoveOperation.Move) == CopyMoveOperation.None)
 			{
-				num2 = 1;
+				moveTrim = 1;
 			}
 			else if (usePermissionLevels)
 			{
-				num2 = 2;
+				moveTrim = 2;
 			}
 			// No script is registered when both values are 2, since the page already checks each
 			// item.
-			if (copyTrim < 2 || num2 < 2)
+			if (copyTrim < 2 || moveTrim < 2)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.Append("function BRIREREL_TrimECBMenu(){");
-				stringBuilder.Append("BRIREREL_TrimECBItems(").Append(copyTrim).Append(',').Append(num2).Append(");");
+				stringBuilder.Append("BRIREREL_TrimECBItems(").Append(copyTrim).Append(',').Append(moveTrim).Append(");");
 				stringBuilder.Append("}");
 				if (!SPPageContentManager.IsClientScriptBlockRegistered(base.Page, base.GetType(), "BRIREREL_TrimECBItems"))
 				{
