@@ -21,7 +21,7 @@ namespace AldaTec.CopyMove.WebControls
             // Rights are checked only when permission levels are on; otherwise the export item is
             // shown to anyone once export is enabled. The mask joins an extra bit to
             // ViewListItems.
-            if ((settings.UsePermissionLevels) && !MenuControl.DoesUserHavePermission(web, list, folder, (SPBasePermissions)0x400000000000000L | SPBasePermissions.ViewListItems))
+            if ((settings.UsePermissionLevels) && !MenuControl.DoesUserHavePermission(web, list, folder, CopyMovePermissions.Export | SPBasePermissions.ViewListItems))
                 return;
 
             string cmd, title;

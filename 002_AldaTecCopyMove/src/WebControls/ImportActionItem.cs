@@ -20,7 +20,7 @@ namespace AldaTec.CopyMove.WebControls
 
             // Rights are checked only when permission levels are on; the mask joins an extra bit
             // to AddListItems.
-            if ((settings.UsePermissionLevels) && !MenuControl.DoesUserHavePermission(web, list, folder, (SPBasePermissions)0x800000000000000L | SPBasePermissions.AddListItems))
+            if ((settings.UsePermissionLevels) && !MenuControl.DoesUserHavePermission(web, list, folder, CopyMovePermissions.Import | SPBasePermissions.AddListItems))
                 return;
 
             string cmd, title;

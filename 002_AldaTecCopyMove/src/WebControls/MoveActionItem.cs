@@ -25,7 +25,7 @@ namespace AldaTec.CopyMove.WebControls
 
             // With permission levels on, the mask joins an extra permission bit to
             // DeleteListItems.
-            if ((settings.UsePermissionLevels) && !MenuControl.DoesUserHavePermission(web, list, folder, (SPBasePermissions)0x200000000000000L | SPBasePermissions.DeleteListItems))
+            if ((settings.UsePermissionLevels) && !MenuControl.DoesUserHavePermission(web, list, folder, CopyMovePermissions.Move | SPBasePermissions.DeleteListItems))
                 return;
 
             string cmd, title;
