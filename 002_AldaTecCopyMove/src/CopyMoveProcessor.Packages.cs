@@ -31,8 +31,8 @@ namespace AldaTec.CopyMove
 				SPSite sPSite = null;
 				SPWeb sPWeb = null;
 				SPFolder sPFolder = null;
-				SPSite sPSite2 = null;
-				SPWeb sPWeb2 = null;
+				SPSite wildcardSite = null;
+				SPWeb wildcardWeb = null;
 				try
 				{
 					this.theLogger.Debug("Opening source site: '{0}'", new object[]{transaction.SourceUrl});
@@ -71,8 +71,8 @@ namespace AldaTec.CopyMove
 					// no user, the message falls back to the transaction's user name.
 					if (sPUser == null || !sPWeb.DoesUserHavePermissions(sPUser.LoginName, SPBasePermissions.Open))
 					{
-						string text2 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
-						string text = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text2, sPWeb.Url});
+						string userName = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
+						string text = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{userName, sPWeb.Url});
 						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, text);
 						return null;
 					}
@@ -105,14 +105,14 @@ namespace AldaTec.CopyMove
 						// and not with elevated rights.
 						if (!string.IsNullOrEmpty(current.Url) && current.Url.Contains("*"))
 						{
-							// If more than one wildcard entry is present, this reassigns sPSite2
-							// and sPWeb2 on each pass, and only the last pair is disposed in the
+							// If more than one wildcard entry is present, this reassigns wildcardSite
+							// and wildcardWeb on each pass, and only the last pair is disposed in the
 							// finally block.
-							sPSite2 = new SPSite(sPSite.Url, sPUser.UserToken);
-							sPWeb2 = sPSite2.OpenWeb(sPWeb.ServerRelativeUrl);
-							SPList sPList2 = sPWeb2.Lists.GetList(sPList.ID, false);
-							SPFolder sPFolder2 = sPWeb2.GetFolder(sPFolder.ServerRelativeUrl);
-							BRIRERELContext brireRelContext2 = new BRIRERELContext(null, null, sPSite2, sPWeb2, sPList2, sPFolder2, null);
+							wildcardSite = new SPSite(sPSite.Url, sPUser.UserToken);
+							wildcardWeb = wildcardSite.OpenWeb(sPWeb.ServerRelativeUrl);
+							SPList wildcardList = wildcardWeb.Lists.GetList(sPList.ID, false);
+							SPFolder wildcardFolder = wildcardWeb.GetFolder(sPFolder.ServerRelativeUrl);
+							BRIRERELContext brireRelContext2 = new BRIRERELContext(null, null, wildcardSite, wildcardWeb, wildcardList, wildcardFolder, null);
 							itemIds.Add(this.ResolveWildcard(brireRelContext2, current.Url, transaction.IncludeLists));
 						}
 						else
@@ -183,23 +183,23 @@ namespace AldaTec.CopyMove
 					// was queued.
 					if (notFoundCount == 1 && itemIds.Count == 1)
 					{
-						string text3 = Resources.Format("Error_SelectedItemNotFound", base.Culture, new object[0]);
-						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text3);
+						string selectedItemNotFoundMessage = Resources.Format("Error_SelectedItemNotFound", base.Culture, new object[0]);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, selectedItemNotFoundMessage);
 					}
 					else if (notFoundCount == 1 && itemIds.Count > 1)
 					{
-						string text4 = Resources.Format("Error_ASelectedItemNotFound", base.Culture, new object[0]);
-						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text4);
+						string oneSelectedItemNotFoundMessage = Resources.Format("Error_ASelectedItemNotFound", base.Culture, new object[0]);
+						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, oneSelectedItemNotFoundMessage);
 					}
 					else if (notFoundCount > 1)
 					{
-						string text5 = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{notFoundCount});
-						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, text5);
+						string selectedItemsNotFoundMessage = Resources.Format("Error_SelectedItemsNotFound_Template", base.Culture, new object[]{notFoundCount});
+						base.Errors.AddMessage(CopyMoveMessage.Error_ItemNotFound, selectedItemsNotFoundMessage);
 					}
 					else if (!packageProcessor.HasErrors && !packageProcessor.HasWarnings && brireRelExportSettings.ExportObjects.Count == 0)
 					{
-						string text6 = Resources.Format("Error_NoItems", base.Culture, new object[0]);
-						base.Errors.AddMessage(CopyMoveMessage.Error_NoItems, text6);
+						string noItemsMessage = Resources.Format("Error_NoItems", base.Culture, new object[0]);
+						base.Errors.AddMessage(CopyMoveMessage.Error_NoItems, noItemsMessage);
 					}
 				}
 				catch (IOException)
@@ -246,13 +246,13 @@ namespace AldaTec.CopyMove
 						base.Status.TotalItemCount = packageProcessor.ValidatedItemCount;
 						base.Status.TotalByteCount = packageProcessor.ValidatedFilesSize;
 					}
-					if (sPWeb2 != null)
+					if (wildcardWeb != null)
 					{
-						sPWeb2.Dispose();
+						wildcardWeb.Dispose();
 					}
-					if (sPSite2 != null)
+					if (wildcardSite != null)
 					{
-						sPSite2.Dispose();
+						wildcardSite.Dispose();
 					}
 					if (sPWeb != null)
 					{
