@@ -334,8 +334,8 @@ namespace AldaTec.CopyMove
 				{
 					if (!File.Exists(packageLocation))
 					{
-						string text2 = Resources.Format("Error_ImportSourceNotFound_Template", base.Culture, new object[]{packageLocation});
-						base.Errors.AddMessage(CopyMoveMessage.Error_SourceNotFound, text2);
+						string sourceNotFoundMessage = Resources.Format("Error_ImportSourceNotFound_Template", base.Culture, new object[]{packageLocation});
+						base.Errors.AddMessage(CopyMoveMessage.Error_SourceNotFound, sourceNotFoundMessage);
 						return null;
 					}
 					// The extraction folder name comes from a value on the request, so concurrent
@@ -347,8 +347,8 @@ namespace AldaTec.CopyMove
 					}
 					catch (InvalidDataException)
 					{
-						string text2 = Resources.Format("Error_ImportInvalidZipFile_Template", base.Culture, new object[]{packageLocation});
-						base.Errors.AddMessage(CopyMoveMessage.Error_InvalidSource, text2);
+						string invalidZipMessage = Resources.Format("Error_ImportInvalidZipFile_Template", base.Culture, new object[]{packageLocation});
+						base.Errors.AddMessage(CopyMoveMessage.Error_InvalidSource, invalidZipMessage);
 						return null;
 					}
 					catch (IOException ex)
@@ -370,8 +370,8 @@ namespace AldaTec.CopyMove
 					sPFolder = sPWeb.GetFolder(canonicalPath);
 					if (!sPFolder.Exists)
 					{
-						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
-						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text2);
+						string folderNotFoundMessage = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
+						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, folderNotFoundMessage);
 						return null;
 					}
 					this.theLogger.Debug("Opened target folder '{0}'", new object[]{sPFolder.ServerRelativeUrl});
@@ -381,8 +381,8 @@ namespace AldaTec.CopyMove
 					SPList listOfFolder = sPWeb.Lists.GetList(sPFolder.ParentListId, true);
 					if (listOfFolder == null)
 					{
-						string text2 = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{sPFolder.ServerRelativeUrl});
-						base.Errors.AddMessage(CopyMoveMessage.Error_ListNotFound, text2);
+						string listNotFoundMessage = Resources.Format("Error_ListNotFound_Template", base.Culture, new object[]{sPFolder.ServerRelativeUrl});
+						base.Errors.AddMessage(CopyMoveMessage.Error_ListNotFound, listNotFoundMessage);
 						return null;
 					}
 					this.theLogger.Debug("Opened target list '{0}'", new object[]{listOfFolder.RootFolder.ServerRelativeUrl});
@@ -391,9 +391,9 @@ namespace AldaTec.CopyMove
 					SPUser sPUser = base.GetUser(sPWeb);
 					if (sPUser == null || !sPWeb.DoesUserHavePermissions(sPUser.LoginName, SPBasePermissions.Open))
 					{
-						string text3 = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
-						string text2 = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{text3, sPWeb.Url});
-						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, text2);
+						string userName = (sPUser == null) ? base.Transaction.UserName : sPUser.LoginName;
+						string accessDeniedMessage = Resources.Format("Error_AccessDenied_OpenSite_Template", base.Culture, new object[]{userName, sPWeb.Url});
+						base.Errors.AddMessage(CopyMoveMessage.Error_AccessDenied_OpenSite, accessDeniedMessage);
 						return null;
 					}
 					this.theLogger.Debug("Target user is '{0}', SiteAdmin={1}", new object[]{sPUser.LoginName, sPUser.IsSiteAdmin});
@@ -411,8 +411,8 @@ namespace AldaTec.CopyMove
 					{
 						if (listOfFolder.BaseType != SPBaseType.DocumentLibrary)
 						{
-							string text2 = Resources.Format("Error_MissingManifest", base.Culture, new object[0]);
-							base.Errors.AddMessage(CopyMoveMessage.Error_MissingManifest, text2);
+							string missingManifestMessage = Resources.Format("Error_MissingManifest", base.Culture, new object[0]);
+							base.Errors.AddMessage(CopyMoveMessage.Error_MissingManifest, missingManifestMessage);
 							return null;
 						}
 						brireRelDeploymentManifest = new BRIRERELDeploymentManifestBuilder
@@ -430,16 +430,16 @@ namespace AldaTec.CopyMove
 					BRIRERELWebElement brireRelWebElement = brireRelSiteElement.Webs[0];
 					if (!brireRelWebElement.HasLists)
 					{
-						string text3 = Resources.Format("Error_Import_MissingList", base.Culture, new object[0]);
+						string missingListMessage = Resources.Format("Error_Import_MissingList", base.Culture, new object[0]);
 						// From here on, manifest problems throw CopyMoveException. Only
 						// IOException is caught below, so these errors propagate to the caller.
-						throw new CopyMoveException(CopyMoveMessage.Error_ListNotFound, text3);
+						throw new CopyMoveException(CopyMoveMessage.Error_ListNotFound, missingListMessage);
 					}
 					BRIRERELListElement brireRelListElement = brireRelWebElement.Lists[0];
 					if (!brireRelListElement.HasItems)
 					{
-						string text4 = Resources.Format("Error_Import_MissingItems", base.Culture, new object[0]);
-						throw new CopyMoveException(CopyMoveMessage.Error_ItemNotFound, text4);
+						string missingItemsMessage = Resources.Format("Error_Import_MissingItems", base.Culture, new object[0]);
+						throw new CopyMoveException(CopyMoveMessage.Error_ItemNotFound, missingItemsMessage);
 					}
 					if (!brireRelDeploymentManifest.HasRootElements)
 					{
@@ -522,13 +522,13 @@ namespace AldaTec.CopyMove
 								// In rename mode, each item may add mappings to new names. These
 								// are inserted into both the import settings and the validator's
 								// mapping list, so the two resolve target URLs the same way.
-								BRIRERELUrlMapping[] array = this.GetUrlMappings(brireRelImportSettings.UrlMappings, itemElement, sPWeb);
-								if (array != null && array.Length > 0)
+								BRIRERELUrlMapping[] renameMappings = this.GetUrlMappings(brireRelImportSettings.UrlMappings, itemElement, sPWeb);
+								if (renameMappings != null && renameMappings.Length > 0)
 								{
-									BRIRERELUrlMapping[] array2 = array;
-									for (int i = 0; i < array2.Length; i++)
+									BRIRERELUrlMapping[] mappingsToInsert = renameMappings;
+									for (int i = 0; i < mappingsToInsert.Length; i++)
 									{
-										BRIRERELUrlMapping brireRelUrlMapping = array2[i];
+										BRIRERELUrlMapping brireRelUrlMapping = mappingsToInsert[i];
 										this.theLogger.Debug("Configuring rename of item '{0}' to '{1}'", new object[]{brireRelUrlMapping.SourceUrlPattern, brireRelUrlMapping.TargetUrlPattern});
 										brireRelImportSettings.UrlMappings.Insert(brireRelUrlMapping);
 										elementValidator.Request.UrlMappings.Insert(brireRelUrlMapping);
@@ -560,13 +560,13 @@ namespace AldaTec.CopyMove
 				{
 					if (sPWeb == null)
 					{
-						string text2 = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
-						base.Errors.AddMessage(CopyMoveMessage.Error_SiteNotFound, text2);
+						string siteNotFoundMessage = Resources.Format("Error_SiteNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
+						base.Errors.AddMessage(CopyMoveMessage.Error_SiteNotFound, siteNotFoundMessage);
 					}
 					else if (sPFolder == null)
 					{
-						string text2 = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
-						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, text2);
+						string folderNotFoundMessage = Resources.Format("Error_FolderNotFound_Template", base.Culture, new object[]{transaction.TargetUrl});
+						base.Errors.AddMessage(CopyMoveMessage.Error_FolderNotFound, folderNotFoundMessage);
 					}
 					else
 					{
