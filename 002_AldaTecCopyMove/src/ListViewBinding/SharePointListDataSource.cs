@@ -245,7 +245,7 @@ namespace ListViewBinding
 				SPListItemCollection sPListItemCollection = GetItems(sPQuery);
 				// The fixed columns from the Column enum come first, so view field columns start
 				// at this index.
-				int num = Enum.GetValues(typeof(Column)).Length;
+				int firstViewFieldColumn = Enum.GetValues(typeof(Column)).Length;
 				string titleFieldName = null;
 				IEnumerator enumerator = sPListItemCollection.GetEnumerator();
 				try
@@ -264,27 +264,27 @@ namespace ListViewBinding
 								continue;
 							}
 							string text = sPFolder.UniqueId.ToString();
-							string text2 = sPFolder.Name;
+							string folderName = sPFolder.Name;
 							dataRow[0] = text;
 							// The submit value has the form "Kind_key_name". Commas in the name
 							// become spaces, which suggests the values are joined with commas
 							// elsewhere.
-							dataRow[1] = "Folder_" + text + "_" + text2.Replace(',', ' ');
+							dataRow[1] = "Folder_" + text + "_" + folderName.Replace(',', ' ');
 							dataRow[2] = owner.IsSelected(text);
 							dataRow[3] = "/_layouts/images/folder.gif";
 							dataRow[4] = "/_layouts/images/blank.gif";
-							dataRow[5] = text2;
+							dataRow[5] = folderName;
 							// Folders take their date from the creation time property, not from a
 							// Modified field.
 							dataRow[6] = FormatDate(sPFolder.Properties["vti_timecreated"]);
 						}
 						else
 						{
-							string text3 = sPListItem.UniqueId.ToString();
-							dataRow[0] = text3;
+							string itemUniqueId = sPListItem.UniqueId.ToString();
+							dataRow[0] = itemUniqueId;
 							// A file or item counts as selected when either its unique Guid or its
 							// integer list ID is among the selected keys.
-							dataRow[2] = owner.IsSelected(text3) || owner.IsSelected(sPListItem.ID.ToString());
+							dataRow[2] = owner.IsSelected(itemUniqueId) || owner.IsSelected(sPListItem.ID.ToString());
 							SPFile file = sPListItem.File;
 							string text;
 							if (file != null)
@@ -300,7 +300,7 @@ namespace ListViewBinding
 								{
 									dataRow[4] = "/_layouts/images/blank.gif";
 								}
-								dataRow[1] = "File_" + text3 + "_" + text.Replace(',', ' ');
+								dataRow[1] = "File_" + itemUniqueId + "_" + text.Replace(',', ' ');
 							}
 							else
 							{
@@ -315,44 +315,44 @@ namespace ListViewBinding
 								dataRow[5] = text;
 								dataRow[3] = "/_layouts/images/" + GetListIcon();
 								dataRow[4] = "/_layouts/images/blank.gif";
-								dataRow[1] = "Item_" + text3 + "_" + text.Replace(',', ' ');
+								dataRow[1] = "Item_" + itemUniqueId + "_" + text.Replace(',', ' ');
 							}
 						}
 						// Each field value goes in on its own try. An ArgumentException from one
 						// field leaves that cell empty but does not drop the row.
-						for (int i = num; i < table.Columns.Count; i++)
+						for (int i = firstViewFieldColumn; i < table.Columns.Count; i++)
 						{
 							try
 							{
 								DataColumn dataColumn = table.Columns[i];
 								SPField sPField = (SPField)dataColumn.ExtendedProperties["Field"];
-								object obj2 = sPListItem[sPField.Id];
-								if (obj2 == null)
+								object fieldValue = sPListItem[sPField.Id];
+								if (fieldValue == null)
 								{
 									continue;
 								}
-								string text2;
+								string textValue;
 								if (sPField.Type == SPFieldType.Invalid)
 								{
-									text2 = obj2.ToString();
+									textValue = fieldValue.ToString();
 								}
 								else
 								{
-									text2 = obj2 as string;
+									textValue = fieldValue as string;
 								}
-								if (text2 == null)
+								if (textValue == null)
 								{
 									continue;
 								}
 								// Lookup-style values such as "5;#Text" are reduced to the part
 								// after ";#". The value stays unchanged when the marker is at
 								// position 0 or nothing follows it.
-								int num2 = text2.IndexOf(";#");
-								if (num2 > 0 && text2.Length > num2 + 2)
+								int markerIndex = textValue.IndexOf(";#");
+								if (markerIndex > 0 && textValue.Length > markerIndex + 2)
 								{
-									obj2 = text2.Substring(num2 + 2);
+									fieldValue = textValue.Substring(markerIndex + 2);
 								}
-								dataRow[i] = obj2;
+								dataRow[i] = fieldValue;
 							}
 							catch (ArgumentException)
 							{
