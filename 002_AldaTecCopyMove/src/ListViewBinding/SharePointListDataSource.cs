@@ -517,10 +517,10 @@ namespace ListViewBinding
 			private static DataTable CreateTable(SPField[] fields)
 			{
 				DataTable dataTable = new DataTable();
-				string[] array = Enum.GetNames(typeof(Column));
-				for (int i = 0; i < array.Length; i++)
+				string[] columnNames = Enum.GetNames(typeof(Column));
+				for (int i = 0; i < columnNames.Length; i++)
 				{
-					DataColumn dataColumn = new DataColumn(array[i], typeof(string));
+					DataColumn dataColumn = new DataColumn(columnNames[i], typeof(string));
 					dataColumn.ReadOnly = true;
 					dataTable.Columns.Add(dataColumn);
 				}
