@@ -300,7 +300,7 @@ namespace AldaTec.Platform.Deployment
                 // Returns true when the document id had to be restored, so the caller performs
                 // another Update. It only acts when PreserveDocumentIds is set and the exported
                 // item carried an id.
-                bool flag = false;
+                bool docIdRestored = false;
                 BRIRERELPropertyElement prop = objElement.Properties["_dlc_DocId"];
                 if( prop != null && Settings.PreserveDocumentIds )
                 {
@@ -310,10 +310,10 @@ namespace AldaTec.Platform.Deployment
                     {
                         log.Debug("Document id changed from '{0}' to '{1}' - hammering it back!", sourceId, targetId);
                         objItem.Properties["_dlc_DocId"] = sourceId;
-                        flag = true;
+                        docIdRestored = true;
                     }
                 }
-                return flag;
+                return docIdRestored;
             }
 
             /// <param name="objParent">Parent web information</param>
