@@ -326,7 +326,7 @@ namespace AldaTec.Platform.Deployment
             {
                 SPList objList = objParent.List;
 
-                bool flag = false;
+                bool itemChanged = false;
                 foreach( BRIRERELFieldValueElement objUpdateField in objVersionItem.Fields )
                 {
                     // map internal field names
@@ -442,13 +442,13 @@ namespace AldaTec.Platform.Deployment
                                 {
                                     // A null export value clears the target field.
                                     SetFieldValue(objField, objItem, null);
-                                    flag = true;
+                                    itemChanged = true;
                                 }
                                 else
                                 {
                                     // add item - don't retry if there's an exception
                                     if( ImportFieldValue(objParent, objVersionItem, objUpdateField, objItem, objField, objExportValue, objUploads) == true )
-                                        flag = true;
+                                        itemChanged = true;
                                 }
                             }
                         }
@@ -488,7 +488,7 @@ namespace AldaTec.Platform.Deployment
                         // The content type is written after the field values. The ID is resolved
                         // in the target list, so it may differ from the source ID.
                         objItem["ContentTypeId"] = objContentTypeId;
-                        flag = true;
+                        itemChanged = true;
                     }
                 }
                 else if( !string.IsNullOrEmpty(strContentType) )
@@ -548,7 +548,7 @@ namespace AldaTec.Platform.Deployment
                                     log.Debug("Setting default value '{0}' on field '{1}'", objFieldValue2,
                                         objFieldValue.Name);
                                     if( ImportFieldValue(objParent, objVersionItem, objFieldValue, objItem, objField, objFieldValue2, objUploads) == true )
-                                        flag = true;
+                                        itemChanged = true;
                                     continue;
                                 }
                             }
@@ -569,9 +569,9 @@ namespace AldaTec.Platform.Deployment
                     objItem.Properties.Remove("ecm_ItemDeleteBlockHolders");
                     objItem.Properties.Remove("_dlc_Holds_Property");
                     objItem.Properties.Remove("IconOverlay");
-                    flag = true;
+                    itemChanged = true;
                 }
-                return flag;
+                return itemChanged;
             }
 
             private bool ImportFieldValue(DeploymentContext objParent, BRIRERELListItemVersionElement objVersionItem, BRIRERELFieldValueElement objFieldValue, SPListItem objItem,
