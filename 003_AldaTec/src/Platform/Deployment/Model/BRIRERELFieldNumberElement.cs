@@ -16,12 +16,12 @@ namespace AldaTec.Platform.Deployment.Model
     public class BRIRERELFieldNumberElement : BRIRERELFieldElement
     {
         /// <summary>
-        /// Range bounds default to 0.0, which WriteSchemaXml treats as no range because Max is not
-        /// greater than Min.
+        /// Range bounds default to Double.MaxValue and Double.MinValue, which WriteSchemaXml
+        /// treats as no bound, so a field with one bound writes only that one.
         /// </summary>
         private SPNumberFormatTypes _displayFormat;
-        private double _maximumValue;
-        private double _minimumValue;
+        private double _maximumValue = Double.MaxValue;
+        private double _minimumValue = Double.MinValue;
         private bool _showAsPercentage;
 
         /// <summary>
@@ -39,13 +39,12 @@ namespace AldaTec.Platform.Deployment.Model
         public BRIRERELFieldNumberElement(SPFieldNumber source) : base(source)
         {
             _displayFormat = source.DisplayFormat;
-            // An unbounded maximum stays at 0.0 instead of Double.MaxValue, so it is never written
-            // as Max.
+            // An unbounded maximum stays at Double.MaxValue, so it is never written as Max.
             if (source.MaximumValue < Double.MaxValue)
             {
                 _maximumValue = source.MaximumValue;
             }
-            // Likewise an unbounded minimum stays at 0.0 instead of Double.MinValue.
+            // Likewise an unbounded minimum stays at Double.MinValue.
             if (source.MinimumValue > Double.MinValue)
             {
                 _minimumValue = source.MinimumValue;
@@ -86,7 +85,7 @@ namespace AldaTec.Platform.Deployment.Model
         /// <summary>
         /// Represents the value of the Max attribute.
         /// </summary>
-        [DefaultValue(0.0)]
+        [DefaultValue(Double.MaxValue)]
         [XmlAttribute("max")]
         public double MaximumValue
         {
@@ -97,7 +96,7 @@ namespace AldaTec.Platform.Deployment.Model
         /// <summary>
         /// Represents the value of the Min attribute.
         /// </summary>
-        [DefaultValue(0.0)]
+        [DefaultValue(Double.MinValue)]
         [XmlAttribute("min")]
         public double MinimumValue
         {
@@ -133,8 +132,8 @@ namespace AldaTec.Platform.Deployment.Model
             // Decimals takes the numeric enum value, not its name; for example a member with value
             // 2 writes "2".
             writer.WriteAttributeString("Decimals", ((int)_displayFormat).ToString(CultureInfo.InvariantCulture));
-            // Bounds are written only when Max exceeds Min; with both at 0.0, or Max 5 and Min 10,
-            // neither is written.
+            // Bounds are written only when Max exceeds Min; with Max 5 and Min 10 neither is
+            // written.
             if (_maximumValue > _minimumValue)
             {
                 if (_maximumValue < Double.MaxValue)
