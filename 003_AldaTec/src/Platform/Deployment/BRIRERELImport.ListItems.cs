@@ -62,35 +62,40 @@ namespace AldaTec.Platform.Deployment
                         // Key values come from the newest exported version, because that is the
                         // state the target item should match.
                         BRIRERELListItemVersionElement objVersionItem = objElement.Versions[iHighVersion - 1];
-                        string strValueKey = "", strQueryKey = "";
+                        string strValueKey = "";
+                        QueryExpression objQueryKey = null;
                         foreach( string strPrimaryField in strPrimaryFields.Split(',') )
                         {
                             string strValue = objVersionItem.Fields[strPrimaryField].ValueStr;
                             if( !string.IsNullOrEmpty(strValue) )
                             {
-                                if( strQueryKey.Length > 0 )
-                                {
-                                    strQueryKey += " ";
-                                    strValueKey += ",";
-                                }
                                 // PrimaryField is a comma separated list of field names. Each
-                                // non-empty value adds a term, e.g. "Title='A' Code='7'" for the
-                                // query and "A,7" for the log key. Values are inserted into the
-                                // expression as they are.
-                                strQueryKey += string.Format("{0}='{1}'", strPrimaryField, strValue);
+                                // non-empty value adds a term, e.g. Title = 'A' and Code = '7' for
+                                // the query and "A,7" for the log key. The terms are built as
+                                // expressions, so a value is never parsed as query text.
+                                QueryExpression objTerm = new QueryPropertyExpression(strPrimaryField, strValue, QueryPropertyOperator.EqualTo);
+                                if( objQueryKey != null )
+                                {
+                                    strValueKey += ",";
+                                    var objAnd = new QueryAndExpression();
+                                    objAnd.Add(objQueryKey);
+                                    objAnd.Add(objTerm);
+                                    objTerm = objAnd;
+                                }
+                                objQueryKey = objTerm;
                                 strValueKey += strValue;
                             }
                         }
 
-                        // find item by key
+                        // find item by key; without a key value no item matches
                         var objQuery = new BRIRERELListQuery(objList)
                         {
                             SelectColumns = {"ID"},
-                            WhereExpression = QueryExpression.Parse(strQueryKey),
+                            WhereExpression = objQueryKey,
                             RowLimit = 1
                         };
                         SPListItemCollection objExistingItems = objQuery.Execute();
-                        if( objExistingItems.Count > 0 )
+                        if( objQueryKey != null && objExistingItems.Count > 0 )
                             objItem = objExistingItems[0];
 
 
