@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using AldaTec.Platform.Deployment;
 using Microsoft.SharePoint;
 using Xunit;
@@ -25,11 +26,15 @@ namespace AldaTec.Tests.Deployment
             var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
             export.ExportObjects.Add(exported);
             Assert.True(new BRIRERELExport(export).Run());
+            Assert.True(this.ImportIntoTarget(importedFolder));
+        }
 
-            var settings = new BRIRERELImportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
+        private bool ImportIntoTarget(string importedFolder = null, bool addExistingFilesAsNewVersion = false)
+        {
+            var settings = new BRIRERELImportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url, AddExistingFilesAsNewVersion = addExistingFilesAsNewVersion };
             settings.UrlMappings.Add("/**", "/sites/target/**");
             if (importedFolder != null) settings.ImportObjects.Add(BRIRERELObjectType.Folder, importedFolder);
-            Assert.True(new BRIRERELImport(settings).Run());
+            return new BRIRERELImport(settings).Run();
         }
 
         [Fact]
@@ -49,6 +54,49 @@ namespace AldaTec.Tests.Deployment
                 Assert.Equal("Finance", file.Item["Category"]);
                 Assert.Equal("CONTOSO\\reviewer", new SPFieldUserValue(web, file.Item["Reviewer"].ToString()).User.LoginName);
                 Assert.Equal(3, list.ItemCount);
+            }
+        }
+
+        [Fact]
+        public void ImportOfAListKeepsTheOneBoundOfANumberField()
+        {
+            this.farm.CreateSourceLibrary();
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList docs = web.GetList("/Docs");
+                var size = (SPFieldNumber)docs.Fields.GetFieldByInternalName(docs.Fields.Add("Size", SPFieldType.Number, false));
+                size.MinimumValue = 5;
+                size.Update();
+            }
+
+            this.ExportAndImportIntoTarget(new BRIRERELExportObject(BRIRERELObjectType.List, "/Docs"));
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                var size = (SPFieldNumber)web.GetList("/sites/target/Docs").Fields.GetFieldByInternalName("Size");
+                Assert.Equal(5, size.MinimumValue);
+                Assert.Equal(double.MaxValue, size.MaximumValue);
+            }
+        }
+
+        [Fact]
+        public void AFailedImportOfAFileAsANewVersionKeepsTheFileThatWasThere()
+        {
+            this.farm.CreateSourceLibrary();
+            this.ExportAndImportIntoTarget(new BRIRERELExportObject(BRIRERELObjectType.List, "/Docs"));
+            foreach (string content in Directory.GetFiles(this.farm.Package).Where(f => Path.GetFileName(f) != "Manifest.xml"))
+            {
+                File.Delete(content);
+            }
+
+            Assert.ThrowsAny<Exception>(() => this.ImportIntoTarget(addExistingFilesAsNewVersion: true));
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                Assert.Equal("alpha 2", Encoding.UTF8.GetString(web.GetFile("/sites/target/Docs/Reports/a.txt").OpenBinary()));
             }
         }
 
@@ -107,6 +155,44 @@ namespace AldaTec.Tests.Deployment
                 Assert.Equal("First", imported["Title"]);
                 Assert.Equal("Final", imported["Category"]);
                 Assert.Equal("Draft", imported.Versions[imported.Versions.Count - 1]["Category"]);
+            }
+        }
+
+        [Fact]
+        public void ImportOfAListItemFindsTheTargetItemByAPrimaryFieldValueWithAQuote()
+        {
+            Guid itemId, listId;
+            using (var site = new SPSite(DeploymentFarm.Url + "/"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList list = DeploymentFarm.CreateNotesList(web);
+                SPListItem item = list.AddItem();
+                item["Title"] = "O'Brien";
+                item.Update();
+                itemId = item.UniqueId;
+                listId = list.ID;
+            }
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPListItem existing = DeploymentFarm.CreateNotesList(web).AddItem();
+                existing["Title"] = "O'Brien";
+                existing.Update();
+            }
+
+            var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
+            export.ExportObjects.Add(new BRIRERELExportObject(BRIRERELObjectType.ListItem, "/Lists/Notes") { Id = itemId, ParentId = listId });
+            Assert.True(new BRIRERELExport(export).Run());
+            string manifest = Path.Combine(this.farm.Package, "Manifest.xml");
+            File.WriteAllText(manifest, Regex.Replace(File.ReadAllText(manifest), "<List [^>]*>", m => m.Value + "<PrimaryField xmlns=\"http://www.aldatec.com/platform/deployment\">Title</PrimaryField>"));
+
+            Assert.True(this.ImportIntoTarget());
+
+            using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
+            using (SPWeb web = site.OpenWeb())
+            {
+                Assert.Equal("O'Brien", web.GetList("/sites/target/Lists/Notes").Items.Cast<SPListItem>().Single()["Title"]);
             }
         }
     }

@@ -38,6 +38,7 @@ namespace AldaTec.Platform.Deployment
 
                 // initialize the temporary flags
                 bool importFailed = false;
+                bool isUpgrade = false;
                 long bytesProcessed = 0L;
 
                 // construct the target URL
@@ -76,6 +77,8 @@ namespace AldaTec.Platform.Deployment
 
                     // Check for overwriting database files and recycle if needed
                     file = importContext.Web.GetFile(targetUrl.CanonicalPath);
+                    // A file that existed before the import is kept when the import fails.
+                    isUpgrade = file.Exists;
                     // Overwrite, upgrade and new-version all need edit rights. Only overwrite also
                     // needs delete rights, because it removes the current file.
                     if (file.Exists)
@@ -125,6 +128,7 @@ namespace AldaTec.Platform.Deployment
                             // A null file makes the version loop create the file again instead of
                             // adding versions to the removed one.
                             file = null;
+                            isUpgrade = false;
                         }
                         else if (Settings.AddExistingFilesAsNewVersion && importList.EnableVersioning)
                         {
@@ -333,7 +337,7 @@ namespace AldaTec.Platform.Deployment
                     bool needsRecordDeclaration = false;
 
                     // check any record-related flags
-                    BRIRERELPropertyElement itemDeleteBlock = itemElement.Properties["ecm_ItemDeleteBlockHolders"];
+                    BRIRERELPropertyElement itemDeleteBlock = itemElement != null ? itemElement.Properties["ecm_ItemDeleteBlockHolders"] : null;
                     // While the list auto-declares records, or the item holds a record lock,
                     // record events are suppressed for this thread. The scope is always disposed
                     // in the finally block. With auto-declaration, a record declaration is also
@@ -886,8 +890,9 @@ namespace AldaTec.Platform.Deployment
                     if (importFailed)
                     {
                         // The failed file is deleted before the recycled original is restored, so
-                        // the restore does not meet a file at the same URL.
-                        if (file != null)
+                        // the restore does not meet a file at the same URL. A file that existed
+                        // before the import is kept.
+                        if (file != null && !isUpgrade)
                         {
                             log.Debug("Deleting file '{0}' with import error", targetUrl);
 
