@@ -22,6 +22,13 @@ namespace AldaTec.Tests.Deployment
         }
 
         [Fact]
+        public void UrlMappingsWithoutWildcardsKeepTheTargetDomainAndMatchTheRoot()
+        {
+            Assert.Equal("http://target:8080/sites/a/Docs", new BRIRERELUrlMapping("http://source/Docs", "http://target:8080/sites/a/Docs").GetTargetUrl("http://source/Docs"));
+            Assert.Equal("/sites/target/", new BRIRERELUrlMapping("/", "/sites/target/").GetTargetUrl("/"));
+        }
+
+        [Fact]
         public void QueryExpressionsEvaluateOrAndAndAgainstTheValues()
         {
             var values = new Values { { "Category", "Final" }, { "Size", "12" } };

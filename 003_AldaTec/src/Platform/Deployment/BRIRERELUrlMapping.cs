@@ -138,11 +138,12 @@ namespace AldaTec.Platform.Deployment
             if (this._sourcePathPattern.IndexOf('*') == -1 || this._targetPathPattern.IndexOf('*') == -1)
             {
                // Unless both patterns contain '*', the whole path must match, ignoring case, and
-               // the target pattern is returned unchanged. A wildcard on only one side therefore
-               // acts as a literal.
-               return this._sourcePathPattern.Equals(sourcePath, StringComparison.OrdinalIgnoreCase)
-                  ? this._targetPathPattern
-                  : null;
+               // the target pattern is returned unchanged, with the target domain as below. A
+               // wildcard on only one side therefore acts as a literal.
+               if (!this._sourcePathPattern.TrimEnd('/').Equals(sourcePath, StringComparison.OrdinalIgnoreCase)) return null;
+               return sourceDomain != null && this._targetDomainPattern != null
+                  ? Url.Combine(this._targetDomainPattern, this._targetPathPattern)
+                  : this._targetPathPattern;
             }
 
             // Perform the mapping of the source url
