@@ -242,6 +242,7 @@ namespace AldaTec.Platform.Deployment
                 var recycledFileId = Guid.Empty;
                 SPFile file = null;
                 bool importFailed = false;
+                bool isUpgrade = false;
                 BRIRERELUrl fileUrl = MapUrl(spListItem != null ? spListItem.ServerUrl : spFile.ServerUrl);
 
                 if (spListItem != null)
@@ -298,6 +299,7 @@ namespace AldaTec.Platform.Deployment
                         if (existingItem == null)
                         {
                             log.Debug("Updating uncustomized file '{0}'", fileUrl);
+                            isUpgrade = true;
 
                             // Delete all the versions of the existing file to blank them out
                             // We preserve the current version as it can't be deleted.
@@ -479,9 +481,9 @@ namespace AldaTec.Platform.Deployment
                         }
                     }
 
-                    // Version replay only happens for files inside a list whose item exists.
-                    // spListItem is re-read from spFile, and it must be non-null here.
-                    if (hivePageLibrary != null && file != null && file.InDocumentLibrary && file.Item != null)
+                    // Version replay only happens for files inside a list whose item exists and
+                    // whose package element has one.
+                    if (hivePageLibrary != null && spListItem != null && file != null && file.InDocumentLibrary && file.Item != null)
                     {
                         item = file.Item;
                         spListItem = spFile.Item;
@@ -586,8 +588,8 @@ namespace AldaTec.Platform.Deployment
                     if (importFailed)
                     {
                         // A partially created file is removed with item events disabled, so that
-                        // event receivers do not run during cleanup.
-                        if (file != null)
+                        // event receivers do not run during cleanup. A file updated in place is kept.
+                        if (file != null && !isUpgrade)
                         {
                             // If file was not already deleted we should delete it now
 
