@@ -74,8 +74,10 @@ namespace AldaTec.Platform.Deployment {
                 // which validates the element and passes it to the importer.
                 succeeded = reader.Process();
                 // Commit runs the deferred actions, such as navigation, master pages and welcome
-                // pages, only after every element has been read.
-                importer.Commit();
+                // pages, only after every element has been read successfully.
+                if (succeeded) {
+                    importer.Commit();
+                }
             } finally {
                 // Rollback runs only when reading did not report success, including when an
                 // exception left the flag false; commit has already run when success is set,
@@ -504,7 +506,7 @@ namespace AldaTec.Platform.Deployment {
                     SPWeb existingWeb = null;
                     try {
                         existingWeb = context.Site.OpenWeb(webUrl.Path);
-                        if (existingWeb == null) {
+                        if (!existingWeb.Exists) {
                             CreateWeb(web);
                         } else if (IsOverwritable(BRIRERELDeploymentElements.Webs)) {
                             log.Info("Overwriting Web site '{0}'", new object[] { existingWeb.Url });
@@ -513,9 +515,12 @@ namespace AldaTec.Platform.Deployment {
                         } else {
                             log.Info("Skipping import of Web site '{0}' - it already exists", new object[] { webUrl });
                         }
-                    } catch (ArgumentException) {
-                    } catch (IOException) {
-                    } catch (SPException) {
+                    } catch (ArgumentException ex) {
+                        throw new BRIRERELImportException(web, ex.Message, ex);
+                    } catch (IOException ex) {
+                        throw new BRIRERELImportException(web, ex.Message, ex);
+                    } catch (SPException ex) {
+                        throw new BRIRERELImportException(web, ex.Message, ex);
                     } finally {
                         if (existingWeb != null) {
                             existingWeb.Dispose();

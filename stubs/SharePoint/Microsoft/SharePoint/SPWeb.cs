@@ -56,6 +56,11 @@ namespace Microsoft.SharePoint
             get { return this.id; }
         }
 
+        public bool Exists
+        {
+            get { return this.missingUrl == null && this.site.Data.FindWeb(this.id) != null; }
+        }
+
         public SPSite Site
         {
             get { return this.site; }
