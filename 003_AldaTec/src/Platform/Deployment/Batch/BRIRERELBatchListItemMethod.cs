@@ -21,7 +21,7 @@ namespace AldaTec.Platform.Deployment.Batch
 		#region Properties
 		public override BRIRERELBatchCommand Command
 		{
-			get { return BRIRERELBatchCommand.NewWebPage; }
+			get { return BRIRERELBatchCommand.Save; }
 		}
 
 		public string Title
