@@ -56,6 +56,7 @@ namespace AldaTec.Platform.WebControls {
 
             // Without a name no href is written and an empty link tag is produced.
             if (name != null) {
+                writer.Write(" href=\"");
                 // Names starting with "/" are used as given. Otherwise they are placed under the
                 // current web's _layouts folder, with "15/" added for UI version above 14, e.g.
                 // "/sites/a/_layouts/15/brirerel.css".
@@ -63,7 +64,6 @@ namespace AldaTec.Platform.WebControls {
                     SPWeb web = SPContext.Current.Web;
                     string relativeUrl = web.ServerRelativeUrl;
 
-                    writer.Write(" href=\"");
                     writer.WriteEncodedText(relativeUrl);
                     if (!relativeUrl.EndsWith("/")) {
                         writer.Write('/');
