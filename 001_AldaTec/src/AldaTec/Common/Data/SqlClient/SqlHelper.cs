@@ -30,9 +30,9 @@ namespace AldaTec.Common.Data.SqlClient
                 {
                     p1.DbType = (DbType)tc.ConvertFrom(theType.Name);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    throw new ArgumentException("No SQL type maps the type " + theType.Name, "theType", ex);
                 }
             return p1.SqlDbType;
         }
