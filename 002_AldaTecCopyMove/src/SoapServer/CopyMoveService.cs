@@ -156,9 +156,9 @@ namespace AldaTec.CopyMove.SoapServer
                 if (op != null)
                 {
                     status = new CopyMoveStatus();
-                    // ProgressPct is filled from the processed byte count, not from a percentage;
-                    // the other status fields stay 0.
-                    status.ProgressPct = op.ItemProcessor.ProcessedByteCount;
+                    // The percentage and the processed bytes; the other status fields stay 0.
+                    status.ProgressPct = op.ItemProcessor.ProgressPct;
+                    status.ProgressByteCount = op.ItemProcessor.ProcessedByteCount;
                 }
 
 				if ( _log.IsDebugEnabled )

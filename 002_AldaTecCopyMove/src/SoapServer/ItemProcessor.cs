@@ -28,6 +28,8 @@ namespace AldaTec.CopyMove.SoapServer
 
         internal int ProcessedByteCount { get; private set; }
 
+        internal int ProgressPct { get; private set; }
+
         internal bool HasErrors
         {
             get { return this.errorList.Count > 0; }
@@ -55,7 +57,7 @@ namespace AldaTec.CopyMove.SoapServer
         internal void Process(CopyMoveSettings settings, string userLoginName)
         {
             CopyMoveProcessor processor = new CopyMoveProcessor(settings, userLoginName);
-            processor.Progress += delegate(object sender, CopyMoveStatusEventArgs e) { this.Count(e.Status.ProgressItemCount + e.Status.ProgressFileCount, e.Status.ProgressFolderCount, e.Status.ProgressByteCount); };
+            processor.Progress += delegate(object sender, CopyMoveStatusEventArgs e) { this.ProgressPct = e.Status.ProgressPct; this.Count(e.Status.ProgressItemCount + e.Status.ProgressFileCount, e.Status.ProgressFolderCount, e.Status.ProgressByteCount); };
 
             CopyMoveResult result = this.operation == OperationType.Move
                 ? processor.Move(this.transaction)
