@@ -117,8 +117,13 @@ namespace AldaTec.Platform.Query
             // query was throttled.
             if (!this.EnumerateItemsWithPaging(folder, queryExpression, itemProcessor))
             {
-                // The fallback ignores the query expression, so a throttled filtered enumeration
-                // returns every file in the folder, not just the matching ones.
+                // The fallback cannot apply the query expression, so a throttled filtered
+                // enumeration fails instead of returning every file in the folder.
+                if (!string.IsNullOrEmpty(queryExpression))
+                {
+                    throw new BRIRERELListQueryException("The filtered query of the folder was throttled");
+                }
+
                 this.EnumerateLeafItems(folder, itemProcessor);
             }
         }
