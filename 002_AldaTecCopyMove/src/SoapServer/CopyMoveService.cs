@@ -163,7 +163,7 @@ namespace AldaTec.CopyMove.SoapServer
 
 				if ( _log.IsDebugEnabled )
 				{
-					_log.Debug("GetStatus, result=" + XmlHelper.ToXml(status, false));
+					_log.Debug("GetStatus, result=" + (status != null ? XmlHelper.ToXml(status, false) : "none"));
 				}
                 return status;
 			}
