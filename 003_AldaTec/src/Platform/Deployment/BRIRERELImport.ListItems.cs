@@ -88,15 +88,18 @@ namespace AldaTec.Platform.Deployment
                         }
 
                         // find item by key; without a key value no item matches
-                        var objQuery = new BRIRERELListQuery(objList)
+                        if( objQueryKey != null )
                         {
-                            SelectColumns = {"ID"},
-                            WhereExpression = objQueryKey,
-                            RowLimit = 1
-                        };
-                        SPListItemCollection objExistingItems = objQuery.Execute();
-                        if( objQueryKey != null && objExistingItems.Count > 0 )
-                            objItem = objExistingItems[0];
+                            var objQuery = new BRIRERELListQuery(objList)
+                            {
+                                SelectColumns = {"ID"},
+                                WhereExpression = objQueryKey,
+                                RowLimit = 1
+                            };
+                            SPListItemCollection objExistingItems = objQuery.Execute();
+                            if( objExistingItems.Count > 0 )
+                                objItem = objExistingItems[0];
+                        }
 
 
                         // if list item exists check whether we need to overwrite
