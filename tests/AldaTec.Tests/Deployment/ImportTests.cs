@@ -20,12 +20,18 @@ namespace AldaTec.Tests.Deployment
             this.farm.Dispose();
         }
 
-        /// <summary>Exports the object into the package and imports the package with "/" mapped to the site collection "/sites/target".</summary>
-        private void ExportAndImportIntoTarget(BRIRERELExportObject exported, string importedFolder = null)
+        /// <summary>Exports the object into the package, lets editManifest change the manifest's text and imports the package with "/" mapped to the site collection "/sites/target".</summary>
+        private void ExportAndImportIntoTarget(BRIRERELExportObject exported, string importedFolder = null, Func<string, string> editManifest = null)
         {
             var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
             export.ExportObjects.Add(exported);
             Assert.True(new BRIRERELExport(export).Run());
+            if (editManifest != null)
+            {
+                string manifest = Path.Combine(this.farm.Package, "Manifest.xml");
+                File.WriteAllText(manifest, editManifest(File.ReadAllText(manifest)));
+            }
+
             Assert.True(this.ImportIntoTarget(importedFolder));
         }
 
@@ -181,13 +187,9 @@ namespace AldaTec.Tests.Deployment
                 existing.Update();
             }
 
-            var export = new BRIRERELExportSettings { FileLocation = this.farm.Package, WebApplicationUrl = DeploymentFarm.Url };
-            export.ExportObjects.Add(new BRIRERELExportObject(BRIRERELObjectType.ListItem, "/Lists/Notes") { Id = itemId, ParentId = listId });
-            Assert.True(new BRIRERELExport(export).Run());
-            string manifest = Path.Combine(this.farm.Package, "Manifest.xml");
-            File.WriteAllText(manifest, Regex.Replace(File.ReadAllText(manifest), "<List [^>]*>", m => m.Value + "<PrimaryField xmlns=\"http://www.aldatec.com/platform/deployment\">Title</PrimaryField>"));
-
-            Assert.True(this.ImportIntoTarget());
+            this.ExportAndImportIntoTarget(
+                new BRIRERELExportObject(BRIRERELObjectType.ListItem, "/Lists/Notes") { Id = itemId, ParentId = listId },
+                editManifest: text => Regex.Replace(text, "<List [^>]*>", m => m.Value + "<PrimaryField xmlns=\"http://www.aldatec.com/platform/deployment\">Title</PrimaryField>"));
 
             using (var site = new SPSite(DeploymentFarm.Url + "/sites/target"))
             using (SPWeb web = site.OpenWeb())
